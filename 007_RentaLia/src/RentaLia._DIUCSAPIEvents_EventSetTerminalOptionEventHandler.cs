@@ -1,0 +1,10 @@
+namespace RentaLia
+{
+    using System.Runtime.InteropServices;
+
+    /// <summary>
+    /// Carries only identifiers, with no result value.
+    /// </summary>
+    [ComVisible(false)]
+    public delegate void _DIUCSAPIEvents_EventSetTerminalOptionEventHandler(int ClientID, int TerminalID);
+}

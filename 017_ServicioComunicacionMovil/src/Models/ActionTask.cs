@@ -1,0 +1,130 @@
+using Newtonsoft.Json;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+
+namespace Servicio_ComunicacionMovil.Models
+{
+    [GeneratedCode("NJsonSchema", "9.6.3.0")]
+    public class ActionTask: BaseModel, INotifyPropertyChanged
+    {
+        private int? _patientID;
+        private string _patientName;
+        private string _desc;
+        private int _pendingActionID;
+        private int? _idHabitacion;
+        private ActionReason _reason;
+
+        [JsonProperty("patientID", Required = Required.Default)]
+        public int? PatientID
+        {
+            get
+            {
+                return _patientID;
+            }
+            set
+            {
+                if (_patientID != value)
+                {
+                    _patientID = value;
+                    RaisePropertyChanged();
+                }
+            }
+        }
+
+        [JsonProperty("patientName", Required = Required.Default)]
+        public string PatientName
+        {
+            get
+            {
+                return _patientName;
+            }
+            set
+            {
+                if (_patientName != value)
+                {
+                    _patientName = value;
+                    RaisePropertyChanged();
+                }
+            }
+        }
+
+        [JsonProperty("reason", Required = Required.Default)]
+        public ActionReason Reason
+        {
+            get
+            {
+                return _reason;
+            }
+            set
+            {
+                if (_reason != value)
+                {
+                    _reason = value;
+                    RaisePropertyChanged();
+                }
+            }
+        }
+
+        [JsonProperty("desc", Required = Required.Default, NullValueHandling = NullValueHandling.Ignore)]
+        public string Desc
+        {
+            get
+            {
+                return _desc;
+            }
+            set
+            {
+                if (_desc != value)
+                {
+                    _desc = value;
+                    RaisePropertyChanged();
+                }
+            }
+        }
+
+        [JsonProperty("pendingActionID", Required = Required.Default)]
+        public int PendingActionID
+        {
+            get
+            {
+                return _pendingActionID;
+            }
+            set
+            {
+                if (_pendingActionID != value)
+                {
+                    _pendingActionID = value;
+                    RaisePropertyChanged();
+                }
+            }
+        }
+
+        [JsonProperty("roomID")]
+        public int? RoomID
+        {
+            get
+            {
+                return _idHabitacion;
+            }
+            set
+            {
+                if (_idHabitacion != value)
+                {
+                    _idHabitacion = value;
+                    RaisePropertyChanged();
+                }
+            }
+        }
+
+
+        public string ToJson()
+        {
+            return JsonConvert.SerializeObject(this);
+        }
+
+        public static ActionTask FromJson(string data)
+        {
+            return JsonConvert.DeserializeObject<ActionTask>(data);
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using System;
+
+using System.Net.Sockets;
+
+namespace Servicio_IntegracionBravero
+{
+	/// <summary>
+	/// Tries the TCP connection on every tick.
+	/// </summary>
+	class EstadoSinConectar:EstadoDispositivo
+	{
+		public EstadoSinConectar(kDispositivo dispositivo)
+		{
+			Dispositivo=dispositivo;
+		}
+		public override void Activar()
+		{
+		}	
+			
+		public override void OnMetodoPeriodico()
+		{
+			try
+			{
+				Dispositivo.Conectar();
+				//Comprobamos de nuevo el establecimiento de la conexión TCP
+				if (Dispositivo.EstaConectado())
+				{
+					Dispositivo.NotificarEvento("Establecida la conexión TCP");
+					
+				}
+			}
+			catch(Exception ex)
+			{
+		
+				Dispositivo.NotificarError("Error estableciendo la conexión TCP");
+				Dispositivo.NotificarError(ex.Message);
+				// Passes false to CambiarEstadoError on a connection failure, unlike the error
+				// calls in the other states.
+				Dispositivo.CambiarEstadoError(false);
+				return;
+			}
+			// Reached even when EstaConectado returns false, since only an exception stops the
+			// change.
+			Dispositivo.CambiarEstado();
+		}
+		public override void Desactivar()
+		{
+		}
+		
+	}
+}

@@ -1,0 +1,14 @@
+namespace Servicio_IntegracionDravavio
+{
+    /// <summary>
+    /// Outbound channel to the terminals, plus the hook for reporting a terminal that has failed.
+    /// </summary>
+    internal interface IServidorEnvio
+    {
+        void EnviarMensaje(Servicio_IntegracionDravavio.Mensajes.MensajeTerminalMEDIP mensaje);
+
+        bool HayClienteConectado();
+
+        void ErrorTerminal(Terminal_MEDIP terminal);
+    }
+}

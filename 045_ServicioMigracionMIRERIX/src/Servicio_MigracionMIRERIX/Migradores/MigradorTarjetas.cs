@@ -1,0 +1,8 @@
+using Servicio_Migracion.Migrador;
+
+namespace Servicio_MigracionMIRERIX.Migradores
+{
+    abstract class MigradorTarjetas : MigradorObjetosMigrables
+    {
+    }
+}

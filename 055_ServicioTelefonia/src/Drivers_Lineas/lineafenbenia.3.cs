@@ -1,0 +1,1215 @@
+using BD;
+using PAComun;
+using PAComun.ConfiguracionRecursosXML;
+using PAComun.SistemaAvisos;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Linq;
+using System.Diagnostics;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
+using System.Runtime.Remoting.Messaging;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml.Serialization;
+using Servicio_Telefonia.Drivers_Lineas;
+using Servicio_Telefonia.Properties;
+using Protocolo;
+using PGNucleo;
+
+namespace Servicio_Telefonia.Drivers_Lineas
+{
+	internal partial class LineaFenbenia : LineaLogGenerico, IFSK, IProgramacion, IAccion, IAlarmaOnline
+	{
+		/// <summary>
+		/// Decodes one terminal event, records its side effects, and returns whether an alarm was
+		/// raised. Only the first eight bytes of datos are read, and the log call indexes all
+		/// eight, so shorter arrays throw into the catch below.
+		/// </summary>
+		private bool ProcesarEvento(Origen tipoEvento, FlagsEvento flags, byte[] datos, DateTime fecha, string extension, BDDataContext dc, bool esOnline, bool esNotificacion, bool abrirAudio)
+		{
+			SAAviso saaviso = new SAAviso();
+			SAActorAviso_Recurso origen = new SAActorAviso_Recurso();
+			string text = "";
+			string text2 = "";
+			bool flag = false;
+			PLA_Zona pla_Zona = null;
+			// num is the resource type assigned to the alarm origin when the event is tied to the
+			// terminal itself. Terminal model 2 uses a different type value.
+			int num = -5;
+			SBA_TipoAlarma.EnumTipoSistema tipoSistema = SBA_TipoAlarma.EnumTipoSistema.MEDICO;
+			Thread.CurrentThread.CurrentUICulture = LineaFenbenia.Idioma;
+			// Model 2 terminals never raise alarms from here, because flag is forced to false
+			// after the switch, but they still get their own origin type.
+			if (this._ModeloTerminal == (byte)2)
+			{
+				num = -26;
+			}
+			// The stopwatch feeds the T1 to T9 timing log lines, so slow steps can be told apart
+			// in the log.
+			Stopwatch stopwatch = Stopwatch.StartNew();
+			try
+			{
+				this.Log("Procesando evento {0} Flags {1}: {2} {3} {4} {5} {6} {7} {8} {9}", new object[]
+				{
+					tipoEvento.ToString(),
+					flags.ToString(),
+					datos[0].ToString("X2"),
+					datos[1].ToString("X2"),
+					datos[2].ToString("X2"),
+					datos[3].ToString("X2"),
+					datos[4].ToString("X2"),
+					datos[5].ToString("X2"),
+					datos[6].ToString("X2"),
+					datos[7].ToString("X2")
+				});
+				// Each case fills text (full alarm text), text2 (short text), origen, pla_Zona and
+				// tipoSistema, and sets flag when an alarm should be raised. Cases that only
+				// record incidents or attendances leave flag false.
+				switch (tipoEvento)
+				{
+				case Origen.Evento_Alarma_Boton:
+					origen.IDTipoRecurso = num;
+					origen.ID = this.DarIDTerminal(extension, dc);
+					pla_Zona = this.DarZonaAlarma(extension, null, dc);
+					text = string.Format(global::Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeBotonEn0, pla_Zona.Nombre);
+					text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Boton, this.AcortarNombre(pla_Zona.Nombre));
+					flag = true;
+					break;
+				case Origen.Evento_Alarma_Dispositivo:
+				{
+					REC_Recurso rec_Recurso;
+					string nombreRecurso;
+					try
+					{
+						// datos[0] is a zero-based input index, passed one-based. For example, 0
+						// becomes input 1. datos[1] selects the module.
+						rec_Recurso = this.DarDispositivoCableado(extension, (int)(datos[0] + 1), datos[1], out nombreRecurso, dc, ref this._Motivo);
+						origen.IDTipoRecurso = rec_Recurso.IDTipoRecurso;
+						origen.ID = rec_Recurso.ID;
+						pla_Zona = this.DarZonaAlarma(extension, rec_Recurso, dc);
+					}
+					catch
+					{
+						nombreRecurso = global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_PruebaEventoEntrada + " " + (datos[0] + 1).ToString();
+						if (datos[1] != 0)
+						{
+							// Bit 7 of datos[1] marks a wireless module, and its low seven bits
+							// are zero-based. For example, 0x81 gives wireless module 2, while
+							// 0x03 gives wired module 3.
+							if ((datos[1] & 128) != 0)
+							{
+								nombreRecurso = string.Concat(new string[]
+								{
+									nombreRecurso,
+									" ",
+									global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_ModuloInalambrico,
+									" ",
+									((datos[1] & 127) + 1).ToString()
+								});
+							}
+							else
+							{
+								nombreRecurso = string.Concat(new string[]
+								{
+									nombreRecurso,
+									" ",
+									global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Modulo,
+									" ",
+									datos[1].ToString()
+								});
+							}
+						}
+						origen.IDTipoRecurso = num;
+						origen.ID = this.DarIDTerminal(extension, dc);
+						pla_Zona = this.DarZonaAlarma(extension, null, dc);
+					}
+					// The low nibble of byte 7 selects the alarm system type.
+					tipoSistema = this.DarTipoAlarma((int)(datos[7] & 15));
+					text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, nombreRecurso, pla_Zona.Nombre);
+					text2 = string.Format("{1}.{0}", this.AcortarNombre(nombreRecurso), this.AcortarNombre(pla_Zona.Nombre));
+					flag = true;
+					break;
+				}
+				case Origen.Evento_Alarma_UCR:
+				{
+					OrigenUCR origenUCR = new OrigenUCR(datos);
+					tipoSistema = SBA_TipoAlarma.EnumTipoSistema.CAIDAS;
+					string text3;
+					REC_Recurso rec_Recurso = this.DarDispositivoInalambrico(extension, origenUCR.Codigo, out text3, dc);
+					if (rec_Recurso != null)
+					{
+						pla_Zona = this.DarZonaAlarma(extension, rec_Recurso, dc);
+						origen.IDTipoRecurso = rec_Recurso.IDTipoRecurso;
+						text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, text3, pla_Zona.Nombre);
+						text2 = string.Format("{1}.{0}", this.AcortarNombre(text3), this.AcortarNombre(pla_Zona.Nombre));
+					}
+					else
+					{
+						// Fallback lookup by position. datos[6] is offset by 8, so position 8 maps
+						// to slot 1.
+						if ((rec_Recurso = this.DarDispositivoInalambricoPorPosicion(extension, (int)(datos[6] - 8 + 1), out text3, dc)) != null)
+						{
+							pla_Zona = this.DarZonaAlarma(extension, rec_Recurso, dc);
+							origen.IDTipoRecurso = rec_Recurso.IDTipoRecurso;
+							text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, text3, pla_Zona.Nombre);
+							text2 = string.Format("{1}.{0}", this.AcortarNombre(text3), this.AcortarNombre(pla_Zona.Nombre));
+						}
+						else
+						{
+							// Unknown wireless device: an incident is filed against the terminal,
+							// and the alarm is raised from the terminal with a generic UCR name.
+							using (BDDataContext bddataContext = new BDDataContext())
+							{
+								bddataContext.REC_CrearNuevaIncidencia(new DateTime?(DateTime.Now), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_UCR0EnLaHabitacion1, origenUCR.Codigo.ToString(), extension));
+								bddataContext.SubmitChanges();
+								rec_Recurso = null;
+								pla_Zona = this.DarZonaAlarma(extension, null, dc);
+								// Bed sensors raise an alarm only for absence (Extra bit 2) or the
+								// bed button (Extra bit 3). Other bed sensor reports give no
+								// alarm.
+								if (origenUCR.EsSensorCama)
+								{
+									if ((origenUCR.Extra & 4) != 0)
+									{
+										text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AusenciaEnCama, pla_Zona.Nombre);
+										text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AusenciaCama, this.AcortarNombre(this.DarHabitacion(extension, dc).Nombre));
+										flag = true;
+									}
+									else if ((origenUCR.Extra & 8) != 0)
+									{
+										text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_BotonCama, pla_Zona.Nombre);
+										text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_BotonCama, this.AcortarNombre(this.DarHabitacion(extension, dc).Nombre));
+										flag = true;
+									}
+									else
+									{
+										flag = false;
+									}
+								}
+								else
+								{
+									flag = true;
+								}
+								// These lines overwrite the bed-specific texts set just above, so
+								// the generic UCR text is what is shown.
+								text3 = global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_PruebaEventoUCR + " " + origenUCR.Codigo.ToString();
+								text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, text3, pla_Zona.Nombre);
+								text2 = string.Format("{1}.{0}", this.AcortarNombre(text3), this.AcortarNombre(pla_Zona.Nombre));
+								origen.IDTipoRecurso = num;
+								origen.ID = this.DarIDTerminal(extension, dc);
+							}
+						}
+					}
+					// Only a known device goes on to attach its resident and the origin ID.
+					// rec_Recurso is null here only when the terminal fallback was used.
+					if (rec_Recurso == null)
+					{
+						break;
+					}
+					origen.ID = rec_Recurso.ID;
+					// When the device belongs to a resident, the alarm references that resident
+					// and skips the zone-based lookup of a client below.
+					if (rec_Recurso.PAC_Persona != null)
+					{
+						saaviso.Referencia = new SAActorAviso_Cliente();
+						saaviso.Referencia.ID = rec_Recurso.PAC_Persona.ID;
+					}
+					pla_Zona = this.DarZonaAlarma(extension, rec_Recurso, dc);
+					if (origenUCR.EsSensorCama)
+					{
+						if ((origenUCR.Extra & 4) != 0)
+						{
+							text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AusenciaEnCama, pla_Zona.Nombre);
+							text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AusenciaCama, this.AcortarNombre(pla_Zona.Nombre));
+							flag = true;
+						}
+						else if ((origenUCR.Extra & 8) != 0)
+						{
+							text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_BotonCama, this.DarHabitacion(extension, dc).Nombre);
+							text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_BotonCama, this.AcortarNombre(pla_Zona.Nombre));
+							flag = true;
+						}
+						else
+						{
+							flag = false;
+						}
+					}
+					else
+					{
+						flag = true;
+					}
+					// Flags bit 0 records an extra incident for the device after the alarm has
+					// been prepared.
+					if (((int)origenUCR.Flags & 1) == 0 || rec_Recurso == null)
+					{
+						break;
+					}
+					using (BDDataContext bddataContext2 = new BDDataContext())
+					{
+						bddataContext2.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(rec_Recurso.ID), new int?(-11), string.Concat(new string[]
+						{
+							global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension,
+							" ",
+							extension,
+							" ",
+							global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_PruebaEventoUCR,
+							" ",
+							origenUCR.Codigo.ToString("X4")
+						}));
+						bddataContext2.SubmitChanges();
+						break;
+					}
+				}
+				// Parametrization events only log an incident against the terminal.
+				case Origen.Parametrizaciones:
+					using (BDDataContext bddataContext3 = new BDDataContext())
+					{
+						bddataContext3.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-11), string.Concat(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension, " ", extension));
+						bddataContext3.SubmitChanges();
+					}
+					break;
+				// A known device gets an incident against itself. Any other device gets an
+				// incident against the terminal. In both cases the break inside the using block
+				// leaves the switch.
+				case Origen.Evento_Paso_UCR:
+				{
+					OrigenUCR origenUCR2 = new OrigenUCR(datos);
+					string text4;
+					REC_Recurso rec_Recurso = this.DarDispositivoInalambrico(extension, origenUCR2.Codigo, out text4, dc);
+					if (rec_Recurso != null)
+					{
+						using (BDDataContext bddataContext4 = new BDDataContext())
+						{
+							bddataContext4.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(rec_Recurso.ID), new int?(-11), string.Concat(new string[]
+							{
+								global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension,
+								" ",
+								extension,
+								" ",
+								global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambrico,
+								". ",
+								global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Codigo,
+								": ",
+								origenUCR2.Codigo.ToString("X6")
+							}));
+							bddataContext4.SubmitChanges();
+							break;
+						}
+					}
+					using (BDDataContext bddataContext5 = new BDDataContext())
+					{
+						bddataContext5.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Concat(new string[]
+						{
+							global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambrico,
+							". ",
+							global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Codigo,
+							": ",
+							origenUCR2.Codigo.ToString("X6"),
+							".",
+							global::Servicio_Telefonia.Properties.Resources.FServicio_Telefonia_Habitacion,
+							" ",
+							extension,
+							".baja batería"
+						}));
+						bddataContext5.SubmitChanges();
+						break;
+					}
+				}
+				// Low charge is recorded as an incident only and never raises an alarm.
+				case Origen.Evento_BajaCarga:
+					using (BDDataContext bddataContext6 = new BDDataContext())
+					{
+						bddataContext6.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-14), string.Concat(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension, " ", extension));
+						bddataContext6.SubmitChanges();
+					}
+					break;
+				case Origen.Evento_Problema_UCR:
+				{
+					OrigenUCR origenUCR3 = new OrigenUCR(datos);
+					string text5;
+					REC_Recurso rec_Recurso = this.DarDispositivoInalambrico(extension, origenUCR3.Codigo, out text5, dc);
+					if (rec_Recurso != null)
+					{
+						using (BDDataContext bddataContext7 = new BDDataContext())
+						{
+							if (origenUCR3.EsSensorCama)
+							{
+								// For bed sensors, the value 2 in the low two bits of Extra is
+								// recorded under its own incident type. Other values use the
+								// generic incident text.
+								if ((origenUCR3.Extra & 3) == 2)
+								{
+									bddataContext7.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-19), string.Format("{1} {0}. {2} {3}", new object[]
+									{
+										origenUCR3.Codigo,
+										global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_SensorDeCama,
+										global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension,
+										extension
+									}));
+									bddataContext7.SubmitChanges();
+								}
+								else
+								{
+									bddataContext7.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR3.Codigo, extension));
+									bddataContext7.SubmitChanges();
+								}
+							}
+							else
+							{
+								bddataContext7.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(rec_Recurso.ID), new int?(-13), string.Concat(new object[]
+								{
+									global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension,
+									" ",
+									extension,
+									" ",
+									global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambrico,
+									" ",
+									origenUCR3.Codigo
+								}));
+								bddataContext7.SubmitChanges();
+							}
+							break;
+						}
+					}
+					// Unknown device: every problem report is filed against the terminal with
+					// incident type -5.
+					using (BDDataContext bddataContext8 = new BDDataContext())
+					{
+						if (origenUCR3.EsSensorCama)
+						{
+							if ((origenUCR3.Extra & 3) == 2)
+							{
+								bddataContext8.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_SensorDeCamaCodigo0EnLaHabitacion1SensorDescon_Etc, origenUCR3.Codigo, extension));
+								bddataContext8.SubmitChanges();
+							}
+							else
+							{
+								bddataContext8.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR3.Codigo, extension));
+								bddataContext8.SubmitChanges();
+							}
+						}
+						else
+						{
+							bddataContext8.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR3.Codigo, extension));
+							bddataContext8.SubmitChanges();
+						}
+						break;
+					}
+				}
+				case Origen.Evento_Alarma_Inactividad:
+					origen.IDTipoRecurso = num;
+					origen.ID = this.DarIDTerminal(extension, dc);
+					text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AlarmaDeInactividadEn0, this.DarHabitacion(extension, dc).Nombre);
+					flag = true;
+					break;
+				// Model 2 terminals do not report acceptances to the service.
+				case Origen.Evento_Aceptacion_Alarma:
+					if (this._ModeloTerminal == (byte)2)
+					{
+						break;
+					}
+					// EncolarSiNoPendientes is true only for acceptances, so an acceptance that
+					// arrives with nothing pending is queued instead of lost.
+					this._ControlLineas.Servicio.EjecutarAceptar(new global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Aceptacion
+					{
+						FechaAceptacion = new DateTime?(fecha),
+						IDHabitacion = this.DarHabitacion(extension, dc).ID,
+						IDTerminal = new int?(this.DarTerminal(extension, dc).ID),
+						IDPersona = null,
+						IDRecursoMedio = new int?(this.DarTerminal(extension, dc).ID),
+						FechaRecepcion = new DateTime?(DateTime.Now),
+						IDAviso = this._IDAvisoAsociado,
+						EncolarSiNoPendientes = true
+					});
+					break;
+				case Origen.Evento_ActividadUsuario:
+				{
+					global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion atencion = new global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion();
+					OrigenActividad origenActividad = new OrigenActividad(datos);
+					atencion.FechaAtencion = new DateTime?(fecha);
+					atencion.IDHabitacion = this.DarHabitacion(extension, dc).ID;
+					atencion.IDTerminal = new int?(this.DarTerminal(extension, dc).ID);
+					// DarPersonaPorTag is called with true here, and its ID is read directly, so
+					// this case relies on the person being found or on an exception reaching the
+					// outer catch.
+					atencion.IDPersona = new int?(this.DarPersonaPorTag(extension, origenActividad.Codigo, dc, true, ref this._Motivo).ID);
+					atencion.IDRecursoMedio = atencion.IDTerminal;
+					atencion.FechaRecepcion = new DateTime?(DateTime.Now);
+					atencion.EncolarSiNoPendientes = false;
+					atencion.PuedeSerActividad = true;
+					atencion.PuedeSerAtencion = false;
+					// Activity types other than Levantando and Acostado leave AccionActividad at
+					// its default.
+					if (origenActividad.Actividad == TipoActividad.Levantando)
+					{
+						atencion.AccionActividad = global::PAComun.ServicioAlarmas.TipoAccionActividad.Levantarse;
+					}
+					else if (origenActividad.Actividad == TipoActividad.Acostado)
+					{
+						atencion.AccionActividad = global::PAComun.ServicioAlarmas.TipoAccionActividad.Acostarse;
+					}
+					atencion.IDAviso = this._IDAvisoAsociado;
+					// Events that do not arrive online are marked SinRango.
+					atencion.SinRango = !esOnline;
+					this._ControlLineas.Servicio.EjecutarAtencion(atencion);
+					break;
+				}
+				case Origen.Evento_Alarma_Ayuda:
+				{
+					OrigenTarjeta origenTarjeta = new OrigenTarjeta(datos);
+					origen.IDTipoRecurso = num;
+					origen.ID = this.DarIDTerminal(extension, dc);
+					// A card code of zero means no card. A lookup failure is swallowed so the help
+					// alarm still goes out without a worker reference.
+					if (origenTarjeta.Codigo != 0UL)
+					{
+						try
+						{
+							saaviso.Referencia = new SAActorAviso_Trabajador();
+							saaviso.Referencia.ID = this.DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, true, ref this._Motivo).ID;
+						}
+						catch
+						{
+						}
+					}
+					tipoSistema = SBA_TipoAlarma.EnumTipoSistema.PERSONACOMENTARIOS;
+					text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AlarmaDeAyudaEn0, this.DarHabitacion(extension, dc).Nombre);
+					text2 = string.Format("{0}.{1}", this.AcortarNombre(this.DarHabitacion(extension, dc).Nombre), global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Ayuda);
+					flag = true;
+					break;
+				}
+				case Origen.Evento_FalloPeriferico:
+					using (BDDataContext bddataContext9 = new BDDataContext())
+					{
+						int num2 = 0;
+						for (int i = 0; i < 4; i++)
+						{
+							// Bytes 1 to 4 form the little-endian serial number. For example, 01
+							// 02 00 00 gives 0x0201, which is 513.
+							num2 |= datos[i + 1] << i * 8;
+						}
+						bddataContext9.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-13), string.Concat(new object[]
+						{
+							global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension,
+							" ",
+							extension,
+							" ",
+							global::Servicio_Telefonia.Properties.Resources.ATControlLineas_Periferico,
+							" ",
+							datos[0],
+							" ",
+							global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_NSerie,
+							" ",
+							num2
+						}));
+						bddataContext9.SubmitChanges();
+					}
+					break;
+				case Origen.Evento_Alarma_Presencia:
+				{
+					// In hospital mode, bits 4 and 5 of byte 7 set to 1 mean leaving; any other
+					// value means arrival. Presence is notified first. When the low three bits are
+					// zero, nothing else is done.
+					if (this._ModoHospital)
+					{
+						if ((datos[7] >> 4 & 3) == 1)
+						{
+							REC_Recurso rec_Recurso3 = this.DarTerminal(extension, dc);
+							this._ControlLineas.Servicio.Servidor.EnviarEvento(this._ControlLineas.Servicio, new global::PAComun.ServicioAlarmas.NotificarPresencia
+							{
+								IDTrabajador = null,
+								IDTerminal = rec_Recurso3.ID,
+								IDTipoTerminal = rec_Recurso3.IDTipoRecurso,
+								Extension = extension,
+								Presencia = false,
+								Tarjeta = ""
+							});
+						}
+						else
+						{
+							REC_Recurso rec_Recurso4 = this.DarTerminal(extension, dc);
+							this._ControlLineas.Servicio.Servidor.EnviarEvento(this._ControlLineas.Servicio, new global::PAComun.ServicioAlarmas.NotificarPresencia
+							{
+								IDTrabajador = null,
+								IDTerminal = rec_Recurso4.ID,
+								IDTipoTerminal = rec_Recurso4.IDTipoRecurso,
+								Extension = extension,
+								Presencia = true,
+								Tarjeta = ""
+							});
+						}
+						if ((datos[7] & 7) == 0)
+						{
+							break;
+						}
+					}
+					global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion atencion2 = new global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion();
+					atencion2.FechaAtencion = new DateTime?(fecha);
+					atencion2.IDHabitacion = this.DarHabitacion(extension, dc).ID;
+					atencion2.IDTerminal = new int?(this.DarTerminal(extension, dc).ID);
+					atencion2.IDPersona = null;
+					atencion2.PuedeSerAtencion = true;
+					atencion2.IDRecursoMedio = null;
+					// datos[2] == 1 marks a wired source. The high nibble of datos[0] selects the
+					// source family, and the low three bits of datos[1] give the zero-based input.
+					if (datos[2] == 1)
+					{
+						// Family 0x1 is read only when the high nibble of datos[1] is 0xE, and its
+						// module is fixed at 0.
+						if ((datos[0] & 240) == 16)
+						{
+							if ((datos[1] & 240) == 224)
+							{
+								int num3 = 0;
+								int num4 = (int)(datos[1] & 7);
+								string text6;
+								atencion2.IDRecursoMedio = new int?(this.DarDispositivoCableado(extension, num4 + 1, num3, out text6, dc, ref this._Motivo).ID);
+							}
+						}
+						else if ((datos[0] & 240) == 32)
+						{
+							try
+							{
+								int num5 = (int)(datos[0] & 15);
+								int num6 = (int)(datos[1] & 7);
+								string text7;
+								atencion2.IDRecursoMedio = new int?(this.DarDispositivoCableado(extension, num6 + 1, num5, out text7, dc, ref this._Motivo).ID);
+							}
+							catch
+							{
+							}
+						}
+					}
+					else if (datos[0] == 254)
+					{
+						string text8;
+						REC_Recurso rec_Recurso5 = this.DarDispositivoInalambricoPorPosicion(extension, (int)(datos[1] - 8 + 1), out text8, dc);
+						if (rec_Recurso5 != null)
+						{
+							atencion2.IDRecursoMedio = new int?(rec_Recurso5.ID);
+						}
+						else
+						{
+							using (BDDataContext bddataContext10 = new BDDataContext())
+							{
+								bddataContext10.REC_CrearNuevaIncidencia(new DateTime?(DateTime.Now), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_UCR0EnLaHabitacion1, datos[2].ToString(), extension));
+								bddataContext10.SubmitChanges();
+							}
+						}
+					}
+					else
+					{
+						string text9;
+						atencion2.IDRecursoMedio = new int?(this.DarDispositivoCableado(extension, (int)(datos[1] + 1), datos[0], out text9, dc, ref this._Motivo).ID);
+					}
+					// Whatever source could not be resolved falls back to the terminal as the
+					// attending medium.
+					if (atencion2.IDRecursoMedio == null)
+					{
+						atencion2.IDRecursoMedio = atencion2.IDTerminal;
+					}
+					atencion2.AtenderTodo = true;
+					atencion2.FechaRecepcion = new DateTime?(DateTime.Now);
+					atencion2.EncolarSiNoPendientes = false;
+					atencion2.PuedeSerActividad = false;
+					atencion2.IDAviso = this._IDAvisoAsociado;
+					atencion2.NoIdentifica = true;
+					atencion2.SinRango = !esOnline;
+					atencion2.EsPulsacionBotonVerde = true;
+					this._ControlLineas.Servicio.EjecutarAtencion(atencion2);
+					// If a notification says the terminal hung up, the line finishes and hangs up
+					// instead of waiting.
+					if (esNotificacion && (this._FlagsCausa & FlagsMotivoFinalizacion.Colgada_desde_terminal) != (FlagsMotivoFinalizacion)0)
+					{
+						this._Motivo = MotivoFinalizacion.ColgadoDesdeTerminal;
+						this.CambiarEstado(LineaFenbenia.EstadoDescarga.FINALIZAR, 2U, LineaFenbenia.EstadoDescarga.COLGAR);
+					}
+					break;
+				}
+				case Origen.Evento_Pase_Pasillo_Autonomo:
+					using (BDDataContext bddataContext11 = new BDDataContext())
+					{
+						// The log text written here says that the extension's log is full.
+						bddataContext11.REC_CrearNuevaIncidencia(new DateTime?(DateTime.Now), null, new int?(-2), "Extensión " + extension + " tiene el log lleno");
+						bddataContext11.SubmitChanges();
+					}
+					break;
+				case Origen.Evento_Boton_Husallasde:
+				{
+					try
+					{
+						this._ControlLineas.Servicio.EjecutarAtencion(new global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion
+						{
+							FechaAtencion = new DateTime?(fecha),
+							IDHabitacion = this.DarHabitacion(extension, dc).ID,
+							IDTerminal = new int?(this.DarTerminal(extension, dc).ID),
+							IDPersona = (this._LineaAsociada != null && this._LineaAsociada is LineaLlamar) ? ((ATControlLineas.DarDect(((LineaLlamar)this._LineaAsociada).ExtensionDestino, dc) != null && ATControlLineas.DarDect(((LineaLlamar)this._LineaAsociada).ExtensionDestino, dc).PAC_Persona != null) ? new int?(ATControlLineas.DarDect(((LineaLlamar)this._LineaAsociada).ExtensionDestino, dc).PAC_Persona.ID) : null) : null,
+							IDRecursoMedio = new int?(this.DarTerminal(extension, dc).ID),
+							FechaRecepcion = new DateTime?(DateTime.Now),
+							EncolarSiNoPendientes = false,
+							PuedeSerActividad = false,
+							PuedeSerAtencion = true,
+							AtenderTodo = true,
+							IDAviso = this._IDAvisoAsociado,
+							SinRango = !esOnline
+						});
+						break;
+					}
+					catch
+					{
+						break;
+					}
+				}
+				case Origen.Evento_Alarma_Mobile:
+				{
+					origen.IDTipoRecurso = num;
+					origen.ID = this.DarIDTerminal(extension, dc);
+					pla_Zona = this.DarZonaAlarma(extension, null, dc);
+					text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AlarmaDeMedicoEn0, pla_Zona.Nombre);
+					text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Medico, this.AcortarNombre(pla_Zona.Nombre));
+					tipoSistema = SBA_TipoAlarma.EnumTipoSistema.ALARMAPERSONAL;
+					flag = true;
+					break;
+				}
+				case Origen.FinProgramacion:
+					this._EntrarEnModoCodificacionAlAcabar = true;
+					break;
+				case Origen.Evento_Pase_Presencia_Mobile:
+				{
+					// Byte 6 bit 1 requests an access record. Without it the event is ignored.
+					if ((datos[6] & 2) == 0)
+					{
+						break;
+					}
+					// Bytes 0 to 3 form the little-endian phone code. For example, 10 27 00 00
+					// gives 10000.
+					uint num7 = (uint)datos[0];
+					num7 |= (uint)datos[1] << 8;
+					num7 |= (uint)datos[2] << 16;
+					num7 |= (uint)datos[3] << 24;
+					ACC_Acceso acc_Acceso = new ACC_Acceso();
+					acc_Acceso.Fecha = fecha;
+					if (datos[5] == 0)
+					{
+						acc_Acceso.IDRecurso = new int?(this.DarIDTerminal(extension, dc));
+					}
+					else
+					{
+						acc_Acceso.IDRecurso = new int?(this.DarLectorRFIDPorPos(dc, this.DarTerminal(extension, dc), (int)datos[5]));
+					}
+					PAC_Persona pac_Persona = this.DarPersonaPorTelef(extension, num7, dc, false, ref this._Motivo);
+					bool flag2 = datos[7] == 1;
+					if (pac_Persona != null)
+					{
+						acc_Acceso.IDPersona = new int?(pac_Persona.ID);
+					}
+					acc_Acceso.Codigo = num7.ToString();
+					acc_Acceso.Permitido = flag2;
+					// Access state: 1 means allowed and known, 5 means allowed but unknown, and 2,
+					// 3 and 4 follow datos[7] values 0, 2 and 3. Any other denied value leaves the
+					// state unset.
+					if (flag2 && pac_Persona != null)
+					{
+						acc_Acceso.IDTipoEstado = 1;
+					}
+					else if (flag2 && pac_Persona == null)
+					{
+						acc_Acceso.IDTipoEstado = 5;
+					}
+					else if (datos[7] == 0)
+					{
+						acc_Acceso.IDTipoEstado = 2;
+					}
+					else if (datos[7] == 2)
+					{
+						acc_Acceso.IDTipoEstado = 3;
+					}
+					else if (datos[7] == 3)
+					{
+						acc_Acceso.IDTipoEstado = 4;
+					}
+					acc_Acceso.IDTipoIdentificacion = 4;
+					using (BDDataContext bddataContext12 = new BDDataContext())
+					{
+						bddataContext12.ACC_Accesos.InsertOnSubmit(acc_Acceso);
+						bddataContext12.SubmitChanges();
+						break;
+					}
+				}
+				case Origen.Evento_Pase_Control:
+				{
+					OrigenTarjeta origenTarjeta = new OrigenTarjeta(datos);
+					this.Log("T1 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
+					// Attendance is processed when byte 6 has bit 0 or bit 3 set, or when bytes 5
+					// and 6 are both zero. Bits 1 and 2 separately request an access record and a
+					// clock-in, and they can combine.
+					if ((datos[6] & 9) != 0 || (datos[5] == 0 && datos[6] == 0))
+					{
+						this.Log("T2 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
+						if (this._ModoHospital)
+						{
+							try
+							{
+								REC_Recurso terminal = this.DarTerminal(extension, dc);
+								this._ControlLineas.Servicio.Servidor.EnviarEvento(this._ControlLineas.Servicio, new global::PAComun.ServicioAlarmas.NotificarPresencia
+								{
+									IDTrabajador = new int?(this.DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, true, ref this._Motivo).ID),
+									IDTerminal = terminal.ID,
+									IDTipoTerminal = terminal.IDTipoRecurso,
+									Extension = extension,
+									Presencia = ((datos[7] & 128) == 128),
+									Tarjeta = origenTarjeta.Codigo.ToString("X")
+								});
+							}
+							catch
+							{
+							}
+						}
+						try
+						{
+							global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion atencion3 = new global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion();
+							atencion3.FechaAtencion = new DateTime?(fecha);
+							atencion3.IDHabitacion = this.DarHabitacion(extension, dc).ID;
+							atencion3.IDTerminal = new int?(this.DarTerminal(extension, dc).ID);
+							// Reserved card codes: all 40 bits set (0xFFFFFFFFFF) is the green
+							// button, and one less is the blue button. Neither identifies a
+							// person.
+							if (origenTarjeta.Codigo == 1099511627775UL)
+							{
+								atencion3.IDPersona = null;
+								atencion3.EsPulsacionBotonVerde = true;
+							}
+							else if (origenTarjeta.Codigo == 1099511627774UL)
+							{
+								atencion3.IDPersona = null;
+								atencion3.EsPulsacionBotonAzul = true;
+							}
+							else
+							{
+								atencion3.IDPersona = new int?(this.DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, true, ref this._Motivo).ID);
+							}
+							atencion3.IDRecursoMedio = atencion3.IDTerminal;
+							atencion3.FechaRecepcion = new DateTime?(DateTime.Now);
+							atencion3.EncolarSiNoPendientes = false;
+							// In hospital mode, a zero low three bits in byte 7 reports activity,
+							// with bit 7 telling getting up from lying down. Any other value is an
+							// attendance. Outside hospital mode the event may be either.
+							if (this._ModoHospital)
+							{
+								int num9 = (int)(datos[7] & 7);
+								bool flag4 = (datos[7] & 128) == 128;
+								if (num9 == 0)
+								{
+									atencion3.PuedeSerActividad = true;
+									atencion3.PuedeSerAtencion = false;
+									if (flag4)
+									{
+										atencion3.AccionActividad = global::PAComun.ServicioAlarmas.TipoAccionActividad.Levantarse;
+									}
+									else
+									{
+										atencion3.AccionActividad = global::PAComun.ServicioAlarmas.TipoAccionActividad.Acostarse;
+									}
+								}
+								else
+								{
+									atencion3.PuedeSerActividad = false;
+									atencion3.PuedeSerAtencion = true;
+								}
+							}
+							else
+							{
+								atencion3.PuedeSerActividad = true;
+								atencion3.PuedeSerAtencion = true;
+							}
+							atencion3.AtenderTodo = true;
+							atencion3.IDAviso = this._IDAvisoAsociado;
+							atencion3.SinRango = !esOnline;
+							this._ControlLineas.Servicio.EjecutarAtencion(atencion3);
+							if (esNotificacion && (this._FlagsCausa & FlagsMotivoFinalizacion.Colgada_desde_terminal) != (FlagsMotivoFinalizacion)0)
+							{
+								this._Motivo = MotivoFinalizacion.ColgadoDesdeTerminal;
+								this.CambiarEstado(LineaFenbenia.EstadoDescarga.FINALIZAR, 2U, LineaFenbenia.EstadoDescarga.COLGAR);
+							}
+						}
+						catch
+						{
+						}
+					}
+					if ((datos[6] & 2) != 0)
+					{
+						this.Log("T3 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
+						ACC_Acceso acc_Acceso3 = new ACC_Acceso();
+						acc_Acceso3.Fecha = fecha;
+						if (datos[5] == 0)
+						{
+							acc_Acceso3.IDRecurso = new int?(this.DarIDTerminal(extension, dc));
+						}
+						else
+						{
+							acc_Acceso3.IDRecurso = new int?(this.DarLectorRFIDPorPos(dc, this.DarTerminal(extension, dc), (int)datos[5]));
+						}
+						this.Log("T4 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
+						// This lookup passes false, matching the null check below, so an unknown
+						// card still records a denied or unknown access.
+						PAC_Persona pac_Persona3 = this.DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, false, ref this._Motivo);
+						this.Log("T5 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
+						bool flag5 = datos[7] == 1;
+						if (pac_Persona3 != null)
+						{
+							acc_Acceso3.IDPersona = new int?(pac_Persona3.ID);
+						}
+						acc_Acceso3.Codigo = origenTarjeta.Codigo.ToString("X10");
+						acc_Acceso3.Permitido = flag5;
+						if (flag5 && pac_Persona3 != null)
+						{
+							acc_Acceso3.IDTipoEstado = 1;
+						}
+						else if (flag5 && pac_Persona3 == null)
+						{
+							acc_Acceso3.IDTipoEstado = 5;
+						}
+						else if (datos[7] == 0)
+						{
+							acc_Acceso3.IDTipoEstado = 2;
+						}
+						else if (datos[7] == 2)
+						{
+							acc_Acceso3.IDTipoEstado = 3;
+						}
+						else if (datos[7] == 3)
+						{
+							acc_Acceso3.IDTipoEstado = 4;
+						}
+						acc_Acceso3.IDTipoIdentificacion = 1;
+						this.Log("T6 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
+						using (BDDataContext bddataContext14 = new BDDataContext())
+						{
+							bddataContext14.ACC_Accesos.InsertOnSubmit(acc_Acceso3);
+							bddataContext14.SubmitChanges();
+							this.Log("T7 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
+						}
+					}
+					// Byte 6 bit 2 requests a clock-in.
+					if ((datos[6] & 4) == 0)
+					{
+						break;
+					}
+					using (BDDataContext bddataContext15 = new BDDataContext())
+					{
+						PAC_Persona persona = this.DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, true, ref this._Motivo);
+						// Only workers with a presence profile get a clock-in. Others produce an
+						// incident instead.
+						if (dc.PREA_Perfil_Trabajadors.FirstOrDefault((PREA_Perfil_Trabajador x) => x.IDTrabajador == persona.ID) != null)
+						{
+							PREA_Fichaje pase = new PREA_Fichaje();
+							pase.IDTrabajador = persona.ID;
+							pase.Fecha = fecha;
+							// The clock-in action comes from the reader configuration: the
+							// terminal itself when datos[5] is 0, otherwise the RFID reader at
+							// that position. The configuration class is chosen by resource type.
+							if (datos[5] == 0)
+							{
+								pase.IDRecursoLector = new int?(this.DarIDTerminal(extension, dc));
+								REC_Recurso rec_Recurso6 = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == pase.IDRecursoLector);
+								if (rec_Recurso6 != null && rec_Recurso6.IDTipoRecurso == -5)
+								{
+									Terminal terminal2 = ExtensionBD.LeerConfiguracion(rec_Recurso6) as Terminal;
+									if (terminal2 != null)
+									{
+										ConfiguracionTerminalFenbenia configuracionTerminalFenbenia = terminal2.ConfiguracionTerminal as ConfiguracionTerminalFenbenia;
+										if (configuracionTerminalFenbenia != null)
+										{
+											int? num10 = configuracionTerminalFenbenia.AccionPresencia;
+											if (num10 != null)
+											{
+												PREA_Fichaje prea_Fichaje = pase;
+												num10 = configuracionTerminalFenbenia.AccionPresencia;
+												prea_Fichaje.IDTipoIncidencia = new int?(num10.Value);
+											}
+										}
+									}
+								}
+							}
+							else
+							{
+								pase.IDRecursoLector = new int?(this.DarLectorRFIDPorPos(dc, this.DarTerminal(extension, dc), (int)datos[5]));
+								REC_Recurso rec_Recurso7 = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == pase.IDRecursoLector);
+								if (rec_Recurso7 != null)
+								{
+									if (rec_Recurso7.IDTipoRecurso == -11)
+									{
+										Lector_RFID_Fenbenia lector_RFID_Fenbenia = ExtensionBD.LeerConfiguracion(rec_Recurso7) as Lector_RFID_Fenbenia;
+										if (lector_RFID_Fenbenia != null)
+										{
+											int? num10 = lector_RFID_Fenbenia.AccionPresencia;
+											if (num10 != null)
+											{
+												PREA_Fichaje prea_Fichaje2 = pase;
+												num10 = lector_RFID_Fenbenia.AccionPresencia;
+												prea_Fichaje2.IDTipoIncidencia = new int?(num10.Value);
+											}
+										}
+									}
+									else if (rec_Recurso7.IDTipoRecurso == -17 || rec_Recurso7.IDTipoRecurso == -23)
+									{
+										Lector_RFID_NX0125 lector_RFID_NX = ExtensionBD.LeerConfiguracion(rec_Recurso7) as Lector_RFID_NX0125;
+										if (lector_RFID_NX != null)
+										{
+											int? num10 = lector_RFID_NX.AccionPresencia;
+											if (num10 != null)
+											{
+												PREA_Fichaje prea_Fichaje3 = pase;
+												num10 = lector_RFID_NX.AccionPresencia;
+												prea_Fichaje3.IDTipoIncidencia = new int?(num10.Value);
+											}
+										}
+									}
+								}
+							}
+							// An action that is not a known incident type is cleared, so the
+							// insert does not point at a missing type.
+							if (!pase.IDTipoIncidencia.HasValue || dc.PREA_TipoIncidencias.FirstOrDefault((PREA_TipoIncidencia x) => x.ID == pase.IDTipoIncidencia.Value) == null)
+							{
+								PREA_Fichaje prea_Fichaje4 = pase;
+								prea_Fichaje4.IDTipoIncidencia = null;
+							}
+							bddataContext15.PREA_Fichajes.InsertOnSubmit(pase);
+						}
+						else
+						{
+							// The incident is attached to the first resource of type -2 that has
+							// an action and is located at "PUERTA PRINCIPAL". When none matches,
+							// it is attached to nothing.
+							REC_Recurso rec_Recurso8 = dc.REC_Recursos.Where((REC_Recurso x) => x.IDTipoRecurso == -2 && x.Configuracion != null).ToList<REC_Recurso>().FirstOrDefault((REC_Recurso x) => ExtensionBD.LeerConfiguracion(x).Referencia == ExtensionBD.LeerConfiguracion(x).Referencia && ExtensionBD.LeerConfiguracion(x).AccionPresencia != null && ExtensionBD.LeerConfiguracion(x).Localizacion == "PUERTA PRINCIPAL");
+							bddataContext15.REC_CrearNuevaIncidencia(new DateTime?(fecha), (rec_Recurso8 != null) ? new int?(rec_Recurso8.ID) : null, new int?(-18), string.Format("Usuario: {0} {1} {2} Tarjeta {3} no tiene perfil de presencia", new object[]
+							{
+								persona.Nombre,
+								persona.Apellido1,
+								persona.Apellido2,
+								origenTarjeta.Codigo.ToString("X10")
+							}));
+						}
+						bddataContext15.SubmitChanges();
+						break;
+					}
+				}
+				case Origen.Evento_Alarma_Temperatura:
+					origen.IDTipoRecurso = num;
+					origen.ID = this.DarIDTerminal(extension, dc);
+					text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AlarmaDeTemperaturaEn0, this.DarHabitacion(extension, dc).Nombre);
+					text2 = string.Format("{0}.{1}", this.AcortarNombre(this.DarHabitacion(extension, dc).Nombre), global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Temperatura);
+					flag = true;
+					break;
+				case Origen.Evento_Alarma_TemperaturaAmbiente:
+				case Origen.Evento_Pase_Presencia:
+				case Origen.Evento_Pase_Presencia_Tarjeta:
+				case Origen.Evento_Pase_Presencia_UCR:
+				case Origen.Evento_Reinicio:
+				case Origen.Evento_Estado:
+					break;
+				default:
+					// Unknown event codes throw, which lands in the catch below.
+					throw new Exception(string.Format("Tipo de alarma desconocido: {0}", ((int)tipoEvento).ToString()));
+				}
+			}
+			catch (Exception ex)
+			{
+				this.Log("Error {0}", new object[]
+				{
+					ex.Message
+				});
+				// Only a live, non-notification exchange ends the call with an error. Failures on
+				// notification or stored events are just logged.
+				if (esOnline && !esNotificacion)
+				{
+					this._Motivo = MotivoFinalizacion.Error;
+					this.CambiarEstado(LineaFenbenia.EstadoDescarga.TXMOTIVOFIN, 2U, LineaFenbenia.EstadoDescarga.COLGAR);
+				}
+			}
+			this.Log("T8 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
+			// Cases that set no short text reuse the full text.
+			if (string.IsNullOrEmpty(text2))
+			{
+				text2 = text;
+			}
+			// Alarms are suppressed by the OmitirAlarmar flag and always for model 2 terminals,
+			// after any records above have been made.
+			if ((flags & FlagsEvento.OmitirAlarmar) != FlagsEvento.Nada)
+			{
+				flag = false;
+			}
+			if (this._ModeloTerminal == 2)
+			{
+				flag = false;
+			}
+			if (flag)
+			{
+				// The three branches build the same notice. They differ only in how it is raised
+				// and whether the line then waits for calls.
+				if ((flags & FlagsEvento.Adicion_Pasillo_Pendiente) != FlagsEvento.Nada)
+				{
+					REC_Recurso rec_Recurso9 = this.DarTerminal(extension, dc);
+					saaviso.TipoAsignacion = SATipoAsignacionAviso.Todos;
+					saaviso.IDTipoAviso = 3;
+					saaviso.Origen = origen;
+					if (pla_Zona != null)
+					{
+						saaviso.IDZona = new int?(pla_Zona.ID);
+					}
+					else if (rec_Recurso9.PLA_Zona != null)
+					{
+						saaviso.IDZona = new int?(rec_Recurso9.PLA_Zona.ID);
+					}
+					saaviso.FechaCreacion = fecha;
+					saaviso.Texto = text;
+					// With no referenced resident, a client is attached only when exactly one
+					// client belongs to the zone or its child zones. The zone is taken from the
+					// origin resource when the origin is a type 3 actor.
+					saaviso.Destinos = this.DestinosAlarmas(dc);
+					if (saaviso.Referencia == null)
+					{
+						int? zona = saaviso.IDZona;
+						if (origen != null && origen.IDTipoActor == 3)
+						{
+							REC_Recurso rec_Recurso10 = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == origen.ID);
+							if (rec_Recurso10 != null)
+							{
+								zona = rec_Recurso10.IDZona;
+							}
+						}
+						if (zona != null)
+						{
+							List<VPLA_ClienteZona> list = dc.VPLA_ClienteZonas.Where((VPLA_ClienteZona x) => x.IDZona == zona || dc.PLA_LeerZonasHijas(zona).Count((PLA_LeerZonasHijasResult w) => w.IDZona == x.IDZona) != 0).ToList<VPLA_ClienteZona>();
+							if (list.Count<VPLA_ClienteZona>() == 1)
+							{
+								saaviso.Referencia = new SAActorAviso_Cliente();
+								saaviso.Referencia.ID = list.ElementAt(0).IDCliente;
+							}
+						}
+					}
+					// Notifications get no line and no audio.
+					this._ControlLineas.Servicio.CrearAlarma(esNotificacion ? null : this, saaviso, esOnline, true, esNotificacion ? false : abrirAudio, text2, new int?(rec_Recurso9.ID), extension, tipoSistema, null, text2);
+					if (esOnline && !esNotificacion)
+					{
+						this._TiempoEsperandoLlamadas = DateTime.Now;
+						this._LlamadaEnCurso = false;
+						// After a live alarm, the line waits for calls up to the configured
+						// maximum response time, then hangs up with no answer.
+						this.CambiarEstado(LineaFenbenia.EstadoDescarga.ESPERANDOLLAMADAS, this._ControlLineas.Servicio.MiConfiguracion.TiempoMaxRespuesta, LineaFenbenia.EstadoDescarga.COLGARNORESP);
+						this._CommTerminal.FinalizarTransmision();
+					}
+				}
+				else if ((flags & FlagsEvento.Adicion) != FlagsEvento.Nada || esNotificacion)
+				{
+					REC_Recurso rec_Recurso11 = this.DarTerminal(extension, dc);
+					saaviso.TipoAsignacion = SATipoAsignacionAviso.Todos;
+					saaviso.IDTipoAviso = 3;
+					saaviso.Origen = origen;
+					if (pla_Zona != null)
+					{
+						saaviso.IDZona = new int?(pla_Zona.ID);
+					}
+					else if (rec_Recurso11.PLA_Zona != null)
+					{
+						saaviso.IDZona = new int?(rec_Recurso11.PLA_Zona.ID);
+					}
+					saaviso.FechaCreacion = fecha;
+					saaviso.Texto = text;
+					saaviso.Destinos = this.DestinosAlarmas(dc);
+					if (saaviso.Referencia == null)
+					{
+						int? zona = saaviso.IDZona;
+						if (origen != null && origen.IDTipoActor == 3)
+						{
+							REC_Recurso rec_Recurso12 = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == origen.ID);
+							if (rec_Recurso12 != null)
+							{
+								zona = rec_Recurso12.IDZona;
+							}
+						}
+						if (zona != null)
+						{
+							List<VPLA_ClienteZona> list2 = dc.VPLA_ClienteZonas.Where((VPLA_ClienteZona x) => x.IDZona == zona || dc.PLA_LeerZonasHijas(zona).Count((PLA_LeerZonasHijasResult w) => w.IDZona == x.IDZona) != 0).ToList<VPLA_ClienteZona>();
+							if (list2.Count<VPLA_ClienteZona>() == 1)
+							{
+								saaviso.Referencia = new SAActorAviso_Cliente();
+								saaviso.Referencia.ID = list2.ElementAt(0).IDCliente;
+							}
+						}
+					}
+					this._ControlLineas.Servicio.CrearAlarma(esNotificacion ? null : this, saaviso, esOnline, true, esNotificacion ? false : abrirAudio, text2, new int?(rec_Recurso11.ID), extension, tipoSistema, null, text2);
+					if (esOnline && !esNotificacion)
+					{
+						this._TiempoEsperandoLlamadas = DateTime.Now;
+						this._LlamadaEnCurso = false;
+						this.CambiarEstado(LineaFenbenia.EstadoDescarga.ESPERANDOLLAMADAS, this._ControlLineas.Servicio.MiConfiguracion.TiempoMaxRespuesta, LineaFenbenia.EstadoDescarga.COLGARNORESP);
+						this._CommTerminal.FinalizarTransmision();
+					}
+				}
+				else if ((flags & FlagsEvento.Adicion_Backup) != FlagsEvento.Nada)
+				{
+					REC_Recurso rec_Recurso13 = this.DarTerminal(extension, dc);
+					saaviso.TipoAsignacion = SATipoAsignacionAviso.Todos;
+					saaviso.IDTipoAviso = 3;
+					saaviso.Origen = origen;
+					if (pla_Zona != null)
+					{
+						saaviso.IDZona = new int?(pla_Zona.ID);
+					}
+					else if (rec_Recurso13.PLA_Zona != null)
+					{
+						saaviso.IDZona = new int?(rec_Recurso13.PLA_Zona.ID);
+					}
+					saaviso.FechaCreacion = fecha;
+					saaviso.Texto = text;
+					saaviso.Destinos = this.DestinosAlarmas(dc);
+					if (saaviso.Referencia == null)
+					{
+						int? zona = saaviso.IDZona;
+						if (origen != null && origen.IDTipoActor == 3)
+						{
+							REC_Recurso rec_Recurso14 = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == origen.ID);
+							if (rec_Recurso14 != null)
+							{
+								zona = rec_Recurso14.IDZona;
+							}
+						}
+						if (zona != null)
+						{
+							List<VPLA_ClienteZona> list3 = dc.VPLA_ClienteZonas.Where((VPLA_ClienteZona x) => x.IDZona == zona || dc.PLA_LeerZonasHijas(zona).Count((PLA_LeerZonasHijasResult w) => w.IDZona == x.IDZona) != 0).ToList<VPLA_ClienteZona>();
+							if (list3.Count<VPLA_ClienteZona>() == 1)
+							{
+								saaviso.Referencia = new SAActorAviso_Cliente();
+								saaviso.Referencia.ID = list3.ElementAt(0).IDCliente;
+							}
+						}
+					}
+					// Backup events younger than ten minutes are raised as current alarms. Older
+					// ones are created only as records, without line handling.
+					if ((DateTime.Now - fecha).TotalMinutes < 10.0)
+					{
+						Guid? guid = null;
+						this._ControlLineas.Servicio.CrearAlarmaGuid(guid, saaviso, false, true, false, text2, new int?(rec_Recurso13.ID), extension, tipoSistema, text2);
+						if (esOnline && !esNotificacion)
+						{
+							this._TiempoEsperandoLlamadas = DateTime.Now;
+							this._LlamadaEnCurso = false;
+							this.CambiarEstado(LineaFenbenia.EstadoDescarga.ESPERANDOLLAMADAS, this._ControlLineas.Servicio.MiConfiguracion.TiempoMaxRespuesta, LineaFenbenia.EstadoDescarga.COLGARNORESP);
+							this._CommTerminal.FinalizarTransmision();
+						}
+					}
+					else
+					{
+						this._ControlLineas.Servicio.CrearAlarma(null, saaviso, false, true, false, text2, new int?(rec_Recurso13.ID), extension, tipoSistema, null, text2);
+					}
+				}
+				this.Log("T9" + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
+			}
+			return flag;
+		}
+	}
+}

@@ -1,0 +1,582 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using BD;
+using PAComun;
+using PGNucleo;
+using WebSocketSharp;
+using WebSocketSharp.Server;
+using System;
+using System.IO;
+using System.Data;
+using System.Threading.Tasks;
+using UtilsDB;
+
+namespace Servicio_Websockets
+{
+    public abstract class WSBehaviour : WebSocketBehavior
+    {
+        protected abstract TipoServicio MiTipoServicio { get; }
+
+        public static NotificadorInterfaz notif = null;
+
+        protected string _tipo;
+        protected string _pass;
+        protected string _ip;
+        protected string _id;
+        private int _empresa;
+        protected int idEmpresa
+        {
+            get
+            {
+                if (_empresa == -1)
+                    throw new Exception("Error: empresa no asociada");
+                return _empresa;
+            }
+            set { _empresa = value; }
+        }
+
+        protected string TIPO;
+
+        public void LogIncoming(string msg)
+        {
+            LogSrv(msg, TIPO, "Servidor");
+        }
+
+        public void LogOutgoing(string msg)
+        {
+            LogSrv(msg, "Servidor", TIPO);
+            Send(msg);
+        }
+
+        private static void LogSrv(string msg, string de, string a)
+        {
+            notif?.InsertarMensajeLog(msg, de, a);
+        }
+
+        protected override void OnMessage(MessageEventArgs e)
+        {
+            if (e.IsText)
+            {
+                LogIncoming(e.Data);
+                switch (e.Data.ToLower())
+                {
+                    case "tags":
+                        var tags = TipoServicio.licencia.GetLimiteUsuariosModulo(17000);
+                        if (tags == PGLicencia.TramoSinLimite)
+                            tags = int.MaxValue;
+                        var str = $"tags{tags}";
+                        Send(str);
+                        break;
+                    case "inidata":
+                        Task.Factory.StartNew(IniData);
+                        break;
+                    case "tagnex-demo":
+                    case "tagnex":
+                        {
+                            var idx = ApkFile();
+                            if (!string.IsNullOrEmpty(idx))
+                            {
+                                var s1 = idx.IndexOf("TagNex") + 7;
+                                var s2 = idx.IndexOf(".apk");
+                                idx = idx.Substring(s1, s2 - s1);
+                            }
+                            else
+                                idx = "0.0.0";
+                            Send(idx);
+                        }
+                        break;
+                    case "update":
+                        Send(File.ReadAllBytes(ApkFile()));
+                        break;
+                    default:
+                        LogIncoming("Mensaje incorrecto");
+                        break;
+                }
+            }
+            else if (e.IsBinary)
+            {
+                var l = e.RawData.ToList();
+                var mode = 0;
+                switch (l.First())
+                {
+                    case 0xde:
+                        mode = 1;
+                        l.RemoveAt(0);
+                        break;
+                    case 0xff:
+                        mode = 0;
+                        l.RemoveAt(0);
+                        break;
+                    default:
+                        LogIncoming("Utilizando protocolo de comunicación antiguo.");
+                        break;
+                }
+                var arr = l.ToArray();
+                var sr = new StreamReader(new MemoryStream(arr), Encoding.Default);
+                var c = sr.Read();
+                switch (c)
+                {
+                    case 0:
+                        var stamp = BitConverter.ToInt64(arr, 1);
+                        var l1 = new List<Tabla>();
+                        var isG = _tipo == "GUN";
+                        var idEmpresa = isG ? UtilsDB.UtilsDB._IdEmpresa : this.idEmpresa;
+                        var tabladatos = isG ? MiTipoServicio._TablaDatosPistola : MiTipoServicio._TablaDatosCliente;
+                        var campos = isG ? MiTipoServicio._CamposPistola : MiTipoServicio._CamposCliente;
+                        if (stamp > 0)
+                            l1.Add(new Tabla(MiTipoServicio._TablaLogBorrar, null, stamp, idEmpresa));
+                        l1.Add(new Tabla(tabladatos, campos, stamp, idEmpresa));
+                        if (idEmpresa == 0)
+                        {
+                            l1.Add(new Tabla(MiTipoServicio._TablaPermisosPistola, MiTipoServicio._CamposPermisosPistola, idEmpresa: idEmpresa));
+                            l1.Add(new Tabla(MiTipoServicio._TablaUsuariosPistola, MiTipoServicio._CamposUsuariosPistola, idEmpresa: idEmpresa));
+                        }
+                        var data = GetIniData();
+                        var data2 = UtilsDB.UtilsDB.TextoTablas(l1.ToArray(), isDemo: mode == 1);
+                        data.Append(data2);
+                        SendBuffer(data.ToString());
+                        break;
+                    case 1:
+                        if (_tipo != "GUN")
+                        {
+                            return;
+                        }
+                        using (var dc = new BD.BDDataContext())
+                        {
+                            var i = 0;
+                            while (!sr.EndOfStream)
+                            {
+                                var obj = new LAV_Log();
+                                var idtag = sr.ReadLine();
+                                var idestado = sr.ReadLine();
+                                var fecha = sr.ReadLine();
+                                var iZ = 0;
+                                int.TryParse(sr.ReadLine(), out iZ);
+                                var iU = 0;
+                                int.TryParse(sr.ReadLine(), out iU);
+                                var p = dc.LAV_Prendas.FirstOrDefault(x => x.IDTag == idtag);
+                                if (p != null)
+                                {
+                                    obj.IDPrenda = p.ID;
+                                    obj.IDEstado = int.Parse(idestado);
+                                    obj.Fecha = DateTime.Parse(fecha);
+                                    obj.IDUsuario = iU;
+                                    obj.IDPlazaReposo = iZ;
+                                    dc.LAV_Logs.InsertOnSubmit(obj);
+                                    i++;
+                                }
+                            }
+
+                            dc.SubmitChanges();
+                            if (i > 0)
+                                LogIncoming($"Recibidos {i} cambios de estado");
+                        }
+
+                        break;
+                    case 2:
+                    case 20:
+                        if (_tipo != "GUN")
+                        {
+                            return;
+                        }
+                        using (var dc = new BD.BDDataContext())
+                        {
+                            var i = 0;
+                            while (!sr.EndOfStream)
+                            {
+                                if(mode == 1 && dc.LAV_Prendas.Count() >= UtilsDB.UtilsDB.DEMO_TAG_LIMIT)
+                                    return;
+                                if(mode == 0 && dc.LAV_Prendas.Count() >= UtilsDB.UtilsDB.LICENSE_TAG_LIMIT)
+                                    return;
+                                var obj = new LAV_Prenda()
+                                {
+                                    IDTag = ReadLine(sr),
+                                    IDEmpresa  = IntParse(sr),
+                                    IDColor  = IntParse(sr),
+                                    IDTemporada  = IntParse(sr),
+                                    IDTipoLavado= IntParse(sr),
+                                    IDTipoPlanchado  = IntParse(sr),
+                                    IDTipoPrenda = IntParse(sr).Value,
+                                    IDTipoSecado  = IntParse(sr),
+                                    NumLavados  = IntParse(sr),
+                                    NumLavadosCiclo  = IntParse(sr),
+                                    IDEstado  = IntParse(sr),
+                                    IDTalla  = IntParse(sr),
+                                    IDColorClasificacion  = IntParse(sr),
+                                    IDPropietario  = IntParse(sr),
+                                    Propietario  = ReadLine(sr),
+                                    Situacion  = ReadLine(sr),
+                                    CodigoClasificacion  = ReadLine(sr),
+                                    FechaCompra  = DateParse(sr),
+                                    FechaRegistro  = DateParse(sr),
+                                    SituacionEspecial  = ReadLine(sr),
+                                    AltaEnCliente = UtilsDB.UtilsDB._IdEmpresa > 0,
+                                    Perdida = ReadLine(sr) == "True",
+                                    IDPlaza = IntParse(sr),
+                                    IDPlazaReposo = IntParse(sr),
+                                };
+                                var log = "";
+                                try
+                                {
+                                    AsociarPlazaYPropietario(dc, ref obj, out log);
+                                }
+                                catch
+                                {
+                                    LogIncoming("Error al asociar plaza y propietario: " + log);
+                                }
+
+                                dc.LAV_Prendas.InsertOnSubmit(obj);
+                                try
+                                {
+                                    dc.SubmitChanges();
+                                    i++;
+                                }
+                                catch (Exception e2)
+                                {
+                                    
+                                }
+                            }
+                            if(i > 0)
+                                LogIncoming($"Recibidas {i} altas desde pistola");
+                        }
+
+                        break;
+                    case 3: // Datos Cliente
+                        if (_tipo != "CLIENT")
+                        {
+                            return;
+                        }
+                        var empresaCliente = this.idEmpresa;
+                        var dc2 = new BDDataContext();
+                        try
+                        {
+                            ReadLine(sr);
+                            // eliminar prendas borradas
+                            var total = int.Parse(ReadLine(sr));
+                            if (total > 0)
+                                LogIncoming("Bajas en cliente: " + total);
+                            long maxstamp = 0;
+                            for (var i = 0; i < total; i++)
+                            {
+                                var datos = ReadData(sr, 7);
+                                UpdateStamp(ref maxstamp, datos[6]);
+                                if (IntParse(datos[2]) != empresaCliente)
+                                    continue;
+                                try
+                                {
+                                    var idtag = datos[1];
+                                    var idempresa = empresaCliente;
+                                    dc2.ExecuteCommand("delete from lav_prenda where idtag={0} and idempresa={1}", idtag, idempresa);
+                                }
+                                catch
+                                {
+
+                                }
+                            }
+
+                            ReadLine(sr);
+                            // actualizar prendas
+                            total = int.Parse(ReadLine(sr));
+                            if (total > 0)
+                                LogIncoming("Altas/cambios en cliente: " + total);
+                            for (var i = 0; i < total; i++)
+                            {
+                                var datos = ReadData(sr, 29);
+                                UpdateStamp(ref maxstamp, datos[28]);
+                                if (IntParse(datos[1]) != empresaCliente)
+                                    continue;
+                                var obj = dc2.LAV_Prendas.FirstOrDefault(x => x.IDTag == datos[14]);
+                                if (obj != null && obj.IDEmpresa != empresaCliente)
+                                    continue;
+                                if (obj == null)
+                                {
+                                    obj = new LAV_Prenda();
+                                    dc2.LAV_Prendas.InsertOnSubmit(obj);
+                                }
+
+                                obj.IDEmpresa = IntParse(datos[1]);
+                                obj.IDColor = IntParse(datos[2]);
+                                obj.IDTemporada = IntParse(datos[3]);
+                                obj.IDTipoLavado = IntParse(datos[4]);
+                                obj.IDTipoPlanchado = IntParse(datos[5]);
+                                obj.IDTipoPrenda = IntParse(datos[6]).Value;
+                                obj.IDTipoSecado = IntParse(datos[7]);
+                                obj.NumLavados = IntParse(datos[9]);
+                                obj.IDTalla = IntParse(datos[15]);
+                                obj.IDTag = datos[14];
+                                obj.FechaCompra = DateParse(datos[22]);
+                                obj.FechaRegistro = DateParse(datos[23]);
+                                obj.AltaEnCliente = true;
+                                try
+                                {
+                                    dc2.SubmitChanges();
+                                }
+                                catch (Exception e2)
+                                {
+                                }
+                            }
+
+                            // enviar último stamp
+                            SendDeleteStamp(maxstamp);
+
+                            LogIncoming("Cliente actualizado");
+                        }
+                        finally
+                        {
+                            if (dc2 != null)
+                                dc2.Dispose();
+                        }
+                        break;
+                    case 4:
+                        if (_tipo != "GUN")
+                        {
+                            return;
+                        }
+                        using (var dc = new BD.BDDataContext())
+                        {
+                            var i = 0;
+                            while (!sr.EndOfStream)
+                            {
+                                var str = ReadLine(sr).Split('|');
+                                var obj = new LAV_Busqueda()
+                                {
+                                    Titulo = str[0],
+                                    Fecha = DateTime.Parse(str[1]),
+                                    Version = int.Parse(str[2]),
+                                    Csv = str[3]
+                                };
+                                dc.LAV_Busquedas.InsertOnSubmit(obj);
+                                i++;
+                            }
+                            try
+                            {
+                                dc.SubmitChanges();
+                            }
+                            catch (Exception e2)
+                            {
+                            }
+                            if(i > 0)
+                                LogIncoming($"Busquedas: {i} busquedas desde pistola");
+                        }
+                        break;
+                    default:
+                        throw new Exception("Unexpected Case");
+                }
+            }
+        }
+
+        private static void AsociarPlazaYPropietario(BDDataContext dc, ref LAV_Prenda obj, out string log)
+        {
+            log = "";
+            if (obj.IDPlaza != null)
+                if (obj.IDPropietario != null)
+                    return;
+            if (obj.IDPlaza == null)
+                if (obj.IDPropietario != null)
+                {
+                    log += $"GetIDPlaza\nIDPlaza=null IDPropietario ={obj.IDPropietario}\n";
+                    obj.IDPlaza = GetIdPlaza(dc, obj.IDPropietario);
+                    log += $"GetIDPlazaOK";
+                    return;
+                }
+
+            if (obj.IDPropietario == null)
+                if (obj.IDPlaza != null)
+                {
+                    log += $"GetIDPropietario\nIDPropietario=null IDPlaza ={obj.IDPlaza}";
+                    obj.IDPropietario = GetIdPropietario(dc, obj.IDPlaza);
+                    log = "GetIdPropietarioOK";
+                    return;
+                }
+        }
+
+        private static int? GetIdPlaza(BDDataContext dc, int? idCliente)
+        {
+            if (idCliente == null)
+                return null;
+            var z = dc.VPLA_ClienteZonas.FirstOrDefault(x => x.IDCliente == idCliente);
+            if (z == null)
+                return null;
+            return z.IDPlaza;
+        }
+
+        private static int? GetIdPropietario(BDDataContext dc, int? idPlaza)
+        {
+            if (idPlaza == null)
+                return null;
+            var z = dc.VPLA_ClienteZonas.FirstOrDefault(x => x.IDPlaza == idPlaza);
+            if (z == null)
+                return null;
+            return z.IDCliente;
+        }
+
+        private void SendDeleteStamp(long stamp)
+        {
+            Send(stamp.ToString());
+        }
+
+        private static void UpdateStamp(ref long stamp, string v)
+        {
+            if (!long.TryParse(v, out long current))
+                throw new ArgumentException();
+            stamp = Math.Max(stamp, current);
+        }
+
+        private static string[] ReadData(StreamReader reader, int j)
+        {
+            var data = new string[j];
+            for (var i = 0; i < j; i++)
+                data[i] = ReadLine(reader);
+            return data;
+        }
+
+        private static DateTime? DateParse(StreamReader reader)
+        {
+            return DateParse(reader.ReadLine());
+        }
+
+        private static DateTime? DateParse(string line)
+        {
+            DateTime dt;
+            if (DateTime.TryParse(line, out dt))
+            {
+                if (dt.Year < 2 || (dt.Year == 1970 && dt.Month == 1 && dt.Day == 1))
+                    return null;
+                return dt;
+            }
+
+            return null;
+        }
+
+        public static string ReadLine(StreamReader reader)
+        {
+            var s = reader.ReadLine();
+            return string.IsNullOrEmpty(s) ? null : s;
+        }
+
+        private static string ApkFile()
+        {
+            try
+            {
+                var files = Directory.GetFiles(".\\Update", "TagNex*.apk");
+                var biggest = files.OrderByDescending(x => x).FirstOrDefault();
+                return biggest;
+            }
+            catch (Exception e)
+            {
+                return string.Empty;
+            }
+        }
+
+        private static int? IntParse(StreamReader reader)
+        {
+            return IntParse(reader.ReadLine());
+        }
+
+        private static int? IntParse(string line)
+        {
+            if (int.TryParse(line, out int n))
+                return n;
+            return null;
+        }
+
+        private void IniData()
+        {
+            SendBuffer(GetIniData().ToString());
+        }
+
+        public StringBuilder GetIniData()
+        {
+            var lis = new List<string>(MiTipoServicio._TablasIni);
+            if (_tipo == "GUN")
+            {
+                lis.Add(MiTipoServicio._TablaEmpresa);
+                lis.Add(MiTipoServicio._TablaEstado);
+            }
+
+            return UtilsDB.UtilsDB.TextoTablas(lis.ToArray(), idEmpresa, _tipo);
+        }
+
+        private void SendBuffer(string data)
+        {
+            var buffer = Encoding.UTF8.GetBytes(data);
+            Send(buffer);
+        }
+
+        protected override void OnOpen()
+        {
+            using (var dc = new BDDataContext())
+            {
+                var incorrect = false;
+                foreach (var x in Context.CookieCollection)
+                {
+                    var v = x.Value;
+                    switch (x.Name)
+                    {
+                        case "TIPO":
+                            _tipo = v;
+                            break;
+                        case "IP":
+                            _ip = v;
+                            break;
+                        case "ID":
+                            _id = v;
+                            break;
+                        case "PASS":
+                            _pass = v;
+                            break;
+                    }
+                }
+
+                if (_tipo == null || _ip == null || _pass == null ||
+                    (_tipo != "GUN" && _tipo != "CLIENT" || (_tipo == "CLIENT" && _id == null)))
+                {
+                    LogIncoming("Tipo de conexión desconocida");
+                    incorrect = true;
+                }
+                else if (_tipo == "CLIENT")
+                {
+                    var sql = $"select * from {MiTipoServicio._TablaEmpresa} where usuario='{_id.Replace("'", "''")}' and pass='{_pass.Replace("'", "''")}'";
+                    var dt = dc.EjecutarConsultaSQL(sql);
+                    if (dt.Rows.Count != 1)
+                    {
+                        LogIncoming("Datos de conexión incorrectos");
+                        incorrect = true;
+                    }
+                    else
+                    {
+                        idEmpresa = (int) dt.Rows[0].ItemArray[0];
+                        TIPO = $"Cliente {dt.Rows[0].ItemArray[2]}";
+                    }
+                }
+                else
+                {
+                    TIPO = "Pistola " + _ip;
+                    if (incorrect = _pass != notif.Config.Password)
+                        LogIncoming("Datos de conexión incorrectos");
+                }
+
+                if (incorrect)
+                {
+                    Sessions.CloseSession(ID);
+                    return;
+                }
+
+                LogIncoming("Identificada conexión");
+            }
+        }
+
+        protected override void OnClose(CloseEventArgs e)
+        {
+            base.OnClose(e);
+            LogSrv("Cerrada conexión externa", TIPO, null);
+        }
+
+        protected override void OnError(WebSocketSharp.ErrorEventArgs e)
+        {
+            base.OnError(e);
+            LogSrv("ERROR: " + e.Message, "Servidor", null);
+        }
+    }
+}
