@@ -11,7 +11,7 @@ namespace BrariVia {
     [System.Runtime.InteropServices.ClassInterfaceAttribute(System.Runtime.InteropServices.ClassInterfaceType.None)]
     [System.Runtime.InteropServices.ComSourceInterfacesAttribute("BrariVia._IUCBioBSPEvents")]
     [System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(2)))]
-    public class TorsaVoBSPClass : IUCBioBSP, TorsaVoBSP, _IUCBioBSPEvents_Event {
+    public partial class TorsaVoBSPClass : IUCBioBSP, TorsaVoBSP, _IUCBioBSPEvents_Event {
         
         /// <summary>
         /// The path is marshalled as a BSTR; the string is handed to the component as given.

@@ -15,6 +15,36 @@ namespace RentaLia
     [TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable)]
     public interface ITerminalUserData
     {
+        // The members below come before DispId 29; their DispIds are not known here.
+        int ErrorCode { get; }
+
+        int UserID { get; }
+
+        int IsAdmin { get; }
+
+        int IsAndOperation { get; }
+
+        int IsFinger { get; }
+
+        int IsCard { get; }
+
+        int IsPassword { get; }
+
+        int CardNumber { get; }
+
+        [return: MarshalAs(UnmanagedType.BStr)]
+        string get_RFID(int nIndex);
+
+        string Password { [return: MarshalAs(UnmanagedType.BStr)] get; }
+
+        int TotalFingerCount { get; }
+
+        int SampleNumber { get; }
+
+        int CurrentIndex { get; }
+
+        int TotalNumber { get; }
+
         /// <summary>
         /// Members are declared in the type library's vtable order, so the gaps in DispId numbers
         /// must not be filled with new members placed between existing ones.

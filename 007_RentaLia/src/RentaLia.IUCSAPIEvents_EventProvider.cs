@@ -4575,7 +4575,7 @@ namespace RentaLia
         /// </summary>
         public void Dispose()
         {
-            Finalize();
+            typeof(object).GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
             // Takes this object off finalization so Finalize does not run a second time.
             GC.SuppressFinalize(this);
         }

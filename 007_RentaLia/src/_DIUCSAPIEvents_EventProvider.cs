@@ -3325,8 +3325,8 @@ namespace RentaLia {
         }
         
         public void Dispose() {
-            // Finalize is invoked directly here.
-            this.Finalize();
+            // Finalize is invoked through reflection here (C# does not allow calling it directly).
+            typeof(object).GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
             // Suppressing finalization afterwards stops the GC from calling Finalize a second time
             // for this object.
             System.GC.SuppressFinalize(this);

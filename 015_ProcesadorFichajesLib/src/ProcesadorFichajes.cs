@@ -186,8 +186,8 @@ namespace ProcesadorFichajesLib
         public void Eliminar(FichajeReal fichaje) { _FichajesReales.RemoveAll(x => x.Identificador == fichaje.Identificador); }
 
         /// <summary>
-        /// Adds to the list with the given identifier. A list created here keeps its default
-        /// identifier, not idLista, so a later call with the same idLista will not find it.
+        /// Adds to the list with the given identifier, creating the list with that identifier
+        /// when it does not exist yet.
         /// </summary>
         public void Set(Int32 idLista, FichajeTeorico fichaje)
         {
@@ -195,6 +195,7 @@ namespace ProcesadorFichajesLib
             if (listaSeleccionado == null)
             {
                 listaSeleccionado = new FichajesTeoricos();
+                listaSeleccionado.Identificador = idLista;
                 listaSeleccionado.Lista = new List<FichajeTeorico>();
                 _ConjuntoFichajesTeoricos.Add(listaSeleccionado);
             }

@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+
+namespace PGNucleo
+{
+    /// <summary>
+    /// Base of every service plug-in that the server hosts. The server loads it (Cargar), starts it (Iniciar), hands it
+    /// the events it subscribes to (ProcesarEvento), calls its periodic method every second and stops it (Finalizar).
+    /// </summary>
+    public abstract class PGServicio
+    {
+        private readonly object _Bloqueo = new object();
+
+        public abstract int IDServicio { get; }
+
+        public abstract string Nombre { get; }
+
+        public abstract string Descripcion { get; }
+
+        public abstract Image Imagen { get; }
+
+        /// <summary>Event classes that the server hands to OnProcesarEvento.</summary>
+        public abstract List<Type> ClasesEventoRecepcion { get; }
+
+        public abstract bool RequiereLicencia { get; }
+
+        public virtual List<int> ServiciosCompañerosDeLicencia => new List<int>();
+
+        protected virtual Type ClaseVentana => null;
+
+        protected virtual Type ClaseConfiguracion => null;
+
+        public PGIContenedorServidor Servidor { get; private set; }
+
+        /// <summary>An instance of ClaseConfiguracion: the one stored in the database, or the class's defaults.</summary>
+        public object Configuracion { get; set; }
+
+        public PGVentanaServicio Ventana { get; private set; }
+
+        public bool Iniciado { get; private set; }
+
+        protected abstract void OnIniciar();
+
+        protected abstract void OnFinalizar();
+
+        protected abstract void OnProcesarEvento(PGEvento evento);
+
+        protected virtual void OnMetodoPeriodico()
+        {
+        }
+
+        /// <summary>
+        /// Joins the service to its server: reads its configuration and creates its window. Runs on the window's thread.
+        /// </summary>
+        public void Cargar(PGIContenedorServidor servidor)
+        {
+            Servidor = servidor;
+            if (ClaseConfiguracion != null)
+            {
+                Configuracion = PGConfiguracion.LeerDeBD(ClaseConfiguracion, PGConfiguracion.TipoConfiguracion.Servicio, IDServicio)
+                    ?? Activator.CreateInstance(ClaseConfiguracion);
+            }
+            if (ClaseVentana != null)
+            {
+                Ventana = (PGVentanaServicio)Activator.CreateInstance(ClaseVentana);
+                Ventana.Servicio = this;
+                IntPtr handle = Ventana.Handle;
+            }
+        }
+
+        public void Iniciar()
+        {
+            lock (_Bloqueo)
+            {
+                if (Iniciado)
+                    return;
+                Iniciado = true;
+                OnIniciar();
+            }
+            PGLog.LogInfo("Servicio iniciado: " + Nombre);
+            Ventana?.ActualizarControles();
+        }
+
+        public void Finalizar()
+        {
+            lock (_Bloqueo)
+            {
+                if (!Iniciado)
+                    return;
+                Iniciado = false;
+                OnFinalizar();
+            }
+            PGLog.LogInfo("Servicio finalizado: " + Nombre);
+            Ventana?.ActualizarControles();
+        }
+
+        public void ProcesarEvento(PGEvento evento)
+        {
+            if (Iniciado)
+                OnProcesarEvento(evento);
+        }
+
+        public void MetodoPeriodico()
+        {
+            if (Iniciado)
+                OnMetodoPeriodico();
+        }
+
+        /// <summary>Stores the current configuration as this service's in the database.</summary>
+        protected void EscribirConfiguracionBD()
+        {
+            (Configuracion as PGConfiguracion)?.EscribirEnBD(PGConfiguracion.TipoConfiguracion.Servicio, IDServicio);
+        }
+    }
+}

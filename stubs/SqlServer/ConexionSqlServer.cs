@@ -1,0 +1,227 @@
+// Stand-in for Microsoft SQL Server (System.Data.SqlClient), which can't run here.
+// A DbConnection that LINQ to SQL (System.Data.Linq.DataContext) takes in place of a SqlConnection:
+// it hands the T-SQL that LINQ to SQL writes to SQLite (Mono.Data.Sqlite over libsqlite3), rewriting
+// only what SQLite lacks, and creates the database file from a schema file when the file is missing.
+using System;
+using System.Data;
+using System.Data.Common;
+using System.IO;
+using System.Text.RegularExpressions;
+using Mono.Data.Sqlite;
+
+namespace SqlServer
+{
+    /// <summary>
+    /// Conexión a la base de datos del producto: un fichero SQLite que recibe el T-SQL de LINQ to SQL.
+    /// </summary>
+    public class ConexionSqlServer : DbConnection
+    {
+        private readonly string _ficheroBD;
+        private readonly string _ficheroEsquema;
+        private readonly SqliteConnection _conexion;
+
+        /// <summary>
+        /// Abre (al llamar a Open) el fichero <paramref name="ficheroBD"/>; si no existe lo crea con el esquema
+        /// de <paramref name="ficheroEsquema"/> (SQL que SQLite acepta, sentencias separadas por ';').
+        /// </summary>
+        public ConexionSqlServer(string ficheroBD, string ficheroEsquema)
+        {
+            _ficheroBD = ficheroBD;
+            _ficheroEsquema = ficheroEsquema;
+            _conexion = new SqliteConnection("Data Source=" + ficheroBD + ";Version=3;Default Timeout=30");
+        }
+
+        internal SqliteConnection ConexionSqlite { get { return _conexion; } }
+
+        public override string ConnectionString
+        {
+            get { return _conexion.ConnectionString; }
+            set { }
+        }
+
+        public override string Database { get { return Path.GetFileNameWithoutExtension(_ficheroBD); } }
+        public override string DataSource { get { return _ficheroBD; } }
+        // LINQ to SQL elige su dialecto por la versión: 10.x es SQL Server 2008 (Skip con ROW_NUMBER)
+        public override string ServerVersion { get { return "10.00.1600"; } }
+        public override ConnectionState State { get { return _conexion.State; } }
+
+        public override void ChangeDatabase(string databaseName) { throw new NotSupportedException(); }
+
+        private static readonly object _bloqueoCreacion = new object();
+
+        public override void Open()
+        {
+            if (_conexion.State == ConnectionState.Open) return;
+            lock (_bloqueoCreacion)
+            {
+                bool nueva = !File.Exists(_ficheroBD);
+                _conexion.Open();
+                if (!nueva) return;
+                try
+                {
+                    using (SqliteTransaction tr = _conexion.BeginTransaction())
+                    using (SqliteCommand cmd = _conexion.CreateCommand())
+                    {
+                        cmd.Transaction = tr;
+                        cmd.CommandText = File.ReadAllText(_ficheroEsquema);
+                        cmd.ExecuteNonQuery();
+                        tr.Commit();
+                    }
+                }
+                catch
+                {
+                    _conexion.Close();
+                    File.Delete(_ficheroBD);
+                    throw;
+                }
+            }
+        }
+
+        public override void Close() { _conexion.Close(); }
+
+        protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
+        {
+            return new TransaccionSqlServer(this, _conexion.BeginTransaction());
+        }
+
+        protected override DbCommand CreateDbCommand() { return new ComandoSqlServer(this); }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) _conexion.Dispose();
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// Pasa a SQL de SQLite lo que LINQ to SQL escribe en T-SQL y SQLite no entiende.
+        /// </summary>
+        public static string TraducirSql(string sql)
+        {
+            // [dbo].[Tabla]: SQLite no tiene esquemas
+            sql = Regex.Replace(sql, @"\[dbo\]\.", "", RegexOptions.IgnoreCase);
+            // la identidad recién insertada
+            sql = Regex.Replace(sql, @"SCOPE_IDENTITY\(\)", "last_insert_rowid()", RegexOptions.IgnoreCase);
+            // varias sentencias separadas por una línea en blanco, sin ';'
+            sql = Regex.Replace(sql, @"(?<=[^;\s])(\s*\n[ \t]*\r?\n)(?=\s*(SELECT|INSERT|UPDATE|DELETE)\b)", ";$1", RegexOptions.IgnoreCase);
+            // CONVERT(Tipo, expr) → CAST(expr AS Tipo); las fechas se guardan como texto 'yyyy-MM-dd HH:mm:ss.FFFFFFF'
+            for (int c = sql.LastIndexOf("CONVERT(", StringComparison.OrdinalIgnoreCase); c >= 0;
+                 c = c == 0 ? -1 : sql.LastIndexOf("CONVERT(", c - 1, StringComparison.OrdinalIgnoreCase))
+            {
+                int ini = c + "CONVERT(".Length;
+                int fin = FinSentencia(sql, ini);
+                int coma = ini;
+                for (int nivel = 0; coma < fin && (sql[coma] != ',' || nivel > 0); coma++)
+                    nivel += sql[coma] == '(' ? 1 : sql[coma] == ')' ? -1 : 0;
+                if (coma >= fin) continue;
+                string tipo = sql.Substring(ini, coma - ini).Trim();
+                string expr = sql.Substring(coma + 1, fin - coma - 1);
+                string cambio = tipo.Equals("Date", StringComparison.OrdinalIgnoreCase) ? "datetime(date(" + expr + "))"
+                    : tipo.IndexOf("Date", StringComparison.OrdinalIgnoreCase) >= 0 || tipo.IndexOf("Time", StringComparison.OrdinalIgnoreCase) >= 0
+                    ? "(" + expr + ")" : "CAST(" + expr + " AS " + tipo + ")";
+                sql = sql.Substring(0, c) + cambio + sql.Substring(fin + 1);
+            }
+            // SELECT TOP (n) ...: LIMIT n al final de esa SELECT (la última primero, por las anidadas)
+            MatchCollection tops = Regex.Matches(sql, @"\bTOP\s*\(\s*(\d+|@\w+)\s*\)", RegexOptions.IgnoreCase);
+            for (int t = tops.Count - 1; t >= 0; t--)
+            {
+                Match top = tops[t];
+                int fin = FinSentencia(sql, top.Index + top.Length);
+                while (fin > 0 && char.IsWhiteSpace(sql[fin - 1])) fin--;
+                sql = sql.Substring(0, fin) + " LIMIT " + top.Groups[1].Value + sql.Substring(fin);
+                sql = sql.Remove(top.Index, top.Length);
+            }
+            return sql;
+        }
+
+        // Posición donde acaba la SELECT que sigue en 'desde': su ')' de cierre, un ';' o el final
+        private static int FinSentencia(string sql, int desde)
+        {
+            int nivel = 0;
+            for (int i = desde; i < sql.Length; i++)
+            {
+                char c = sql[i];
+                if (c == '\'') { i = sql.IndexOf('\'', i + 1); if (i < 0) return sql.Length; }
+                else if (c == '(') nivel++;
+                else if (c == ')') { if (nivel == 0) return i; nivel--; }
+                else if (c == ';' && nivel == 0) return i;
+            }
+            return sql.Length;
+        }
+    }
+
+    /// <summary>Transacción de <see cref="ConexionSqlServer"/>.</summary>
+    public class TransaccionSqlServer : DbTransaction
+    {
+        private readonly ConexionSqlServer _conexion;
+        internal readonly SqliteTransaction Transaccion;
+
+        internal TransaccionSqlServer(ConexionSqlServer conexion, SqliteTransaction transaccion)
+        {
+            _conexion = conexion;
+            Transaccion = transaccion;
+        }
+
+        protected override DbConnection DbConnection { get { return _conexion; } }
+        public override IsolationLevel IsolationLevel { get { return Transaccion.IsolationLevel; } }
+        public override void Commit() { Transaccion.Commit(); }
+        public override void Rollback() { Transaccion.Rollback(); }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) Transaccion.Dispose();
+            base.Dispose(disposing);
+        }
+    }
+
+    /// <summary>Orden de <see cref="ConexionSqlServer"/>: traduce el texto al ejecutarlo.</summary>
+    public class ComandoSqlServer : DbCommand
+    {
+        private ConexionSqlServer _conexion;
+        private TransaccionSqlServer _transaccion;
+        private readonly SqliteCommand _comando = new SqliteCommand();
+
+        internal ComandoSqlServer(ConexionSqlServer conexion) { _conexion = conexion; }
+
+        public override string CommandText { get; set; }
+        public override int CommandTimeout { get { return _comando.CommandTimeout; } set { _comando.CommandTimeout = value; } }
+        public override CommandType CommandType { get { return _comando.CommandType; } set { _comando.CommandType = value; } }
+        public override bool DesignTimeVisible { get; set; }
+        public override UpdateRowSource UpdatedRowSource { get { return _comando.UpdatedRowSource; } set { _comando.UpdatedRowSource = value; } }
+
+        protected override DbConnection DbConnection
+        {
+            get { return _conexion; }
+            set { _conexion = (ConexionSqlServer)value; }
+        }
+
+        protected override DbParameterCollection DbParameterCollection { get { return _comando.Parameters; } }
+
+        protected override DbTransaction DbTransaction
+        {
+            get { return _transaccion; }
+            set { _transaccion = (TransaccionSqlServer)value; }
+        }
+
+        public override void Cancel() { _comando.Cancel(); }
+        protected override DbParameter CreateDbParameter() { return _comando.CreateParameter(); }
+        public override void Prepare() { }
+
+        private SqliteCommand Preparar()
+        {
+            _comando.Connection = _conexion.ConexionSqlite;
+            _comando.Transaction = _transaccion == null ? null : _transaccion.Transaccion;
+            _comando.CommandText = ConexionSqlServer.TraducirSql(CommandText);
+            return _comando;
+        }
+
+        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) { return Preparar().ExecuteReader(behavior); }
+        public override int ExecuteNonQuery() { return Preparar().ExecuteNonQuery(); }
+        public override object ExecuteScalar() { return Preparar().ExecuteScalar(); }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) _comando.Dispose();
+            base.Dispose(disposing);
+        }
+    }
+}

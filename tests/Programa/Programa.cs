@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using PGNucleo;
+
+namespace PAServidor.Tests
+{
+    /// <summary>
+    /// The program as PAServidor.exe starts it: one server over every service beside the tests, in its main window on
+    /// a window thread of its own. Started once for all tests.
+    /// </summary>
+    public static class Programa
+    {
+        private static readonly Lazy<PGServidor> _Servidor = new Lazy<PGServidor>(Arrancar);
+
+        public static PGServidor Servidor => _Servidor.Value;
+
+        public static PGFContenedorServidor Ventana { get; private set; }
+
+        public static T Servicio<T>() where T : PGServicio => Servidor.Servicios.OfType<T>().Single();
+
+        /// <summary>Runs f on the main window's thread.</summary>
+        public static R EnVentana<R>(Func<R> f) => (R)Ventana.Invoke(f);
+
+        /// <summary>Waits up to ms for the condition.</summary>
+        public static bool Esperar(Func<bool> condicion, int ms = 5000)
+        {
+            for (int t = 0; t < ms; t += 50)
+            {
+                if (condicion())
+                    return true;
+                Thread.Sleep(50);
+            }
+            return condicion();
+        }
+
+        private static PGServidor Arrancar()
+        {
+            // Each run starts on a new database, made from BD.sql.
+            File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PAServidor.db"));
+            PGServidor servidor = new PGServidor(AppDomain.CurrentDomain.BaseDirectory);
+            ManualResetEvent mostrada = new ManualResetEvent(false);
+            Thread hilo = new Thread(() =>
+            {
+                Ventana = new PGFContenedorServidor(servidor);
+                Ventana.Shown += (s, e) => mostrada.Set();
+                Application.Run(Ventana);
+            }) { IsBackground = true, Name = "Ventana principal" };
+            hilo.SetApartmentState(ApartmentState.STA);
+            hilo.Start();
+            mostrada.WaitOne(60000);
+            servidor.Arrancado.WaitOne(60000);
+            return servidor;
+        }
+    }
+}
