@@ -17,7 +17,7 @@ namespace PGNucleo
     public class PGServidor : PGIContenedorServidor
     {
         private readonly BlockingCollection<PGEvento> _Cola = new BlockingCollection<PGEvento>();
-        private readonly Dictionary<PGServicio, List<Type>> _Suscripciones = new Dictionary<PGServicio, List<Type>>();
+        private readonly ConcurrentDictionary<PGServicio, List<Type>> _Suscripciones = new ConcurrentDictionary<PGServicio, List<Type>>();
         private Thread _Despachador;
         private Thread _Temporizador;
         private volatile bool _Salir;
@@ -86,13 +86,13 @@ namespace PGNucleo
             {
                 try
                 {
-                    servicio.Cargar(this);
-                    _Suscripciones[servicio] = servicio.ClasesEventoRecepcion ?? new List<Type>();
+                    CargarServicio(servicio);
                 }
                 catch (Exception e)
                 {
                     PGLog.LogError("No se puede cargar el servicio " + servicio.GetType().FullName, e);
-                    Servicios.Remove(servicio);
+                    lock (Servicios)
+                        Servicios.Remove(servicio);
                 }
             }
             _Despachador = new Thread(Despachar) { IsBackground = true, Name = "Despachador de eventos" };
@@ -105,6 +105,18 @@ namespace PGNucleo
                 Task.WaitAll(arranques, 60000);
                 Arrancado.Set();
             }) { IsBackground = true, Name = "Arranque" }.Start();
+        }
+
+        /// <summary>Joins a service to the server: loads it and subscribes it to its event classes.</summary>
+        public void CargarServicio(PGServicio servicio)
+        {
+            servicio.Cargar(this);
+            _Suscripciones[servicio] = servicio.ClasesEventoRecepcion ?? new List<Type>();
+            lock (Servicios)
+            {
+                if (!Servicios.Contains(servicio))
+                    Servicios.Add(servicio);
+            }
         }
 
         public void IniciarServicio(PGServicio servicio)
@@ -182,7 +194,10 @@ namespace PGNucleo
                     EnviarEvento(null, new PGEvento_Timer10s());
                 if (segundo % 60 == 0)
                     EnviarEvento(null, new PGEvento_Timer1m());
-                foreach (PGServicio servicio in Servicios)
+                PGServicio[] servicios;
+                lock (Servicios)
+                    servicios = Servicios.ToArray();
+                foreach (PGServicio servicio in servicios)
                 {
                     try
                     {
