@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using ElraRix.WFSIP;
 
 namespace VoIP
 {
@@ -42,6 +43,7 @@ namespace VoIP
             Module1.SetInterface(p);
             Marshal.FreeHGlobal(ptr);
 		}
+		public static void SetSustituirExtension(ISustituirExtension sustitucion) { Sustitucion = sustitucion; }
 
     }
     public class VoIPException : Exception
@@ -92,6 +94,69 @@ namespace VoIP
 		public LineaVoIP() {IPBind="*";}
 		public void SetIPBind(string ipbind) {IPBind=ipbind;}
 
+		/// <summary>
+		/// Creates the line in the engine on the given port. The first line also starts the engine
+		/// and hands it the callbacks.
+		/// </summary>
+		public unsafe void Iniciar(int puerto)
+		{
+			lock (typeof(LineaVoIP)) {
+				if (ListaLineas == null) {
+					ListaLineas = new ArrayList();
+					Module1.Inicializar();
+					_Notificacion n = _Notificacion.Crear();
+					Module1.SetNotificacion(&n);
+					// Under Mono the engine's own thread would keep the process (or the AppDomain)
+					// from ending, so the lines end with it.
+					EventHandler fin = (s, e) => { lock (typeof(LineaVoIP)) foreach (LineaVoIP l in ListaLineas) l.Finalizar(); };
+					AppDomain.CurrentDomain.ProcessExit += fin;
+					AppDomain.CurrentDomain.DomainUnload += fin;
+				}
+				IntPtr ptr = Marshal.StringToHGlobalAnsi(IPBind);
+				IDLinea = Module1.CrearLinea(puerto, (sbyte*)ptr.ToPointer());
+				Marshal.FreeHGlobal(ptr);
+				ListaLineas.Add(this);
+			}
+		}
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool Registrar(string ip, string user, string auth, string pwd)
+		{
+			IntPtr pip = Marshal.StringToHGlobalAnsi(ip), puser = Marshal.StringToHGlobalAnsi(user);
+			IntPtr pauth = Marshal.StringToHGlobalAnsi(auth), ppwd = Marshal.StringToHGlobalAnsi(pwd);
+			bool r = Module1.Registrar(IDLinea, (sbyte*)pip, (sbyte*)puser, (sbyte*)pauth, (sbyte*)ppwd);
+			Marshal.FreeHGlobal(pip); Marshal.FreeHGlobal(puser); Marshal.FreeHGlobal(pauth); Marshal.FreeHGlobal(ppwd);
+			return r;
+		}
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool EstaRegistrada() { return Module1.EstaRegistrada(IDLinea); }
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool Llamar(string URI, string Texto)
+		{
+			IntPtr puri = Marshal.StringToHGlobalAnsi(URI), ptexto = Marshal.StringToHGlobalAnsi(Texto);
+			bool r = Module1.Llamar(IDLinea, (sbyte*)puri, (sbyte*)ptexto);
+			Marshal.FreeHGlobal(puri); Marshal.FreeHGlobal(ptexto);
+			return r;
+		}
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool SuplantarExtension(string Extension)
+		{
+			IntPtr p = Marshal.StringToHGlobalAnsi(Extension);
+			bool r = Module1.SuplantarExtension(IDLinea, (sbyte*)p);
+			Marshal.FreeHGlobal(p);
+			return r;
+		}
+		public void Colgar() { Module1.Colgar(IDLinea); }
+		public EstadoLinea Estado { get { return (EstadoLinea)Module1.Estado(IDLinea); } }
+		public void GeneraDTMF([MarshalAs(UnmanagedType.U2)]char tono, int duracion = 100) { Module1.DtmfPut(IDLinea, (sbyte)tono, duracion); }
+		public unsafe void EmiteFSK(byte[] datos, [MarshalAs(UnmanagedType.U1)]Boolean marca) { fixed (byte* p = datos) Module1.GeneraFSK(IDLinea, p, (uint)datos.Length, marca); }
+		public void GeneraSilencio(int duracion) { Module1.GeneraSilencio(IDLinea, duracion); }
+		public unsafe void ReproducirBuffer(byte[] buffer, [MarshalAs(UnmanagedType.U1)]Boolean repetir) { fixed (byte* p = buffer) Module1.ReproducirBuffer(IDLinea, p, buffer.Length, repetir); }
+		public unsafe void AnadirBloqueBuffer(byte[] buffer) { fixed (byte* p = buffer) Module1.AnadirBloqueBuffer(IDLinea, p, buffer.Length); }
+		public void StopBuffer() { Module1.StopBuffer(IDLinea); }
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool BufferTerminado() { return Module1.BufferTerminado(IDLinea); }
+		public void ConectarLineaPuente(LineaVoIP otra) { Module1.ConectarLineaPuente(IDLinea, otra.IDLinea); }
+		public void DesconectarLineaPuente() { Module1.DesconectarLineaPuente(IDLinea); }
 		public void Finalizar() {Module1.Finalizar (IDLinea);}
 		public abstract void OnDTMF ([MarshalAs(UnmanagedType.U2)]char tono, int duracion);
 		public abstract void OnDescolgar (string CallID);

@@ -9,11 +9,11 @@ namespace ElraRix.WFSIP
         /// <summary>
         /// The parameter is an ANSI, zero-terminated string pointer owned by the caller.
         /// </summary>
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern unsafe void SetInterface(sbyte* Param0);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern int GetInitError();
 
@@ -21,56 +21,56 @@ namespace ElraRix.WFSIP
         /// Returns a pointer to a native string. The caller reads it and does not free it through
         /// this class.
         /// </summary>
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern unsafe sbyte* Registro(int Param0);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern int CuentaRegistros();
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern void StopSIP();
 
         /// <summary>
         /// U1 means the native function returns a one-byte bool.
         /// </summary>
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
         public static extern bool InitSIP();
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
         public static extern bool IsInited();
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern void SetCapturarAudio(uint Param0, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool Param1);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern void DesRegistrar(uint Param0);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern void EnviarDTMFOutOfBand(uint Param0, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool Param1);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern void SetVolFSK(uint Param0, float Param1);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern void SetVol(uint Param0, float Param1);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern void SetTXAudio(uint Param0, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool Param1);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern void DetectarFSK(uint Param0, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool Param1);
 
@@ -78,16 +78,16 @@ namespace ElraRix.WFSIP
         /// Param1 points to Param2 bytes of FSK data. The caller keeps that memory valid for the
         /// duration of the call.
         /// </summary>
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern unsafe void GeneraFSK(uint Param0, byte* Param1, uint Param2, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool Param3);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
         public static extern bool BufferTerminado(uint Param0);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern void StopBuffer(uint Param0);
 
@@ -95,57 +95,57 @@ namespace ElraRix.WFSIP
         /// Param2 is an int byte count for Param1. Unlike GeneraFSK, this call takes a signed
         /// length.
         /// </summary>
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern unsafe void ReproducirBuffer(uint Param0, byte* Param1, int Param2, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool Param3);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern unsafe void AnadirBloqueBuffer(uint Param0, byte* Param1, int Param2);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
         public static extern unsafe bool ReproducirWav(uint Param0, sbyte* Param1, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool Param2, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool Param3);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern int Estado(uint Param0);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern void GeneraSilencio(uint Param0, int Param1);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern void GeneraTono(uint Param0, double Param1, int Param2);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern void DtmfPut(uint Param0, sbyte Param1, int Param2);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
         public static extern unsafe bool Transfer(uint Param0, sbyte* Param1);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern void DesconectarLineaPuente(uint Param0);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern void ConectarLineaPuente(uint Param0, uint Param1);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern void DescolgarEntrante(uint Param0);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern void Colgar(uint Param0);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
         public static extern unsafe bool SuplantarExtension(uint Param0, sbyte* Param1);
@@ -153,12 +153,12 @@ namespace ElraRix.WFSIP
         /// <summary>
         /// Both numbers and URIs are passed as zero-terminated ANSI strings.
         /// </summary>
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
         public static extern unsafe bool Llamar(uint Param0, sbyte* Param1, sbyte* Param2);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern void Finalizar(uint Param0);
 
@@ -166,12 +166,12 @@ namespace ElraRix.WFSIP
         /// The four string arguments are zero-terminated ANSI pointers, each valid for the duration
         /// of the call.
         /// </summary>
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
         public static extern unsafe bool Registrar(uint Param0, sbyte* Param1, sbyte* Param2, sbyte* Param3, sbyte* Param4);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
         public static extern bool EstaRegistrada(uint Param0);
@@ -180,7 +180,7 @@ namespace ElraRix.WFSIP
         /// Returns the uint line ID that every other per-line call and every callback uses as
         /// IDLinea.
         /// </summary>
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern unsafe uint CrearLinea(int Param0, sbyte* Param1);
 
@@ -188,11 +188,11 @@ namespace ElraRix.WFSIP
         /// Hands the engine a _Notificacion block. The callbacks it reaches are the Global methods
         /// of this class.
         /// </summary>
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern unsafe void SetNotificacion(_Notificacion* Param0);
 
-        [global::System.Runtime.InteropServices.DllImport("", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [global::System.Runtime.InteropServices.DllImport("WFSIP", SetLastError = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [global::System.Security.SuppressUnmanagedCodeSecurity]
         public static extern void Inicializar();
 
