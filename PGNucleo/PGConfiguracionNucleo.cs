@@ -9,6 +9,13 @@ namespace PGNucleo
 
         public string NombreCentro { get; set; } = "";
 
+        // The mail server through which the server's notices go out.
+        public string ServidorSMTP { get; set; }
+        public int PuertoServidorSMTP { get; set; }
+        public string UsuarioEmailOrigen { get; set; }
+        public string PasswordEmailOrigen { get; set; }
+        public string EmailNotificacionErrorServidorDestino { get; set; }
+
         public static PGConfiguracionNucleo DeBD()
         {
             return (PGConfiguracionNucleo)LeerDeBD(typeof(PGConfiguracionNucleo), TipoConfiguracion.Host, IDConfiguracionNucleo)

@@ -11,5 +11,13 @@ namespace PGNucleo
         public int IDServicioOrigen { get; set; }
 
         public DateTime Fecha { get; set; } = DateTime.Now;
+
+        /// <summary>Identifies this event; replies carry it back as their Referencia.</summary>
+        public Guid GUID { get; set; } = Guid.NewGuid();
+
+        /// <summary>Name of the service that sent it.</summary>
+        public string ServicioOrigen { get; set; }
+
+        public string NombreEvento => GetType().Name;
     }
 }

@@ -23,6 +23,8 @@ namespace PGNucleo
 
         public static void LogError(string texto, Exception e) => Escribir("ERROR", texto, e);
 
+        public static void LogError(Exception e) => Escribir("ERROR", e?.Message, e);
+
         private static void Escribir(string tipo, string texto, Exception e)
         {
             string linea = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + tipo + " " + texto + (e != null ? " " + e : "");

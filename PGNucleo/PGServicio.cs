@@ -46,6 +46,20 @@ namespace PGNucleo
 
         protected abstract void OnProcesarEvento(PGEvento evento);
 
+        /// <summary>What the server calls for each event; a service that handles events asynchronously overrides it.</summary>
+        protected virtual System.Threading.Tasks.Task OnProcesarEvento_Async(PGEvento evento)
+        {
+            OnProcesarEvento(evento);
+            return System.Threading.Tasks.Task.CompletedTask;
+        }
+
+        public enum TipoEstadoServicio
+        {
+            Detenido,
+            Iniciado,
+            SinLicencia
+        }
+
         protected virtual void OnMetodoPeriodico()
         {
         }
@@ -98,7 +112,7 @@ namespace PGNucleo
         public void ProcesarEvento(PGEvento evento)
         {
             if (Iniciado)
-                OnProcesarEvento(evento);
+                OnProcesarEvento_Async(evento).GetAwaiter().GetResult();
         }
 
         public void MetodoPeriodico()

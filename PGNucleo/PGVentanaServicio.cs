@@ -113,6 +113,12 @@ namespace PGNucleo
                 OnActualizarControles(Servicio);
         }
 
+        /// <summary>Refreshes the window from that service (the services call it with themselves).</summary>
+        public void ActualizarControles(PGServicio servicio)
+        {
+            ActualizarControles();
+        }
+
         protected virtual void OnActualizarControles(PGServicio servicio)
         {
         }

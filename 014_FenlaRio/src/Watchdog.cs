@@ -53,9 +53,14 @@ namespace FenlaRio
                 Process[] procesos = Process.GetProcesses();
                 foreach (Process proceso in procesos)
                 {
+                    // Under Mono the name is read only now, and a process that has ended since the
+                    // list was taken throws: it is skipped.
+                    string nombre;
+                    try { nombre = proceso.ProcessName; }
+                    catch (InvalidOperationException) { continue; }
                     // A prefix match, so "PAServidor" also matches "PAServidorX"; any process
                     // starting with the name counts as running.
-                    if (proceso.ProcessName.StartsWith(NombreAplicacion))
+                    if (nombre.StartsWith(NombreAplicacion))
                     {
                         EncontradoProceso = true;
                         break;
@@ -90,7 +95,8 @@ namespace FenlaRio
         /// <summary>
         /// Called on each tick; the first tick without the process only records the stop time, and
         /// the restart happens on a later tick once the delay has passed. With 20 seconds and a
-        /// 5-second tick, the restart comes on the fifth miss.
+        /// 5-second tick, the restart comes on the fifth miss. Each restart is noted for the mail that EnviarCorreo
+        /// sends at most once per _MinMinutosEnvioCorreo.
         /// </summary>
         public void MetodoPeriodico()
         {
@@ -122,9 +128,11 @@ namespace FenlaRio
                         // immediately.
                         _UltimaParada = null;
                         Ejecutar();
+                        _UltimosReinicios.Add(DateTime.UtcNow);
                     }
                 }
             }
+            EnviarCorreo();
         }
         private bool EjecutarServicio()
         {

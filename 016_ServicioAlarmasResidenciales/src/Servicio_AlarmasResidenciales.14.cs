@@ -13,7 +13,7 @@ using PGNucleo;
 using PGNucleo.Clases.Eventos.PGDestino;
 using BD;
 using PAComun;
-using TipoNivelLog = FServicio_AlarmasResidenciales.TipoNivelLog;
+using TipoNivelLog = Servicio_AlarmasResidenciales.FServicio_AlarmasResidenciales.TipoNivelLog;
 
 namespace Servicio_AlarmasResidenciales
 {

@@ -26,7 +26,7 @@ using System.Windows.Forms;
 
 namespace Servicio_AlarmasResidenciales
 {
-    public class Servicio_AlarmasResidenciales : PGServicio
+    public partial class Servicio_AlarmasResidenciales : PGServicio
     {
         List<AvisoVivo> _AvisosVivos;
         static int MAX_TIEMPO_NOTIFICACION_AVISOS = 1;

@@ -26,6 +26,7 @@ using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.XML;
 using PAComun.Clases.Areas.SistemaAvisos.Clases.SAActoresAviso;
 using PAComun.Clases;
 using System.Threading.Tasks;
+using TipoNivelLog = Servicio_AlarmasResidenciales.FServicio_AlarmasResidenciales.TipoNivelLog;
 
 namespace Servicio_AlarmasResidenciales
 {

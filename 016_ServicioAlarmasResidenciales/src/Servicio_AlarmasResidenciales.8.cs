@@ -33,12 +33,6 @@ namespace Servicio_AlarmasResidenciales
 
         int _Contador_ComprobacionPeriodica;
 
-        List<AlarmaPendiente> _AlarmasPendientes = new List<AlarmaPendiente>();
-
-        List<Codificacion> _CodificacionesPendientes = new List<Codificacion>();
-        List<Atencion> _AtencionesPendientes = new List<Atencion>();
-        List<Codificacion> _AtencionTareasPendientes = new List<Codificacion>();
-        List<HabitacionConTareas> _HabitacionesTareas = new List<HabitacionConTareas>();
 
         /// <summary>
         /// Locks _AlarmasPendientes even though it is not written out, because that list's lock

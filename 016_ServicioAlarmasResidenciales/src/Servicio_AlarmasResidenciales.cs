@@ -51,30 +51,12 @@ namespace Servicio_AlarmasResidenciales
         private const int MAX_COMPROBACION_PERIODICA = 6;
 
         /// <summary>
-        /// Flattens the pending actions of every live alarm. It is re-evaluated on each
-        /// enumeration, so it always reflects the current contents of _AvisosVivos.
-        /// </summary>
-        private IEnumerable<SAAccion_Pendiente> AccionesPendientes
-        {
-            get
-            {
-                return _AvisosVivos.SelectMany(a => a.AccionesPendientes);
-            }
-        }
-
-        /// <summary>
         /// Tick counters advanced once per PGEvento_Timer1s. Each is reset only by its own branch
         /// in OnProcesarEvento.
         /// </summary>
         private int contTimerActualizar = 0;
         private int contTimerProgramarTarjetas = 0;
         private int contTimerComprobacionDescargas = 0;
-        /// <summary>
-        /// Stays null until card tables are loaded. The download check is skipped while it is null.
-        /// </summary>
-        private TablaAcceso _TarjetasAtencion = null;
-        private int _Contador_ComprobacionPeriodica;
-        private List<AvisoVivo> _AvisosVivos;
         private List<SBA_TipoAccion> _SBA_TipoAccions;
         private List<SBA_TipoActor> _SBA_TipoActors;
         private List<SBA_TipoAsignacion> _SBA_TipoAsignacions;

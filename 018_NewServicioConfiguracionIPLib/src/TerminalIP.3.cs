@@ -4,7 +4,7 @@ using MySql.Data.MySqlClient;
 using Newtonsoft.Json;
 using PAComun;
 using PAHelpers;
-using PGNucleo.GestorClase;
+using static PGNucleo.GestorClase;
 using Protocolo.Configuracion;
 using Protocolo.Configuracion.PantallaGrafica;
 using ProtocoloTerminal;

@@ -1,7 +1,7 @@
 using BD;
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
+using System.Data.Common;
 using System.Text;
 using System.Net.Mail;
 using PAComun.ServicioContratas;
@@ -21,12 +21,12 @@ namespace Servicio_Contratas
             // unknown-entity text, so a new entity code needs its own case here.
             switch (tipo)
             {
-                case 1: return Servicio_Contratas.Properties.Resources.EntidadObra;
-                case 2: return Servicio_Contratas.Properties.Resources.EntidadEmpresa;
-                case 3: return Servicio_Contratas.Properties.Resources.EntidadEmpleado;
-                case 4: return Servicio_Contratas.Properties.Resources.EntidadVehículo;
+                case 1: return global::Servicio_Contratas.Properties.Resources.EntidadObra;
+                case 2: return global::Servicio_Contratas.Properties.Resources.EntidadEmpresa;
+                case 3: return global::Servicio_Contratas.Properties.Resources.EntidadEmpleado;
+                case 4: return global::Servicio_Contratas.Properties.Resources.EntidadVehículo;
                 default:
-                    throw new Exception(Servicio_Contratas.Properties.Resources.EntidadDesconocida);
+                    throw new Exception(global::Servicio_Contratas.Properties.Resources.EntidadDesconocida);
             }
         }
 
@@ -41,15 +41,16 @@ namespace Servicio_Contratas
             StringBuilder sb = new StringBuilder();
             // Reuses the data context's connection and opens it only when it is not already open.
             // It is left open on return, so later queries on the same context share it.
-            SqlConnection conn = dc.Connection as SqlConnection;
+            DbConnection conn = dc.Connection;
             if (conn.State != System.Data.ConnectionState.Open)
                 conn.Open();
 
             // A user appears once per matching link row, so duplicate addresses are not removed
             // here.
-            using (SqlCommand command = new SqlCommand("SELECT u.id, u.email,e .IdEmpresa FROM AspNetUsers u, AspNetUserEmpresas e WHERE u.Id = e.ApplicationUser_Id AND e.IdEmpresa = " + idEmpresa, conn))
+            using (DbCommand command = conn.CreateCommand())
             {
-                SqlDataReader r = command.ExecuteReader();
+                command.CommandText = "SELECT u.id, u.email,e .IdEmpresa FROM AspNetUsers u, AspNetUserEmpresas e WHERE u.Id = e.ApplicationUser_Id AND e.IdEmpresa = " + idEmpresa;
+                DbDataReader r = command.ExecuteReader();
                 try
                 {
                     if (r.HasRows)
@@ -89,16 +90,17 @@ namespace Servicio_Contratas
         public static List<string> BuscarListaAdmins(BDDataContext dc)
         {
             List<string> admins = new List<string>();
-            SqlConnection conn = dc.Connection as SqlConnection;
+            DbConnection conn = dc.Connection;
             if (conn.State != System.Data.ConnectionState.Open)
                 conn.Open();
 
             // Administrators are users with no company link. One fixed account is also left out by
             // its address.
-            using (SqlCommand command = new SqlCommand("SELECT u.id, u.email FROM AspNetUsers u WHERE u.id NOT IN " +
-                " (SELECT ApplicationUser_Id FROM AspNetUserEmpresas) AND u.Email != 'admin@admin.com'", conn))
+            using (DbCommand command = conn.CreateCommand())
             {
-                SqlDataReader r = null;
+                command.CommandText = "SELECT u.id, u.email FROM AspNetUsers u WHERE u.id NOT IN " +
+                " (SELECT ApplicationUser_Id FROM AspNetUserEmpresas) AND u.Email != 'admin@admin.com'";
+                DbDataReader r = null;
                 try
                 {
                     r = command.ExecuteReader();

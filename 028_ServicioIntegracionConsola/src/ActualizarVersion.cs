@@ -26,7 +26,7 @@ namespace Servicio_IntegracionConsola
         /// </summary>
         public static bool ActualizacionNecesaria(int major, int minor)
         {
-            using (StreamReader reader = new StreamReader(".\\Update\\version"))
+            using (StreamReader reader = new StreamReader(Path.Combine(".", "Update", "version")))
             {
                 string linea = reader.ReadLine();
                 reader.Close();
@@ -101,7 +101,7 @@ namespace Servicio_IntegracionConsola
 
                     processInfo.FileName = "adb.exe";
                     // -r reinstalls over the existing app and keeps its data.
-                    processInfo.Arguments = string.Format(" -s {0}:5555 install -r {1}", ip, @".\Update\Consola.apk");
+                    processInfo.Arguments = string.Format(" -s {0}:5555 install -r {1}", ip, Path.Combine(".", "Update", "Consola.apk"));
 
                     process.StartInfo = processInfo;
                     process.Start();

@@ -56,7 +56,7 @@ namespace Servicio_IntegracionConsola
             FechaCreacion = notificarAlarma.FechaDisparo;
             FechaAceptacion = notificarAlarma.FechaAceptacion;
             FechaAtencion = notificarAlarma.FechaAtencion;
-            Prioridad = notificarAlarma.Prioridad;
+            Prioridad = notificarAlarma.PrioridadAlarma;
 
             using (var bd = new BD.BDDataContext())
             {
@@ -101,11 +101,11 @@ namespace Servicio_IntegracionConsola
             TextoCorto = eventoNuevoAlarma.Aviso.Texto;
             TextoLargo = eventoNuevoAlarma.Aviso.Texto;
 
-            FechaCreacion = eventoNuevoAlarma.FechaCreacion;
+            FechaCreacion = eventoNuevoAlarma.Aviso.FechaCreacion;
             // Both dates are set to the moment this record is built, not taken from the event.
             FechaAtencion = DateTime.Now;
             FechaAceptacion = DateTime.Now;
-            Prioridad = eventoNuevoAlarma.Prioridad;
+            Prioridad = eventoNuevoAlarma.Aviso.Prioridad;
 
             using (var bd = new BD.BDDataContext())
             {
@@ -154,12 +154,12 @@ namespace Servicio_IntegracionConsola
             TextoCorto = notificarAlarma.TextoCorto;
             TextoLargo = notificarAlarma.TextoAlarma;
 
-            FechaCreacion = notificarAlarma.FechaCreacion;
+            FechaCreacion = notificarAlarma.FechaDisparo;
             // Unlike the constructor, this sets the acceptance and attention dates to now instead
             // of reading them from the notification.
             FechaAtencion = DateTime.Now;
             FechaAceptacion = DateTime.Now;
-            Prioridad = notificarAlarma.Prioridad;
+            Prioridad = notificarAlarma.PrioridadAlarma;
 
             using (var bd = new BD.BDDataContext())
             {

@@ -17,6 +17,7 @@ namespace Servicio_IntegracionConsola
         private char _FinMensaje = '<';
 
         private TcpClient _Conexion;
+        private string _DireccionIP;
         private NetworkStream _ClienteStream;
         private string _Recepcion;
 
@@ -38,6 +39,7 @@ namespace Servicio_IntegracionConsola
         public ConexionBasicaTCP(ComunicacionTCP.NotifConexionBasicaTCP notificador, TcpClient conexion)
         {
             _Conexion = conexion;
+            _DireccionIP = ((IPEndPoint)_Conexion.Client.RemoteEndPoint).Address.ToString();
             _ClienteStream = _Conexion.GetStream();
             _Recepcion = "";
             _FechaUltimaRecepcion = System.DateTime.Now;
@@ -50,9 +52,9 @@ namespace Servicio_IntegracionConsola
         }
 
         /// <summary>
-        /// Throws once Desconectar has set the client to null.
+        /// The peer's address, kept from the connection so that it is still known once Desconectar has closed it.
         /// </summary>
-        public string DireccionIP { get {  return ((IPEndPoint)_Conexion.Client.RemoteEndPoint).Address.ToString(); } }
+        public string DireccionIP { get { return _DireccionIP; } }
         public bool Conectada { get { if (_Conexion == null) return false; return _Conexion.Connected; } }
 
         public void Desconectar()

@@ -6,7 +6,6 @@ using PAComun.SistemaAvisos;
 using BD;
 using System.Data.Linq.SqlClient;
 
-using BD.AA_MPT;
 using PAComun.Clases.Areas.SistemaAvisos.Eventos;
 
 namespace Servicio_IntegracionConsola

@@ -360,7 +360,7 @@ namespace Servicio_IntegracionConsola
         //Mensaje de estado de alarma
         public class MensajeEstadoAlarma : MensajeAConsola
         {
-            public BD.Alarmas.Alarma AlarmaAEnviar { get; set; }
+            public Alarma AlarmaAEnviar { get; set; }
 
             protected override string GetMensajeATexto
             {

@@ -359,6 +359,22 @@ namespace Servicio_IntegracionConsola
             {
                 InformacionCodificacionAlarma(direccionIP, (mRecibido as Mensajes.MensajeRecibidoInfoCodificacion).IDAlarma);
             }
+            else if (mRecibido is Mensajes.MensajeRecibidoVersion)
+            {
+                Mensajes.MensajeRecibidoVersion mVersion = mRecibido as Mensajes.MensajeRecibidoVersion;
+                try
+                {
+                    if (ActualizarVersion.ActualizacionNecesaria(mVersion.MajorNumber, mVersion.MinorNumber))
+                    {
+                        _Notificador.SetEvento(String.Format("Actualizando la consola ({0}) desde la versión {1}", direccionIP, mVersion.Version));
+                        ActualizarVersion.ActualizaNuevaVersion(direccionIP);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    _Notificador.SetEvento(ex.Message);
+                }
+            }
         }
 
         protected int ValidarIniSesionRFID(string direccionIP, string codigo)

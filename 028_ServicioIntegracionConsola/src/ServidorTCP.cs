@@ -35,6 +35,7 @@ namespace Servicio_IntegracionConsola
         public void CerrarServidor()
         {
             _Listener.Stop();
+            _Listener = null;
         }
         /// <summary>
         /// Desconecta la conexión que tenga como dirección la dirección IP indicada.

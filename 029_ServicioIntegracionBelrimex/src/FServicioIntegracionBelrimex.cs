@@ -106,7 +106,7 @@ namespace ServicioIntegracionBelrimex
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FServicioIntegracionBelrimex));
-            PGVentana.PGCategoriaVentana pGCategoriaVentana1 = new PGVentana.PGCategoriaVentana();
+            PGNucleo.PGVentana.PGCategoriaVentana pGCategoriaVentana1 = new PGNucleo.PGVentana.PGCategoriaVentana();
             ListaMensajes = new KryptonDataGridView();
             Identificador = new DataGridViewTextBoxColumn();
             Column1 = new DataGridViewTextBoxColumn();

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using PGNucleo;
-using PGNucleo.GestorClase;
+using static PGNucleo.GestorClase;
 using BD;
 using PAComun;
 

@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using PGNucleo;
-using PGNucleo.GestorClase;
+using static PGNucleo.GestorClase;
 using BD;
 using PAComun;
+using ConfiguracionRecursosXML = PAComun.ConfiguracionRecursosXML;
 
 namespace Servicio_IntegracionNX0418
 {

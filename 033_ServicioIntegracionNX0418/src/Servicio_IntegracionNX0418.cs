@@ -298,7 +298,7 @@ namespace Servicio_IntegracionNX0418
             {
                 // Discovery is broadcast to every device on the destination port; send failures
                 // are ignored, including a null socket when binding failed.
-                this._SockUDP.SendTo(l_Buff, new IPEndPoint(IPAddress.Broadcast, this._PuertoDestinoUDP));
+                this._SockUDP.SendTo(l_Buff, new IPEndPoint(IPAddress.Parse(MiConfiguracion.DireccionBroadcast), this._PuertoDestinoUDP));
             }
             catch 
             {
@@ -327,7 +327,7 @@ namespace Servicio_IntegracionNX0418
             Array.Copy(l_Mac, 0, l_Buff, 2, l_Mac.Length);
 
             // Unlike DiscoverUDP, a send failure or a null socket here throws to the caller.
-            this._SockUDP.SendTo(l_Buff, new IPEndPoint(IPAddress.Broadcast, this._PuertoDestinoUDP));
+            this._SockUDP.SendTo(l_Buff, new IPEndPoint(IPAddress.Parse(MiConfiguracion.DireccionBroadcast), this._PuertoDestinoUDP));
         }
 
         internal void ResetUDP(string mac1)
@@ -339,7 +339,7 @@ namespace Servicio_IntegracionNX0418
             byte[] l_Aux = Encoding.ASCII.GetBytes(QuitarSeparacionMAC(mac1));
             Array.Copy(l_Aux, 0, l_Buff, 2, l_Aux.Length);
             // As in SetIPUDP, failures here are not caught.
-            this._SockUDP.SendTo(l_Buff, new IPEndPoint(IPAddress.Broadcast, this._PuertoDestinoUDP));
+            this._SockUDP.SendTo(l_Buff, new IPEndPoint(IPAddress.Parse(MiConfiguracion.DireccionBroadcast), this._PuertoDestinoUDP));
         }
 
         internal void EnviarEvento(PGEvento evento)
@@ -795,7 +795,102 @@ namespace Servicio_IntegracionNX0418
 
         private void OnTimer1Segundo(UInt64 iteracion)
         {
+            foreach (var consola in ConsolasRegistradas.ToList())
+            {
+                consola.Timer1Segundo();
+            }
+        }
 
+        protected override void OnProcesarEvento(PGEvento evento)
+        {
+            if (evento is PGEvento_Timer1m)
+            {
+                OnTimer1Minuto(0);
+            }
+            else if (evento is PGEvento_Timer1s)
+            {
+                OnTimer1Segundo(0);
+            }
+            else if (evento is SAEvento_NuevaAccionPendiente)
+            {
+                NuevaAccionPendiente((SAEvento_NuevaAccionPendiente)evento);
+            }
+            else if (evento is SAEvento_DisparoAvisoFinalizado)
+            {
+                SAEvento_DisparoAvisoFinalizado l_Evento = (SAEvento_DisparoAvisoFinalizado)evento;
+                foreach (var consola in ConsolasRegistradas.ToList())
+                {
+                    if (l_Evento.Aviso.IDTipoAviso == 3)
+                        consola.AlarmaFinalizada(l_Evento.DisparoAviso.IDDisparoAviso);
+                    else if (l_Evento.Aviso.IDTipoAviso == 2)
+                        consola.TareaFinalizada(l_Evento.DisparoAviso.IDDisparoAviso);
+                }
+            }
+            else if (evento is PAEvento_RecursoModificado && ((PAEvento_RecursoModificado)evento).IDTipoRecurso == -65)
+            {
+                int l_ID = ((PAEvento_RecursoModificado)evento).IDRecurso;
+                ConsolaNX0418 l_Consola = ConsolasRegistradas.FirstOrDefault(x => x.ID == l_ID);
+                if (l_Consola != null)
+                {
+                    using (BDDataContext dc = new BDDataContext())
+                    {
+                        l_Consola.UpdateConfig(dc.REC_Recursos.First(x => x.ID == l_ID).LeerConfiguracion() as NX0418);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// A new alarm to code (notice type 3, action 5) or task (notice type 2, action 2) goes to the consoles whose
+        /// terminals cover the notice's zone, read from the database as GetInfoTerminal and LeerTareasPendientes do.
+        /// </summary>
+        private void NuevaAccionPendiente(SAEvento_NuevaAccionPendiente evento)
+        {
+            bool l_EsAlarma = evento.Aviso.IDTipoAviso == 3 && evento.AccionPendiente.IDTipoAccion == 5;
+            bool l_EsTarea = evento.Aviso.IDTipoAviso == 2 && evento.AccionPendiente.IDTipoAccion == 2;
+            if (!l_EsAlarma && !l_EsTarea)
+                return;
+
+            VSBA_AvisoInformacionAgrupada aviBD;
+            using (BDDataContext dc = new BDDataContext())
+            {
+                int l_IDDisparo = evento.AccionPendiente.DisparoAviso.IDDisparoAviso;
+                aviBD = dc.VSBA_AvisoInformacionAgrupadas.FirstOrDefault(x => x.IDDisparoAviso == l_IDDisparo);
+            }
+            if (aviBD == null || !aviBD.IDZona.HasValue)
+                return;
+
+            foreach (var consola in ConsolasRegistradas.ToList())
+            {
+                if (!_ListaAsociacionConsolaTerminales.ContainsKey(consola.ID))
+                    continue;
+                AsociacionTerminales l_Asociacion = _ListaAsociacionConsolaTerminales[consola.ID];
+                foreach (var terminal in l_Asociacion.ListaPrincipal.Union(l_Asociacion.ListaReserva).Where(x => x.ListaZonasHijas.Contains(aviBD.IDZona.Value)))
+                {
+                    if (l_EsAlarma)
+                    {
+                        AlarmasPendientes.Alarma l_Alarma = new AlarmasPendientes.Alarma();
+                        l_Alarma.Dispositivo = aviBD.Origen;
+                        l_Alarma.FechaAlarma = aviBD.FechaDisparo.ToString("yyyy-MM-dd HH:mm:ss");
+                        l_Alarma.IDAlarma = aviBD.IDDisparoAviso;
+                        l_Alarma.IDAvisoBD = aviBD.IDAviso.Value;
+                        l_Alarma.IDPaciente = aviBD.IDReferencia.HasValue ? aviBD.IDReferencia.Value : 0;
+                        l_Alarma.TextoAlarma = aviBD.TextoAviso;
+                        l_Alarma.Zona = aviBD.Zona;
+                        consola.NuevaAlarmaPendiente(l_Alarma, terminal.IP);
+                    }
+                    else
+                    {
+                        TareasPendientes.Tarea l_Tarea = new TareasPendientes.Tarea();
+                        l_Tarea.FechaTarea = aviBD.FechaDisparo.ToString("dd-MM-yyyy HH:mm:ss");
+                        l_Tarea.IDTarea = aviBD.IDDisparoAviso;
+                        l_Tarea.IDAvisoBD = aviBD.IDAviso.Value;
+                        l_Tarea.Texto = String.IsNullOrEmpty(aviBD.Zona) ? aviBD.TextoAviso : aviBD.Zona + ": " + aviBD.TextoAviso;
+                        consola.NuevaTareaPendiente(l_Tarea);
+                        break;
+                    }
+                }
+            }
         }
 
 

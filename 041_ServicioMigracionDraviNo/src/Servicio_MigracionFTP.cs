@@ -9,7 +9,7 @@ using System.Text;
 using BD;
 using PAComun.Clases.ServicioMigracion;
 using PGNucleo;
-using PGNucleo.GestorClase;
+using static PGNucleo.GestorClase;
 using Servicio_Migracion;
 using Servicio_MigracionDraviNo.Properties;
 using System.Net.FtpClient;

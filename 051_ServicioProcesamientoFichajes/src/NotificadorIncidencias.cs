@@ -109,7 +109,7 @@ namespace Servicio_ProcesamientoFichajes
                         {
                             AccionNotificacion_EnviarEmail aEmail = accion as AccionNotificacion_EnviarEmail;
 
-                            eventoNotificacion = new Areas.Servicios.Servicio_NotificacionDeInformes.Eventos.Evento_EnviarEmail()
+                            eventoNotificacion = new PAComun.Clases.Areas.Servicios.Servicio_NotificacionDeInformes.Eventos.Evento_EnviarEmail()
                             {
                                 DestinosBCC = aEmail.EMails,
                                 Asunto = Resources.NotificadorIncidencias_IncidenciaEnSistemaDeFichajesQUALETO,
@@ -119,7 +119,7 @@ namespace Servicio_ProcesamientoFichajes
                         else if (accion is AccionNotificacion_EnviarSMS)
                         {
                             AccionNotificacion_EnviarSMS aSMS = accion as AccionNotificacion_EnviarSMS;
-                            ServicioEnvioSMS.EnviarSMS eventoSMS = new ServicioEnvioSMS.EnviarSMS();
+                            PAComun.ServicioEnvioSMS.EnviarSMS eventoSMS = new PAComun.ServicioEnvioSMS.EnviarSMS();
                             // Each number overwrites NumeroDestino on the same event object, so
                             // the resulting event carries only the last number in the list.
                             foreach (string telefono in aSMS.Telefonos)

@@ -186,9 +186,7 @@ namespace Servicio_ProcesamientoFichajes
 
             foreach (FichajeProcesado fichajeProcesado in _Procesador.FichajesProcesados)
             {
-                // .Minutes is only the minutes component (-59 to 59), not the total. A punch 2 h 5
-                // min away gives 5, so the comparison below is wrapped modulo an hour.
-                var minutes = (fichajeProcesado.Fecha - DateTime.Now).Minutes; //Calculamos la diferencia de mintuos
+                var minutes = (int)(fichajeProcesado.Fecha - DateTime.Now).TotalMinutes; //Calculamos la diferencia de mintuos
               // Squaring compares absolute values: with NumMinutosNotificacion = 10, differences
               // from -10 to 10 pass.
               if (minutes*minutes <= (MiConfiguracion.NumMinutosNotificacion*MiConfiguracion.NumMinutosNotificacion))
@@ -197,7 +195,7 @@ namespace Servicio_ProcesamientoFichajes
                     switch (fichajeProcesado.Estado)
                     {
                         /**Hay que notificar cuando hay un trabajador que no esté fichando a tiempo**/
-                        case FichajeProcesado.TipoEstado.Descuadre:
+                        case FichajeProcesado.TipoEstado.Correcto:
                             if (fichajeProcesado.Real != null && fichajeProcesado.Teorico != null)
                             {
 
@@ -240,7 +238,7 @@ namespace Servicio_ProcesamientoFichajes
                             }
                             break;
                         /** Hay que notificar cuando un trabajador ha fichado y no se le ha reconocido su ficha **/
-                        case FichajeProcesado.TipoEstado.FichajeError:
+                        case FichajeProcesado.TipoEstado.Incoherente:
                             if (fichajeProcesado.Real != null)
                             {
                                 PREA_Fichaje fichajeReal = (PREA_Fichaje)fichajeProcesado.Real.Parametro;
@@ -257,12 +255,12 @@ namespace Servicio_ProcesamientoFichajes
                             }
                             break;
                         /**Hay que notificar cuando un trabajador no fichó cuando le tocaba reloj pendiente**/
-                        case FichajeProcesado.TipoEstado.TeoricoPendiente:
+                        case FichajeProcesado.TipoEstado.Pendiente:
                             if (fichajeProcesado.Teorico != null)
                             {
                                 // The pending alert fires only for theoretical entries, either
                                 // entry alone or entry and exit.
-                                if (((FichajeReal)fichajeProcesado.Teorico).TipoAccion == TipoIncidencia.TipoAccion.MarcarEntrada || ((FichajeReal)fichajeProcesado.Teorico).TipoAccion == TipoIncidencia.TipoAccion.MarcarEntradaYSalida)
+                                if (((FichajeReal)fichajeProcesado.Teorico).MarcaEntrada())
                                 {
                                     PREA_FichajeTeorico fichajeTeorico = (PREA_FichajeTeorico)((FichajeReal)fichajeProcesado.Teorico).Parametro;
                                     int numMinutosReloj = trabajador.PREA_Perfil_Trabajador.PREA_Perfil.TiempoNotificacionFichajePendiente;
@@ -287,7 +285,7 @@ namespace Servicio_ProcesamientoFichajes
                             }
                             break;
                         /**Enviar evento cuando haya una notificación para cuando falte un fichaje**/
-                        case FichajeProcesado.TipoEstado.FichajeFalta:
+                        case FichajeProcesado.TipoEstado.NoRealizado:
                             if (fichajeProcesado.Teorico != null)
                             {
                                 PREA_FichajeTeorico fichajeTeorico = (PREA_FichajeTeorico)((FichajeReal)fichajeProcesado.Teorico).Parametro;

@@ -4,11 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Reflection;
 using PAComun;
-using PAComun.Asterisk;
-using PAComun.Asterisk.Paquetes;
 using PAComun.ServicioTelefonia;
-using PAComun.ServicioTelefonia.DataTransfer;
-using PAComun.ServicioTelefonia.DataTransfer.Agente;
 
 namespace Servicio_Telefonia
 {

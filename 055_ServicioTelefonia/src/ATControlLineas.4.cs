@@ -1,14 +1,8 @@
 using CSTA;
 using PAComun;
 using PAComun.ServicioTelefonia;
-using PAComun.ServicioUPS;
 using PGNucleo;
-using ProtocoloTerminal;
-using ProtocoloTerminal.Protocolos.Handler;
-using Servicio_Telefonia.Contestadores;
 using Servicio_Telefonia.Drivers_Lineas;
-using Servicio_Telefonia.Drivers_Lineas.Ficticias;
-using Servicio_Telefonia.Drivers_Lineas.Mediante_Cliente;
 using Servicio_Telefonia.IP;
 using System;
 using System.Collections.Generic;

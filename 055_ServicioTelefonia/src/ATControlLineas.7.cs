@@ -10,15 +10,12 @@ using PGNucleo;
 using Servicio_Telefonia.IP;
 
 using BD;
-using ManagedVoIP;
 
 using PAComun;
 using PAComun.ConfiguracionRecursosXML;
-using PAComun.IP.Asterisk;
 
 using Protocolo;
 
-using ProtocoloTerminal;
 
 namespace Servicio_Telefonia
 {

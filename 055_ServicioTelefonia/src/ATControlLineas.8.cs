@@ -5,13 +5,11 @@ using System.Linq;
 using System.Text;
 using VoIP;
 using BD;
-using PAComun.DatosModelo;
 using PAComun;
 using PGNucleo;
 using CSTA;
 using System.Threading;
 using System.Xml.Serialization;
-using ProtocoloTerminal;
 using System.Net;
 using System.IO;
 using Servicio_Telefonia.IP;
@@ -20,7 +18,6 @@ using PAComun.ConfiguracionRecursosXML;
 using System.Net.Sockets;
 using System.Data.Linq;
 using System.Security.Cryptography;
-using PAComun.UltimosProceso;
 using PAComun.ServicioTelefonia;
 
 namespace Servicio_Telefonia

@@ -4,7 +4,6 @@ using BD;
 using PGNucleo;
 using PAComun;
 using PAComun.ConfiguracionRecursosXML;
-using Servicio_Telefonia.Debug;
 using Servicio_Telefonia.IP;
 using System.Xml.Serialization;
 using Servicio_Telefonia.PeticionesHistorico.Eventos;

@@ -6,7 +6,7 @@ using Servicio_Telefonia.Properties;
 using PAComun;
 using PAComun.ConfiguracionRecursosXML;
 using PAComun.SistemaAvisos;
-using PAComun.ServicioTelefonia.ConfiguracionServicioTelefonia;
+using static PAComun.ServicioTelefonia.ConfiguracionServicioTelefonia;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases;
 using PGNucleo;
 using CSTA;

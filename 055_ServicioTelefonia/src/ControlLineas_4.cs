@@ -2,9 +2,7 @@ using System;
 using BD;
 using PAComun;
 using VoIP;
-using PAComun.ServicioEventos.DTO;
 using PGNucleo;
-using BD.Eventos;
 using PAComun.ServicioVoz;
 
 namespace Servicio_Telefonia

@@ -1,5 +1,5 @@
 using ComponentFactory.Krypton.Toolkit;
-using PAComun.ServicioTelefonia.ConfiguracionServicioTelefonia;
+using static PAComun.ServicioTelefonia.ConfiguracionServicioTelefonia;
 using PGNucleo;
 using Servicio_Telefonia.Properties;
 using System;

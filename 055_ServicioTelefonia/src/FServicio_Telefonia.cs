@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Linq;
 using System.Drawing;
 using PGNucleo;
@@ -12,7 +12,6 @@ using PAComun.ServicioTelefonia;
 using BD;
 using PAComun.ConfiguracionRecursosXML;
 using System.Windows.Forms;
-using PGNucleo.Properties;
 using ProtocoloNex = Protocolo.ParametroTeleprog;
 using System.Collections.Generic;
 using ListaParams = System.Collections.Generic.List<Protocolo.Configuracion.ParConfig>;

@@ -2,8 +2,6 @@ using PAComun;
 using VoIP;
 using PAComun.ServicioVoz;
 using Servicio_Telefonia.IP;
-using PAComun.ServicioEventos.DTO;
-using BD.Eventos;
 using PAComun.ServicioTelefonia;
 
 namespace Servicio_Telefonia

@@ -4,20 +4,12 @@ using System.Linq;
 using System.Text;
 using System.Data.Odbc;
 using BD;
-using ManagedVoIP;
 using PAComun;
-using ATControlLineas;
 using PAComun.ServicioAlarmas;
 using PGNucleo;
 using Protocolo;
 using PAComun.ServicioTelefonia;
-using PAComun.ServicioMensajes;
-using ManagedVoIP.RTP;
-using ManagedVoIP.TelephonyTones;
-using ManagedVoIP.AudioComponents.Codecs;
 using PAComun.ConfiguracionRecursosXML;
-using ATControlLineas.RecursosWeb;
-using PAComun.ServicioCamaras;
 namespace Servicio_Telefonia
 {
     namespace Drivers_Lineas

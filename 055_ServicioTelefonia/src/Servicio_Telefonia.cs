@@ -15,8 +15,6 @@ using BD;
 
 using VoIP;
 using Servicio_Telefonia.Drivers_Lineas;
-using Servicio_Telefonia.Eventos;
-using BD.Properties;
 using PAComun.Properties;
 using System.Data.Linq.SqlClient;
 using System.Data.Linq;

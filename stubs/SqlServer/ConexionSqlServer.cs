@@ -6,6 +6,7 @@ using System;
 using System.Data;
 using System.Data.Common;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
 
@@ -99,6 +100,11 @@ namespace SqlServer
         {
             // [dbo].[Tabla]: SQLite no tiene esquemas
             sql = Regex.Replace(sql, @"\[dbo\]\.", "", RegexOptions.IgnoreCase);
+            // BACKUP DATABASE [bd] TO DISK = @p: una copia del fichero en @p
+            sql = Regex.Replace(sql, @"^\s*BACKUP\s+DATABASE\s+\S+\s+TO\s+DISK\s*=\s*(@\w+)", "VACUUM INTO $1", RegexOptions.IgnoreCase);
+            // FROM [Funcion](a, b): una función de tabla es la vista Funcion con sus argumentos en las columnas Parametro1, Parametro2...
+            sql = Regex.Replace(sql, @"\b(FROM|JOIN|APPLY)(\s+)\[(\w+)\]\(([^()]*)\)", m => m.Groups[1].Value + m.Groups[2].Value + "(SELECT * FROM " + m.Groups[3].Value + " WHERE 1"
+                + string.Concat(m.Groups[4].Value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select((a, i) => " AND Parametro" + (i + 1) + " IS " + a.Trim())) + ")", RegexOptions.IgnoreCase);
             // la identidad recién insertada
             sql = Regex.Replace(sql, @"SCOPE_IDENTITY\(\)", "last_insert_rowid()", RegexOptions.IgnoreCase);
             // varias sentencias separadas por una línea en blanco, sin ';'

@@ -239,7 +239,7 @@ namespace ACTIVEVOICEPROJECTLib {
     [global::System.Runtime.InteropServices.ComSourceInterfacesAttribute("ACTIVEVOICEPROJECTLib._DirectSSEvents\0\0")]
     [global::System.Runtime.InteropServices.GuidAttribute("EEE78591-FE22-11D0-8BEF-0060081841DE")]
     [global::System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(2)))]
-    public class DirectSSClass : IDirectSS, DirectSS, _DirectSSEvents_Event {
+    public partial class DirectSSClass : IDirectSS, DirectSS, _DirectSSEvents_Event {
         
         /// <summary>
         /// InternalCall with extern means there is no managed body. The runtime forwards each call

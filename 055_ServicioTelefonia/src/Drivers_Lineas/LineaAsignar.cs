@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PAComun;
 using PGNucleo;
-using PAComun.ProtocoloTelefonia;
 using VoIP;
 
 namespace Servicio_Telefonia.Drivers_Lineas

@@ -1,6 +1,5 @@
 using BD;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Eventos;
-using PAComun.Clases.Areas.Servicios.Servicio_IntegracionRoamAlert;
 using PAComun.ServicioTelefonia;
 using PAComun.ServicioVoz;
 using PAComun.SistemaAvisos;

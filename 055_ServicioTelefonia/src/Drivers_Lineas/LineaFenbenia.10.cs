@@ -1,5 +1,4 @@
 using PAComun.ConfiguracionRecursosXML;
-using ProtocoloTerminal;
 using BD;
 using static PAComun.ConfiguracionRecursosXML.Lector_RFID_Fenbenia;
 

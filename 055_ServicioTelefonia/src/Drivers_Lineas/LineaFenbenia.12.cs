@@ -421,7 +421,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
             }
         }
 
-        public bool PuedeEjecutarAhora(BD.REC_Recurso terminal, ServicioTelefonia.NotificarAccionAlarmaTerminal.TipoAccion accion)
+        public bool PuedeEjecutarAhora(BD.REC_Recurso terminal, PAComun.ServicioTelefonia.NotificarAccionAlarmaTerminal.TipoAccion accion)
         {
             return true;
         }

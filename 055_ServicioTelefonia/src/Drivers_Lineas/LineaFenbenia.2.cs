@@ -4,14 +4,11 @@ using System.Linq;
 using Protocolo;
 using BD;
 using System.Data.Linq;
-using PAComun.EventosSistema;
 using Servicio_Telefonia.Properties;
 using PAComun;
 using PAComun.ConfiguracionRecursosXML;
 using System.Net.NetworkInformation;
 using System.Globalization;
-using PAComun.Alarmas;
-using PAComun.Accesos;
 
 namespace Servicio_Telefonia.Drivers_Lineas
 {

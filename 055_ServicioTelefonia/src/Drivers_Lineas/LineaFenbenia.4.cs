@@ -212,7 +212,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
             return config;
         }
 
-        public override List<ServicioVoz.MensajePregrabado> OnPeticionMensajesPregrabados()
+        public override List<PAComun.ServicioVoz.MensajePregrabado> OnPeticionMensajesPregrabados()
         {
             return null;
         }

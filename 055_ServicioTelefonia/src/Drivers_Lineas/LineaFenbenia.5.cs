@@ -7,7 +7,6 @@ using PGNucleo;
 using PAComun;
 using PAComun.ServicioTelefonia;
 using PAComun.ServicioAlarmas;
-using ATControlLineas;
 using BD;
 using PAComun.ConfiguracionRecursosXML;
 

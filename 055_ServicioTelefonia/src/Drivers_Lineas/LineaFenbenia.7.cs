@@ -1,10 +1,7 @@
-using ATControlLineas;
 using BD;
-using BF;
 using PAComun;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases;
 using PAComun.ConfiguracionRecursosXML;
-using PAComun.Telefonia;
 using PGNucleo;
 using Protocolo;
 using Servicio_Telefonia.Properties;

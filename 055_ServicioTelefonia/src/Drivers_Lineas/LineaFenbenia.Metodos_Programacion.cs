@@ -1,5 +1,4 @@
 using BD;
-using ManagedVoIP;
 using Servicio_Telefonia;
 using PAComun;
 using PGNucleo;

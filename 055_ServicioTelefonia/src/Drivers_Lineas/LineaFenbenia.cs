@@ -1,17 +1,11 @@
 using BD;
 using PAComun;
-using PAComun.Archivos;
-using PAComun.ConexionConPeriferico;
 using PAComun.ConfiguracionRecursosXML;
-using PAComun.ConfiguracionRecursosXML.ConfiguracionTerminalFenbenia;
-using PAComun.ExtensionBD;
-using PAComun.IO;
-using PAComun.KRFV_1_4;
+using static PAComun.ConfiguracionRecursosXML.ConfiguracionTerminalFenbenia;
 using PAComun.ServicioAlarmas;
 using PAComun.ServicioTelefonia;
 using Protocolo;
 using Servicio_Telefonia.Properties;
-using Servicio_Telefonia.Request;
 using System;
 using System.Collections.Generic;
 using System.Data.Linq.SqlClient;
@@ -89,7 +83,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 
 		private int _IDPersonaTarjeta;
 
-		private ServicioAlarmas.RespuestaConsultaTarjeta.ResultadoConsulta _RespuestaCodificacion;
+		private PAComun.ServicioAlarmas.RespuestaConsultaTarjeta.ResultadoConsulta _RespuestaCodificacion;
 
 		private ushort _VersionTerminal;
 

@@ -3,7 +3,6 @@ using PAComun;
 using PAComun.ServicioTelefonia;
 using PAComun.ServicioVoz;
 using PGNucleo;
-using ProtocoloTerminal;
 using Servicio_Telefonia.IP;
 using System;
 using System.Collections.Generic;

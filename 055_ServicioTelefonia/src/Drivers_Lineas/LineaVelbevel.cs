@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BD;
 using PAComun;
-using PAComun.ProtocolosTerminales;
 using VoIP;
 
 namespace Servicio_Telefonia.Drivers_Lineas

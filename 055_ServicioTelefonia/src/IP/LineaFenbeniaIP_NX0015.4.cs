@@ -1,15 +1,9 @@
-using Mitebex.GestionProtocolos.Bridging.Telefono.Protocolo;
-using Mitebex.GestionProtocolos.Bridging.Telefono.Protocolo.MensajesIDE;
-using Mitebex.GestionProtocolos.Bridging.Telefono.Protocolo.MensajesInicializacionTB;
-using Mitebex.GestionProtocolos.Bridging.Telefono.Protocolo.MensajesNX0015;
 using BD;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Eventos;
 using PAComun.Clases.Areas.SistemaAvisos.Clases.SAProgramacionAviso;
-using PAComun.ManagedVoIP.Libreria;
 using PAComun.SistemaAvisos;
 using PGNucleo;
 using PGNucleo.Clases;
-using ProtocoloTerminal;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -18,7 +12,6 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
-using Ventanas.Loaders;
 
 namespace Servicio_Telefonia.IP
 {

@@ -1,14 +1,7 @@
 using BD;
-using Servicio_Telefonia.Features.Common;
-using Servicio_Telefonia.Features.ReconocimientoLlamadas.UseCases.ProcesarEventosHilos;
-using Servicio_Telefonia.Servicios;
-using Servicio_Telefonia.Tono;
-using Servicio_Telefonia.WebServices;
-using ManagedVoIP;
 using PAComun;
 using PAComun.ConfiguracionRecursosXML;
 using PGNucleo;
-using ProtocoloTerminal;
 using Servicio_Telefonia.IP;
 
 

@@ -2,7 +2,7 @@ using PAComun;
 using PAComun.ConfiguracionRecursosXML;
 using PGNucleo;
 using Protocolo;
-using Protocolo.Configuracion;
+using static Protocolo.Configuracion;
 using System;
 using System.Collections.Generic;
 using System.Data.Linq;

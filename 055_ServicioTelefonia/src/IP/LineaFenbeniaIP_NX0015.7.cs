@@ -6,18 +6,12 @@ using System.Net.Sockets;
 using System.Text;
 using System.Xml;
 using Protocolo;
-using Protocolo.MensajesVoIP;
 using PAComun;
 using BD;
 using PGNucleo;
 using MySql.Data.MySqlClient;
-using PAComun.ConfiguracionRecursosXML.NX0015;
 using System.Xml.Serialization;
-using PAComun.Mensajes;
 using PAComun.SistemaAvisos;
-using PAComun.Clases.Recursos.Recursos;
-using PAComun.Clases.Areas.Servicios.Servicio_CSTA;
-using PAComun.Clases.Procesos.Procesos.Proceso_AlarmasResidenciales;
 
 namespace Servicio_Telefonia.IP
 {

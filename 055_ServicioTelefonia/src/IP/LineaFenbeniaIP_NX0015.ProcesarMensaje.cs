@@ -11,7 +11,6 @@ using PAComun.ConfiguracionRecursosXML;
 using PAComun.SistemaAvisos;
 
 using BD;
-using BD.Enumeracion;
 
 using PGNucleo;
 using Protocolo;
@@ -19,11 +18,10 @@ using Servicio_Telefonia.Properties;
 using Servicio_Telefonia.Drivers_Lineas;
 using System.Data.Linq.SqlClient;
 using MySql.Data.MySqlClient;
-using Protocolo.Configuracion;
+using static Protocolo.Configuracion;
 using System.Data.Linq;
 using System.IO;
 using System.Windows.Forms;
-using BD.Enumeracion.Enumerados;
 
 namespace Servicio_Telefonia.IP
 {

@@ -13,7 +13,6 @@ using BD;
 using System.Globalization;
 using System.Data.Linq;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales;
-using PAComun.GenClasesFicheros;
 using System.Xml;
 using System.Xml.Xsl;
 using System.Security.Cryptography;

@@ -11,7 +11,6 @@ using Servicio_Telefonia.Properties;
 using PAComun;
 using PAComun.ConfiguracionRecursosXML;
 using System.Data;
-using PAComun.ConfiguracionSetupXML;
 using PAComun.ServicioAlarmas;
 
 namespace Servicio_Telefonia.IP

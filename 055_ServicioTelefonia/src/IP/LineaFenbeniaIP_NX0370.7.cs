@@ -1,15 +1,10 @@
 using BD;
-using PAComun.ConfiguracionRecursosXML.ConfiguracionTerminalFenbenia;
-using PAComun.Emergencias;
-using PAComun.ManejoAplicaciones;
-using PAComun.Respuesta.PanelSuperior;
+using static PAComun.ConfiguracionRecursosXML.ConfiguracionTerminalFenbenia;
 using PAComun.ServicioAlarmas;
 using PAComun.ServicioTelefonia;
 using PAComun.SistemaAvisos;
-using PGBasesDatos;
 using PGNucleo;
 using Protocolo;
-using Servicio_Telefonia.Drivers_Canales;
 using Servicio_Telefonia.Drivers_Lineas;
 using Servicio_Telefonia.Properties;
 using System;

@@ -6,15 +6,10 @@ using System.Data.Linq;
 using System.IO;
 using System.Linq;
 using BD;
-using BD.ExtensionMethods.Linq;
 using PAComun;
-using PAComun.Clases.Areas.IPs;
-using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.ConfiguracionServicio;
 using PAComun.ConfiguracionRecursosXML;
 using PGNucleo;
 using Protocolo;
-using Servicio_Telefonia.DepuracionRecursos;
-using Servicio_Telefonia.SistemaAvisos;
 using Timer = System.Timers.Timer;
 
 #endregion

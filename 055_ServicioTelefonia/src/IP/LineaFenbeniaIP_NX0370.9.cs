@@ -7,10 +7,8 @@ using System.Threading;    // Thread
 using System.Xml;         //XMLDocument
 using System.Text.RegularExpressions; //Expresiones regulares
 
-using Protocolo = ProtocoloTerminal;
 using Excepcion = System.Exception;
 
-using DAO;
 
 namespace Servicio_Telefonia.IP
 {

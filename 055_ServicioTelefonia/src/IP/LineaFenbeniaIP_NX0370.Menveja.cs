@@ -1,4 +1,3 @@
-using ATControlLineas = global::Servicio_Telefonia.IP.ControladorLineasIP.ATControlLineas;
 using Servicio_Telefonia.Drivers_Lineas;
 using PAComun.ServicioTelefonia;
 using Protocolo;

@@ -16,8 +16,6 @@ using PAComun.ConfiguracionRecursosXML;
 using Servicio_Telefonia.PeticionesHistorico;
 using Servicio_Telefonia.PeticionesHistorico.Eventos;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Eventos;
-using Servicio_Telefonia.PeticionesHistorico.Consultas;
-using PAComun.ConfiguracionRecursosXML.Elementos;
 using System.Security.Cryptography;
 using System.Runtime.InteropServices;
 

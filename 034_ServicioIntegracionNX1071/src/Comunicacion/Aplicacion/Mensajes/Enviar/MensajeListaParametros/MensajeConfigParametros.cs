@@ -1,7 +1,7 @@
 using PAComun.Clases.Areas.NewSistemaCodificaciones.ProtocoloConDispositivosIP.MotivosCodificacion;
 using Servicio_IntegracionNX1071.Comunicacion.Aplicacion.Mensajes.Enviar;
 using PAComun.ConfiguracionRecursosXML;
-using PGNucleo.GestorClase;
+using static PGNucleo.GestorClase;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;

@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using PGNucleo;
+
+namespace PAComun.Clases.Areas.Servicios.Servicio_NotificacionDeInformes.Eventos
+{
+    /// <summary>Asks the report notification service (049) to send an e-mail to its recipients.</summary>
+    public class Evento_EnviarEmail : PGEvento
+    {
+        public List<string> Destinos { get; set; } = new List<string>();
+
+        public List<string> DestinosCC { get; set; } = new List<string>();
+
+        public List<string> DestinosBCC { get; set; } = new List<string>();
+
+        public string Asunto { get; set; }
+
+        public string Cuerpo { get; set; }
+    }
+}

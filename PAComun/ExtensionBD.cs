@@ -1,0 +1,14 @@
+using BD;
+using PGNucleo;
+
+namespace PAComun
+{
+    /// <summary>Reading the XML configuration (PAComun.ConfiguracionRecursosXML) that a resource keeps.</summary>
+    public static partial class ExtensionBD
+    {
+        public static object LeerConfiguracion(this REC_Recurso recurso)
+        {
+            return string.IsNullOrEmpty(recurso?.Configuracion) ? null : PGObjetoSerializableXML.Deserializar(recurso.Configuracion);
+        }
+    }
+}
