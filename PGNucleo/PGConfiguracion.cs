@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Xml.Linq;
 using BD;
+using PAComun;
 
 namespace PGNucleo
 {

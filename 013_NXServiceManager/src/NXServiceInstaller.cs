@@ -31,7 +31,7 @@ public class NXServiceInstaller
         {
             // The path is relative to the current directory, so a missing Log folder makes the
             // open throw and the entry reaches only the console.
-            StreamWriter outputFile = new StreamWriter(".\\Log\\" + "NXService.log", true);
+            StreamWriter outputFile = new StreamWriter(Path.Combine(".", "Log", "NXService.log"), true);
             outputFile.WriteLine(registro);
             outputFile.Flush();
             outputFile.Close();

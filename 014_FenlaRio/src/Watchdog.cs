@@ -184,7 +184,7 @@ namespace FenlaRio
 
                 // The executable is expected in this assembly's directory, named exactly
                 // NombreAplicacion plus ".exe".
-                NombreApp = Ruta + "\\" + NombreAplicacion + ".exe";
+                NombreApp = Path.Combine(Ruta, NombreAplicacion + ".exe");
 
                 IncluirLog("Se va a ejecutar la aplicacion " + NombreApp);
                 Process proceso = Process.Start(NombreApp);
@@ -243,7 +243,7 @@ namespace FenlaRio
             {
                 // The path is relative to the current working directory, and the Log folder must
                 // already exist; otherwise the write fails and the line reaches only the console.
-                log = new StreamWriter(".\\Log\\Watchdog.log", true);
+                log = new StreamWriter(Path.Combine(".", "Log", "Watchdog.log"), true);
                 log.WriteLine(registro);
                 log.Flush();
                 log.Close();

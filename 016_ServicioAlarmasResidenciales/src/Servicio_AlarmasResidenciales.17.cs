@@ -220,11 +220,11 @@ namespace Servicio_AlarmasResidenciales
                     else if (evento is PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Eventos.GenerarAceptacion)
                     {
                         var eRecibido = evento as PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Eventos.GenerarAceptacion;
-                        int? idAviso;
+                        int? idAviso = null;
                         // The result and the notice ID produced by the acceptance are returned to
                         // the requester. The request's GUID is used as the reference, so the
                         // caller can match the reply to its request.
-                        bool res = EjecutarAceptar(eRecibido.Aceptacion, out idAviso);
+                        bool res = EjecutarAceptar(eRecibido.Aceptacion, ref idAviso);
                         var resp = new RespuestaAceptacion();
                         resp.Resultado = res;
                         resp.Referencia = eRecibido.GUID;
@@ -245,8 +245,8 @@ namespace Servicio_AlarmasResidenciales
                     else if (evento is PAComun.ServicioAlarmas.GenerarCodificacion)
                     {
                         var eRecibido = evento as PAComun.ServicioAlarmas.GenerarCodificacion;
-                        int? idAviso;
-                        var res = EjecutarCodificacion(eRecibido.Codificacion, out idAviso);
+                        int? idAviso = null;
+                        var res = EjecutarCodificacion(eRecibido.Codificacion, ref idAviso);
 
                         // When deferred coding is enabled, a coding that could not be processed
                         // now is queued and reported to the caller as processed successfully. The

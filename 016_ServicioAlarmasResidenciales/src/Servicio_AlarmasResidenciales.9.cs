@@ -47,8 +47,8 @@ namespace Servicio_AlarmasResidenciales
                     // losing several notices in one pass notifies once.
                     if (ht.AvisosTareas.Count == 0)
                     {
-                        ServicioTelefonia.NotificarAccionAlarmaTerminal na = new ServicioTelefonia.NotificarAccionAlarmaTerminal();
-                        na.Accion = ServicioTelefonia.NotificarAccionAlarmaTerminal.TipoAccion.ApagarTareaLuz;
+                        PAComun.ServicioTelefonia.NotificarAccionAlarmaTerminal na = new PAComun.ServicioTelefonia.NotificarAccionAlarmaTerminal();
+                        na.Accion = PAComun.ServicioTelefonia.NotificarAccionAlarmaTerminal.TipoAccion.ApagarTareaLuz;
                         na.IDTerminal = ht.IDRecursoTerminal;
 
                         this.EnviarEventoAServidor(this, na);
@@ -66,8 +66,8 @@ namespace Servicio_AlarmasResidenciales
                     // A room that already had no notices still reaches this check and can be told
                     // to switch off again.
                     ht.AvisosTareas.Clear();
-                    ServicioTelefonia.NotificarAccionAlarmaTerminal na = new ServicioTelefonia.NotificarAccionAlarmaTerminal();
-                    na.Accion = ServicioTelefonia.NotificarAccionAlarmaTerminal.TipoAccion.ApagarTareaLuz;
+                    PAComun.ServicioTelefonia.NotificarAccionAlarmaTerminal na = new PAComun.ServicioTelefonia.NotificarAccionAlarmaTerminal();
+                    na.Accion = PAComun.ServicioTelefonia.NotificarAccionAlarmaTerminal.TipoAccion.ApagarTareaLuz;
                     na.IDTerminal = ht.IDRecursoTerminal;
 
                     this.EnviarEventoAServidor(this, na);

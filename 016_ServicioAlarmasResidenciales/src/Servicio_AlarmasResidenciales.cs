@@ -1,5 +1,6 @@
 #nullable disable
 using BD;
+using Eventos;
 using PAComun;
 using PAComun.Clases;
 using PAComun.Clases.Areas.Locales;
@@ -457,7 +458,7 @@ namespace Servicio_AlarmasResidenciales
                     if (contTimerActualizar >= 30)
                     {
                         contTimerActualizar = 0;
-                        ActualizarTablasDeBD();
+                        ActualizarTablasDeBD(_DC);
                         _Contador_ComprobacionPeriodica = 0;
                     }
                     
@@ -512,7 +513,7 @@ namespace Servicio_AlarmasResidenciales
                     if(contTimerProgramarTarjetas >= 60)
                     {
                         contTimerProgramarTarjetas = 0;
-                        ActualizarTarjetas();
+                        ComprobacionTarjetasAtender();
                     }
                     else if(contTimerComprobacionDescargas >= 30)
                     {
@@ -640,16 +641,16 @@ namespace Servicio_AlarmasResidenciales
                     else
                     {
                         resultado = false;
-                        EscribirInfo("No se ha encontrado la codificacion del evento " + ev);
+                        PGLog.LogInfo("No se ha encontrado la codificacion del evento " + ev);
                     }
                     ResultadoCodificacion rev = new ResultadoCodificacion();
                     rev.Resultado = resultado;
                     rev.Referencia = evento.GUID;
-                    EnviarEventoAServidor(rev);
+                    EnviarEventoAServidor(this, rev);
                 }
                 else if (evento is NewEventoCodificacionHoraria)
                 {
-                    EscribirInfo("Se ha recibido un evento de codificacion horaria");
+                    PGLog.LogInfo("Se ha recibido un evento de codificacion horaria");
                 }
                 else if (evento is EventoPresenciaBelrimex)
                 {

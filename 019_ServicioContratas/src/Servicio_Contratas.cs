@@ -143,7 +143,6 @@ namespace Servicio_Contratas
 
                 EnviarMensajeLogInfo("Inicio de notificación periódica de correos", true);
 
-                Console.WriteLine("DBG emps " + emps.Count + " " + docsact.Count + " " + docs.Count + " " + dc.Connection.DataSource);
                 EnviarMailsContratas(dc, emps, docsact, docs);
 
                 EnviarMensajeLogInfo("Fin de la notificación periódica de correos", true);
@@ -243,7 +242,6 @@ namespace Servicio_Contratas
 
             foreach (var keyValue in listaEmpresasEmails)
             {
-                Console.WriteLine("DBG emp " + keyValue.Key.ID + " " + keyValue.Value + " act=" + docsact.Count(x => x.IDEmpresa == keyValue.Key.ID) + " docs=" + docs.Count(x => x.IDEmpresa == keyValue.Key.ID));
                 StringBuilder msgBuilder = new StringBuilder();
 
                 if (!string.IsNullOrEmpty(keyValue.Value))
@@ -553,7 +551,6 @@ namespace Servicio_Contratas
                 try
                 {
                     string mails = Utils.BuscarEMailsEmpresa(dc, emp.ID);
-                    Console.WriteLine("DBG buscar " + emp.ID + " " + emp.Nombre + " [" + mails + "] " + dc.Connection.State);
                     if (string.IsNullOrEmpty(mails))
                         continue;
 

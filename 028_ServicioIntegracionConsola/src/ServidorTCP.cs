@@ -34,7 +34,7 @@ namespace Servicio_IntegracionConsola
         /// </summary>
         public void CerrarServidor()
         {
-            _Listener.Stop();
+            _Listener?.Stop();
             _Listener = null;
         }
         /// <summary>

@@ -7,7 +7,7 @@ using System.Media;
 using System.Windows.Forms;
 using PAComun.ServicioVoz;
 using PGNucleo;
-using static PGNucleo.PGVentana;
+using PGNucleo.PGVentana;
 using static PGNucleo.PGControlProgreso;
 
 namespace Servicio_VozYSonido

@@ -22,7 +22,7 @@ namespace Servicio_VozYSonido
         private Speech _GeneradorVozSAPI4;
 
         private const string CarpetaMensajes = "Mensajes";
-        private const string CarpetaCache = CarpetaMensajes + @"\Cache";
+        private static readonly string CarpetaCache = Path.Combine(CarpetaMensajes, "Cache");
 
         private List<MensajeCacheado> _CacheMensajes;
         private List<ConfiguracionServicioVoz.Voz> _Voces;
@@ -53,6 +53,7 @@ namespace Servicio_VozYSonido
 
         internal void GrabarConfiguracion()
         {
+            this.EscribirConfiguracionBD();
         }
 
         internal List<ConfiguracionServicioVoz.Voz> Voces => _Voces;
@@ -155,7 +156,7 @@ namespace Servicio_VozYSonido
                         // The cache index lives next to the sound files it describes. If it is
                         // missing, start with an empty list, so the sweep below deletes every
                         // ".snd" file already in the cache folder.
-                        _CacheMensajes = (List<MensajeCacheado>)PGObjetoSerializableXML.DeserializarFichero(typeof(List<MensajeCacheado>), CarpetaCache + @"\cache.xml");
+                        _CacheMensajes = (List<MensajeCacheado>)PGObjetoSerializableXML.DeserializarFichero(typeof(List<MensajeCacheado>), Path.Combine(CarpetaCache, "cache.xml"));
                     }
                     catch (FileNotFoundException)
                     {
@@ -174,7 +175,7 @@ namespace Servicio_VozYSonido
                         }
                     }
 
-                    base.Ventana.ActualizarControles(this);
+                    base.Ventana?.ActualizarControles(this);
                     // A voice is selected only after the voice list and configuration are in
                     // place, because SeleccionarVoz looks the active voice up in _Voces.
                     SeleccionarVoz();
@@ -197,15 +198,15 @@ namespace Servicio_VozYSonido
         {
             // The index is saved on shutdown only. Entries added since startup are lost if the
             // process ends without OnFinalizar, and the startup sweep then deletes their files.
-            PGObjetoSerializableXML.SerializarAFichero(_CacheMensajes, CarpetaCache + @"\cache.xml");            
+            PGObjetoSerializableXML.SerializarAFichero(_CacheMensajes, Path.Combine(CarpetaCache, "cache.xml"));            
         }
 
         internal string DarFicheroSonido(int IDMensaje, bool soloIdiomaActual)
         {
             // Spanish cultures use the base "Mensajes" folder. Other cultures use a subfolder
-            // named after the UI culture, e.g. "Mensajes\en-US\12.snd" versus "Mensajes\12.snd".
-            string ficheroPathActual = CarpetaMensajes + @"\" + _CarpetaIdioma + @"\" + IDMensaje.ToString() + @".snd";
-            string ficheroPathEspanol = CarpetaMensajes + @"\" + IDMensaje.ToString() + @".snd";
+            // named after the UI culture, e.g. "Mensajes/en-US/12.snd" versus "Mensajes/12.snd".
+            string ficheroPathActual = Path.Combine(CarpetaMensajes, _CarpetaIdioma, IDMensaje.ToString() + @".snd");
+            string ficheroPathEspanol = Path.Combine(CarpetaMensajes, IDMensaje.ToString() + @".snd");
             if (_CarpetaIdioma.StartsWith("es"))
             {
                 return ficheroPathEspanol;
@@ -223,7 +224,7 @@ namespace Servicio_VozYSonido
 
         internal string DarFicheroCache(string fichero)
         {
-            return CarpetaCache + @"\" + fichero + @".snd";
+            return Path.Combine(CarpetaCache, fichero + @".snd");
         }
 
         protected override void OnProcesarEvento(PGEvento evento)

@@ -58,6 +58,10 @@ namespace PAComun.ServicioVoz
     public class SVPeticionMensajeVoz : PGEvento
     {
         public string Mensaje { get; set; }
+        /// <summary>Speaking rate, -10 to 10 (0 normal).</summary>
+        public int Velocidad { get; set; }
+        /// <summary>The audio may come from, and goes to, the voice service's phrase cache.</summary>
+        public bool Cacheable { get; set; } = true;
         public FormatoAudio? Formato { get; set; }
         public bool Encolar { get; set; }
         public bool Repetir { get; set; }
@@ -84,6 +88,8 @@ namespace PAComun.ServicioVoz
         public bool Encolar { get; set; }
         public bool Repetir { get; set; }
         public MensajeAudio Audio { get; set; }
+        /// <summary>The spoken text (of a SVPeticionMensajeVoz).</summary>
+        public string Texto { get; set; }
         public List<PGNucleo.Clases.Eventos.PGDestino.PGDestino> Destinos { get; set; }
     }
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
 
-namespace ServicioIxvaTroLib
+namespace ServicioElectroNeXLib
 {
     internal class AdaptadorEthernet
     {
@@ -162,9 +162,9 @@ namespace ServicioIxvaTroLib
         /// buffered. Only call this while Conectado, because _Stream is null otherwise. Acks and
         /// invalid bytes are discarded while searching.
         /// </summary>
-        internal MensajeIxvaTro GetMensaje()
+        internal MensajeElectroNeX GetMensaje()
         {
-            MensajeIxvaTro mensaje = null;
+            MensajeElectroNeX mensaje = null;
 
             // Sacar datos del stream y pasarlos al vector
             if (_Stream.DataAvailable)
@@ -244,19 +244,19 @@ namespace ServicioIxvaTroLib
 
                         if (_BufferRecepcion[len - 1] == 0x55)
                         {
-                            mensaje = new MensajeIxvaTro();
+                            mensaje = new MensajeElectroNeX();
 
                             // Datos del pulsador
                             mensaje.Codigo = _BufferRecepcion[17].ToString("X2") + _BufferRecepcion[18].ToString("X2") + _BufferRecepcion[19].ToString("X2");
-                            mensaje.Tipo = MensajeIxvaTro.TipoMensaje.Desconocido;
+                            mensaje.Tipo = MensajeElectroNeX.TipoMensaje.Desconocido;
                             // Any other value at offset 9 leaves the message as Desconocido, but
                             // it is still returned and its bytes are still consumed.
                             if (_BufferRecepcion[9] == 0x0A)
-                                mensaje.Tipo = MensajeIxvaTro.TipoMensaje.Cancelar;
+                                mensaje.Tipo = MensajeElectroNeX.TipoMensaje.Cancelar;
                             else if (_BufferRecepcion[9] == 0x0C)
-                                mensaje.Tipo = MensajeIxvaTro.TipoMensaje.Alarma;
+                                mensaje.Tipo = MensajeElectroNeX.TipoMensaje.Alarma;
                             else if (_BufferRecepcion[9] == 0x0E)
-                                mensaje.Tipo = MensajeIxvaTro.TipoMensaje.BajaBateria;
+                                mensaje.Tipo = MensajeElectroNeX.TipoMensaje.BajaBateria;
 
                             // The time stamp is when the frame is parsed, not a time carried in
                             // the frame.

@@ -2,10 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PAComun.Clases;
+using BD;
 using PGNucleo;
 using ProcesadorFichajesLib;
 
-namespace BD
+namespace PAComun
 {
     /// <summary>
     /// The lists that the punch engine (ProcesadorFichajesLib) works on, read for one worker over whole days from

@@ -1,6 +1,7 @@
+using BD;
 using PGNucleo;
 
-namespace BD
+namespace PAComun
 {
     /// <summary>
     /// Reading and writing the XML configurations that rows of the database keep.
