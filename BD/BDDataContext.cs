@@ -25,7 +25,7 @@ namespace BD
             _Conexion = conexion;
         }
 
-        private static string FicheroBD()
+        internal static string FicheroBD()
         {
             string fichero = ConfigurationManager.AppSettings["BaseDatos"];
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, string.IsNullOrEmpty(fichero) ? "PAServidor.db" : fichero);

@@ -9,6 +9,9 @@ namespace PGNucleo
 
         public string NombreCentro { get; set; } = "";
 
+        /// <summary>Where the client PCs reach the server (the client gateway listens on its port).</summary>
+        public PGDireccionTCP DireccionServidor { get; set; } = new PGDireccionTCP("127.0.0.1", 8500);
+
         // The mail server through which the server's notices go out.
         public string ServidorSMTP { get; set; }
         public int PuertoServidorSMTP { get; set; }

@@ -36,7 +36,21 @@ namespace PGNucleo
         /// <summary>An instance of ClaseConfiguracion: the one stored in the database, or the class's defaults.</summary>
         public object Configuracion { get; set; }
 
-        public PGVentanaServicio Ventana { get; private set; }
+        private PGVentanaServicio _Ventana;
+
+        /// <summary>The window of ClaseVentana, made on first use (a service's constructor may read it already); Cargar makes its handle on the window's thread.</summary>
+        public PGVentanaServicio Ventana
+        {
+            get
+            {
+                if (_Ventana == null && ClaseVentana != null)
+                {
+                    _Ventana = (PGVentanaServicio)Activator.CreateInstance(ClaseVentana);
+                    _Ventana.Servicio = this;
+                }
+                return _Ventana;
+            }
+        }
 
         public bool Iniciado { get; private set; }
 
@@ -75,10 +89,8 @@ namespace PGNucleo
                 Configuracion = PGConfiguracion.LeerDeBD(ClaseConfiguracion, PGConfiguracion.TipoConfiguracion.Servicio, IDServicio)
                     ?? Activator.CreateInstance(ClaseConfiguracion);
             }
-            if (ClaseVentana != null)
+            if (Ventana != null)
             {
-                Ventana = (PGVentanaServicio)Activator.CreateInstance(ClaseVentana);
-                Ventana.Servicio = this;
                 IntPtr handle = Ventana.Handle;
             }
         }
