@@ -18,7 +18,8 @@ CREATE TABLE REC_Recursos (
     NSerie TEXT,
     Descripcion TEXT,
     IDZona INTEGER REFERENCES PLA_Zonas (ID),
-    IDPersona INTEGER REFERENCES PAC_Personas (ID)
+    IDPersona INTEGER REFERENCES PAC_Personas (ID),
+    IDTipoEstadoRecurso INTEGER
 );
 
 CREATE TABLE REC_Incidencias (
@@ -403,3 +404,67 @@ CREATE VIEW PLA_LeerZonasHijas (Parametro1, IDZona) AS
         SELECT h.IDZonaSuperior, z.ID FROM PLA_Zonas z JOIN h ON z.IDPadre = h.IDZona
     )
     SELECT IDZonaSuperior, IDZona FROM h;
+
+CREATE VIEW VREC_CodigoRecursos AS
+    SELECT ID AS IDRecurso, IDTipoRecurso, NSerie AS Codigo FROM REC_Recursos;
+
+CREATE TABLE RON_DescargaNFC (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    Fecha TEXT NOT NULL,
+    GUID TEXT,
+    IDPersona INTEGER REFERENCES PAC_Personas (ID),
+    IdRecursoTag INTEGER REFERENCES REC_Recursos (ID),
+    IdIncidencia INTEGER,
+    Observaciones TEXT
+);
+
+CREATE TABLE RON_Descarga (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    Fecha TEXT NOT NULL
+);
+
+CREATE TABLE RON_Paso (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    IDDescarga INTEGER NOT NULL REFERENCES RON_Descarga (ID),
+    Fecha TEXT NOT NULL,
+    Tipo INTEGER NOT NULL,
+    Orden INTEGER NOT NULL,
+    IDPersona INTEGER REFERENCES PAC_Personas (ID),
+    IDRecurso INTEGER REFERENCES REC_Recursos (ID),
+    CodigoRFID TEXT,
+    IDIncidencia INTEGER,
+    Observaciones TEXT
+);
+
+CREATE TABLE RON_Plantilla (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT
+);
+
+CREATE TABLE RON_MarcaPlantilla (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    IDPlantilla INTEGER NOT NULL REFERENCES RON_Plantilla (ID),
+    IDRecurso INTEGER NOT NULL REFERENCES REC_Recursos (ID)
+);
+
+CREATE TABLE RON_Ronda (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    IDDescarga INTEGER NOT NULL REFERENCES RON_Descarga (ID),
+    IDPlantilla INTEGER REFERENCES RON_Plantilla (ID),
+    IDPersona INTEGER REFERENCES PAC_Personas (ID),
+    Manual BIT NOT NULL,
+    PasoInicial INTEGER NOT NULL,
+    PasoFinal INTEGER NOT NULL,
+    FechaInicio TEXT,
+    FechaFin TEXT,
+    Minutos INTEGER,
+    Incidencias INTEGER NOT NULL,
+    Porcentaje INTEGER
+);
+
+-- Resource types of the 433 MHz wireless alarms (part 021) and the Tronic PLCs (part 037).
+INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-150, 'Concentrador NX8751');
+INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-151, 'Detector inalámbrico');
+INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-152, 'Mando inalámbrico');
+INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-160, 'Autómata Tronic');
+INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-161, 'Entrada cableada genérica');
+INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-162, 'Botón de atendido');

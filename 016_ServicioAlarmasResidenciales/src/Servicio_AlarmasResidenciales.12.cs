@@ -172,7 +172,7 @@ namespace Servicio_AlarmasResidenciales
                             }
                         }
                         _AlarmasPendientes.Add(alarma);
-                        OnNuevaAlarma(bd, alarma, resumen: true, alarma.AccionPendiente);
+                        OnNuevaAlarma(bd, alarma, esInicial: true, alarma.AccionPendiente);
                         // Set after OnNuevaAlarma so that a reloaded alarm always ends up unheard,
                         // whatever the handler did.
                         alarma.Escuchada = false;

@@ -575,9 +575,9 @@ namespace Servicio_AlarmasResidenciales
                     else
                         ProcesarEvento_CrearAlarma_NoEnviarUsuario((CrearAlarma)evento);
                 }
-                else if (evento is EliminarAlarma)
+                else if (evento is PAComun.ServicioAlarmas.EliminarAlarma)
                 {
-                    ProcesarEvento_EliminarAlarma((EliminarAlarma)evento);
+                    ProcesarEvento_EliminarAlarma((PAComun.ServicioAlarmas.EliminarAlarma)evento);
                 }
                 else if (evento is ConsultarCodificacionPendiente)
                 {

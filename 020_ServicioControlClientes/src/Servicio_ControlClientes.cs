@@ -49,6 +49,7 @@ namespace Servicio_ControlClientes
 
         protected override void OnFinalizar()
         {
+            _Timer_PruebaConexionClientes.Stop();
             _ServidorEventosTCP.FinalizarServidor();
             _Clientes.Clear();
         }

@@ -18,6 +18,11 @@ namespace Servicio_ControlClientes
                 _ServidorEventosTCP.EventoRecibidoFallido += _ServidorEventosTCP_EventoRecibidoFallido;
                 _ServidorEventosTCP.ConexionProbada += _ServidorEventosTCP_ConexionProbada;
 
+                _GestorEventosTCP = _ServidorEventosTCP.GestorEventosTCP;
+                _GestorEventosTCP.ConexionProbada += _GestorEventosTCP_ConexionProbada;
+                _Timer_PruebaConexionClientes = new System.Timers.Timer(_Tiempo_Timer_PruebaConexionClientes) { AutoReset = false };
+                _Timer_PruebaConexionClientes.Elapsed += _Timer_PruebaConexionClientes_Elapsed;
+
             }
             else
             {
@@ -45,6 +50,7 @@ namespace Servicio_ControlClientes
             }
             if (ex != null)
                 throw ex;
+            _Timer_PruebaConexionClientes.Start();
         }
 
         void _ServidorEventosTCP_ConexionProbada(PGDireccionTCP direccion, bool conectado)

@@ -278,7 +278,7 @@ namespace Servicio_IntegracionTronic
             foreach (REC_Recurso r_cableado in from x in dc.REC_Recursos where x.IDRecursoPadre == automata.ID select x)
             {
                 Dispositivo_Cableado dispositivo = r_cableado.LeerConfiguracion() as Dispositivo_Cableado;
-                if (dispositivo != null && dispositivo.Posicion == numero && dispositivo.Modulo == modulo)
+                if (dispositivo != null && dispositivo.Posicion == numero && (int)dispositivo.Modulo == modulo)
                 {
                     nombre = null;
                     // Generic inputs show their configured display name. All other types show the

@@ -116,11 +116,11 @@ namespace PAComun.SistemaAvisos
     }
 
     /// <summary>Types of notice (SBA_TipoAvisos.ID).</summary>
-    public enum TipoAviso
+    public static partial class TipoAviso
     {
-        TIPO1_Notificacion = 1,
-        TIPO2_TareaUnitaria = 2,
-        TIPO3_Alarma = 3
+        public const int TIPO1_Notificacion = 1;
+        public const int TIPO2_TareaUnitaria = 2;
+        public const int TIPO3_Alarma = 3;
     }
 
     /// <summary>The steps of an alarm (SBA_TipoAccions.ID).</summary>

@@ -16,6 +16,7 @@ namespace PAComun.SistemaAvisos
         Sistema = 7,
         PACIENTE = Cliente,
         TRABAJADOR = Trabajador,
-        RECURSO_MEDIO = Recurso
+        RECURSO_MEDIO = Recurso,
+        RECURSO = Recurso
     }
 }

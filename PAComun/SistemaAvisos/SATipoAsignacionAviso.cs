@@ -6,6 +6,9 @@ namespace PAComun.SistemaAvisos
         RecursoEspecifico = 1,
         CualquierRecurso = 2,
         POR_DEFECTO = CualquierRecurso,
-        POR_USUARIO = RecursoEspecifico
+        POR_USUARIO = RecursoEspecifico,
+        /// <summary>To the agents assigned to the notice's zone.</summary>
+        AsignadoAsociacionZona = 3,
+        SOLO_AGENTES_ASIGNADOS = AsignadoAsociacionZona
     }
 }

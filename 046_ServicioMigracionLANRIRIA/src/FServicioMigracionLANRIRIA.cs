@@ -1,0 +1,40 @@
+using PGNucleo;
+using System;
+using System.Windows.Forms;
+
+namespace Servicio_MigracionLANRIRIA
+{
+    public partial class FServicioMigracionLANRIRIA : PGVentanaServicio
+    {
+        private int _MaxMensajes = 500;
+
+        public FServicioMigracionLANRIRIA()
+        {
+            InitializeComponent();
+        }
+
+        public void MensajeLog(string mensaje)
+        {
+            // Serializes concurrent callers so the trim and the add happen as one step.
+            lock (this)
+            {
+                DateTime ahora = DateTime.Now;
+                string ahora2 = ahora.ToString("dd.MM.yyyy HH:mm:ss ");
+                // Drops the oldest row before adding, so the grid never holds more than
+                // _MaxMensajes (500) rows.
+                if (ListaMensajes.Rows.Count >= _MaxMensajes)
+                {
+                    ListaMensajes.Rows.RemoveAt(0);
+                }
+                DataGridViewRow row = ListaMensajes.Rows[ListaMensajes.Rows.Add(1)];
+                row.Cells[0].Value = ahora2;
+                row.Cells[1].Value = mensaje;
+            }
+        }
+
+        private void kryptonButton1_Click(object sender, EventArgs e)
+        {
+            ListaMensajes.Rows.Clear();
+        }
+    }
+}
