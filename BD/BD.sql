@@ -259,7 +259,11 @@ CREATE TABLE PAC_Personas (
 
 -- Nurse consoles (part 028): workers' groups and users' profiles, clients, cards, action reasons.
 CREATE TABLE TRA_GrupoTrabajadors (
-    ID INTEGER PRIMARY KEY
+    ID INTEGER PRIMARY KEY,
+    IDPerfil INTEGER NOT NULL DEFAULT 0,
+    IDTipoTrabajador INTEGER,
+    EsSupervisorLocal INTEGER,
+    EsSupervisorGlobal INTEGER
 );
 
 CREATE TABLE SAT_GrupoTrabajadors (

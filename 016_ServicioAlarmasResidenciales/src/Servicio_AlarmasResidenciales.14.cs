@@ -1,6 +1,7 @@
 using Eventos;
 using PAComun.SistemaAvisos;
 using PAComun.SistemaAvisos.Eventos;
+using PAComun.Clases.Areas.SistemaAvisos.Eventos;
 using PAComun.Clases.Api;
 using PAComun.Clases.Api.Endpoints;
 using PAComun.RecepcionServiciosSMS;

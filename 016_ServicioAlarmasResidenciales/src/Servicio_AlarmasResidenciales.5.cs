@@ -1,4 +1,3 @@
-using Nucleo.Web;
 using PAComun;
 using PAComun.Clases;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.ConfiguracionServicio;

@@ -26,7 +26,6 @@ using PGNucleo;
 using Servicio_AlarmasResidenciales.Clases;
 using System;
 using System.Collections.Generic;
-using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Drawing;
 using System.Linq;

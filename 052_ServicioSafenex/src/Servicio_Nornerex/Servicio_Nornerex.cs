@@ -10,9 +10,9 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Eventos;
-using PAComun.Filtros;
 using WebSocketSharp;
 using WebSocketSharp.Server;
+using Servicio_Safenex;
 
 namespace Servicio_Nornerex
 {
@@ -53,7 +53,7 @@ namespace Servicio_Nornerex
             // creating another instance replaces the ones that existing connections and processing
             // use.
             _Notificador = new NotificadorInterfaz();
-            _Notificador.Ventana = Ventana as FServicio_Nornerex;
+            _Notificador.Ventana = Ventana as FServicio_Safenex;
             _NotificadorServicio = new NotificadorServicio();
             _NotificadorServicio.Servicio = this;
             WSBehaviour.notif = _Notificador;
@@ -76,7 +76,7 @@ namespace Servicio_Nornerex
 
         protected virtual ConfiguracionWebsockets MiConfiguracion => Configuracion as ConfiguracionWebsockets;
         protected override Type ClaseConfiguracion => typeof(ConfiguracionRondas);
-        protected override Type ClaseVentana => typeof(FServicio_Nornerex);
+        protected override Type ClaseVentana => typeof(FServicio_Safenex);
 
         protected override void OnIniciar()
         {

@@ -3,8 +3,6 @@ using PGNucleo;
 using System.Data.Linq;
 using System.Windows.Forms; 
 using BD;
-using Safenex.WSockedComunications;
-using Safenex.Model;
 using System.Linq.Expressions;
 using WebSocketSharp;
 

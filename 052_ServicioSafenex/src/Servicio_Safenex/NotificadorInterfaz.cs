@@ -1,7 +1,6 @@
 using System;
 using BD;
 using PAComun.Clases;
-using Safenex.Model;
 
 namespace Servicio_Safenex
 {
