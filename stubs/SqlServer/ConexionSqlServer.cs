@@ -34,9 +34,11 @@ namespace SqlServer
 
         internal SqliteConnection ConexionSqlite { get { return _conexion; } }
 
+        // SQLite runs a second command while a reader is open on the same connection, as SQL Server with MARS does;
+        // LINQ to SQL then reads lazily loaded rows without buffering the open reader.
         public override string ConnectionString
         {
-            get { return _conexion.ConnectionString; }
+            get { return _conexion.ConnectionString + ";MultipleActiveResultSets=True"; }
             set { }
         }
 
