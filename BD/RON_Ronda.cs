@@ -54,7 +54,12 @@ namespace BD
     [Table(Name = "dbo.RON_Plantilla")]
     public partial class RON_Plantilla
     {
-        private EntitySet<RON_MarcaPlantilla> _RON_MarcaPlantillas = new EntitySet<RON_MarcaPlantilla>();
+        private EntitySet<RON_MarcaPlantilla> _RON_MarcaPlantillas;
+
+        public RON_Plantilla()
+        {
+            _RON_MarcaPlantillas = new EntitySet<RON_MarcaPlantilla>(m => m.RON_Plantilla = this, m => m.RON_Plantilla = null);
+        }
 
         [Column(IsPrimaryKey = true, IsDbGenerated = true, AutoSync = AutoSync.OnInsert)] public int ID { get; set; }
 
@@ -70,8 +75,17 @@ namespace BD
     public partial class RON_MarcaPlantilla
     {
         [Column(IsPrimaryKey = true, IsDbGenerated = true, AutoSync = AutoSync.OnInsert)] public int ID { get; set; }
+        private EntityRef<RON_Plantilla> _RON_Plantilla;
+
         [Column] public int IDPlantilla { get; set; }
         [Column] public int IDRecurso { get; set; }
+
+        [Association(Storage = "_RON_Plantilla", ThisKey = "IDPlantilla", OtherKey = "ID", IsForeignKey = true)]
+        public RON_Plantilla RON_Plantilla
+        {
+            get { return _RON_Plantilla.Entity; }
+            set { _RON_Plantilla.Entity = value; if (value != null) IDPlantilla = value.ID; }
+        }
     }
 
     /// <summary>A processed round: its download, steps range, times, incidences and best-matching template.</summary>
