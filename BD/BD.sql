@@ -1,12 +1,15 @@
 -- Schema of the product's database, in its plainest form (SQLite through stubs/SqlServer).
 CREATE TABLE PGT_Servicios (
-    ID INTEGER PRIMARY KEY,
-    Configuracion TEXT
+    ID INTEGER NOT NULL,
+    Tipo INTEGER NOT NULL DEFAULT 0,
+    Configuracion TEXT,
+    PRIMARY KEY (ID, Tipo)
 );
 
 CREATE TABLE REC_TipoRecursos (
     ID INTEGER PRIMARY KEY,
-    Nombre TEXT
+    Nombre TEXT,
+    IDImagen INTEGER
 );
 
 CREATE TABLE REC_Recursos (
@@ -27,7 +30,8 @@ CREATE TABLE REC_Incidencias (
     Fecha DATETIME NOT NULL,
     IDRecurso INTEGER REFERENCES REC_Recursos (ID),
     IDTipoIncidencia INTEGER,
-    Descripcion TEXT
+    Descripcion TEXT,
+    FechaFinalizacion DATETIME
 );
 
 -- Notices (parts 016, 040...): live while Vivo, history after.
@@ -232,7 +236,8 @@ CREATE TABLE PLA_Zonas (
     Nombre TEXT,
     IDPadre INTEGER REFERENCES PLA_Zonas (ID),
     IDPlaza INTEGER,
-    IDTipoZona INTEGER
+    IDTipoZona INTEGER,
+    Posicion INTEGER NOT NULL DEFAULT 0
 );
 
 INSERT INTO PLA_Zonas (ID, Nombre) VALUES (1, 'Centro');
@@ -247,19 +252,27 @@ CREATE TABLE PLA_AsignacionPlazas (
 );
 
 CREATE VIEW VPLA_ClienteZonas AS
-    SELECT z.ID AS IDZona, a.IDCliente AS IDCliente
+    SELECT z.ID AS IDZona, a.IDCliente AS IDCliente, a.IDPlaza AS IDPlaza
     FROM PLA_Zonas z JOIN PLA_AsignacionPlazas a ON a.IDPlaza = z.IDPlaza
     WHERE a.FechaFin IS NULL;
 
 CREATE TABLE PAC_Personas (
     ID INTEGER PRIMARY KEY AUTOINCREMENT,
     NombreCompleto TEXT,
-    PIN TEXT
+    PIN TEXT,
+    Email TEXT,
+    Nombre TEXT,
+    Apellido1 TEXT,
+    Apellido2 TEXT,
+    Documento TEXT,
+    FechaNacimiento DATETIME,
+    Activo BIT
 );
 
 -- Nurse consoles (part 028): workers' groups and users' profiles, clients, cards, action reasons.
 CREATE TABLE TRA_GrupoTrabajadors (
     ID INTEGER PRIMARY KEY,
+    Nombre TEXT,
     IDPerfil INTEGER NOT NULL DEFAULT 0,
     IDTipoTrabajador INTEGER,
     EsSupervisorLocal INTEGER,
@@ -272,7 +285,8 @@ CREATE TABLE SAT_GrupoTrabajadors (
 );
 
 CREATE TABLE PGT_Usuarios (
-    ID INTEGER PRIMARY KEY AUTOINCREMENT
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    Login TEXT
 );
 
 CREATE TABLE PGT_Usuario_Perfils (
@@ -291,7 +305,9 @@ CREATE VIEW VREC_Persona_Tarjetas AS
 CREATE TABLE SBA_TipoMotivoAccions (
     ID INTEGER PRIMARY KEY AUTOINCREMENT,
     Nombre TEXT,
-    Activo BIT
+    Activo BIT,
+    IDTipoAccion INTEGER NOT NULL DEFAULT 0,
+    IDPadre INTEGER
 );
 
 -- Notice engine (part 016): firings, pending and done actions, alarm repeats.
@@ -358,7 +374,9 @@ CREATE TABLE SAT_ReglaAlarmas (
     IDRecurso INTEGER REFERENCES REC_Recursos (ID),
     IDCalendario INTEGER REFERENCES PAC_Calendarios (ID),
     IDZona INTEGER REFERENCES PLA_Zonas (ID),
-    Configuracion TEXT
+    Configuracion TEXT,
+    Atender BIT,
+    Codificar BIT
 );
 
 CREATE TABLE SBA_TipoMotivoAccion_TipoTrabajadors (
@@ -472,3 +490,297 @@ INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-152, 'Mando inalámbrico');
 INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-160, 'Autómata Tronic');
 INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-161, 'Entrada cableada genérica');
 INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-162, 'Botón de atendido');
+
+-- Report notification (part 049): incidence notification rules, incidences with their names, saved reports.
+CREATE TABLE REC_TipoIncidencias (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT
+);
+
+CREATE TABLE REC_ReglaNotificacions (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    Orden INTEGER NOT NULL DEFAULT 0,
+    IDTipoIncidencia INTEGER REFERENCES REC_TipoIncidencias (ID),
+    IDTipoRecurso INTEGER REFERENCES REC_TipoRecursos (ID),
+    Configuracion TEXT
+);
+
+CREATE VIEW VREC_Incidencias AS
+    SELECT i.ID, i.Fecha AS FechaInicio, i.Fecha AS FechaUltimoMensaje, i.FechaFinalizacion, 1 AS Contador,
+           i.IDTipoIncidencia, t.Nombre AS Incidencia, r.IDTipoRecurso, tr.Nombre AS TipoRecurso, r.Nombre AS Recurso,
+           z.Nombre AS Zona, i.Descripcion AS Observaciones
+    FROM REC_Incidencias i LEFT JOIN REC_TipoIncidencias t ON t.ID = i.IDTipoIncidencia
+    LEFT JOIN REC_Recursos r ON r.ID = i.IDRecurso LEFT JOIN REC_TipoRecursos tr ON tr.ID = r.IDTipoRecurso
+    LEFT JOIN PLA_Zonas z ON z.ID = r.IDZona;
+
+CREATE TABLE PGT_Vistas (
+    ID INTEGER PRIMARY KEY,
+    Configuracion TEXT
+);
+
+CREATE TABLE PGT_Informes (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    Nombre TEXT,
+    IDVista INTEGER NOT NULL REFERENCES PGT_Vistas (ID),
+    Configuracion TEXT
+);
+
+-- Migrations (Servicio_Migracion): source object Objeto of table Tabla is IDQualeto here; medical tags and cards.
+CREATE TABLE MIG_Migracion (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    Tabla TEXT NOT NULL,
+    Objeto TEXT NOT NULL,
+    IDQualeto INTEGER NOT NULL,
+    Migrado BIT NOT NULL DEFAULT 1
+);
+
+INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-200, 'Recurso Qualeto');
+INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-201, 'Tarjeta Wiegand');
+INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-202, 'Tarjeta MifareDESFire/UHF');
+INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-203, 'TAG médico');
+
+-- Laundry (parts 057, 039, 025). Garments, their deletions and the changes for the remote client carry a stamp that
+-- grows with each insert or update, across the three tables (SQL Server's rowversion): LAV_Stamp holds the last one.
+CREATE TABLE PLA_Plaza (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    Nombre TEXT,
+    IDTipoPlaza INTEGER
+);
+CREATE TABLE LAV_Empresa (ID INTEGER PRIMARY KEY, Usuario TEXT NOT NULL DEFAULT '', Nombre TEXT, Pass TEXT);
+CREATE TABLE LAV_Talla (ID INTEGER PRIMARY KEY AUTOINCREMENT, Nombre TEXT);
+CREATE TABLE LAV_Temporada (ID INTEGER PRIMARY KEY AUTOINCREMENT, Nombre TEXT);
+CREATE TABLE LAV_Color (ID INTEGER PRIMARY KEY AUTOINCREMENT, Nombre TEXT, Color TEXT);
+CREATE TABLE LAV_TipoPrenda (ID INTEGER PRIMARY KEY AUTOINCREMENT, Nombre TEXT);
+CREATE TABLE LAV_TipoLavado (ID INTEGER PRIMARY KEY AUTOINCREMENT, Nombre TEXT);
+CREATE TABLE LAV_TipoPlanchado (ID INTEGER PRIMARY KEY AUTOINCREMENT, Nombre TEXT);
+CREATE TABLE LAV_TipoSecado (ID INTEGER PRIMARY KEY AUTOINCREMENT, Nombre TEXT);
+CREATE TABLE LAV_TipoAntenaLog (ID INTEGER PRIMARY KEY, Nombre TEXT, TablaAsociada TEXT, Error BIT);
+CREATE TABLE LAV_Prenda (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    IDTag TEXT UNIQUE,
+    IDEmpresa INTEGER,
+    IDColor INTEGER,
+    IDTemporada INTEGER,
+    IDTipoLavado INTEGER,
+    IDTipoPlanchado INTEGER,
+    IDTipoPrenda INTEGER NOT NULL,
+    IDTipoSecado INTEGER,
+    NumLavados INTEGER,
+    NumLavadosCiclo INTEGER,
+    IDEstado INTEGER REFERENCES LAV_TipoAntenaLog (ID),
+    IDTalla INTEGER,
+    IDColorClasificacion INTEGER,
+    IDPropietario INTEGER REFERENCES PAC_Personas (ID),
+    Propietario TEXT,
+    Situacion TEXT,
+    CodigoClasificacion TEXT,
+    FechaCompra DATETIME,
+    FechaRegistro DATETIME,
+    SituacionEspecial TEXT,
+    AltaEnCliente BIT NOT NULL DEFAULT 0,
+    Perdida BIT NOT NULL DEFAULT 0,
+    IDPlaza INTEGER,
+    IDPlazaReposo INTEGER,
+    FechaUltimaDeteccion DATETIME,
+    stamp INTEGER
+);
+CREATE TABLE LAV_TagBorrado (ID INTEGER PRIMARY KEY AUTOINCREMENT, IdTag TEXT, IDEmpresa INTEGER, stamp INTEGER);
+CREATE TABLE LAV_CambiosCliente (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDTag TEXT, EsBorrado BIT NOT NULL DEFAULT 0, stamp INTEGER);
+CREATE TABLE LAV_Log (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    IDPrenda INTEGER NOT NULL REFERENCES LAV_Prenda (ID),
+    IDEstado INTEGER NOT NULL,
+    Fecha DATETIME NOT NULL,
+    IDAntena INTEGER REFERENCES REC_Recursos (ID),
+    IDUsuario INTEGER,
+    IDPlazaReposo INTEGER
+);
+CREATE TABLE LAV_Busqueda (ID INTEGER PRIMARY KEY AUTOINCREMENT, Titulo TEXT, Fecha DATETIME, Version INTEGER, Csv TEXT);
+-- What each person may do on the handhelds.
+CREATE TABLE LAV_Permiso (IDPersona INTEGER PRIMARY KEY REFERENCES PAC_Personas (ID), Permisos TEXT);
+CREATE VIEW VLAV_Permiso AS
+    SELECT p.ID AS Id, p.NombreCompleto AS NombreCompleto, p.PIN AS PIN, l.Permisos AS Permisos
+    FROM LAV_Permiso l JOIN PAC_Personas p ON p.ID = l.IDPersona;
+CREATE VIEW VLAV_Persona AS SELECT ID AS Id, NombreCompleto FROM PAC_Personas;
+CREATE VIEW VLAV_Plaza AS SELECT ID AS Id, Nombre FROM PLA_Plaza;
+CREATE VIEW VLAV_Prenda AS
+    SELECT IDTag AS IdTag, ID AS Id, IDEmpresa, IDColor AS IdColor, IDTemporada AS IdTemporada, IDTipoLavado AS IdTipoLavado,
+        IDTipoPlanchado AS IdTipoPlanchado, IDTipoPrenda AS IdTipoPrenda, IDTipoSecado AS IdTipoSecado, NumLavados, NumLavadosCiclo,
+        IDEstado AS IdEstado, IDTalla AS IdTalla, IDColorClasificacion AS CodigoColor, IDPropietario AS IdPropietario, Propietario,
+        Situacion, CodigoClasificacion, FechaCompra, FechaRegistro, SituacionEspecial, stamp, Perdida, IDPlaza, IDPlazaReposo
+    FROM LAV_Prenda;
+CREATE TABLE LAV_Stamp (Valor INTEGER NOT NULL);
+INSERT INTO LAV_Stamp (Valor) VALUES (0);
+CREATE TRIGGER LAV_Prenda_Alta AFTER INSERT ON LAV_Prenda BEGIN
+    UPDATE LAV_Stamp SET Valor = Valor + 1; UPDATE LAV_Prenda SET stamp = (SELECT Valor FROM LAV_Stamp) WHERE ID = NEW.ID; END;
+CREATE TRIGGER LAV_Prenda_Cambio AFTER UPDATE ON LAV_Prenda BEGIN
+    UPDATE LAV_Stamp SET Valor = Valor + 1; UPDATE LAV_Prenda SET stamp = (SELECT Valor FROM LAV_Stamp) WHERE ID = NEW.ID; END;
+CREATE TRIGGER LAV_Prenda_Baja AFTER DELETE ON LAV_Prenda BEGIN
+    INSERT INTO LAV_TagBorrado (IdTag, IDEmpresa) VALUES (OLD.IDTag, OLD.IDEmpresa); END;
+CREATE TRIGGER LAV_TagBorrado_Alta AFTER INSERT ON LAV_TagBorrado BEGIN
+    UPDATE LAV_Stamp SET Valor = Valor + 1; UPDATE LAV_TagBorrado SET stamp = (SELECT Valor FROM LAV_Stamp) WHERE ID = NEW.ID; END;
+CREATE TRIGGER LAV_CambiosCliente_Alta AFTER INSERT ON LAV_CambiosCliente BEGIN
+    UPDATE LAV_Stamp SET Valor = Valor + 1; UPDATE LAV_CambiosCliente SET stamp = (SELECT Valor FROM LAV_Stamp) WHERE ID = NEW.ID; END;
+
+-- UHF antennas (parts 024, 025): concentrators, antennas, tags; zones forbidden to wandering persons.
+INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-86, 'Concentrador UHF');
+INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-87, 'Antena UHF');
+INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-88, 'TAG UHF');
+
+CREATE VIEW VREC_Persona_TAGUHF_Errantes AS
+    SELECT IDPersona AS IdPersona, NSerie AS Tag FROM REC_Recursos WHERE IDTipoRecurso = -88 AND IDPersona IS NOT NULL;
+
+CREATE TABLE LOC_ZonaProhibidas (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    IDPersona INTEGER NOT NULL REFERENCES PAC_Personas (ID),
+    IDZona INTEGER NOT NULL REFERENCES PLA_Zonas (ID),
+    IDCalendario INTEGER REFERENCES PAC_Calendarios (ID)
+);
+
+CREATE VIEW VLOC_ZonaProhibidas AS
+    SELECT p.IDPersona, p.IDZona,
+           CASE WHEN p.IDCalendario IS NULL OR EXISTS (SELECT 1 FROM PAC_CalendarioDias d
+               WHERE d.IDCalendario = p.IDCalendario AND date(d.Fecha) = date('now', 'localtime')) THEN 1 ELSE 0 END AS CalendarioAplicaAhora
+    FROM LOC_ZonaProhibidas p;
+
+-- Location (part 055's consultation line): positions reported for resources; the views give the last one.
+CREATE TABLE LOC_Posiciones (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    IDRecurso INTEGER NOT NULL REFERENCES REC_Recursos (ID),
+    Fecha DATETIME NOT NULL,
+    IDZona INTEGER REFERENCES PLA_Zonas (ID),
+    IDZonaPlano INTEGER REFERENCES PLA_Zonas (ID)
+);
+CREATE VIEW VLOC_Recursos AS
+    SELECT p.IDRecurso, p.Fecha, p.IDZona, p.IDZonaPlano FROM LOC_Posiciones p
+    WHERE p.ID = (SELECT MAX(q.ID) FROM LOC_Posiciones q WHERE q.IDRecurso = p.IDRecurso);
+CREATE VIEW VLOC_Personas AS
+    SELECT r.IDPersona, v.Fecha, v.IDZona, v.IDZonaPlano FROM VLOC_Recursos v
+    JOIN REC_Recursos r ON r.ID = v.IDRecurso WHERE r.IDPersona IS NOT NULL;
+CREATE VIEW VREC_RecursoPlazas AS
+    SELECT r.ID AS IDRecurso, r.IDZona, z.IDPlaza FROM REC_Recursos r JOIN PLA_Zonas z ON z.ID = r.IDZona;
+
+-- Alarm engine (part 016): staff presences in rooms, the firings attended during each, terminals' last downloads,
+-- users' profiles and the hourly codings.
+CREATE TABLE SBA_Presencias (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    UUIDInterno TEXT,
+    IDPersonal INTEGER,
+    IDTipoTrabajador INTEGER,
+    IDZona INTEGER NOT NULL,
+    IDTerminal INTEGER NOT NULL,
+    IDTipoTerminal INTEGER,
+    FechaInicio DATETIME NOT NULL,
+    FechaActualizacion DATETIME,
+    FechaFin DATETIME
+);
+CREATE TABLE SBA_Presencia_Atencions (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    IDPresencia INTEGER NOT NULL REFERENCES SBA_Presencias (ID),
+    IDDisparo INTEGER NOT NULL
+);
+CREATE TABLE SAT_TerminalUltimaDescargas (IDRecurso INTEGER PRIMARY KEY, FechaUltimaDescarga DATETIME);
+CREATE TABLE PGT_Perfils (ID INTEGER PRIMARY KEY, Nombre TEXT);
+CREATE TABLE HORARIO_Codificaciones (ID INTEGER PRIMARY KEY AUTOINCREMENT, Nombre TEXT, FechaUltimaRealizacion DATETIME);
+
+-- Access-control hubs (part 031): access data of people and profiles, visitors, assets, locations, special marks.
+ALTER TABLE ACC_Accesos ADD COLUMN IDRecurso INTEGER;
+ALTER TABLE ACC_Accesos ADD COLUMN IDPersona INTEGER;
+ALTER TABLE ACC_Accesos ADD COLUMN IDTipoEstado INTEGER NOT NULL DEFAULT 0;
+ALTER TABLE ACC_Accesos ADD COLUMN IDTipoIdentificacion INTEGER NOT NULL DEFAULT 0;
+ALTER TABLE ACC_Accesos ADD COLUMN Permitido BIT NOT NULL DEFAULT 0;
+ALTER TABLE ACC_Accesos ADD COLUMN Codigo TEXT;
+ALTER TABLE PREA_Fichaje ADD COLUMN IDRecursoLector INTEGER;
+ALTER TABLE VIS_VisitaPersonas ADD COLUMN IDPersona INTEGER NOT NULL DEFAULT 0;
+ALTER TABLE VIS_VisitaPersonas ADD COLUMN VisitaFinalizada BIT NOT NULL DEFAULT 0;
+ALTER TABLE VIS_VisitaPersonas ADD COLUMN EliminarPerfil INTEGER;
+ALTER TABLE VIS_VisitaPersonas ADD COLUMN IDHistoricoPerfilPersona INTEGER;
+ALTER TABLE PAC_Personas ADD COLUMN TelefonoFijo TEXT;
+ALTER TABLE PAC_Personas ADD COLUMN TelefonoMovil TEXT;
+ALTER TABLE PAC_Personas ADD COLUMN TelefonoTrabajo TEXT;
+ALTER TABLE PAC_Personas ADD COLUMN TelefonoAdicional TEXT;
+ALTER TABLE PLA_Zonas ADD COLUMN Configuracion TEXT;
+
+CREATE TABLE ACC_Perfils (ID INTEGER PRIMARY KEY AUTOINCREMENT, Nombre TEXT);
+CREATE TABLE ACC_Perfil_Recursos (IDPerfil INTEGER NOT NULL REFERENCES ACC_Perfils (ID), IDRecurso INTEGER NOT NULL REFERENCES REC_Recursos (ID), PRIMARY KEY (IDPerfil, IDRecurso));
+CREATE TABLE ACC_Personas (
+    IDPersona INTEGER PRIMARY KEY REFERENCES PAC_Personas (ID),
+    IDPerfil INTEGER REFERENCES ACC_Perfils (ID),
+    FechaFin DATETIME,
+    AccesoConTelefonoFijo BIT NOT NULL DEFAULT 0,
+    AccesoConTelefonoMovil BIT NOT NULL DEFAULT 0,
+    AccesoConTelefonoTrabajo BIT NOT NULL DEFAULT 0,
+    AccesoConTelefonoAdicional BIT NOT NULL DEFAULT 0
+);
+CREATE TABLE ACC_HistoricoPerfilPersonas (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDPersona INTEGER NOT NULL, IDPerfil INTEGER, FechaFin DATETIME);
+CREATE TABLE ACC_Lector_ZonasAccesos (IDRecurso INTEGER PRIMARY KEY REFERENCES REC_Recursos (ID), IDZonaDestino INTEGER);
+CREATE TABLE ACT_Activos (ID INTEGER PRIMARY KEY AUTOINCREMENT, Descripcion TEXT, IDTrabajador INTEGER, IDUsuario INTEGER, FechaEnAlarma DATETIME);
+CREATE TABLE ACT_Activo_Recursos (IDRecurso INTEGER PRIMARY KEY REFERENCES REC_Recursos (ID), IDActivo INTEGER NOT NULL REFERENCES ACT_Activos (ID));
+CREATE TABLE ACT_Historicos (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDActivo INTEGER NOT NULL, IDTrabajador INTEGER, IDUsuario INTEGER, Fecha DATETIME NOT NULL, IDRecursoAntena INTEGER NOT NULL);
+CREATE TABLE LOC_Localizacions (ID INTEGER PRIMARY KEY AUTOINCREMENT, Fecha DATETIME NOT NULL, IDPersonaLocalizada INTEGER NOT NULL, IDZona INTEGER NOT NULL, IDRecursoTag INTEGER, IDZonaPlano INTEGER, X REAL, Y REAL);
+CREATE TABLE MAR_MarcaEspecials (ID INTEGER PRIMARY KEY AUTOINCREMENT, Fecha DATETIME NOT NULL, IDRecurso INTEGER, IDTrabajador INTEGER, InformacionAdicional TEXT, Correcto BIT NOT NULL DEFAULT 0);
+CREATE TABLE PAC_Configuracion_CamposExtras (ID INTEGER PRIMARY KEY AUTOINCREMENT, Tabla TEXT, Etiqueta TEXT, NombreCampo TEXT);
+DROP VIEW VREC_Persona_Tarjetas;
+CREATE VIEW VREC_Persona_Tarjetas AS
+    SELECT IDPersona, NSerie AS Codigo, ID AS IDRecurso FROM REC_Recursos WHERE IDPersona IS NOT NULL AND NSerie IS NOT NULL;
+-- Vehicle tags (-25), location tags (-26) and UCR cards (-27) of each person.
+CREATE VIEW VREC_Persona_TAGVehiculos AS SELECT IDPersona, ID AS IDRecurso, NSerie AS Codigo FROM REC_Recursos WHERE IDTipoRecurso = -25;
+CREATE VIEW VREC_Persona_TAGLocalizacions AS SELECT IDPersona, ID AS IDRecurso, NSerie AS Codigo FROM REC_Recursos WHERE IDTipoRecurso = -26;
+CREATE VIEW VREC_Persona_UCRs AS SELECT IDPersona, ID AS IDRecurso, NSerie AS Codigo FROM REC_Recursos WHERE IDTipoRecurso = -27;
+
+-- What changed in each resource since it was programmed into its terminal (part 055, 018).
+CREATE TABLE REC_EstadoConfiguracionRecursos (
+    IDRecurso INTEGER PRIMARY KEY REFERENCES REC_Recursos (ID),
+    Nuevo BIT NOT NULL DEFAULT 0,
+    CambioConfiguracion BIT NOT NULL DEFAULT 0,
+    CambioZona BIT NOT NULL DEFAULT 0,
+    CambioEstado BIT NOT NULL DEFAULT 0,
+    CambioAsignacion BIT NOT NULL DEFAULT 0
+);
+
+-- Teleprogramming, firmware and tests of the telephony service's terminals (part 055).
+CREATE TABLE SAT_ProgramacionActuals (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDRecurso INTEGER NOT NULL REFERENCES REC_Recursos (ID),
+    IDParametro INTEGER NOT NULL, Valor TEXT, UltimaActualizacion DATETIME);
+CREATE TABLE SAT_ProgramacionPendientes (IDTeleprogramacion INTEGER PRIMARY KEY AUTOINCREMENT, IDRecurso INTEGER NOT NULL REFERENCES REC_Recursos (ID),
+    IDParametro INTEGER NOT NULL, Valor TEXT, EsLectura BIT);
+CREATE TABLE SAT_TipoMotivoAccions (IDTipoMotivoAccion INTEGER PRIMARY KEY REFERENCES SBA_TipoMotivoAccions (ID), Codigo TEXT);
+CREATE TABLE SAT_Firmwares (IDTipoTerminal INTEGER PRIMARY KEY, Firmware BLOB, Overlay BLOB, DataFlash BLOB);
+CREATE TABLE SAT_PruebaDescargadas (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDRecurso INTEGER NOT NULL REFERENCES REC_Recursos (ID),
+    Fecha DATETIME NOT NULL, DatosPrueba BLOB, TextoPrueba TEXT);
+CREATE TABLE SAT_TipoRecursoNombreAlarmas (IDTipoRecurso INTEGER PRIMARY KEY REFERENCES REC_TipoRecursos (ID), TextoAlarma TEXT);
+
+-- Call accounting (part 054): priced calls and their steps, incoming calls, operators and tariff versions, modules,
+-- reports of profiles, clients' contacts; lines (-3) are resources whose NSerie is the extension.
+INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-3, 'Línea telefónica');
+CREATE TABLE TAR_Llamadas (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT, HoraInicio DATETIME NOT NULL, Duracion INTEGER NOT NULL, Pasos INTEGER NOT NULL,
+    TelefonoDestino TEXT, ExtensionOrigen TEXT, IDTipoTarificacion INTEGER NOT NULL, Cama INTEGER NOT NULL,
+    IDCliente INTEGER, IDPlaza INTEGER, IDHabitacionOrigen INTEGER, LlamadaCliente BIT NOT NULL, TextoError TEXT,
+    IncrementoPrecio REAL NOT NULL DEFAULT 0, IDVersionTarifa INTEGER REFERENCES TAR_VersionTarifas (ID)
+);
+CREATE TABLE TAR_LlamadaActividads (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT, IDLlamada INTEGER NOT NULL REFERENCES TAR_Llamadas (ID), Orden INTEGER NOT NULL,
+    Origen TEXT, Destino TEXT, Duracion INTEGER NOT NULL, Pasos INTEGER NOT NULL, Actividad TEXT
+);
+CREATE TABLE TAR_LlamadaEntrantes (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT, Fecha DATETIME NOT NULL, Duracion INTEGER NOT NULL, TfnoOrigen TEXT,
+    IDZonaDestino INTEGER, IDClienteDestino INTEGER, IDPersonaOrigen INTEGER, TextoError TEXT
+);
+CREATE TABLE TAR_Operadors (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDOperadorRemoto INTEGER NOT NULL, Nombre TEXT);
+CREATE TABLE TAR_VersionTarifas (ID INTEGER PRIMARY KEY AUTOINCREMENT, FechaAplicacion DATETIME NOT NULL);
+CREATE TABLE TAR_VersionTarifaTiempos (
+    IDVersionTarifa INTEGER PRIMARY KEY REFERENCES TAR_VersionTarifas (ID), IDOperador INTEGER NOT NULL REFERENCES TAR_Operadors (ID),
+    IDVersionRemota INTEGER, PrecioEstablecimiento REAL NOT NULL DEFAULT 0, PrecioMinuto REAL NOT NULL DEFAULT 0
+);
+CREATE TABLE TAR_VersionTarifaPasos (IDVersionTarifa INTEGER PRIMARY KEY REFERENCES TAR_VersionTarifas (ID), PrecioPaso REAL NOT NULL DEFAULT 0);
+CREATE TABLE PGT_Modulos (ID INTEGER PRIMARY KEY, Configuracion TEXT);
+CREATE TABLE PGT_Permiso_Perfil_Informes (IDPerfil INTEGER NOT NULL, IDInforme INTEGER NOT NULL, PRIMARY KEY (IDPerfil, IDInforme));
+CREATE TABLE CLI_Cliente_Contactos (IDCliente INTEGER NOT NULL, IDPersona INTEGER NOT NULL, PRIMARY KEY (IDCliente, IDPersona));
+
+-- Dravavio gateway (part 036): firings and done actions as the MEDIP terminals list them.
+CREATE VIEW VSBA_AvisoDisparados AS SELECT * FROM VSBA_AvisoInformacionAgrupadas;
+CREATE VIEW VSBA_AccionRealizadas AS
+    SELECT r.IDDisparoAviso AS IDDisparoAviso, r.Fecha AS FechaRealizacion, m.Nombre AS Motivo, r.Observaciones AS Observaciones
+    FROM SBA_AccionRealizadas r LEFT JOIN SBA_TipoMotivoAccions m ON m.ID = r.IDMotivoAccion;
+CREATE TABLE REC_HistoricoAsignacionRecursos (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDRecurso INTEGER NOT NULL REFERENCES REC_Recursos (ID),
+    Fecha DATETIME NOT NULL, IDPersona INTEGER REFERENCES PAC_Personas (ID));

@@ -10,6 +10,10 @@ namespace BD
         [Column(IsPrimaryKey = true)]
         public int ID { get; set; }
 
+        /// <summary>The kind of configuration (PGConfiguracion.TipoConfiguracion): 0 a service's or the host's, 1 private.</summary>
+        [Column(IsPrimaryKey = true)]
+        public int Tipo { get; set; }
+
         [Column]
         public string Configuracion { get; set; }
     }

@@ -27,9 +27,9 @@ namespace BD
         [Column] public string TextoExtra { get; set; }
         [Column] public DateTime? HoraFinEsperada { get; set; }
         [Column] public int Prioridad { get; set; }
-        [Column] public XElement Destinos { get; set; }
-        [Column] public XElement Programacion { get; set; }
-        [Column] public XElement DatosXml { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public XElement Destinos { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public XElement Programacion { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public XElement DatosXml { get; set; }
         [Column] public int? IDTipoMotivoAccion { get; set; }
         [Column] public Guid? UUIDInterno { get; set; }
         [Column] public int? IDPersona_Alarma { get; set; }
@@ -119,7 +119,7 @@ namespace BD
         [Column] public int IDTipoAccion { get; set; }
         [Column] public DateTime Fecha { get; set; }
         [Column] public DateTime? FechaFinEsperada { get; set; }
-        [Column] public XElement Destinos { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public XElement Destinos { get; set; }
 
         [Association(Storage = "_SBA_DisparoAviso", ThisKey = "IDDisparoAviso", OtherKey = "ID", IsForeignKey = true)]
         public SBA_DisparoAviso SBA_DisparoAviso

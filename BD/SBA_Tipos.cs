@@ -109,7 +109,27 @@ namespace BD
             TECNICA = 10,
             INCENDIO = 11,
             INTRUSION = 12,
-            RFID_ZonaNoPermitida = 13
+            RFID_ZonaNoPermitida = 13,
+            AlarmaResidencial = ALARMA,
+            ALARMAPERSONAL = ALARMA,
+            ALARMA_BANYO = BANIO,
+            ALARMA_MONITOR = MONITOR,
+            MEDICO = MEDICA,
+            Medico = MEDICA,
+            Ayuda = AYUDA,
+            CAIDAS = PGCAIDADUSUARIO,
+            Sistema = TECNICA,
+            SistemaRFID = RFID_ZonaNoPermitida,
+            ASISTENCIA = AYUDA,
+            AyudaAlMedico = 14,
+            AyudaMedicoYEnfermera = 15,
+            ALARMA_PERSONAL_URGENCIA_MEDICO = 16,
+            ALARAMA_PERSONAL_URGENCIA_ENFERMERA = 17,
+            ALARMA_DIFERIBLE_MEDICO = 18,
+            ALARMA_DIFERIBLE_URGENTE = 19,
+            ALARMA_BAJA = 20,
+            PERSONACOMENTARIOS = 21,
+            SistemaMedico = 22
         }
     }
 

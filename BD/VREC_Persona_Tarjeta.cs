@@ -8,7 +8,7 @@ namespace BD
     public partial class VREC_Persona_Tarjeta
     {
         [Column]
-        public int IDPersona { get; set; }
+        public int? IDPersona { get; set; }
 
         [Column]
         public string Codigo { get; set; }

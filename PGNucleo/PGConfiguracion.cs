@@ -25,12 +25,13 @@ namespace PGNucleo
 
         public void EscribirEnBD(TipoConfiguracion tipo, int id)
         {
+            int clave = Clave(tipo);
             using (BDDataContext dc = new BDDataContext())
             {
-                PGT_Servicio servicio = dc.PGT_Servicios.FirstOrDefault(x => x.ID == id);
+                PGT_Servicio servicio = dc.PGT_Servicios.FirstOrDefault(x => x.ID == id && x.Tipo == clave);
                 if (servicio == null)
                 {
-                    servicio = new PGT_Servicio { ID = id };
+                    servicio = new PGT_Servicio { ID = id, Tipo = clave };
                     dc.PGT_Servicios.InsertOnSubmit(servicio);
                 }
                 servicio.EscribirConfiguracion(this);
@@ -38,12 +39,16 @@ namespace PGNucleo
             }
         }
 
+        // A private configuration has a row of its own beside the service's; the host's settings are service 0's.
+        private static int Clave(TipoConfiguracion tipo) => tipo == TipoConfiguracion.Privada ? (int)tipo : 0;
+
         /// <summary>The configuration of that type stored for id, or null when none is stored.</summary>
         public static object LeerDeBD(Type clase, TipoConfiguracion tipo, int id)
         {
+            int clave = Clave(tipo);
             using (BDDataContext dc = new BDDataContext())
             {
-                PGT_Servicio servicio = dc.PGT_Servicios.FirstOrDefault(x => x.ID == id);
+                PGT_Servicio servicio = dc.PGT_Servicios.FirstOrDefault(x => x.ID == id && x.Tipo == clave);
                 object r = servicio?.LeerConfiguracion();
                 return clase.IsInstanceOfType(r) ? r : null;
             }

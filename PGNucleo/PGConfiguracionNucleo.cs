@@ -16,6 +16,8 @@ namespace PGNucleo
         public string ServidorSMTP { get; set; }
         public int PuertoServidorSMTP { get; set; }
         public string UsuarioEmailOrigen { get; set; }
+        /// <summary>Login on the SMTP server (except on GMAIL, which takes UsuarioEmailOrigen).</summary>
+        public string UsuarioServidorSMTP { get; set; }
         public string PasswordEmailOrigen { get; set; }
         public string EmailNotificacionErrorServidorDestino { get; set; }
 

@@ -10,5 +10,8 @@ namespace PGNucleo
         PGLicencia Licencia { get; }
 
         PGConfiguracionNucleo ConfiguracionNucleo { get; }
+
+        /// <summary>IDServicio of the integration services that name it through the server (<c>Servidor.TipoServicioIntegracion</c>).</summary>
+        public enum TipoServicioIntegracion { NX04102 = 14 }
     }
 }

@@ -6,7 +6,7 @@ namespace PGNucleo
     /// The installation's licence: the services and modules it allows. No licence key can be read here, so DeBD gives
     /// a licence that allows nothing.
     /// </summary>
-    public class PGLicencia
+    public partial class PGLicencia
     {
         public List<int> ServiciosLicenciados { get; } = new List<int>();
 

@@ -27,6 +27,9 @@ namespace PGNucleo
 
         public virtual List<int> ServiciosCompañerosDeLicencia => new List<int>();
 
+        /// <summary>Seconds the service may take to stop beyond the usual wait.</summary>
+        public virtual int TiempoAdicionalFinalizacionServicio => 20;
+
         protected virtual Type ClaseVentana => null;
 
         protected virtual Type ClaseConfiguracion => null;

@@ -58,7 +58,7 @@ namespace PGNucleo
                 {
                     continue;
                 }
-                foreach (Type tipo in tipos.Where(t => typeof(PGServicio).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null))
+                foreach (Type tipo in tipos.Where(EsServicio))
                 {
                     try
                     {
@@ -71,6 +71,19 @@ namespace PGNucleo
                 }
             }
             return r.OrderBy(s => s.IDServicio);
+        }
+
+        /// <summary>A class of service that can be created; false for a type whose fields need an assembly not beside the program.</summary>
+        private static bool EsServicio(Type t)
+        {
+            try
+            {
+                return typeof(PGServicio).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null;
+            }
+            catch
+            {
+                return false;
+            }
         }
 
         /// <summary>A service that needs a licence runs only when the licence allows it.</summary>
@@ -167,6 +180,14 @@ namespace PGNucleo
                 {
                     foreach (PGServicio servicio in Servicios.Where(s => s.IDServicio == finalizar.IDServicio))
                         FinalizarServicio(servicio);
+                }
+                if (evento is PGEvento_ReiniciarServicio reiniciar)
+                {
+                    foreach (PGServicio servicio in Servicios.Where(s => s.IDServicio == reiniciar.IDServicio && s.Iniciado))
+                    {
+                        FinalizarServicio(servicio);
+                        IniciarServicio(servicio);
+                    }
                 }
                 foreach (var suscripcion in _Suscripciones.ToList())
                 {

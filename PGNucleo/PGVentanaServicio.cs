@@ -11,7 +11,7 @@ namespace PGNucleo
     /// Window of a service: a list of categories on the left and, in _PanelFondo, the panel of the chosen one
     /// (PanelCategoria1..20, filled by the service's window).
     /// </summary>
-    public class PGVentanaServicio : Form
+    public partial class PGVentanaServicio : Form
     {
         protected KryptonPanel PanelCategoria1;
         protected KryptonPanel PanelCategoria2;

@@ -56,6 +56,7 @@ namespace Protocolo
         Adicion = 128,
         Adicion_Backup = 256,
         Adicion_Pasillo_Pendiente = 512,
+        Ninguno = Nada
     }
 
     /// <summary>Flags of the cause a terminal gives for its call.</summary>
@@ -101,6 +102,29 @@ namespace Protocolo
         FINPARATX,
         TerminalNoEncontrado,
         ErrorMemoria,
+        Correcto,
+        OK = Correcto,
+        SATISFACTORIO = Correcto,
+        TERMINADO,
+        CorrectoServicioFin,
+        TerminarTodas,
+        SoloLlamada,
+        USUARIO,
+        USUARIOANULA,
+        COMUNICACIONESOLICITADA,
+        ColgadoDesdeTerminal,
+        Alarma,
+        PruebaSupervision,
+        Error,
+        ErrorCausa,
+        CODIGOERR,
+        ERROR_PROGRAMANDO,
+        ERRAUDIO,
+        NoSeRecibioVoz,
+        Calidad,
+        NoDisponible,
+        ResourceNotFoundException,
+        Desconocido
     }
 
     /// <summary>Action a terminal performs on an alarm.</summary>

@@ -17,14 +17,9 @@ using Servicio_AlarmasResidenciales.Clases;
 using PAComun.Clases.NewSistemaCodificaciones.Presencia;
 using PAComun.ConfiguracionRecursosXML;
 using Servicio_AlarmasResidenciales.Properties;
-using PAComun.ServicioColaMensajeria.CMColaAccionesColaMensajeria;
 using System.Runtime;
 using System.Net.Http;
-using PAComun.ServicioColaMensajeria;
 using System.Security.Cryptography.X509Certificates;
-using PAComun.Clases.NewSistemaCodificaciones.SistemaAvisos;
-using PAComun.ServicioListaEspera;
-using PAComun.SistemaListaEspera;
 
 namespace Servicio_AlarmasResidenciales
 {
@@ -118,7 +113,7 @@ namespace Servicio_AlarmasResidenciales
                                                 SAT_ReglaAlarma ra = dc.SAT_ReglaAlarmas.FirstOrDefault(x => x.ID == accion.ID);
                                                 if (ra != null) {
                                                     if (ra.IDZona == null) {
-                                                        idsZonasSipa = new List<int?>(); idsZonasSipa.AddRange(from x in dc.PLA_Zonas select x.ID);
+                                                        idsZonasSipa = new List<int?>(); idsZonasSipa.AddRange(from x in dc.PLA_Zonas select (int?)x.ID);
                                                     } else {
                                                         idsZonasSipa = (from x in dc.PLA_LeerZonasHijas(ra.IDZona) select x.IDZona).ToList();
                                                         idsZonasSipa.Add(ra.IDZona);

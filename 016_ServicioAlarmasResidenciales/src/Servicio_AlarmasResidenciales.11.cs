@@ -12,24 +12,20 @@ using System.Windows;
 using System.Linq;
 using PGNucleo.Clases;
 using Servicio_AlarmasResidenciales.Properties;
-using PGNucleo.Servicio;
 using Servicio_AlarmasResidenciales.Clases;
 using PAComun;
-using PGNucleo.Procesos;
 using PAComun.ServicioAlarmas;
 using PAComun.Clases.NewSistemaCodificaciones.MotivosCodificacion;
 using System.Security.Cryptography;
-using PAComun.ConfiguracionRecursosXML.ConfiguracionTerminalFenbenia.EstadoConfiguracionAccesos;
 using PAComun.Clases.NewSistemaCodificaciones;
 using PAComun.SistemaAvisos;
-using PAComun.Clases.NewSistemaCodificaciones.TipoTrabajador;
 using System.Globalization;
 using System.Xml.Serialization;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.ConfiguracionServicio;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases;
 using System.Net.Http;
 using PAComun.ConfiguracionRecursosXML;
-using PAComun.Eventos;
+using static PAComun.ConfiguracionRecursosXML.ConfiguracionTerminalFenbenia.EstadoConfiguracionAccesos;
 using System.Net.NetworkInformation;
 #endregion
 

@@ -1,7 +1,5 @@
 using PGNucleo;
 using PGNucleo.Clases.Eventos.PGDestino;
-using PGNucleo.DB;
-using PGNucleo.Kernel;
 using PAComun;
 using PAComun.Clases.Areas.SistemaAvisos.Clases.SAProgramacionAviso;
 using PAComun.Clases.Areas.SistemaAvisos.Eventos;
@@ -466,7 +464,7 @@ namespace Servicio_AlarmasResidenciales
                                 // profile ID.
                                 var usuarios = dco
                                     .PGT_Usuario_Perfils.Where(up => up.IDPerfil == destinoAviso.ID)
-                                    .Select(up => up.IDUsuario);
+                                    .Select(up => (int?)up.IDUsuario);
 
                                 foreach (int idTrabajador in dco
                                     .TRA_Trabajadors.Where(t => usuarios.Contains(t.IDUsuario))
@@ -480,7 +478,7 @@ namespace Servicio_AlarmasResidenciales
                         {
                             using (BDDataContext dco = new BDDataContext())
                             {
-                                var usuarios = dco.PGT_Usuarios.Select(u => u.ID).ToList();
+                                var usuarios = dco.PGT_Usuarios.Select(u => (int?)u.ID).ToList();
 
                                 foreach (int idTrabajador in dco
                                     .TRA_Trabajadors.Where(t => usuarios.Contains(t.IDUsuario))

@@ -6,22 +6,15 @@ using BD;
 using PGNucleo.Clases;
 using PAComun.SistemaAvisos;
 using System.Windows.Forms;
-using PAComun.Clases.Fechas;
 using Servicio_AlarmasResidenciales;
 using Servicio_AlarmasResidenciales.Clases;
 using PAComun;
-using PAComun.Clases.Utiles;
-using PAComun.Clases.Alarmas.Residencia;
 using System.Net.Http;
-using PAComun.ApiAlarmasResidenciales.Request;
-using PAComun.ApiAlarmasResidenciales.Response;
-using static PAComun.ApiAlarmasResidenciales.Response.errorResponse;
 using System.Net.Http.Headers;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases;
 using PAComun.Tipos;
 using System.Resources;
 using PAComun.ServicioTelefonia;
-using PAComun.Extensiones.Enums;
 using PGNucleo.Clases.Eventos.PGDestino;
 
 

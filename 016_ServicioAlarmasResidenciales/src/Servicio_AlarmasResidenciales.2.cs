@@ -6,22 +6,14 @@ using System.Net.Http;
 using System.Windows.Forms;
 using BD;
 using PAComun;
-using PAComun.Alarmas;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.ConfiguracionServicio;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Enum;
-using PAComun.Clases.NewSistemaCodificaciones.Codificacion.BoldTiles;
-using PAComun.Clases.NewSistemaCodificaciones.Identificacion;
 using PAComun.Clases.NewSistemaCodificaciones.Presencia;
-using PAComun.Clases.NewSistemaCodificaciones.Tareas;
-using PAComun.ClasesBD_Extensiones;
-using PAComun.ModificADOR;
 using PAComun.ServicioAlarmas;
-using PAComun.ServicioHorario;
-using PAComun.ServicioLSW;
 using PAComun.SistemaAvisos;
-using PAComun.Clases.NewSistemaCodificaciones.Eventos;
 using PGNucleo;
+using PAComun.Clases.NewSistemaCodificaciones.Eventos;
 using static PAComun.ServicioAlarmas.ConfiguracionGrupoTrabajador;
 
 namespace Servicio_AlarmasResidenciales

@@ -8,41 +8,21 @@ using System.Data.Linq;
 using System.Collections.Generic;
 using PGNucleo;
 using BD;
-using PAComun.Clases.Areas.Terminales;
 using PAComun.ServicioAlarmas;
 using System.Linq;
-using PAComun.Clases.Areas.TablasComunes;
-using PAComun.ClasesZonasCP;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases;
-using PAComun.BalanzaPrecios;
 using PAComun.SistemaAvisos;
-using PAComun.SistemasAuxiliaresPersonal;
-using PAComun.Clases.Areas.Turnos;
-using PAComun.Common;
-using PAComun.Clases.SistemaCalendario;
 using System.Net.NetworkInformation;
 using System.Windows.Forms;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.ConfiguracionServicio;
 using Servicio_AlarmasResidenciales.Clases;
-using PAComun.Clases.Areas.CRM;
-using PAComun.Clases.Users;
-using PAComun.PlanificacionTrabajo.Extensiones;
 using PAComun.Clases.NewSistemaCodificaciones.Presencia;
 using System.Security.Cryptography;
-using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.SyncSistemaCodificaciones;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Servicio_AlarmasResidenciales.Properties;
 using ComponentFactory.Krypton.Toolkit;
-using Servicio_AlarmasResidenciales.Sync;
-using Servicio_AlarmasResidenciales.Manager;
-using Servicio_AlarmasResidenciales.ConfiguracionServicio;
-using Servicio_AlarmasResidenciales.Tasks;
-using Servicio_AlarmasResidenciales.Eventos;
 using PAComun.Clases.NewSistemaCodificaciones.MotivosCodificacion;
-using PAComun.SistemaAvisos.Destinos;
-using BD.Clases.SbA;
-using PAComun.Clases.Areas.Sba;
 using TipoNivelLog = Servicio_AlarmasResidenciales.FServicio_AlarmasResidenciales.TipoNivelLog;
 
 namespace Servicio_AlarmasResidenciales
@@ -439,7 +419,7 @@ namespace Servicio_AlarmasResidenciales
             }
 
             SetEventoLog(TipoNivelLog.DEBUG_0, "CrearActividadTarjeta(). Entrando en CrearNuevoAviso()");
-            var idAviso = CrearNuevoAviso(evento, forceComeFromConsole: true); //Origen consola para evitar el envío a Client/App 
+            var idAviso = CrearNuevoAviso(evento, notificarCambiosAlRestoDelSistema: false); //Origen consola para evitar el envío a Client/App 
             SetEventoLog(TipoNivelLog.DEBUG_0, "CrearActividadTarjeta(). Fin de CrearNuevoAviso()");
 
             //Obtenemos el disparo de aviso de nueva tarea...
@@ -568,7 +548,7 @@ namespace Servicio_AlarmasResidenciales
                     pendiente.Aviso = aviso;
                     _TareasPendientes.Add(pendiente);
                 }
-                CrearNuevoAviso(evento, forceComeFromConsole: true);  //Origen consola para evitar el envío a Client/App 
+                CrearNuevoAviso(evento, notificarCambiosAlRestoDelSistema: false);  //Origen consola para evitar el envío a Client/App 
 
                 EnviarEventoAServidor(this, evento);
 

@@ -4,12 +4,11 @@ using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Configuracion
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Eventos;
 using PAComun.Clases.Areas.SistemaAvisos.Eventos;
 using PAComun.ServicioAlarmas;
+using static PAComun.ServicioAlarmas.RespuestaCodificacion;
 using PAComun.SistemaAvisos;
 using Servicio_AlarmasResidenciales.Clases;
 using System;
 using System.Linq;
-using static PAComun.ServicioAlarmas.RespuestaCodificacion;
-using static PAComun.SistemaAvisos.SistemaAvisos;
 
 namespace Servicio_AlarmasResidenciales
 {

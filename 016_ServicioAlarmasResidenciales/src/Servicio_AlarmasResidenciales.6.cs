@@ -2,7 +2,6 @@ using BD;
 using PAComun;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases;
-using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Enums;
 using PAComun.SistemaAvisos;
 using Servicio_AlarmasResidenciales.Clases;
 using System;

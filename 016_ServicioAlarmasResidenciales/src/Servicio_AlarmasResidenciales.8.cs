@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PGNucleo;
-using PAComun.ConfiguracionRecursosXML.ConfiguracionTerminalFenbenia.EstadoConfiguracionAccesos;
 using BD;
 using Servicio_AlarmasResidenciales.Clases;
 using PAComun;
+using static PAComun.ConfiguracionRecursosXML.ConfiguracionTerminalFenbenia.EstadoConfiguracionAccesos;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales;
-using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.InformacionLogica;
+using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases;
 
 namespace Servicio_AlarmasResidenciales
 {

@@ -2,9 +2,9 @@ using System;
 using System.Linq;
 using System.Text;
 using System.IO.Ports;
-using BellaTix.ServicioEnvioSMS;
+using PAComun.ServicioEnvioSMS;
 using System.Threading;
-using PelveBex;
+using PGNucleo;
 
 namespace Servicio_EnvioSMS
 {

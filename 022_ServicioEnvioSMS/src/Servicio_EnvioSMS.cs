@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
-using PelveBex;
+using PGNucleo;
 using System.IO.Ports;
-using BellaTix;
-using BellaTix.ServicioEnvioSMS;
+using PAComun;
+using PAComun.ServicioEnvioSMS;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using System.Timers;
@@ -57,7 +57,7 @@ namespace Servicio_EnvioSMS
 
 		public override Image Imagen
 		{
-			get { return BellaTix.Properties.Resources.Servicio_ComunicacionGSM; }
+			get { return PAComun.Properties.Resources.Servicio_ComunicacionGSM; }
 		}
 
 		public override List<Type> ClasesEventoRecepcion
@@ -154,8 +154,7 @@ namespace Servicio_EnvioSMS
 			string numero = Regex.Replace(sms.NumeroDestino, "[^0-9]", "");
 			for (int i = 0; i < _Modems.Count(); i++)
 			{
-				if (modemused >= _Modems.Count())
-					modemused = 0;
+				modemused %= _Modems.Count();
 				if (_Modems[modemused].PuedeEnviar)
 				{
 					_Modems[modemused].EnviarSMS(numero, sms.Texto, sms.GUID, sms.Tipo);
@@ -204,9 +203,8 @@ namespace Servicio_EnvioSMS
 
 			_Timer = new System.Timers.Timer(5000);
 			_Timer.Elapsed += Timer_Elapsed;
-			// With AutoReset off the timer fires once, 5 seconds after start, so the pending list
-			// is checked only that one time.
-			_Timer.AutoReset = false;
+			// The pending list is checked every 5 seconds.
+			_Timer.AutoReset = true;
 			_Timer.Start();
 
 			((Control)Ventana).Invoke
@@ -258,7 +256,7 @@ namespace Servicio_EnvioSMS
 						}
 					}
 					else
-						ResultadoSMS(BellaTix.ServicioEnvioSMS.ResultadoEnvioSMS.TipoResultado.ModemNoDisponible, sms.GUID);
+						ResultadoSMS(PAComun.ServicioEnvioSMS.ResultadoEnvioSMS.TipoResultado.ModemNoDisponible, sms.GUID);
 				}
 			}
 		}
@@ -284,7 +282,7 @@ namespace Servicio_EnvioSMS
 		/// <param name="texto"></param>
 		public void SMSRecibido(string telefono, string texto)
 		{
-			BellaTix.ServicioEnvioSMS.SMSRecibido sms = new BellaTix.ServicioEnvioSMS.SMSRecibido();
+			PAComun.ServicioEnvioSMS.SMSRecibido sms = new PAComun.ServicioEnvioSMS.SMSRecibido();
 			sms.Texto = texto;
 			// A leading 00 or + and the country calling code that follows are removed; for example
 			// "+34600111222" becomes "600111222".

@@ -14,13 +14,12 @@ using FEDM.Core;
 using PAComun;
 using PAComun.Clases;
 using PAComun.ConfiguracionRecursosXML;
-using PAComun.Eventos;
 using PAComun.ServicioIntegracionAntenasFEIG;
 using PGNucleo;
 using Servicio_IntegracionAntenasFEIG.Models;
 using static FEDM.Core.IBrmTableGroup;
 using static PAComun.ConfiguracionRecursosXML.Concentrador_ID_ISC_LRU1002_EU;
-using static PAComun.Eventos.PGEvento_Periodica;
+using Eventos;
 using static Servicio_IntegracionAntenasFEIG.FServicio_IntegracionAntenasFEIG;
 using Resources = Servicio_IntegracionAntenasFEIG.Properties.Resources;
 
@@ -37,7 +36,7 @@ namespace Servicio_IntegracionAntenasFEIG
 		public override string Nombre => Resources.Servicio_IntegracionAntenasFEIG_NombreServicio;
 		public override string Descripcion => Resources.Servicio_IntegracionAntenasFEIG_DescripcionServicio;
 		public override Image Imagen => PAComun.Properties.Resources.Servicio_AntenasUHF;
-		public override List<Type> ClasesEventoRecepcion => new List<Type> { typeof(PGEvento_Timer1m) };
+		public override List<Type> ClasesEventoRecepcion => new List<Type> { typeof(PGEvento_Timer1m), typeof(PAEvento_RecursoModificado) };
 		public override bool RequiereLicencia => true;
 		protected override Type ClaseVentana => typeof(FServicio_IntegracionAntenasFEIG);
 		protected override Type ClaseConfiguracion => typeof(ConfiguracionServicioIntegracionAntenasFEIG);
@@ -230,9 +229,10 @@ namespace Servicio_IntegracionAntenasFEIG
 						aux.IDRecursoPadre = rec.IDRecursoPadre;
 						aux.IDZona = rec.IDZona;
 
-						// An added resource gets its own reader started. A modified resource
+						// An added concentrator gets its own reader started. A modified resource
 						// reuses the one it already had.
-						aux.IniciarReader(BufferSize, this, Ack);
+						if (aux.IDTipoRecurso == IDTIPORECURSO_CONCENTRADOR_UHF)
+							aux.IniciarReader(BufferSize, this, Ack);
 						ListaRecursosHardware.Add(aux);
 						Log(TipoMensajeLog.ATENCION, Resources.RecursoModificado_ModificacionesCargadasEnCache);
 						Log(TipoMensajeLog.ATENCION, Resources.RecursoModificado_ModificacionesAplicadas);

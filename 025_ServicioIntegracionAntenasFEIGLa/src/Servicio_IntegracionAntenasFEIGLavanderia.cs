@@ -4,6 +4,7 @@ using FEDM.Core;
 using PAComun;
 using PAComun.Clases;
 using PAComun.ConfiguracionRecursosXML;
+using PAComun.ServicioIntegracionAntenasFEIG;
 using PAComun.ServicioIntegracionAntenasFEIGLavanderia;
 using PGNucleo;
 using Servicio_IntegracionAntenasFEIGLavanderia;
@@ -158,7 +159,7 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
             bool isUhf = false;
             if (config is Concentrador_ID_ISC_LRU1002_EU)
             {
-                isUhf = (((Concentrador_ID_ISC_LRU1002_EU)config).Servicio == Concentrador_ID_ISC_LRU1002_EU.ServicioConcentrador.Desactivado);
+                isUhf = (((Concentrador_ID_ISC_LRU1002_EU)config).Servicio != Concentrador_ID_ISC_LRU1002_EU.ServicioConcentrador.Desactivado);
             }
             else if (config is Antena_ABGSystems)
             {
@@ -228,9 +229,9 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
                             Log(TipoMensajeLog.ATENCION, Properties.Resources.RecursoModificado_Concentrador);
                             // A resource whose service changed away from the laundry is removed
                             // and its reader stopped. Nothing else in this event is applied to it.
-                            if (SeDebeRemoverRecurso(rh.ConfigRecurso, rh.IDRecurso))
+                            if (SeDebeRemoverRecurso(rh.ConfigRecurso, erm.IDRecurso))
                             {
-                                RemoverRecursoConCambioDeServicio(rh.IDRecurso);
+                                RemoverRecursoConCambioDeServicio(erm.IDRecurso);
                                 return;
                             };
                         }
@@ -241,9 +242,9 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
                             rh.Recurso = recurso;
                             rh.ConfigRecurso = (Antena_ABGSystems)recurso?.LeerConfiguracion();
                             Log(TipoMensajeLog.INFO, Properties.Resources.RecursoModificado_Antena);
-                            if (SeDebeRemoverRecurso(rh.ConfigRecurso, rh.IDRecurso))
+                            if (SeDebeRemoverRecurso(rh.ConfigRecurso, erm.IDRecurso))
                             {
-                                RemoverRecursoConCambioDeServicio(rh.IDRecurso);
+                                RemoverRecursoConCambioDeServicio(erm.IDRecurso);
                                 return;
                             };
                         }
@@ -306,9 +307,9 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
                         rh.IDRecursoPadre = recurso.IDRecursoPadre;
                         rh.IDZona = recurso.IDZona;
 
-                        // New resources get a reader started before they are added. This call is
-                        // made for antennas too, not only for concentrators.
-                        rh.IniciarReader(BufferSize, this, Ack);
+                        // New concentrators get a reader started before they are added.
+                        if (rh.IDTipoRecurso == -86)
+                            rh.IniciarReader(BufferSize, this, Ack);
                         ListaRecursosHardware.Add(rh);
 
                         Log(TipoMensajeLog.ATENCION, Properties.Resources.RecursoModificado_ModificacionesCargadasEnCache);

@@ -163,7 +163,7 @@ namespace Servicio_IntegracionMatrix
 
 
                         NSerieSalida = rec.NSerie;
-                        ConfiguracionRecursoXML configuracion = ExtensionBD.LeerConfiguracion(rec);
+                        ConfiguracionRecursoXML configuracion = ExtensionBD.LeerConfiguracion(rec) as ConfiguracionRecursoXML;
 
                         // Secondary-output state is declared inside the loop body, so it always
                         // starts empty for each resource.

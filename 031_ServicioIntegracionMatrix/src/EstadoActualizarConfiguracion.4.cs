@@ -1,4 +1,3 @@
-using BD.Telemetria;
 using PAComun;
 
 namespace Servicio_IntegracionMatrix

@@ -138,7 +138,7 @@ namespace Servicio_IntegracionMatrix
                         AccesoTarjetero = 1;
                         numSerieTarjeteroIncidencia = "";
                         numSalidaModuloEsIncidencia = 0;
-                        ConfiguracionRecursoXML config = recurso.LeerConfiguracion();
+                        ConfiguracionRecursoXML config = recurso.LeerConfiguracion() as ConfiguracionRecursoXML;
 
                         UsarPuntoAccesoSecundario = false;
                         NumSerieModuloESLectorCodigoSecundario = "";
@@ -1823,7 +1823,7 @@ namespace Servicio_IntegracionMatrix
                             // p0 1 -> segunda parte de los datos
                             if ((recurso.IDTipoRecurso == ConfiguracionRecursoXML.TIPO_RECURSO_NX0125 ||
                                 recurso.IDTipoRecurso == ConfiguracionRecursoXML.TIPO_RECURSO_NX0120 ||
-                                recurso.IDTipoRecurso == ConfiguracionRecursoXML.TIPO_RECURSO_NX0126) && bLectorEspecial != this.Concentrador.EsTarjeteroEspecial(numSerieTarjetero64))
+                                recurso.IDTipoRecurso == ConfiguracionRecursoXML.TIPO_RECURSO_NX0126) && bLectorEspecial != this.Concentrador.EsTarjeteroEspecial((int)numSerieTarjetero64))
                             {
                                 // For these types the special-reader flag must match the hub. This
                                 // covers presence or asset settings that can be misconfigured even

@@ -1,9 +1,4 @@
 using System.Data.SqlClient;
-using Matrix.Framework.Windows.DataLink.Library;
-using UtilidadesDB_SQLServer;
-using Matrix.Models;
-using Matrix.Logical;
-using DatosTecnicosAlberel;
 
 namespace Servicio_IntegracionMatrix
 {

@@ -66,7 +66,7 @@ namespace Servicio_IntegracionMatrix
 
                 if (r != null)
                 {
-                    ConfiguracionRecursoXML conf = r.LeerConfiguracion();
+                    ConfiguracionRecursoXML conf = r.LeerConfiguracion() as ConfiguracionRecursoXML;
                     if (conf is NX0120_En_NX0410)
                     {
                         lectorEspecial = ((NX0120_En_NX0410)conf).EsLectorEspecial;

@@ -68,7 +68,7 @@ namespace Servicio_IntegracionMatrix
             {
                 // A failed send is only logged. Callers then wait for a reply that cannot come and
                 // end up following their timeout path.
-                _SocketUDP.SendTo(buffer, new IPEndPoint(IPAddress.Broadcast, _PuertoUDPEmision));
+                _SocketUDP.SendTo(buffer, new IPEndPoint(IPAddress.Parse(Concentrador.Configuracion.DireccionBroadcast), _PuertoUDPEmision));
             }
             catch (Exception e)
             {

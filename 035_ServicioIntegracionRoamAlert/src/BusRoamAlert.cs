@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Protocolo_Varios;
 using PGNucleo;
 using Servicio_IntegracionRoamAlert.Interfaces;
 using System.Text;

@@ -1,6 +1,6 @@
 namespace Servicio_IntegracionRoamAlert
 {
-    using FServicioRoamAlert;
+    using static global::Servicio_IntegracionRoamAlert.FServicioRoamAlert;
     using PGNucleo;
     using System;
     using System.IO.Ports;

@@ -4,7 +4,7 @@ using PAComun.ServicioIntegracionAntenasFEIG;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using BusRoamAlert;
+using static Servicio_IntegracionRoamAlert.BusRoamAlert;
 using PGNucleo;
 using Servicio_IntegracionRoamAlert.Eventos;
 using Servicio_IntegracionRoamAlert.Interfaces;

@@ -9,22 +9,13 @@ using System.IO.Ports;
 
 using PAComun;
 using Servicio_IntegracionRoamAlert.Properties;
-using PAComun.Kernel.BD;
 using PAComun.ConfiguracionRecursosXML;
 using PAComun.SistemaAvisos;
-using PAComun.SistemaAvisos.PersonasPeligro;
-using PAComun.LecturasRecursos;
-using PAComun.Alarmas;
-using PAComun.SistemaLocs;
 using PGNucleo;
 using BD;
-using PAComun.Arqueo;
 using PAComun.Zonas;
-using PAComun.Asignaciones;
 using Servicio_IntegracionRoamAlert.Eventos;
-using Servicio_IntegracionRoamAlert.Commands;
 using Servicio_IntegracionRoamAlert.Interfaces;
-using PAComun.Planes;
 
 namespace Servicio_IntegracionRoamAlert
 {

@@ -6,11 +6,8 @@ using System.Runtime.CompilerServices;
 using BD;
 using ComponentFactory.Krypton.Toolkit;
 using PAComun;
-using PAComun.Clases.Comun;
-using PAComun.Clases.Deserializar;
 using PAComun.SistemaAvisos;
 using PGNucleo;
-using Servicio_IntegracionRoamAlert.DataList;
 using Servicio_IntegracionRoamAlert.Interfaces;
 
 namespace Servicio_IntegracionRoamAlert

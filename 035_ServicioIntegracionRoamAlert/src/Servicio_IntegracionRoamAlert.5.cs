@@ -1,9 +1,6 @@
 using BD;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Eventos;
-using PAComun.Clases.Areas.Servicios.Servicio_DvrSubblow.Eventos;
-using PAComun.Enums;
 using PAComun.SistemaAvisos;
-using Servicio_IntegracionRoamAlert.HiloLecturaTag;
 using Servicio_IntegracionRoamAlert.Interfaces;
 using Servicio_IntegracionRoamAlert.Properties;
 using System;

@@ -1,13 +1,8 @@
 using BD;
-using BusRoamAlert;
+using static Servicio_IntegracionRoamAlert.BusRoamAlert;
 using PAComun;
 using PAComun.Clases;
-using PAComun.Clases.Areas;
-using PAComun.Clases.Areas.Publicos;
-using PAComun.Clases.Areas.Reinicio;
-using PAComun.Clases.Areas.Servicios;
 using PAComun.Clases.Areas.Servicios.Servicio_IntegracionRoamAlert;
-using PAComun.Clases.Areas.Webservice;
 using PGNucleo;
 using Servicio_IntegracionRoamAlert.Interfaces;
 using System;

@@ -1,12 +1,8 @@
 using BD;
-using BusRoamAlert;
-using PAComun.Clases.Areas.Servicios.GestionAlarmasParking;
+using static Servicio_IntegracionRoamAlert.BusRoamAlert;
 using PAComun.Clases.Areas.Servicios.Servicio_IntegracionRoamAlert;
-using PAComun.Clases.Areas.Servicios.ServicioPluginRecurso;
 using PAComun.Zonas;
 using PGNucleo;
-using PGNucleo.Luces;
-using Products.RoamAlert.Proxy;
 using Servicio_IntegracionRoamAlert.Interfaces;
 using System;
 using System.Collections.Generic;

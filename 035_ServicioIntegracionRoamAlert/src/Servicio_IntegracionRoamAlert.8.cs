@@ -7,7 +7,7 @@ using PGNucleo;
 using BD;
 using PAComun.Clases.Areas.Servicios.Servicio_IntegracionRoamAlert;
 using System.Drawing;
-using BusRoamAlert;
+using static Servicio_IntegracionRoamAlert.BusRoamAlert;
 using PAComun.ConfiguracionRecursosXML;
 using Servicio_IntegracionRoamAlert.Eventos;
 

@@ -1,12 +1,10 @@
 using BD;
-using BusRoamAlert;
+using static Servicio_IntegracionRoamAlert.BusRoamAlert;
 using PAComun;
 using PAComun.Clases.Areas.Servicios.Servicio_IntegracionRoamAlert;
 using PAComun.ConfiguracionRecursosXML;
-using PAComun.ConfiguracionServiciosXML;
 using PAComun.Zonas;
 using PGNucleo;
-using PGNucleo.Geometria;
 using Servicio_IntegracionRoamAlert.Interfaces;
 using System;
 using System.Collections.Generic;
@@ -19,7 +17,7 @@ namespace Servicio_IntegracionRoamAlert
 {
     public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
     {
-        List<BusRoamAlert.BusRoamAlert> _Buses = new List<BusRoamAlert.BusRoamAlert>();
+        List<BusRoamAlert> _Buses = new List<BusRoamAlert>();
         Dictionary<UInt32, PosicionTag> _PosicionesTag = new Dictionary<uint, PosicionTag>();
         Dictionary<int, Planta> _TamanoPlanosPlanta = new Dictionary<int, Planta>();
         Dictionary<UInt32, ZonasPerfil> _TagZonas = new Dictionary<UInt32, ZonasPerfil>();
@@ -124,17 +122,6 @@ namespace Servicio_IntegracionRoamAlert
             }
 
 
-        }
-        public partial class ReceiverRecibido
-        {
-            public UInt32 ID { get; set; }
-            public Point Posicion { get; set; }
-            public Byte RSSI { get; set; }
-            public float M { get; set; }
-            public float B { get; set; }
-            public int IDZonaPlanta { get; set; }
-            public int Ancho { get; set; }
-            public int Alto { get; set; }
         }
         public void ActualizarEstadoReceiver(uint nserie, BusRoamAlert.Receiver.EstadoError estado)
         {
@@ -472,7 +459,7 @@ namespace Servicio_IntegracionRoamAlert
                 // config is read but not used. Stopping only ends the protocol on each open bus,
                 // and an error from one bus stops the loop for the rest.
                 var config = base.Configuracion as ConfiguracionServicioRoamAlert;
-                foreach (BusRoamAlert.BusRoamAlert bus in this._Buses)
+                foreach (BusRoamAlert bus in this._Buses)
                 {
                     bus.FinalizarProtocolo();
                 }
@@ -490,7 +477,7 @@ namespace Servicio_IntegracionRoamAlert
             // kept, so a port that fails to open is silently left out.
             foreach (String puerto in ((base.Configuracion as ConfiguracionServicioRoamAlert).PuertosCOM.Distinct()))
             {
-                BusRoamAlert.BusRoamAlert bus = new BusRoamAlert.BusRoamAlert();
+                BusRoamAlert bus = new BusRoamAlert();
                 if (bus.IniciarProtocolo(puerto, this))
                 {
                     _Buses.Add(bus);
@@ -540,7 +527,7 @@ namespace Servicio_IntegracionRoamAlert
                     CargarTipoReceiver(recep.ID, BusRoamAlert.Receiver.TipoReceiver.UHF);
                     continue;
                 }
-                foreach (BusRoamAlert.BusRoamAlert bus in this._Buses)
+                foreach (BusRoamAlert bus in this._Buses)
                 {
                     // Each receiver is added to every open bus, because the bus it is wired to is
                     // not known beforehand.

@@ -5,10 +5,10 @@ namespace Servicio_IntegracionDravavio
     /// </summary>
     internal interface IServidorEnvio
     {
-        void EnviarMensaje(Servicio_IntegracionDravavio.Mensajes.MensajeTerminalMEDIP mensaje);
+        void EnviarMensaje(Mensajes.MensajeTerminalMEDIP mensaje);
 
         bool HayClienteConectado();
 
-        void ErrorTerminal(Terminal_MEDIP terminal);
+        void ErrorTerminal(Servicio_IntegracionDravavio.Terminal_MEDIP terminal);
     }
 }

@@ -18,6 +18,9 @@ using System.Drawing;
 using System.Security.Policy;
 using System.Drawing.Imaging;
 using System.Data.Linq;
+using ServicioAlarmas = PAComun.ServicioAlarmas;
+using ServicioTelefonia = PAComun.ServicioTelefonia;
+using ServicioIntegracionDravavio = PAComun.ServicioIntegracionDravavio;
 
 namespace Servicio_IntegracionDravavio
 {
@@ -485,6 +488,76 @@ namespace Servicio_IntegracionDravavio
 				{
 					terminal.Update10Segundos();
 				}
+			}
+		}
+
+		private ulong _Tics;
+
+		/// <summary>Timers, and the bus events that the terminals show (job 6).</summary>
+		protected override void OnProcesarEvento(PGEvento evento)
+		{
+			if (evento is Eventos.PGEvento_Timer1m)
+				OnTimer1Minuto(_Tics);
+			else if (evento is Eventos.PGEvento_Timer1s)
+				OnTimer1Segundo(++_Tics);
+			else if (evento is SAEvento_CrearNuevoAviso nuevo && nuevo.Aviso?.IDAviso != null && nuevo.Aviso.Origen != null)
+			{
+				// The alarm that a terminal asked for (GenerarAlarma) has been created
+				var t = TerminalDeID(nuevo.Aviso.Origen.ID);
+				if (t != null && nuevo.Aviso.Origen.IDTipoActor == (int)SATipoActor.MEDIP)
+					t.EnviarMensaje(new Mensajes.NuevaAlarmaOK { IDAlarma = nuevo.Aviso.IDAviso.Value });
+			}
+			else if (evento is SAEvento_NuevaAccionPendiente pendiente && pendiente.Aviso?.IDAviso != null && pendiente.Aviso.IDTipoAviso == (int)SAT_TipoAviso.TiposAviso.Alarma)
+			{
+				// A live alarm in the room of a terminal
+				foreach (var t in TerminalesConectados.Where(x => x.IDZona != null && x.IDZona == pendiente.Aviso.IDZona))
+					t.EnviarMensaje(new Mensajes.NuevaAlarmaHabitacion { IDAlarma = pendiente.Aviso.IDAviso.Value, Fecha = pendiente.Aviso.FechaCreacion, Texto = pendiente.Aviso.Texto,
+						Zona = t.Zona, IDPaciente = pendiente.Aviso.Referencia?.ID.ToString(), Dispositivo = t.Recurso });
+			}
+			else if (evento is SAEvento_AccionRealizada realizada && realizada.Aviso?.IDAviso != null && realizada.Aviso.IDTipoAviso == (int)SAT_TipoAviso.TiposAviso.Alarma)
+			{
+				foreach (var t in TerminalesConectados.Where(x => x.IDZona != null && x.IDZona == realizada.Aviso.IDZona))
+					t.EnviarMensaje(new Mensajes.AlarmaAceptada { IDAlarma = realizada.Aviso.IDAviso.Value });
+			}
+			else if (evento is PAComun.Clases.Areas.SistemaAvisos.Eventos.SAEvento_DisparoAvisoFinalizado fin)
+			{
+				// The end that a terminal asked for (FinalizarAlarma, FinalizarTarea) is done
+				foreach (var t in TerminalesConectados)
+				{
+					if (t.IDAlarmaEnEsperaDeFinalizacion != null && t.IDAlarmaEnEsperaDeFinalizacion == fin.IDAviso)
+					{
+						t.IDAlarmaEnEsperaDeFinalizacion = null;
+						t.EnviarMensaje(new Mensajes.AlarmaFinalizada { IDAlarma = fin.IDAviso });
+					}
+					if (t.IDTareaEnEsperaDeFinalizacion != null && t.IDTareaEnEsperaDeFinalizacion == fin.IDDisparoAviso)
+					{
+						t.IDTareaEnEsperaDeFinalizacion = null;
+						t.EnviarMensaje(new Mensajes.TareaFinalizada { IDTarea = fin.IDDisparoAviso });
+					}
+				}
+			}
+			else if (evento is ServicioTelefonia.ConversacionIniciada inicio)
+				TerminalDeID(inicio.IDTerminal ?? 0)?.EnviarMensaje(new Mensajes.InicioConversacion { IDAlarma = inicio.IDAviso ?? 0 });
+			else if (evento is ServicioTelefonia.ConversacionFinalizada final)
+				TerminalDeID(final.IDTerminal ?? 0)?.EnviarMensaje(new Mensajes.FinConversacion { IDAlarma = final.IDAviso ?? 0 });
+			else if (evento is ServicioAlarmas.NotificarPresencia presencia && presencia.IDTrabajador != null && TerminalDeID(presencia.IDTerminal) == null)
+			{
+				// Staff presence in a room: its MEDIP terminals show it
+				using (BDDataContext bd = new BDDataContext())
+				{
+					int? idZona = bd.REC_Recursos.FirstOrDefault(r => r.ID == presencia.IDTerminal)?.IDZona;
+					string nombre = bd.PAC_Personas.FirstOrDefault(p => p.ID == presencia.IDTrabajador)?.NombreCompleto;
+					foreach (var t in TerminalesConectados.Where(x => x.IDZona != null && x.IDZona == idZona))
+						t.EnviarMensaje(new Mensajes.NotificarPresenciaPersonal { Estado = presencia.Presencia ? 1 : 0, Nombre = nombre, IDPersonal = presencia.IDTrabajador.Value });
+				}
+			}
+			else if (evento is ServicioTelefonia.NotificarAccionAlarmaTerminal accion && int.TryParse(accion.Param, out int idAlarma))
+			{
+				var t = TerminalDeID(accion.IDTerminal);
+				if (t != null && accion.Accion == ServicioTelefonia.NotificarAccionAlarmaTerminal.TipoAccion.ACEPTAR)
+					t.EnviarMensaje(new Mensajes.AlarmaAceptada { IDAlarma = idAlarma });
+				else if (t != null && accion.Accion == ServicioTelefonia.NotificarAccionAlarmaTerminal.TipoAccion.FinAlarmaTerminal)
+					t.EnviarMensaje(new Mensajes.AlarmaFinalizada { IDAlarma = idAlarma });
 			}
 		}
 		void ClienteDesconectado()

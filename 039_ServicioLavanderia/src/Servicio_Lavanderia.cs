@@ -3,14 +3,11 @@ using BD;
 using PAComun;
 using PAComun.Clases;
 using PGNucleo;
-using PGNucleo.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
-using Servicio_Wireless;
 using PAComun.Clases.ServicioMigracion;
-using PGNucleo.Varios;
 using System.Data.Linq;
 
 namespace Servicio_Lavanderia
@@ -72,7 +69,7 @@ namespace Servicio_Lavanderia
             {
                 // Converts the stored settings by renaming the type inside the serialized XML,
                 // then writes them back as private configuration for this service ID.
-                ConfiguracionLavanderias conf = (ConfiguracionLavanderias)PGObjetoSerializableXML.Deserializar(Configuracion.Serializar().Replace("Websockets", "Lavanderias"));
+                ConfiguracionLavanderias conf = (ConfiguracionLavanderias)PGObjetoSerializableXML.Deserializar(MiConfiguracion.Serializar().Replace("Websockets", "Lavanderias"));
                 conf.EscribirEnBD(PGConfiguracion.TipoConfiguracion.Privada, IDServicio);
             }
 

@@ -19,7 +19,7 @@ using PAComun.Clases;
 
 namespace Servicio_NotificacionDeInformes
 {
-    public class Servicio_NotificacionDeInformes : PGNucleo.PGServicio
+    public partial class Servicio_NotificacionDeInformes : PGNucleo.PGServicio
     {
         public PAComun.Clases.Areas.Servicios.Servicio_NotificacionDeInformes.ConfiguracionServicio.Configuracion_Servicio_NotificacionDeInformes MiConfiguracion
         { get { return (this.Configuracion as PAComun.Clases.Areas.Servicios.Servicio_NotificacionDeInformes.ConfiguracionServicio.Configuracion_Servicio_NotificacionDeInformes); } }

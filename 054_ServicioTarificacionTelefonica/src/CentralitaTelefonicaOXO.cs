@@ -3,9 +3,7 @@ using CAPService.AlcXMLCAPService;
 using System.Data.SqlClient;
 using PGNucleo;
 using System.Xml;
-using Servicio_TarificacionTelefonica.DAL;
 using PAComun.Clases.ServicioTarificacionTelefonica;
-using Helper = PAComun.Clases.ServicioTarificacionTelefonica.Helper;
 
 namespace Servicio_TarificacionTelefonica
 {

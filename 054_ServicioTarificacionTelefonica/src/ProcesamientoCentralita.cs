@@ -8,7 +8,6 @@ using PAComun.Clases;
 using PAComun.Clases.ServicioTarificacionTelefonica;
 using PAComun.ServicioTelefonia;
 using PAComun.TarificacionTelefonica;
-using PGNucleo.Clases.General;
 using PGNucleo.Clases.Patrones;
 
 namespace Servicio_TarificacionTelefonica
@@ -101,7 +100,7 @@ namespace Servicio_TarificacionTelefonica
             {
                 _Estado = EstadoConexion.Desconectando;
                 _Centralita.Desconectar();
-                _NotificadorLog.InsertarMensajeLog(Servicio_TarificacionTelefonica.Properties.Resources.Centralitas_ConexionConLaCentralitaCerrada, false);
+                _NotificadorLog.InsertarMensajeLog(Properties.Resources.Centralitas_ConexionConLaCentralitaCerrada, false);
             }
             _Estado = EstadoConexion.SinConexion;
         }
@@ -137,7 +136,7 @@ namespace Servicio_TarificacionTelefonica
                     }
                     catch
                     {
-                        _Centralita_EventoLog(Servicio_TarificacionTelefonica.Properties.Resources.Servicio_TarificacionTelefonica_ErrorLeyendoElTamanoDeLasExtensionesDeHabitaci_Etc, true);
+                        _Centralita_EventoLog(Properties.Resources.Servicio_TarificacionTelefonica_ErrorLeyendoElTamanoDeLasExtensionesDeHabitaci_Etc, true);
                     }
                     // Keeps going until a stop is asked for or the state becomes
                     // SinConexionParamError.
@@ -153,12 +152,12 @@ namespace Servicio_TarificacionTelefonica
                                 try
                                 {
                                     _Centralita.Conectar(0);
-                                    _Centralita_EventoLog(Servicio_TarificacionTelefonica.Properties.Resources.Centralitas_ConexionEstablecidaConLaCentralita, true);
+                                    _Centralita_EventoLog(Properties.Resources.Centralitas_ConexionEstablecidaConLaCentralita, true);
                                     break;
                                 }
                                 catch (Exception ex)
                                 {
-                                    _Centralita_EventoLog("***" + Servicio_TarificacionTelefonica.Properties.Resources.Servicio_TarificacionTelefonica_ErrorAlConectarConLaCentralita + "***: " + ex.Message, true);
+                                    _Centralita_EventoLog("***" + Properties.Resources.Servicio_TarificacionTelefonica_ErrorAlConectarConLaCentralita + "***: " + ex.Message, true);
                                     Thread.Sleep(5000);
                                 }
                             }
@@ -185,7 +184,7 @@ namespace Servicio_TarificacionTelefonica
                                 // so the next loop turn connects again.
                                 _Centralita.Desconectar();
                                 _Estado = EstadoConexion.SinConexion;
-                                _Centralita_EventoLog(Servicio_TarificacionTelefonica.Properties.Resources.Centralitas_ConexionConLaCentralitaCerrada, false);
+                                _Centralita_EventoLog(Properties.Resources.Centralitas_ConexionConLaCentralitaCerrada, false);
                             }
                         }
                     }
@@ -211,15 +210,15 @@ namespace Servicio_TarificacionTelefonica
                         // Without an international prefix the download fails on purpose and is
                         // tried again in 5 minutes.
                         if (String.IsNullOrEmpty(Configuracion.PrefijoInternacional))
-                            throw new Exception(Servicio_TarificacionTelefonica.Properties.Resources.Servicio_TarificacionTelefonica_NoSePuedenDescargarLasTarifasHastaQueSeHayaCon_Etc);
+                            throw new Exception(Properties.Resources.Servicio_TarificacionTelefonica_NoSePuedenDescargarLasTarifasHastaQueSeHayaCon_Etc);
                         if (Configuracion.Tarificacion != TipoTarificacion.SoloInterna)
                             if (String.IsNullOrEmpty(Configuracion.UsuarioDescargas))
-                                throw new Exception(Servicio_TarificacionTelefonica.Properties.Resources.NoHaIntroducidoElOperadorParaDescargarTarifasRelleneEstaInformacionEnLaConfiguracionDelServicio);
+                                throw new Exception(Properties.Resources.NoHaIntroducidoElOperadorParaDescargarTarifasRelleneEstaInformacionEnLaConfiguracionDelServicio);
                         
                         //Conectamos al servidor remoto de tarifas
                         ConexionMySql Conexion = new ConexionMySql();
                         if (!Conexion.Conectar("tarifas.example", "DB_NAME_PLACEHOLDER", "DB_USER_PLACEHOLDER", "DB_PASSWORD_PLACEHOLDER"))
-                            throw new Exception(Servicio_TarificacionTelefonica.Properties.Resources.Servicio_TarificacionTelefonica_ErrorConectandoAlServidorRemotoParaComprobarSi_Etc);
+                            throw new Exception(Properties.Resources.Servicio_TarificacionTelefonica_ErrorConectandoAlServidorRemotoParaComprobarSi_Etc);
 
 
                         //Descargamos las nuevas tarifas
@@ -231,7 +230,7 @@ namespace Servicio_TarificacionTelefonica
                         var OperadoresLista = Conexion.DescargarTarifas(MaxVersion, Configuracion.PrefijoInternacional, Configuracion.UsuarioDescargas, Configuracion.PasswordDescargas, out MensajeError);
                         if (OperadoresLista == null)
                             throw new Exception(MensajeError);
-                        _Centralita_EventoLog(Servicio_TarificacionTelefonica.Properties.Resources.Servicio_TarificacionTelefonica_DescargandoNuevasTarifasTelefonicasTarifasDesc_Etc + OperadoresLista.Count().ToString(), true);
+                        _Centralita_EventoLog(Properties.Resources.Servicio_TarificacionTelefonica_DescargandoNuevasTarifasTelefonicasTarifasDesc_Etc + OperadoresLista.Count().ToString(), true);
                         foreach (var RegOperador in OperadoresLista)
                         {
                             var Operador = RegOperador.Value;
@@ -261,7 +260,7 @@ namespace Servicio_TarificacionTelefonica
                             // failing one stay saved.
                             Modelo.SubmitChanges();
                         
-                            _Centralita_EventoLog(String.Format(Servicio_TarificacionTelefonica.Properties.Resources.Servicio_TarificacionTelefonica_SeHaDescargadoUnaTarifaDelOperador0QueAplicaAP_Etc, Operador.Nombre, Operador.Version.FechaAplicación.ToShortDateString()), true);
+                            _Centralita_EventoLog(String.Format(Properties.Resources.Servicio_TarificacionTelefonica_SeHaDescargadoUnaTarifaDelOperador0QueAplicaAP_Etc, Operador.Nombre, Operador.Version.FechaAplicación.ToShortDateString()), true);
                         }
                     }
                     catch (Exception ex)
@@ -284,7 +283,7 @@ namespace Servicio_TarificacionTelefonica
                             ParametroHorasBusqueda = 24;
                         ProxBusquedaTarifas = DateTime.Now.AddHours(_Configuracion.BusquedaTarifas * ParametroHorasBusqueda);
                     }
-                    _Centralita_EventoLog(Servicio_TarificacionTelefonica.Properties.Resources.Servicio_TarificacionTelefonica_FechaDeLaProximaDescargaDeTarifas + ": " + ProxBusquedaTarifas.ToString(), true);
+                    _Centralita_EventoLog(Properties.Resources.Servicio_TarificacionTelefonica_FechaDeLaProximaDescargaDeTarifas + ": " + ProxBusquedaTarifas.ToString(), true);
                 }
                 Thread.Sleep(2000);
             }

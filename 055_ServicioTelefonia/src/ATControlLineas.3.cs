@@ -32,7 +32,7 @@ namespace Servicio_Telefonia
 
                 // The finished request is matched to its IP line by IDServicioPeticion. If no line
                 // matches, the type test below fails and nothing is sent.
-                LineaFenbeniaIP terminal = _LineasIP.FirstOrDefault(x => x.IDServicioPeticion == finProcesamiento.IDProcesamiento);
+                LineaFenbeniaIP terminal = _LineasIP.FirstOrDefault(x => x.IDServicioPeticion == finProcesamiento.IdTerminal);
                 
                 if (terminal is LineaFenbeniaTerminalIP)
                 {
@@ -41,10 +41,10 @@ namespace Servicio_Telefonia
                     // the no-data notice never arrives after the finish notice.
                     if ((evento as PeticionesHistorico.Eventos.EventoFinPeticionHistorico).NumRegistrosPeticion == 0)
                     {
-                        ((terminal as LineaFenbeniaTerminalIP).NotificarNoInformacionPeticionHistorico(finProcesamiento.IdPeticion));
+                        (terminal as LineaFenbeniaTerminalIP).NotificarNoInformacionPeticionHistorico(finProcesamiento.IdPeticion);
                     }
 
-                    ((terminal as LineaFenbeniaTerminalIP).FinalizadoProcesamientoPeticionHistorico(finProcesamiento.IdPeticion));
+                    (terminal as LineaFenbeniaTerminalIP).FinalizadoProcesamientoPeticionHistorico(finProcesamiento.IdPeticion);
                 }
 
 
@@ -59,7 +59,7 @@ namespace Servicio_Telefonia
 
                 // Terminals are matched by Numero here, not by Telefono. Only
                 // LineaFenbeniaTerminalIP lines can forward the alarm information.
-                LineaFenbeniaIP terminal = _LineasIP.FirstOrDefault(x => x.Numero == informacionAlarma.NumTerminal);
+                LineaFenbeniaIP terminal = _LineasIP.FirstOrDefault(x => x.Numero == informacionAlarma.IdTerminal);
 
                 if (terminal is LineaFenbeniaTerminalIP)
                 {
@@ -73,7 +73,7 @@ namespace Servicio_Telefonia
             {
                 EventoInformacionTarea informacionTarea = (EventoInformacionTarea)evento;
 
-                LineaFenbeniaIP terminal = _LineasIP.FirstOrDefault(x => x.Numero == informacionTarea.NumTerminal);
+                LineaFenbeniaIP terminal = _LineasIP.FirstOrDefault(x => x.Numero == informacionTarea.IdTerminal);
 
                 if (terminal is LineaFenbeniaTerminalIP)
                 {
@@ -97,7 +97,7 @@ namespace Servicio_Telefonia
                     {
                         // ToList takes a snapshot so the removals do not change the collection
                         // while it is being enumerated.
-                        foreach (LlamadaPendiente l in _LlamadasPendientes.Where(x => x.IDAviso == eventoNuevaAccion.Aviso.ID).ToList())
+                        foreach (LlamadaPendiente l in _LlamadasPendientes.Where(x => x.IDAviso == eventoNuevaAccion.Aviso.IDAviso).ToList())
                             _LlamadasPendientes.Remove(l);
                     }
                 }
@@ -107,7 +107,7 @@ namespace Servicio_Telefonia
             {
                 var eventoRecargar = evento as PAComun.Clases.EventoRecargarConfiguracionTerminal;
 
-                LineaFenbeniaIP linea = _LineasIP.FirstOrDefault(x => x.Numero == eventoRecargar.Numero);
+                LineaFenbeniaIP linea = _LineasIP.FirstOrDefault(x => x.Numero == eventoRecargar.IDRecurso);
 
                 // A reload request for an unknown line number is ignored.
                 if (linea == null)
@@ -120,9 +120,9 @@ namespace Servicio_Telefonia
             }
             
             // Alarmas terminales
-            else if (evento is Eventos.PGEventoFinAlarmaTerminalExt)
+            else if (evento is PAComun.ServicioTelefonia.Eventos.PGEventoFinAlarmaTerminalExt)
             {
-                var accion = evento as Eventos.PGEventoFinAlarmaTerminalExt;
+                var accion = evento as PAComun.ServicioTelefonia.Eventos.PGEventoFinAlarmaTerminalExt;
                 // buscamos el terminal en la BD
 
                 using (BDDataContext dbn = new BDDataContext())
@@ -137,7 +137,7 @@ namespace Servicio_Telefonia
                     {
                         // Only an IP line that is in Reposo and whose Telefono equals the terminal
                         // id is hung up. A busy line keeps its call.
-                        LineaFenbeniaIP terminal = _LineasIP.FirstOrDefault(x => x.Reposo && x.Telefono == accion.IdTerminal);
+                        LineaFenbeniaIP terminal = _LineasIP.FirstOrDefault(x => x.Reposo && x.SoyTerminal(accion.IdTerminal));
                         if (terminal != null)
                         {
                             terminal.EjecutarAccionAlarma(r, PAComun.ServicioTelefonia.NotificarAccionAlarmaTerminal.TipoAccion.Colgar, false, accion.IdAlarma.ToString());
@@ -559,7 +559,7 @@ namespace Servicio_Telefonia
                     // Only plain parameter programmings are reported here, meaning entries with
                     // neither a firmware type nor a data type. Firmware and data-flash entries
                     // have their own queries below.
-                    foreach (Teleprogramacion t in listaTeleprogs.Where(x => x.TipoFirmware == EmbeddedFirmware.FirmwareType.NONE && x.TipoData == EmbeddedFirmware.DataType.NONE))
+                    foreach (Teleprogramacion t in listaTeleprogs.Where(x => x.Tipo == Teleprogramacion.TipoProgramacion.TELEPROGRAMAR || x.Tipo == Teleprogramacion.TipoProgramacion.TELELEER))
                     {
 
                         PAComun.ServicioTelefonia.RespuestaEstadoProgramacion.EstadoTeleprogramacionTerminal estadoTP = new PAComun.ServicioTelefonia.RespuestaEstadoProgramacion.EstadoTeleprogramacionTerminal();
@@ -623,7 +623,7 @@ namespace Servicio_Telefonia
 
                     // Only terminal firmware entries are reported. Peripheral firmware is reported
                     // by its own query.
-                    foreach (ATControlLineas.Teleprogramacion t in listaTeleprogs.Where(x => x.TipoFirmware == EmbeddedFirmware.FirmwareType.TERMINAL))
+                    foreach (ATControlLineas.Teleprogramacion t in listaTeleprogs.Where(x => x.Tipo == Teleprogramacion.TipoProgramacion.FIRMWARE))
                     {
                         PAComun.ServicioTelefonia.RespuestaEstadoFirmware.EstadoFirmware estadoFW = new PAComun.ServicioTelefonia.RespuestaEstadoFirmware.EstadoFirmware();
                         estadoFW.IDTerminal = t.IDTerminal;
@@ -659,7 +659,7 @@ namespace Servicio_Telefonia
 
                     // Data-flash progress is read from PorcentajeFirmware, the same field used for
                     // firmware progress.
-                    foreach (ATControlLineas.Teleprogramacion t in listaTeleprogs.Where(x => x.TipoData == EmbeddedFirmware.DataType.FREE_DATA))
+                    foreach (ATControlLineas.Teleprogramacion t in listaTeleprogs.Where(x => x.Tipo == Teleprogramacion.TipoProgramacion.DATAFLASH))
                     {
                         PAComun.ServicioTelefonia.RespuestaEstadoDataFlash.EstadoDataFlash estadoDataFlash = new PAComun.ServicioTelefonia.RespuestaEstadoDataFlash.EstadoDataFlash();
                         estadoDataFlash.IDTerminal = t.IDTerminal;
@@ -704,7 +704,7 @@ namespace Servicio_Telefonia
 
                     // Peripheral entries also report the peripheral type, so one terminal can show
                     // several rows.
-                    foreach (ATControlLineas.Teleprogramacion t in listaTeleprogs.Where(x => x.TipoFirmware == EmbeddedFirmware.FirmwareType.PERIPHERAL))
+                    foreach (ATControlLineas.Teleprogramacion t in listaTeleprogs.Where(x => x.Tipo == Teleprogramacion.TipoProgramacion.FIRMWAREDISPOSITIVO))
                     {
                         PAComun.ServicioTelefonia.RespuestaEstadoFirmwarePeriferico.EstadoFirmwarePeriferico estadoFW = new PAComun.ServicioTelefonia.RespuestaEstadoFirmwarePeriferico.EstadoFirmwarePeriferico();
                         estadoFW.IDTerminal = t.IDTerminal;
@@ -848,7 +848,7 @@ namespace Servicio_Telefonia
                     {
                         // The IP terminal runs the action without queueing, whatever
                         // EncolarSiempre says.
-                        LineaFenbeniaIP terminal = _LineasIP.FirstOrDefault(x => x.Telefono == accion.IDTerminal);
+                        LineaFenbeniaIP terminal = _LineasIP.FirstOrDefault(x => x.SoyTerminal(accion.IDTerminal));
                         if (terminal != null)
                         {
                             terminal.EjecutarAccionAlarma(r, accion.Accion, false, accion.Param);
@@ -941,7 +941,7 @@ namespace Servicio_Telefonia
                     // Si es por IP lo mandamos a la cola de ese terminal
                     if (r != null)
                     {
-                        LineaFenbeniaIP terminal = _LineasIP.FirstOrDefault(x => x.Telefono == consulta.IDTerminal);
+                        LineaFenbeniaIP terminal = _LineasIP.FirstOrDefault(x => x.SoyTerminal(consulta.IDTerminal));
                         if (terminal != null)
                         {
                             // For type -44 the terminal is addressed by its line, so an empty
@@ -968,14 +968,14 @@ namespace Servicio_Telefonia
 
                         IAlarmaOnline alrm = linea1 as IAlarmaOnline;
                         // miramos el aviso al que pertenece
-                        if (linea1.Estado != VoIP.LineaVoIP.EstadoLinea.Reposo && alrm.DarIDAvisoAsociado() == desvio.IDAviso)
+                        if (linea1.Estado != VoIP.LineaVoIP.EstadoLinea.SIP_REPOSO && alrm.DarIDAvisoAsociado() == desvio.IDAviso)
                         {
                             foreach (ATLinea linea2 in _Lineas)
                             {
                                 if (linea2 is ILlamada)
                                 {
                                     ILlamada llmd = linea2 as ILlamada;
-                                    if (linea2.Estado != VoIP.LineaVoIP.EstadoLinea.Reposo && llmd.DarIDAvisoAsociado() == desvio.IDAviso
+                                    if (linea2.Estado != VoIP.LineaVoIP.EstadoLinea.SIP_REPOSO && llmd.DarIDAvisoAsociado() == desvio.IDAviso
                                         && llmd.DarIDLlamada() == linea1.IDLlamadaAlarma)
                                     {
                                         foreach (ATLinea linea3 in _Lineas)
@@ -1172,7 +1172,7 @@ namespace Servicio_Telefonia
                 {
                     lock (_LlamadasAlarmaPendientes)
                     {
-                        _LlamadasAlarmaPendientes.RemoveAll(x => x.IDCanal == e.IDCanal);
+                        _LlamadasAlarmaPendientes.RemoveAll(x => x.IDLlamada == e.IDLlamada);
                         // Only the last recorded terminal is removed from the event's own list.
                         // The event object itself is what goes back into the queue.
                         e.IDTerminalesLlamada.Remove(eliminado.Value);

@@ -72,7 +72,7 @@ namespace Servicio_Telefonia
                                 }
                                 else
                                 {
-                                    var lineaVoIP = Lineas.FirstOrDefault(x => x.Estado == LineaVoIP.EstadoLinea.NoRegistrada && x is IAlarmaOnline && x.ListaTiposConocidos.Contains(3));
+                                    var lineaVoIP = Lineas.FirstOrDefault(x => x.Estado == LineaVoIP.EstadoLinea.SIP_REPOSO && x is IAlarmaOnline && x.ListaTiposConocidos.Contains(3));
                                     if (lineaVoIP != null)
                                     {
                                         teminalAlarma = idt;
@@ -89,7 +89,7 @@ namespace Servicio_Telefonia
                                 // the address from the service configuration with ID 16. If that
                                 // service is missing, nothing is dialled and the next terminal is
                                 // tried.
-                                var lineaVoIP = Lineas.FirstOrDefault(x => x.Estado == LineaVoIP.EstadoLinea.NoRegistrada && x is ILineaDesvioAlarma);
+                                var lineaVoIP = Lineas.FirstOrDefault(x => x.Estado == LineaVoIP.EstadoLinea.SIP_REPOSO && x is ILineaDesvioAlarma);
                                 if (lineaVoIP != null)
                                 {
                                     teminalAlarma = idt;
@@ -135,7 +135,7 @@ namespace Servicio_Telefonia
                 if (!sinAudio)
                     lock (_MutexConexion)
                     {
-                        foreach (ATLinea l in this.Lineas.Where(x => x.Estado != LineaVoIP.EstadoLinea.NoRegistrada && x is ILlamada))
+                        foreach (ATLinea l in this.Lineas.Where(x => x.Estado != LineaVoIP.EstadoLinea.SIP_REPOSO && x is ILlamada))
                         {
                             ((ILlamada)l).DarIDLlamada();
                             llamada.DarIDLlamada();
@@ -178,7 +178,7 @@ namespace Servicio_Telefonia
         {
             lock (_MutexConexion)
             {
-                foreach (ATLinea l in this.Lineas.Where(x => x.Estado != LineaVoIP.EstadoLinea.NoRegistrada && x is ILlamada))
+                foreach (ATLinea l in this.Lineas.Where(x => x.Estado != LineaVoIP.EstadoLinea.SIP_REPOSO && x is ILlamada))
                 {
                     if (((ILlamada)l).DarIDLlamada() == idLlamada)
                     {

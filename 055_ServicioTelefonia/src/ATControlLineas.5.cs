@@ -6,6 +6,7 @@ using PGNucleo;
 using VoIP;
 using PAComun;
 using PAComun.ServicioTelefonia;
+using ConfiguracionRecursosXML = PAComun.ConfiguracionRecursosXML;
 
 namespace Servicio_Telefonia
 {
@@ -168,7 +169,7 @@ namespace Servicio_Telefonia
                 {
                     // Clients are told which kind of job was removed. OVERLAY and any other kind
                     // get no event, but they are still deleted.
-                    if (i.Tipo == Teleprogramacion.TipoProgramacion.PARAMETROSTERMINAL)
+                    if (i.Tipo == Teleprogramacion.TipoProgramacion.TELEPROGRAMAR)
                     {
                         RespuestaEliminarTeleprogramacion e = new RespuestaEliminarTeleprogramacion();
                         e.IDTerminal = i.IDTerminal;
@@ -286,7 +287,7 @@ namespace Servicio_Telefonia
             }
 
             // Nº máximo de líneas en programación
-            if (_Lineas.Count(x => x.Estado != LineaVoIP.EstadoLinea.Iddle && x.Teleprogramando) >= Servicio.MiConfiguracion.MaxLineasTeleprog)
+            if (_Lineas.Count(x => x.Estado != LineaVoIP.EstadoLinea.SIP_REPOSO && x.Teleprogramando) >= Servicio.MiConfiguracion.MaxLineasTeleprog)
             {
                 return false;
             }

@@ -164,11 +164,11 @@ namespace Servicio_Telefonia
 
                                 // Si otra línea OVP ya está conectada a este terminal, no hacemos nada, esperamos a que termine.
                                 // Una línea colgada hace menos de 10 segundos aún se considera ocupada.
-                                if (_Lineas.Count(x => x.UltimoTelefono == teleprog.Extension && (x.Estado != LineaVoIP.EstadoLinea.COLGADO || ((x.Estado == LineaVoIP.EstadoLinea.COLGADO) && (DateTime.Now - x.ColgadoUltimoTelefono).TotalSeconds < 10))) == 0 &&
-                                    _Lineas.Count(x => x.UltimoTelefono == teleprog.Extension && x.Estado != LineaVoIP.EstadoLinea.COLGADO) == 0)
+                                if (_Lineas.Count(x => x.UltimoTelefono == teleprog.Extension && (x.Estado != LineaVoIP.EstadoLinea.SIP_REPOSO || ((x.Estado == LineaVoIP.EstadoLinea.SIP_REPOSO) && (DateTime.Now - x.ColgadoUltimoTelefono).TotalSeconds < 10))) == 0 &&
+                                    _Lineas.Count(x => x.UltimoTelefono == teleprog.Extension && x.Estado != LineaVoIP.EstadoLinea.SIP_REPOSO) == 0)
                                 {
                                     // Tras comprobar esto, buscamos una línea libre que sea del tipo de terminal
-                                    ATLinea lineato = _Lineas.FirstOrDefault(x => x.Estado == LineaVoIP.EstadoLinea.COLGADO &&
+                                    ATLinea lineato = _Lineas.FirstOrDefault(x => x.Estado == LineaVoIP.EstadoLinea.SIP_REPOSO &&
                                       x.ListaTiposConocidos != null && x.ListaTiposConocidos.Contains(teleprog.TipoTerminal) &&
                                       x.Teleprogramando == false);
                                     // With no free line of this terminal type, the job stays in
@@ -322,7 +322,7 @@ namespace Servicio_Telefonia
                         }
                     }
 
-                    if (l.Accion == AccionTeleprogPendiente.TAccionTeleprog.LEER)
+                    if (l.Accion == AccionTeleprogPendiente.TAccionTeleprog.LEERTODO)
                     {
                         // Comprobamos si existe una de este tipo
                         BD.REC_Recurso dbrec = dbtemp.REC_Recursos.FirstOrDefault(x => x.ID == l.IDTerminal);

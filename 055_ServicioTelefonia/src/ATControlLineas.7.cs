@@ -15,6 +15,7 @@ using PAComun;
 using PAComun.ConfiguracionRecursosXML;
 
 using Protocolo;
+using ServicioTelefonia = PAComun.ServicioTelefonia;
 
 
 namespace Servicio_Telefonia
@@ -259,7 +260,7 @@ namespace Servicio_Telefonia
 
                 _Servicio.Servidor.EnviarEvento(_Servicio, evento);
             }
-            else if(t.Tipo == Teleprogramacion.TipoProgramacion.TELEPROGRAMACION)
+            else if(t.Tipo == Teleprogramacion.TipoProgramacion.TELEPROGRAMAR)
             {
                     PAComun.ServicioTelefonia.RespuestaEstadoProgramacion evento = new PAComun.ServicioTelefonia.RespuestaEstadoProgramacion();
                 evento.Referencia = null;
@@ -290,7 +291,7 @@ namespace Servicio_Telefonia
             {
                 // Only writes of configuration parameters below 9000 are stored. The 9000 range
                 // holds actions, such as attending an alarm, rather than values.
-                if (teleprogramacion.Tipo == Teleprogramacion.TipoProgramacion.TELEPROGRAMACION && teleprogramacion.Parametro < 9000)
+                if (teleprogramacion.Tipo == Teleprogramacion.TipoProgramacion.TELEPROGRAMAR && teleprogramacion.Parametro < 9000)
                 {
                     using (BDDataContext bd = new BDDataContext())
                     {
@@ -462,7 +463,7 @@ namespace Servicio_Telefonia
 
                         // For IP lines the address takes the place of a phone extension, and the
                         // type is fixed to LiniaIP instead of the terminal's model.
-                        if (recibidor.IDTipoRecurso == (int)ExtensionBD.TipoRecurso.LiniaIP)
+                        if (recibidor.IDTipoRecurso == (int)PAComun.ConfiguracionRecursosXML.TeleprogramacionRecursos.NX0015)
                         {
                             // Buscamos la IP Directamente
                             NX0015 lineaIP = (recibidor.LeerConfiguracion() as NX0015);
@@ -474,7 +475,7 @@ namespace Servicio_Telefonia
                             tprog.Estado = ServicioTelefonia.EstadoTeleprogramacion.SinTeleprogramar;
                             tprog.Extension = lineaIP.IP;
                             tprog.Parametro = parametro;
-                            tprog.TipoTerminal = (int)ATLinea.TiposConfirmadosLineasIP.LiniaIP;
+                            tprog.TipoTerminal = (int)PAComun.ConfiguracionRecursosXML.TeleprogramacionRecursos.NX0015;
                             tprog.Tipo = Teleprogramacion.TipoProgramacion.TELELEER;
                             tprog.PorcentajeFirmware = 0;
                             tprog.IDRecurso = idRecurso;

@@ -19,6 +19,7 @@ using System.Net.Sockets;
 using System.Data.Linq;
 using System.Security.Cryptography;
 using PAComun.ServicioTelefonia;
+using static Servicio_Telefonia.Servicio_Telefonia;
 
 namespace Servicio_Telefonia
 {

@@ -504,12 +504,12 @@ namespace Servicio_Telefonia
                 foreach (LlamadaPendiente l in ll)
                 {
 
-                    ATLinea libre = Lineas.Where(x => x.Estado == VoIP.LineaVoIP.EstadoLinea.Libre && x is ILlamada && ((ILlamada)x).PuedeLlamar(l.Tipo)).FirstOrDefault();
+                    ATLinea libre = Lineas.Where(x => x.Estado == VoIP.LineaVoIP.EstadoLinea.SIP_REPOSO && x is ILlamada && ((ILlamada)x).PuedeLlamar(l.Tipo)).FirstOrDefault();
                     PAComun.ServicioTelefonia.EfectuarLlamada.ExtensionLlamada extension = l.ExtensionDestino;
                     // Only one call per destination is allowed at a time. A call whose extension
                     // already has a line in the Hablando state is skipped and stays queued for a
                     // later run.
-                    if (_Lineas.Exists(x => x is ILlamada && x.Estado == VoIP.LineaVoIP.EstadoLinea.Hablando && (x as ILlamada).DarExtensionDestino() == extension.Extension))
+                    if (_Lineas.Exists(x => x is ILlamada && x.Estado == VoIP.LineaVoIP.EstadoLinea.SIP_ACTIVA && (x as ILlamada).DarExtensionDestino() == extension.Extension))
                     {
                         PGLog.LogInfo("****************************************");
                         PGLog.LogInfo($"Ya hay una linea llamando o hablando con la extension {extension.Extension}");
@@ -646,7 +646,7 @@ namespace Servicio_Telefonia
                 // Reiniciamos las lineas libres con errores de VoIP
                 foreach (ATLinea l in _Lineas.Where(x => x.ReRegistrar))
                 {
-                    if (l.Estado == LineaVoIP.EstadoLinea.Libre)
+                    if (l.Estado == LineaVoIP.EstadoLinea.SIP_REPOSO)
                     {
                         PGLog.LogInfo("Reiniciando línea por error de VoIP: " + l.Extension);
                         try
@@ -677,7 +677,7 @@ namespace Servicio_Telefonia
 
         internal ATLinea BuscarLineaLibre(Type tipo)
         {
-            return _Lineas.FirstOrDefault(x => x.GetType() == tipo && x.Estado == LineaVoIP.EstadoLinea.Libre && x.Registrada);
+            return _Lineas.FirstOrDefault(x => x.GetType() == tipo && x.Estado == LineaVoIP.EstadoLinea.SIP_REPOSO && x.Registrada);
         }
 
         internal void OnMensajeAudioRecibido(SVRespuestaAudioGenerado mensaje)

@@ -9,10 +9,11 @@ using System.Threading;
 using PAComun;
 using PAComun.ConfiguracionRecursosXML;
 using System.Xml.Serialization;
+using static Servicio_Telefonia.Servicio_Telefonia;
 
 namespace Servicio_Telefonia
 {
-    public abstract class ATLinea : LineaVoIP
+    public abstract partial class ATLinea : LineaVoIP
     {
         protected ATControlLineas _ControlLineas;
         private bool _Registrada = false;
@@ -216,11 +217,11 @@ namespace Servicio_Telefonia
         {
             switch (estado)
             {
-                case EstadoLinea.Conversacion:
+                case EstadoLinea.SIP_ACTIVA:
                     return Properties.Resources.ATLinea_Conversacion;
-                case EstadoLinea.Reposo:
+                case EstadoLinea.SIP_REPOSO:
                     return Properties.Resources.ATLinea_Reposo;
-                case EstadoLinea.Llamando:
+                case EstadoLinea.SIP_RINGING:
                     return Properties.Resources.ATLinea_Llamando;
                 default:
                     return Properties.Resources.LineaFenbenia_PruebaDesconocida;

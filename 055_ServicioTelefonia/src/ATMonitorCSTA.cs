@@ -10,6 +10,7 @@ using static PAComun.ServicioTelefonia.ConfiguracionServicioTelefonia;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases;
 using PGNucleo;
 using CSTA;
+using TipoAlarma = PAComun.ServicioTelefonia.ConfiguracionServicioTelefonia.TipoAlarma;
 
 namespace Servicio_Telefonia
 {

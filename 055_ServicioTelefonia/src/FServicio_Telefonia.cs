@@ -59,11 +59,11 @@ namespace Servicio_Telefonia
 				}
 				else
 				{
-					terminalesNex.Add(new ParCombo(ExtensionEnum.ToStringTrans((ProtocoloNex)values.GetValue(n)), (int)values.GetValue(n)));
+					terminalesNex.Add(new ParCombo(ExtensionesEnum.ToStringTrans((ProtocoloNex)values.GetValue(n)), (int)values.GetValue(n)));
 				}
 			}
 			// Text parameters are listed by their raw enum name, while the numeric ones above go
-			// through ExtensionEnum.ToStringTrans.
+			// through ExtensionesEnum.ToStringTrans.
 			array = Enum.GetNames(typeof(Protocolo.ParametroTeleprogTexto));
 			values = Enum.GetValues(typeof(Protocolo.ParametroTeleprogTexto));
 			n = 0;

@@ -15,6 +15,8 @@ using BD;
 
 using VoIP;
 using Servicio_Telefonia.Drivers_Lineas;
+using Eventos;
+using PAComun.ServicioTelefonia.Eventos;
 using PAComun.Properties;
 using System.Data.Linq.SqlClient;
 using System.Data.Linq;
@@ -1212,7 +1214,7 @@ namespace Servicio_Telefonia
             if (our == null) return false;
             // A line that is free and registered can take the call itself, so no substitution is
             // made; only busy or unregistered lines are redirected.
-            if (our.Estado == LineaVoIP.EstadoLinea.Libre && our.Registrada) return false;
+            if (our.Estado == LineaVoIP.EstadoLinea.SIP_REPOSO && our.Registrada) return false;
 
             // Buscar una del mismo tipo y dejarla pillada!
             ATLinea linea2 = _ControlLineas.BuscarLineaLibre(our.GetType());

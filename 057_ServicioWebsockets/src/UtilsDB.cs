@@ -6,7 +6,7 @@ using System.Linq;
 using System.Text;
 using BD;
 using PGNucleo;
-using PGNucleo.PGFContenedorServidor;
+using static PGNucleo.PGFContenedorServidor;
 
 namespace Servicio_Websockets
 {
@@ -530,7 +530,7 @@ namespace Servicio_Websockets
                         if (DateTime.TryParse(datos[i], out DateTime dateTime))
                         {
                             datos[i] = dateTime.ToString("yyyy-MM-dd");
-                            str = datos[i];
+                            str = "'" + datos[i] + "'";
                         }
                         else
                         {
@@ -569,7 +569,7 @@ namespace Servicio_Websockets
                             if (DateTime.TryParse(datos[i], out DateTime dateTime))
                             {
                                 datos[i] = dateTime.ToString("yyyy-MM-dd");
-                                empty = datos[i];
+                                empty = "'" + datos[i] + "'";
                             }
                             else
                             {
@@ -646,12 +646,12 @@ namespace Servicio_Websockets
                 this.IDEmpresa = null;
             }
 
-            public Tabla(string nombre, string[] campos, long? stamp, int? empresa)
+            public Tabla(string nombre, string[] campos, long? stamp = null, int? idEmpresa = null)
             {
                 this.Nombre = nombre;
                 this.Campos = campos;
                 this.stamp = stamp;
-                this.IDEmpresa = empresa;
+                this.IDEmpresa = idEmpresa;
             }
         }
     }

@@ -10,7 +10,7 @@ using System;
 using System.IO;
 using System.Data;
 using System.Threading.Tasks;
-using UtilsDB;
+using static Servicio_Websockets.UtilsDB;
 
 namespace Servicio_Websockets
 {
@@ -121,7 +121,7 @@ namespace Servicio_Websockets
                         var stamp = BitConverter.ToInt64(arr, 1);
                         var l1 = new List<Tabla>();
                         var isG = _tipo == "GUN";
-                        var idEmpresa = isG ? UtilsDB.UtilsDB._IdEmpresa : this.idEmpresa;
+                        var idEmpresa = isG ? UtilsDB._IdEmpresa : this.idEmpresa;
                         var tabladatos = isG ? MiTipoServicio._TablaDatosPistola : MiTipoServicio._TablaDatosCliente;
                         var campos = isG ? MiTipoServicio._CamposPistola : MiTipoServicio._CamposCliente;
                         if (stamp > 0)
@@ -133,7 +133,7 @@ namespace Servicio_Websockets
                             l1.Add(new Tabla(MiTipoServicio._TablaUsuariosPistola, MiTipoServicio._CamposUsuariosPistola, idEmpresa: idEmpresa));
                         }
                         var data = GetIniData();
-                        var data2 = UtilsDB.UtilsDB.TextoTablas(l1.ToArray(), isDemo: mode == 1);
+                        var data2 = UtilsDB.TextoTablas(l1.ToArray(), null, demo: mode == 1);
                         data.Append(data2);
                         SendBuffer(data.ToString());
                         break;
@@ -185,9 +185,9 @@ namespace Servicio_Websockets
                             var i = 0;
                             while (!sr.EndOfStream)
                             {
-                                if(mode == 1 && dc.LAV_Prendas.Count() >= UtilsDB.UtilsDB.DEMO_TAG_LIMIT)
+                                if(mode == 1 && dc.LAV_Prendas.Count() >= UtilsDB.DEMO_TAG_LIMIT)
                                     return;
-                                if(mode == 0 && dc.LAV_Prendas.Count() >= UtilsDB.UtilsDB.LICENSE_TAG_LIMIT)
+                                if(mode == 0 && dc.LAV_Prendas.Count() >= UtilsDB.LICENSE_TAG_LIMIT)
                                     return;
                                 var obj = new LAV_Prenda()
                                 {
@@ -211,7 +211,7 @@ namespace Servicio_Websockets
                                     FechaCompra  = DateParse(sr),
                                     FechaRegistro  = DateParse(sr),
                                     SituacionEspecial  = ReadLine(sr),
-                                    AltaEnCliente = UtilsDB.UtilsDB._IdEmpresa > 0,
+                                    AltaEnCliente = UtilsDB._IdEmpresa > 0,
                                     Perdida = ReadLine(sr) == "True",
                                     IDPlaza = IntParse(sr),
                                     IDPlazaReposo = IntParse(sr),
@@ -459,7 +459,7 @@ namespace Servicio_Websockets
         {
             try
             {
-                var files = Directory.GetFiles(".\\Update", "TagNex*.apk");
+                var files = Directory.GetFiles(Path.Combine(".", "Update"), "TagNex*.apk");
                 var biggest = files.OrderByDescending(x => x).FirstOrDefault();
                 return biggest;
             }
@@ -495,7 +495,7 @@ namespace Servicio_Websockets
                 lis.Add(MiTipoServicio._TablaEstado);
             }
 
-            return UtilsDB.UtilsDB.TextoTablas(lis.ToArray(), idEmpresa, _tipo);
+            return UtilsDB.TextoTablas(lis.ToArray(), idEmpresa, _tipo);
         }
 
         private void SendBuffer(string data)
@@ -509,7 +509,7 @@ namespace Servicio_Websockets
             using (var dc = new BDDataContext())
             {
                 var incorrect = false;
-                foreach (var x in Context.CookieCollection)
+                foreach (WebSocketSharp.Net.Cookie x in Context.CookieCollection)
                 {
                     var v = x.Value;
                     switch (x.Name)

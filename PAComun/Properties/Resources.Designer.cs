@@ -43,6 +43,15 @@ namespace PAComun.Properties {
         }
         
         /// <summary>
+        ///   Busca una cadena traducida similar a Cliente.
+        /// </summary>
+        public static string Cliente {
+            get {
+                return ResourceManager.GetString("Cliente", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Busca una cadena traducida similar a Error iniciando el servidor.
         /// </summary>
         public static string ErrorIniciandoElServidor {
@@ -189,6 +198,16 @@ namespace PAComun.Properties {
         public static System.Drawing.Bitmap Servicio_Bravero {
             get {
                 object obj = ResourceManager.GetObject("Servicio_Bravero", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Busca un recurso adaptado de tipo System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap Servicio_ComunicacionGSM {
+            get {
+                object obj = ResourceManager.GetObject("Servicio_ComunicacionGSM", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }

@@ -32,9 +32,24 @@ namespace PAComun.ServicioAlarmas
             CODIFICACIONES_PENDIENTES_ALARMA,
             CODIFICACIONES_PENDIENTES_CAMBIA_ESTADO,
             CODIFICACIONES_PENDIENTES_PUEDE_INICIAR_TAREAS,
-            CODIFICACIONES_PENDIENTES_PUEDE_FINALIZAR_TAREAS
+            CODIFICACIONES_PENDIENTES_PUEDE_FINALIZAR_TAREAS,
+            SP_NoPendientes,
+            SP_Codificacion,
+            SP_TareaExistente,
+            SP_PuedeCrearTarea,
+            SP_PuedeCrearTarea_PL
         }
 
         public ResultadoConsulta Resultado { get; set; }
+
+        public Guid Referencia { get; set; }
+
+        public int? IDPersona { get; set; }
+
+        public int? IDAviso { get; set; }
+
+        public int? IDZona { get; set; }
+
+        public string Texto { get; set; }
     }
 }

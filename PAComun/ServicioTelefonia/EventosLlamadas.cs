@@ -76,6 +76,8 @@ namespace PAComun.ServicioTelefonia
         public int? IDAviso { get; set; }
         public string Extension { get; set; }
         public Guid IDLlamada { get; set; }
+        /// <summary>The line that took the call (its GUID), when one did.</summary>
+        public Guid? IDLinea { get; set; }
         public Guid? IDLineaOrigen { get; set; }
         public ResultadoLlamada Resultado { get; set; }
     }
@@ -119,6 +121,7 @@ namespace PAComun.ServicioTelefonia
         public int? IDAviso { get; set; }
         public string ExtensionDestino { get; set; }
         public string IPDestino { get; set; }
+        public string NombreOrigen { get; set; }
     }
 
     /// <summary>Asks for an alarm call to the terminals of an alarm.</summary>

@@ -212,3 +212,36 @@ namespace PAComun.ServicioTelefonia
         public List<int> IDTerminales { get; set; } = new List<int>();
     }
 }
+
+namespace PAComun.ServicioTelefonia
+{
+    /// <summary>A queued teleprogramming job (IDParametro of IDTerminal) was removed.</summary>
+    [Serializable]
+    public class RespuestaEliminarTeleprogramacion : PGEvento
+    {
+        public int IDTerminal { get; set; }
+        public int IDParametro { get; set; }
+    }
+
+    /// <summary>A queued firmware update of IDTerminal was removed.</summary>
+    [Serializable]
+    public class RespuestaEliminarActualizacionFirmware : PGEvento
+    {
+        public int IDTerminal { get; set; }
+    }
+
+    /// <summary>A queued data-flash update of IDTerminal was removed.</summary>
+    [Serializable]
+    public class RespuestaEliminarActualizacionDataFlash : PGEvento
+    {
+        public int IDTerminal { get; set; }
+    }
+
+    /// <summary>A queued peripheral firmware update (IDTipoPeriferico) of IDTerminal was removed.</summary>
+    [Serializable]
+    public class RespuestaEliminarActualizacionFirmwarePeriferico : PGEvento
+    {
+        public int IDTerminal { get; set; }
+        public int IDTipoPeriferico { get; set; }
+    }
+}

@@ -96,7 +96,10 @@ namespace PAComun.SistemaAvisos
     {
         Notificacion,
         Tarea,
-        Alarma
+        Alarma,
+        PruebaSupervision,
+        Notificación = Notificacion,
+        AVISO_USO = Notificacion
     }
 
     /// <summary>Types of notice (SBA_TipoAvisos.ID).</summary>
@@ -128,6 +131,8 @@ namespace PAComun.SistemaAvisos
     {
         Aceptar = 3,
         Atender = 4,
-        Codificar = 5
+        Codificar = 5,
+        Realizar = 6,
+        Tarea = 7
     }
 }

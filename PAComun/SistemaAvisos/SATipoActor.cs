@@ -17,6 +17,7 @@ namespace PAComun.SistemaAvisos
         PACIENTE = Cliente,
         TRABAJADOR = Trabajador,
         RECURSO_MEDIO = Recurso,
-        RECURSO = Recurso
+        RECURSO = Recurso,
+        MEDIP = Recurso
     }
 }

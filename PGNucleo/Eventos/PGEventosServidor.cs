@@ -8,6 +8,12 @@ namespace Eventos
         public int IDServicio { get; set; }
     }
 
+    /// <summary>Asks the server to restart (stop, then start) the service IDServicio.</summary>
+    public class PGEvento_ReiniciarServicio : PGEvento
+    {
+        public int IDServicio { get; set; }
+    }
+
     /// <summary>Raised by the server every second.</summary>
     public class PGEvento_Timer1s : PGEvento
     {

@@ -107,6 +107,10 @@ namespace SqlServer
             // FROM [Funcion](a, b): una función de tabla es la vista Funcion con sus argumentos en las columnas Parametro1, Parametro2...
             sql = Regex.Replace(sql, @"\b(FROM|JOIN|APPLY)(\s+)\[(\w+)\]\(([^()]*)\)", m => m.Groups[1].Value + m.Groups[2].Value + "(SELECT * FROM " + m.Groups[3].Value + " WHERE 1"
                 + string.Concat(m.Groups[4].Value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select((a, i) => " AND Parametro" + (i + 1) + " IS " + a.Trim())) + ")", RegexOptions.IgnoreCase);
+            // SET IDENTITY_INSERT t ON|OFF: SQLite ya acepta un ID dado; INSERT t (...) sin INTO; OBJECT_ID(N't'): la tabla o vista t
+            sql = Regex.Replace(sql, @"\bSET\s+IDENTITY_INSERT\s+\S+\s+(ON|OFF)\s*;?", "", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\bINSERT\s+(?!INTO\b)(?=\w+\s*\()", "INSERT INTO ", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\bOBJECT_ID\(\s*N?'([^']*)'\s*\)", "(SELECT name FROM sqlite_master WHERE name = '$1' COLLATE NOCASE)", RegexOptions.IgnoreCase);
             // la identidad recién insertada
             sql = Regex.Replace(sql, @"SCOPE_IDENTITY\(\)", "last_insert_rowid()", RegexOptions.IgnoreCase);
             // varias sentencias separadas por una línea en blanco, sin ';'

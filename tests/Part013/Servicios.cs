@@ -41,7 +41,8 @@ namespace PAServidor.Tests.Part013
             Environment.SetEnvironmentVariable("PATH", Bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             foreach (string fichero in new[] { "PAServidor.exe", "PAServidor.exe.config", "FenlaRio.exe", "BD.sql", "PGNucleo.dll",
                 "SqlServer.dll", "Mono.Data.Sqlite.dll", "ComponentFactory.Krypton.Toolkit.dll" }
-                .Concat(Directory.GetFiles(Bin, "System.*.dll").Select(Path.GetFileName)))
+                .Concat(Directory.GetFiles(Bin, "System.*.dll").Select(Path.GetFileName))
+                .Concat(typeof(PGServidor).Assembly.GetReferencedAssemblies().Select(a => a.Name + ".dll").Where(f => File.Exists(Path.Combine(Bin, f)))).Distinct())
                 File.Copy(Path.Combine(Bin, fichero), Path.Combine(Programa, fichero), true);
         }
 

@@ -44,6 +44,12 @@ namespace Servicio_AlarmasResidenciales.Clases
 
         public string GuidAlarma { get; set; }
 
+        /// <summary>The call made for the alarm, to end it when the alarm is attended.</summary>
+        public Guid? IDLlamada { get; set; }
+
+        /// <summary>The presence (SBA_Presencias.ID) during which the alarm was attended.</summary>
+        public int? IDPresencia { get; set; }
+
         public DateTime UltimoDisparo { get; set; }
 
         public string Texto { get; set; }

@@ -8,6 +8,8 @@ namespace Servicio_IntegracionAntenasFEIG.Models
         CONSULTANDO,
         CORRECTO,
         ERROR,
-        NO_INSTALADO
+        NO_INSTALADO,
+        Conectado,
+        Desconectado
     }
 }

@@ -3,6 +3,7 @@ using FEDM.Core;
 using PAComun.ConfiguracionRecursosXML;
 using System;
 using System.Data.Linq;
+using Resources = Servicio_IntegracionAntenasFEIG.Properties.Resources;
 
 namespace Servicio_IntegracionAntenasFEIG.Models
 {
@@ -92,11 +93,11 @@ namespace Servicio_IntegracionAntenasFEIG.Models
             return iniciadoCorrectamente;
         }
         /// <summary>
-        /// Throws NullReferenceException if IniciarReader was never called.
+        /// An antenna has no reader of its own.
         /// </summary>
         public void StopReader()
         {
-            Reader.IAsync.Stop();
+            Reader?.IAsync.Stop();
         }
     }
 }

@@ -64,8 +64,8 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia.Models
 
         public void StopReader()
         {
-            // Throws NullReferenceException if IniciarReader was never called.
-            this.Reader.IAsync.Stop();
+            // An antenna has no reader of its own.
+            this.Reader?.IAsync.Stop();
         }
     }
 }

@@ -23,7 +23,11 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia.Models
         CONSULTANDO = 0,
         CORRECTO = 1,
         ERROR = 2,
-        NO_INSTALADO = 3
+        NO_INSTALADO = 3,
+        Funcionando,
+        Error,
+        IDLE,
+        NO_INSTALADA
     }
     /// <summary>
     /// Members are ordered by severity, from DEBUG at 0 up to ERROR at 3.

@@ -1,7 +1,5 @@
-using BusRoamAlert;
-using BusRoamAlert.PGMensaje;
+using static Servicio_IntegracionRoamAlert.BusRoamAlert;
 using PAComun;
-using PAMensajes;
 using PGNucleo;
 
 namespace Servicio_IntegracionRoamAlert.Eventos

@@ -1,5 +1,4 @@
-using BusRoamAlert;
-using BusRoamAlert.Tags;
+using static Servicio_IntegracionRoamAlert.BusRoamAlert;
 using System;
 
 namespace Servicio_IntegracionRoamAlert.Interfaces

@@ -163,6 +163,11 @@ namespace Servicio_IntegracionDravavio.Mensajes
             Todas = 3
         }
 
+        /// <summary>The wire numbers of Estado and Propiedad under the names the service reads them by.</summary>
+        public static class TEstado { public const int Pendiente = (int)TipoEstadoAlarma.Pendientes, Finalizado = (int)TipoEstadoAlarma.Finalizadas; }
+
+        public static class TPropiedad { public const int PacientesAsignados = (int)TipoPropiedad.Paciente, PorTrabajador = (int)TipoPropiedad.Enfermero, PorTerminal = (int)TipoPropiedad.Todas; }
+
         public int Total { get; set; }
 
         public int Estado { get; set; }
@@ -224,6 +229,11 @@ namespace Servicio_IntegracionDravavio.Mensajes
             Enfermero = 2,
             Todas = 3
         }
+
+        /// <summary>The wire numbers of Estado and Propiedad under the names the service reads them by.</summary>
+        public static class TEstado { public const int Pendiente = (int)TipoEstadoTarea.Pendientes, Finalizado = (int)TipoEstadoTarea.Finalizadas; }
+
+        public static class TPropiedad { public const int PacientesAsignados = (int)TipoPropiedad.Paciente, PorTrabajador = (int)TipoPropiedad.Enfermero, PorTerminal = (int)TipoPropiedad.Todas; }
 
         public int Total { get; set; }
 

@@ -5,6 +5,9 @@ using System.Linq;
 using PAComun;
 using PGNucleo;
 using VoIP;
+using ServicioAlarmas = PAComun.ServicioAlarmas;
+using ServicioVoz = PAComun.ServicioVoz;
+using ServicioTelefonia = PAComun.ServicioTelefonia;
 
 namespace Servicio_Telefonia.Drivers_Lineas
 {
@@ -75,7 +78,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
         {
             get 
             {
-                if (Estado == EstadoLinea.LLAMADA_ENTRANTE)
+                if (Estado == EstadoLinea.SIP_RINGING)
                     return Properties.Resources.LineaAsignar_AsignandoDECT + _Telefono;
                 else
                     return Properties.Resources.ATLinea_Reposo;
@@ -368,7 +371,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
         public override RespuestaEntrante OnLlamando(string CallID, string Numero, string URI)
         {
             Log("Llamada Recibida de extension {0} ({1}) URI: {2} ", Numero, CallID, URI);
-            if (Estado == EstadoLinea.LLAMADA_ENTRANTE)
+            if (Estado == EstadoLinea.SIP_RINGING)
             {
                 Log("Respuesta: OCUPADO");
                 return RespuestaEntrante.OCUPADO;
@@ -401,7 +404,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
         /// </summary>
         public override void Worker()
         {
-            if (Estado != EstadoLinea.LLAMADA_ENTRANTE)
+            if (Estado != EstadoLinea.SIP_RINGING)
                 return;
 
             // The timeout counts from the last key or from pick-up, not from the end of the

@@ -449,10 +449,10 @@ namespace Servicio_Telefonia.Drivers_Lineas
         public override VoIP.LineaVoIP.RespuestaEntrante OnLlamando(string CallID, string Numero, string URI)
         {
             Log("Llamada Recibida");
-            if (this.Estado == LineaVoIP.EstadoLinea.Ocupado)
+            if (this.Estado == LineaVoIP.EstadoLinea.SIP_ACTIVA)
             {
                 Log("Respuesta: OCUPADO");
-                return VoIP.LineaVoIP.RespuestaEntrante.Ocupado;
+                return VoIP.LineaVoIP.RespuestaEntrante.OCUPADO;
             }
             // With a Broadworks exchange the handset is identified by the call ID, otherwise by
             // the caller number.
@@ -465,7 +465,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                 _Telefono = String.Copy(Numero);
             }
             Log("Respuesta: ACEPTAR");
-            return VoIP.LineaVoIP.RespuestaEntrante.Aceptar;
+            return VoIP.LineaVoIP.RespuestaEntrante.ACEPTAR;
         }
 
 
@@ -475,7 +475,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
         /// </summary>
         public override void Worker()
         {
-            if (this.Estado != VoIP.LineaVoIP.EstadoLinea.Ocupado)
+            if (this.Estado != VoIP.LineaVoIP.EstadoLinea.SIP_ACTIVA)
                 return;
             if ((DateTime.Now-_TiempoUltimoTono).TotalSeconds > 60)
             {

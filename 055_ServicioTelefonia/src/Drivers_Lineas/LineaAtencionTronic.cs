@@ -116,7 +116,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                         Log("No hay ninguna luz asignada a la extensión {0}", Numero);
 
                     // The call is always rejected, whether or not a light was found.
-                    return VoIP.LineaVoIP.RespuestaEntrante.RechazarSin;
+                    return VoIP.LineaVoIP.RespuestaEntrante.RECHAZAR;
 
                 }
         }

@@ -559,7 +559,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
         {
             get
             {
-                if (Estado == LineaVoIP.EstadoLinea.OcupadaSaliente)
+                if (Estado == LineaVoIP.EstadoLinea.SIP_ACTIVA)
                 {
                     switch (_EstadoCodificacion)
                     {
@@ -1172,13 +1172,13 @@ namespace Servicio_Telefonia.Drivers_Lineas
             // even while the line is in use.
             if (AtenderAlarma(Numero))
             {
-                return LineaVoIP.RespuestaEntrante.Acepta_Atendiendo_Alarmas;
+                return LineaVoIP.RespuestaEntrante.ACEPTAR;
             }
             //Si estoy ocupado, no acepto llamadas
-            if (base.Estado == LineaVoIP.EstadoLinea.OcupadaSaliente)
+            if (base.Estado == LineaVoIP.EstadoLinea.SIP_ACTIVA)
             {
                 Log("Respuesta: OCUPADO");
-                return LineaVoIP.RespuestaEntrante.Rechazar_Ocupado;
+                return LineaVoIP.RespuestaEntrante.OCUPADO;
             }
 
             if (this._ControlLineas.Servicio.MiConfiguracion.TipoCentral == PAComun.ServicioTelefonia.ConfiguracionServicioTelefonia.TipoCentralIP.OJO_EL_SIP_TRUNK_NO_SE_EN_QUE_CONSISTE)
@@ -1198,7 +1198,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
             _IDAviso = null;
             _IDPersona = null;
             _IDZona = null;
-            return LineaVoIP.RespuestaEntrante.Aceptar;
+            return LineaVoIP.RespuestaEntrante.ACEPTAR;
         }
 
         //El worker
@@ -1206,7 +1206,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
         {
 
             //Compruebo si el tiempo de teclear ha expirado y en tal caso, cuelgo la llamada
-            if (Estado != LineaVoIP.EstadoLinea.OcupadaSaliente)
+            if (Estado != LineaVoIP.EstadoLinea.SIP_ACTIVA)
             {
                 return;
             }

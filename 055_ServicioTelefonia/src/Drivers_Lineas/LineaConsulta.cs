@@ -71,7 +71,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
         {
             get
             {
-                if (Estado == LineaVoIP.EstadoLinea.Inactivo)
+                if (Estado == LineaVoIP.EstadoLinea.SIP_REPOSO)
                 {
 
 
@@ -239,7 +239,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
         public override LineaVoIP.RespuestaEntrante OnLlamando(string CallID, string Numero, string URI)
         {
             Log("Llamada Recibida de extension {0} ({1}) URI: {2} ", Numero, CallID, URI);
-            if (Estado == LineaVoIP.EstadoLinea.ocupado)
+            if (Estado == LineaVoIP.EstadoLinea.SIP_ACTIVA)
             {
                 Log("Respuesta: OCUPADO");
                 return LineaVoIP.RespuestaEntrante.OCUPADO;
@@ -260,7 +260,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 
         public override void Worker()
         {
-            if (Estado != LineaVoIP.EstadoLinea.ocupado)
+            if (Estado != LineaVoIP.EstadoLinea.SIP_ACTIVA)
                 return;
 
             if ((DateTime.Now - _TiempoUltimoTono).TotalSeconds > 15)

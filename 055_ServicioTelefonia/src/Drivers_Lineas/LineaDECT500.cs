@@ -222,20 +222,20 @@ namespace Servicio_Telefonia.Drivers_Lineas
             Log("Llamada Recibida {0} {1} {2}", CallID, Numero, URI);
             _SrcURI = URI;
             _Telefono = Numero;
-            if (Estado == LineaVoIP.EstadoLinea.Ocupado)
+            if (Estado == LineaVoIP.EstadoLinea.SIP_ACTIVA)
             {
                 Log("Respuesta: OCUPADO");
-                return LineaVoIP.RespuestaEntrante.ESTADO_OCUPADO;
+                return LineaVoIP.RespuestaEntrante.OCUPADO;
             }
             Log("Respuesta: ACEPTAR");
-            return LineaVoIP.RespuestaEntrante.ESTADO_ACEPTAR;
+            return LineaVoIP.RespuestaEntrante.ACEPTAR;
         }
 
         public override void Worker()
         {
             // While the line is busy or ringing it is hung up two seconds after the mark.
             // Resetting the mark stops a hang-up on every pass and repeats it every two seconds.
-            if (Estado == LineaVoIP.EstadoLinea.Ocupado || Estado == LineaVoIP.EstadoLinea.Alertando)
+            if (Estado == LineaVoIP.EstadoLinea.SIP_ACTIVA || Estado == LineaVoIP.EstadoLinea.SIP_RINGING)
             {
                 if (_TiempoDescolgado != null)
                 {

@@ -81,19 +81,19 @@ namespace Servicio_Telefonia.Drivers_Lineas
         {
             if (_Modo == ModoLlamada.ALARMAONLINE)
             {
-                Log("Colgar, razón {0} {1}", Razon.ToString(), Razon == LineaVoIP.CallEndReason.CauseCode ? q931.ToString() : "");
+                Log("Colgar, razón {0} {1}", Razon.ToString(), Razon == LineaVoIP.CallEndReason.EndedByQ931Cause ? q931.ToString() : "");
                 var respuesta = ProgresoLlamada.TipoAccion.DESCONOCIDO;
                 // Busy counts as a result. No answer and timeout return early, so the associated
                 // line is not hung up in those cases.
-                if (Razon == LineaVoIP.CallEndReason.BusyHere || Razon == LineaVoIP.CallEndReason.Busy)
+                if (Razon == LineaVoIP.CallEndReason.EndedByRemoteBusy || Razon == LineaVoIP.CallEndReason.EndedByRemoteBusy)
                 {
                     respuesta = ProgresoLlamada.TipoAccion.OCUPADO;
                 }
-                else if (Razon == LineaVoIP.CallEndReason.NoAnswer || Razon == LineaVoIP.CallEndReason.TimeOut)
+                else if (Razon == LineaVoIP.CallEndReason.EndedByNoAnswer || Razon == LineaVoIP.CallEndReason.EndedByNoAnswer)
                 {
                     return;
                 }
-                else if (Razon == LineaVoIP.CallEndReason.Normal)
+                else if (Razon == LineaVoIP.CallEndReason.EndedByRemoteUser)
                 {
                     respuesta = ProgresoLlamada.TipoAccion.ALERTANDO;
                 }
@@ -181,7 +181,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 
         public override LineaVoIP.RespuestaEntrante OnLlamando(string CallID, string Numero, string URI)
         {
-            return LineaVoIP.RespuestaEntrante.ESTADO_CONTESTAR;
+            return LineaVoIP.RespuestaEntrante.ACEPTAR;
         }
 
         public override void Worker()
@@ -202,7 +202,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                 }
             }
             // Arreglar problema central lenta
-            if (_ColgarYa && Estado == LineaVoIP.EstadoLinea.Ocupado)
+            if (_ColgarYa && Estado == LineaVoIP.EstadoLinea.SIP_ACTIVA)
             {
                 Colgar();
                 _ColgarYa = false;

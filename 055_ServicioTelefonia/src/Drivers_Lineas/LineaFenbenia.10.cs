@@ -1,5 +1,6 @@
 using PAComun.ConfiguracionRecursosXML;
 using BD;
+using PAComun;
 using static PAComun.ConfiguracionRecursosXML.Lector_RFID_Fenbenia;
 
 namespace Servicio_Telefonia.Drivers_Lineas

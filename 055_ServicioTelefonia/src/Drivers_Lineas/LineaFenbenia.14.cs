@@ -562,7 +562,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 
         private void WorkerCodificar()
         {
-            if (Estado != VoIP.LineaVoIP.EstadoLinea.Ocupada)
+            if (Estado != VoIP.LineaVoIP.EstadoLinea.SIP_ACTIVA)
                 return;
 
             // The call hangs up after 15 seconds without a key tone, except while the code menu is
@@ -598,15 +598,5 @@ namespace Servicio_Telefonia.Drivers_Lineas
         }
 
 
-        enum EstadoColgarAcabar { NO, COLGAR, ESPERANDOFIN }
-
-        enum EstadoCodificacion
-        {
-            CONSULTACODIGOS,    //Solo pensado para menús de alarmas, porque las tareas no usan menú a elegir
-            INTODIGOCAMPO,      //Campo habitación, cama, etc
-            ELIGIENDOCAMPO      //Elegir cama o acción (menú)
-        }
-
-        enum ModoCodificacion { DESCONOCIDO, MODO_ALARMA, MODO_TAREA }
     }
 }

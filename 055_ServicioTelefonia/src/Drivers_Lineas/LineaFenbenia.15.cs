@@ -56,7 +56,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 
         List<Evento> _ListaEventosPendientes = new List<Evento>();
 
-        enum EstadoCodificacion { RECIBIENDO, CODIFICANDO, CONSULTACODIGOS }
+        enum EstadoCodificacion { RECIBIENDO, CODIFICANDO, CONSULTACODIGOS, NINGUNO }
 
         enum EstadoColgarAcabar { NO, COLGAR, ESPERANDOFIN }
 

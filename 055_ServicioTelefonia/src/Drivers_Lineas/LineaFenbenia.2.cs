@@ -257,7 +257,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
             foreach (REC_Recurso recurso in recursos.Where(x => x.IDTipoRecurso == (int)REC_RecursoSet.ElementosBD.NX0390).ToList())
             {
                 NX0390 config = recurso.LeerConfiguracion() as NX0390;
-                if (config != null && config.ModuloBus == posicion)
+                if (config != null && (int)config.ModuloBus == posicion)
                 {
                     return recurso.ID;
                 }
@@ -267,7 +267,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
             foreach (REC_Recurso recurso in recursos.Where(x => x.IDTipoRecurso == (int)REC_RecursoSet.ElementosBD.NX0392 || x.IDTipoRecurso == (int)REC_RecursoSet.ElementosBD.RFID_MIFARE).ToList())
             {
                 NX0392 config = recurso.LeerConfiguracion() as NX0392;
-                if (config != null && config.ModuloBus == posicion)
+                if (config != null && (int)config.ModuloBus == posicion)
                 {
                     return recurso.ID;
                 }

@@ -9,6 +9,8 @@ using PGNucleo;
 using ComponentFactory.Krypton.Toolkit;
 using Servicio_Telefonia.Properties;
 using System.Data.Linq;
+using ConfiguracionRecursosXML = PAComun.ConfiguracionRecursosXML;
+using ServicioTelefonia = PAComun.ServicioTelefonia;
 
 namespace Servicio_Telefonia.Drivers_Lineas
 {
@@ -170,8 +172,8 @@ namespace Servicio_Telefonia.Drivers_Lineas
         {
             get
             {
-               if (Estado == EstadoLinea.ACTIVA ||
-                   Estado == EstadoLinea.MARCANDO)
+               if (Estado == EstadoLinea.SIP_ACTIVA ||
+                   Estado == EstadoLinea.SIP_ACTIVA)
                     return _EstadoDescarga.ToString();
                else
                     return Resources.ATLinea_Reposo;
@@ -223,11 +225,11 @@ namespace Servicio_Telefonia.Drivers_Lineas
 
         public override void OnColgar(string CallID, VoIP.LineaVoIP.CallEndReason Razon, bool Pendiente, uint q931)
         {
-            Log("Colgar, razón {0} {1}", Razon.ToString(), Razon == VoIP.LineaVoIP.CallEndReason.External_Error_Code ? q931.ToString() : "");
+            Log("Colgar, razón {0} {1}", Razon.ToString(), Razon == VoIP.LineaVoIP.CallEndReason.EndedByQ931Cause ? q931.ToString() : "");
 
             // A cancel raised by another client follows an unhold and is not a real hang-up, so
             // none of the clean-up below may run.
-            if (Razon == VoIP.LineaVoIP.CallEndReason.Cancelled_by_other_client)   // Causado por Unhold 
+            if (Razon == VoIP.LineaVoIP.CallEndReason.EndedByCallForwarded)   // Causado por Unhold 
             {
                 return;
             }

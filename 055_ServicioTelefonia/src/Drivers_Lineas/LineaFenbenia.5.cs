@@ -519,7 +519,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                 return;
             lock (this)
             {
-                if (TipoDato == LineaVoIP.DatoFSK.DatoCaracterFSK)
+                if (TipoDato == LineaVoIP.DatoFSK.FSK_DATO)
                 {
                     // A bad byte is logged as hex and dropped, so a single parse failure does not
                     // end the voice callback or the call.
@@ -540,7 +540,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
             Log("Llamada Recibida de extension {0} ({1}) URI: {2} ", Numero, CallID, URI);
 
             // Only a free line accepts a call; otherwise the caller gets a busy answer.
-            if (base.Estado != LineaVoIP.EstadoLinea.LIBRE)
+            if (base.Estado != LineaVoIP.EstadoLinea.SIP_REPOSO)
             {
                 Log("Ocupado", URI);
                 return LineaVoIP.RespuestaEntrante.OCUPADO;

@@ -69,7 +69,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                     // An idle line only gets past this point in a state that starts an outgoing
                     // call (INICIAR*) or follows one (LLAMANDOLLAMADA, ERRORLLAMADA). Every other
                     // state needs an active call, so the step returns here.
-                    if (Estado != EstadoLinea.Ocupada &&
+                    if (Estado != EstadoLinea.SIP_ACTIVA &&
                         _EstadoDescarga != EstadoDescarga.INICIARTP &&
                         _EstadoDescarga != EstadoDescarga.INICIARFW &&
                         _EstadoDescarga != EstadoDescarga.INICIARFWPERI &&
@@ -477,7 +477,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                     // Each failure of a teleprogramming or update is also stored
                                     // as an ErrorTPAuto incident against the first job's terminal,
                                     // with that job's error text.
-                                    bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)RecursoBD.TipoAlarmaLinea.ErrorTPAuto, _TeleprogsActuales[0].TextoError);
+                                    bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                                     bd.SubmitChanges();
                                     CambiarEstado(EstadoDescarga.COLGAR, 5, EstadoDescarga.COLGAR);
                                     return;
@@ -496,7 +496,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                 }
 
                                 BDDataContext bd = new BDDataContext();
-                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)RecursoBD.TipoAlarmaLinea.ErrorTPAuto, _TeleprogsActuales[0].TextoError);
+                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                                 bd.SubmitChanges();
                                 DarBloqueTeleprogs(null);
                                 _NReintentos = 0;
@@ -539,7 +539,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                 }
 
                                 BDDataContext bd = new BDDataContext();
-                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)RecursoBD.TipoAlarmaLinea.ErrorTPAuto, _TeleprogsActuales[0].TextoError);
+                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                                 bd.SubmitChanges();
                                 _NReintentos = 0;
                                 DarBloqueTeleprogs(null);
@@ -566,7 +566,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                 }
 
                                 BDDataContext bd = new BDDataContext();
-                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)RecursoBD.TipoAlarmaLinea.ErrorTPAuto, _TeleprogsActuales[0].TextoError);
+                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                                 bd.SubmitChanges();
                                 CambiarEstado(EstadoDescarga.TXMOTIVOFIN, 5, EstadoDescarga.TXMOTIVOFIN);
                             }
@@ -624,7 +624,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                 }
 
                                 BDDataContext bd = new BDDataContext();
-                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)RecursoBD.TipoAlarmaLinea.ErrorTPAuto, _TeleprogsActuales[0].TextoError);
+                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                                 bd.SubmitChanges();
                                 CambiarEstado(EstadoDescarga.TXMOTIVOFIN, 5, EstadoDescarga.TXMOTIVOFIN);
                                 return;
@@ -669,7 +669,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                     }
                                 }
                                 BDDataContext bd = new BDDataContext();
-                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)RecursoBD.TipoAlarmaLinea.ErrorTPAuto, _TeleprogsActuales[0].TextoError);
+                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                                 bd.SubmitChanges();
                                 CambiarEstado(EstadoDescarga.TXMOTIVOFIN, 5, EstadoDescarga.TXMOTIVOFIN);
                             }
@@ -736,7 +736,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                 }
 
                                 BDDataContext bd = new BDDataContext();
-                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)RecursoBD.TipoAlarmaLinea.ErrorTPAuto, _TeleprogsActuales[0].TextoError);
+                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                                 bd.SubmitChanges();
                                 CambiarEstado(EstadoDescarga.TXMOTIVOFIN, 5, EstadoDescarga.TXMOTIVOFIN);
 
@@ -808,7 +808,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                 }
 
                                 BDDataContext bd = new BDDataContext();
-                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)RecursoBD.TipoAlarmaLinea.ErrorTPAuto, _TeleprogsActuales[0].TextoError);
+                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                                 bd.SubmitChanges();
                                 CambiarEstado(EstadoDescarga.TXMOTIVOFIN, 5, EstadoDescarga.TXMOTIVOFIN);
 
@@ -834,7 +834,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                     }
                                 }
                                 BDDataContext bd = new BDDataContext();
-                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)RecursoBD.TipoAlarmaLinea.ErrorTPAuto, _TeleprogsActuales[0].TextoError);
+                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                                 bd.SubmitChanges();
                                 CambiarEstado(EstadoDescarga.TXMOTIVOFIN, 5, EstadoDescarga.TXMOTIVOFIN);
                             }
@@ -904,7 +904,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                     }
 
                                     BDDataContext bd = new BDDataContext();
-                                    bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)RecursoBD.TipoAlarmaLinea.ErrorTPAuto, _TeleprogsActuales[0].TextoError);
+                                    bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                                     bd.SubmitChanges();
                                     CambiarEstado(EstadoDescarga.TXMOTIVOFIN, 5, EstadoDescarga.TXMOTIVOFIN);
 
@@ -935,7 +935,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                 }
 
                                 BDDataContext bd = new BDDataContext();
-                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)RecursoBD.TipoAlarmaLinea.ErrorTPAuto, _TeleprogsActuales[0].TextoError);
+                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                                 bd.SubmitChanges();
                                 CambiarEstado(EstadoDescarga.TXMOTIVOFIN, 5, EstadoDescarga.TXMOTIVOFIN);
 
@@ -992,7 +992,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                 }
                                 
                                 BDDataContext bd = new BDDataContext();
-                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)RecursoBD.TipoAlarmaLinea.ErrorTPAuto, _TeleprogsActuales[0].TextoError);
+                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                                 bd.SubmitChanges();
                                 CambiarEstado(EstadoDescarga.TXMOTIVOFIN, 5, EstadoDescarga.TXMOTIVOFIN);
                             }
@@ -1110,7 +1110,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                     }
                                 }
                                 BDDataContext bd = new BDDataContext();
-                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)RecursoBD.TipoAlarmaLinea.ErrorTPAuto, _TeleprogsActuales[0].TextoError);
+                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                                 bd.SubmitChanges();
                                 CambiarEstado(EstadoDescarga.TXMOTIVOFIN, 5, EstadoDescarga.TXMOTIVOFIN);
                                 return;
@@ -1161,7 +1161,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                 }
 
                                 BDDataContext bd = new BDDataContext();
-                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)RecursoBD.TipoAlarmaLinea.ErrorTPAuto, _TeleprogsActuales[0].TextoError);
+                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                                 bd.SubmitChanges();
                                 CambiarEstado(EstadoDescarga.TXMOTIVOFIN, 5, EstadoDescarga.TXMOTIVOFIN);
                                 return;
@@ -1202,7 +1202,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                     }
                                 }
                                 BDDataContext bd = new BDDataContext();
-                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)RecursoBD.TipoAlarmaLinea.ErrorTPAuto, _TeleprogsActuales[0].TextoError);
+                                bd.REC_CrearNuevaIncidencia(DateTime.Now, DarIDTerminal(_TeleprogsActuales[0].Extension, bd), (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                                 bd.SubmitChanges();
                                 CambiarEstado(EstadoDescarga.TXMOTIVOFIN, 5, EstadoDescarga.TXMOTIVOFIN);
                             }

@@ -1714,12 +1714,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                                         pt.NumSerie = 0;
                                                     }
 
-                                                    pt.NombreEstado = ExtensionEnum.ToStringTrans(pt.Estado);
+                                                    pt.NombreEstado = ExtensionesEnum.ToStringTrans(pt.Estado);
                                                     if(pt.Estado == ConfiguracionTerminalFenbenia.PerifericoTerminalFenbenia.EstadoPeriferico.Correcto)
                                                     {
                                                         pt.NombreEstado = Properties.Resources.LineaFenbenia_Correcto;
                                                     }
-                                                    pt.NombreTipo = ExtensionEnum.ToStringTrans(pt.Tipo);
+                                                    pt.NombreTipo = ExtensionesEnum.ToStringTrans(pt.Tipo);
 
                                                     conf.Perifericos.Add(pt);
                                                 }
@@ -1777,12 +1777,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                                         pt.NumSerie = 0;
                                                     }
 
-                                                    pt.NombreEstado = ExtensionEnum.ToStringTrans(pt.Estado);
+                                                    pt.NombreEstado = ExtensionesEnum.ToStringTrans(pt.Estado);
                                                     if (pt.Estado == ConfiguracionTerminalFenbenia.PerifericoTerminalFenbenia.EstadoPeriferico.Correcto)
                                                     {
                                                         pt.NombreEstado = Properties.Resources.LineaFenbenia_Correcto;
                                                     }
-                                                    pt.NombreTipo = ExtensionEnum.ToStringTrans(pt.Tipo);
+                                                    pt.NombreTipo = ExtensionesEnum.ToStringTrans(pt.Tipo);
 
                                                     conf.Perifericos.Add(pt);
                                                 }
@@ -1888,8 +1888,8 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                                     pt.NumSerie = 0;
                                                 }
 
-                                                pt.NombreTipo = ExtensionEnum.ToStringTrans(pt.Tipo);
-                                                pt.NombreEstado = ExtensionEnum.ToStringTrans(pt.Estado);
+                                                pt.NombreTipo = ExtensionesEnum.ToStringTrans(pt.Tipo);
+                                                pt.NombreEstado = ExtensionesEnum.ToStringTrans(pt.Estado);
                                                 if (pt.Estado == ConfiguracionTerminalFenbenia.PerifericoTerminalFenbenia.EstadoPeriferico.Correcto)
                                                 {
                                                     pt.NombreEstado = Properties.Resources.LineaFenbenia_Correcto;
@@ -1964,8 +1964,8 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                                     pt.NumSerie = 0;
                                                 }
 
-                                                pt.NombreTipo = ExtensionEnum.ToStringTrans(pt.Tipo);
-                                                pt.NombreEstado = ExtensionEnum.ToStringTrans(pt.Estado);
+                                                pt.NombreTipo = ExtensionesEnum.ToStringTrans(pt.Tipo);
+                                                pt.NombreEstado = ExtensionesEnum.ToStringTrans(pt.Estado);
                                                 if (pt.Estado == ConfiguracionTerminalFenbenia.PerifericoTerminalFenbenia.EstadoPeriferico.Correcto)
                                                 {
                                                     pt.NombreEstado = Properties.Resources.LineaFenbenia_Correcto;
@@ -2072,8 +2072,8 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                                     pt.NumSerie = 0;
                                                 }
 
-                                                pt.NombreTipo = ExtensionEnum.ToStringTrans(pt.Tipo);
-                                                pt.NombreEstado = ExtensionEnum.ToStringTrans(pt.Estado);
+                                                pt.NombreTipo = ExtensionesEnum.ToStringTrans(pt.Tipo);
+                                                pt.NombreEstado = ExtensionesEnum.ToStringTrans(pt.Estado);
                                                 if (pt.Estado == ConfiguracionTerminalFenbenia.PerifericoTerminalFenbenia.EstadoPeriferico.Correcto)
                                                 {
                                                     pt.NombreEstado = Properties.Resources.LineaFenbenia_Correcto;

@@ -111,35 +111,35 @@ namespace Servicio_Telefonia.Drivers_Lineas
         {
             try
             {
-                Log("Colgar {2}, razón {0} {1}", Razon.ToString(), Razon == LineaVoIP.CallEndReason.NotAssignedNumber ? q931.ToString() : "",_ExtensionDestino);
+                Log("Colgar {2}, razón {0} {1}", Razon.ToString(), Razon == LineaVoIP.CallEndReason.EndedByQ931Cause ? q931.ToString() : "",_ExtensionDestino);
 
                 ProgresoLlamada.TipoAccion estado = ProgresoLlamada.TipoAccion.CuelgueRemoto;
-                if (Razon == VoIP.LineaVoIP.CallEndReason.NoCarrier || Razon == VoIP.LineaVoIP.CallEndReason.Busy)
+                if (Razon == VoIP.LineaVoIP.CallEndReason.EndedByUnreachable || Razon == VoIP.LineaVoIP.CallEndReason.EndedByRemoteBusy)
                     estado = ProgresoLlamada.TipoAccion.Ocupado;
                 else
                 {
-                    if (Razon == VoIP.LineaVoIP.CallEndReason.Success || Razon == VoIP.LineaVoIP.CallEndReason.SocketClosed)
+                    if (Razon == VoIP.LineaVoIP.CallEndReason.EndedByRemoteUser || Razon == VoIP.LineaVoIP.CallEndReason.EndedByTransportFail)
                     {
                         // éxito, se ha establecido la comunicación y ésta se ha ido.
                         return;
                     }
                     else
                     {
-                        if (Razon == VoIP.LineaVoIP.CallEndReason.Caller)
+                        if (Razon == VoIP.LineaVoIP.CallEndReason.EndedByCallerAbort)
                         {
                             if (_LineaOrigenAsociada == null)
                                 return; //sólo lo gestionamos si viene de otra línea, si no sería debido a recibir justo la llamada mientras salía.
                         }
                         else
                         {
-                            if (Razon == VoIP.LineaVoIP.CallEndReason.NotRegistered)
+                            if (Razon == VoIP.LineaVoIP.CallEndReason.EndedByGatekeeper)
                             {
                                 // no se ha podido realizar la llamada pq no está registrada la línea saliente. ignorar, la línea reintentará.
                                 return;
                             }
                             else
                             {
-                                if (Razon == VoIP.LineaVoIP.CallEndReason.Internal)
+                                if (Razon == VoIP.LineaVoIP.CallEndReason.EndedByTemporaryFailure)
                                     estado = ProgresoLlamada.TipoAccion.ErrorDesconocido;
                             }
                         }
@@ -511,7 +511,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
         /// </summary>
         public override LineaVoIP.RespuestaEntrante OnLlamando(string CallID, string Numero, string URI)
         {
-            return LineaVoIP.RespuestaEntrante.Aceptar;
+            return LineaVoIP.RespuestaEntrante.ACEPTAR;
         }
 
         /// <summary>
@@ -530,7 +530,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                     TiempoConexion = null;
                 }
             }
-            if (TiempoDescolgado != null && _SinAudio && Estado == LineaVoIP.EstadoLinea.LlamadaEnCurso)
+            if (TiempoDescolgado != null && _SinAudio && Estado == LineaVoIP.EstadoLinea.SIP_ACTIVA)
             {
                 // Calls without audio are cut once DuracionLlamadaSinAudio seconds have passed
                 // since pick-up or since SetDatos.
@@ -541,7 +541,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                 }
             }
             if (TiempoDescolgado != null && !string.IsNullOrEmpty(_ControlLineas.Servicio.MiConfiguracion.ExtensionPuenteSaliente) && EstadoLlamada == TipoEstado.MENSAJEINICIAL
-                && Estado == LineaVoIP.EstadoLinea.LlamadaEnCurso)
+                && Estado == LineaVoIP.EstadoLinea.SIP_ACTIVA)
             {
                 // Through the bridge, a message still playing 30 s after pick-up is taken as
                 // unanswered. The call is then reported as busy and the originating line is
@@ -565,7 +565,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
             // until one of those states is reached.
             if (_ColgarYa)
             {
-                if (Estado== LineaVoIP.EstadoLinea.LlamadaEnCurso || Estado== LineaVoIP.EstadoLinea.Llamando)
+                if (Estado== LineaVoIP.EstadoLinea.SIP_ACTIVA || Estado== LineaVoIP.EstadoLinea.SIP_ACTIVA)
                 {
                     Colgar();
                     _ColgarYa = false;

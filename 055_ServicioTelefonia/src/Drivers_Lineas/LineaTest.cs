@@ -147,15 +147,15 @@ namespace Servicio_Telefonia.Drivers_Lineas
             Log("Llamada Recibida");
 
             // Only one call at a time: a line already busy replies busy, any other state accepts.
-            if (Estado == LineaVoIP.EstadoLinea.Ocupado)
+            if (Estado == LineaVoIP.EstadoLinea.SIP_ACTIVA)
             {
                 Log("Respuesta: OCUPADO");
-                return LineaVoIP.RespuestaEntrante.Ocupado;
+                return LineaVoIP.RespuestaEntrante.OCUPADO;
             }
             else
             {
                 Log("Respuesta: ACEPTAR");
-                return LineaVoIP.RespuestaEntrante.Aceptada;
+                return LineaVoIP.RespuestaEntrante.ACEPTAR;
             }
         }
 

@@ -81,7 +81,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
         {
             get
             {
-                if (Estado == EstadoLinea.ESPERA || Estado == EstadoLinea.LIBRE)
+                if (Estado == EstadoLinea.SIP_RINGING || Estado == EstadoLinea.SIP_REPOSO)
                 {
                     return _EstadoDescarga.ToString();
                 }
@@ -145,7 +145,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
         public override void OnColgar(string CallID, CallEndReason Razon, bool Pendiente, uint q931)
         {
             // A hang-up with reason EXTRANGERO is ignored and the download state is kept.
-            if (Razon == CallEndReason.EXTRANGERO)
+            if (Razon == CallEndReason.EndedByRefusal)
             {
                 
                 return;
@@ -489,7 +489,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                     rec.ID = DarIDTerminal(extension, dc);
                     // Lookup helpers throw when the extension is unknown, after logging an
                     // incident; callers rely on that exception instead of a null.
-                    texto = String.Format(Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeBotonEn0, DarHabitacion(extension, dc).Nombre);
+                    texto = String.Format(global::Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeBotonEn0, DarHabitacion(extension, dc).Nombre);
                     break;
                 case TipoAlarma.PULSADOR1:
                     {
@@ -500,15 +500,15 @@ namespace Servicio_Telefonia.Drivers_Lineas
                         {
                             rec.IDTipoRecurso = pul1.IDTipoRecurso;
                             rec.ID = pul1.ID;
-                            texto = String.Format(Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
+                            texto = String.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
                         }
                         else
                         {
                             REC_Recurso ter = DarTerminal(extension, dc);
-                            basura = Servicio_Telefonia.Properties.Resources.LineaFenbenia_PruebaEventoPulsador;
+                            basura = global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_PruebaEventoPulsador;
                             rec.IDTipoRecurso = ter.IDTipoRecurso;
                             rec.ID = ter.ID;
-                            texto = String.Format(Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
+                            texto = String.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
                         }
 
                         break;
@@ -522,15 +522,15 @@ namespace Servicio_Telefonia.Drivers_Lineas
                         {
                             rec.IDTipoRecurso = pul1.IDTipoRecurso;
                             rec.ID = pul1.ID;
-                            texto = String.Format(Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
+                            texto = String.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
                         }
                         else
                         {
                             REC_Recurso ter = DarTerminal(extension, dc);
-                            basura = Servicio_Telefonia.Properties.Resources.LineaFenbenia_PruebaEventoPulsador;
+                            basura = global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_PruebaEventoPulsador;
                             rec.IDTipoRecurso = ter.IDTipoRecurso;
                             rec.ID = ter.ID;
-                            texto = String.Format(Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
+                            texto = String.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
                         }
                         break;
                     }
@@ -543,15 +543,15 @@ namespace Servicio_Telefonia.Drivers_Lineas
                         {
                             rec.IDTipoRecurso = tir1.IDTipoRecurso;
                             rec.ID = tir1.ID;
-                            texto = String.Format(Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
+                            texto = String.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
                         }
                         else
                         {
                             REC_Recurso ter = DarTerminal(extension, dc);
-                            basura = Servicio_Telefonia.Properties.Resources.ATControlLineas_Tirador;
+                            basura = global::Servicio_Telefonia.Properties.Resources.ATControlLineas_Tirador;
                             rec.IDTipoRecurso = ter.IDTipoRecurso;
                             rec.ID = ter.ID;
-                            texto = String.Format(Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
+                            texto = String.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
                         }
                         break;
                     }
@@ -564,15 +564,15 @@ namespace Servicio_Telefonia.Drivers_Lineas
                         {
                             rec.IDTipoRecurso = tir2.IDTipoRecurso;
                             rec.ID = tir2.ID;
-                            texto = String.Format(Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
+                            texto = String.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
                         }
                         else
                         {
                             REC_Recurso ter = DarTerminal(extension, dc);
-                            basura = Servicio_Telefonia.Properties.Resources.ATControlLineas_Tirador;
+                            basura = global::Servicio_Telefonia.Properties.Resources.ATControlLineas_Tirador;
                             rec.IDTipoRecurso = ter.IDTipoRecurso;
                             rec.ID = ter.ID;
-                            texto = String.Format(Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
+                            texto = String.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
                         }
                         break;
                     }
@@ -583,15 +583,15 @@ namespace Servicio_Telefonia.Drivers_Lineas
                         {
                             rec.IDTipoRecurso = -8;
                             rec.ID = tir1.ID;
-                            texto = String.Format(Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeTiradorInalambrico1En0, DarHabitacion(extension, dc).Nombre);
+                            texto = String.Format(global::Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeTiradorInalambrico1En0, DarHabitacion(extension, dc).Nombre);
                         }
                         else
                         {
                             REC_Recurso ter = DarTerminal(extension, dc);
-                            String basura = Servicio_Telefonia.Properties.Resources.LineaVelbevel_TiradorInalambrico;
+                            String basura = global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_TiradorInalambrico;
                             rec.IDTipoRecurso = ter.IDTipoRecurso;
                             rec.ID = ter.ID;
-                            texto = String.Format(Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
+                            texto = String.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
                         }
                         break;
                     }
@@ -602,15 +602,15 @@ namespace Servicio_Telefonia.Drivers_Lineas
                         {
                             rec.IDTipoRecurso = -8;
                             rec.ID = tir2.ID;
-                            texto = String.Format(Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeTiradorInalambrico2En0, DarHabitacion(extension, dc).Nombre);
+                            texto = String.Format(global::Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeTiradorInalambrico2En0, DarHabitacion(extension, dc).Nombre);
                         }
                         else
                         {
                             REC_Recurso ter = DarTerminal(extension, dc);
-                            String basura = Servicio_Telefonia.Properties.Resources.LineaVelbevel_TiradorInalambrico;
+                            String basura = global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_TiradorInalambrico;
                             rec.IDTipoRecurso = ter.IDTipoRecurso;
                             rec.ID = ter.ID;
-                            texto = String.Format(Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
+                            texto = String.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, basura, DarHabitacion(extension, dc).Nombre);
                         }
                         break;
                     }
@@ -633,7 +633,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                             rec.IDTipoRecurso = ter.IDTipoRecurso;
                             rec.ID = ter.ID;
                         }
-                        texto = String.Format(Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeUCREn0, DarHabitacion(extension, dc).Nombre);
+                        texto = String.Format(global::Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeUCREn0, DarHabitacion(extension, dc).Nombre);
                         break;
                     }
                 case TipoAlarma.UCR2:
@@ -655,7 +655,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                             rec.IDTipoRecurso = ter.IDTipoRecurso;
                             rec.ID = ter.ID;
                         }
-                        texto = String.Format(Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeUCREn0, DarHabitacion(extension, dc).Nombre);
+                        texto = String.Format(global::Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeUCREn0, DarHabitacion(extension, dc).Nombre);
                         break;
                     }
                 case TipoAlarma.UCR3:
@@ -677,7 +677,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                             rec.IDTipoRecurso = ter.IDTipoRecurso;
                             rec.ID = ter.ID;
                         }
-                        texto = String.Format(Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeUCREn0, DarHabitacion(extension, dc).Nombre);
+                        texto = String.Format(global::Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeUCREn0, DarHabitacion(extension, dc).Nombre);
                         break;
                     }
                 case TipoAlarma.UCR4:
@@ -699,7 +699,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                             rec.IDTipoRecurso = ter.IDTipoRecurso;
                             rec.ID = ter.ID;
                         }
-                        texto = String.Format(Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeUCREn0, DarHabitacion(extension, dc).Nombre);
+                        texto = String.Format(global::Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeUCREn0, DarHabitacion(extension, dc).Nombre);
                         break;
                     }
                 case TipoAlarma.UCR5:
@@ -722,7 +722,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                             rec.IDTipoRecurso = ter.IDTipoRecurso;
                             rec.ID = ter.ID;
                         }
-                        texto = String.Format(Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeUCREn0, DarHabitacion(extension, dc).Nombre);
+                        texto = String.Format(global::Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeUCREn0, DarHabitacion(extension, dc).Nombre);
                         break;
                     }
                 case TipoAlarma.UCR6:
@@ -745,7 +745,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                             rec.IDTipoRecurso = ter.IDTipoRecurso;
                             rec.ID = ter.ID;
                         }
-                        texto = String.Format(Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeUCREn0, DarHabitacion(extension, dc).Nombre);
+                        texto = String.Format(global::Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeUCREn0, DarHabitacion(extension, dc).Nombre);
                         break;
                     }
                 default:
@@ -2137,7 +2137,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
         {
             Log("Llamada Recibida de extension {0} ({1}) URI: {2} ", Numero, CallID, URI);
             // An incoming call is refused while the line is LIBRE.
-            if (Estado == EstadoLinea.LIBRE)
+            if (Estado == EstadoLinea.SIP_REPOSO)
             {
                 Log("Respuesta: OCUPADO");
                 return RespuestaEntrante.OCUPADO;
@@ -2177,7 +2177,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                 }
                 // While a call is in progress only the INICIARTP step runs here; everything else
                 // is driven by tones and timeouts.
-                if (Estado != EstadoLinea.LIBRE)
+                if (Estado != EstadoLinea.SIP_REPOSO)
                 {
                     if (_EstadoDescarga != EstadoDescarga.INICIARTP)
                     {

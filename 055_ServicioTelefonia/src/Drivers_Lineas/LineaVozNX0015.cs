@@ -35,7 +35,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
         {
             get
             {
-                if (Estado != LineaVoIP.EstadoLinea.Ocupado)
+                if (Estado != LineaVoIP.EstadoLinea.SIP_ACTIVA)
                     return Properties.Resources.ATLinea_Reposo;
 
                 // While busy the state shows the enum name, ESPERANDOLLAMADAS or CONVERSACION;
@@ -146,7 +146,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 
         public override LineaVoIP.RespuestaEntrante OnLlamando(string CallID, string Numero, string URI)
         {
-            return LineaVoIP.RespuestaEntrante.RechazadaION;  // no se deberia poder hacer nunca nunca 
+            return LineaVoIP.RespuestaEntrante.RECHAZAR;  // no se deberia poder hacer nunca nunca 
         }
 
         /// <summary>

@@ -625,7 +625,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					if (esNotificacion && (this._FlagsCausa & FlagsMotivoFinalizacion.Colgada_desde_terminal) != (FlagsMotivoFinalizacion)0)
 					{
 						this._Motivo = MotivoFinalizacion.ColgadoDesdeTerminal;
-						this.CambiarEstado(LineaFenbenia.EstadoDescarga.FINALIZAR, 2U, LineaFenbenia.EstadoDescarga.COLGAR);
+						this.CambiarEstado(LineaFenbenia.EstadoDescarga.FINALIZAR, 2, LineaFenbenia.EstadoDescarga.COLGAR);
 					}
 					break;
 				}
@@ -832,7 +832,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							if (esNotificacion && (this._FlagsCausa & FlagsMotivoFinalizacion.Colgada_desde_terminal) != (FlagsMotivoFinalizacion)0)
 							{
 								this._Motivo = MotivoFinalizacion.ColgadoDesdeTerminal;
-								this.CambiarEstado(LineaFenbenia.EstadoDescarga.FINALIZAR, 2U, LineaFenbenia.EstadoDescarga.COLGAR);
+								this.CambiarEstado(LineaFenbenia.EstadoDescarga.FINALIZAR, 2, LineaFenbenia.EstadoDescarga.COLGAR);
 							}
 						}
 						catch
@@ -1027,7 +1027,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 				if (esOnline && !esNotificacion)
 				{
 					this._Motivo = MotivoFinalizacion.Error;
-					this.CambiarEstado(LineaFenbenia.EstadoDescarga.TXMOTIVOFIN, 2U, LineaFenbenia.EstadoDescarga.COLGAR);
+					this.CambiarEstado(LineaFenbenia.EstadoDescarga.TXMOTIVOFIN, 2, LineaFenbenia.EstadoDescarga.COLGAR);
 				}
 			}
 			this.Log("T8 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());

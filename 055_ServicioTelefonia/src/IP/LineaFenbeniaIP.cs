@@ -7,7 +7,7 @@ namespace Servicio_Telefonia.IP
     /// Common contract for a networked alarm terminal line; subclasses supply all state and
     /// behaviour.
     /// </summary>
-    public abstract class LineaFenbeniaIP
+    public abstract partial class LineaFenbeniaIP
     {
         public abstract string Mac { get; }
         public abstract string IP { get; }

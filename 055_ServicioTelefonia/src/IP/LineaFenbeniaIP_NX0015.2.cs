@@ -68,7 +68,7 @@ namespace Servicio_Telefonia.IP
         /// </summary>
         public override void LlamarAlarma(int? idaviso, string guidAlarma = null)
         {
-            ATLinea linea_libre = _ControlLineas.Lineas.FirstOrDefault(x => x.Estado == VoIP.LineaVoIP.EstadoLinea.LIBRE && x is IAlarmaOnline && x is LineaVozNX0015);
+            ATLinea linea_libre = _ControlLineas.Lineas.FirstOrDefault(x => x.Estado == VoIP.LineaVoIP.EstadoLinea.SIP_REPOSO && x is IAlarmaOnline && x is LineaVozNX0015);
             if (linea_libre != null && IDLlamadaAlarma!=null)
             {
                 // The call ID is assigned before dialling so the line already carries it when call
@@ -85,7 +85,7 @@ namespace Servicio_Telefonia.IP
         /// </summary>
         public override void LlamarAlarmaDirecta(int? idaviso)
         {
-            ATLinea linea_libre = _ControlLineas.Lineas.FirstOrDefault(x => x.Estado == VoIP.LineaVoIP.EstadoLinea.LIBRE && x is IAlarmaOnline && x is LineaVozNX0015);
+            ATLinea linea_libre = _ControlLineas.Lineas.FirstOrDefault(x => x.Estado == VoIP.LineaVoIP.EstadoLinea.SIP_REPOSO && x is IAlarmaOnline && x is LineaVozNX0015);
             if (linea_libre != null && IDLlamadaAlarma != null)
             {
                 linea_libre.IDLlamadaAlarma = (Guid)IDLlamadaAlarma;
@@ -285,7 +285,7 @@ namespace Servicio_Telefonia.IP
                         // into the terminal's database table. From 8000 to 8999, it is sent as a
                         // SETPARAMCORE message. 9006 reloads the attention cards. Any other number
                         // is skipped and its state is left as EN_CURSO.
-                        if(tp.Tipo == ATControlLineas.Teleprogramacion.TipoProgramacion.ESCRIBIR)
+                        if(tp.Tipo == ATControlLineas.Teleprogramacion.TipoProgramacion.TELEPROGRAMAR)
                         {
                             if (tp.Parametro < 8000)
                             {

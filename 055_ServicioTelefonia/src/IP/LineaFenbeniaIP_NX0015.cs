@@ -17,6 +17,7 @@ using System.Xml;
 using System.Xml.Xsl;
 using System.Security.Cryptography;
 using Servicio_Telefonia.Properties;
+using static Servicio_Telefonia.Servicio_Telefonia;
 
 namespace Servicio_Telefonia.IP
 {
@@ -86,14 +87,6 @@ namespace Servicio_Telefonia.IP
         protected TcpClient _Conexion = null;
         protected int _Puerto = 6660;
 
-        private enum EstadoConexion
-        {
-            NO_CONECTADO,
-            CONECTADO,
-            BUSCAR_UDP,
-            SET_IP_UDP,
-            RESET_UDP
-        };
         private EstadoConexion _EstadoConexion = EstadoConexion.NO_CONECTADO;
         protected ATControlLineas _ControlLineas;
         protected DateTime _UltimoMsgConexion;
@@ -392,7 +385,6 @@ namespace Servicio_Telefonia.IP
         }
 
 
-        private static List<int> _ListaTerminalesFenbenia = new List<int>() { 44, 45 };
         public override List<int> ListaTiposConocidos
         {
             get

@@ -3,6 +3,8 @@ using System.Linq;
 using BD;
 using PAComun;
 using Servicio_Telefonia.Drivers_Lineas;
+using ConfiguracionRecursosXML = PAComun.ConfiguracionRecursosXML;
+using static Servicio_Telefonia.Servicio_Telefonia;
 
 namespace Servicio_Telefonia.IP
 {
@@ -282,7 +284,7 @@ namespace Servicio_Telefonia.IP
                     // exception that follows leaves the caller's context without changes.
                     using (var dcIncidencia = new BDDataContext())
                     {
-                        dcIncidencia.REC_CrearNuevaIncidencia(DateTime.Now, null, -3, Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension + " " + extension);
+                        dcIncidencia.REC_CrearNuevaIncidencia(DateTime.Now, null, -3, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension + " " + extension);
                         dcIncidencia.SubmitChanges();
 
                         // The end reason is set before throwing, so whoever ends the call can

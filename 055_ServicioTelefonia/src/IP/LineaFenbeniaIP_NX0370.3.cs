@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Net.Sockets;
 using BD;
+using PAComun;
 using Servicio_Telefonia.Drivers_Lineas;
 
 namespace Servicio_Telefonia.IP
@@ -923,7 +924,7 @@ namespace Servicio_Telefonia.IP
                 {
                     terminal = LineaFenbenia.DarTerminal(extension, dc);
                     aviso.TipoAsignacion = PAComun.SistemaAvisos.SATipoAsignacionAviso.PorZona;
-                    aviso.IDTipoAviso = (int)PAComun.SistemaAvisos.SATipoAviso.AvisosSistema;
+                    aviso.IDTipoAviso = (int)PAComun.SistemaAvisos.TTipoAviso.Notificacion;
                     aviso.Origen = origen;
                     if (zona != null)
                         aviso.IDZona = zona.ID;
@@ -975,7 +976,7 @@ namespace Servicio_Telefonia.IP
                 {
                     terminal = LineaFenbenia.DarTerminal(extension, dc);
                     aviso.TipoAsignacion = PAComun.SistemaAvisos.SATipoAsignacionAviso.PorZona;
-                    aviso.IDTipoAviso = (int)PAComun.SistemaAvisos.SATipoAviso.AvisosSistema;
+                    aviso.IDTipoAviso = (int)PAComun.SistemaAvisos.TTipoAviso.Notificacion;
                     aviso.Origen = origen;
                     if (zona != null)
                         aviso.IDZona = zona.ID;
@@ -1023,7 +1024,7 @@ namespace Servicio_Telefonia.IP
                 {
                     terminal = LineaFenbenia.DarTerminal(extension, dc);
                     aviso.TipoAsignacion = PAComun.SistemaAvisos.SATipoAsignacionAviso.PorZona;
-                    aviso.IDTipoAviso = (int)PAComun.SistemaAvisos.SATipoAviso.AvisosSistema;
+                    aviso.IDTipoAviso = (int)PAComun.SistemaAvisos.TTipoAviso.Notificacion;
                     aviso.Origen = origen;
                     if (zona != null)
                         aviso.IDZona = zona.ID;

@@ -7,6 +7,9 @@ using Protocolo;
 using PAComun;
 using Servicio_Telefonia.Drivers_Lineas;
 using BD;
+using ConfiguracionRecursosXML = PAComun.ConfiguracionRecursosXML;
+using ServicioAlarmas = PAComun.ServicioAlarmas;
+using ServicioTelefonia = PAComun.ServicioTelefonia;
 
 namespace Servicio_Telefonia.IP
 {

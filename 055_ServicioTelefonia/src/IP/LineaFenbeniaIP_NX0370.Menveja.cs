@@ -5,6 +5,9 @@ using PGNucleo;
 using System;
 using System.Linq;
 using BD;
+using PAComun;
+using ConfiguracionRecursosXML = PAComun.ConfiguracionRecursosXML;
+using ControladorLineasIP = Servicio_Telefonia;
 
 namespace Servicio_Telefonia.IP
 {
@@ -358,7 +361,7 @@ namespace Servicio_Telefonia.IP
                         {
                             // Index 0 is read after the loop. This relies on the block still
                             // holding at least one teleprogramming at this point.
-                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)TipoIncidencia.Error, _TeleprogsActuales[0].TextoError);
+                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                             bd.SubmitChanges();
 
                             // Passing null to DarBloqueTeleprogs loads the next pending block into
@@ -396,7 +399,7 @@ namespace Servicio_Telefonia.IP
 
                         using (BD.BDDataContext bd = new BDDataContext())
                         {
-                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)TipoIncidencia.Error, _TeleprogsActuales[0].TextoError);
+                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                             bd.SubmitChanges();
 
                             _NReintentos = 0;
@@ -432,7 +435,7 @@ namespace Servicio_Telefonia.IP
 
                         using (BD.BDDataContext bd = new BDDataContext())
                         {
-                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)TipoIncidencia.Error, _TeleprogsActuales[0].TextoError);
+                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                             bd.SubmitChanges();
 
                             Colgar();
@@ -513,7 +516,7 @@ namespace Servicio_Telefonia.IP
 
                         using (BD.BDDataContext bd = new BDDataContext())
                         {
-                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)TipoIncidencia.Error, _TeleprogsActuales[0].TextoError);
+                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                             bd.SubmitChanges();
 
                             Colgar();
@@ -596,7 +599,7 @@ namespace Servicio_Telefonia.IP
 
                         using (BD.BDDataContext bd = new BDDataContext())
                         {
-                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)TipoIncidencia.Error, _TeleprogsActuales[0].TextoError);
+                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                             bd.SubmitChanges();
 
                             Colgar();
@@ -629,7 +632,7 @@ namespace Servicio_Telefonia.IP
                                 if (_S19Firmware.TipoPeriferico != _TeleprogsActuales[0].TipoDispositivo) //Si no esperabamos ese firmware...
                                 {
                                     _TeleprogsActuales[0].Estado = EstadoTeleprogramacion.PARADO;
-                                    bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)TipoIncidencia.Error, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_ElFirmwareDelDispositivoSeleccionadoNoEsCorrec_Etc);
+                                    bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_ElFirmwareDelDispositivoSeleccionadoNoEsCorrec_Etc);
                                     bd.SubmitChanges();
                                     CambiarEstado(EstadoDescarga.REPOSO, 1, EstadoDescarga.REPOSO);
                                 }
@@ -643,7 +646,7 @@ namespace Servicio_Telefonia.IP
                             else
                             {
                                 _TeleprogsActuales[0].Estado = EstadoTeleprogramacion.PARADO;
-                                bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)TipoIncidencia.Error, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_ElFirmwareAlmacenadoNoEsCorrecto);
+                                bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_ElFirmwareAlmacenadoNoEsCorrecto);
                                 bd.SubmitChanges();
                                 CambiarEstado(EstadoDescarga.REPOSO,1,EstadoDescarga.REPOSO);
                             }
@@ -651,7 +654,7 @@ namespace Servicio_Telefonia.IP
                         else
                         {
                             _TeleprogsActuales[0].Estado = EstadoTeleprogramacion.PARADO;
-                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)TipoIncidencia.Error, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_NoExisteFirmwareParaElDispositivoSeleccionado);
+                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_NoExisteFirmwareParaElDispositivoSeleccionado);
                             bd.SubmitChanges();
                             CambiarEstado(EstadoDescarga.REPOSO, 1, EstadoDescarga.REPOSO);
                         }
@@ -690,7 +693,7 @@ namespace Servicio_Telefonia.IP
 
                         using (BD.BDDataContext bd = new BDDataContext())
                         {
-                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)TipoIncidencia.Error, _TeleprogsActuales[0].TextoError);
+                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                             bd.SubmitChanges();
 
                             Colgar();
@@ -785,7 +788,7 @@ namespace Servicio_Telefonia.IP
 
                         using (BD.BDDataContext bd = new BDDataContext())
                         {
-                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)TipoIncidencia.Error, _TeleprogsActuales[0].TextoError);
+                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                             bd.SubmitChanges();
 
                             Colgar();
@@ -818,7 +821,7 @@ namespace Servicio_Telefonia.IP
 
                         using (BD.BDDataContext bd = new BDDataContext())
                         {
-                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)TipoIncidencia.Error, _TeleprogsActuales[0].TextoError);
+                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                             bd.SubmitChanges();
 
                             Colgar();
@@ -904,7 +907,7 @@ namespace Servicio_Telefonia.IP
 
                             using (BD.BDDataContext bd = new BDDataContext())
                             {
-                                bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)TipoIncidencia.Error, _TeleprogsActuales[0].TextoError);
+                                bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                                 bd.SubmitChanges();
 
                                 Colgar();
@@ -947,7 +950,7 @@ namespace Servicio_Telefonia.IP
 
                         using (BD.BDDataContext bd = new BDDataContext())
                         {
-                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)TipoIncidencia.Error, _TeleprogsActuales[0].TextoError);
+                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                             bd.SubmitChanges();
 
                             Colgar();
@@ -1018,7 +1021,7 @@ namespace Servicio_Telefonia.IP
 
                         using (BD.BDDataContext bd = new BDDataContext())
                         {
-                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)TipoIncidencia.Error, _TeleprogsActuales[0].TextoError);
+                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                             bd.SubmitChanges();
 
                             Colgar();
@@ -1129,7 +1132,7 @@ namespace Servicio_Telefonia.IP
 
                         using (BD.BDDataContext bd = new BDDataContext())
                         {
-                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)TipoIncidencia.Error, _TeleprogsActuales[0].TextoError);
+                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                             bd.SubmitChanges();
 
                             Colgar();
@@ -1200,7 +1203,7 @@ namespace Servicio_Telefonia.IP
 
                         using (BD.BDDataContext bd = new BDDataContext())
                         {
-                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)TipoIncidencia.Error, _TeleprogsActuales[0].TextoError);
+                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                             bd.SubmitChanges();
 
                             Colgar();
@@ -1251,7 +1254,7 @@ namespace Servicio_Telefonia.IP
 
                         using (BD.BDDataContext bd = new BDDataContext())
                         {
-                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)TipoIncidencia.Error, _TeleprogsActuales[0].TextoError);
+                            bd.REC_CrearNuevaIncidencia(DateTime.Now, _IDTerminalPadre, (int)REC_Incidencia.TiposIncidencia.ErrorTeleprogramacion, _TeleprogsActuales[0].TextoError);
                             bd.SubmitChanges();
 
                             Colgar();

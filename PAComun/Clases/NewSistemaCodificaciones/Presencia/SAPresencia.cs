@@ -11,7 +11,10 @@ namespace PAComun.Clases.NewSistemaCodificaciones.Presencia
         public enum TipoPresencia
         {
             ConfirmacionIdentidad,
-            FinConfirmacionIdentidad
+            FinConfirmacionIdentidad,
+            NuevaPresencia,
+            BajaPresencia,
+            ActualizarPresencia
         }
 
         public enum TipoIdentificacion

@@ -9,7 +9,7 @@ namespace PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases
 
         public DateTime FechaRecepcion { get; set; }
 
-        public int? IDHabitacion { get; set; }
+        public int IDHabitacion { get; set; }
 
         public int? IDTerminal { get; set; }
 

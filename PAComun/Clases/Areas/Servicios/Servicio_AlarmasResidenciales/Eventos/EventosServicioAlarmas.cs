@@ -82,7 +82,8 @@ namespace PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Eventos
             Mantenimiento,
             Alta,
             Baja,
-            Modificacion
+            Modificacion,
+            PresenciaCaducada
         }
 
         public TipoAccion Accion { get; set; }

@@ -15,5 +15,10 @@ namespace PAComun.Clases.Areas.Servicios.Servicio_NotificacionDeInformes.Eventos
         public string Asunto { get; set; }
 
         public string Cuerpo { get; set; }
+
+        public List<Adjunto> Adjuntos { get; set; } = new List<Adjunto>();
+
+        /// <summary>Appends the standard do-not-reply footer to the body.</summary>
+        public bool IncluirPieEstandar { get; set; }
     }
 }

@@ -1,0 +1,16 @@
+namespace PAComun.Clases.Areas.Servicios
+{
+    /// <summary>IDServicio of the services that others name.</summary>
+    public enum SIdentificadoresServicios
+    {
+        Servicio_IntegracionConDravavio = 16
+    }
+
+    /// <summary>REC_TipoRecursos.ID of the devices that services name.</summary>
+    public enum SIdentificadoresRecursos
+    {
+        RecursosSonido_PCCliente = -27,
+        MEDIP_01 = -200,
+        New_TerminalIP = -500
+    }
+}

@@ -1,0 +1,34 @@
+namespace PAComun.Clases.Areas.Servicios.Servicio_DispositivosServidor.ConfiguracionRecursos
+{
+    /// <summary>Resource types (REC_TipoRecursos.ID) and states of the devices that alarms reach; this build's values.</summary>
+    public static class Recurso
+    {
+        public enum TipoRecurso
+        {
+            TelefonoDelCentro = -20,
+            Android = -68,
+            DispositivoMovil = -77,
+            Movil = DispositivoMovil
+        }
+    }
+}
+
+namespace PAComun
+{
+    /// <summary>The same resource types and states under the names the alarm rules use.</summary>
+    public static class EnumTipoRecurso
+    {
+        public enum TipoRecurso
+        {
+            DispositivoTelefonico = Clases.Areas.Servicios.Servicio_DispositivosServidor.ConfiguracionRecursos.Recurso.TipoRecurso.TelefonoDelCentro
+        }
+    }
+
+    public static class EnumTipoEstadoRecurso
+    {
+        public enum TipoEstadoRecurso
+        {
+            Operativo = EstadoRecurso.DISPONIBLE
+        }
+    }
+}

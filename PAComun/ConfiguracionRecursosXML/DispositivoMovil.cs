@@ -1,0 +1,24 @@
+using PGNucleo;
+
+namespace PAComun.ConfiguracionRecursosXML
+{
+    /// <summary>Configuration of a staff mobile (−77): its extension, and whether it is called through a P2P address.</summary>
+    public partial class DispositivoMovil : PGObjetoSerializableXML
+    {
+        public string Telefono { get; set; }
+
+        public bool RealizarLlamadaP2P { get; set; }
+    }
+
+    /// <summary>Configuration of an RFID attention card: its code (hexadecimal).</summary>
+    public partial class Dispositivo_RFID : PGObjetoSerializableXML
+    {
+        public string CodigoRFID { get; set; }
+    }
+
+    /// <summary>Configuration of a location tag (RoamAlert): its code.</summary>
+    public partial class DispositivoRoamAlert : PGObjetoSerializableXML
+    {
+        public string Codigo { get; set; }
+    }
+}
