@@ -1,0 +1,165 @@
+using System;
+using System.Linq;
+using BD;
+using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases;
+using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Eventos;
+using PAComun.ServicioAlarmas;
+using PAComun.SistemaAvisos;
+using PAComun.SistemaAvisos.Eventos;
+using Xunit;
+using static PAServidor.Tests.Part016.AlarmasTests;
+
+namespace PAServidor.Tests.Part016
+{
+    [Collection("AlarmasResidenciales")]
+    public class AccionesYPresenciasTests
+    {
+        // Issue 11, jobs 1 and 2: an alarm with a rule makes its zero-delay call at once; the timer sends its SMS.
+        [Fact]
+        public void AlarmaConRegla_LlamaEnseguidaYElTemporizadorEnviaElSMS()
+        {
+            Iniciar();
+            using (BDDataContext dc = new BDDataContext())
+            {
+                ConfiguracionAccionesAlarma acciones = new ConfiguracionAccionesAlarma();
+                acciones.AccionesAlarma.Add(new AccionAlarma_LlamarTelefonos { Telefonos = { "201" } });
+                acciones.AccionesAlarma.Add(new AccionAlarma_EnviarSMS { Telefonos = { "600100200" } });
+                dc.SAT_ReglaAlarmas.InsertOnSubmit(new SAT_ReglaAlarma { Orden = 1, Configuracion = acciones.Serializar() });
+                dc.SubmitChanges();
+            }
+            Sonda sonda = Sonda.Escuchar(typeof(PAComun.ServicioTelefonia.EfectuarLlamada), typeof(PAComun.ServicioEnvioSMS.EnviarSMS));
+            CrearAlarma alarma = Alarma(0, "Alarma con regla");
+            alarma.Aviso.Origen = SAActorAviso.De(SATipoActor.Trabajador, 4242);
+            alarma.EjecutarAcciones = true;
+
+            Crear(alarma);
+
+            Assert.NotNull(sonda.Esperar<PAComun.ServicioTelefonia.EfectuarLlamada>(x => x.TextoLargo == "Alarma con regla"));
+            Assert.NotNull(sonda.Esperar<PAComun.ServicioEnvioSMS.EnviarSMS>(x => x.NumeroDestino == "600100200", 10000));
+        }
+
+        // Issue 11, job 4: accepting an alarm does its pending action (a row of SBA_AccionRealizadas) and answers.
+        [Fact]
+        public void GenerarAceptacion_RealizaLaAccionYResponde()
+        {
+            Iniciar();
+            int id = Crear(Alarma(Recurso(-95).ID, "Alarma a aceptar"));
+            Sonda sonda = Sonda.Escuchar(typeof(RespuestaAceptacion));
+            GenerarAceptacion ev = new GenerarAceptacion { Aceptacion = new Aceptacion { IDAviso = id, FechaAceptacion = DateTime.Now } };
+
+            Programa.Servidor.EnviarEvento(null, ev);
+
+            RespuestaAceptacion r = sonda.Esperar<RespuestaAceptacion>(x => x.Referencia == ev.GUID);
+            Assert.NotNull(r);
+            Assert.True(r.Resultado);
+            Assert.Equal(id, r.IDAviso);
+            Assert.True(Programa.Esperar(() =>
+            {
+                using (BDDataContext dc = new BDDataContext())
+                    return dc.SBA_AccionRealizadas.Any(x => x.SBA_DisparoAviso.IDAviso == id && x.IDTipoAccion == (int)SATipoAccionAlarma.Aceptar);
+            }));
+        }
+
+        // Issue 11, job 4 (error path): accepting an alarm that isn't pending answers false.
+        [Fact]
+        public void GenerarAceptacion_DeUnaAlarmaDesconocida_RespondeFalse()
+        {
+            Iniciar();
+            Sonda sonda = Sonda.Escuchar(typeof(RespuestaAceptacion));
+            GenerarAceptacion ev = new GenerarAceptacion { Aceptacion = new Aceptacion { IDAviso = 999999, FechaAceptacion = DateTime.Now } };
+
+            Programa.Servidor.EnviarEvento(null, ev);
+
+            RespuestaAceptacion r = sonda.Esperar<RespuestaAceptacion>(x => x.Referencia == ev.GUID);
+            Assert.NotNull(r);
+            Assert.False(r.Resultado);
+        }
+
+        // Issue 11, job 9: deleting a pending alarm removes its notice and answers.
+        [Fact]
+        public void EliminarAlarma_BorraElAvisoYResponde()
+        {
+            Iniciar();
+            int id = Crear(Alarma(Recurso(-95).ID, "Alarma a eliminar"));
+            Sonda sonda = Sonda.Escuchar(typeof(RespuestaEliminacion));
+            EliminarAlarma ev = new EliminarAlarma { IDAviso = id };
+
+            Programa.Servidor.EnviarEvento(null, ev);
+
+            RespuestaEliminacion r = sonda.Esperar<RespuestaEliminacion>(x => x.Referencia == ev.GUID);
+            Assert.NotNull(r);
+            Assert.True(r.Resultado);
+            Assert.True(Programa.Esperar(() =>
+            {
+                using (BDDataContext dc = new BDDataContext())
+                    return !dc.SBA_Avisos.Any(x => x.ID == id);
+            }));
+        }
+
+        // Issue 11, job 10: a terminal asks whether a coding is pending in a zone with no alarm.
+        [Fact]
+        public void ConsultarCodificacionPendiente_SinAlarmas_RespondeNoPendiente()
+        {
+            Iniciar();
+            Sonda sonda = Sonda.Escuchar(typeof(RespuestaConsultaCodificacion));
+            ConsultarCodificacionPendiente ev = new ConsultarCodificacionPendiente { IDZona = 1 };
+
+            Programa.Servidor.EnviarEvento(null, ev);
+
+            RespuestaConsultaCodificacion r = sonda.Esperar<RespuestaConsultaCodificacion>(x => x.Referencia == ev.GUID);
+            Assert.NotNull(r);
+            Assert.Equal(RespuestaConsultaCodificacion.ResultadoConsulta.NoPendiente, r.Resultado);
+        }
+
+        // Issue 12, job 4: a presence at a terminal is opened, told, listed on request and closed.
+        [Fact]
+        public void NotificarPresencia_AbreCuentaYCierraLaPresencia()
+        {
+            Iniciar();
+            int terminal;
+            using (BDDataContext dc = new BDDataContext())
+            {
+                PLA_Zona zona = new PLA_Zona { Nombre = "Hab presencia" };
+                dc.PLA_Zonas.InsertOnSubmit(zona);
+                dc.SubmitChanges();
+                terminal = Recurso(-44, zona.ID).ID;
+            }
+            Sonda sonda = Sonda.Escuchar(typeof(PAEvento_NotificarEstadoPresencias));
+
+            Programa.Servidor.EnviarEvento(null, new NotificarPresencia { IDTerminal = terminal, Presencia = true });
+
+            Assert.NotNull(sonda.Esperar<PAEvento_NotificarEstadoPresencias>(x => x.Accion == PAEvento_NotificarEstadoPresencias.TipoAccion.Alta && x.Presencias.Single().IdTerminal == terminal));
+            Programa.Servidor.EnviarEvento(null, new PAEvento_SolicitarEstadoPresencias());
+            Assert.NotNull(sonda.Esperar<PAEvento_NotificarEstadoPresencias>(x => x.Accion == PAEvento_NotificarEstadoPresencias.TipoAccion.Mantenimiento && x.Presencias.Any(p => p.IdTerminal == terminal)));
+            Programa.Servidor.EnviarEvento(null, new NotificarPresencia { IDTerminal = terminal, Presencia = false });
+            Assert.NotNull(sonda.Esperar<PAEvento_NotificarEstadoPresencias>(x => x.Accion == PAEvento_NotificarEstadoPresencias.TipoAccion.Baja));
+            using (BDDataContext dc = new BDDataContext())
+                Assert.NotNull(dc.SBA_Presencias.Single(x => x.IDTerminal == terminal).FechaFin);
+        }
+
+        // Issue 12, job 1: ending a live notice ends its schedule and tells it.
+        [Fact]
+        public void FinalizarAviso_TerminaLaProgramacion()
+        {
+            Iniciar();
+            Sonda creados = Sonda.Escuchar(typeof(SAEvento_NuevoAvisoCreado));
+            Programa.Servidor.EnviarEvento(null, new SAEvento_CrearNuevoAviso
+            {
+                Aviso = new SAAviso
+                {
+                    IDTipoAviso = 1, Texto = "Aviso periódico", TipoAsignacion = SATipoAsignacionAviso.CualquierRecurso, Origen = new SAActorAviso_Sistema(),
+                    Programacion = new PAComun.Clases.Areas.SistemaAvisos.Clases.SAProgramacionAviso.SAProgramacionAviso_Periodico { FechaInicio = DateTime.Now.AddMinutes(-1) }
+                }
+            });
+            int id = creados.Esperar<SAEvento_NuevoAvisoCreado>(x => x.Aviso.Texto == "Aviso periódico").Aviso.IDAviso.Value;
+
+            Programa.Servidor.EnviarEvento(null, new SAEvento_FinalizarAviso { IDAviso = id });
+
+            Assert.True(Programa.Esperar(() =>
+            {
+                using (BDDataContext dc = new BDDataContext())
+                    return dc.SBA_Avisos.Single(x => x.ID == id).LeerProgramacion().Vivo == false;
+            }));
+        }
+    }
+}
