@@ -84,7 +84,8 @@ CREATE TABLE PAC_Imagens (
 -- Contractors' portal (part 019): companies, their entities, document types, uploaded documents, portal users.
 CREATE TABLE CTT_Empresas (
     ID INTEGER PRIMARY KEY AUTOINCREMENT,
-    Nombre TEXT
+    Nombre TEXT,
+    IDTrabajador INTEGER REFERENCES TRA_Trabajador (IDPersona)
 );
 
 CREATE TABLE CTT_Entidades (
@@ -382,15 +383,22 @@ CREATE TABLE SAT_ReglaAlarmas (
 CREATE TABLE SBA_TipoMotivoAccion_TipoTrabajadors (
     ID INTEGER PRIMARY KEY AUTOINCREMENT,
     IDTipoMotivoAccion INTEGER NOT NULL REFERENCES SBA_TipoMotivoAccions (ID),
-    IDTipoAccion INTEGER NOT NULL
+    IDTipoAccion INTEGER NOT NULL,
+    IDTipoTrabajador INTEGER
 );
 
 CREATE VIEW VSBA_AvisoInformacionAgrupadas AS
     SELECT d.ID AS IDDisparoAviso, a.ID AS IDAviso, a.IDTipoAviso AS IDTipoAviso, d.Vivo AS DisparoVivo, d.Fecha AS FechaDisparo,
-           a.IDZona AS IDZona, z.Nombre AS Zona, a.Texto AS TextoAviso, o.Nombre AS Origen, a.IDReferencia AS IDReferencia
+           a.IDZona AS IDZona, z.Nombre AS Zona, a.Texto AS TextoAviso, o.Nombre AS Origen, a.IDReferencia AS IDReferencia,
+           a.IDTipoOrigen AS IDTipoOrigen, pr.NombreCompleto AS Referencia, r.Fecha AS FechaRealizacion, m.Nombre AS Motivo,
+           r.Observaciones AS Observaciones, pa.NombreCompleto AS Realizador
     FROM SBA_DisparoAvisos d JOIN SBA_Avisos a ON a.ID = d.IDAviso
     LEFT JOIN PLA_Zonas z ON z.ID = a.IDZona
-    LEFT JOIN REC_Recursos o ON o.ID = a.IDOrigen AND a.IDTipoOrigen = 3;
+    LEFT JOIN REC_Recursos o ON o.ID = a.IDOrigen AND a.IDTipoOrigen = 3
+    LEFT JOIN PAC_Personas pr ON pr.ID = a.IDReferencia
+    LEFT JOIN SBA_AccionRealizadas r ON r.ID = (SELECT MAX(ID) FROM SBA_AccionRealizadas WHERE IDDisparoAviso = d.ID)
+    LEFT JOIN SBA_TipoMotivoAccions m ON m.ID = r.IDMotivoAccion
+    LEFT JOIN PAC_Personas pa ON pa.ID = r.IDRealizador AND r.IDTipoRealizador = 2;
 
 -- Notice types, their steps (action types, in Orden), actor and assignment types (part 016).
 CREATE TABLE SBA_TipoAvisos (
@@ -784,3 +792,89 @@ CREATE VIEW VSBA_AccionRealizadas AS
     FROM SBA_AccionRealizadas r LEFT JOIN SBA_TipoMotivoAccions m ON m.ID = r.IDMotivoAccion;
 CREATE TABLE REC_HistoricoAsignacionRecursos (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDRecurso INTEGER NOT NULL REFERENCES REC_Recursos (ID),
     Fecha DATETIME NOT NULL, IDPersona INTEGER REFERENCES PAC_Personas (ID));
+
+-- AS400 migration (part 041): company types; RH Pro migration (part 044): its group codes' worker group and access profile.
+CREATE TABLE CTT_TipoEmpresas (ID INTEGER PRIMARY KEY AUTOINCREMENT, Nombre TEXT);
+CREATE TABLE CTT_Empresa_Tipos (IDEmpresa INTEGER NOT NULL REFERENCES CTT_Empresas (ID), IDTipoEmpresa INTEGER NOT NULL REFERENCES CTT_TipoEmpresas (ID),
+    PRIMARY KEY (IDEmpresa, IDTipoEmpresa));
+CREATE TABLE RHPRO_Relaciones (CodigoGrupo INTEGER PRIMARY KEY, IDPerfilUsuario INTEGER, IDPerfilAcceso INTEGER);
+
+-- Android alarm app (part 032): stored images and persons' photos; the notices' actors with their names.
+ALTER TABLE PAC_Imagens ADD COLUMN Imagen BLOB;
+ALTER TABLE PAC_Personas ADD COLUMN IDImagen INTEGER REFERENCES PAC_Imagens (ID);
+CREATE VIEW VSBA_Actor AS
+    SELECT 1 AS IDTipoActor, c.IDPersona AS IDActor, p.NombreCompleto AS Nombre FROM CLI_Clientes c JOIN PAC_Personas p ON p.ID = c.IDPersona
+    UNION ALL SELECT 2, IDPersona, NombreCompleto FROM TRA_Trabajador
+    UNION ALL SELECT 3, ID, Nombre FROM REC_Recursos
+    UNION ALL SELECT 4, ID, Nombre FROM PLA_Zonas;
+
+-- ASCOM nurse-call points (part 026) and the incidence of a call whose point is not found.
+INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-90, 'Punto ASCOM');
+INSERT INTO REC_TipoIncidencias (ID, Nombre) VALUES (26, 'Dispositivo ASCOM no encontrado');
+
+-- Staff mobile app (part 017): persons' remarks, users' passwords, worker types' touch-screen permissions, places with clients' names.
+ALTER TABLE PAC_Personas ADD COLUMN Observaciones TEXT;
+ALTER TABLE PGT_Usuarios ADD COLUMN Password TEXT;
+CREATE TABLE SBA_PantallaTactilPermiso_TipoTrabajadors (IDTipoTrabajador INTEGER NOT NULL, IDTipoPermisoPantallaTactil INTEGER NOT NULL,
+    PRIMARY KEY (IDTipoTrabajador, IDTipoPermisoPantallaTactil));
+CREATE VIEW VPLA_AsignacionPlazas AS
+    SELECT a.IDCliente AS IDCliente, p.NombreCompleto AS Cliente, a.IDPlaza AS IDPlaza, a.FechaInicio AS FechaInicio, a.FechaFin AS FechaFin
+    FROM PLA_AsignacionPlazas a LEFT JOIN PAC_Personas p ON p.ID = a.IDCliente;
+
+-- Newer migrations (Servicio_Migracion.Migrador, parts 045 and 048): zone kinds, reasons' parameters and list values.
+ALTER TABLE PLA_Zonas ADD COLUMN Descripcion TEXT;
+ALTER TABLE PAC_Personas ADD COLUMN IDTipoDocumento INTEGER;
+ALTER TABLE PAC_Personas ADD COLUMN Foto BLOB;
+ALTER TABLE PLA_AsignacionPlazas ADD COLUMN Observaciones TEXT;
+ALTER TABLE SBA_TipoMotivoAccions ADD COLUMN Descripcion TEXT;
+ALTER TABLE SBA_TipoMotivoAccions ADD COLUMN RealizarEnHabitacion BIT;
+CREATE TABLE PLA_TipoZonas (ID INTEGER PRIMARY KEY, Nombre TEXT, IDTipoPlaza INTEGER);
+INSERT INTO PLA_TipoZonas (ID, Nombre, IDTipoPlaza) VALUES (1, 'Habitación', NULL), (2, 'Cama', 1), (12, 'Planta', NULL), (14, 'Sección', NULL);
+CREATE TABLE SBA_TipoMotivoAccionParam (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDTipoMotivoAccion INTEGER NOT NULL REFERENCES SBA_TipoMotivoAccions (ID),
+    Nombre TEXT, Prioridad INTEGER, Activo BIT NOT NULL DEFAULT 1, Obligatorio BIT NOT NULL DEFAULT 0, IDTipoParametro INTEGER NOT NULL,
+    ValorPorDefecto TEXT, Configuracion TEXT);
+CREATE TABLE SBA_TipoMotivoAccionParam_ListaValores (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDParametro INTEGER NOT NULL REFERENCES SBA_TipoMotivoAccionParam (ID),
+    Texto TEXT, Prioridad INTEGER NOT NULL DEFAULT 0, Eliminado BIT NOT NULL DEFAULT 0);
+ALTER TABLE PLA_AsignacionPlazas ADD COLUMN Lunes BIT NOT NULL DEFAULT 1;
+ALTER TABLE PLA_AsignacionPlazas ADD COLUMN Martes BIT NOT NULL DEFAULT 1;
+ALTER TABLE PLA_AsignacionPlazas ADD COLUMN Miercoles BIT NOT NULL DEFAULT 1;
+ALTER TABLE PLA_AsignacionPlazas ADD COLUMN Jueves BIT NOT NULL DEFAULT 1;
+ALTER TABLE PLA_AsignacionPlazas ADD COLUMN Viernes BIT NOT NULL DEFAULT 1;
+ALTER TABLE PLA_AsignacionPlazas ADD COLUMN Sabado BIT NOT NULL DEFAULT 1;
+ALTER TABLE PLA_AsignacionPlazas ADD COLUMN Domingo BIT NOT NULL DEFAULT 1;
+CREATE TABLE PAC_TipoDocumentos (ID INTEGER PRIMARY KEY AUTOINCREMENT, Texto TEXT, Modificable BIT NOT NULL DEFAULT 1, Eliminable BIT NOT NULL DEFAULT 1);
+INSERT INTO PAC_TipoDocumentos (ID, Texto, Modificable, Eliminable) VALUES (1, 'DNI', 0, 0);
+
+-- IP terminal configuration (part 018): IP terminals, staff cards and room control units; worker types' terminal timeout;
+-- workers' PINs, cards, types, touch-screen permissions and menu order; client and centre agendas.
+INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-500, 'Terminal IP'), (-516, 'Terminal IP BLE'), (-2, 'Tarjeta de persona'), (-130, 'UCR');
+CREATE TABLE SBA_TipoTrabajadors (ID INTEGER PRIMARY KEY, TiempoTimeoutEnTerminal INTEGER);
+CREATE TABLE SBA_PantallaTactil_OrdenMenus (IDTipoTrabajador INTEGER NOT NULL, IDPantallaTactilTipoPermiso INTEGER NOT NULL, Posicion INTEGER,
+    PRIMARY KEY (IDTipoTrabajador, IDPantallaTactilTipoPermiso));
+CREATE TABLE PAC_TelefonoCentros (ID INTEGER PRIMARY KEY AUTOINCREMENT, Nombre TEXT, Telefono TEXT);
+CREATE TABLE PAC_TelefonoCentro_TipoTrabajadors (IDTelefonoCentro INTEGER NOT NULL REFERENCES PAC_TelefonoCentros (ID), IDTipoTrabajador INTEGER NOT NULL,
+    Favorito BIT NOT NULL DEFAULT 0, Visible BIT NOT NULL DEFAULT 1, PRIMARY KEY (IDTelefonoCentro, IDTipoTrabajador));
+CREATE TABLE PAC_AgendaClientes (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDCliente INTEGER NOT NULL REFERENCES CLI_Clientes (IDPersona), Nombre TEXT,
+    Alias TEXT, Telefono TEXT, IDTelefonoCentro INTEGER REFERENCES PAC_TelefonoCentros (ID), Favorito BIT NOT NULL DEFAULT 0, Visible BIT NOT NULL DEFAULT 1);
+CREATE VIEW VTRA_Trabajador_PIN AS
+    SELECT t.IDPersona AS ID, p.NombreCompleto AS NombreCompleto, p.PIN AS PIN, COALESCE(p.Activo, 1) AS Activo
+    FROM TRA_Trabajador t JOIN PAC_Personas p ON p.ID = t.IDPersona;
+CREATE VIEW VREC_Trabajador_Tarjeta AS
+    SELECT r.IDPersona AS IDPersona, r.ID AS IDRecurso, r.NSerie AS Codigo FROM REC_Recursos r JOIN TRA_Trabajador t ON t.IDPersona = r.IDPersona
+    WHERE r.IDTipoRecurso = -2 AND r.NSerie IS NOT NULL;
+CREATE VIEW VTRA_Trabajador_TipoTrabajador AS
+    SELECT DISTINCT t.IDPersona AS IDPersona, g.IDTipoTrabajador AS ID FROM TRA_Trabajador t
+    JOIN PGT_Usuario_Perfils u ON u.IDUsuario = t.IDUsuario JOIN TRA_GrupoTrabajadors g ON g.ID = u.IDPerfil WHERE g.IDTipoTrabajador IS NOT NULL;
+CREATE VIEW VSBA_PermisosPantallaTactil_Trabajador AS
+    SELECT w.IDPersona AS IDPersona, w.ID AS IDTipoTrabajador, p.IDTipoPermisoPantallaTactil AS IDTipoPermisoPantallaTactil
+    FROM VTRA_Trabajador_TipoTrabajador w JOIN SBA_PantallaTactilPermiso_TipoTrabajadors p ON p.IDTipoTrabajador = w.ID;
+CREATE VIEW VSBA_PantallaTactil_OrdenMenu_Trabajador AS
+    SELECT w.IDPersona AS IDPersona, w.ID AS IDTipoTrabajador, m.IDPantallaTactilTipoPermiso AS IDPantallaTactilTipoPermiso, m.Posicion AS Posicion
+    FROM VTRA_Trabajador_TipoTrabajador w JOIN SBA_PantallaTactil_OrdenMenus m ON m.IDTipoTrabajador = w.ID;
+CREATE VIEW VPAC_AgendaClientes AS
+    SELECT a.IDCliente AS IDCliente, a.Nombre AS Nombre, a.Alias AS Alias, COALESCE(c.Telefono, a.Telefono) AS Telefono, a.Favorito AS Favorito,
+           a.Visible AS Visible, CASE WHEN a.IDTelefonoCentro IS NULL THEN 0 ELSE 1 END AS TelefonoCentro
+    FROM PAC_AgendaClientes a LEFT JOIN PAC_TelefonoCentros c ON c.ID = a.IDTelefonoCentro;
+CREATE VIEW VPAC_AgendaTipoTrabajadors AS
+    SELECT c.ID AS IDTelefonoCentro, c.Nombre AS Expr1, c.Telefono AS Telefono, x.Favorito AS Favorito, x.Visible AS Visible, x.IDTipoTrabajador AS IDTipoTrabajador
+    FROM PAC_TelefonoCentro_TipoTrabajadors x JOIN PAC_TelefonoCentros c ON c.ID = x.IDTelefonoCentro;

@@ -39,7 +39,7 @@ namespace BD
         public int IDPlaza { get; set; }
 
         [Column]
-        public DateTime? FechaInicio { get; set; }
+        public DateTime FechaInicio { get; set; }
 
         [Column]
         public DateTime? FechaFin { get; set; }

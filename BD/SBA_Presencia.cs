@@ -49,7 +49,7 @@ namespace BD
 
     public partial class SBA_TipoTrabajador
     {
-        public int ID { get; set; }
+        [Column(IsPrimaryKey = true)] public int ID { get; set; }
     }
 
     public partial class SBA_TipoAviso
@@ -225,10 +225,10 @@ namespace BD
         }
 
         /// <summary>Stored procedure: the clients whose place is in the zone or in one of its zones.</summary>
-        public IEnumerable<PLA_LeerClientesEnZonaResult> PLA_LeerClientesEnZona(int? idZona)
+        public IQueryable<PLA_LeerClientesEnZonaResult> PLA_LeerClientesEnZona(int? idZona)
         {
-            if (idZona == null) return new List<PLA_LeerClientesEnZonaResult>();
-            return PLA_Zonas.First(z => z.ID == idZona).ListaPacientesHabitacion(this).Select(c => new PLA_LeerClientesEnZonaResult { IDCliente = c }).ToList();
+            if (idZona == null) return new List<PLA_LeerClientesEnZonaResult>().AsQueryable();
+            return PLA_Zonas.First(z => z.ID == idZona).ListaPacientesHabitacion(this).Select(c => new PLA_LeerClientesEnZonaResult { IDCliente = c }).ToList().AsQueryable();
         }
 
         /// <summary>Stored procedure: which steps (attend, codify) the alarm rules that apply to an alarm allow, the first rule first.</summary>

@@ -31,6 +31,10 @@ namespace BD
 
         [Column]
         public int IDTipoAccion { get; set; }
+
+        /// <summary>The worker type (SBA_TipoTrabajador.EnumTipoSistema) the reason is assigned to.</summary>
+        [Column]
+        public int? IDTipoTrabajador { get; set; }
     }
 
     public partial class BDDataContext

@@ -37,6 +37,14 @@ namespace BD
 
         [Column]
         public int? IDReferencia { get; set; }
+
+        /// <summary>Origin type, reference's name and the firing's last done action (date, reason, remarks, who).</summary>
+        [Column] public int? IDTipoOrigen { get; set; }
+        [Column] public string Referencia { get; set; }
+        [Column] public DateTime? FechaRealizacion { get; set; }
+        [Column] public string Motivo { get; set; }
+        [Column] public string Observaciones { get; set; }
+        [Column] public string Realizador { get; set; }
     }
 
     public partial class BDDataContext

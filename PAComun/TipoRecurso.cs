@@ -24,9 +24,14 @@ namespace PAComun
     }
 
     /// <summary>Types of zone (PLA_Zonas.IDTipoZona): 1 the room-level zone where attentions are booked.</summary>
-    public enum TipoZona
+    public static partial class TipoZona
     {
-        Zona = 1
+        public const int Zona = 1;
+
+        public enum TipoZonaEnum
+        {
+            Habitación = Zona
+        }
     }
 
     /// <summary>Alarm types (SBA_TipoAlarma.ID) of the technical alarms that the devices' services raise.</summary>

@@ -23,6 +23,12 @@ namespace PGNucleo
         {
         }
 
+        /// <summary>Adds the configuration's own fields (buttons...) to the form gc; true when it did.</summary>
+        public virtual bool InicializarConfiguracion(GestorClase gc, bool contextoServidor)
+        {
+            return false;
+        }
+
         public void EscribirEnBD(TipoConfiguracion tipo, int id)
         {
             int clave = Clave(tipo);

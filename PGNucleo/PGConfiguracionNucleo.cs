@@ -21,6 +21,10 @@ namespace PGNucleo
         public string PasswordEmailOrigen { get; set; }
         public string EmailNotificacionErrorServidorDestino { get; set; }
 
+        /// <summary>PAC_Imagens of the IP terminals' main screen and screensaver.</summary>
+        public int? IDImagenFondoPantallaCentro { get; set; }
+        public int? IDImagenSalvaPantallaCentro { get; set; }
+
         public static PGConfiguracionNucleo DeBD()
         {
             return (PGConfiguracionNucleo)LeerDeBD(typeof(PGConfiguracionNucleo), TipoConfiguracion.Host, IDConfiguracionNucleo)

@@ -19,5 +19,8 @@ namespace PGNucleo
         public string ServicioOrigen { get; set; }
 
         public string NombreEvento => GetType().Name;
+
+        /// <summary>Text of the event for logs.</summary>
+        public string Descripcion => ToString();
     }
 }

@@ -15,6 +15,9 @@ namespace PGNucleo
 
         public int NumeroPantallasTactiles { get; }
 
+        /// <summary>Mobile devices (staff app) that may be connected at once.</summary>
+        public int DispositivosMoviles { get; }
+
         /// <summary>A development (demo) licence.</summary>
         public bool ModoDesarrollo { get; }
 

@@ -4,7 +4,7 @@ namespace Servicio_Migracion
     /// Base of the migrators: connects to the source of a migration, migrates it and disconnects; what it has to say
     /// goes out through EventoLog, which the service shows in its window.
     /// </summary>
-    public abstract class Migrador
+    public abstract partial class Migrador
     {
         public delegate void Delegate_EventoLog(string mensaje);
 

@@ -41,7 +41,7 @@ namespace Servicio_Migracion
                 {
                     using (DbCommand comando = conexion.CreateCommand())
                     {
-                        comando.CommandText = "SELECT * FROM [" + tabla + "]";
+                        comando.CommandText = conexion is MySql.Data.MySqlClient.MySqlConnection ? "SELECT * FROM `" + tabla + "`" : "SELECT * FROM [" + tabla + "]";
                         DataTable datos = new DataTable(tabla);
                         using (DbDataReader lector = comando.ExecuteReader())
                             datos.Load(lector);
@@ -83,11 +83,21 @@ namespace Servicio_Migracion
         }
 
         /// <summary>
-        /// The source database. SQL Server can't run here: its stand-in (stubs/SqlServer) opens the database file that
+        /// The source database: with Servidor ("host[:port]") a MySQL server's database BaseDatos, as Usuario/Password
+        /// (RH Pro). Else SQL Server, which can't run here: its stand-in (stubs/SqlServer) opens the database file that
         /// BaseDatos names (beside the program when relative); a missing file is an error.
         /// </summary>
         private static DbConnection ConexionOrigen(ConfiguracionServicioMigracionBase configuracion)
         {
+            if (!string.IsNullOrEmpty(configuracion.Servidor))
+            {
+                string[] servidor = configuracion.Servidor.Split(':');
+                return new MySql.Data.MySqlClient.MySqlConnection(new MySql.Data.MySqlClient.MySqlConnectionStringBuilder
+                {
+                    Server = servidor[0], Port = servidor.Length > 1 ? uint.Parse(servidor[1]) : 3306, Database = configuracion.BaseDatos,
+                    UserID = configuracion.Usuario, Password = configuracion.Password
+                }.ConnectionString);
+            }
             string fichero = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, configuracion.BaseDatos ?? "");
             if (!File.Exists(fichero))
                 throw new FileNotFoundException("No existe la base de datos de origen", fichero);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using BSSDKLib;
 
 namespace DispositivoSupremaLib
 {
@@ -359,9 +360,7 @@ namespace DispositivoSupremaLib
             _HorariosDispositivo = new List<SprHorario>();
             for (int index = 0; index < totalElements; index++)
             {
-                // This is pointer arithmetic through ToInt32, which only holds for a 32-bit
-                // process.
-                var horarioData = (BSSDK.BSTimeScheduleEx)System.Runtime.InteropServices.Marshal.PtrToStructure(new IntPtr(pWN.ToInt32() + index * System.Runtime.InteropServices.Marshal.SizeOf(typeof(BSSDK.BSTimeScheduleEx))), typeof(BSSDK.BSTimeScheduleEx));
+                var horarioData = (BSSDK.BSTimeScheduleEx)System.Runtime.InteropServices.Marshal.PtrToStructure(IntPtr.Add(pWN, index * System.Runtime.InteropServices.Marshal.SizeOf(typeof(BSSDK.BSTimeScheduleEx))), typeof(BSSDK.BSTimeScheduleEx));
                 SprHorario horario = new SprHorario();
                 _HorariosDispositivo.Add(horario);
                 horario.Identificador = (uint)horarioData.scheduleID;
@@ -551,7 +550,7 @@ namespace DispositivoSupremaLib
             _GruposDispositivo.Clear();
             for (int index = 0; index < totalElements; index++)
             {
-                var grupoData = (BSSDK.BSAccessGroupEx)System.Runtime.InteropServices.Marshal.PtrToStructure(new IntPtr(pWN.ToInt32() + index * System.Runtime.InteropServices.Marshal.SizeOf(typeof(BSSDK.BSAccessGroupEx))), typeof(BSSDK.BSAccessGroupEx));
+                var grupoData = (BSSDK.BSAccessGroupEx)System.Runtime.InteropServices.Marshal.PtrToStructure(IntPtr.Add(pWN, index * System.Runtime.InteropServices.Marshal.SizeOf(typeof(BSSDK.BSAccessGroupEx))), typeof(BSSDK.BSAccessGroupEx));
                 SprGrupo grupo = new SprGrupo();
                 _GruposDispositivo.Add(grupo);
                 grupo.Identificador = (uint)grupoData.groupID;
@@ -808,7 +807,7 @@ namespace DispositivoSupremaLib
                         for (int pos = 0; pos < numUsers; pos++)
                         {
                             var usuario = new SprUsuario();
-                            var userData = (BSSDK.BEUserHdr)System.Runtime.InteropServices.Marshal.PtrToStructure(new IntPtr(pWN.ToInt32() + pos * System.Runtime.InteropServices.Marshal.SizeOf(typeof(BSSDK.BEUserHdr))), typeof(BSSDK.BEUserHdr));
+                            var userData = (BSSDK.BEUserHdr)System.Runtime.InteropServices.Marshal.PtrToStructure(IntPtr.Add(pWN, pos * System.Runtime.InteropServices.Marshal.SizeOf(typeof(BSSDK.BEUserHdr))), typeof(BSSDK.BEUserHdr));
                             usuario.Identificador = userData.userID;
                             usuario.SetTarjeta(userData.cardCustomID, userData.cardID);
                             usuario.SetFechaAlta(userData.startTime);
@@ -1098,7 +1097,7 @@ namespace DispositivoSupremaLib
                     for (int index2 = 0; index2 < count; index2++)
                     {
                         var temporalEvento = new SprEvento();
-                        var eventoInfo = (BSSDK.BSLogRecord)System.Runtime.InteropServices.Marshal.PtrToStructure(new IntPtr(pWN.ToInt32() + index2 * System.Runtime.InteropServices.Marshal.SizeOf(typeof(BSSDK.BSLogRecord))), typeof(BSSDK.BSLogRecord));
+                        var eventoInfo = (BSSDK.BSLogRecord)System.Runtime.InteropServices.Marshal.PtrToStructure(IntPtr.Add(pWN, index2 * System.Runtime.InteropServices.Marshal.SizeOf(typeof(BSSDK.BSLogRecord))), typeof(BSSDK.BSLogRecord));
                         // The next start point is derived from the record time. For example, a
                         // last event at 1700000000 gives the value 1700000001.
                         nextEventoDescargar = (int)(eventoInfo.eventTime + 1);

@@ -1436,7 +1436,11 @@ namespace LectorHuellaZKTecoLib
         public enum TipoControlDispositivo
         {
             Presencia,
-            Accesos
+            Accesos,
+            // names part 030 uses
+            Dispositivo_Presencia = Presencia,
+            Dispositivo_Acceso = Accesos,
+            PresenciaKumaldi = Presencia
         }
     }
 }

@@ -18,7 +18,10 @@ namespace LectorHuellaZKTecoLib
             Normal = 0,
             Enroll = 1,
             Admin = 2,
-            SuperAdmin = 3
+            SuperAdmin = 3,
+            // names part 030 uses
+            Usuario = Normal,
+            SuperAdministrador = SuperAdmin
         }
 
         public bool Enabled { get; set; }
@@ -71,7 +74,23 @@ namespace LectorHuellaZKTecoLib
             PW_AND_RF = 0x8B,
             FP_AND_PW_AND_RF = 0x8C,
             PIN_AND_FP_AND_PW = 0x8D,
-            FP_AND_RF_OR_PIN = 0x8E
+            FP_AND_RF_OR_PIN = 0x8E,
+            // the same styles, in the same order, under the names ZKDispositivo compares
+            DEPARTMENT_MODE_PERSON = FP_OR_PW_OR_RF,
+            FINGERPRINT_PERSON = FP,
+            PASSWORD_PERSON = PIN,
+            PASSWORD_OR_FINGERPRINT = PW,
+            PROXIMITY_CARD = RF,
+            FINGERPRINT_OR_PROXIMITY_CARD = FP_OR_PW,
+            FINGERPRINT_AND_PROXIMITY_CARD = FP_OR_RF,
+            PROXIMITY_CARD_AND_PASSWORD = PW_OR_RF,
+            OFFICE_MODE = PIN_AND_FP,
+            OFFICE_MODE_BIS = FP_AND_PW,
+            CHOICE_CLOCK_MODE = FP_AND_RF,
+            MIXED_COMBINATION_PERSON = PW_AND_RF,
+            FULL_COMBINATION_PERSON = FP_AND_PW_AND_RF,
+            KIND_OF_SENSE = PIN_AND_FP_AND_PW,
+            MODE_UNDEFINED_TWO = FP_AND_RF_OR_PIN
         }
 
         internal enum TipoAccion

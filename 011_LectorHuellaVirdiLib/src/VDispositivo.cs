@@ -1127,14 +1127,14 @@ namespace LectorHuellaVirdiLib
                 return false;
             }
             // The index follows the dictionary's current value order. Removal replies delete
-            // entries from this dictionary, which shifts the positions of later users.
+            // entries from this dictionary, so after a removal the same index is tried again.
             VPermiso permisoDispositivo = GetPermisoDispositivolByIndice(indiceUsuario);
             // Only DarBaja sends a request. Any other action leaves the user on the terminal.
             switch (permisoDispositivo.Accion)
             {
                 case VPermiso.TipoAccion.DarBaja:
                     SolicitarBajaUsuarioDispositivo(permisoDispositivo.Identificador);
-                    break;
+                    return false;
                 case VPermiso.TipoAccion.NoHacerNada:
                     break;
             }

@@ -46,7 +46,11 @@ namespace LectorHuellaVirdiLib
         {
             PorHuella,
             PorTarjeta,
-			PorPassword
+			PorPassword,
+            // names part 030 uses; Mixto is new
+            Huella = PorHuella,
+            Tarjeta = PorTarjeta,
+            Mixto = 3
         }
 
         /// <summary>
@@ -60,7 +64,16 @@ namespace LectorHuellaVirdiLib
             F2 = 2,
             F3 = 3,
             F4 = 4, 
-            ExtTipo1 = 101
+            ExtTipo1 = 101,
+            // the same values under the names the code and part 030 use
+            Ext1 = ExtTipo1,
+            Normal = Ninguna,
+            ManualTipo1 = F1,
+            ManualTipo2 = F2,
+            ManualTipo3 = F3,
+            ManualTipo4 = F4,
+            ExtendidoTipo1 = ExtTipo1,
+            ExtendidoTipo40 = 140
         }
     }
 }

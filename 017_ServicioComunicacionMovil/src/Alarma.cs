@@ -189,7 +189,7 @@ namespace Servicio_ComunicacionMovil
             Prioridad = aviso.Prioridad;
             Estado = new EstadoAlarma(aviso.FechaCreacion, accionPendiente?.IDAccionPendiente);
             Origen = aviso.Origen.ToStringCompleto(dc, false);
-            PuedeCodificarseEnApp = !aviso.AtenderAlarmaSoloDesdeTerminal;
+            PuedeCodificarseEnApp = aviso.AtenderAlarmaSoloDesdeTerminal != true;
 
 
             //Habitación

@@ -41,7 +41,7 @@ namespace Servicio_ComunicacionMovil
         public EstadoAlarma(DateTime fecha, int? idAccionPendiente)
         {
             _EstadoAlarma = TEstado.DISPARADA;
-            Fecha = fecha.ToString(Servicio_ComunicacionMovil.Alarma.FormatoFecha);
+            Fecha = fecha.ToString(Alarma.FormatoFecha);
             IDAccionPendiente = idAccionPendiente ?? 0;
         }
         /// <summary>
@@ -66,7 +66,7 @@ namespace Servicio_ComunicacionMovil
             {
                 _EstadoAlarma = TEstado.CODIFICADA;
             }
-            Fecha = fecha.ToString(Servicio_ComunicacionMovil.Alarma.FormatoFecha);
+            Fecha = fecha.ToString(Alarma.FormatoFecha);
             IDAccionPendiente = idAccionPendiente ?? 0;
         }
 

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using PAComun.Interfaces;
 using PAComun.SistemaAvisos;
 using System;
 
@@ -51,14 +50,17 @@ namespace Servicio_ComunicacionMovil
         public EstadoTarea(DateTime fecha, int? idAccionPendiente)
         {
             _Estado = TEstado.TAREA_INICIADA;
-            Fecha = fecha.ToString(Servicio_ComunicacionMovil.Alarma.FormatoFecha);
+            Fecha = fecha.ToString(Alarma.FormatoFecha);
             IDAccionPendiente = idAccionPendiente ?? 0;
         }
         public EstadoTarea(TEstado estado, DateTime fecha, int? idAccionPendiente)
         {
             _Estado = estado;
-            Fecha = fecha.ToString(Servicio_ComunicacionMovil.Alarma.FormatoFecha);
+            Fecha = fecha.ToString(Alarma.FormatoFecha);
             IDAccionPendiente = idAccionPendiente ?? 0;
+        }
+        public EstadoTarea(TEstado estado, DateTime fecha) : this(estado, fecha, null)
+        {
         }
         public EstadoTarea(SAAccion_Realizada accionRealizada, DateTime fecha)
         {
@@ -73,7 +75,7 @@ namespace Servicio_ComunicacionMovil
                     _Estado = TEstado.TAREA_CODIFICADA;
                     break;
             }
-            Fecha = fecha.ToString(Servicio_ComunicacionMovil.Alarma.FormatoFecha);
+            Fecha = fecha.ToString(Alarma.FormatoFecha);
         }
     }
 }

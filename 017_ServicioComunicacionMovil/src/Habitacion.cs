@@ -50,7 +50,7 @@ namespace Servicio_ComunicacionMovil
             // The empty catch leaves IDTerminal null when the zone has no terminal-type resource.
             try
             {
-                var terminalResidencia = zona.REC_Recursos.FirstOrDefault(x => Recursos.ListaTiposRecursoTerminal.Contains(x.IDTipoRecurso));
+                var terminalResidencia = zona.REC_Recursos.FirstOrDefault(x => PAComun.GlobalVariables.ListaTiposRecursoTerminal.Contains(x.IDTipoRecurso));
                 this.IDTerminal = terminalResidencia.ID;
             }
             catch { }

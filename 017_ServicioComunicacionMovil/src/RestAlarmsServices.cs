@@ -12,7 +12,7 @@ using BD;
 using Servicio_ComunicacionMovil.Models;
 using static System.Collections.Specialized.BitVector32;
 using static Servicio_ComunicacionMovil.Properties.Resources;
-using FServicio_ComunicacionMovil;
+using static Servicio_ComunicacionMovil.FServicio_ComunicacionMovil;
 using PAComun.SistemaAvisos;
 using PGNucleo;
 using Servicio_AlarmasResidenciales;

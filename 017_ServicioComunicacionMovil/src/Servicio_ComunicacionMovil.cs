@@ -10,12 +10,8 @@ using PAComun.Clases.NewSistemaCodificaciones.CodificacionActividad;
 using PAComun.Clases.NewSistemaCodificaciones.Eventos;
 using PAComun.Clases.NewSistemaCodificaciones.MotivosCodificacion;
 using PAComun.Clases.NewSistemaCodificaciones.Presencia;
-using PAComun.Clases.PlanoEditable.Detector;
 using PAComun.Clases.Recursos;
-using PAComun.Clases.SistemaAvisos.LocalizacionBeacons;
 using PAComun.ConfiguracionRecursosXML;
-using PAComun.ConfiguracionServicios.AsignarSemanal;
-using PAComun.EventosServidor;
 using PAComun.GestionPlazas;
 using PAComun.ServicioAlarmas;
 using PAComun.ServicioTelefonia;
@@ -1098,9 +1094,9 @@ namespace Servicio_ComunicacionMovil
 			string nombre = "";
 			string tipoPersonal = "2";
 
-			if (presencia.IdTrabajador != null)
+			if (presencia.IdTrabajador != 0)
 			{
-				idPersonal = presencia.IdTrabajador.Value;
+				idPersonal = presencia.IdTrabajador;
 				var persona = dc.PAC_Personas.FirstOrDefault(x => x.ID == presencia.IdTrabajador);
 				if (persona != null)
 				{
@@ -1118,12 +1114,12 @@ namespace Servicio_ComunicacionMovil
 					tipoPersonal = "1";
 				}
 			}
-			else if (presencia.TipoTrabajador.HasValue && (int)presencia.TipoTrabajador.Value == -1)
+			else if ((int)presencia.TipoTrabajador == -1)
 			{
 				idPersonal = -2;
 				nombre = "Enfermera sin identificar";
 			}
-			else if (presencia.TipoTrabajador.HasValue && (int)presencia.TipoTrabajador.Value == -2)
+			else if ((int)presencia.TipoTrabajador == -2)
 			{
 				idPersonal = -3;
 				nombre = "Médico sin identificar";
@@ -1153,12 +1149,12 @@ namespace Servicio_ComunicacionMovil
 			Habitacion hab = ListaHabitaciones.FirstOrDefault(x => x.IDTerminal == presencia.IdTerminal);
 			if (hab != null)
 			{
-				int? idPersonal = presencia.IdTrabajador;
+				int? idPersonal = presencia.IdTrabajador == 0 ? (int?)null : presencia.IdTrabajador;
 				if (idPersonal == null)
 				{
-					if (presencia.TipoTrabajador.HasValue && (int)presencia.TipoTrabajador.Value == -1)
+					if ((int)presencia.TipoTrabajador == -1)
 						idPersonal = -2;
-					else if (presencia.TipoTrabajador.HasValue && (int)presencia.TipoTrabajador.Value == -2)
+					else if ((int)presencia.TipoTrabajador == -2)
 						idPersonal = -3;
 				}
 
@@ -1322,12 +1318,12 @@ namespace Servicio_ComunicacionMovil
 					//borrar las presencias guardadas y actualizar consultando a la bd.
 					presencias.Clear();
 					var presenciasPorTrabajador = Servicio_ComunicacionMovil.IQPresencia(db, x => (x.IDPersonal == dispositivo.IDTrabajador) && ((x.FechaFin == null) || (x.FechaFin >= desde)));
-					presencias.AddRange(presenciasPorTrabajador.Select(x => new Presence() { IDHabitacion = x.IDZona.GetValueOrDefault(), IDPresencia = x.ID }));
+					presencias.AddRange(presenciasPorTrabajador.Select(x => new Presence() { IDHabitacion = x.IDZona, IDPresencia = x.ID }));
 					var idTipoTrabajador = db.TRA_Trabajadors.FirstOrDefault(x => x.IDPersona == dispositivo.IDTrabajador)?.GetTipoTrabajador()?.ID;
 					if (idTipoTrabajador.HasValue)
 					{
 						var presences = Servicio_ComunicacionMovil.IQPresencia(db, x => (x.IDPersonal == null) && (x.IDTipoTrabajador == idTipoTrabajador) && ((x.FechaFin == null) || (x.FechaFin >= desde))).Where(x => !presenciasPorTrabajador.Select(g => g.IDZona).Contains(x.IDZona));
-						presencias.AddRange(presences.Select(x => new Presence() { IDHabitacion = x.IDZona.GetValueOrDefault(), IDPresencia = x.ID }));
+						presencias.AddRange(presences.Select(x => new Presence() { IDHabitacion = x.IDZona, IDPresencia = x.ID }));
 					}
 					//enviar al dispositivo las presencias asociadas
 					_ServidorTCP.EnviarMensaje(dispositivo.DireccionTCP, new Envelope("presences", Newtonsoft.Json.JsonConvert.SerializeObject(presencias)));
@@ -1341,7 +1337,7 @@ namespace Servicio_ComunicacionMovil
 
 		internal static IQueryable<SBA_Presencia> IQPresencia(BDDataContext dc, System.Linq.Expressions.Expression<Func<SBA_Presencia, bool>> predicado)
 		{
-			return dc.SBA_Presencias.Where(predicado).GroupBy(x => x.IDZona).Select(g => g.OrderByDescending(x => x.FechaFin).FirstOrDefault());
+			return dc.SBA_Presencias.Where(predicado).ToList().GroupBy(x => x.IDZona).Select(g => g.OrderByDescending(x => x.FechaFin).FirstOrDefault()).AsQueryable();
 		}
 
 		#endregion

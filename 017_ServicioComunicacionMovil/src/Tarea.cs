@@ -246,7 +246,7 @@ namespace Servicio_ComunicacionMovil
             // This runs before Accion is assigned below, so the "Observaciones" part is never
             // added from this constructor and the text is only the reason.
             AjustarTextoTarea(dc, aviso);
-            SBA_Presencia presencia = dc.SBA_DisparoAvisos.FirstOrDefault(x => x.ID == accionPendiente.DisparoAviso.IDDisparoAviso).SBA_Actividad_DisparoAvisos.FirstOrDefault()?.SBA_Actividad?.SBA_Presencia;
+            SBA_Presencia presencia = dc.SBA_DisparoAvisos.FirstOrDefault(x => x.ID == accionPendiente.DisparoAviso.IDDisparoAviso).SBA_Presencia_Atencions.FirstOrDefault()?.SBA_Presencia;
             
             int? idAccion = accionPendiente?.IDAccionPendiente;
             // Priority -1 starts as scheduled and becomes started once a presence exists. Any

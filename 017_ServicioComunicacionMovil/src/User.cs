@@ -4,12 +4,12 @@ using System.Linq;
 
 namespace Servicio_ComunicacionMovil
 {
-    public class User
+    public partial class User
     {
         /// <summary>
         /// Nombre del usuario//paciente aunque se devuelve el login
         /// </summary>
-        [JsonProperty("name")]
+        [JsonIgnore]
         public string Nombre
         {
             get
@@ -21,25 +21,25 @@ namespace Servicio_ComunicacionMovil
         /// <summary>
         /// Tipo del personal sanitario (Login, enfermero o médio)
         /// </summary>
-        [JsonProperty("type")]
+        [JsonIgnore]
         public int Tipo { get; set; }
 
         /// <summary>
         /// Habitaciones que el usuario puede gestionar
         /// </summary>
-        [JsonProperty("rooms")]
+        [JsonIgnore]
         public List<Habitacion> Habitaciones { get; set; }
 
         /// <summary>
         /// Datos del personal sanitario
         /// </summary>
-        [JsonProperty("medicalStaff")]
+        [JsonIgnore]
         public PersonalSanitario InfoPersonal { get; set; }
 
         /// <summary>
         /// Lista de pacientes que puede gestionar el personal sanitario
         /// </summary>
-        [JsonProperty("patients")]
+        [JsonIgnore]
         public List<Persona> Pacientes
         {
             get

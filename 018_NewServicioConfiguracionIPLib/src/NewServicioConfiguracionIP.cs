@@ -2850,10 +2850,10 @@ namespace NewServicioConfiguracionIPLib
 
         private void UDPEnviar(byte[] buffer)
         {
-            // Every request goes to the limited broadcast address on the fixed remote port 10378.
+            // Every request goes to DireccionBroadcast (the limited broadcast address by default) on the fixed remote port 10378.
             // Each terminal picks out its own frames by the MAC in bytes 2 to 13. The local port
             // comes from PuertoUDP and is a separate value.
-            _SocketUDP.SendTo(buffer, new IPEndPoint(IPAddress.Parse("255.255.255.255"), _PuertoRemotoUDP));
+            _SocketUDP.SendTo(buffer, new IPEndPoint(IPAddress.Parse(MiConfiguracion.DireccionBroadcast), _PuertoRemotoUDP));
         }
 
         /// <summary>

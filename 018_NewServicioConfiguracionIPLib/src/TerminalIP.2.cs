@@ -2,7 +2,7 @@
 using NewServicioConfiguracionIPLib.EstadosTerminalIP;
 using NewServicioConfiguracionIPLib.ObjetosConfiguracion;
 using NewServicioConfiguracionIPLib.ObjetosConfiguracionTerminal.ConfiguracionMotivos;
-using Protocolo.Configuracion;
+using static Protocolo.Configuracion;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,17 +1,8 @@
 using BD;
-using Helpers;
 using MySql.Data.MySqlClient;
-using Newtonsoft.Json;
 using PAComun;
-using PAHelpers;
 using static PGNucleo.GestorClase;
-using Protocolo.Configuracion;
-using Protocolo.Configuracion.PantallaGrafica;
-using ProtocoloTerminal;
-using ProtocoloTerminal.Comunes;
-using ProtocoloTerminal.Eventos;
-using ProtocoloTerminal.PantallaGrafica;
-using ServicioPresencia;
+using static Protocolo.Configuracion;
 using System;
 using System.Data;
 using System.Data.Linq;
@@ -23,11 +14,6 @@ using System.Net.Mail;
 using System.Reflection;
 using System.Security.Policy;
 using System.Xml.Serialization;
-using static PGLib.EnumeracionesLibreria;
-using static PGLib.PGClienteWCFListaEventos;
-using static PGLib.PGClienteWCFTarjeta;
-using static PGNucleo.HelpExgenWeb;
-using static RecursosComun.Enumerados;
 using static System.Collections.Specialized.BitVector32;
 
 namespace NewServicioConfiguracionIPLib

@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Protocolo.Tablas;
 using Protocolo;
 using PAComun;
-using Protocolo.Configuracion;
+using static Protocolo.Configuracion;
 using BD;
-using PAComun.ServidorConfiguracionIP;
 using PAComun.ConfiguracionRecursosXML;
 using System.Xml.Serialization;
 using System.Windows.Forms;
-using Protocolo.NVLDM;
 using static PAComun.ConfiguracionRecursosXML.NewConfiguracionZona;
 
 namespace NewServicioConfiguracionIPLib

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using MySql.Data.MySqlClient;
 using PAComun.Clases;
 using System.Data;
-using Protocolo.Configuracion;
+using static Protocolo.Configuracion;
 
 namespace NewServicioConfiguracionIPLib
 {

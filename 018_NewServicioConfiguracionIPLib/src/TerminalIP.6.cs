@@ -8,7 +8,7 @@ using MySql.Data.MySqlClient;
 
 using PAComun.Clases;
 
-using PGNucleo.Utilidades;
+using static PGNucleo.Utilidades;
 
 namespace NewServicioConfiguracionIPLib
 {

@@ -7,8 +7,6 @@ using System.Threading;
 using MySql.Data.MySqlClient;
 
 using PAComun;
-using ProtocoloTerminal;
-using ProtocoloTerminalPC;
 using NewServicioConfiguracionIPLib.EstadosTerminalIP;
 
 

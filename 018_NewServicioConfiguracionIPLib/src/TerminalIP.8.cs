@@ -11,7 +11,6 @@ using BD;
 using NewServicioConfiguracionIPLib.ObjetosConfiguracionTerminal.Agendas;
 using MySql.Data.MySqlClient;
 using NewServicioConfiguracionIPLib.ObjetosConfiguracionTerminal;
-using NewServicioConfiguracionIPLib.MensajesTerminal;
 using System.Xml.Linq;
 using System.Drawing;
 
@@ -20,7 +19,6 @@ namespace NewServicioConfiguracionIPLib
     public partial class TerminalIP
     {
 
-        public delegate void EnviadoFirmware(string resultado);
 
         public bool DentroPeriodoConfiguracion()
         {
@@ -179,7 +177,7 @@ namespace NewServicioConfiguracionIPLib
 
                         itemAgenda.Telefono = itemAgendaBD.Telefono;
                         itemAgenda.Favorito = itemAgendaBD.Favorito;
-                        itemAgenda.TipoContacto = (itemAgendaBD.TelefonoCentro == 0) ? ItemAgendaConfigurada.EnumTipoContacto.Cliente : ItemAgendaConfigurada.EnumTipoContacto.TelefonoCentro;
+                        itemAgenda.TipoContacto = (itemAgendaBD.TelefonoCentro == 0) ? ItemAgendaConfigurada.EnumTipoContacto.ContactoPersonal : ItemAgendaConfigurada.EnumTipoContacto.TelefonoCentro;
 
                         result.Add(itemAgenda);
                     }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Protocolo;
-using Protocolo.Configuracion;
+using static Protocolo.Configuracion;
 using System.Reflection;
 using PAComun;
 using PAComun.ConfiguracionRecursosXML;
@@ -11,21 +11,7 @@ using System.Security.Cryptography;
 
 namespace NewServicioConfiguracionIPLib
 {
-    using ComentarioPropiedadNX0030 = Protocolo.Configuracion.ComentarioPropiedadNX0030;
-    using ComentarioPropiedadNX0034 = Protocolo.Configuracion.ComentarioPropiedadNX0034;
-    using ComentarioPropiedadNX0120 = Protocolo.Configuracion.ComentarioPropiedadNX0120;
-    using ComentarioPropiedadNX0125 = Protocolo.Configuracion.ComentarioPropiedadNX0125;
-    using ComentarioPropiedadNX0126 = Protocolo.Configuracion.ComentarioPropiedadNX0126;
-    using ComentarioPropiedadNX0173 = Protocolo.Configuracion.ComentarioPropiedadNX0173;
-    using ComentarioPropiedadNX0342 = Protocolo.Configuracion.ComentarioPropiedadNX0342;
-    using ComentarioPropiedadNX0343 = Protocolo.Configuracion.ComentarioPropiedadNX0343;
-    using ComentarioPropiedadNX0392 = Protocolo.Configuracion.ComentarioPropiedadNX0392;
-    using ComentarioPropiedadNX0396 = Protocolo.Configuracion.ComentarioPropiedadNX0396;
-    using ComentarioPropiedadNX0390 = Protocolo.Configuracion.ComentarioPropiedadNX0390;
-    using ComentarioPropiedadNX0037 = Protocolo.Configuracion.ComentarioPropiedadNX0037;
-    using ComentarioPropiedadNX0053 = Protocolo.Configuracion.ComentarioPropiedadNX0053;
     using MySql.Data.MySqlClient;
-    using BD.Datos;
     using static Protocolo.Configuracion.ParConfig;
 
     public partial class TerminalIP

@@ -8,6 +8,7 @@ using BD;
 using PAComun;
 using PAComun.SistemaAvisos;
 using PAComun.ConfiguracionRecursosXML;
+using static Servicio_IntegracionMovil.Servicio_IntegracionMovil;
 
 namespace Servicio_IntegracionMovil
 {

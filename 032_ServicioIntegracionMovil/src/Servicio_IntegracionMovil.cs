@@ -393,7 +393,7 @@ namespace Servicio_IntegracionMovil
                 }
 
 
-                public static List<ClaveValor> createAlarm(SADisparoAviso _Disparo, SAAviso _Aviso, int estado)
+                public List<ClaveValor> createAlarm(SADisparoAviso _Disparo, SAAviso _Aviso, int estado)
                 {
                         string fecha = string.Format("{0:yyyy-MM-dd HH:mm}", _Aviso.FechaCreacion);    //  2014-10-11 20:41
 

@@ -82,7 +82,7 @@ namespace Servicio_PantallaTactil
                 DataRow row = dataTable.NewRow();
                 row[column1] = t.ID;
                 row[column2] = t.IDCama;
-                row[column3] = t.IDCama;
+                row[column3] = t.IPTerminalAsociado;
                 row[column4] = t.Zona;
                 row[column5] = t.Estado.ToString();
                 dataTable.Rows.Add(row);

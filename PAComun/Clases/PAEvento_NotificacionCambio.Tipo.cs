@@ -9,7 +9,8 @@ namespace PAComun.Clases
             RESET,
             MOTIVOS,
             MotivosCodificacion = MOTIVOS,
-            TrabajadoresGruposTareasAlarmasCambiados
+            TrabajadoresGruposTareasAlarmasCambiados,
+            PERMISOS_PER_OPCIONES_MENU_PANTALLA_TACTIL
         }
 
         public TipoNotificacion Tipo { get; set; }

@@ -8,5 +8,7 @@ namespace PAComun.Clases
         public int IDRecurso { get; set; }
 
         public int IDTipoRecurso { get; set; }
+
+        public int? IDRecursoPadre { get; set; }
     }
 }

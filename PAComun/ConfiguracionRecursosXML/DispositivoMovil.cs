@@ -7,6 +7,9 @@ namespace PAComun.ConfiguracionRecursosXML
     {
         public string Telefono { get; set; }
 
+        /// <summary>The ID the app gives itself (id-request DeviceID).</summary>
+        public string Identificador { get; set; }
+
         public bool RealizarLlamadaP2P { get; set; }
     }
 

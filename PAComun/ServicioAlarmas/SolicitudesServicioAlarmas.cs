@@ -93,7 +93,7 @@ namespace PAComun.ServicioAlarmas
     /// <summary>Part 016 sends an alarm to the Android devices IDDispositivos (part 032).</summary>
     public partial class NotificarAlarmaEnDispositivoAndroid : PGEvento
     {
-        public int? IDAviso { get; set; }
+        public int IDAviso { get; set; }
         public string GuidAlarma { get; set; }
         public List<int> IDDispositivos { get; set; }
     }
@@ -109,6 +109,11 @@ namespace PAComun.ServicioAlarmas
         public List<string> IDDispositivos { get; set; }
         public bool NotificacionSonora { get; set; }
         public bool NotificacionVisual { get; set; }
+    }
+
+    /// <summary>The live notices changed: the staff mobiles (part 017) are sent their lists again.</summary>
+    public partial class ListaNotificacionesActivas : PGEvento
+    {
     }
 
     /// <summary>Part 016 rewrote the attention cards' table (SAR_TagsAtencion.xml); terminals reload it.</summary>

@@ -47,7 +47,7 @@ namespace PAComun.SistemaAvisos
     /// <summary>Asks part 016 for the pending actions (of a type of notice, or all).</summary>
     public partial class SAEvento_SolicitarAccionesPendientes : PGEvento
     {
-        public SATipoAvisoSistema? TipoAviso { get; set; }
+        public SATipoAviso? TipoAviso { get; set; }
     }
 
     /// <summary>Part 016's answer to SAEvento_SolicitarAccionesPendientes: one SAEvento_NuevaAccionPendiente per pending action.</summary>
@@ -91,13 +91,14 @@ namespace PAComun.SistemaAvisos
         public string Texto { get; set; }
     }
 
-    /// <summary>Kinds of pending action a client lists.</summary>
+    /// <summary>Kinds of pending action a client lists (as SBA_TipoAvisos.ID).</summary>
     public enum SATipoAviso
     {
-        Notificacion,
+        Notificacion = 1,
         Tarea,
         Alarma,
         PruebaSupervision,
+        Alarm = Alarma,
         Notificación = Notificacion,
         AVISO_USO = Notificacion
     }

@@ -14,10 +14,14 @@ namespace PAComun.SistemaAvisos
         GrupoTrabajador = 5,
         TodosTrabajadores = 6,
         Sistema = 7,
+        /// <summary>A device or process that tells by itself that it did the task (this build's number).</summary>
+        DispositivoProcesoAutoNotificado = 8,
         PACIENTE = Cliente,
+        Paciente = Cliente,
         TRABAJADOR = Trabajador,
         RECURSO_MEDIO = Recurso,
         RECURSO = Recurso,
+        REC_Recurso = Recurso,
         MEDIP = Recurso
     }
 }

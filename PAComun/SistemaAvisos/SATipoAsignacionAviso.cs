@@ -22,6 +22,7 @@ namespace PAComun.SistemaAvisos
         ASIGNADO = RecursoEspecifico,
         PorZona = AsignadoAsociacionZona,
         Automatica = CualquierRecurso,
+        Aceptase = CualquierRecurso,
         /// <summary>Assigned as CualquierRecurso, with no audio message.</summary>
         NoMostrarAudio = 5
     }

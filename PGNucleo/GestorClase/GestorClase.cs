@@ -24,7 +24,7 @@ namespace PGNucleo
         }
 
         /// <summary>One field of the form; its editor is made when the form is laid out.</summary>
-        public class Campo
+        public partial class Campo
         {
             object _Valor;
             public string Nombre { get; set; }

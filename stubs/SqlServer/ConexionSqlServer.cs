@@ -125,7 +125,7 @@ namespace SqlServer
                 for (int nivel = 0; coma < fin && (sql[coma] != ',' || nivel > 0); coma++)
                     nivel += sql[coma] == '(' ? 1 : sql[coma] == ')' ? -1 : 0;
                 if (coma >= fin) continue;
-                string tipo = sql.Substring(ini, coma - ini).Trim();
+                string tipo = Regex.Replace(sql.Substring(ini, coma - ini).Trim(), @"\(\s*MAX\s*\)", "", RegexOptions.IgnoreCase); // NVarChar(MAX): NVarChar
                 string expr = sql.Substring(coma + 1, fin - coma - 1);
                 string cambio = tipo.Equals("Date", StringComparison.OrdinalIgnoreCase) ? "datetime(date(" + expr + "))"
                     : tipo.IndexOf("Date", StringComparison.OrdinalIgnoreCase) >= 0 || tipo.IndexOf("Time", StringComparison.OrdinalIgnoreCase) >= 0

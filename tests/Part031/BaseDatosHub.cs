@@ -45,20 +45,27 @@ CREATE TABLE PAC_TipoDiaInclusion (ID INT PRIMARY KEY, IDTipoDia INT, IDTipoDiaI
 INSERT INTO _Configuracion (idConfiguracion, idParametro, Valor) VALUES (1, 5000, '500');
 ";
 
-        private readonly string _Carpeta = Path.Combine(Path.GetTempPath(), "pas031-" + Guid.NewGuid().ToString("N"));
+        protected readonly string _Carpeta = Path.Combine(Path.GetTempPath(), "pas031-" + Guid.NewGuid().ToString("N"));
         private readonly Process _Servidor;
+        private readonly string _Conexion;
 
-        public BaseDatosHub()
+        public BaseDatosHub() : this(Esquema, "Data Source=127.0.0.1;Initial Catalog=NexControl;User ID=usuario;Password=<PASSWORD>;")
         {
+        }
+
+        /// <summary>Another device's database: its schema script and the connection string of Sql.</summary>
+        protected BaseDatosHub(string esquema, string conexion)
+        {
+            _Conexion = conexion;
             Directory.CreateDirectory(_Carpeta);
             Ejecutar("mariadb-install-db", $"--no-defaults --datadir={_Carpeta}/datos --user=root --auth-root-authentication-method=normal --skip-test-db", null);
             _Servidor = Process.Start(new ProcessStartInfo("mariadbd", $"--no-defaults --datadir={_Carpeta}/datos --bind-address=127.0.0.1 --port=3306 --socket={_Carpeta}/sock --user=root --log-error={_Carpeta}/error.log")
                 { UseShellExecute = false });
             Assert.True(Programa.Esperar(() => { try { using (new TcpClient("127.0.0.1", 3306)) return true; } catch (SocketException) { return false; } }, 30000));
-            Ejecutar("mariadb", $"--no-defaults -S {_Carpeta}/sock -uroot", Esquema);
+            Ejecutar("mariadb", $"--no-defaults -S {_Carpeta}/sock -uroot", esquema);
         }
 
-        private static void Ejecutar(string programa, string argumentos, string entrada)
+        protected static void Ejecutar(string programa, string argumentos, string entrada)
         {
             using (Process p = Process.Start(new ProcessStartInfo(programa, argumentos) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true }))
             {
@@ -74,7 +81,7 @@ INSERT INTO _Configuracion (idConfiguracion, idParametro, Valor) VALUES (1, 5000
         /// <summary>Runs SQL on NexControl as the hub's account and returns the first column of the first row.</summary>
         public object Sql(string sql)
         {
-            using (MySqlConnection c = new MySqlConnection("Data Source=127.0.0.1;Initial Catalog=NexControl;User ID=usuario;Password=<PASSWORD>;"))
+            using (MySqlConnection c = new MySqlConnection(_Conexion))
             {
                 c.Open();
                 using (MySqlCommand comando = new MySqlCommand(sql, c))

@@ -66,5 +66,74 @@ namespace PAServidor.Tests.Part046
                 Programa.Servidor.FinalizarServicio(servicio);
             }
         }
+
+
+        /// <summary>
+        /// Starts the service on minutes (first run ten seconds on), then gives it the configuration; gives the window's
+        /// line count and when the run is due.
+        /// </summary>
+        private static int Iniciar(Servicio_MigracionLANRIRIA.Servicio_MigracionLANRIRIA servicio, ConfiguracionServicioMigracionLANRIRIA configuracion, out DateTime vence)
+        {
+            Programa.Servidor.FinalizarServicio(servicio);
+            servicio.Configuracion = new ConfiguracionServicioMigracionLANRIRIA { UnidadesMigracion = TipoUnidadTiempoMigracion.Minutos, TiempoMigracion = 5 };
+            Programa.Servidor.IniciarServicio(servicio);
+            vence = DateTime.Now.AddSeconds(10);
+            servicio.Configuracion = configuracion;
+            return Lineas(servicio).Length;
+        }
+
+        private static DateTime SiguienteMigracion(Servicio_MigracionLANRIRIA.Servicio_MigracionLANRIRIA servicio, ConfiguracionServicioMigracionLANRIRIA configuracion)
+        {
+            int antes = Iniciar(servicio, configuracion, out DateTime vence);
+            Thread.Sleep(vence.AddSeconds(0.3) - DateTime.Now);
+            Programa.Servidor.EnviarEvento(null, new PGEvento_Timer10s());
+            Assert.True(Programa.Esperar(() => Lineas(servicio).Skip(antes).Any(l => l.StartsWith("Fecha de la siguiente migración")), 10000));
+            return DateTime.Parse(Lineas(servicio).Last().Substring("Fecha de la siguiente migración: ".Length));
+        }
+
+        [Fact]
+        public void SiguienteMigracion_PorHorasDesdeElFin_PorDiasALaHoraDesdeHoy()
+        {
+            Servicio_MigracionLANRIRIA.Servicio_MigracionLANRIRIA servicio = Programa.Servicio<Servicio_MigracionLANRIRIA.Servicio_MigracionLANRIRIA>();
+            try
+            {
+                DateTime siguiente = SiguienteMigracion(servicio, new ConfiguracionServicioMigracionLANRIRIA { UnidadesMigracion = TipoUnidadTiempoMigracion.Horas, TiempoMigracion = 2 });
+                Assert.InRange(siguiente, DateTime.Now.AddHours(2).AddSeconds(-5), DateTime.Now.AddHours(2).AddSeconds(1));
+                siguiente = SiguienteMigracion(servicio, new ConfiguracionServicioMigracionLANRIRIA { UnidadesMigracion = TipoUnidadTiempoMigracion.Dias, HoraMigracion = 3, TiempoMigracion = 2 });
+                Assert.Equal(DateTime.Today.AddDays(2).AddHours(3), siguiente);
+            }
+            finally
+            {
+                Programa.Servidor.FinalizarServicio(servicio);
+            }
+        }
+
+        [Fact]
+        public void Finalizar_TrasConectar_DesconectaSinMigrarNiNuevaFecha()
+        {
+            Servicio_MigracionLANRIRIA.Servicio_MigracionLANRIRIA servicio = Programa.Servicio<Servicio_MigracionLANRIRIA.Servicio_MigracionLANRIRIA>();
+            ManualResetEvent soltar = new ManualResetEvent(false);
+            try
+            {
+                int antes = Iniciar(servicio, new ConfiguracionServicioMigracionLANRIRIA { UnidadesMigracion = TipoUnidadTiempoMigracion.Minutos, TiempoMigracion = 5 }, out DateTime vence);
+                // The window's thread is held: the due run waits at its first line while the service is stopped.
+                Programa.Ventana.BeginInvoke(new Action(() => soltar.WaitOne()));
+                Thread.Sleep(vence.AddSeconds(0.3) - DateTime.Now);
+                Programa.Servidor.EnviarEvento(null, new PGEvento_Timer10s());
+                Assert.True(Programa.Esperar(() => servicio.EstaEjecutandoMigracion));
+                Thread.Sleep(500);
+                Programa.Servidor.FinalizarServicio(servicio);
+                soltar.Set();
+                Assert.True(Programa.Esperar(() => Lineas(servicio).Length >= antes + 2));
+                Thread.Sleep(500);
+                Assert.Equal(new[] { "*** Inicio del proceso de migración ***", "Conexión establecida con el origen de la migración" }, Lineas(servicio).Skip(antes));
+            }
+            finally
+            {
+                soltar.Set();
+                servicio.EstaEjecutandoMigracion = false;
+                Programa.Servidor.FinalizarServicio(servicio);
+            }
+        }
     }
 }

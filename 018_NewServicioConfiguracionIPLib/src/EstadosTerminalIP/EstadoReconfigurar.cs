@@ -1,6 +1,6 @@
 namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
 {
-    using FServicioConfiguracionIP;
+    using static FServicioConfiguracionIP;
     using System;
     using System.Net;
 

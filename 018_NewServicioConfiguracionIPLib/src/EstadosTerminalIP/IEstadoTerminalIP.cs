@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using FServicioConfiguracionIP;
+using static NewServicioConfiguracionIPLib.FServicioConfiguracionIP;
 
 namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using NewServicioConfiguracionIPLib.ObjetosConfiguracion;
 using BD;
-using PGCtrl.Enumerados;
 
 namespace NewServicioConfiguracionIPLib.NewConfiguracion
 {

@@ -324,6 +324,7 @@ namespace Servicio_IntegracionASCOM.Clases
                                 if (recurso != null)
                                 {
                                     GenerarAlarma(recurso, txtAlarma);
+                                    return;
                                 }
                             }
                         }

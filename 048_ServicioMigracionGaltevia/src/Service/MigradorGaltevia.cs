@@ -764,7 +764,7 @@ namespace Servicio_MigracionGaltevia.Service
 
             foreach (var accion in accionesRealizadas)
             {
-                if (accionesRealizadasYaMigradas.Contains(accion.IDDisparoAviso.Value)) continue;
+                if (accionesRealizadasYaMigradas.Contains(accion.IDDisparoAviso)) continue;
 
                 lock (TareasCuidadosMigradas)
                     ExportarTareaFinalizadaAGaltevia(SAAviso.DeBD(accion.SBA_DisparoAviso.SBA_Aviso, accion.SBA_DisparoAviso), new SADisparoAviso(

@@ -4,6 +4,7 @@ using System.Drawing;
 using Servicio_Migracion;
 using PAComun;
 using PAComun.Clases;
+using ServicioMigracion = PAComun.Clases.ServicioMigracion;
 using Servicio_MigracionGaltevia.View;
 using Servicio_MigracionGaltevia.Service.Configuracion;
 

@@ -1,6 +1,5 @@
 using BD;
 using PGNucleo;
-using PGNucleo.LibComponentes;
 
 namespace Servicio_MigracionGaltevia.Tools
 {

@@ -16,6 +16,8 @@ using PAComun;
 
 namespace Servicio_IntegracionBravero.Dispositivos.XPass2
 {
+    using Suprema;
+    using global::Servicio_IntegracionBravero.Dispositivos.XPass2.Estados;
     public class Dispositivo
     {
         public enum TipoDispositivo

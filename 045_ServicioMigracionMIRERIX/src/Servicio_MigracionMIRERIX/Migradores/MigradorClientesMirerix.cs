@@ -1,7 +1,7 @@
 using SyteRen.Models;
 using SyteRen.Services;
 using Servicio_Migracion.Clases.ServicioMigracion;
-using Servicio_Migracion.Migrador;
+using static Servicio_Migracion.Migrador;
 using BD;
 using PGNucleo;
 using PAComun;

@@ -5,7 +5,7 @@ using PGNucleo;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Servicio_Migracion.Migrador;
+using static Servicio_Migracion.Migrador;
 using Servicio_Migracion.Clases.ServicioMigracion;
 using Servicio_MigracionMIRERIX.Migradores.ObjetoMigrable;
 using System.Data.Linq;

@@ -9,7 +9,7 @@ using PAComun.Clases.NewSistemaCodificaciones.MotivosCodificacion;
 using PAComun.Constantes.TablasSistemaCodificacion;
 using PAComun.ExtensionClases;
 using Servicio_Migracion.Clases.ServicioMigracion;
-using Servicio_Migracion.Migrador;
+using static Servicio_Migracion.Migrador;
 using Servicio_MigracionMIRERIX.Properties;
 using PAComun.Resources.Traduccion;
 using SyteRen.Models;

@@ -1,7 +1,7 @@
 using PAComun.Clases.Areas.NewSistemaCodificaciones;
 using PAComun.Clases.Areas.SistemaAvisos.Clases.SAProgramacionAviso;
 using Servicio_Migracion.Clases.ServicioMigracion;
-using Servicio_Migracion.Migrador;
+using static Servicio_Migracion.Migrador;
 using Servicio_MigracionMIRERIX.Migradores.ObjetoMigrable;
 using Servicio_MigracionMIRERIX.Properties;
 using Servicio_MigracionMIRERIX.SyteRen.Types;

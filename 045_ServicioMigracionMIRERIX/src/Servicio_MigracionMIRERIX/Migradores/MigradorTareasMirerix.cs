@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.SqlClient;
-using Servicio_Migracion.Migrador;
+using static Servicio_Migracion.Migrador;
 using Servicio_MigracionMIRERIX.Migradores.ObjetoMigrable;
 using BD;
 

@@ -2,7 +2,7 @@ using BD;
 using Newtonsoft.Json;
 using PAComun.SistemaAvisos;
 using Servicio_Migracion.Clases.ServicioMigracion;
-using Servicio_Migracion.Migrador;
+using static Servicio_Migracion.Migrador;
 using Servicio_MigracionMIRERIX.Migradores.ObjetoMigrable;
 using Servicio_MigracionMIRERIX.Properties;
 using SyteRen.Models;

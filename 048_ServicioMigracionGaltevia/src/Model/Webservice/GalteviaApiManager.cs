@@ -16,9 +16,13 @@ namespace Servicio_MigracionGaltevia.Model.Webservice
         readonly HttpClient galteviaHttpClient;
         readonly string ApiKey;
         readonly bool devEnvironment;
+
+        /// <summary>Base address of the API in place of the code's (setting URLGaltevia); null: the code's.</summary>
+        public static string URLGaltevia { get; set; } = System.Configuration.ConfigurationManager.AppSettings["URLGaltevia"];
+
         public GalteviaApiManager(string apikey, double secondsTimeout, bool devEnvironment = false)
         {
-            var baseAddress = devEnvironment ? "https://dev.residencias.example/rest/" : "https://centros.residencias.example/rest/";
+            var baseAddress = URLGaltevia ?? (devEnvironment ? "https://dev.residencias.example/rest/" : "https://centros.residencias.example/rest/");
             galteviaHttpClient = new HttpClient()
             {
                 BaseAddress = new Uri(baseAddress),

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Servicio_MigracionGaltevia.Model.Webservice;
 using PAComun;
 using PAComun.Clases;
+using ServicioMigracion = PAComun.Clases.ServicioMigracion;
 using PGNucleo;
 using static PGNucleo.GestorClase;
 using Servicio_MigracionGaltevia.Tools;

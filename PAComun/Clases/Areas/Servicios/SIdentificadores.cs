@@ -11,6 +11,7 @@ namespace PAComun.Clases.Areas.Servicios
     {
         RecursosSonido_PCCliente = -27,
         MEDIP_01 = -200,
+        PantallaTactil_NX0419 = -419,
         New_TerminalIP = -500
     }
 }

@@ -8,7 +8,7 @@ namespace PAComun.Clases.NewSistemaCodificaciones.CodificacionActividad
     /// <summary>A coding made at a terminal: of an alarm (by its GUID), of an activity (by its trigger) or a new notice.</summary>
     public partial class SACodificacion
     {
-        public enum TipoElementoCodificado { Alarma, Actividad, Aviso }
+        public enum TipoElementoCodificado { Alarma, Actividad, Aviso, no_Alarma = Aviso }
 
         public TipoElementoCodificado Tipo { get; set; }
 
@@ -46,6 +46,7 @@ namespace PAComun.Clases.NewSistemaCodificaciones.CodificacionActividad
                     IDZona = IDZona,
                     Texto = Texto,
                     Origen = IDPersona.HasValue ? SAActorAviso.De(SATipoActor.Trabajador, IDPersona.Value) : null,
+                    Referencia = IDPaciente.HasValue ? SAActorAviso.De(SATipoActor.Cliente, IDPaciente.Value) : null,
                     Motivo = IDMotivo.HasValue ? new MotivosCodificacion.SAMotivoCodificacion { ID = IDMotivo.Value } : null
                 }
             };

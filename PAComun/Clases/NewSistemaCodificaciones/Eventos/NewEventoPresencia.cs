@@ -25,7 +25,7 @@ namespace PAComun.Clases.NewSistemaCodificaciones.Eventos
         /// <summary>The coding (HORARIO_Codificaciones.ID) of an hourly coding.</summary>
         public int ID { get; set; }
 
-        public System.Collections.Generic.List<CodificacionActividad.SACodificacion> Codificaciones { get; set; }
+        public System.Collections.Generic.List<CodificacionActividad.SACodificacion> Codificaciones { get; set; } = new System.Collections.Generic.List<CodificacionActividad.SACodificacion>();
     }
 
     /// <summary>A terminal's hourly coding; part 016 only logs it.</summary>

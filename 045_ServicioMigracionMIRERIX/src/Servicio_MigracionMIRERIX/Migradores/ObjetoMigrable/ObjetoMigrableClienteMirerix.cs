@@ -1,7 +1,7 @@
 using BD;
 using PAComun.Clases;
 using PAComun.SistemaAvisos;
-using Servicio_Migracion.Migrador;
+using static Servicio_Migracion.Migrador;
 using Servicio_MigracionMIRERIX.Properties;
 using SyteRen.Models;
 using SyteRen.Services;

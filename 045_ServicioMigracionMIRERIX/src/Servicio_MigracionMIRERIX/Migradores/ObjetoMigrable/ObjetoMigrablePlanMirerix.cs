@@ -1,7 +1,7 @@
 using BD;
 using PAComun.SistemaAvisos;
 using Servicio_Migracion.Clases.ServicioMigracion;
-using Servicio_Migracion.Migrador;
+using static Servicio_Migracion.Migrador;
 using System.Collections.Generic;
 using System.Linq;
 

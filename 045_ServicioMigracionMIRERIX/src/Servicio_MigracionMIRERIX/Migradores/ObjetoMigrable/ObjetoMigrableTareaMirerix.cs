@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using Servicio_Migracion.Migrador;
+using static Servicio_Migracion.Migrador;
 using Servicio_MigracionMIRERIX.Properties;
 using SyteRen.Models;
 using SyteRen.Services;

@@ -1,5 +1,5 @@
 using BD;
-using Servicio_Migracion.Migrador;
+using static Servicio_Migracion.Migrador;
 using System;
 using System.Linq;
 

@@ -1,15 +1,13 @@
 #nullable disable
 using BD;
 using PAComun;
+using SistemaAvisos = PAComun.SistemaAvisos;
 using PAComun.Clases.Areas.SistemaAvisos.Clases.SAProgramacionAviso;
 using PAComun.Clases.NewSistemaCodificaciones.MotivosCodificacion;
 using Servicio_Migracion;
-using Servicio_Migracion.Clases.Galtevia.Trabajadores;
-using Servicio_Migracion.Migrador;
-using Servicio_MigracionGaltevia.Model.ObjetosMigrables.Planes;
+using static Servicio_Migracion.Migrador;
 using Servicio_MigracionGaltevia.Model.ObjetosMigrables.Tareas;
 using Servicio_MigracionGaltevia.Model.ObjetosGaltevia;
-using Servicio_MigracionGaltevia.Model.ObjetosGaltevia.Planes;
 using Servicio_MigracionGaltevia.Model.ObjetosGaltevia.Tareas;
 using Servicio_MigracionGaltevia.Model.Webservice;
 using Servicio_MigracionGaltevia.Tools;
@@ -516,7 +514,7 @@ namespace Servicio_MigracionGaltevia.Model.Migradores.Tareas
                 Texto = textoDescripcion,
                 TextoExtra = textoComentarios,
                 Datos = null,
-                HoraFinEsperada=finFranja?.TimeOfDay,
+                HoraFinEsperada=DateTime.MinValue + finFranja?.TimeOfDay,
                 Prioridad = -1
             };
             return aviso;

@@ -2,7 +2,9 @@ using BD;
 using PAComun.Clases.Areas.SistemaAvisos.Clases.SAProgramacionAviso;
 using PAComun.SistemaAvisos;
 using PGNucleo;
-using Servicio_Migracion.Migrador;
+using Servicio_Migracion;
+using static Servicio_Migracion.Migrador;
+using Servicio_MigracionGaltevia.Model.Migradores.MigradorGalteviaBase;
 using Servicio_MigracionGaltevia.Model.ObjetosMigrables.Tareas;
 using Servicio_MigracionGaltevia.Model.ObjetosGaltevia;
 using Servicio_MigracionGaltevia.Model.ObjetosGaltevia.Clientes;
@@ -266,7 +268,7 @@ namespace Servicio_MigracionGaltevia.Model.Migradores.Tratamientos
         {
             // A treatment with the default cadence type has no periodicity, so it is skipped
             // entirely and none of its notices are ended.
-            if (tratamiento.CadTipo == default(TratamientoGaltevia.TipoCadencia))
+            if (tratamiento.CadTipo == default(TipoCadenciaGaltevia))
             {
                 return null;
             }

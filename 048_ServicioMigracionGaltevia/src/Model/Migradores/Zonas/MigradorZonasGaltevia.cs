@@ -1,6 +1,6 @@
 using BD;
 using Servicio_Migracion.Clases.ObjetosMigrables;
-using Servicio_Migracion.Migrador;
+using static Servicio_Migracion.Migrador;
 using Servicio_MigracionGaltevia.Model.Migradores.Zonas;
 using Servicio_MigracionGaltevia.Model.Webservice;
 using Servicio_MigracionGaltevia.Model.ObjetosMigrables.Zonas;

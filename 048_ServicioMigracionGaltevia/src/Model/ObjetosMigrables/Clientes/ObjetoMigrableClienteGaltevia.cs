@@ -1,5 +1,6 @@
 using BD;
-using Servicio_Migracion.Migrador;
+using Servicio_Migracion;
+using static Servicio_Migracion.Migrador;
 using System;
 using System.Linq;
 

@@ -1,4 +1,4 @@
-using Servicio_Migracion.Migrador;
+using static Servicio_Migracion.Migrador;
 
 namespace Servicio_MigracionGaltevia.Model.ObjetosMigrables.Tareas
 {

@@ -1,5 +1,5 @@
 using Servicio_MigracionGaltevia.Properties;
-using Servicio_Migracion.Migrador;
+using static Servicio_Migracion.Migrador;
 using System;
 
 namespace Servicio_MigracionGaltevia.Model.ObjetosMigrables.Zonas

@@ -1,5 +1,5 @@
 using Servicio_Migracion.Clases.ObjetosMigrables;
-using Servicio_Migracion.Migrador;
+using static Servicio_Migracion.Migrador;
 using Servicio_MigracionGaltevia.Properties;
 using System;
 

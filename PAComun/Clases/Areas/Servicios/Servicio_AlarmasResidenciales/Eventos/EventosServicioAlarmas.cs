@@ -83,12 +83,22 @@ namespace PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Eventos
             Alta,
             Baja,
             Modificacion,
-            PresenciaCaducada
+            PresenciaCaducada,
+            /// <summary>Part 017's names: the whole list (Mantenimiento), a new presence (Alta), an ended one (Baja).</summary>
+            Inicio = Mantenimiento,
+            Nueva = Alta,
+            EliminarUltima = Baja,
+            InicioActualizado
         }
 
         public TipoAccion Accion { get; set; }
 
         public List<PAComun.Clases.NewSistemaCodificaciones.Presencia.SAPresencia> Presencias { get; set; } = new List<PAComun.Clases.NewSistemaCodificaciones.Presencia.SAPresencia>();
+
+        /// <summary>Part 017's names: the presences, and the one presence that changed.</summary>
+        public List<PAComun.Clases.NewSistemaCodificaciones.Presencia.SAPresencia> ListaPresencias => Presencias;
+
+        public PAComun.Clases.NewSistemaCodificaciones.Presencia.SAPresencia PresenciaModificada => Presencias.Count > 0 ? Presencias[0] : null;
     }
 
     /// <summary>Part 016 refused an action on the firing IDDisparoAviso (MensajeError says why).</summary>

@@ -1,0 +1,9 @@
+using PGNucleo;
+
+namespace PAComun.Clases
+{
+    /// <summary>A worker's PIN changed.</summary>
+    public class PGEvento_PinModificado : PGEvento
+    {
+    }
+}

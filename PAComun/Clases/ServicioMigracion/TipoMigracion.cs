@@ -1,0 +1,10 @@
+namespace PAComun.Clases.ServicioMigracion
+{
+    /// <summary>The source a migrator of Servicio_Migracion.Migrador reads.</summary>
+    public enum TipoMigracion
+    {
+        Otro,
+        MIRERIX,
+        Galtevia
+    }
+}
