@@ -878,3 +878,63 @@ CREATE VIEW VPAC_AgendaClientes AS
 CREATE VIEW VPAC_AgendaTipoTrabajadors AS
     SELECT c.ID AS IDTelefonoCentro, c.Nombre AS Expr1, c.Telefono AS Telefono, x.Favorito AS Favorito, x.Visible AS Visible, x.IDTipoTrabajador AS IDTipoTrabajador
     FROM PAC_TelefonoCentro_TipoTrabajadors x JOIN PAC_TelefonoCentros c ON c.ID = x.IDTelefonoCentro;
+
+-- ZKTeco ProfaceX readers (part 038): persons' settings, templates and face photos; who each reader lets in or clocks.
+CREATE TABLE ZK_ProfaceX_Usuarios (IDPersona INTEGER PRIMARY KEY REFERENCES PAC_Personas (ID), IDLector INTEGER REFERENCES REC_Recursos (ID),
+    IDSede INTEGER, UsaCara BIT NOT NULL DEFAULT 0, UsaPalma BIT NOT NULL DEFAULT 0, UsaPassword BIT);
+CREATE TABLE ZK_ProfaceX_Biometrics (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDPersona INTEGER NOT NULL, Tipo TEXT, Indice INTEGER NOT NULL DEFAULT 0, Contenido TEXT);
+CREATE TABLE ZK_ProfaceX_Caras (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDPersona INTEGER NOT NULL, Contenido TEXT);
+CREATE VIEW VZK_ProfaceX_ACC_Personas AS
+    SELECT u.IDPersona, u.IDLector, p.NombreCompleto AS Nombre, p.PIN AS Password, u.UsaCara, u.UsaPalma, u.UsaPassword
+    FROM ZK_ProfaceX_Usuarios u JOIN PAC_Personas p ON p.ID = u.IDPersona WHERE u.IDLector IS NOT NULL;
+CREATE VIEW VZK_ProfaceX_PREA_Personas AS
+    SELECT u.IDPersona, u.IDSede, p.NombreCompleto AS Nombre, p.PIN AS Password, u.UsaCara, u.UsaPalma, u.UsaPassword
+    FROM ZK_ProfaceX_Usuarios u JOIN PAC_Personas p ON p.ID = u.IDPersona JOIN TRA_Trabajador t ON t.IDPersona = u.IDPersona;
+ALTER TABLE ACC_Accesos ADD COLUMN UsaMascara BIT;
+ALTER TABLE ACC_Accesos ADD COLUMN Temperatura REAL;
+ALTER TABLE PREA_Fichaje ADD COLUMN IDTipoIdentificacion INTEGER;
+ALTER TABLE PREA_Fichaje ADD COLUMN IDTrabajadorSupervisor INTEGER;
+ALTER TABLE PAC_Imagens ADD COLUMN Formato TEXT;
+ALTER TABLE PAC_Imagens ADD COLUMN Icono32 BLOB;
+ALTER TABLE PAC_Imagens ADD COLUMN Nombre TEXT;
+-- Part 030 (time attendance and access control: Bravero, Virdi, ZKTeco, Suprema readers).
+ALTER TABLE TRA_Trabajador ADD COLUMN IDSede INTEGER REFERENCES PLA_Zonas (ID);
+ALTER TABLE PREA_TipoIncidencia ADD COLUMN Codigo TEXT;
+ALTER TABLE PREA_TipoIncidencia ADD COLUMN Nombre TEXT;
+ALTER TABLE PREA_TipoIncidencia ADD COLUMN ActivarSalida BIT NOT NULL DEFAULT 0;
+ALTER TABLE PREA_TipoIncidencia ADD COLUMN CodigoVirdi TEXT;
+ALTER TABLE PREA_TipoIncidencia ADD COLUMN CodigoZKTeco INTEGER;
+ALTER TABLE ACC_Personas ADD COLUMN FechaInicio DATETIME;
+ALTER TABLE ACC_Personas ADD COLUMN Vigente INTEGER NOT NULL DEFAULT 1;
+ALTER TABLE ACC_Perfils ADD COLUMN IDCalendario INTEGER REFERENCES PAC_Calendarios (ID);
+ALTER TABLE ACC_Perfil_Recursos ADD COLUMN IDCalendario INTEGER REFERENCES PAC_Calendarios (ID);
+ALTER TABLE PAC_CalendarioDias ADD COLUMN MinutoInicio INTEGER;
+ALTER TABLE PAC_CalendarioDias ADD COLUMN MinutoFin INTEGER;
+DROP VIEW VREC_Persona_Tarjetas;
+CREATE VIEW VREC_Persona_Tarjetas AS
+    SELECT IDPersona, NSerie AS Codigo, ID AS IDRecurso, IDTipoRecurso FROM REC_Recursos WHERE IDPersona IS NOT NULL AND NSerie IS NOT NULL;
+CREATE VIEW VPREA_Persona_Tarjetas AS
+    SELECT v.IDPersona, v.Codigo FROM VREC_Persona_Tarjetas v JOIN TRA_Trabajador t ON t.IDPersona = v.IDPersona;
+CREATE TABLE SUP_Personas (IDPersona INTEGER PRIMARY KEY REFERENCES PAC_Personas (ID), ModoIdentificacion INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE VIR_Personas (IDPersona INTEGER PRIMARY KEY REFERENCES PAC_Personas (ID), FichajeConHuella BIT NOT NULL DEFAULT 0,
+    FichajeConPIN BIT NOT NULL DEFAULT 0, FichajeConTarjeta BIT NOT NULL DEFAULT 1, UsarTodosMecanismos BIT, EsAdministradorVirdi BIT NOT NULL DEFAULT 0,
+    AltaDiferida BIT NOT NULL DEFAULT 0);
+CREATE TABLE VIR_Huellas (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDPersona INTEGER NOT NULL, FingerID INTEGER NOT NULL DEFAULT 0, DatosHuella TEXT);
+CREATE TABLE ZK_Personas (IDPersona INTEGER PRIMARY KEY REFERENCES PAC_Personas (ID), AltaDiferida BIT NOT NULL DEFAULT 0, FichajeConHuella BIT NOT NULL DEFAULT 0,
+    FichajeConPIN BIT NOT NULL DEFAULT 0, FichajeConTarjeta BIT NOT NULL DEFAULT 1, EsAdministrador BIT NOT NULL DEFAULT 0, EstiloVerificacion INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE ZK_Huellas (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDPersona INTEGER NOT NULL REFERENCES ZK_Personas (IDPersona), FingerID INTEGER NOT NULL, Plantilla TEXT);
+-- Bravero terminals: FichaConHuella 0 card, 1 print, 2 both; CodigoAlta the deferred enrolment code.
+CREATE TABLE KIM_Personas (IDPersona INTEGER PRIMARY KEY REFERENCES PAC_Personas (ID), FichaConHuella INTEGER NOT NULL DEFAULT 0, DatosHuella BLOB, CodigoAlta TEXT);
+CREATE VIEW VKIM_PREA_Personas AS
+    SELECT k.IDPersona, t.IDSede, k.FichaConHuella, k.DatosHuella, p.PIN, k.CodigoAlta,
+        (SELECT v.Codigo FROM VREC_Persona_Tarjetas v WHERE v.IDPersona = k.IDPersona LIMIT 1) AS CodigoTarjeta
+    FROM KIM_Personas k JOIN PAC_Personas p ON p.ID = k.IDPersona JOIN TRA_Trabajador t ON t.IDPersona = k.IDPersona;
+CREATE VIEW VKIM_ACC_Personas AS
+    SELECT k.IDPersona, pr.IDRecurso AS IDLector, k.FichaConHuella, k.DatosHuella, p.PIN AS Pin, k.CodigoAlta,
+        (SELECT v.Codigo FROM VREC_Persona_Tarjetas v WHERE v.IDPersona = k.IDPersona LIMIT 1) AS CodigoTarjeta
+    FROM KIM_Personas k JOIN PAC_Personas p ON p.ID = k.IDPersona JOIN ACC_Personas a ON a.IDPersona = k.IDPersona
+        JOIN ACC_Perfil_Recursos pr ON pr.IDPerfil = a.IDPerfil WHERE a.Vigente <> 0;
+
+-- NX1071 consoles (part 034): the reasons' images and NX0389 icon codes.
+ALTER TABLE SBA_TipoMotivoAccions ADD COLUMN IDImagen INTEGER REFERENCES PAC_Imagens (ID);
+ALTER TABLE SBA_TipoMotivoAccions ADD COLUMN CodigoImagen INTEGER;

@@ -143,7 +143,14 @@ namespace BD
             BotonVerde = 3,
             BotonRojo = 4,
             PresenciaBotonGenérico = 5,
-            PresenciaBotonMedico = 6
+            PresenciaBotonMedico = 6,
+            // Worker types of the staff (SBA_TipoTrabajadors.ID).
+            Enfermeria = -1,
+            Medico = -2,
+            Limpieza = -3,
+            Mantenimiento = -4,
+            Auxiliar = -5,
+            Administracion = -6
         }
     }
 

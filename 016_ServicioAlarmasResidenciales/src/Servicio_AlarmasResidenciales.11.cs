@@ -61,9 +61,9 @@ namespace Servicio_AlarmasResidenciales
                     // Only smart physical terminals are checked. A terminal with no download
                     // record never raises an incident, because the age can only be measured from a
                     // recorded download.
-                    foreach (var terminal in from x in dc.REC_Recursos
+                    foreach (var terminal in (from x in dc.REC_Recursos
                                              where x.IDTipoRecurso == (int)REC_TipoRecurso.EnumTipoSistema.TERMINALFISICO_INTELIGENTE
-                                             select x)
+                                             select x).ToList())
                     {
                         DateTime? ultimaDescarga = null;
                         var ultimasDescargas = from x in dc.SAT_TerminalUltimaDescargas where x.IDRecurso == terminal.ID select x;

@@ -97,6 +97,7 @@ namespace Servicio_AlarmasResidenciales
                         if (evento.IDServicioOrigen == IDServicio)
                         {
                             SetEventoLog(TipoNivelLog.DEBUG_2, "##Ignorando evento SAEvento_DisparoAvisoFinalizado generado en local");
+                            OnProcesarEvento(evento); // the export of ExportarDatos types, in the .cs dispatcher
                             return;
                         }
                         else

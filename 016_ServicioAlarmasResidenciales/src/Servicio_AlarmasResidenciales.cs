@@ -227,7 +227,7 @@ namespace Servicio_AlarmasResidenciales
                     _Cliente = new HttpClient();
                     // The base address ends in "/", so the relative "alarma/{key}" path is
                     // appended after "rest/" instead of replacing that last segment.
-                    _Cliente.BaseAddress = new Uri(GALTEVIA_URL_DEV);
+                    _Cliente.BaseAddress = new Uri(string.IsNullOrEmpty(MiConfiguracion.UrlExportacionAlarmas) ? GALTEVIA_URL_DEV : MiConfiguracion.UrlExportacionAlarmas);
                     ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(Certificate2NValidationBypass);
                 }
 

@@ -25,11 +25,9 @@ namespace NewServicioConfiguracionIPLib
             { -501, 0x53000000 }, // NX0392
         };
 
-        private readonly TerminalIP _Terminal;
-
+        /// <summary>A peripheral of that terminal.</summary>
         public PerifericoBus(TerminalIP terminal)
         {
-            _Terminal = terminal;
         }
 
         public int Identificador { get; set; }

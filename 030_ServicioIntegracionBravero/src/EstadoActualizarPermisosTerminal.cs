@@ -103,7 +103,7 @@ namespace Servicio_IntegracionBravero
 						{
 							// An unknown fingerprint state on the terminal counts as missing and
 							// forces removal and re-adding.
-							if ((permisoTerminal.DisponeHuella==kPermiso.InfoDisponibilidadHuella.No)||(permisoTerminal.DisponeHuella==kPermiso.InfoDisponibilidadHuella.Desconocido))
+							if ((permisoTerminal.DisponeHuella==kPermiso.InfoDisponibilidadHuella.No)||(permisoTerminal.DisponeHuella==kPermiso.InfoDisponibilidadHuella.Pendiente))
 							{
 								permisoTerminal.Procesado=false;
 								Dispositivo.NotificarEvento(String.Format("El usuario {0} tiene huella en BD pero no en terminal. Proceso de Baja/Alta",permisoBD.Identificador));

@@ -51,7 +51,7 @@ namespace Servicio_IntegracionBravero
 					return;
 				}
 			}
-			while(permisoTerm.DisponeHuella!=kPermiso.InfoDisponibilidadHuella.Desconocido);
+			while(permisoTerm.DisponeHuella!=kPermiso.InfoDisponibilidadHuella.Pendiente);
 			Dispositivo.NotificarEvento(String.Format("Pendiene leer huella del permiso del terminal {0}",permisoTerm.Identificador));
 
 			if (permisoTerm==null)

@@ -368,7 +368,7 @@ namespace Servicio_IntegracionBravero
         {
             try
             {
-                _SocketUDP.SendTo(buffer, new System.Net.IPEndPoint(System.Net.IPAddress.Broadcast, _PuertoUDPEmision));
+                _SocketUDP.SendTo(buffer, new System.Net.IPEndPoint(System.Net.IPAddress.Parse(MiConfiguracion.DireccionBroadcast), _PuertoUDPEmision));
             }
             catch (System.Exception e)
             {
@@ -720,7 +720,7 @@ namespace Servicio_IntegracionBravero
                     dispositivo.MascaraRed = tarjetero.MascaraRed;
                     dispositivo.Gateway = tarjetero.Gateway;
                     dispositivo.PuertoTCP = tarjetero.PuertoTCP;
-                    dispositivo.Tipo = DispositivoSupremaLib.SprDispositivoBasico.TipoDispositivo.X_PASS;
+                    dispositivo.Tipo = DispositivoSupremaLib.SprDispositivoBasico.TipoDispositivo.XPASS;
                     dispositivo.NextEventoDescargar = tarjetero.NextEventoDescargar;
                     // When a pulse value is missing it defaults to one cycle, 0 off time and 1 on
                     // time.
@@ -793,7 +793,7 @@ namespace Servicio_IntegracionBravero
                     dispositivo.MascaraRed = tarjetero.MascaraRed;
                     dispositivo.Gateway = tarjetero.Gateway;
                     dispositivo.PuertoTCP = tarjetero.PuertoTCP;
-                    dispositivo.Tipo = DispositivoSupremaLib.SprDispositivoBasico.TipoDispositivo.X_PASS;
+                    dispositivo.Tipo = DispositivoSupremaLib.SprDispositivoBasico.TipoDispositivo.XPASS;
                     dispositivo.NextEventoDescargar = tarjetero.NextEventoDescargar;
                     dispositivo.NumCiclos = tarjetero.NumeroPulsos ?? 1;
                     dispositivo.TiempoOFF = tarjetero.DuracionPulsoOFF ?? 0;
@@ -1034,6 +1034,32 @@ namespace Servicio_IntegracionBravero
                     }
                 }
                 _DispositivosXPass2 = dispositivosProcesar;
+            }
+        }
+        int _SegundosDesdeComprobacion;
+        /// <summary>Each second drives every device family; every NumSegundosComprobarDispositivos s the lists are
+        /// checked against the database. Nothing runs until OnIniciar has made the last list (the screens).</summary>
+        protected override void OnProcesarEvento(PGNucleo.PGEvento evento)
+        {
+            if (!(evento is Eventos.PGEvento_Timer1s) || _ListaNX0381 == null)
+            {
+                return;
+            }
+            OnLlamadaPeriodicaKDispositivos();
+            OnLlamadaPeriodicaVDispositivos();
+            OnLlamadaPeriodicaZKDispositivos();
+            OnLlamadaPeriodicaSprDispositivos();
+            OnLlamadaPeriodicaDispositivosXPass2();
+            OnLlamadaPeriodicaNX0380();
+            if (++_SegundosDesdeComprobacion >= _SegundosComprobarDispositivos)
+            {
+                _SegundosDesdeComprobacion = 0;
+                OnComprobarKDispositivos();
+                OnComprobarVDispositivos();
+                OnComprobarZKDispositivos();
+                OnComprobarSprDispositivos();
+                OnComprobarDispositivosXPass2();
+                ActualizarListaNX0381();
             }
         }
         private void OnDetenerDispositivosXPass2()

@@ -671,6 +671,9 @@ namespace Servicio_IntegracionBravero {
         /// true reconnects from scratch through EstadoSinConectar; false resets the terminal while
         /// keeping the connection.
         /// </summary>
+        public void CambiarEstadoError() {
+            CambiarEstadoError(true);
+        }
         public void CambiarEstadoError(bool reconexionTCP) {
             EstadoDispositivo estadoAnterior = _Estado;
             if(reconexionTCP) {

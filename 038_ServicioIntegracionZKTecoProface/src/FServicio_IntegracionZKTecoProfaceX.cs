@@ -5,8 +5,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using PGNucleo;
-using BD.Link;
-using PGNucleo.PGEntidades;
 using PAComun;
 
 using System.Security.Cryptography;

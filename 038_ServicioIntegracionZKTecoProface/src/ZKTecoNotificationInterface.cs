@@ -1,7 +1,5 @@
 using PAComun;
 using PGNucleo;
-using PGNucleo.PGEntidades;
-using BD.Link;
 using System;
 using System.Windows.Forms;
 

@@ -9,6 +9,7 @@ namespace PAComun.Clases
         {
             public int IDRecurso { get; set; }
             public int? IDRecursoPadre { get; set; }
+            public int IDTipoRecurso { get; set; }
         }
 
         public List<RecursoModificado> RecursosModificados { get; set; }

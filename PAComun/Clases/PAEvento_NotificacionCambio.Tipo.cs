@@ -10,7 +10,13 @@ namespace PAComun.Clases
             MOTIVOS,
             MotivosCodificacion = MOTIVOS,
             TrabajadoresGruposTareasAlarmasCambiados,
-            PERMISOS_PER_OPCIONES_MENU_PANTALLA_TACTIL
+            PERMISOS_PER_OPCIONES_MENU_PANTALLA_TACTIL,
+            ConfigModificadaTipoMotivo = MOTIVOS,
+            RestriccionesSoloLectura = PERMISOS_PER_OPCIONES_MENU_PANTALLA_TACTIL + 1,
+            Imagenes,
+            ConfigModificadaReglasAlarma,
+            ConfigModificadaZonas,
+            CambioProcesos
         }
 
         public TipoNotificacion Tipo { get; set; }

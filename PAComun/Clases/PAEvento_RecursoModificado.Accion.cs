@@ -8,7 +8,9 @@ namespace PAComun.Clases
             Alta,
             Baja,
             Añadida = Alta,
-            Eliminada = Baja
+            Eliminada = Baja,
+            /// <summary>Its data or configuration changed.</summary>
+            Actualizado = 3
         }
 
         /// <summary>Whether the resource was added or removed.</summary>

@@ -14,7 +14,7 @@ namespace PAComun.ConfiguracionRecursosXML
     }
 
     /// <summary>Configuration of an RFID attention card: its code (hexadecimal).</summary>
-    public partial class Dispositivo_RFID : PGObjetoSerializableXML
+    public partial class Dispositivo_RFID : ConfiguracionRecursoXML
     {
         public string CodigoRFID { get; set; }
     }

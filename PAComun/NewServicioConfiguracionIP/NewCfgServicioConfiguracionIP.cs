@@ -7,7 +7,7 @@ namespace PAComun.NewServicioConfiguracionIP
     /// <summary>Settings of the IP terminal configuration service (PGT_Servicios row 32): what each terminal checks at
     /// start, every how many minutes (0: never) and on which changes; the UDP port and where requests are broadcast.</summary>
     [Serializable]
-    public class NewCfgServicioConfiguracionIP : PGConfiguracion
+    public partial class NewCfgServicioConfiguracionIP : PGConfiguracion
     {
         public int PuertoUDP { get; set; } = 10379;
         /// <summary>Where the terminals' UDP requests go (port 10378).</summary>

@@ -9,7 +9,9 @@ namespace PAComun.ServicioAlarmas
         public enum TipoConsola
         {
             Principal,
-            Reserva
+            Reserva,
+            PRINCIPAL = Principal,
+            RESERVA = Reserva
         }
 
         public List<int> Consolas { get; set; } = new List<int>();

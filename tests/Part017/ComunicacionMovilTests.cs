@@ -140,6 +140,8 @@ namespace PAServidor.Tests.Part017
             };
         }
 
+        private static System.Xml.Linq.XElement TodosLosTrabajadores => System.Xml.Linq.XElement.Parse(PGObjetoSerializableXML.Serializar(new List<SAActorAviso> { new SAActorAviso_TodosTrabajadores() }));
+
         private static JArray Alarmas(Envelope socketObject) => (JArray)JObject.Parse(socketObject.Content)["Alarmas"];
 
         private static T Campo<T>(object o, string nombre) => (T)o.GetType().GetField(nombre, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o);
@@ -152,7 +154,7 @@ namespace PAServidor.Tests.Part017
             int aviso, disparo;
             using (BDDataContext dc = new BDDataContext())
             {
-                SBA_Aviso a = new SBA_Aviso { IDTipoAviso = 2, FechaCreacion = DateTime.Now, Texto = "Tarea viva 1701", IDZona = _Habitacion, Vivo = true };
+                SBA_Aviso a = new SBA_Aviso { IDTipoAviso = 2, FechaCreacion = DateTime.Now, Texto = "Tarea viva 1701", IDZona = _Habitacion, Vivo = true, Destinos = TodosLosTrabajadores };
                 dc.SBA_Avisos.InsertOnSubmit(a);
                 dc.SubmitChanges();
                 SBA_DisparoAviso d = new SBA_DisparoAviso { IDAviso = a.ID, Fecha = DateTime.Now, Vivo = true };
@@ -332,7 +334,7 @@ namespace PAServidor.Tests.Part017
             using (BDDataContext dc = new BDDataContext())
             {
                 SBA_Aviso aviso = new SBA_Aviso { IDTipoAviso = 2, FechaCreacion = DateTime.Now, Texto = "Tarea hecha 1701", IDZona = _Habitacion, Prioridad = 1,
-                    Destinos = System.Xml.Linq.XElement.Parse(PGObjetoSerializableXML.Serializar(new List<SAActorAviso> { new SAActorAviso_TodosTrabajadores() })) };
+                    Destinos = TodosLosTrabajadores };
                 dc.SBA_Avisos.InsertOnSubmit(aviso);
                 dc.SubmitChanges();
                 SBA_DisparoAviso d = new SBA_DisparoAviso { IDAviso = aviso.ID, Fecha = DateTime.Now, Vivo = false };

@@ -37,6 +37,8 @@ CREATE TABLE TER_ImagenPaciente (IDPaciente INT, Img LONGBLOB, Jpeg INT);
 CREATE TABLE TER_Agenda (Nombre VARCHAR(100), Telefono VARCHAR(30), Favorito INT, MascaraTiposPer INT, IdPaciente INT, TipoContacto INT);
 CREATE TABLE TER_MotivosCodificacionEx (ID INT PRIMARY KEY, IdPadre INT, Texto VARCHAR(200), Tipo INT, MascaraTiposPer INT, Prioridad INT, PermitirVacio INT, Parametros TEXT, IconoNX0389 INT);
 CREATE TABLE TER_ImagenMotivos (IDMotivo INT, Img LONGBLOB, Jpeg INT);
+-- The terminal's factory values: position 30 of the bus (its empty slot) in each parameter bank.
+INSERT INTO TER_ConfiguracionDefecto VALUES (1330, ''), (1380, ''), (1430, ''), (1480, ''), (1530, ''), (1580, '');
 CREATE TABLE TER_Imagen (IdImagen INT AUTO_INCREMENT PRIMARY KEY, Img LONGBLOB, Jpeg INT, Orden INT, Tiempo INT, Ampliar INT, ColorFg VARCHAR(10), ColorBg VARCHAR(10), Salvapantallas INT, MainPac INT);
 ";
 
@@ -82,9 +84,10 @@ CREATE TABLE TER_Imagen (IdImagen INT AUTO_INCREMENT PRIMARY KEY, Img LONGBLOB, 
         {
             Nex = nex;
             Assert.NotNull(Programa.Servidor);
-            foreach (string tabla in new[] { "TER_Configuracion", "TER_ConfiguracionDefecto", "TER_TarjetasAtencion", "TER_TarjetasNombre", "TER_TarjetasNombreMenus", "TER_ImagenPersonal",
+            foreach (string tabla in new[] { "TER_Configuracion", "TER_TarjetasAtencion", "TER_TarjetasNombre", "TER_TarjetasNombreMenus", "TER_ImagenPersonal",
                 "TER_TerminalPacienteCama", "TER_ImagenPaciente", "TER_Agenda", "TER_MotivosCodificacionEx", "TER_ImagenMotivos", "TER_Imagen" })
                 Nex.Sql("DELETE FROM " + tabla);
+            Nex.Sql("INSERT INTO TER_Configuracion (IdParametro, Valor) VALUES (1001, ''), (1002, ''), (1003, ''), (1004, ''), (1005, ''), (1006, ''), (1007, ''), (1008, '')");
             Nex.Claves("<db-password>");
             _Http.Prefixes.Add("http://127.0.0.1:80/");
             _Http.Start();
@@ -128,7 +131,7 @@ CREATE TABLE TER_Imagen (IdImagen INT AUTO_INCREMENT PRIMARY KEY, Img LONGBLOB, 
 
         /// <summary>The service's error log lines, to tell why a test failed.</summary>
         public string Errores() => Servicio.Ventana is FServicioConfiguracionIP v
-            ? string.Join("\n", Programa.EnVentana(() => v.Filas(1)).Where(f => f[1] == "Error").Select(f => f[5]).Take(30)) : "";
+            ? string.Join("\n", Programa.EnVentana(() => v.Filas(1)).Where(f => f[1] == "Error").Select(f => f[5]).Reverse().Take(12).Reverse()) : "";
 
         private static byte[] Trama(string cabecera, params (int, string)[] campos)
         {

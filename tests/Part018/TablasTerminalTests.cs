@@ -46,7 +46,7 @@ namespace PAServidor.Tests.Part018
                 dc.SubmitChanges();
                 dc.PLA_Zonas.InsertOnSubmit(new PLA_Zona { Nombre = "Cama 18A", IDPadre = _E.IDZona, IDPlaza = plaza.ID });
                 dc.SubmitChanges();
-                dc.ExecuteCommand("INSERT INTO PLA_AsignacionPlazas (IDCliente, IDPlaza) VALUES ({0}, {1})", cliente, plaza.ID);
+                dc.ExecuteCommand("INSERT INTO PLA_AsignacionPlazas (IDCliente, IDPlaza, FechaInicio) VALUES ({0}, {1}, {2})", cliente, plaza.ID, DateTime.Now);
             }
             return cliente;
         }

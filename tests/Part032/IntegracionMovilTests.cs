@@ -57,7 +57,7 @@ namespace PAServidor.Tests.Part032
             }) { IsBackground = true }.Start();
         }
 
-        public string Esperar(int ms = 15000) => Recibidos.TryTake(out string r, ms) ? r : null;
+        public string Esperar(int ms = 5000) => Recibidos.TryTake(out string r, ms) ? r : null;
 
         public void Dispose()
         {
@@ -78,10 +78,11 @@ namespace PAServidor.Tests.Part032
                 return cliente.DownloadString("http://localhost:8090" + ruta);
         }
 
-        /// <summary>Waits for the REST service: under Mono its host takes a while to listen after Open, longest the first time.</summary>
+        /// <summary>Starts the program (once) and waits for the service's REST host to answer.</summary>
         private static void EsperarREST()
         {
-            Assert.True(Programa.Esperar(() => { try { return Llamar("/alarms") == "\"ok\""; } catch (WebException) { return false; } }, 30000));
+            Assert.True(Servicio.Iniciado);
+            Assert.True(Programa.Esperar(() => { try { return Llamar("/alarms") == "\"ok\""; } catch (WebException) { return false; } }));
         }
 
         /// <summary>Restarts the service as the server does, and waits for its REST service.</summary>
@@ -239,6 +240,7 @@ namespace PAServidor.Tests.Part032
         [Fact]
         public void NotificarAlarma_UnPOSTaGCMPorToken_ConLaAlarmaYLaListaActiva()
         {
+            EsperarREST();
             int a = Dispositivo("Tablet A", new DispositivoAndroid { Identificador = "AND-A", Android_Token = "gcm-a" });
             int b = Dispositivo("Tablet B", new DispositivoAndroid { Identificador = "AND-B", Android_Token = "gcm-b" });
             int c = Dispositivo("Tablet C", new DispositivoAndroid { Identificador = "AND-C" });
@@ -268,6 +270,7 @@ namespace PAServidor.Tests.Part032
         [Fact]
         public void AlarmaTerminada_SeEnviaConEstado1ASusTokens()
         {
+            EsperarREST();
             int d = Dispositivo("Tablet T", new DispositivoAndroid { Identificador = "AND-T", Android_Token = "gcm-t" });
             using (PasarelaGCM gcm = new PasarelaGCM())
             {

@@ -134,7 +134,7 @@ namespace PAServidor.Tests.Part048
 
         private static readonly Lazy<string[]> _Inicio = new Lazy<string[]>(() => { Datos(); return Iniciar(); });
 
-        private static int? ID(object objeto, string tabla) => Migrador.BuscarIDQualetoDesdeIDOrigen(objeto, tabla);
+        private static int? ID(object objeto, string tabla) => MigradorBase.BuscarIDQualetoDesdeIDOrigen(objeto.ToString(), tabla);
 
         [Fact]
         public void Inicio_MigracionCompleta_TerminaBienYAvisaDelCambioDePlazas()
@@ -327,6 +327,40 @@ namespace PAServidor.Tests.Part048
             Assert.Equal("20", post["cuenta"]);
             Assert.Equal("30", post["usuario"]);
             Assert.True(Programa.Esperar(() => ID(disparo, "Tarea") == disparo));
+        }
+
+        [Fact]
+        public void TareaProgramadaFinalizada_SeEnviaPorUsuarioTareaYFranja()
+        {
+            Assert.NotNull(_Inicio.Value);
+            int disparo, idAviso;
+            using (BDDataContext dc = new BDDataContext())
+            {
+                var aviso = new SBA_Aviso { FechaCreacion = DateTime.Now, IDTipoAviso = 2, Texto = "Aseo" };
+                dc.SBA_Avisos.InsertOnSubmit(aviso);
+                dc.SubmitChanges();
+                idAviso = aviso.ID;
+                dc.MIG_Migracions.InsertOnSubmit(new MIG_Migracion { Tabla = "Plan", Objeto = "plan--tarea--50--Aseo--franja--0--usuariotarea--70", IDQualeto = aviso.ID, Migrado = true });
+                var d = new SBA_DisparoAviso { IDAviso = aviso.ID, Fecha = new DateTime(2024, 3, 5, 9, 0, 0) };
+                dc.SBA_DisparoAvisos.InsertOnSubmit(d);
+                dc.SubmitChanges();
+                disparo = d.ID;
+                dc.SBA_AccionRealizadas.InsertOnSubmit(new SBA_AccionRealizada { IDDisparoAviso = d.ID, Fecha = DateTime.Now, IDTipoAccion = 2, IDRealizador = ID("20", "Trabajador").Value, IDTipoRealizador = 1 });
+                dc.SubmitChanges();
+            }
+            var motivo = new SAMotivoCodificacion { ID = ID("tarea--50--Aseo", "TipoMotivoAccion").Value };
+            motivo.ListaParametros.Add(new SAParametroCodificacion { ID = ID("50--7--tipo", "TipoMotivoAccionParametro").Value, TipoParametro = "Lista", Valor = new List<int> { ID("50--Aseo--tipo--Ducha", "ValorLista").Value } });
+            motivo.ListaParametros.Add(new SAParametroCodificacion { ID = ID("50--franjas", "TipoMotivoAccionParametro").Value, TipoParametro = "Lista", Valor = new List<int> { ID("50--Aseo--manana--60", "ValorLista").Value } });
+            Programa.Servidor.EnviarEvento(null, new SAEvento_DisparoAvisoFinalizado
+            {
+                Aviso = new SAAviso { IDAviso = idAviso, IDTipoAviso = 2, Referencia = new SAActorAviso_Cliente { ID = ID(30, "Cliente").Value }, Motivo = motivo },
+                DisparoAviso = new SADisparoAviso { IDDisparoAviso = disparo, Fecha = new DateTime(2024, 3, 5, 9, 0, 0) }
+            });
+            var post = Peer.Esperar("tarea").campos;
+            Assert.Equal("70", post["usuarios_tareas_id"]);
+            Assert.Equal("60", post["franja"]);
+            Assert.Equal("Ducha", post["tipo"]);
+            Assert.False(post.ContainsKey("tarea_id"));
         }
 
         [Fact]

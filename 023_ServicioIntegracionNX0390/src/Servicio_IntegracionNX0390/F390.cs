@@ -103,7 +103,7 @@ namespace Servicio_IntegracionNX0390
 
         private void InitializeComponent()
         {
-            var resources = new System.ComponentModel.ComponentResourceManager(typeof(Servicio_IntegracionNX0390.F390));
+            var resources = new System.ComponentModel.ComponentResourceManager(typeof(F390));
             var pgCategoriaVentana = new PGNucleo.PGVentana.PGCategoriaVentana();
             var pgCategoriaVentana2 = new PGNucleo.PGVentana.PGCategoriaVentana();
             this._GridClientes = new ComponentFactory.Krypton.Toolkit.KryptonDataGridView();

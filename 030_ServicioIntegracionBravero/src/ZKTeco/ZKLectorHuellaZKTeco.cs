@@ -4,6 +4,7 @@ using System.Linq;
 using LectorHuellaZKTecoLib;
 using System.Windows.Forms;
 using PAComun;
+using ConfiguracionRecursosXML = PAComun.ConfiguracionRecursosXML;
 
 namespace Servicio_IntegracionBravero.ZKTeco
 {

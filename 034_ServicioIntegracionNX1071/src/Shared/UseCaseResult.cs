@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Servicio_IntegracionNX1071.Shared
 {
-    public class UseCaseResult
+    public partial class UseCaseResult
     {
         private List<int> _ValueList = new List<int>();
 

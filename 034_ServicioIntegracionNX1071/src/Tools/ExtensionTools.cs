@@ -13,7 +13,7 @@ namespace Servicio_IntegracionNX1071.Tools
         /// </summary>
         /// <param name="array"></param>
         /// <returns>String</returns>
-        public static string ByteArrayToString(byte[] array)
+        public static string ByteArrayToString(this byte[] array)
         {
             // BitConverter gives pairs like "0A-FF-10"; dropping the dashes yields "0AFF10", two
             // uppercase hex digits per byte.
@@ -28,7 +28,7 @@ namespace Servicio_IntegracionNX1071.Tools
         /// </summary>
         /// <param name="direccionMAC"></param>
         /// <returns>string</returns>
-        public static string NormalizarDireccionMAC(string direccionMAC)
+        public static string NormalizarDireccionMAC(this string direccionMAC)
         {
             // Null and empty both come back as an empty string, so callers can compare without a
             // null check.
@@ -49,7 +49,7 @@ namespace Servicio_IntegracionNX1071.Tools
         /// </summary>        
         /// <param name="configuracion">ConfigString del NewTerminal</param>
         /// <returns>string</returns>
-        public static string LeerIPDeConfigString(string configuracion, bool esNewTerminalIP)
+        public static string LeerIPDeConfigString(this string configuracion, bool esNewTerminalIP)
         {
             string abreIP = string.Format("<{0}>", "IP");
             string cierraIP = string.Format("</{0}>", "IP");

@@ -378,8 +378,8 @@ namespace Servicio_IntegracionNX1071.View
         /// </summary>
         private void InitializeComponent()
         {
-            PGVentana.PGCategoriaVentana categoriaConsolas = new PGVentana.PGCategoriaVentana();
-            PGVentana.PGCategoriaVentana categoriaEventos = new PGVentana.PGCategoriaVentana();
+            PGNucleo.PGVentana.PGCategoriaVentana categoriaConsolas = new PGNucleo.PGVentana.PGCategoriaVentana();
+            PGNucleo.PGVentana.PGCategoriaVentana categoriaEventos = new PGNucleo.PGVentana.PGCategoriaVentana();
             ComponentResourceManager resources = new ComponentResourceManager(typeof(FServicioIntegracion_NX1071));
             _DGVConsolas = new PGDataGridEnPanel();
             _CConsolaNombre = new DataGridViewTextBoxColumn();

@@ -1,12 +1,7 @@
 using BD;
 using PAComun;
-using PGNucleo.Administrador;
-using PGNucleo.Clases;
-using PGNucleo.DTO;
-using PGNucleo.Metodos.General;
 using System.Collections.Generic;
 using System.Linq;
-using static PAComun.TiposDatos;
 
 namespace Servicio_IntegracionZKTecoProfaceX.Clases
 {

@@ -626,14 +626,14 @@ namespace Servicio_MigracionGaltevia.Service
                                 var tipoTurnoTrabajador = "";
                                 string idTurnoGaltevia = null;
 
-                                // If the reason's last parameter is the migrated "_franjas"
+                                // If the reason's last parameter is the migrated "--franjas"
                                 // parameter, its first list value is mapped to the platform's
                                 // shift id. That id is the last "--" part of the value-list
                                 // record.
                                 if (aviso.Motivo.ListaParametros.Any())
                                 {
                                     var migracionParametro = Migrador._DC.MIG_Migracions.Where(mig => mig.Tabla == ObjetoMigrableTipoMotivosAccionParametro.NombreTablaMigracion)
-                                        .FirstOrDefault(mig => mig.Objeto.ToString() == idMotivoGaltevia + "_franjas");
+                                        .FirstOrDefault(mig => mig.Objeto.ToString() == idMotivoGaltevia + "--franjas");
 
                                     var parametroValorLista = aviso.Motivo.ListaParametros.Last();
 

@@ -726,7 +726,7 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
         private BS2UserSetting SetUserSettings(Usuario.ModoAutenticacion authMode)
         {
             byte cardAuthMode = (byte)BS2CardAuthMode.NONE;
-            if( authMode == Usuario.ModoAutenticacion.Tarteta)
+            if( authMode == Usuario.ModoAutenticacion.Tarjeta)
                 cardAuthMode = (byte)BS2CardAuthMode.CARD_ONLY;
             else if( authMode == Usuario.ModoAutenticacion.Tarteta_Pin)
                 cardAuthMode = (byte)BS2CardAuthMode.CARD_AND_PIN;

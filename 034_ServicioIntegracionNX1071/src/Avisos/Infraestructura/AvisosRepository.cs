@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Task = Servicio_IntegracionNX1071.Avisos.Dominio.Task;
 
 namespace Servicio_IntegracionNX1071.Avisos.Infraestructura
 {

@@ -450,7 +450,7 @@ namespace Servicio_IntegracionNX1071.Comunicacion.Infraestructura
         {
             SetFechaMaxRespuestaConsola(direccionMAC, segundosTimeout);
 
-            _SocketUDP.SendTo(buffer, new IPEndPoint(IPAddress.Parse("255.255.255.255"), _PuertoRemotoUDP));
+            _SocketUDP.SendTo(buffer, new IPEndPoint(IPAddress.Parse(_Repo.GetConfiguracionServicio.DireccionBroadcast), _PuertoRemotoUDP));
         }
 
         /// <summary>

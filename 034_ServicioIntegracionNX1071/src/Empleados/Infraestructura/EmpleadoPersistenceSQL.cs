@@ -64,7 +64,7 @@ namespace Servicio_IntegracionNX1071.Empleados.Infraestructura
         private Empleado Convert(DA.BDDataContext dc, DA.TRA_Trabajador trabajador)
         {
             // Comprobamos que el trabajador no esté de baja
-            if (!trabajador.PAC_Persona.Activo)
+            if (trabajador.PAC_Persona.Activo == false)
             {
                 // Inactivity is checked first, so inactive staff never trigger the type and card
                 // lookups.

@@ -65,8 +65,8 @@ namespace Servicio_IntegracionNX1071.Imagenes.Infraestructura
         {
             var result = new List<int>();
             var config = PGNucleo.PGConfiguracionNucleo.DeBD();
-            if (config.IDImagenFondoPantallaCentro != 0)
-                result.Add(config.IDImagenFondoPantallaCentro);
+            if ((config.IDImagenFondoPantallaCentro ?? 0) != 0)
+                result.Add(config.IDImagenFondoPantallaCentro.Value);
             return result;
         }
 
@@ -74,8 +74,8 @@ namespace Servicio_IntegracionNX1071.Imagenes.Infraestructura
         {
             var result = new List<int>();
             var config = PGNucleo.PGConfiguracionNucleo.DeBD();
-            if (config.IDImagenSalvaPantallaCentro != 0)
-                result.Add(config.IDImagenSalvaPantallaCentro);
+            if ((config.IDImagenSalvaPantallaCentro ?? 0) != 0)
+                result.Add(config.IDImagenSalvaPantallaCentro.Value);
             return result;
         }
         #endregion

@@ -102,7 +102,7 @@ namespace Servicio_IntegracionNX1071.Pacientes.Infraestructura
         private Paciente Convert(DA.CLI_Cliente cliente, DA.BDDataContext dc)
         {
             // Comprobamos que el paciente no esté de baja
-            if (!cliente.PAC_Persona.Activo)
+            if (cliente.PAC_Persona.Activo == false)
             {
                 // Inactivity is checked before the room and terminal lookups, which query the
                 // database.

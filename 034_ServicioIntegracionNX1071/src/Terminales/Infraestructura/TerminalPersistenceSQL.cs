@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BD;
 using PAComun.Clases;
-using PAComun.Clases.Areas.NewSistemaAlarmas;
 using PAComun.Clases.Areas.NewSistemaCodificaciones;
 using PAComun.Clases.Areas.NewSistemaCodificaciones.ProtocoloConDispositivosIP;
 using PAComun.ServicioAlarmas;

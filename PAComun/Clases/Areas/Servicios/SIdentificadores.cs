@@ -12,6 +12,7 @@ namespace PAComun.Clases.Areas.Servicios
         RecursosSonido_PCCliente = -27,
         MEDIP_01 = -200,
         PantallaTactil_NX0419 = -419,
+        LectorZKTecoProfaceX = -238,
         New_TerminalIP = -500
     }
 }

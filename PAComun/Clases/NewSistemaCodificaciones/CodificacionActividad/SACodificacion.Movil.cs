@@ -11,7 +11,13 @@ namespace PAComun.Clases.NewSistemaCodificaciones.CodificacionActividad
 
         public int IDPersonalCodificador { get => IDPersona ?? 0; set => IDPersona = value; }
 
-        public SAMotivoCodificacion MotivoCodificacion { get => IDMotivo.HasValue ? new SAMotivoCodificacion { ID = IDMotivo.Value } : null; set => IDMotivo = value?.ID; }
+        private SAMotivoCodificacion _MotivoCodificacion;
+
+        public SAMotivoCodificacion MotivoCodificacion
+        {
+            get => IDMotivo.HasValue ? (_MotivoCodificacion?.ID == IDMotivo ? _MotivoCodificacion : new SAMotivoCodificacion { ID = IDMotivo.Value }) : null;
+            set { _MotivoCodificacion = value; IDMotivo = value?.ID; }
+        }
 
         /// <summary>The room's terminal: the medium of the coding.</summary>
         public int? IDTerminal { get => IDRecursoMedio; set => IDRecursoMedio = value; }

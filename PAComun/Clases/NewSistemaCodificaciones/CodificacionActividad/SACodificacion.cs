@@ -8,7 +8,7 @@ namespace PAComun.Clases.NewSistemaCodificaciones.CodificacionActividad
     /// <summary>A coding made at a terminal: of an alarm (by its GUID), of an activity (by its trigger) or a new notice.</summary>
     public partial class SACodificacion
     {
-        public enum TipoElementoCodificado { Alarma, Actividad, Aviso, no_Alarma = Aviso }
+        public enum TipoElementoCodificado { Alarma, Actividad, Aviso, no_Alarma = Aviso, ParteSonoro, ParteVisual }
 
         public TipoElementoCodificado Tipo { get; set; }
 

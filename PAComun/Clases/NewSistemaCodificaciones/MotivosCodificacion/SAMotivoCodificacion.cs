@@ -13,7 +13,8 @@ namespace PAComun.Clases.NewSistemaCodificaciones.MotivosCodificacion
 
         public static SAMotivoCodificacion DeBD(SBA_TipoMotivoAccion motivo, UsoDelTipoMotivoAccion uso, bool completo)
         {
-            return motivo == null ? null : new SAMotivoCodificacion { ID = motivo.ID, Nombre = motivo.Nombre, QuienLoTieneAsignado = Asignaciones(motivo) };
+            return motivo == null ? null : new SAMotivoCodificacion { ID = motivo.ID, Nombre = motivo.Nombre, QuienLoTieneAsignado = Asignaciones(motivo),
+                IDPadre = motivo.IDPadre, IDTipoAccion = motivo.IDTipoAccion, IDImagen = motivo.IDImagen, CodigoImagen = motivo.CodigoImagen };
         }
 
         public static SAMotivoCodificacion DeBD(int idMotivo, BDDataContext dc, UsoDelTipoMotivoAccion uso, bool completo)

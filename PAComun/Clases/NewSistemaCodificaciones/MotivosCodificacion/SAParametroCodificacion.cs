@@ -41,7 +41,8 @@ namespace PAComun.Clases.NewSistemaCodificaciones.MotivosCodificacion
         }
     }
 
-    public class SAConfigParametroCodificacion
+    /// <summary>The settings of a parameter by its kind (XML in SBA_TipoMotivoAccionParam.Configuracion).</summary>
+    public class SAConfigParametroCodificacion : PGNucleo.PGObjetoSerializableXML
     {
     }
 

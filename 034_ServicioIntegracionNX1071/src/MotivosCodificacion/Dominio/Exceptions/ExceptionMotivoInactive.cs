@@ -1,4 +1,3 @@
-using PAComun.Clases.Excepciones;
 using System;
 
 namespace Servicio_IntegracionNX1071.MotivosCodificacion.Dominio.Exceptions

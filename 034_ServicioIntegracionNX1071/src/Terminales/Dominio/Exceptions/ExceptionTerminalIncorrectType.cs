@@ -1,7 +1,4 @@
 using System;
-using PAComun.Clases.Excepciones;
-using PAComun.Clases.NewSistemaCodificaciones.SistemaTerminales.Terminales.SalidaAcceso;
-using PAComun.Clases.NewSistemaCodificaciones.SistemaTerminales.Terminales.Validacion;
 
 
 namespace Servicio_IntegracionNX1071.Terminales.Dominio.Exceptions

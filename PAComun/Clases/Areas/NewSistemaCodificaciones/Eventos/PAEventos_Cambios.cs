@@ -9,7 +9,9 @@ namespace PAComun.Clases.Areas.NewSistemaCodificaciones.Eventos
         public enum TipoAgendaModificada
         {
             Cliente,
-            Centro
+            Centro,
+            ModificadaNumero,
+            NumeroEliminado
         }
 
         public TipoAgendaModificada Tipo { get; set; }
@@ -22,8 +24,16 @@ namespace PAComun.Clases.Areas.NewSistemaCodificaciones.Eventos
     {
     }
 
+    /// <summary>A worker's information (name, type...) changed.</summary>
+    public class PAEvento_CambioInformacionTrabajador : PGEvento
+    {
+        public int IDTrabajador { get; set; }
+        public string Nombre { get; set; }
+    }
+
     /// <summary>A client's (patient's) information changed.</summary>
     public class PAEvento_CambioInformacionCliente : PGEvento
     {
+        public int IDCliente { get; set; }
     }
 }

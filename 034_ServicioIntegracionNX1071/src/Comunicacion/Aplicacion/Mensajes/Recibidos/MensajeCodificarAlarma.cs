@@ -8,7 +8,6 @@ using Servicio_IntegracionNX1071.Shared;
 using System.Xml;
 using PAComun;
 using PAComun.Clases.Areas.NewSistemaCodificaciones.ProtocoloConDispositivosIP.MotivosCodificacion;
-using PAComun.Clases.Areas.NewSistemaCodificaciones.ProtocoloConDispositivosIP.Mensajes;
 using PAComun.Clases.NewSistemaCodificaciones;
 using PAComun.Clases.NewSistemaCodificaciones.CodificacionActividad;
 using PAComun.Clases.NewSistemaCodificaciones.Eventos;

@@ -106,7 +106,7 @@ namespace Servicio_IntegracionNX1071.Comunicacion.Aplicacion.Mensajes.Recibidos
 			{
 				var c = new SACodificacion();
 				c.FechaCodificacion = Fecha;
-				c.IdentificadorQualeto = IDTarea;
+				c.IdentificadorQualeto = IDTarea ?? 0;
 				// No es obligatorio que haya paciente
 				if (Paciente.HasValue)
 					c.IDPaciente = Paciente.Value;

@@ -37,6 +37,9 @@ namespace PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Configura
 
         public bool PermitirCodificacionDiferida { get; set; }
 
+        /// <summary>Base address of the alarm export (ExportarDatos types); empty: the shipped placeholder.</summary>
+        public string UrlExportacionAlarmas { get; set; }
+
         public bool ObligatorioPresenciaParaAtenderAlarma { get; set; }
 
         public TPresenciaParaAtenderTareas PresenciaParaAtenderTareas { get; set; }

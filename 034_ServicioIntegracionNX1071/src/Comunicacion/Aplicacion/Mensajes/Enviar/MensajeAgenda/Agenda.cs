@@ -1,4 +1,3 @@
-using PAComun.Clases.Areas.NewSistemaCodificaciones.ProtocoloConDispositivosIP.Agenda;
 using PGNucleo;
 using System.Collections.Generic;
 using System.Xml.Serialization;

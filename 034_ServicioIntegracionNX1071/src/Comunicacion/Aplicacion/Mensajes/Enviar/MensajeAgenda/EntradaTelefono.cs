@@ -1,5 +1,4 @@
 using Servicio_IntegracionNX1071.AgendaTelefonica.Dominio;
-using Servicio_IntegracionNX1071.Pacientes.Dominio.Exceptions;
 using System;
 
 namespace Servicio_IntegracionNX1071.Comunicacion.Aplicacion.Mensajes.Enviar.MensajeAgenda

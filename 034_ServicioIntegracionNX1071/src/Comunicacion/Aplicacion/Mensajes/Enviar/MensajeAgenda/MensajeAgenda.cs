@@ -1,4 +1,3 @@
-using PAComun.Clases.Areas.NewSistemaCodificaciones.ProtocoloConDispositivosIP.Agenda;
 using Servicio_IntegracionNX1071.AgendaTelefonica.Dominio;
 using Servicio_IntegracionNX1071.Comunicacion.Dominio.Mensajes;
 using System;

@@ -22,7 +22,7 @@ namespace Servicio_IntegracionNX1071.Comunicacion.Aplicacion.Mensajes.Enviar.Men
         /// <summary>
         /// Source list; only its Alarms are read, and it is never modified here.
         /// </summary>
-        private Servicio_IntegracionNX1071.Comunicacion.Aplicacion.Mensajes.Enviar.MensajeListaAlarmas.ListaAlarmas ListaAlarmas { get; }
+        private global::Servicio_IntegracionNX1071.Comunicacion.Aplicacion.Mensajes.Enviar.MensajeListaAlarmas.ListaAlarmas ListaAlarmas { get; }
         #endregion
 
         public override List<string> Mensaje

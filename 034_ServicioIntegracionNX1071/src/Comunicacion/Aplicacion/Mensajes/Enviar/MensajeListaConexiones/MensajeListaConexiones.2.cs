@@ -1,7 +1,5 @@
-using PAComun.Clases.Areas.NewSistemaCodificaciones.ProtocoloConDispositivosIP.ListaConexiones;
 using Servicio_IntegracionNX1071.Comunicacion.Dominio.Mensajes;
 using Servicio_IntegracionNX1071.Consolas;
-using Servicio_IntegracionNX1071.Listas.Dominio;
 using Servicio_IntegracionNX1071.Terminales;
 using Servicio_IntegracionNX1071.Terminales.Dominio;
 using System.Collections.Generic;

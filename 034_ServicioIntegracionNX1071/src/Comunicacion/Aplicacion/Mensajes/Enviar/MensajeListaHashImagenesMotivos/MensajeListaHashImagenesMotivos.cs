@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using PAComun.Clases.Areas.NewSistemaCodificaciones.Conexion;
 using PAComun.Clases.Areas.NewSistemaCodificaciones.ProtocoloConDispositivosIP.Imagenes;
 using Servicio_IntegracionNX1071.Imagenes.Dominio;
 using Servicio_IntegracionNX1071.Imagenes.Dominio.Enum;

@@ -1,4 +1,3 @@
-using PAComun.Clases.Areas.NewSistemaCodificaciones.Conexion;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using PAComun.Clases.Areas.NewSistemaCodificaciones.ProtocoloConDispositivosIP.Imagenes;

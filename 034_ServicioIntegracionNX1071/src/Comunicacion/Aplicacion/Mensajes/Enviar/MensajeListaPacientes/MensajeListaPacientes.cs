@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using PAComun.Clases.Areas.NewSistemaCodificaciones.ProtocoloConDispositivosIP.Pacientes;
 using Servicio_IntegracionNX1071.Pacientes.Dominio;
 using PGNucleo;
 using Servicio_IntegracionNX1071.Comunicacion.Dominio.Mensajes;

@@ -1,0 +1,327 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
+using BD;
+using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases;
+using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.ConfiguracionServicio;
+using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Eventos;
+using PAComun.Clases.NewSistemaCodificaciones.CodificacionActividad;
+using PAComun.Clases.NewSistemaCodificaciones.Eventos;
+using PAComun.ConfiguracionRecursosXML;
+using PAComun.ServicioAlarmas;
+using PAComun.ServicioTelefonia;
+using PAComun.SistemaAvisos;
+using Xunit;
+using static PAServidor.Tests.Part016.AlarmasTests;
+
+namespace PAServidor.Tests.Part016
+{
+    [Collection("AlarmasResidenciales")]
+    public class AtencionYTerminalesTests
+    {
+        static int Zona(string nombre)
+        {
+            using (BDDataContext dc = new BDDataContext())
+            {
+                PLA_Zona zona = new PLA_Zona { Nombre = nombre };
+                dc.PLA_Zonas.InsertOnSubmit(zona);
+                dc.SubmitChanges();
+                return zona.ID;
+            }
+        }
+
+        static bool Realizada(int idAviso, SATipoAccionAlarma tipo) => Programa.Esperar(() =>
+        {
+            using (BDDataContext dc = new BDDataContext())
+                return dc.SBA_AccionRealizadas.Any(x => x.SBA_DisparoAviso.IDAviso == idAviso && x.IDTipoAccion == (int)tipo);
+        }, 25000);
+
+        // Issue 11, job 5: an unidentified attendance of a pending alarm accepts and attends it and answers with it.
+        [Fact]
+        public void GenerarAtencion_AtiendeLaAlarmaYResponde()
+        {
+            Iniciar();
+            int id = Crear(Alarma(Recurso(-95).ID, "Alarma a atender"));
+            Sonda sonda = Sonda.Escuchar(typeof(RespuestaAtencion));
+            GenerarAtencion ev = new GenerarAtencion { Atencion = new Atencion { IDAviso = id, FechaAtencion = DateTime.Now, PuedeSerAtencion = true, AccionActividad = TipoAccionActividad.EntradaSalidaOAtender } };
+
+            Programa.Servidor.EnviarEvento(null, ev);
+
+            RespuestaAtencion r = sonda.Esperar<RespuestaAtencion>(x => x.Referencia == ev.GUID);
+            Assert.NotNull(r);
+            Assert.True(r.Resultado);
+            Assert.Equal(id, r.IDAviso);
+            Assert.True(Realizada(id, SATipoAccionAlarma.Atender));
+        }
+
+        // Issue 11, job 6: coding an alarm still to accept (by the room's unidentified person, 0) attends and codes it, and answers OK.
+        [Fact]
+        public void GenerarCodificacion_CodificaLaAlarmaYResponde()
+        {
+            Iniciar();
+            int id = Crear(Alarma(Recurso(-95).ID, "Alarma a codificar"));
+            Sonda sonda = Sonda.Escuchar(typeof(RespuestaCodificacion));
+            GenerarCodificacion ev = new GenerarCodificacion { Codificacion = new Codificacion { IDAviso = id, IDPersona = 0, FechaCodificacion = DateTime.Now } };
+
+            Programa.Servidor.EnviarEvento(null, ev);
+
+            RespuestaCodificacion r = sonda.Esperar<RespuestaCodificacion>(x => x.Referencia == ev.GUID);
+            Assert.NotNull(r);
+            Assert.Equal(RespuestaCodificacion.ResultadoCodificacion.OK, r.Resultado);
+            Assert.Equal(id, r.IDAviso);
+            Assert.True(Realizada(id, SATipoAccionAlarma.Codificar));
+        }
+
+        // Issue 11, job 7: an attendance with no alarm in its room is queued; the periodic check takes it up for the alarm
+        // that comes (its first, deferred, pass accepts the alarm).
+        [Fact]
+        public void AtencionEncolada_LaComprobacionPeriodicaAtiendeLaAlarmaQueLlega()
+        {
+            Servicio_AlarmasResidenciales.Servicio_AlarmasResidenciales servicio = Iniciar();
+            ((ConfiguracionServicioAlarmasResidenciales)servicio.Configuracion).MinutosAsociacionAtencion = 5;
+            int zona = Zona("Hab atención encolada");
+            Sonda sonda = Sonda.Escuchar(typeof(RespuestaAtencion));
+            GenerarAtencion ev = new GenerarAtencion { Atencion = new Atencion { IDHabitacion = zona, FechaAtencion = DateTime.Now, PuedeSerAtencion = true, EncolarSiNoPendientes = true, AccionActividad = TipoAccionActividad.EntradaSalidaOAtender } };
+            Programa.Servidor.EnviarEvento(null, ev);
+            RespuestaAtencion r = sonda.Esperar<RespuestaAtencion>(x => x.Referencia == ev.GUID);
+            Assert.NotNull(r);
+            Assert.True(r.Resultado);
+            Assert.Null(r.IDAviso);
+
+            int id = Crear(Alarma(Recurso(-95).ID, "Alarma tras la atención", zona));
+
+            Assert.True(Realizada(id, SATipoAccionAlarma.Aceptar));
+        }
+
+        // Issue 11, job 8: a done action is written and told; one of an unknown firing is refused.
+        [Fact]
+        public void RealizarAccion_LaAnotaYLaCuenta_LaDeUnDisparoDesconocidoSeRechaza()
+        {
+            Iniciar();
+            Sonda sonda = Sonda.Escuchar(typeof(SAEvento_NuevaAccionPendiente), typeof(SAEvento_AccionRealizada), typeof(PAEvento_ErrorAtendiendoAviso));
+            int id = Crear(Alarma(Recurso(-95).ID, "Alarma a realizar"));
+            SAAccion_Pendiente pendiente = sonda.Esperar<SAEvento_NuevaAccionPendiente>(x => x.Aviso.IDAviso == id).AccionPendiente;
+
+            Programa.Servidor.EnviarEvento(null, new SAEvento_RealizarAccion { AccionRealizada = new SAAccion_Realizada
+            {
+                DisparoAviso = pendiente.DisparoAviso, IDAccionPendiente = pendiente.IDAccionPendiente, IDTipoAccion = pendiente.IDTipoAccion, Realizador = new SAActorAviso_Sistema()
+            } });
+
+            Assert.NotNull(sonda.Esperar<SAEvento_AccionRealizada>(x => x.AccionRealizada.DisparoAviso.IDAviso == id));
+            Assert.True(Realizada(id, (SATipoAccionAlarma)pendiente.IDTipoAccion));
+            Programa.Servidor.EnviarEvento(null, new SAEvento_RealizarAccion { AccionRealizada = new SAAccion_Realizada
+            {
+                DisparoAviso = new SADisparoAviso { IDAviso = 999999, IDDisparoAviso = 999999 }, IDAccionPendiente = 999999, IDTipoAccion = 3, Realizador = new SAActorAviso_Sistema()
+            } });
+            Assert.NotNull(sonda.Esperar<PAEvento_ErrorAtendiendoAviso>(x => x.IDDisparoAviso == 999999));
+        }
+
+        // Issue 12, job 5: a Belrimex acceptance accepts the zone's alarm.
+        [Fact]
+        public void AlarmaBelrimexAceptada_AceptaLaAlarmaDeLaZona()
+        {
+            Iniciar();
+            int zona = Zona("Hab Belrimex");
+            int id = Crear(Alarma(Recurso(-95).ID, "Alarma Belrimex", zona));
+
+            Programa.Servidor.EnviarEvento(null, new EventoAlarmaBelrimexAceptada { IdZona = zona, Fecha = DateTime.Now });
+
+            Assert.True(Realizada(id, SATipoAccionAlarma.Aceptar));
+        }
+
+        // Issue 12, job 9: a terminal showing SOS with no tasks in its room is told to drop it; one without, isn't told.
+        [Fact]
+        public void CoherenciaTareasTerminal_SinTareas_DejarSOS()
+        {
+            Iniciar();
+            Sonda sonda = Sonda.Escuchar(typeof(NotificarAccionAlarmaTerminal));
+
+            Programa.Servidor.EnviarEvento(null, new ComprobarCoherenciaTareasTerminal { IDTerminal = 424242, Estado = false });
+            Programa.Servidor.EnviarEvento(null, new ComprobarCoherenciaTareasTerminal { IDTerminal = 424243, Estado = true });
+
+            NotificarAccionAlarmaTerminal accion = sonda.Esperar<NotificarAccionAlarmaTerminal>(x => x.IDTerminal == 424243);
+            Assert.NotNull(accion);
+            Assert.Equal(NotificarAccionAlarmaTerminal.TipoAccion.DejarSOS, accion.Accion);
+            Assert.Null(sonda.Esperar<NotificarAccionAlarmaTerminal>(x => x.IDTerminal == 424242, 500));
+        }
+
+        // Issue 12, job 2: on the minute timer an action past its expected end is told once.
+        [Fact]
+        public void Timer1m_AccionConFechaFinEsperadaSuperada_SeNotifica()
+        {
+            Iniciar();
+            Sonda sonda = Sonda.Escuchar(typeof(SAEvento_FechaFinEsperadaSuperada));
+            CrearAlarma alarma = Alarma(Recurso(-95).ID, "Alarma vencida");
+            alarma.Aviso.HoraFinEsperada = DateTime.Now.AddMinutes(-1);
+            int id = Crear(alarma);
+
+            Programa.Servidor.EnviarEvento(null, new Eventos.PGEvento_Timer1m());
+
+            Assert.NotNull(sonda.Esperar<SAEvento_FechaFinEsperadaSuperada>(x => x.AccionPendiente.DisparoAviso.IDAviso == id));
+        }
+
+        // Issue 12, job 6: a terminal's coding of an alarm (by its GUID) does the alarm's pending action (here, accepting).
+        [Fact]
+        public void CodificacionTerminal_CodificaLaAlarma()
+        {
+            Iniciar();
+            CrearAlarma alarma = Alarma(Recurso(-95).ID, "Alarma codificada en el terminal");
+            int id = Crear(alarma);
+
+            Programa.Servidor.EnviarEvento(null, new NewEventoCodificacionTerminal { Codificaciones =
+            {
+                new SACodificacion { Tipo = SACodificacion.TipoElementoCodificado.Alarma, UUIDInternoAlarma = Guid.Parse(alarma.GuidAlarma), UUIDInternoPresencia = Guid.NewGuid() }
+            } });
+
+            Assert.True(Realizada(id, SATipoAccionAlarma.Aceptar));
+        }
+
+        // Issue 12, job 7: every 5 minutes the cards of workers who may attend alarms are written and their change told.
+        [Fact]
+        public void ProgramarPermisosTarjetas_EscribeLasTarjetasYAvisaDelCambio()
+        {
+            string fichero = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SAR_TagsAtencion.xml");
+            File.Delete(fichero);
+            Servicio_AlarmasResidenciales.Servicio_AlarmasResidenciales servicio = Iniciar();
+            ((ConfiguracionServicioAlarmasResidenciales)servicio.Configuracion).ProgramarPermisosTarjetas = true;
+            using (BDDataContext dc = new BDDataContext())
+            {
+                PAC_Persona persona = new PAC_Persona { NombreCompleto = "Auxiliar con tarjeta" };
+                dc.PAC_Personas.InsertOnSubmit(persona);
+                PGT_Usuario usuario = new PGT_Usuario();
+                dc.PGT_Usuarios.InsertOnSubmit(usuario);
+                dc.SubmitChanges();
+                int grupo = (dc.TRA_GrupoTrabajadors.Select(x => (int?)x.ID).Max() ?? 0) + 1000;
+                dc.TRA_GrupoTrabajadors.InsertOnSubmit(new TRA_GrupoTrabajador { ID = grupo });
+                dc.SAT_GrupoTrabajadors.InsertOnSubmit(new SAT_GrupoTrabajador { IDGrupoTrabajador = grupo, Configuracion = new ConfiguracionGrupoTrabajador { PuedeAtenderAlarmas = true }.Serializar() });
+                dc.PGT_Usuario_Perfils.InsertOnSubmit(new PGT_Usuario_Perfil { IDUsuario = usuario.ID, IDPerfil = grupo });
+                dc.TRA_Trabajadors.InsertOnSubmit(new TRA_Trabajador { IDPersona = persona.ID, NombreCompleto = persona.NombreCompleto, IDUsuario = usuario.ID });
+                dc.REC_Recursos.InsertOnSubmit(new REC_Recurso { Nombre = "Tarjeta", IDTipoRecurso = -204, IDPersona = persona.ID, Configuracion = new Dispositivo_RFID { CodigoRFID = "A1B2C3" }.Serializar() });
+                dc.SubmitChanges();
+            }
+            Sonda sonda = Sonda.Escuchar(typeof(NotificarCambioTarjetasAtencion));
+
+            try
+            {
+                for (int i = 0; i < 5; i++)
+                    Programa.Servidor.EnviarEvento(null, new Eventos.PGEvento_Timer1m());
+
+                Assert.NotNull(sonda.Esperar<NotificarCambioTarjetasAtencion>(null, 15000));
+                Assert.Contains("base64Binary", File.ReadAllText(fichero)); // the card's entry
+            }
+            finally
+            {
+                using (BDDataContext dc = new BDDataContext())
+                    dc.ExecuteCommand("DELETE FROM REC_Recursos WHERE IDTipoRecurso = -204 AND Nombre = 'Tarjeta'");
+            }
+        }
+
+        // Issue 12, job 8: each hour a smart terminal that hasn't downloaded for longer than allowed raises an incidence.
+        [Fact]
+        public void ComprobacionDescargas_TerminalSinDescargar_CreaIncidencia()
+        {
+            Iniciar();
+            int terminal = Recurso(-44).ID;
+            using (BDDataContext dc = new BDDataContext())
+            {
+                dc.SAT_TerminalUltimaDescargas.InsertOnSubmit(new SAT_TerminalUltimaDescarga { IDRecurso = terminal, FechaUltimaDescarga = DateTime.Now.AddHours(-30) });
+                dc.SubmitChanges();
+            }
+            try
+            {
+                for (int i = 0; i < 60; i++)
+                    Programa.Servidor.EnviarEvento(null, new Eventos.PGEvento_Timer1m());
+
+                Assert.True(Programa.Esperar(() =>
+                {
+                    using (BDDataContext dc = new BDDataContext())
+                        return dc.REC_Incidencias.Any(x => x.IDRecurso == terminal && x.IDTipoIncidencia == -300);
+                }, 30000));
+            }
+            finally
+            {
+                using (BDDataContext dc = new BDDataContext())
+                    dc.ExecuteCommand("DELETE FROM SAT_TerminalUltimaDescargas WHERE IDRecurso = {0}", terminal);
+            }
+        }
+
+        // Issue 12, job 11: an event the engine no longer takes, come from another service, is logged and notified.
+        [Fact]
+        public void EventoQueYaNoSeProcesa_DeOtroServicio_SeNotifica()
+        {
+            Iniciar();
+            string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log", "PAServidor.log");
+            long desde = File.Exists(log) ? new FileInfo(log).Length : 0;
+
+            Programa.Servidor.EnviarEvento(null, new SAEvento_AccionRealizadaExt { IDServicioOrigen = 28 });
+
+            Assert.True(Programa.Esperar(() =>
+            {
+                using (FileStream f = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    f.Seek(desde, SeekOrigin.Begin);
+                    return new StreamReader(f).ReadToEnd().Contains("Notificación (Icono2):  Recibido evento SAEvento_AccionRealizadaExt QUE NO DEBERIA RECIBIRSE");
+                }
+            }));
+        }
+
+        // Issue 12, job 10: the end of a firing of an ExportarDatos type posts the alarm's form once to the export address.
+        [Fact]
+        public void DisparoFinalizado_DeUnTipoExportable_PublicaLaAlarmaUnaVez()
+        {
+            Servicio_AlarmasResidenciales.Servicio_AlarmasResidenciales servicio = Iniciar();
+            ((ConfiguracionServicioAlarmasResidenciales)servicio.Configuracion).UrlExportacionAlarmas = "http://127.0.0.1:16016/rest/";
+            ConcurrentQueue<string> recibidos = new ConcurrentQueue<string>();
+            HttpListener servidor = new HttpListener();
+            servidor.Prefixes.Add("http://127.0.0.1:16016/rest/");
+            servidor.Start();
+            Task.Run(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext c = servidor.GetContext();
+                        using (StreamReader r = new StreamReader(c.Request.InputStream))
+                            recibidos.Enqueue(c.Request.Url.AbsolutePath + " " + r.ReadToEnd());
+                        c.Response.Close();
+                    }
+                }
+                catch (Exception) { }
+            });
+            using (BDDataContext dc = new BDDataContext())
+                dc.ExecuteCommand("UPDATE SBA_TipoAvisos SET ExportarDatos = 1 WHERE ID = 3");
+            try
+            {
+                CrearAlarma alarma = Alarma(Recurso(-95).ID, "Alarma a exportar");
+                alarma.Aviso.Referencia = SAActorAviso.De(SATipoActor.Cliente, 356);
+                int id = Crear(alarma);
+                SBA_TipoMotivoAccion motivo = new SBA_TipoMotivoAccion { Nombre = "Caída", Activo = true };
+                using (BDDataContext dc = new BDDataContext())
+                {
+                    dc.SBA_TipoMotivoAccions.InsertOnSubmit(motivo);
+                    dc.SubmitChanges();
+                }
+
+                Programa.Servidor.EnviarEvento(null, new GenerarCodificacion { Codificacion = new Codificacion { IDAviso = id, IDPersona = 0, IDAccion = motivo.ID, FechaCodificacion = DateTime.Now } });
+
+                Assert.True(Programa.Esperar(() => recibidos.Any(x => x.Contains("Alarma a exportar")), 15000));
+                Thread.Sleep(2000);
+                string form = Assert.Single(recibidos, x => x.Contains("Alarma a exportar"));
+                Assert.StartsWith("/rest/alarma/", form);
+                Assert.Contains("1825", form);
+                Assert.Contains("Caída", form);
+            }
+            finally
+            {
+                servidor.Close();
+                using (BDDataContext dc = new BDDataContext())
+                    dc.ExecuteCommand("UPDATE SBA_TipoAvisos SET ExportarDatos = 0 WHERE ID = 3");
+            }
+        }
+    }
+}

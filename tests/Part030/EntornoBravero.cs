@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using BD;
+using PAComun;
+using PAComun.ConfiguracionRecursosXML;
+using Xunit;
+using Servicio = Servicio_IntegracionBravero.Servicio_IntegracionBravero;
+
+namespace PAServidor.Tests.Part030
+{
+    [CollectionDefinition("IntegracionBravero")]
+    public class ColeccionBravero : ICollectionFixture<EntornoBravero> { }
+
+    /// <summary>
+    /// The service started as the program does, just behind the licence check, with a Bravero terminal (-15, serial
+    /// settings not yet sent) and an NX0381 screen (-67) on 127.0.0.1; the test plays the terminals' UDP side (2000),
+    /// the screen (TCP 16666), the terminal's TCP port (1001) and the log listener (27875).
+    /// </summary>
+    public class EntornoBravero : IDisposable
+    {
+        public const string MAC = "0011223344AA";
+        public const string TARJETA = "CARD000001";
+        public readonly Servicio Servicio;
+        public readonly int IDTerminal, IDPantalla, IDTrabajador;
+        private readonly UdpClient _Udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 2000));
+        private readonly UdpClient _Log = new UdpClient(new IPEndPoint(IPAddress.Loopback, 27875));
+        private readonly TcpListener _Pantalla = new TcpListener(IPAddress.Loopback, 16666);
+        public readonly TcpListener Terminal = new TcpListener(IPAddress.Loopback, 1001);
+        public readonly List<byte[]> Tramas = new List<byte[]>();
+        public readonly StringBuilder Log = new StringBuilder();
+        public readonly List<string> PeticionesPantalla = new List<string>();
+        /// <summary>Punch records (30 chars from index 4 of the reply) the screen still holds.</summary>
+        public readonly Queue<string> Marcas = new Queue<string>();
+
+        public static int Crear<T>(T fila) where T : class
+        {
+            using (BDDataContext dc = new BDDataContext())
+            {
+                dc.GetTable<T>().InsertOnSubmit(fila);
+                dc.SubmitChanges();
+                return (int)((typeof(T).GetProperty("ID") ?? typeof(T).GetProperty("IDPersona")).GetValue(fila));
+            }
+        }
+
+        public EntornoBravero()
+        {
+            Assert.NotNull(Programa.Servidor);
+            IDTrabajador = Crear(new PAC_Persona { NombreCompleto = "Luis Gil" });
+            Crear(new TRA_Trabajador { IDPersona = IDTrabajador, NombreCompleto = "Luis Gil" });
+            Crear(new REC_Recurso { Nombre = "Tarjeta", IDTipoRecurso = -2, NSerie = TARJETA, IDPersona = IDTrabajador });
+            IDTerminal = Crear(new REC_Recurso { Nombre = "Terminal", IDTipoRecurso = -15,
+                Configuracion = new DispositivoBravero { DireccionIP = "127.0.0.1", DireccionMAC = "00:11:22:33:44:aa" }.Serializar() });
+            IDPantalla = Crear(new REC_Recurso { Nombre = "Pantalla", IDTipoRecurso = -67,
+                Configuracion = new NX0381 { DireccionIP = "127.0.0.1", Identificador = 7 }.Serializar() });
+            new Thread(() => Recibir(_Udp, t => { lock (Tramas) Tramas.Add(t); })) { IsBackground = true }.Start();
+            new Thread(() => Recibir(_Log, t => { lock (Log) Log.AppendLine(Encoding.ASCII.GetString(t)); })) { IsBackground = true }.Start();
+            _Pantalla.Start();
+            Terminal.Start();
+            new Thread(AtenderPantalla) { IsBackground = true }.Start();
+
+            Servicio = Programa.Servicio<Servicio>();
+            Assert.False(Servicio.Iniciado);
+            Servicio.Configuracion = new Configuracion_Servicio_Integracion_BRAVERO { DireccionBroadcast = "127.0.0.1", NumSegundosComprobarDispositivos = 5 };
+            Programa.Servidor.IniciarServicio(Servicio);
+        }
+
+        private static void Recibir(UdpClient udp, Action<byte[]> guardar)
+        {
+            try
+            {
+                IPEndPoint origen = null;
+                while (true)
+                    guardar(udp.Receive(ref origen));
+            }
+            catch (Exception) { }
+        }
+
+        /// <summary>Plays the screen: each request 5xy… is answered 6xy with "11" (done), the incidence list as empty
+        /// ("64800"), and a punch request with the next record of Marcas (zeros: none left); a delete takes it off.</summary>
+        private void AtenderPantalla()
+        {
+            try
+            {
+                while (true)
+                {
+                    using (NetworkStream red = _Pantalla.AcceptTcpClient().GetStream())
+                    {
+                        List<byte> pendiente = new List<byte>();
+                        byte[] buffer = new byte[1024];
+                        int n;
+                        while ((n = red.Read(buffer, 0, buffer.Length)) > 0)
+                        {
+                            pendiente.AddRange(buffer.Take(n));
+                            int fin;
+                            while ((fin = pendiente.IndexOf(3)) >= 0)
+                            {
+                                string peticion = Encoding.ASCII.GetString(pendiente.Take(fin).SkipWhile(b => b != 2).Skip(1).ToArray());
+                                pendiente.RemoveRange(0, fin + 1);
+                                lock (PeticionesPantalla) PeticionesPantalla.Add(peticion);
+                                string codigo = "6" + peticion.Substring(1, 2), respuesta = codigo + "11";
+                                lock (Marcas)
+                                {
+                                    if (codigo == "648")
+                                        respuesta = "64800";
+                                    else if (codigo == "687")
+                                        respuesta = "687" + (Marcas.Count > 0 ? Marcas.Peek() : new string('0', 30));
+                                    else if (codigo == "682" && Marcas.Count > 0)
+                                        Marcas.Dequeue();
+                                }
+                                byte[] datos = Encoding.ASCII.GetBytes("\u0002" + respuesta + "\u0003");
+                                red.Write(datos, 0, datos.Length);
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception) { }
+        }
+
+        /// <summary>A 100-byte reply of the terminal on the UDP discovery port: command, IP at 86, MAC at 90, code at 66.</summary>
+        public void Responder(byte comando, string ip, string codigo = null)
+        {
+            byte[] trama = new byte[100];
+            trama[0] = comando;
+            if (codigo != null)
+                Encoding.ASCII.GetBytes(codigo).CopyTo(trama, 66);
+            IPAddress.Parse(ip).GetAddressBytes().CopyTo(trama, 86);
+            for (int i = 0; i < 6; i++)
+                trama[90 + i] = Convert.ToByte(MAC.Substring(i * 2, 2), 16);
+            using (UdpClient udp = new UdpClient())
+                udp.Send(trama, trama.Length, new IPEndPoint(IPAddress.Loopback, 2001));
+        }
+
+        public bool HayTrama(Func<byte[], bool> condicion, int ms = 10000)
+        {
+            return Programa.Esperar(() => { lock (Tramas) return Tramas.Any(condicion); }, ms);
+        }
+
+        /// <summary>A device row of the window: its cells as text.</summary>
+        public string[] FilaDispositivo(int id)
+        {
+            System.Windows.Forms.DataGridView lista = ((Servicio_IntegracionBravero.FServicioBravero)Servicio.Ventana).listaDispositivos;
+            return Programa.EnVentana(() => lista.Rows.Cast<System.Windows.Forms.DataGridViewRow>()
+                .Select(f => f.Cells.Cast<System.Windows.Forms.DataGridViewCell>().Select(c => c.Value?.ToString()).ToArray())
+                .FirstOrDefault(c => c[0] == id.ToString()));
+        }
+
+        public void Dispose()
+        {
+            Programa.Servidor.FinalizarServicio(Servicio);
+            _Udp.Close();
+            _Log.Close();
+            _Pantalla.Stop();
+            Terminal.Stop();
+        }
+    }
+}
