@@ -76,13 +76,14 @@ namespace PAServidor.Tests.Part016
             Assert.True(Realizada(id, SATipoAccionAlarma.Codificar));
         }
 
-        // Issue 11, job 7: an attendance with no alarm in its room is queued; the periodic check takes it up for the alarm
-        // that comes (its first, deferred, pass accepts the alarm).
+        // Issue 11, job 7: an attendance with no alarm in its room is queued (kept up to 5 minutes, and 1 hour before it
+        // is given up); the periodic check accepts, then attends the alarm that comes.
         [Fact]
         public void AtencionEncolada_LaComprobacionPeriodicaAtiendeLaAlarmaQueLlega()
         {
             Servicio_AlarmasResidenciales.Servicio_AlarmasResidenciales servicio = Iniciar();
             ((ConfiguracionServicioAlarmasResidenciales)servicio.Configuracion).MinutosAsociacionAtencion = 5;
+            ((ConfiguracionServicioAlarmasResidenciales)servicio.Configuracion).HorasEsperaGeneradorMicroavisos = 1;
             int zona = Zona("Hab atención encolada");
             Sonda sonda = Sonda.Escuchar(typeof(RespuestaAtencion));
             GenerarAtencion ev = new GenerarAtencion { Atencion = new Atencion { IDHabitacion = zona, FechaAtencion = DateTime.Now, PuedeSerAtencion = true, EncolarSiNoPendientes = true, AccionActividad = TipoAccionActividad.EntradaSalidaOAtender } };
@@ -94,7 +95,7 @@ namespace PAServidor.Tests.Part016
 
             int id = Crear(Alarma(Recurso(-95).ID, "Alarma tras la atención", zona));
 
-            Assert.True(Realizada(id, SATipoAccionAlarma.Aceptar));
+            Assert.True(Realizada(id, SATipoAccionAlarma.Atender));
         }
 
         // Issue 11, job 8: a done action is written and told; one of an unknown firing is refused.

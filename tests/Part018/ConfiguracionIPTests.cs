@@ -104,6 +104,24 @@ namespace PAServidor.Tests.Part018
         }
 
         [Fact]
+        public void EstadoError_TrasUnFallo_EsperaYSaleCuandoElTerminalRespondeAlPing()
+        {
+            _E = new EntornoTerminalIP(_Nex);
+            _E.EsperarReposo();
+            _Nex.Sql("DELETE FROM TER_ConfiguracionDefecto"); // without its factory values the configuration fails
+            try
+            {
+                Enviar(EventoConfiguracionIP.TipoAccion.GestionarConfiguracion);
+                _E.EsperarReposo("Error");
+                _E.EsperarReposo("Reposo", 100000);
+            }
+            finally
+            {
+                _Nex.Sql("INSERT INTO TER_ConfiguracionDefecto VALUES (1330, ''), (1380, ''), (1430, ''), (1480, ''), (1530, ''), (1580, '')");
+            }
+        }
+
+        [Fact]
         public void ConsultarEstado_NotificaLosTerminales_YTeleprogramarSueltaElQueYaNoEsta()
         {
             _E = new EntornoTerminalIP(_Nex);

@@ -122,11 +122,11 @@ CREATE TABLE TER_Imagen (IdImagen INT AUTO_INCREMENT PRIMARY KEY, Img LONGBLOB, 
             return false;
         }
 
-        /// <summary>Waits until the terminal left its first state (the 06 exchange) and rests.</summary>
-        public void EsperarReposo()
+        /// <summary>Waits until the terminal is in that state (by default: it left its first state, the 06 exchange, and rests).</summary>
+        public void EsperarReposo(string estado = "Reposo", int ms = 40000)
         {
             Assert.True(Programa.Esperar(() => Servicio.Ventana is FServicioConfiguracionIP v
-                && Programa.EnVentana(() => v.Filas(0).Any(f => f[0] == IDTerminal.ToString() && f[7] == "Reposo")), 40000));
+                && Programa.EnVentana(() => v.Filas(0).Any(f => f[0] == IDTerminal.ToString() && f[7] == estado)), ms));
         }
 
         /// <summary>The service's error log lines, to tell why a test failed.</summary>

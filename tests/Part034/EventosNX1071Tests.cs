@@ -87,11 +87,19 @@ namespace PAServidor.Tests.Part034
             Assert.NotNull(_E.Consola.Esperar("CONFIG_PERSONAL"));
         }
 
+        private void CambiarIPTerminal(string ip)
+        {
+            using (global::BD.BDDataContext dc = new global::BD.BDDataContext())
+                dc.ExecuteCommand("UPDATE REC_Recursos SET Configuracion = {0} WHERE ID = {1}", "<NewTerminalIP><DireccionIP>" + ip + "</DireccionIP></NewTerminalIP>", _E.IDTerminal);
+            Enviar(new PAEvento_RecursoModificado { IDRecurso = _E.IDTerminal, IDTipoRecurso = -500, ConfiguracionModificada = true, AccionRealizada = PAEvento_RecursoModificado.TipoAccion.Actualizado });
+        }
+
         [Fact]
         public void CambiosDeTerminalPlazaYReglas_ReenvianConexiones_AgendaYMotivosLosSuyos()
         {
-            Enviar(new PAEvento_RecursoModificado { IDRecurso = _E.IDTerminal, IDTipoRecurso = -500, ConfiguracionModificada = true, AccionRealizada = PAEvento_RecursoModificado.TipoAccion.Actualizado });
+            CambiarIPTerminal("127.0.0.3");
             Assert.NotNull(_E.Consola.Esperar("CONFIG_CONEXIONES"));
+            CambiarIPTerminal("127.0.0.2");
             Enviar(new PGEvento_CambioPlaza());
             Assert.NotNull(_E.Consola.Esperar("CONFIG_CONEXIONES"));
             Enviar(new PAEvento_NotificacionCambio { Tipo = PAEvento_NotificacionCambio.TipoNotificacion.ConfigModificadaReglasAlarma });

@@ -1,5 +1,9 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using PAComun.Clases.Areas.Servicios.Servicio_IntegracionNX1071.ConfiguracionServicio;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using PAComun.Clases.NewSistemaCodificaciones.Eventos;
@@ -54,7 +58,7 @@ namespace PAServidor.Tests.Part034
         public void Peticiones_RecibenConexionesPersonalYMotivos_YLaDesconocidaSeAnota()
         {
             _E.Consola.Enviar("<GET_CONEXIONES/>");
-            Assert.Contains("127.0.0.2", _E.Consola.Esperar("CONFIG_CONEXIONES").Descendants().Select(e => e.Value));
+            Assert.NotNull(_E.Consola.Esperar("CONFIG_CONEXIONES", x => x.Descendants().Any(e => e.Value == "127.0.0.2")));
             _E.Consola.Enviar("<GET_PERSONAL/>");
             XElement personal = _E.Consola.Esperar("CONFIG_PERSONAL");
             Assert.Contains("Enfermera 1071", personal.Descendants().Select(e => e.Value));
@@ -90,6 +94,58 @@ namespace PAServidor.Tests.Part034
             {
                 Programa.Servidor.IniciarServicio(_E.Servicio);
                 _E.AceptarConsola();
+            }
+        }
+    
+        [Fact]
+        public void DeteccionUDP_PideConsolas_CambiaSuIPYLaReinicia_YLuegoConectaPorTCP()
+        {
+            using (UdpClient red = new UdpClient(new IPEndPoint(IPAddress.Loopback, 10378)))
+            {
+                Programa.Servidor.FinalizarServicio(_E.Servicio);
+                _E.Servicio.Configuracion = new ServicioIntegracionNX1071 { Puerto = EntornoNX1071.Puerto, PuertoUDP = 10391, HabilitarDeteccionUDP = true, DireccionBroadcast = "127.0.0.1" };
+                Programa.Servidor.IniciarServicio(_E.Servicio);
+                try
+                {
+                    IPEndPoint servidor = null;
+                    string Recibir(string comando)
+                    {
+                        for (int i = 0; i < 100; i++)
+                        {
+                            Programa.Servidor.EnviarEvento(null, new Eventos.PGEvento_Timer1s());
+                            if (red.Available > 0)
+                            {
+                                string trama = Encoding.ASCII.GetString(red.Receive(ref servidor));
+                                if (trama.StartsWith(comando + EntornoNX1071.MACSinSeparar))
+                                    return trama;
+                            }
+                            System.Threading.Thread.Sleep(100);
+                        }
+                        return null;
+                    }
+                    void Responder(string comando, string ip)
+                    {
+                        byte[] trama = new byte[108];
+                        Encoding.ASCII.GetBytes(comando + EntornoNX1071.MACSinSeparar + "OK" + ip.PadRight(16) + "255.0.0.0".PadRight(16) + "127.0.0.1".PadRight(16)).CopyTo(trama, 0);
+                        red.Send(trama, trama.Length, servidor);
+                    }
+                    Assert.NotNull(Recibir("03"));
+                    Responder("03", "10.0.0.5");
+                    Assert.Equal("127.0.0.1", Recibir("01")?.Substring(14, 16).Trim());
+                    Responder("01", "");
+                    Assert.NotNull(Recibir("00"));
+                    Responder("03", "127.0.0.1");
+                    for (int i = 0; i < 20; i++)
+                        Programa.Servidor.EnviarEvento(null, new Eventos.PGEvento_Timer1s());
+                    _E.AceptarConsola();
+                }
+                finally
+                {
+                    Programa.Servidor.FinalizarServicio(_E.Servicio);
+                    _E.Servicio.Configuracion = new ServicioIntegracionNX1071 { Puerto = EntornoNX1071.Puerto, DireccionBroadcast = "127.0.0.1", MostrarMensajesDebug = true };
+                    Programa.Servidor.IniciarServicio(_E.Servicio);
+                    _E.AceptarConsola();
+                }
             }
         }
     }

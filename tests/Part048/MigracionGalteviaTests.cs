@@ -219,7 +219,7 @@ namespace PAServidor.Tests.Part048
             SAEvento_CrearNuevoAviso plan = null;
             Assert.True(Programa.Esperar(() => (plan = Eventos.Recibidos.OfType<SAEvento_CrearNuevoAviso>().FirstOrDefault(e => e.Aviso.Texto == "Aseo")) != null));
             Programa.Servidor.EnviarEvento(null, new SAEvento_NuevoAvisoCreado { Aviso = new SAAviso { GuidAviso = plan.Aviso.GuidAviso, IDAviso = 9001 } });
-            Assert.True(Programa.Esperar(() => ID("plan--tarea--50--Aseo--franja--0--usuariotarea--70", "Plan") == 9001));
+            Assert.True(Programa.Esperar(() => { using (BDDataContext dc = new BDDataContext()) return dc.MIG_Migracions.Any(m => m.Tabla == "Plan" && m.IDQualeto == 9001 && m.Objeto == "plan--tarea--50--Aseo--franja--0--usuariotarea--70"); }, 15000));
         }
 
         [Fact]

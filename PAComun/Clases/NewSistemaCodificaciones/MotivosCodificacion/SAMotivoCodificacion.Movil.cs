@@ -28,10 +28,25 @@ namespace PAComun.Clases.NewSistemaCodificaciones.MotivosCodificacion
             public bool Tareas { get; set; }
         }
 
-        /// <summary>Rows of SBA_TipoMotivoAccion_TipoTrabajadors with a worker type: action type 5 codes alarms, 2 tasks.</summary>
+        /// <summary>
+        /// Rows of SBA_TipoMotivoAccion_TipoTrabajadors with a worker type: action type 5 codes alarms, 2 tasks. None when
+        /// the reason's row was read by a context already closed.
+        /// </summary>
         private static Dictionary<SBA_TipoTrabajador.EnumTipoSistema, AsignacionMotivo> Asignaciones(SBA_TipoMotivoAccion motivo)
         {
-            return motivo.SBA_TipoMotivoAccion_TipoTrabajadors.Where(x => x.IDTipoTrabajador != null).GroupBy(x => x.IDTipoTrabajador.Value)
+            try
+            {
+                return Asignaciones(motivo.SBA_TipoMotivoAccion_TipoTrabajadors.ToList());
+            }
+            catch (System.ObjectDisposedException)
+            {
+                return new Dictionary<SBA_TipoTrabajador.EnumTipoSistema, AsignacionMotivo>();
+            }
+        }
+
+        private static Dictionary<SBA_TipoTrabajador.EnumTipoSistema, AsignacionMotivo> Asignaciones(List<SBA_TipoMotivoAccion_TipoTrabajador> filas)
+        {
+            return filas.Where(x => x.IDTipoTrabajador != null).GroupBy(x => x.IDTipoTrabajador.Value)
                 .ToDictionary(g => (SBA_TipoTrabajador.EnumTipoSistema)g.Key, g => new AsignacionMotivo { Alarmas = g.Any(x => x.IDTipoAccion == 5), Tareas = g.Any(x => x.IDTipoAccion == 2) });
         }
     }
