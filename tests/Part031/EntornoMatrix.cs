@@ -116,7 +116,7 @@ namespace PAServidor.Tests.Part031
         }
 
         /// <summary>The next UDP frame that the service sends to the hubs with command byte orden (null: none within ms).</summary>
-        public byte[] RecibirUdp(char orden, int ms, out IPEndPoint origen, string mac = null)
+        public byte[] RecibirUdp(char orden, int ms, out IPEndPoint origen)
         {
             origen = null;
             DateTime fin = DateTime.Now.AddMilliseconds(ms);
@@ -126,7 +126,7 @@ namespace PAServidor.Tests.Part031
                 try
                 {
                     byte[] trama = Udp.Receive(ref origen);
-                    if (trama.Length == 108 && trama[0] == '0' && trama[1] == orden && (mac == null || Encoding.ASCII.GetString(trama, 2, 12) == mac))
+                    if (trama.Length == 108 && trama[0] == '0' && trama[1] == orden)
                         return trama;
                 }
                 catch (SocketException) { }

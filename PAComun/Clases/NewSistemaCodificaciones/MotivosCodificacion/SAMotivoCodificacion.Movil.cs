@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Xml.Serialization;
 using BD;
 
 namespace PAComun.Clases.NewSistemaCodificaciones.MotivosCodificacion
@@ -12,6 +13,7 @@ namespace PAComun.Clases.NewSistemaCodificaciones.MotivosCodificacion
         /// <summary>Whether the coded work is done in the room.</summary>
         public bool RealizarEnHabitacion { get; set; }
 
+        [XmlIgnore]
         public Image Imagen { get; set; }
 
         /// <summary>Code of a stock icon; null: Imagen is the reason's own.</summary>
@@ -20,6 +22,7 @@ namespace PAComun.Clases.NewSistemaCodificaciones.MotivosCodificacion
         public List<SAParametroCodificacion> ListaParametros { get; set; } = new List<SAParametroCodificacion>();
 
         /// <summary>The worker types the reason is assigned to, and whether for alarms and/or tasks.</summary>
+        [XmlIgnore]
         public Dictionary<SBA_TipoTrabajador.EnumTipoSistema, AsignacionMotivo> QuienLoTieneAsignado { get; set; } = new Dictionary<SBA_TipoTrabajador.EnumTipoSistema, AsignacionMotivo>();
 
         public class AsignacionMotivo
