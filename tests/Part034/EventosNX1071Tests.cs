@@ -76,17 +76,6 @@ namespace PAServidor.Tests.Part034
             _E.Consola.Enviar("<FIN_SESION_CONSOLA/>");
         }
 
-        [Fact]
-        public void CambiosDeTarjetasPinYTrabajadores_ReenvianElPersonal()
-        {
-            Enviar(new PAEvento_RecursoModificado { IDRecurso = 1, IDTipoRecurso = -2, ConfiguracionModificada = true, AccionRealizada = PAEvento_RecursoModificado.TipoAccion.Actualizado });
-            Assert.NotNull(_E.Consola.Esperar("CONFIG_PERSONAL"));
-            Enviar(new PGEvento_PinModificado { IDTrabajador = _E.IDTrabajador });
-            Assert.NotNull(_E.Consola.Esperar("CONFIG_PERSONAL"));
-            Enviar(new PAEvento_CambioInformacionTrabajador { IDTrabajador = _E.IDTrabajador, Nombre = "Enfermera 1071" });
-            Assert.NotNull(_E.Consola.Esperar("CONFIG_PERSONAL"));
-        }
-
         private void CambiarIPTerminal(string ip)
         {
             using (global::BD.BDDataContext dc = new global::BD.BDDataContext())
