@@ -659,12 +659,6 @@ CREATE TABLE LOC_Posiciones (
     IDZona INTEGER REFERENCES PLA_Zonas (ID),
     IDZonaPlano INTEGER REFERENCES PLA_Zonas (ID)
 );
-CREATE VIEW VLOC_Recursos AS
-    SELECT p.IDRecurso, p.Fecha, p.IDZona, p.IDZonaPlano FROM LOC_Posiciones p
-    WHERE p.ID = (SELECT MAX(q.ID) FROM LOC_Posiciones q WHERE q.IDRecurso = p.IDRecurso);
-CREATE VIEW VLOC_Personas AS
-    SELECT r.IDPersona, v.Fecha, v.IDZona, v.IDZonaPlano FROM VLOC_Recursos v
-    JOIN REC_Recursos r ON r.ID = v.IDRecurso WHERE r.IDPersona IS NOT NULL;
 CREATE VIEW VREC_RecursoPlazas AS
     SELECT r.ID AS IDRecurso, r.IDZona, z.IDPlaza FROM REC_Recursos r JOIN PLA_Zonas z ON z.ID = r.IDZona;
 
@@ -725,7 +719,7 @@ CREATE TABLE ACC_Lector_ZonasAccesos (IDRecurso INTEGER PRIMARY KEY REFERENCES R
 CREATE TABLE ACT_Activos (ID INTEGER PRIMARY KEY AUTOINCREMENT, Descripcion TEXT, IDTrabajador INTEGER, IDUsuario INTEGER, FechaEnAlarma DATETIME);
 CREATE TABLE ACT_Activo_Recursos (IDRecurso INTEGER PRIMARY KEY REFERENCES REC_Recursos (ID), IDActivo INTEGER NOT NULL REFERENCES ACT_Activos (ID));
 CREATE TABLE ACT_Historicos (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDActivo INTEGER NOT NULL, IDTrabajador INTEGER, IDUsuario INTEGER, Fecha DATETIME NOT NULL, IDRecursoAntena INTEGER NOT NULL);
-CREATE TABLE LOC_Localizacions (ID INTEGER PRIMARY KEY AUTOINCREMENT, Fecha DATETIME NOT NULL, IDPersonaLocalizada INTEGER NOT NULL, IDZona INTEGER NOT NULL, IDRecursoTag INTEGER, IDZonaPlano INTEGER, X REAL, Y REAL);
+CREATE TABLE LOC_Localizacions (ID INTEGER PRIMARY KEY AUTOINCREMENT, Fecha DATETIME NOT NULL, IDPersonaLocalizada INTEGER, IDZona INTEGER, IDRecursoTag INTEGER, IDZonaPlano INTEGER, X REAL, Y REAL, IDRecursoLocalizado INTEGER);
 CREATE TABLE MAR_MarcaEspecials (ID INTEGER PRIMARY KEY AUTOINCREMENT, Fecha DATETIME NOT NULL, IDRecurso INTEGER, IDTrabajador INTEGER, InformacionAdicional TEXT, Correcto BIT NOT NULL DEFAULT 0);
 CREATE TABLE PAC_Configuracion_CamposExtras (ID INTEGER PRIMARY KEY AUTOINCREMENT, Tabla TEXT, Etiqueta TEXT, NombreCampo TEXT);
 DROP VIEW VREC_Persona_Tarjetas;
@@ -938,3 +932,47 @@ CREATE VIEW VKIM_ACC_Personas AS
 -- NX1071 consoles (part 034): the reasons' images and NX0389 icon codes.
 ALTER TABLE SBA_TipoMotivoAccions ADD COLUMN IDImagen INTEGER REFERENCES PAC_Imagens (ID);
 ALTER TABLE SBA_TipoMotivoAccions ADD COLUMN CodigoImagen INTEGER;
+
+-- Location by RoamAlert tags (part 035): firmware, location profiles, calendar rules, zones on plans; the last
+-- position of each resource and person (VLOC_*) comes from LOC_Localizacions (035, 031) and LOC_Posiciones (055).
+CREATE TABLE LOC_Firmwares (IDTipoDispositivo INTEGER PRIMARY KEY, Version TEXT, FechaCarga DATETIME, FechaFichero DATETIME NOT NULL, Firmware BLOB);
+CREATE TABLE LOC_Perfils (ID INTEGER PRIMARY KEY AUTOINCREMENT, Nombre TEXT, MaxTiempoFueraDeZonasPermitidas INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE LOC_Perfil_Personas (IDPersona INTEGER PRIMARY KEY REFERENCES PAC_Personas (ID), IDPerfil INTEGER REFERENCES LOC_Perfils (ID), IDPerfilIndividual INTEGER REFERENCES LOC_Perfils (ID));
+CREATE TABLE LOC_Perfil_Recursos (IDRecurso INTEGER PRIMARY KEY REFERENCES REC_Recursos (ID), IDPerfil INTEGER REFERENCES LOC_Perfils (ID), IDPerfilIndividual INTEGER REFERENCES LOC_Perfils (ID));
+CREATE TABLE LOC_Perfil_Zonas (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDPerfil INTEGER NOT NULL REFERENCES LOC_Perfils (ID), IDZona INTEGER NOT NULL REFERENCES PLA_Zonas (ID), Permitida BIT NOT NULL DEFAULT 0, MaxTiempoParaAlarma INTEGER, IDCalendario INTEGER REFERENCES PAC_Calendarios (ID));
+CREATE TABLE LOC_Perfil_GrupoAcompañAntes (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDPerfil INTEGER NOT NULL REFERENCES LOC_Perfils (ID), IDGrupo INTEGER NOT NULL);
+CREATE TABLE PAC_ReglaCalendarios (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDCalendario INTEGER NOT NULL REFERENCES PAC_Calendarios (ID), Orden INTEGER NOT NULL DEFAULT 0, FechaInicio DATETIME, FechaFin DATETIME);
+CREATE TABLE PLA_PosicionZonaEnPlanos (ID INTEGER NOT NULL REFERENCES PLA_Zonas (ID), IDPlano INTEGER NOT NULL REFERENCES PLA_Zonas (ID), Posicion INTEGER NOT NULL DEFAULT 0, X REAL NOT NULL, Y REAL NOT NULL, Width REAL NOT NULL, Height REAL NOT NULL);
+CREATE VIEW VPLA_PosicionZonaEnPlanos AS SELECT ID, IDPlano, Posicion, X, Y, Width, Height FROM PLA_PosicionZonaEnPlanos;
+ALTER TABLE PLA_Zonas ADD COLUMN IDImagen INTEGER REFERENCES PAC_Imagens (ID);
+ALTER TABLE PAC_Imagens ADD COLUMN TamX INTEGER;
+ALTER TABLE PAC_Imagens ADD COLUMN TamY INTEGER;
+CREATE VIEW VLOC_Posiciones AS
+    SELECT p.ID, p.IDRecurso, r.IDPersona, p.Fecha, p.IDZona, p.IDZonaPlano, NULL AS X, NULL AS Y, NULL AS IDRecursoTag
+        FROM LOC_Posiciones p JOIN REC_Recursos r ON r.ID = p.IDRecurso
+    UNION ALL
+    SELECT -l.ID, COALESCE(l.IDRecursoLocalizado, CASE WHEN l.IDPersonaLocalizada IS NULL THEN l.IDRecursoTag END), l.IDPersonaLocalizada,
+        l.Fecha, l.IDZona, l.IDZonaPlano, l.X, l.Y, l.IDRecursoTag FROM LOC_Localizacions l;
+CREATE VIEW VLOC_Recursos AS
+    SELECT v.IDRecurso, v.Fecha, v.IDZona, v.IDZonaPlano, v.X, v.Y, v.IDRecursoTag FROM VLOC_Posiciones v
+    WHERE v.IDRecurso IS NOT NULL AND v.ID = (SELECT w.ID FROM VLOC_Posiciones w WHERE w.IDRecurso = v.IDRecurso ORDER BY w.Fecha DESC, w.ID DESC LIMIT 1);
+CREATE VIEW VLOC_Personas AS
+    SELECT v.IDPersona, v.Fecha, v.IDZona, v.IDZonaPlano, v.X, v.Y, v.IDRecursoTag FROM VLOC_Posiciones v
+    WHERE v.IDPersona IS NOT NULL AND v.ID = (SELECT w.ID FROM VLOC_Posiciones w WHERE w.IDPersona = v.IDPersona ORDER BY w.Fecha DESC, w.ID DESC LIMIT 1);
+
+-- MIRERIX migration (part 045): persons' NSS and address, clients' situations, presence profiles' names, the staff
+-- in a room during a firing, and the kinds of identification and of punch its clock-in export reads.
+ALTER TABLE PAC_Personas ADD COLUMN NSS TEXT;
+CREATE TABLE PAC_Direccions (ID INTEGER PRIMARY KEY AUTOINCREMENT, Calle TEXT, Direccion TEXT, CodigoPostal TEXT, Ciudad TEXT, IDProvincia INTEGER);
+ALTER TABLE PAC_Personas ADD COLUMN IDDireccion INTEGER REFERENCES PAC_Direccions (ID);
+CREATE TABLE CLI_SituacionClientes (ID INTEGER PRIMARY KEY AUTOINCREMENT, IDCliente INTEGER NOT NULL REFERENCES CLI_Clientes (IDPersona),
+    IDTipoSituacionCliente INTEGER NOT NULL, IDTipoMotivoSituacionCliente INTEGER NOT NULL, Fecha DATETIME NOT NULL, Observaciones TEXT);
+ALTER TABLE PREA_Perfil ADD COLUMN Nombre TEXT;
+CREATE VIEW SBA_PersonalEnHabitacion AS
+    SELECT a.IDDisparo AS IDDisparoAviso, p.IDPersonal, p.FechaInicio, p.FechaFin FROM SBA_Presencia_Atencions a JOIN SBA_Presencias p ON p.ID = a.IDPresencia;
+CREATE TABLE ACC_TipoIdentificacion (ID INTEGER PRIMARY KEY, Nombre TEXT);
+INSERT INTO ACC_TipoIdentificacion (ID, Nombre) VALUES (0, 'Desconocido'), (1, 'Tarjeta'), (2, 'Huella'), (3, 'PIN'), (4, 'Manual'), (5, 'Multiple');
+CREATE TABLE PREA_TipoAccion (ID INTEGER PRIMARY KEY, Nombre TEXT);
+INSERT INTO PREA_TipoAccion (ID, Nombre) VALUES (1, 'Entrada'), (2, 'Salida');
+CREATE TABLE SAT_FirmwareDispositivos (IDTipoDispositivo INTEGER PRIMARY KEY, Firmware TEXT);
+CREATE VIEW VREC_Persona_NewUCRs AS SELECT IDPersona, ID AS IDRecurso, NSerie AS Codigo FROM REC_Recursos WHERE IDTipoRecurso = -130;

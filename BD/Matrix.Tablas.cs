@@ -193,8 +193,8 @@ namespace BD
     {
         [Column(IsPrimaryKey = true, IsDbGenerated = true, AutoSync = AutoSync.OnInsert)] public int ID { get; set; }
         [Column] public DateTime Fecha { get; set; }
-        [Column] public int IDPersonaLocalizada { get; set; }
-        [Column] public int IDZona { get; set; }
+        [Column] public int? IDPersonaLocalizada { get; set; }
+        [Column] public int? IDZona { get; set; }
         [Column] public int? IDRecursoTag { get; set; }
         [Column] public int? IDZonaPlano { get; set; }
         [Column] public float? X { get; set; }

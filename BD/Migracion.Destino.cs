@@ -106,9 +106,9 @@ namespace BD
         public enum EnumTipoSistema
         {
             _ValorLista = -1,
-            _Seleccion = -2,
+            _Numerico = -2,
             _Texto = -3,
-            _Numerico = -4
+            _Seleccion = -4
         }
     }
 

@@ -36,7 +36,7 @@ namespace BD
     public partial class SAT_TerminalUltimaDescarga
     {
         [Column(IsPrimaryKey = true)] public int IDRecurso { get; set; }
-        [Column] public DateTime? FechaUltimaDescarga { get; set; }
+        [Column] public DateTime FechaUltimaDescarga { get; set; }
     }
 
     /// <summary>A users' profile (the groups of workers hang from them).</summary>

@@ -129,7 +129,9 @@ namespace BD
             ALARMA_DIFERIBLE_URGENTE = 19,
             ALARMA_BAJA = 20,
             PERSONACOMENTARIOS = 21,
-            SistemaMedico = 22
+            SistemaMedico = 22,
+            PulsadorEmergencia = 23,
+            FueraCenter = 24
         }
     }
 

@@ -30,6 +30,12 @@ namespace PAComun
     {
         BateriaBajaReceptor = 20,
         TagNoConfigurado = 21,
+        // The telephony service's terminals (this build's numbers, after REC_Incidencia's 40-47).
+        BateriaBajaUCR = 48,
+        FalloSupervisionUCR = 49,
+        DispositivoInalambricoNoemparejado = 50,
+        DispositivoConectado = 51,
+        DesconexionTerminal = 52,
     }
 
     /// <summary>Hub codes of element types and resource types.</summary>

@@ -21,6 +21,9 @@ namespace PGNucleo
         /// <summary>A development (demo) licence.</summary>
         public bool ModoDesarrollo { get; }
 
+        /// <summary>The MIRERIX tasks module (part 045: reasons, plans and the exports).</summary>
+        public bool TareasMIRERIX { get; }
+
         public int GetLimiteUsuariosModulo(int modulo)
         {
             return LimitesModulos.TryGetValue(modulo, out int limite) ? limite : 0;

@@ -26,6 +26,13 @@ namespace PGNucleo
             return version.Success ? version.Value : null;
         }
 
+        /// <summary>The XX.XX of the S0 header as one number (0x0109 for 01.09), or 0.</summary>
+        public static ushort VersionFirmwareFenbeniaUShort(byte[] firmware)
+        {
+            string version = VersionFirmwareFenbeniaIP(firmware);
+            return version == null ? (ushort)0 : (ushort)((Convert.ToByte(version.Substring(0, 2), 16) << 8) | Convert.ToByte(version.Substring(3, 2), 16));
+        }
+
         private static string[] Lineas(byte[] firmware)
         {
             return firmware == null ? new string[0] : Encoding.ASCII.GetString(firmware).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);

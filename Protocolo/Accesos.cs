@@ -2,9 +2,11 @@ using System.Collections.Generic;
 
 namespace Protocolo
 {
-    /// <summary>An access table of a terminal (the staff cards or codes it accepts).</summary>
-    public class TablaAccesos
+    /// <summary>Number of an access table of a terminal (the staff cards or codes it accepts); the attention-tag table
+    /// is always table 9.</summary>
+    public enum TablaAccesos
     {
+        SAR_36_00_12_00_TagsAtencion = 9
     }
 
     /// <summary>One element (position and data) of an access table.</summary>
@@ -40,13 +42,13 @@ namespace Protocolo
 
     public class RespuestaTablaAccesos : Respuesta
     {
-        public ResultadoOperacionTablaAccesos Resultado { get; set; }
+        public byte Resultado { get; set; }
         public ushort ChecksumActual { get; set; }
     }
 
     public class RespuestaEscribirElementoAccesos : Respuesta
     {
-        public ResultadoOperacionTablaAccesos Resultado { get; set; }
+        public byte Resultado { get; set; }
         public ushort ChecksumActual { get; set; }
     }
 }

@@ -35,6 +35,18 @@ namespace Protocolo
             }
         }
 
+        /// <summary>How a relay follows the input it is related to (flags of a terminal's action value; this build's
+        /// numbers): as a push button, as a switch toggled by each pulse, or timed (on the edge, up to a maximum).</summary>
+        [Flags]
+        public enum AccionRelacion : uint
+        {
+            Pulsador = 0x01,
+            SwitchEncendidoPorImpulso = 0x02,
+            Temporizador = 0x04,
+            AccionEnFlanco = 0x08,
+            TemporizadorConMaximo = 0x10
+        }
+
         /// <summary>A parameter number and its value as text.</summary>
         [Serializable]
         public class ParConfig

@@ -4,5 +4,9 @@ namespace Protocolo
     public class S19
     {
         public byte[] Datos { get; set; }
+        /// <summary>Address where the image starts.</summary>
+        public uint Base { get; set; }
+        /// <summary>Peripheral type the image is for.</summary>
+        public int TipoPeriferico { get; set; }
     }
 }

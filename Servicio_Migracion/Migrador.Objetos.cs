@@ -116,11 +116,27 @@ namespace Servicio_Migracion
             }
         }
 
-        /// <summary>Where a reason of a task comes from.</summary>
-        public enum TipoMotivo
+        /// <summary>The source's reason of an exported task (its ID there).</summary>
+        public class TipoMotivo
         {
-            Qualeto,
-            Origen
+            public int ID { get; }
+
+            public TipoMotivo(int id)
+            {
+                ID = id;
+            }
+        }
+
+        /// <summary>A short pause between the reads of a long export, so the database serves others meanwhile.</summary>
+        public static void Descansa()
+        {
+            System.Threading.Thread.Sleep(50);
+        }
+
+        /// <summary>A row whose item here is known by text (an ID of the destination, or "" for none).</summary>
+        public static void NuevoRegistroMigracion(object objeto, string idQualeto, string tabla)
+        {
+            NuevoRegistroMigracion(objeto, int.TryParse(idQualeto, out int id) ? id : 0, tabla);
         }
 
         /// <summary>
@@ -134,6 +150,12 @@ namespace Servicio_Migracion
             public object ObjetoAMigrar { get; set; }
 
             public object ObjetoDestino { get; set; }
+
+            /// <summary>False: what is made is not recorded in MIG_Migracion (the source keeps its own mark).</summary>
+            public bool GuardarObjetoEnTablaMigracion { get; set; } = true;
+
+            /// <summary>Whether the object's zones are migrated too.</summary>
+            public bool MigrarZonas { get; set; }
 
             public abstract string TablaMigracion { get; }
 
@@ -169,7 +191,7 @@ namespace Servicio_Migracion
             public virtual int InsertarObjetoEnDestino()
             {
                 int id = NuevoObjetoEnDestino();
-                if (id != IDQualetoTemporal)
+                if (id != IDQualetoTemporal && GuardarObjetoEnTablaMigracion)
                     NuevoRegistroMigracion(IDObjetoAMigrar, id, TablaMigracion);
                 return id;
             }
@@ -346,6 +368,12 @@ namespace Servicio_Migracion
 
             public string TarjetaRFID { get; set; }
 
+            /// <summary>Access profile (ACC_Perfils) given to the worker, if any.</summary>
+            public int? IDPerfilAccesos { get; set; }
+
+            /// <summary>Presence profile (PREA_Perfil) given to the worker, if any.</summary>
+            public int? IDPerfilPresencia { get; set; }
+
             public virtual bool MigrarPINTrabajador => false;
 
             protected override void Actualizar(PAC_Persona persona)
@@ -367,6 +395,10 @@ namespace Servicio_Migracion
                 }
                 if (!string.IsNullOrWhiteSpace(TarjetaRFID) && !_DC.REC_Recursos.Any(r => r.NSerie == TarjetaRFID && r.IDPersona == persona.ID))
                     _DC.REC_Recursos.InsertOnSubmit(new REC_Recurso { Nombre = TarjetaRFID, NSerie = TarjetaRFID, IDTipoRecurso = (int)REC_TipoRecurso.EnumTipoSistema.Wiegand, IDPersona = persona.ID });
+                if (IDPerfilAccesos != null && !_DC.ACC_Personas.Any(a => a.IDPersona == persona.ID))
+                    _DC.ACC_Personas.InsertOnSubmit(new ACC_Persona { IDPersona = persona.ID, IDPerfil = IDPerfilAccesos });
+                if (IDPerfilPresencia != null && !_DC.PREA_Perfil_Trabajadors.Any(p => p.IDTrabajador == persona.ID))
+                    _DC.PREA_Perfil_Trabajadors.InsertOnSubmit(new PREA_Perfil_Trabajador { IDTrabajador = persona.ID, IDPerfil = IDPerfilPresencia.Value });
                 _DC.SubmitChanges();
                 AsociarUsuarioGrupo();
             }
@@ -559,7 +591,7 @@ namespace Servicio_Migracion
             public override object IDObjetoAMigrar => IDPlan;
 
             /// <summary>Source ID of the plan's reason (in the reasons' migration table).</summary>
-            public string IDMotivoAccion { get; set; }
+            public object IDMotivoAccion { get; set; }
 
             public int IDMotivoAccionResiplus { get; set; }
 
@@ -569,7 +601,7 @@ namespace Servicio_Migracion
 
             public string ValueId { get; set; }
 
-            public SAProgramacionAviso_Periodico ProgramacionPeriodica { get; set; }
+            public SAProgramacionAviso ProgramacionPeriodica { get; set; }
 
             public SAMotivoCodificacion Motivo { get; set; }
 
@@ -627,6 +659,27 @@ namespace Servicio_Migracion
         public class ObjetoMigrableAlarma
         {
             public static string NombreTablaMigracion => "Alarma";
+
+            /// <summary>How the dates of an exported alarm are written.</summary>
+            public const string FORMATO_FECHA = "yyyy-MM-dd HH:mm:ss";
+        }
+
+        /// <summary>A terminal (REC_Recurso) of the source related to one here.</summary>
+        public class ObjetoMigrableTerminal : ObjetoMigrable
+        {
+            public static string NombreTablaMigracion => "Terminal";
+
+            public override string TablaMigracion => NombreTablaMigracion;
+
+            public override object IDObjetoAMigrar => ((REC_Recurso)ObjetoAMigrar).ID;
+
+            public override int NuevoObjetoEnDestino()
+            {
+                REC_Recurso recurso = new REC_Recurso { Nombre = ((REC_Recurso)ObjetoAMigrar).Nombre, NSerie = ((REC_Recurso)ObjetoAMigrar).NSerie, IDTipoRecurso = ((REC_Recurso)ObjetoAMigrar).IDTipoRecurso };
+                _DC.REC_Recursos.InsertOnSubmit(recurso);
+                _DC.SubmitChanges();
+                return recurso.ID;
+            }
         }
     }
 }

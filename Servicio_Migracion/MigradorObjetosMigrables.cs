@@ -30,6 +30,9 @@ namespace Servicio_Migracion
 
             protected abstract bool EsMigradorPlanes { get; }
 
+            /// <summary>Whether the configuration migrates zones (clients then get their beds).</summary>
+            protected bool MigrarZonas => Configuracion?.MigrarZonas == true;
+
             /// <summary>IDs (of MIG_Migracion rows) of what the delete pass removes.</summary>
             protected abstract List<int> IDQualetoAEliminar { get; }
 

@@ -9,7 +9,7 @@ using static Servicio_IntegracionRoamAlert.FServicioRoamAlert;
 
 namespace Servicio_IntegracionRoamAlert
 {
-    public class BusRoamAlert
+    public partial class BusRoamAlert
     {
         public class Receiver
         {
@@ -139,7 +139,7 @@ namespace Servicio_IntegracionRoamAlert
             }
         }
 
-        public class PotenciaRecibida
+        public partial class PotenciaRecibida
         {
             public UInt32 Receiver { get; set; }
             public byte RSSI { get; set; }

@@ -320,7 +320,7 @@ namespace Servicio_IntegracionRoamAlert
                     REC_Recurso recBD = dc.REC_Recursos.FirstOrDefault(x => x.ID == rec.IDRecurso);
                     if (recBD == null)
                         return;
-                    ConfiguracionRecursoXML conf = recBD.LeerConfiguracion();
+                    ConfiguracionRecursoXML conf = recBD.LeerConfiguracion() as ConfiguracionRecursoXML;
                     // Only configurations of type ReceiverRoamAlert keep a maximum power. Any
                     // other configuration type is left unchanged.
                     if (conf is ReceiverRoamAlert)
@@ -365,7 +365,7 @@ namespace Servicio_IntegracionRoamAlert
                     REC_Recurso recBD = dc.REC_Recursos.FirstOrDefault(x => x.ID == rec.IDRecurso);
                     if (recBD == null)
                         return;
-                    ConfiguracionRecursoXML conf = recBD.LeerConfiguracion();
+                    ConfiguracionRecursoXML conf = recBD.LeerConfiguracion() as ConfiguracionRecursoXML;
                     if (conf is ReceiverRoamAlert)
                     {
                         // Le machacamos la la potencia máxima
@@ -872,7 +872,7 @@ namespace Servicio_IntegracionRoamAlert
                     return;
                 }
                 REC_Recurso reccurso = dc.REC_Recursos.FirstOrDefault(x => x.ID == recCodigo.IDRecurso);
-                config = reccurso?.LeerConfiguracion();
+                config = reccurso?.LeerConfiguracion() as ConfiguracionRecursoXML;
                 if (config == null)
                 {
                     PGMessageBox.Error("Error cargando la configuración del recurso en la BD.");
@@ -945,7 +945,7 @@ namespace Servicio_IntegracionRoamAlert
                         continue;
                     }
                     REC_Recurso reccurso = dc.REC_Recursos.FirstOrDefault(x => x.ID == recCodigo.IDRecurso);
-                    ConfiguracionRecursoXML config = reccurso?.LeerConfiguracion();
+                    ConfiguracionRecursoXML config = reccurso?.LeerConfiguracion() as ConfiguracionRecursoXML;
                     if (config == null)
                     {
                         EscribirMensaje("", "Error cargando la configuración del recurso " + ((uint)fila2.Tag).ToString("X6") + " en la BD.", TipoMensajeLog.ERROR);

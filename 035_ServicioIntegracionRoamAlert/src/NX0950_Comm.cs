@@ -4,6 +4,7 @@ namespace Servicio_IntegracionRoamAlert
     using System.Linq;
     using static ActualizacionFW;
     using PAComun;
+    using ConfiguracionRecursosXML = PAComun.ConfiguracionRecursosXML;
 
     /// <summary>
     /// Firmware and settings update for the NX0950. A start message carries the size and CRC. Then,

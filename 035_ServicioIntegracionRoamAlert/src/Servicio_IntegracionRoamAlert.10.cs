@@ -13,7 +13,7 @@ namespace Servicio_IntegracionRoamAlert
 {
     public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
     {
-        public class ReceiverRecibido
+        public partial class ReceiverRecibido
         {
             public uint ID { get; set; }
             public System.Drawing.Point Posicion { get; set; }

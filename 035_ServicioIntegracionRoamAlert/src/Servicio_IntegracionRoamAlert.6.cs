@@ -346,7 +346,7 @@ namespace Servicio_IntegracionRoamAlert
 					// the position itself was rejected.
 					if (alarmaDiferida)
 					{
-						this.EscribirLogPotenciasRecibidas("Lanzando alarma postpuesta de botón del tag " + tag.Tag.ToString("X6"));
+						EscribirLogPotenciasRecibidas("Lanzando alarma postpuesta de botón del tag " + tag.Tag.ToString("X6"));
 						paso = 43;
 						this.GenerarAlarmaBoton(tag.Tag);
 						paso = 44;

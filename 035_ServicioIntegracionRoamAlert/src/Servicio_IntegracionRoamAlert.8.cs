@@ -765,7 +765,7 @@ namespace Servicio_IntegracionRoamAlert
             if (EscribirLogEnFichero) GuardarMensajeEnFichero(mensaje);
             if (_Ventana != null && _Ventana._IgnorarMensajesTagDesconocido && mensajeTagDesconocido) return;
             if (_Ventana != null && _Ventana._IgnorarMensajesNX036x && mensajeNX036x) return;
-            if (_Ventana != null && _Ventana._IgnorarMensajesDebug && tipo == FServicioRoamAlert.TipoMensajeLog.INFORMACIÓN) return;
+            if (_Ventana != null && _Ventana._IgnorarMensajesDebug && tipo == FServicioRoamAlert.TipoMensajeLog.DEBUG) return;
             EscribirMensajeLog(bus, mensaje, tipo);
         }
 

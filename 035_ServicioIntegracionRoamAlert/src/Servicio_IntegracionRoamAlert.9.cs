@@ -51,7 +51,7 @@ namespace Servicio_IntegracionRoamAlert
 
         public static int TIEMPO_ENTRE_ALARMAS = 70;
         private static Object _ObjetoLockable = new Object();
-        internal class Receiver
+        internal partial class Receiver
         {
             public int IDRecurso { get; set; }
             public UInt32 ID { get; set; }

@@ -193,7 +193,7 @@ namespace Servicio_IntegracionRoamAlert
             {
                 foreach (var zona in perfilesZonas[idPerfilGlobal.Value])
                 {
-                    var perfilZona = new PAComun.Clases.Areas.Servicios.Servicio_IntegracionRoamAlert.ZonaPerfil();
+                    var perfilZona = new ZonaPerfil();
                     perfilZona.Aplica = zona.Aplica;
                     perfilZona.IDZona = zona.IDZona;
                     perfilZona.EsPermitida = zona.EsPermitida;
@@ -219,7 +219,7 @@ namespace Servicio_IntegracionRoamAlert
                     else
                     {
                         //esta la añadimos
-                        var newPerfilZona = new PAComun.Clases.Areas.Servicios.Servicio_IntegracionRoamAlert.ZonaPerfil();
+                        var newPerfilZona = new ZonaPerfil();
                         newPerfilZona.Aplica = zona.Aplica;
                         newPerfilZona.IDZona = zona.IDZona;
                         newPerfilZona.EsPermitida = zona.EsPermitida;

@@ -551,7 +551,7 @@ namespace Servicio_Telefonia
         /// <param name="tipo">Tipo de llamada que espera (Teleprogramación, time-recording, acción del configurador, perifericos, etc)</param>
         /// <param name="extra">Información extra que depende del tipo</param>
         /// <param name="extra2">Información extra que depende del tipo</param>
-        public void EsperarLlamada(int idLineaIP, int idTerminal, String extension, LlamadaEsperada.TTipoLlamada tipo, Object extra, Object extra2)
+        public void EsperarLlamada(int idLineaIP, int idTerminal, String extension, LlamadaEsperada.TTipoLlamada tipo, Object extra, Object extra2 = null)
         {
             LlamadaEsperada llamada = new LlamadaEsperada();
             llamada.IDLineaIP = idLineaIP;

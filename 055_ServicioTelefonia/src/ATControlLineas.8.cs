@@ -205,6 +205,8 @@ namespace Servicio_Telefonia
                 ALARMA,
                 CODIFICACION,
 				ALARMADIRECTA,
+				NORMAL,
+				ATX,
 			}
             public DateTime FechaInicio { get; set; }
             public string Extension { get; set; }

@@ -218,7 +218,7 @@ namespace Servicio_Telefonia
             _ThreadControlIP.Start();
         }
 
-        public static void IncluirInformacionControlPlaca(string informacion, string direccionIP)
+        public static void IncluirInformacionControlPlaca(string informacion, string direccionIP = null)
         {
             // Writing happens only if the activity log file is open. Otherwise, the message is
             // dropped. The IP argument is not used.

@@ -661,7 +661,7 @@ namespace Servicio_Telefonia
             return evento.GUID;
         }
 
-        internal void CrearAlarmaGuid(Guid? idLinea, PAComun.SistemaAvisos.SAAviso aviso, bool ejecutarAcciones, bool esRedisparo, bool abrirAudio, string textoCorto, int? IDTerminalOrigen, string extension, SBA_TipoAlarma.EnumTipoSistema tipoAlarma, string nombre)
+        internal void CrearAlarmaGuid(Guid? idLinea, PAComun.SistemaAvisos.SAAviso aviso, bool ejecutarAcciones, bool esRedisparo, bool abrirAudio, string textoCorto, int? IDTerminalOrigen = null, string extension = null, SBA_TipoAlarma.EnumTipoSistema tipoAlarma = SBA_TipoAlarma.EnumTipoSistema.ALARMA, string nombre = null)
         {
             CrearAlarmaGuid(idLinea, aviso, ejecutarAcciones, esRedisparo, abrirAudio, textoCorto, IDTerminalOrigen, extension, tipoAlarma, null, nombre);
         }
@@ -699,7 +699,7 @@ namespace Servicio_Telefonia
         {
             return _AlarmasOnline.Where(x => x.IDZona == IDZona && Math.Abs((x.FechaAlarma - fecha).TotalMinutes) < 2).Count() != 0;
         }
-        internal bool ExisteAceptarEnviadaOnline(int IDZona, DateTime fecha)
+        internal bool ExisteAceptarEnviadaOnline(int? IDZona, DateTime fecha)
         {
             return _AlarmasOnline.Where(x => x.IDZona == IDZona && Math.Abs((x.FechaAceptar - fecha).TotalMinutes) < 2).Count() != 0;
         }

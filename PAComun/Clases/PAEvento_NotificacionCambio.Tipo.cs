@@ -16,7 +16,9 @@ namespace PAComun.Clases
             Imagenes,
             ConfigModificadaReglasAlarma,
             ConfigModificadaZonas,
-            CambioProcesos
+            CambioProcesos,
+            /// <summary>Places and clients may have changed (a migration run).</summary>
+            General
         }
 
         public TipoNotificacion Tipo { get; set; }

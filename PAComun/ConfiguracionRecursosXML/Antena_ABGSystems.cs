@@ -3,7 +3,7 @@ using PGNucleo;
 namespace PAComun.ConfiguracionRecursosXML
 {
     /// <summary>Configuration of a UHF antenna (-87) of a concentrator, for the laundry (part 025).</summary>
-    public class Antena_ABGSystems : PGObjetoSerializableXML
+    public class Antena_ABGSystems : ConfiguracionRecursoXML
     {
         public Concentrador_ID_ISC_LRU1002_EU.ServicioConcentrador Servicio { get; set; }
 

@@ -6,7 +6,7 @@ namespace PAComun.ConfiguracionRecursosXML
 
     /// <summary>A Bravero terminal (resource type -15): its network identity, whether its serial settings (ConfiguradoCOM)
     /// and its mode (Configurado) were sent, its mode (0 access, 1 attendance, 2 and 3 both), relay time and site.</summary>
-    public class DispositivoBravero : PGObjetoSerializableXML
+    public class DispositivoBravero : ConfiguracionRecursoXML
     {
         public enum TipoDispositivoBravero { SoloAccesos = 0, SoloPresencia = 1, PresenciaYAccesos = 2, PresenciaOAccesos = 3 }
 
@@ -20,7 +20,7 @@ namespace PAComun.ConfiguracionRecursosXML
     }
 
     /// <summary>An NX0381 touch screen (resource type -67): its address, own number and whether punches also go to a file.</summary>
-    public class NX0381 : PGObjetoSerializableXML
+    public class NX0381 : ConfiguracionRecursoXML
     {
         public string DireccionIP { get; set; }
         public int Identificador { get; set; }
@@ -28,7 +28,7 @@ namespace PAComun.ConfiguracionRecursosXML
     }
 
     /// <summary>A Virdi reader (resource type -36): its terminal ID, download mode, card kind, role and site.</summary>
-    public class LectorVirdi : PGObjetoSerializableXML
+    public class LectorVirdi : ConfiguracionRecursoXML
     {
         public enum TipoLectorVirdi { Presencia, Accesos }
 
@@ -40,7 +40,7 @@ namespace PAComun.ConfiguracionRecursosXML
     }
 
     /// <summary>A ZKTeco reader (resource type -601): its address and role.</summary>
-    public class LectorZKTeco : PGObjetoSerializableXML
+    public class LectorZKTeco : ConfiguracionRecursoXML
     {
         public enum TipoLectorZKTeco { Presencia, Accesos }
 
@@ -51,7 +51,7 @@ namespace PAComun.ConfiguracionRecursosXML
 
     /// <summary>A Suprema X-Pass card reader (resource type -45): network, relay pulse, role, the next log event to
     /// download, whether its network settings are still to be sent, and the incidence type of its clock-ins.</summary>
-    public class TarjeteroXPass : PGObjetoSerializableXML
+    public class TarjeteroXPass : ConfiguracionRecursoXML
     {
         public enum TipoTarjeteroXPass { Presencia, Accesos }
 

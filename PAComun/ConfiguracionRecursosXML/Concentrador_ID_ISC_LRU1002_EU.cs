@@ -3,7 +3,7 @@ using PGNucleo;
 namespace PAComun.ConfiguracionRecursosXML
 {
     /// <summary>Configuration of a FEIG ID ISC.LRU1002 UHF reader (concentrator, -86) that pushes its reads to the server.</summary>
-    public class Concentrador_ID_ISC_LRU1002_EU : PGObjetoSerializableXML
+    public class Concentrador_ID_ISC_LRU1002_EU : ConfiguracionRecursoXML
     {
         /// <summary>Which service reads the concentrator.</summary>
         public enum ServicioConcentrador

@@ -4,7 +4,7 @@ using PGNucleo;
 namespace PAComun.ConfiguracionRecursosXML
 {
     /// <summary>The centre's timetable (resource type -60): the summer and winter day hours, and which of them applies now.</summary>
-    public partial class ConfiguracionHoraria : PGObjetoSerializableXML
+    public partial class ConfiguracionHoraria : ConfiguracionRecursoXML
     {
         public TimeSpan InicioDiaVerano { get; set; } = new TimeSpan(8, 0, 0);
         public TimeSpan FinDiaVerano { get; set; } = new TimeSpan(22, 0, 0);

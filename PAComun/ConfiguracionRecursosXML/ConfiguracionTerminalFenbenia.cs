@@ -5,7 +5,7 @@ namespace PAComun.ConfiguracionRecursosXML
 {
     /// <summary>What the telephony service last read from, and programmed into, a Fenbenia terminal
     /// (REC_EstadoConfiguracionRecursos.ConfiguracionTerminal): firmware, peripherals, UCRs and access tables.</summary>
-    public partial class ConfiguracionTerminalFenbenia : PGObjetoSerializableXML
+    public partial class ConfiguracionTerminalFenbenia : ConfiguracionRecursoXML
     {
         public string VersionFW { get; set; }
         public bool ModoHospital { get; set; }

@@ -3,7 +3,7 @@ using PGNucleo;
 namespace PAComun.ConfiguracionRecursosXML
 {
     /// <summary>Configuration of an Android device of the alarm app (−68): the code it registers with, its Android ID and GCM token.</summary>
-    public partial class DispositivoAndroid : PGObjetoSerializableXML
+    public partial class DispositivoAndroid : ConfiguracionRecursoXML
     {
         public string Identificador { get; set; }
 

@@ -3,7 +3,7 @@ using PGNucleo;
 namespace PAComun.ConfiguracionRecursosXML
 {
     /// <summary>Configuration of a staff mobile (−77): its extension, and whether it is called through a P2P address.</summary>
-    public partial class DispositivoMovil : PGObjetoSerializableXML
+    public partial class DispositivoMovil : ConfiguracionRecursoXML
     {
         public string Telefono { get; set; }
 
@@ -20,7 +20,7 @@ namespace PAComun.ConfiguracionRecursosXML
     }
 
     /// <summary>Configuration of a location tag (RoamAlert): its code.</summary>
-    public partial class DispositivoRoamAlert : PGObjetoSerializableXML
+    public partial class DispositivoRoamAlert : ConfiguracionRecursoXML
     {
         public string Codigo { get; set; }
     }

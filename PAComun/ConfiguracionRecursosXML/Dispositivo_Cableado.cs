@@ -3,7 +3,7 @@ using PGNucleo;
 namespace PAComun.ConfiguracionRecursosXML
 {
     /// <summary>Configuration of a device wired to an input (Posicion) of a module of its parent terminal.</summary>
-    public partial class Dispositivo_Cableado : PGObjetoSerializableXML
+    public partial class Dispositivo_Cableado : ConfiguracionRecursoXML
     {
         public enum EnumModulo
         {

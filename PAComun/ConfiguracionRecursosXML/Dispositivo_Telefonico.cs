@@ -3,7 +3,7 @@ using PGNucleo;
 namespace PAComun.ConfiguracionRecursosXML
 {
     /// <summary>Configuration of a device reached by phone: its extension.</summary>
-    public partial class Dispositivo_Telefonico : PGObjetoSerializableXML
+    public partial class Dispositivo_Telefonico : ConfiguracionRecursoXML
     {
         public string Telefono { get; set; }
     }

@@ -9,7 +9,7 @@ namespace PAComun.ConfiguracionRecursosXML
     }
 
     /// <summary>A device with a network address (the IP terminals and boards under a terminal).</summary>
-    public partial class Dispositivo_IP : PGObjetoSerializableXML
+    public partial class Dispositivo_IP : ConfiguracionRecursoXML
     {
         public string IP { get; set; }
         public string Mac { get; set; }
@@ -30,7 +30,7 @@ namespace PAComun.ConfiguracionRecursosXML
     }
 
     /// <summary>NX0392 input board on a terminal's bus.</summary>
-    public partial class NX0392 : PGObjetoSerializableXML
+    public partial class NX0392 : ConfiguracionRecursoXML
     {
         public enum EnumModulo { Base = 0 }
 
@@ -39,23 +39,23 @@ namespace PAComun.ConfiguracionRecursosXML
     }
 
     /// <summary>The newer bus devices: they keep their position in DispositivoBus.</summary>
-    public partial class NewNX0392 : PGObjetoSerializableXML
+    public partial class NewNX0392 : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0120 : PGObjetoSerializableXML
+    public partial class NewNX0120 : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0125 : PGObjetoSerializableXML
+    public partial class NewNX0125 : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
     /// <summary>A MEDIP terminal (resource type -200), reached by SIP at its extension through the Dravavio gateway.</summary>
-    public partial class TerminalMEDIP : PGObjetoSerializableXML
+    public partial class TerminalMEDIP : ConfiguracionRecursoXML
     {
         public string ExtensionSIP { get; set; }
     }

@@ -3,7 +3,7 @@ using PGNucleo;
 namespace PAComun.ConfiguracionRecursosXML
 {
     /// <summary>Configuration of an NX8751 Ethernet hub of the 433 MHz wireless alarms.</summary>
-    public class ConcentradorElectroNeX : PGObjetoSerializableXML
+    public class ConcentradorElectroNeX : ConfiguracionRecursoXML
     {
         public string DireccionIP { get; set; }
 
@@ -11,7 +11,7 @@ namespace PAComun.ConfiguracionRecursosXML
     }
 
     /// <summary>Configuration of a 433 MHz detector or remote: its radio code, alarm type (0 technical, 2 none, else rearm) and texts.</summary>
-    public class DispositivoElectroNeX : PGObjetoSerializableXML
+    public class DispositivoElectroNeX : ConfiguracionRecursoXML
     {
         public string Codigo { get; set; }
 

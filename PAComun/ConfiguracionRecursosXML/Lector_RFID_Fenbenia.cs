@@ -3,7 +3,7 @@ using PGNucleo;
 namespace PAComun.ConfiguracionRecursosXML
 {
     /// <summary>Configuration of a Fenbenia RFID reader on a terminal's bus: what a card does and the access output it drives.</summary>
-    public partial class Lector_RFID_Fenbenia : PGObjetoSerializableXML
+    public partial class Lector_RFID_Fenbenia : ConfiguracionRecursoXML
     {
         public enum AccionTarjeta
         {

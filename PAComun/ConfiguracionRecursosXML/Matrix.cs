@@ -168,9 +168,9 @@ namespace PAComun.ConfiguracionRecursosXML
     }
 
     /// <summary>NX0125 RFID access reader (resource type -17).</summary>
-    public class Lector_RFID_NX0125 : LectorMatrix
+    public partial class Lector_RFID_NX0125 : LectorMatrix
     {
-        public enum AccionTarjeta { NoSeRealizanAccionesConTarjetas, ControlAccesosPendientesProsec }
+        public enum AccionTarjeta { NoSeRealizanAccionesConTarjetas, ControlAccesosPendientesProsec, Añadir, AñadirGuardarControlAccesos }
 
         public enum SalidaModulo { RELE_CA, RELE_CB, RELE_CC, RELE_CD, K1, K2, K3, K4 }
 
@@ -264,7 +264,7 @@ namespace PAComun.ConfiguracionRecursosXML
 namespace PAComun.ConfiguracionRecursosXML
 {
     /// <summary>NX0015 IP terminal (resource type -44): its network settings.</summary>
-    public partial class NX0015 : PGObjetoSerializableXML
+    public partial class NX0015 : ConfiguracionRecursoXML
     {
         public string Mac { get; set; }
         public string IP { get; set; }
@@ -274,7 +274,7 @@ namespace PAComun.ConfiguracionRecursosXML
     }
 
     /// <summary>IP terminal of the -500/-516 types: its network settings.</summary>
-    public partial class NewTerminalIP : PGObjetoSerializableXML
+    public partial class NewTerminalIP : ConfiguracionRecursoXML
     {
         public string DireccionMAC { get; set; }
         public string DireccionIP { get; set; }

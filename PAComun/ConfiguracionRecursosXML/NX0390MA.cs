@@ -3,7 +3,7 @@ using PGNucleo;
 namespace PAComun.ConfiguracionRecursosXML
 {
     /// <summary>Configuration of an NX0390 "MA" console (resource type −66): its address and what it allows.</summary>
-    public partial class NX0390MA : PGObjetoSerializableXML
+    public partial class NX0390MA : ConfiguracionRecursoXML
     {
         public string IP { get; set; }
 

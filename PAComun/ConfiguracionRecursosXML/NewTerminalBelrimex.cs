@@ -3,7 +3,7 @@ using PGNucleo;
 namespace PAComun.ConfiguracionRecursosXML
 {
     /// <summary>Configuration of a Belrimex terminal: the texts of its alarms (long, medium, short; call and toilet call).</summary>
-    public partial class NewTerminalBelrimex : PGObjetoSerializableXML
+    public partial class NewTerminalBelrimex : ConfiguracionRecursoXML
     {
         public string TextoAlarmaLargo { get; set; }
 

@@ -2,7 +2,7 @@ using PGNucleo;
 
 namespace PAComun.ConfiguracionRecursosXML
 {
-    public partial class NewGeneradorAlarma : PGObjetoSerializableXML
+    public partial class NewGeneradorAlarma : ConfiguracionRecursoXML
     {
         public enum TipoDispositivo
         {
@@ -34,7 +34,7 @@ namespace PAComun.ConfiguracionRecursosXML
         }
     }
 
-    public partial class NewControlLEDAlarma : PGObjetoSerializableXML
+    public partial class NewControlLEDAlarma : ConfiguracionRecursoXML
     {
         public enum TipoDispositivoLED
         {
@@ -46,7 +46,7 @@ namespace PAComun.ConfiguracionRecursosXML
         }
     }
 
-    public partial class NewControlSalidaConEntrada : PGObjetoSerializableXML
+    public partial class NewControlSalidaConEntrada : ConfiguracionRecursoXML
     {
         public enum TipoDispositivoControl
         {
@@ -58,7 +58,7 @@ namespace PAComun.ConfiguracionRecursosXML
         }
     }
 
-    public partial class NewConfiguracionZona : PGObjetoSerializableXML
+    public partial class NewConfiguracionZona : ConfiguracionRecursoXML
     {
     }
 
@@ -79,135 +79,135 @@ namespace PAComun.ConfiguracionRecursosXML
     }
 
     /// <summary>The bus devices of the IP terminals (resource types -300.., -5xx, -7x, -93): their bus position.</summary>
-    public partial class NewNX0590R : PGObjetoSerializableXML
+    public partial class NewNX0590R : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0590G : PGObjetoSerializableXML
+    public partial class NewNX0590G : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0590B : PGObjetoSerializableXML
+    public partial class NewNX0590B : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0590RG : PGObjetoSerializableXML
+    public partial class NewNX0590RG : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0590GB : PGObjetoSerializableXML
+    public partial class NewNX0590GB : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0590RB : PGObjetoSerializableXML
+    public partial class NewNX0590RB : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0591R : PGObjetoSerializableXML
+    public partial class NewNX0591R : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0591G : PGObjetoSerializableXML
+    public partial class NewNX0591G : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0591B : PGObjetoSerializableXML
+    public partial class NewNX0591B : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0591RG : PGObjetoSerializableXML
+    public partial class NewNX0591RG : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0591GB : PGObjetoSerializableXML
+    public partial class NewNX0591GB : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0591RB : PGObjetoSerializableXML
+    public partial class NewNX0591RB : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0389 : PGObjetoSerializableXML
+    public partial class NewNX0389 : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0030 : PGObjetoSerializableXML
+    public partial class NewNX0030 : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0034 : PGObjetoSerializableXML
+    public partial class NewNX0034 : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0037 : PGObjetoSerializableXML
+    public partial class NewNX0037 : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0171 : PGObjetoSerializableXML
+    public partial class NewNX0171 : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0173 : PGObjetoSerializableXML
+    public partial class NewNX0173 : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0172 : PGObjetoSerializableXML
+    public partial class NewNX0172 : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0390 : PGObjetoSerializableXML
+    public partial class NewNX0390 : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0397R : PGObjetoSerializableXML
+    public partial class NewNX0397R : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0397G : PGObjetoSerializableXML
+    public partial class NewNX0397G : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
-    public partial class NewNX0397B : PGObjetoSerializableXML
+    public partial class NewNX0397B : ConfiguracionRecursoXML
     {
         public DispositivoBus DispositivoBus { get; set; } = new DispositivoBus();
     }
 
     /// <summary>The wireless devices of the IP terminals: pairing code (Codigo) and position.</summary>
-    public partial class NewNX0320 : PGObjetoSerializableXML
+    public partial class NewNX0320 : ConfiguracionRecursoXML
     {
         public uint Codigo { get; set; }
         public int Posicion { get; set; }
     }
 
-    public partial class NX1301 : PGObjetoSerializableXML
+    public partial class NX1301 : ConfiguracionRecursoXML
     {
         public uint Codigo { get; set; }
         public int Posicion { get; set; }
     }
 
-    public partial class NewDispositivoInalambrico : PGObjetoSerializableXML
+    public partial class NewDispositivoInalambrico : ConfiguracionRecursoXML
     {
         public uint Codigo { get; set; }
         public int Posicion { get; set; }
@@ -215,7 +215,7 @@ namespace PAComun.ConfiguracionRecursosXML
 
     /// <summary>Room control unit (UCR, resource type Recurso.UCR): its code, the position it asks for and the one the
     /// IP terminal configuration service gave it.</summary>
-    public partial class NewNX0130 : PGObjetoSerializableXML
+    public partial class NewNX0130 : ConfiguracionRecursoXML
     {
         public uint Codigo { get; set; }
         public int? Posicion { get; set; }

@@ -22,7 +22,7 @@ namespace PAComun.ConfiguracionRecursosXML
         {
             NoDefinido = -1,
             Base = 0,
-            Intelbus_ExpSal = 128
+            Intelbus_ExpSal1 = 128
         }
 
         public enum EnumDestino

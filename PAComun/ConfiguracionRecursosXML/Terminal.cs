@@ -33,6 +33,7 @@ namespace PAComun.ConfiguracionRecursosXML
 
         /// <summary>The terminal's state as last read (ConfiguracionTerminalFenbenia, ConfiguracionNX0340…).</summary>
         [XmlElement(typeof(ConfiguracionTerminalFenbenia))]
+        [XmlElement(typeof(ConfiguracionNX0340)), XmlElement(typeof(ConfiguracionTerminal1200)), XmlElement(typeof(ConfiguracionTerminal2100))]
         public object ConfiguracionTerminal { get; set; }
     }
 }

@@ -40,7 +40,7 @@ namespace PAComun.ServicioAlarmas
         public enum ResultadoConsulta { NoPendiente, CodificacionPendiente, TareaExistente, PuedeCrearTarea, PuedeCrearTarea_PL, CambiaEstado,
             NO_EXISTEN_CODIFICACIONES_PENDIENTES = NoPendiente, CODIFICACIONES_PENDIENTES_ALARMA = CodificacionPendiente,
             CODIFICACIONES_PENDIENTES_PUEDE_FINALIZAR_TAREAS = TareaExistente, CODIFICACIONES_PENDIENTES_PUEDE_INICIAR_TAREAS = PuedeCrearTarea,
-            CODIFICACIONES_PENDIENTES_CAMBIA_ESTADO = CambiaEstado }
+            CODIFICACIONES_PENDIENTES_CAMBIA_ESTADO = CambiaEstado, OK = NoPendiente }
 
         public ResultadoConsulta Resultado { get; set; }
         public Guid Referencia { get; set; }

@@ -24,6 +24,8 @@ namespace PAComun.SistemaAvisos
         Automatica = CualquierRecurso,
         Aceptase = CualquierRecurso,
         /// <summary>Assigned as CualquierRecurso, with no audio message.</summary>
-        NoMostrarAudio = 5
+        NoMostrarAudio = 5,
+        Conocimiento = CualquierRecurso,
+        LocalGuardias = AsignadoAsociacionZona
     }
 }

@@ -50,6 +50,8 @@ namespace PGNucleo
             {
                 Campo c;
                 if (p.PropertyType == typeof(bool)) c = new CampoCheck();
+                else if (p.GetCustomAttribute<ComboAttribute>() is ComboAttribute combo)
+                    c = new CampoCombo { DataSource = o.GetType().GetProperty(combo.Origen)?.GetValue(o), DisplayMember = combo.DisplayMember, ValueMember = combo.ValueMember };
                 else if (p.PropertyType.IsEnum)
                     c = new CampoCombo { DataSource = Enum.GetValues(p.PropertyType).Cast<object>().Select(v => new ParCombo(v.ToString(), v)).ToList(), DisplayMember = "Texto", ValueMember = "Valor" };
                 else c = new CampoTexto();
@@ -102,7 +104,7 @@ namespace PGNucleo
             base.OnControlAdded(e);
             Campo campo = Configuracion.FirstOrDefault(x => x.Editor == e.Control);
             if (campo == null) return;
-            EventHandler cambio = (s, a) => ValorCambiado?.Invoke(this, campo, a);
+            EventHandler cambio = (s, a) => { ValorCambiado?.Invoke(this, campo, a); campo.OnValorCambiado(this, a); };
             if (e.Control is CheckBox ch) ch.CheckedChanged += cambio;
             else if (e.Control is ComboBox co) co.SelectedIndexChanged += cambio;
             else e.Control.TextChanged += cambio;

@@ -56,6 +56,7 @@ namespace PGNucleo
 
         public class CampoSaltoColumna : Campo
         {
+            public int? PorcentajeAncho { get; set; }
             internal override Control CrearEditor() => null;
         }
 
@@ -107,6 +108,7 @@ namespace PGNucleo
             public delegate void BotonPulsado_Delegate(object sender, CampoBoton campo, EventArgs e);
             public event BotonPulsado_Delegate Click;
             public bool CentrarTexto { get; set; }
+            public bool MostrarEtiqueta { get; set; } = true;
             string _TextoBoton;
             public string TextoBoton { get { return _TextoBoton; } set { _TextoBoton = value; if (Editor != null) Editor.Text = value; } }
             internal override Control CrearEditor()

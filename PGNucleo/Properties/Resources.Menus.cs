@@ -10,5 +10,17 @@ namespace PGNucleo.Properties
         public static Bitmap PGMessageBox_Aviso => new Bitmap(16, 16);
 
         public static Bitmap Editar => new Bitmap(16, 16);
+
+        public static Bitmap BotonNuevo => new Bitmap(16, 16);
+
+        public static Bitmap PGMessageBox_Info => new Bitmap(16, 16);
+
+        public static Bitmap PGMessageBox_Error => new Bitmap(16, 16);
+
+        public static Bitmap Asignar => new Bitmap(16, 16);
+
+        public static Bitmap Actualizar => new Bitmap(16, 16);
+
+        public static Bitmap Iteracion => new Bitmap(16, 16);
     }
 }

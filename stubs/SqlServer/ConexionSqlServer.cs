@@ -127,11 +127,20 @@ namespace SqlServer
                 if (coma >= fin) continue;
                 string tipo = Regex.Replace(sql.Substring(ini, coma - ini).Trim(), @"\(\s*MAX\s*\)", "", RegexOptions.IgnoreCase); // NVarChar(MAX): NVarChar
                 string expr = sql.Substring(coma + 1, fin - coma - 1);
-                string cambio = tipo.Equals("Date", StringComparison.OrdinalIgnoreCase) ? "datetime(date(" + expr + "))"
+                // CONVERT(VarChar(n), fecha, 8|108): the time hh:mm:ss; another style keeps the value as kept
+                Match estilo = Regex.Match(expr, @",\s*(\d+)\s*$");
+                if (estilo.Success)
+                    expr = (estilo.Groups[1].Value == "8" || estilo.Groups[1].Value == "108" ? "time(" : "(") + expr.Substring(0, estilo.Index) + ")";
+                // (N)(Var)Char(n): the text cut to n characters
+                Match largo = Regex.Match(tipo, @"^N?(Var)?Char\s*\(\s*(\d+)\s*\)$", RegexOptions.IgnoreCase);
+                string cambio = largo.Success ? "substr(CAST(" + expr + " AS TEXT), 1, " + largo.Groups[2].Value + ")"
+                    : tipo.Equals("Date", StringComparison.OrdinalIgnoreCase) ? "datetime(date(" + expr + "))"
                     : tipo.IndexOf("Date", StringComparison.OrdinalIgnoreCase) >= 0 || tipo.IndexOf("Time", StringComparison.OrdinalIgnoreCase) >= 0
                     ? "(" + expr + ")" : "CAST(" + expr + " AS " + tipo + ")";
                 sql = sql.Substring(0, c) + cambio + sql.Substring(fin + 1);
             }
+            // ISNULL(a, b): IFNULL
+            sql = Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL(", RegexOptions.IgnoreCase);
             // SELECT TOP (n) ...: LIMIT n al final de esa SELECT (la última primero, por las anidadas)
             MatchCollection tops = Regex.Matches(sql, @"\bTOP\s*\(\s*(\d+|@\w+)\s*\)", RegexOptions.IgnoreCase);
             for (int t = tops.Count - 1; t >= 0; t--)

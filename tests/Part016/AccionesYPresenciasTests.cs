@@ -38,6 +38,37 @@ namespace PAServidor.Tests.Part016
             Assert.NotNull(sonda.Esperar<PAComun.ServicioEnvioSMS.EnviarSMS>(x => x.NumeroDestino == "600100200", 10000));
         }
 
+        // Issue 11, job 3: an alarm that no rule covers tells ErrorEjecucionAcciones and opens an incidence (-17) only in
+        // a build without DEBUG; in a DEBUG build (as the tests run) neither happens.
+        [Fact]
+        public void AlarmaSinRegla_SoloSinDEBUG_AvisaDelErrorYCreaIncidencia()
+        {
+            Iniciar();
+            using (BDDataContext dc = new BDDataContext())
+                dc.ExecuteCommand("DELETE FROM SAT_ReglaAlarmas WHERE IDZona IS NULL AND IDRecurso IS NULL AND IDTipoRecurso IS NULL");
+            Sonda errores = Sonda.Escuchar(typeof(ErrorEjecucionAcciones));
+            CrearAlarma alarma = Alarma(0, "Alarma sin regla");
+            alarma.Aviso.Origen = SAActorAviso.De(SATipoActor.Trabajador, 4343);
+
+            int id = Crear(alarma);
+
+            // The engine's events go out in order: once the answer to a later query is back, its error has been sent too.
+            Sonda marca = Sonda.Escuchar(typeof(RespuestaConsultaCodificacion));
+            ConsultarCodificacionPendiente consulta = new ConsultarCodificacionPendiente { IDZona = 1 };
+            Programa.Servidor.EnviarEvento(null, consulta);
+            Assert.NotNull(marca.Esperar<RespuestaConsultaCodificacion>(x => x.Referencia == consulta.GUID));
+            bool incidencia;
+            using (BDDataContext dc = new BDDataContext())
+                incidencia = dc.REC_Incidencias.Any(x => x.IDRecurso == 4343 && x.IDTipoIncidencia == -17);
+#if DEBUG
+            Assert.Empty(errores.Recibidos);
+            Assert.False(incidencia);
+#else
+            Assert.Equal(id, ((ErrorEjecucionAcciones)errores.Recibidos.Single()).IDAviso);
+            Assert.True(incidencia);
+#endif
+        }
+
         // Issue 11, job 4: accepting an alarm does its pending action (a row of SBA_AccionRealizadas) and answers.
         [Fact]
         public void GenerarAceptacion_RealizaLaAccionYResponde()

@@ -1,8 +1,10 @@
+extern alias UCSAPI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using BD;
@@ -19,14 +21,27 @@ namespace PAServidor.Tests.Part030
     /// <summary>
     /// The service started as the program does, just behind the licence check, with a Bravero terminal (-15, serial
     /// settings not yet sent) and an NX0381 screen (-67) on 127.0.0.1; the test plays the terminals' UDP side (2000),
-    /// the screen (TCP 16666), the terminal's TCP port (1001) and the log listener (27875).
+    /// the screen (TCP 16666), the terminal's TCP port (1001) and the log listener (27875). The readers of the libraries
+    /// are there too, each on its SDK's stand-in: a Virdi (-36, access, profile with the worker), a ZKTeco (-601,
+    /// access), an X-Pass (-45, attendance, pending configuration, found by the LAN search at another address) and an
+    /// XPass2 (-97, attendance, pending configuration).
     /// </summary>
     public class EntornoBravero : IDisposable
     {
         public const string MAC = "0011223344AA";
-        public const string TARJETA = "CARD000001";
+        public const string TARJETA = "1A000000C1";
+        public const int ID_VIRDI = 3601, ID_XPASS = 4501, ID_XPASS2 = 9701;
+        public const string IP_ZK = "127.0.0.61";
         public readonly Servicio Servicio;
-        public readonly int IDTerminal, IDPantalla, IDTrabajador;
+        public readonly int IDTerminal, IDPantalla, IDTrabajador, IDVirdi, IDZK, IDXPass, IDXPass2, IDAna;
+        public readonly zkemkeeper.LectorZKTeco ZK = new zkemkeeper.LectorZKTeco(IP_ZK) { MAC = "00:17:61:AA:BB:61", NumeroSerie = "ZK61", DesfaseReloj = TimeSpan.FromHours(1) };
+        public readonly BSSDKLib.BSSDK.Lector XPass = new BSSDKLib.BSSDK.Lector { ID = ID_XPASS, DireccionIP = "127.0.0.45", EnLAN = true };
+        /// <summary>The UCSAPI server the service started, and the Virdi terminal that connected to it (a punch in its log,
+        /// Ana enrolled on it with a print).</summary>
+        public readonly UCSAPI::RentaLia.UCSAPIClass Virdi;
+        public readonly UCSAPI::RentaLia.TerminalVirdi TerminalVirdi;
+        public static readonly DateTime HoraFichaje = DateTime.Today.AddHours(7).AddMinutes(5);
+        public readonly Suprema.SupremaAPI.Lector XPass2 = new Suprema.SupremaAPI.Lector { Id = ID_XPASS2, Hora = 1 };
         private readonly UdpClient _Udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 2000));
         private readonly UdpClient _Log = new UdpClient(new IPEndPoint(IPAddress.Loopback, 27875));
         private readonly TcpListener _Pantalla = new TcpListener(IPAddress.Loopback, 16666);
@@ -43,7 +58,7 @@ namespace PAServidor.Tests.Part030
             {
                 dc.GetTable<T>().InsertOnSubmit(fila);
                 dc.SubmitChanges();
-                return (int)((typeof(T).GetProperty("ID") ?? typeof(T).GetProperty("IDPersona")).GetValue(fila));
+                return (int)((typeof(T).GetProperty("ID") ?? typeof(T).GetProperty("IDPersona"))?.GetValue(fila) ?? 0);
             }
         }
 
@@ -57,6 +72,32 @@ namespace PAServidor.Tests.Part030
                 Configuracion = new DispositivoBravero { DireccionIP = "127.0.0.1", DireccionMAC = "00:11:22:33:44:aa" }.Serializar() });
             IDPantalla = Crear(new REC_Recurso { Nombre = "Pantalla", IDTipoRecurso = -67,
                 Configuracion = new NX0381 { DireccionIP = "127.0.0.1", Identificador = 7 }.Serializar() });
+            IDVirdi = Crear(new REC_Recurso { Nombre = "Virdi", IDTipoRecurso = -36,
+                Configuracion = new LectorVirdi { Identificador = ID_VIRDI, TipoLector = LectorVirdi.TipoLectorVirdi.Accesos }.Serializar() });
+            IDZK = Crear(new REC_Recurso { Nombre = "ZKTeco", IDTipoRecurso = -601,
+                Configuracion = new LectorZKTeco { DireccionIP = IP_ZK, TipoLector = LectorZKTeco.TipoLectorZKTeco.Accesos }.Serializar() });
+            IDXPass = Crear(new REC_Recurso { Nombre = "X-Pass", IDTipoRecurso = -45, Configuracion = new TarjeteroXPass { Identificador = ID_XPASS,
+                DireccionIP = "127.0.0.1", MascaraRed = "255.0.0.0", Gateway = "127.0.0.254", PuertoTCP = 1470, PendienteConfigurar = true, NumeroPulsos = 2, DuracionPulsoON = 3 }.Serializar() });
+            IDXPass2 = Crear(new REC_Recurso { Nombre = "XPass2", IDTipoRecurso = -97, Configuracion = new RFIDXpass2 { Identificador = ID_XPASS2,
+                DireccionIP = "127.0.0.1", MascaraRed = "255.0.0.0", Gateway = "127.0.0.254", Puerto = 51211, PendienteConfigurar = true }.Serializar() });
+            // The access profile of the Virdi and ZKTeco readers: the worker (card, and a print on the ZKTeco) and Ana,
+            // whose prints the ZKTeco reader is to enrol (deferred enrolment).
+            IDAna = Crear(new PAC_Persona { NombreCompleto = "Ana Ruiz" });
+            int perfil = Crear(new ACC_Perfil { Nombre = "Lectores" });
+            foreach (int recurso in new[] { IDVirdi, IDZK })
+                Crear(new ACC_Perfil_Recurso { IDPerfil = perfil, IDRecurso = recurso });
+            foreach (int persona in new[] { IDTrabajador, IDAna })
+                Crear(new ACC_Persona { IDPersona = persona, IDPerfil = perfil, Vigente = 1 });
+            Crear(new VIR_Persona { IDPersona = IDTrabajador, FichajeConTarjeta = true });
+            Crear(new ZK_Persona { IDPersona = IDTrabajador, FichajeConTarjeta = true, FichajeConHuella = true, EstiloVerificacion = 0x80 });
+            Crear(new ZK_Huella { IDPersona = IDTrabajador, FingerID = 6, Plantilla = "PLANTILLA-BD" });
+            Crear(new VIR_Persona { IDPersona = IDAna, FichajeConHuella = true, AltaDiferida = true });
+            Crear(new ZK_Persona { IDPersona = IDAna, AltaDiferida = true, FichajeConHuella = true, EstiloVerificacion = 0x81 });
+            ZK.Usuarios[IDAna.ToString()] = new zkemkeeper.LectorZKTeco.Usuario { EnrollNumber = IDAna.ToString(), Nombre = "Ana Ruiz", EstiloVerificacion = 0x81 };
+            ZK.Usuarios[IDAna.ToString()].Plantillas[2] = "PLANTILLA-LECTOR";
+            ZK.Registros.Add(new zkemkeeper.LectorZKTeco.Registro { EnrollNumber = IDTrabajador.ToString(), Fecha = HoraFichaje, ModoVerificacion = 4 });
+            lock (BSSDKLib.BSSDK.Lectores) BSSDKLib.BSSDK.Lectores.Add(XPass);
+            lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.Add(XPass2);
             new Thread(() => Recibir(_Udp, t => { lock (Tramas) Tramas.Add(t); })) { IsBackground = true }.Start();
             new Thread(() => Recibir(_Log, t => { lock (Log) Log.AppendLine(Encoding.ASCII.GetString(t)); })) { IsBackground = true }.Start();
             _Pantalla.Start();
@@ -65,8 +106,13 @@ namespace PAServidor.Tests.Part030
 
             Servicio = Programa.Servicio<Servicio>();
             Assert.False(Servicio.Iniciado);
-            Servicio.Configuracion = new Configuracion_Servicio_Integracion_BRAVERO { DireccionBroadcast = "127.0.0.1", NumSegundosComprobarDispositivos = 5 };
+            Servicio.Configuracion = new Configuracion_Servicio_Integracion_BRAVERO { DireccionBroadcast = "127.0.0.1", NumSegundosComprobarDispositivos = 60 };
             Programa.Servidor.IniciarServicio(Servicio);
+            Virdi = Campo<LectorHuellaVirdiLib.VServidor>("_vServidor").Virdi;
+            TerminalVirdi = Virdi.ConectarTerminal(ID_VIRDI, "127.0.0.36");
+            TerminalVirdi.Registros.Add(new UCSAPI::RentaLia.RegistroAccesoVirdi { UserID = IDTrabajador, Fecha = HoraFichaje, AuthType = 3 });
+            TerminalVirdi.Usuarios[IDAna] = new UCSAPI::RentaLia.UsuarioVirdi { UserID = IDAna, IsFinger = 1 };
+            TerminalVirdi.Usuarios[IDAna].Huellas[1] = new List<byte[]> { new byte[] { 5, 6 }, new byte[] { 7, 8 } };
         }
 
         private static void Recibir(UdpClient udp, Action<byte[]> guardar)
@@ -141,6 +187,21 @@ namespace PAServidor.Tests.Part030
             return Programa.Esperar(() => { lock (Tramas) return Tramas.Any(condicion); }, ms);
         }
 
+        /// <summary>A private field of the service (the servers of the libraries).</summary>
+        public T Campo<T>(string nombre) => (T)typeof(Servicio).GetField(nombre, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Servicio);
+
+        /// <summary>Waits for a condition on what the service's thread is changing: a read that meets a change is tried again.</summary>
+        public static bool Esperar(Func<bool> condicion, int ms = 60000)
+        {
+            return Programa.Esperar(() => { try { return condicion(); } catch (InvalidOperationException) { return false; } catch (ArgumentException) { return false; } }, ms);
+        }
+
+        public static T Leer<T>(Func<BDDataContext, T> f)
+        {
+            using (BDDataContext dc = new BDDataContext())
+                return f(dc);
+        }
+
         /// <summary>A device row of the window: its cells as text.</summary>
         public string[] FilaDispositivo(int id)
         {
@@ -157,6 +218,9 @@ namespace PAServidor.Tests.Part030
             _Log.Close();
             _Pantalla.Stop();
             Terminal.Stop();
+            ZK.Retirar();
+            lock (BSSDKLib.BSSDK.Lectores) BSSDKLib.BSSDK.Lectores.Remove(XPass);
+            lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.Remove(XPass2);
         }
     }
 }

@@ -76,6 +76,34 @@ namespace PAServidor.Tests.Part034
             _E.Consola.Enviar("<FIN_SESION_CONSOLA/>");
         }
 
+        [Fact]
+        public void CambiosDeTarjetasPinYTrabajadores_ReenvianElPersonal()
+        {
+            Enviar(new PAEvento_RecursoModificado { IDRecurso = 1, IDTipoRecurso = -2, ConfiguracionModificada = true, AccionRealizada = PAEvento_RecursoModificado.TipoAccion.Actualizado });
+            Assert.NotNull(_E.Consola.Esperar("CONFIG_PERSONAL"));
+            Enviar(new PGEvento_PinModificado { IDTrabajador = _E.IDTrabajador });
+            Assert.NotNull(_E.Consola.Esperar("CONFIG_PERSONAL"));
+            Enviar(new PAEvento_CambioInformacionTrabajador { IDTrabajador = _E.IDTrabajador, Nombre = "Enfermera 1071" });
+            Assert.NotNull(_E.Consola.Esperar("CONFIG_PERSONAL"));
+        }
+
+        [Fact]
+        public void CadaMinuto_ConfigConsolaALasConsolasQueLesToca()
+        {
+            while (_E.Consola.Esperar("CONFIG_CONSOLA", ms: 1000) != null)
+            {
+            }
+            // The time of each console's last full refresh (TiempoActualizacionAutomatica: 60 minutes).
+            var ultima = (System.Collections.Generic.Dictionary<int, DateTime>)_E.Servicio.ActualizacionPeriodicaConsolas.GetType()
+                .GetField("_UltimaActualizacion", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_E.Servicio.ActualizacionPeriodicaConsolas);
+            lock (ultima) ultima[_E.IDConsola] = DateTime.Now.AddMinutes(-59);
+            Enviar(new Eventos.PGEvento_Timer1m());
+            Assert.Null(_E.Consola.Esperar("CONFIG_CONSOLA", ms: 1500));
+            lock (ultima) ultima[_E.IDConsola] = DateTime.Now.AddMinutes(-61);
+            Enviar(new Eventos.PGEvento_Timer1m());
+            Assert.NotNull(_E.Consola.Esperar("CONFIG_CONSOLA"));
+        }
+
         private void CambiarIPTerminal(string ip)
         {
             using (global::BD.BDDataContext dc = new global::BD.BDDataContext())
@@ -87,8 +115,9 @@ namespace PAServidor.Tests.Part034
         public void CambiosDeTerminalPlazaYReglas_ReenvianConexiones_AgendaYMotivosLosSuyos()
         {
             CambiarIPTerminal("127.0.0.3");
-            Assert.NotNull(_E.Consola.Esperar("CONFIG_CONEXIONES"));
+            Assert.NotNull(_E.Consola.Esperar("CONFIG_CONEXIONES", x => x.Descendants().Any(e => e.Value == "127.0.0.3")));
             CambiarIPTerminal("127.0.0.2");
+            Assert.NotNull(_E.Consola.Esperar("CONFIG_CONEXIONES", x => x.Descendants().Any(e => e.Value == "127.0.0.2")));
             Enviar(new PGEvento_CambioPlaza());
             Assert.NotNull(_E.Consola.Esperar("CONFIG_CONEXIONES"));
             Enviar(new PAEvento_NotificacionCambio { Tipo = PAEvento_NotificacionCambio.TipoNotificacion.ConfigModificadaReglasAlarma });

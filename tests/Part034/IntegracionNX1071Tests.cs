@@ -55,6 +55,43 @@ namespace PAServidor.Tests.Part034
         }
 
         [Fact]
+        public void Peticiones_RecibenConexionesPersonalYMotivos_YLaDesconocidaSeAnota()
+        {
+            _E.Consola.Enviar("<GET_CONEXIONES/>");
+            Assert.NotNull(_E.Consola.Esperar("CONFIG_CONEXIONES", x => x.Descendants().Any(e => e.Value == "127.0.0.2")));
+            _E.Consola.Enviar("<GET_PERSONAL/>");
+            XElement personal = _E.Consola.Esperar("CONFIG_PERSONAL");
+            Assert.Contains("Enfermera 1071", personal.Descendants().Select(e => e.Value));
+            _E.Consola.Enviar("<GET_MOTIVOS_CODIFICACION/>");
+            Assert.Contains("Atendida 1071", _E.Consola.Esperar("MOTIVOS_CODIFICACION").Descendants().Select(e => e.Value));
+            _E.Consola.Enviar("<GET_NADA/>");
+            Assert.True(Programa.Esperar(() => Log().Any(m => m != null && m.StartsWith("Recibido mensaje Desconocido") && m.Contains("GET_NADA"))));
+        }
+
+        private void RenombrarConsola(string nombre)
+        {
+            using (global::BD.BDDataContext dc = new global::BD.BDDataContext())
+                dc.ExecuteCommand("UPDATE REC_Recursos SET Nombre = {0} WHERE ID = {1}", nombre, _E.IDConsola);
+            Programa.Servidor.EnviarEvento(null, new PAComun.Clases.PAEvento_RecursoModificado { IDRecurso = _E.IDConsola, IDTipoRecurso = -94, AccionRealizada = PAComun.Clases.PAEvento_RecursoModificado.TipoAccion.Actualizado });
+            Assert.True(Programa.Esperar(() => _E.Consola.Cerrada));
+            _E.AceptarConsola();
+        }
+
+        [Fact]
+        public void ConsolaModificada_SeReconectaConSuNuevoNombre()
+        {
+            RenombrarConsola("Consola 1071 B");
+            try
+            {
+                Assert.True(Programa.Esperar(() => Celda("_CConsolaNombre") == "Consola 1071 B"));
+            }
+            finally
+            {
+                RenombrarConsola("Consola 1071");
+            }
+        }
+
+        [Fact]
         public void InicioSesion_MuestraAlTrabajadorYSusTareas_FinSesionLoQuita()
         {
             _E.Consola.Enviar("<INICIO_SESION_CONSOLA><IDEmpleado>" + _E.IDTrabajador + "</IDEmpleado></INICIO_SESION_CONSOLA>");

@@ -112,6 +112,17 @@ USE BRIDANIA; CREATE TABLE USUARIOS (IdUsuario INT, CodPerfil INT, RFID TEXT, DN
             Assert.Contains(lineas, l => l.StartsWith("Permisos de tarjeta en los lectores VIRDI"));
         }
 
+        // Issue 54, job 4: a row whose user can't be migrated (no name) leaves its card unmade, with a warning line.
+        [Fact]
+        public void TarjetaDeUnUsuarioNoMigrado_AvisaYNoLaCrea()
+        {
+            _BD.Sql("USE BRIDANIA; DELETE FROM USUARIOS; INSERT INTO USUARIOS VALUES (4203, 7, 'ef56', '4203X', NULL, 'Sanz', NULL);");
+            string[] lineas = Migrar();
+            Assert.Contains("** Atención: El usuario de la tarjeta 000000EF56 no existe en la base de datos **", lineas);
+            using (BDDataContext dc = new BDDataContext())
+                Assert.False(dc.REC_Recursos.Any(r => r.NSerie == "000000EF56"));
+        }
+
         [Fact]
         public void TablaVacia_SoloAviso()
         {

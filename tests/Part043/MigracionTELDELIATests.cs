@@ -14,6 +14,15 @@ namespace PAServidor.Tests.Part043
     [Collection("MigracionTELDELIA")]
     public class MigracionTELDELIATests
     {
+        // Issue 55, job 6 (no window): the program always gives the service its window (PGServicio.Ventana), so a
+        // notifier without one is met only here, on the internal class itself: the line is dropped.
+        [Fact]
+        public void Notificador_SinVentana_DejaCaerLaLinea()
+        {
+            object notificador = Activator.CreateInstance(typeof(Servicio_MigracionTELDELIA.Servicio_MigracionTELDELIA).Assembly.GetType("Servicio_MigracionTELDELIA.NotificadorInterfaz"));
+            notificador.GetType().GetMethod("InsertarMensajeLog").Invoke(notificador, new object[] { "Línea sin ventana" });
+        }
+
         private static string[] Lineas(PGServicio servicio)
         {
             DataGridView lista = (DataGridView)servicio.Ventana.Controls.Find("ListaMensajes", true).Single();

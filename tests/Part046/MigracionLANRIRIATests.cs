@@ -14,6 +14,15 @@ namespace PAServidor.Tests.Part046
     [Collection("MigracionLANRIRIA")]
     public class MigracionLANRIRIATests
     {
+        // Issue 58, job 6 (no window): the program always gives the service its window (PGServicio.Ventana), so a
+        // notifier without one is met only here, on the internal class itself: the line is dropped.
+        [Fact]
+        public void Notificador_SinVentana_DejaCaerLaLinea()
+        {
+            object notificador = Activator.CreateInstance(typeof(Servicio_MigracionLANRIRIA.Servicio_MigracionLANRIRIA).Assembly.GetType("Servicio_MigracionLANRIRIA.NotificadorInterfaz"));
+            notificador.GetType().GetMethod("InsertarMensajeLog").Invoke(notificador, new object[] { "Línea sin ventana" });
+        }
+
         private static string[] Lineas(PGServicio servicio)
         {
             DataGridView lista = (DataGridView)servicio.Ventana.Controls.Find("ListaMensajes", true).Single();

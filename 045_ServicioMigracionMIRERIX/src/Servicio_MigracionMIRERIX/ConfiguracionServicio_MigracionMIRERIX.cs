@@ -5,7 +5,7 @@ namespace Servicio_MigracionMIRERIX
     using PGNucleo;
     using static PGNucleo.GestorClase;
     using Servicio_Migracion.Clases.ServicioMigracion;
-    using Servicio_MigracionMIRERIX.Migradores;
+    using global::Servicio_MigracionMIRERIX.Migradores;
     using static Servicio_Migracion.Migrador;
     using Migrador = Servicio_Migracion.Migrador;
     using static Servicio_Migracion.Ventanas.UCRelacionarElementos;

@@ -64,6 +64,7 @@ namespace Servicio_MigracionMIRERIX
             // 
             // ListaMensajes
             // 
+            this.PanelCategoria1.Controls.Add(this.ListaMensajes);
             this.ListaMensajes.AllowUserToAddRows = false;
             this.ListaMensajes.AllowUserToDeleteRows = false;
             this.ListaMensajes.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
@@ -95,6 +96,7 @@ namespace Servicio_MigracionMIRERIX
             resources.ApplyResources(pgCategoriaVentana1, "pgCategoriaVentana1");
             pgCategoriaVentana1.IncluirTituloEnDescripcion = true;
             pgCategoriaVentana1.NumPanel = 0;
+            pgCategoriaVentana1.Panel = this.PanelCategoria1;
             pgCategoriaVentana1.Panel = this.PanelCategoria1;
             pgCategoriaVentana1.SoloLectura = false;
             this.Categorias.Add(pgCategoriaVentana1);

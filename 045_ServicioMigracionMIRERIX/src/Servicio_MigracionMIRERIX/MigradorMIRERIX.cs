@@ -16,7 +16,6 @@ using PAComun.SistemaAvisos;
 using PGNucleo;
 using Servicio_Migracion;
 using Servicio_Migracion.Clases.ServicioMigracion;
-using Servicio_MigracionMIRERIX.Constantes;
 using Servicio_MigracionMIRERIX.Migradores;
 using Servicio_MigracionMIRERIX.Migradores.ObjetoMigrable;
 using Servicio_MigracionMIRERIX.SyteRen.Types;
@@ -26,9 +25,7 @@ using System.Linq;
 using SyteRen.Services;
 using SyteRen.Types;
 using System.Data.Linq;
-using PAComun.Clases.NewSistemaCodificaciones.HojasRegistro;
 using Servicio_MigracionMIRERIX.Properties;
-using BD.DTO.NewSistemaCodificaciones.MotivosCodificacion;
 
 namespace Servicio_MigracionMIRERIX
 {
@@ -60,7 +57,7 @@ namespace Servicio_MigracionMIRERIX
         /// </summary>
         protected bool ConexionEstablecida => _autenticated;
 
-        private static List<SyteRen.Types.Care> ListCares = new List<SyteRen.Types.Care>();
+        private static List<global::SyteRen.Types.Care> ListCares = new List<global::SyteRen.Types.Care>();
         private static List<ObjetoMigrableZonaMirerix> ListZonas = new List<ObjetoMigrableZonaMirerix>();
 
         private static List<RootObject> _ListaTareasPlanificadas = new List<RootObject>();

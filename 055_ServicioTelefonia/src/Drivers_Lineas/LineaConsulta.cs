@@ -245,7 +245,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                 return LineaVoIP.RespuestaEntrante.OCUPADO;
             }
 
-            if (_ControlLineas.Servicio.MiConfiguracion.TipoCentral == ConfiguracionServicioTelefonia.TipoCentralIP.MitelSip)
+            if (_ControlLineas.Servicio.MiConfiguracion.TipoCentral == PAComun.ServicioTelefonia.ConfiguracionServicioTelefonia.TipoCentralIP.MitelSip)
                 _Telefono = string.Copy(CallID);
             else
                 _Telefono = string.Copy(Numero);

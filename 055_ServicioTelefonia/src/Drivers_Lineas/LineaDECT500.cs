@@ -3,6 +3,7 @@ using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Eventos;
 using PAComun.ServicioTelefonia;
 using PAComun.ServicioVoz;
 using PAComun.SistemaAvisos;
+using PAComun.Clases.Areas.Servicios.Servicio_IntegracionRoamAlert;
 using PGNucleo;
 using System;
 using System.Collections.Generic;

@@ -86,12 +86,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
                     switch (configEntrada.Accion)
                     {
                         case PAComun.ConfiguracionRecursosXML.Pulsador_Multifuncion.AccionEntrada.ActuarComoUnPuslador:
-                            valorAccion = (UInt32)Configuracion.AccionRelacion.Pulsador; break;
+                            valorAccion = (UInt32)Protocolo.Configuracion.AccionRelacion.Pulsador; break;
                         case PAComun.ConfiguracionRecursosXML.Pulsador_Multifuncion.AccionEntrada.ActuarComoUnSwitch:
-                            valorAccion = (UInt32)Configuracion.AccionRelacion.SwitchEncendidoPorImpulso; break;
+                            valorAccion = (UInt32)Protocolo.Configuracion.AccionRelacion.SwitchEncendidoPorImpulso; break;
                         case PAComun.ConfiguracionRecursosXML.Pulsador_Multifuncion.AccionEntrada.Temporizar:
                             // The timer sends the sum of its three flags as one value.
-                            valorAccion = (UInt32)Configuracion.AccionRelacion.Temporizador + (UInt32)Configuracion.AccionRelacion.AccionEnFlanco+(UInt32)Configuracion.AccionRelacion.TemporizadorConMaximo; break;
+                            valorAccion = (UInt32)Protocolo.Configuracion.AccionRelacion.Temporizador + (UInt32)Protocolo.Configuracion.AccionRelacion.AccionEnFlanco+(UInt32)Protocolo.Configuracion.AccionRelacion.TemporizadorConMaximo; break;
                     }
                     _ControlLineas.Teleprogramar(terminal.ID, 1400 + accion + 1, valorOrigen.ToString());
                     _ControlLineas.Teleprogramar(terminal.ID, 1440 + accion + 1, valorAccion.ToString());
@@ -180,7 +180,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 
                     // Text parameters go from id 3500 up, all others from id 3000 up, so both
                     // ranges share the same parameter id.
-                    foreach (var par in Configuracion.Serializar(((confPortero as PAComun.ConfiguracionRecursosXML.NX0340).ConfigPortero as ConfiguracionPortero)))
+                    foreach (var par in Protocolo.Configuracion.Serializar(((confPortero as PAComun.ConfiguracionRecursosXML.NX0340).ConfigPortero as ConfiguracionPortero)))
                         if (EsParametroPorteroTexto(par.IDParametro))
                         {
                             _ControlLineas.Teleprogramar(terminal.ID, par.IDParametro + 3500, par.Valor);

@@ -365,7 +365,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
             {
                 // Throws if the terminal row is missing or its configuration is not a Terminal.
                 // NX0247 terminals also go on to the standard reads.
-                if (((PAComun.ConfiguracionRecursosXML.ExtensionBD.LeerConfiguracion(bd.REC_Recursos.FirstOrDefault(x => x.ID == idTerminal)) as Terminal)).TipoTerminal == PAComun.ConfiguracionRecursosXML.Terminal.TipoModeloTerminal.NX0247)
+                if (((PAComun.ExtensionBD.LeerConfiguracion(bd.REC_Recursos.FirstOrDefault(x => x.ID == idTerminal)) as Terminal)).TipoTerminal == PAComun.ConfiguracionRecursosXML.Terminal.TipoModeloTerminal.NX0247)
                 {
                     LeerTodosLosParametrosPortero(idTerminal);
                 }

@@ -149,7 +149,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
             return ret;
         }
 
-        private void DecirCodigos(int? idCodigoPadre, bool encolar)
+        private void DecirCodigos(int? idCodigoPadre, bool encolar = false)
         {
             using (BD.BDDataContext dc = new BD.BDDataContext())
             {

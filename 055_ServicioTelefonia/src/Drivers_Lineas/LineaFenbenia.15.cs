@@ -163,10 +163,11 @@ namespace Servicio_Telefonia.Drivers_Lineas
             RXSETALARMA,
             ERRORLLAMADA,
             RXMODOCODIFICAR,
-            MODOCODIFICACIONCONSULTA
+            MODOCODIFICACIONCONSULTA,
+            NINGUNO
         }
 
-        enum EstadoProgramacionAcceso { Seleccionando, Escribiendo, Aplicando }
+        enum EstadoProgramacionAcceso { Seleccionando, Escribiendo, Aplicando, ELEGIR }
 
         enum ModoCodificacion { DESCONOCIDO, MODO_TAREA, MODO_ALARMA }
 

@@ -74,7 +74,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
             double diff = (DateTime.Now - horaTerminal).TotalSeconds;
             // With bit 0 of Flags clear, the event time is in terminal clock and is shifted by the
             // clock offset; with it set, the stored time is used unchanged.
-            if ((prueba.Flags & 1) == 0)
+            if ((prueba.Flags & FlagsEvento.HeraDstOptimo) == 0)
             {
                 sprueba.Fecha = prueba.Fecha.AddSeconds(diff);
                 // The corrected time is capped at the current time, so a recorded test never lands

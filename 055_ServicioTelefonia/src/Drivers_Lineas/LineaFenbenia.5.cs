@@ -9,6 +9,7 @@ using PAComun.ServicioTelefonia;
 using PAComun.ServicioAlarmas;
 using BD;
 using PAComun.ConfiguracionRecursosXML;
+using static Servicio_Telefonia.ATControlLineas;
 
 namespace Servicio_Telefonia.Drivers_Lineas
 {

@@ -1293,7 +1293,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                             if (_NReintentos != 0) _CommTerminal.IniciarTransmision();
                             // Only the Estado query is sent. Any other query type is answered as
                             // an error.
-                            if (_ConsultaDatos.Consulta == ConsultarDatoTerminal.TipoConsulta.Estado)
+                            if (_ConsultaDatos.Consulta == PAComun.ServicioTelefonia.ConsultarDatoTerminal.TipoConsulta.Estado)
                             {
                                 PeticionConsultarDato Petcons = new PeticionConsultarDato();
                                 Petcons.Consulta = ConsultaDato.Estado;

@@ -16,7 +16,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
     partial class LineaFenbenia : LineaLogGenerico, Protocolo.IFSK,
                         IProgramacion, IAccion, IAlarmaOnline
     {
-        void CambiarEstado(EstadoDescarga nuevoEstado, int timeout, EstadoDescarga estadoTimeout)
+        void CambiarEstado(EstadoDescarga nuevoEstado, int timeout = 2, EstadoDescarga estadoTimeout = EstadoDescarga.COLGAR)
         {
             // The new state, its timeout and the timeout target are set together under the lock,
             // so code that reads them under the same lock never sees a new state with the old

@@ -1,6 +1,7 @@
 using BD;
 using PAComun;
 using PAComun.ConfiguracionRecursosXML;
+using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.ConfiguracionServicio;
 using PGNucleo;
 using PGNucleo.Clases;
 using System.Data.Linq;

@@ -71,7 +71,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                     //Vemos qué tipo de tarjetero lleva montado, y actuamos en consecuencia
                     _ControlLineas.Teleprogramar(terminal.ID, 75, ((int)configSiVa.AccionTarjeteroInterno).ToString(), default(Int32?));
 
-                    if ((configSiVa.AccionTarjeteroInterno == ConfiguracionPortero.Lector_RFID_Fenbenia.AccionTarjeta.AbrirCerradura) || (configSiVa.AccionTarjeteroInterno == ConfiguracionPortero.Lector_RFID_Fenbenia.AccionTarjeta.AbrirEntradaCanalAudio))
+                    if ((configSiVa.AccionTarjeteroInterno == Lector_RFID_Fenbenia.AccionTarjeta.AbrirCerradura) || (configSiVa.AccionTarjeteroInterno == Lector_RFID_Fenbenia.AccionTarjeta.AbrirEntradaCanalAudio))
                     {
                         // Hay que configurar la apertura de cerradura por tarjeta ...
 
@@ -423,7 +423,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
         /// modules share one 32-bit word per module, with one byte per input, and are written
         /// through a mask.
         /// </summary>
-        private void TeleprogramarAccionEntrada(Int32 idterminal, Int32 modulo, Int32 entrada, Int32 accion)
+        private void TeleprogramarAccionEntrada(Int32 idterminal, Int32 modulo, Int32 entrada, Int32 accion = 0)
         {
             if (modulo == 0)
             {

@@ -40,7 +40,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 			// terminal itself. Terminal model 2 uses a different type value.
 			int num = -5;
 			SBA_TipoAlarma.EnumTipoSistema tipoSistema = SBA_TipoAlarma.EnumTipoSistema.MEDICO;
-			Thread.CurrentThread.CurrentUICulture = LineaFenbenia.Idioma;
+			Thread.CurrentThread.CurrentUICulture = this.Idioma;
 			// Model 2 terminals never raise alarms from here, because flag is forced to false
 			// after the switch, but they still get their own origin type.
 			if (this._ModeloTerminal == (byte)2)
@@ -73,9 +73,9 @@ namespace Servicio_Telefonia.Drivers_Lineas
 				case Origen.Evento_Alarma_Boton:
 					origen.IDTipoRecurso = num;
 					origen.ID = this.DarIDTerminal(extension, dc);
-					pla_Zona = this.DarZonaAlarma(extension, null, dc);
+					pla_Zona = DarZonaAlarma(extension, null, dc);
 					text = string.Format(global::Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeBotonEn0, pla_Zona.Nombre);
-					text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Boton, this.AcortarNombre(pla_Zona.Nombre));
+					text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Boton, AcortarNombre(pla_Zona.Nombre));
 					flag = true;
 					break;
 				case Origen.Evento_Alarma_Dispositivo:
@@ -86,10 +86,10 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					{
 						// datos[0] is a zero-based input index, passed one-based. For example, 0
 						// becomes input 1. datos[1] selects the module.
-						rec_Recurso = this.DarDispositivoCableado(extension, (int)(datos[0] + 1), datos[1], out nombreRecurso, dc, ref this._Motivo);
+						rec_Recurso = DarDispositivoCableado(extension, (int)(datos[0] + 1), datos[1], out nombreRecurso, dc, ref this._Motivo);
 						origen.IDTipoRecurso = rec_Recurso.IDTipoRecurso;
 						origen.ID = rec_Recurso.ID;
-						pla_Zona = this.DarZonaAlarma(extension, rec_Recurso, dc);
+						pla_Zona = DarZonaAlarma(extension, rec_Recurso, dc);
 					}
 					catch
 					{
@@ -124,12 +124,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						}
 						origen.IDTipoRecurso = num;
 						origen.ID = this.DarIDTerminal(extension, dc);
-						pla_Zona = this.DarZonaAlarma(extension, null, dc);
+						pla_Zona = DarZonaAlarma(extension, null, dc);
 					}
 					// The low nibble of byte 7 selects the alarm system type.
-					tipoSistema = this.DarTipoAlarma((int)(datos[7] & 15));
+					tipoSistema = DarTipoAlarma((int)(datos[7] & 15));
 					text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, nombreRecurso, pla_Zona.Nombre);
-					text2 = string.Format("{1}.{0}", this.AcortarNombre(nombreRecurso), this.AcortarNombre(pla_Zona.Nombre));
+					text2 = string.Format("{1}.{0}", AcortarNombre(nombreRecurso), AcortarNombre(pla_Zona.Nombre));
 					flag = true;
 					break;
 				}
@@ -138,24 +138,24 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					OrigenUCR origenUCR = new OrigenUCR(datos);
 					tipoSistema = SBA_TipoAlarma.EnumTipoSistema.CAIDAS;
 					string text3;
-					REC_Recurso rec_Recurso = this.DarDispositivoInalambrico(extension, origenUCR.Codigo, out text3, dc);
+					REC_Recurso rec_Recurso = DarDispositivoInalambrico(extension, origenUCR.Codigo, out text3, dc);
 					if (rec_Recurso != null)
 					{
-						pla_Zona = this.DarZonaAlarma(extension, rec_Recurso, dc);
+						pla_Zona = DarZonaAlarma(extension, rec_Recurso, dc);
 						origen.IDTipoRecurso = rec_Recurso.IDTipoRecurso;
 						text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, text3, pla_Zona.Nombre);
-						text2 = string.Format("{1}.{0}", this.AcortarNombre(text3), this.AcortarNombre(pla_Zona.Nombre));
+						text2 = string.Format("{1}.{0}", AcortarNombre(text3), AcortarNombre(pla_Zona.Nombre));
 					}
 					else
 					{
 						// Fallback lookup by position. datos[6] is offset by 8, so position 8 maps
 						// to slot 1.
-						if ((rec_Recurso = this.DarDispositivoInalambricoPorPosicion(extension, (int)(datos[6] - 8 + 1), out text3, dc)) != null)
+						if ((rec_Recurso = DarDispositivoInalambricoPorPosicion(extension, (int)(datos[6] - 8 + 1), out text3, dc)) != null)
 						{
-							pla_Zona = this.DarZonaAlarma(extension, rec_Recurso, dc);
+							pla_Zona = DarZonaAlarma(extension, rec_Recurso, dc);
 							origen.IDTipoRecurso = rec_Recurso.IDTipoRecurso;
 							text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, text3, pla_Zona.Nombre);
-							text2 = string.Format("{1}.{0}", this.AcortarNombre(text3), this.AcortarNombre(pla_Zona.Nombre));
+							text2 = string.Format("{1}.{0}", AcortarNombre(text3), AcortarNombre(pla_Zona.Nombre));
 						}
 						else
 						{
@@ -166,7 +166,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 								bddataContext.REC_CrearNuevaIncidencia(new DateTime?(DateTime.Now), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_UCR0EnLaHabitacion1, origenUCR.Codigo.ToString(), extension));
 								bddataContext.SubmitChanges();
 								rec_Recurso = null;
-								pla_Zona = this.DarZonaAlarma(extension, null, dc);
+								pla_Zona = DarZonaAlarma(extension, null, dc);
 								// Bed sensors raise an alarm only for absence (Extra bit 2) or the
 								// bed button (Extra bit 3). Other bed sensor reports give no
 								// alarm.
@@ -175,13 +175,13 @@ namespace Servicio_Telefonia.Drivers_Lineas
 									if ((origenUCR.Extra & 4) != 0)
 									{
 										text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AusenciaEnCama, pla_Zona.Nombre);
-										text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AusenciaCama, this.AcortarNombre(this.DarHabitacion(extension, dc).Nombre));
+										text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AusenciaCama, AcortarNombre(DarHabitacion(extension, dc).Nombre));
 										flag = true;
 									}
 									else if ((origenUCR.Extra & 8) != 0)
 									{
 										text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_BotonCama, pla_Zona.Nombre);
-										text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_BotonCama, this.AcortarNombre(this.DarHabitacion(extension, dc).Nombre));
+										text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_BotonCama, AcortarNombre(DarHabitacion(extension, dc).Nombre));
 										flag = true;
 									}
 									else
@@ -197,7 +197,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 								// the generic UCR text is what is shown.
 								text3 = global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_PruebaEventoUCR + " " + origenUCR.Codigo.ToString();
 								text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, text3, pla_Zona.Nombre);
-								text2 = string.Format("{1}.{0}", this.AcortarNombre(text3), this.AcortarNombre(pla_Zona.Nombre));
+								text2 = string.Format("{1}.{0}", AcortarNombre(text3), AcortarNombre(pla_Zona.Nombre));
 								origen.IDTipoRecurso = num;
 								origen.ID = this.DarIDTerminal(extension, dc);
 							}
@@ -217,19 +217,19 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						saaviso.Referencia = new SAActorAviso_Cliente();
 						saaviso.Referencia.ID = rec_Recurso.PAC_Persona.ID;
 					}
-					pla_Zona = this.DarZonaAlarma(extension, rec_Recurso, dc);
+					pla_Zona = DarZonaAlarma(extension, rec_Recurso, dc);
 					if (origenUCR.EsSensorCama)
 					{
 						if ((origenUCR.Extra & 4) != 0)
 						{
 							text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AusenciaEnCama, pla_Zona.Nombre);
-							text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AusenciaCama, this.AcortarNombre(pla_Zona.Nombre));
+							text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AusenciaCama, AcortarNombre(pla_Zona.Nombre));
 							flag = true;
 						}
 						else if ((origenUCR.Extra & 8) != 0)
 						{
-							text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_BotonCama, this.DarHabitacion(extension, dc).Nombre);
-							text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_BotonCama, this.AcortarNombre(pla_Zona.Nombre));
+							text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_BotonCama, DarHabitacion(extension, dc).Nombre);
+							text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_BotonCama, AcortarNombre(pla_Zona.Nombre));
 							flag = true;
 						}
 						else
@@ -278,7 +278,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 				{
 					OrigenUCR origenUCR2 = new OrigenUCR(datos);
 					string text4;
-					REC_Recurso rec_Recurso = this.DarDispositivoInalambrico(extension, origenUCR2.Codigo, out text4, dc);
+					REC_Recurso rec_Recurso = DarDispositivoInalambrico(extension, origenUCR2.Codigo, out text4, dc);
 					if (rec_Recurso != null)
 					{
 						using (BDDataContext bddataContext4 = new BDDataContext())
@@ -330,7 +330,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 				{
 					OrigenUCR origenUCR3 = new OrigenUCR(datos);
 					string text5;
-					REC_Recurso rec_Recurso = this.DarDispositivoInalambrico(extension, origenUCR3.Codigo, out text5, dc);
+					REC_Recurso rec_Recurso = DarDispositivoInalambrico(extension, origenUCR3.Codigo, out text5, dc);
 					if (rec_Recurso != null)
 					{
 						using (BDDataContext bddataContext7 = new BDDataContext())
@@ -402,7 +402,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 				case Origen.Evento_Alarma_Inactividad:
 					origen.IDTipoRecurso = num;
 					origen.ID = this.DarIDTerminal(extension, dc);
-					text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AlarmaDeInactividadEn0, this.DarHabitacion(extension, dc).Nombre);
+					text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AlarmaDeInactividadEn0, DarHabitacion(extension, dc).Nombre);
 					flag = true;
 					break;
 				// Model 2 terminals do not report acceptances to the service.
@@ -415,12 +415,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					// arrives with nothing pending is queued instead of lost.
 					this._ControlLineas.Servicio.EjecutarAceptar(new global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Aceptacion
 					{
-						FechaAceptacion = new DateTime?(fecha),
-						IDHabitacion = this.DarHabitacion(extension, dc).ID,
-						IDTerminal = new int?(this.DarTerminal(extension, dc).ID),
+						FechaAceptacion = fecha,
+						IDHabitacion = DarHabitacion(extension, dc).ID,
+						IDTerminal = new int?(DarTerminal(extension, dc).ID),
 						IDPersona = null,
-						IDRecursoMedio = new int?(this.DarTerminal(extension, dc).ID),
-						FechaRecepcion = new DateTime?(DateTime.Now),
+						IDRecursoMedio = new int?(DarTerminal(extension, dc).ID),
+						FechaRecepcion = DateTime.Now,
 						IDAviso = this._IDAvisoAsociado,
 						EncolarSiNoPendientes = true
 					});
@@ -429,15 +429,15 @@ namespace Servicio_Telefonia.Drivers_Lineas
 				{
 					global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion atencion = new global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion();
 					OrigenActividad origenActividad = new OrigenActividad(datos);
-					atencion.FechaAtencion = new DateTime?(fecha);
-					atencion.IDHabitacion = this.DarHabitacion(extension, dc).ID;
-					atencion.IDTerminal = new int?(this.DarTerminal(extension, dc).ID);
+					atencion.FechaAtencion = fecha;
+					atencion.IDHabitacion = DarHabitacion(extension, dc).ID;
+					atencion.IDTerminal = new int?(DarTerminal(extension, dc).ID);
 					// DarPersonaPorTag is called with true here, and its ID is read directly, so
 					// this case relies on the person being found or on an exception reaching the
 					// outer catch.
-					atencion.IDPersona = new int?(this.DarPersonaPorTag(extension, origenActividad.Codigo, dc, true, ref this._Motivo).ID);
+					atencion.IDPersona = new int?(DarPersonaPorTag(extension, origenActividad.Codigo, dc, true, ref this._Motivo).ID);
 					atencion.IDRecursoMedio = atencion.IDTerminal;
-					atencion.FechaRecepcion = new DateTime?(DateTime.Now);
+					atencion.FechaRecepcion = DateTime.Now;
 					atencion.EncolarSiNoPendientes = false;
 					atencion.PuedeSerActividad = true;
 					atencion.PuedeSerAtencion = false;
@@ -469,15 +469,15 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						try
 						{
 							saaviso.Referencia = new SAActorAviso_Trabajador();
-							saaviso.Referencia.ID = this.DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, true, ref this._Motivo).ID;
+							saaviso.Referencia.ID = DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, true, ref this._Motivo).ID;
 						}
 						catch
 						{
 						}
 					}
 					tipoSistema = SBA_TipoAlarma.EnumTipoSistema.PERSONACOMENTARIOS;
-					text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AlarmaDeAyudaEn0, this.DarHabitacion(extension, dc).Nombre);
-					text2 = string.Format("{0}.{1}", this.AcortarNombre(this.DarHabitacion(extension, dc).Nombre), global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Ayuda);
+					text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AlarmaDeAyudaEn0, DarHabitacion(extension, dc).Nombre);
+					text2 = string.Format("{0}.{1}", AcortarNombre(DarHabitacion(extension, dc).Nombre), global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Ayuda);
 					flag = true;
 					break;
 				}
@@ -517,7 +517,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					{
 						if ((datos[7] >> 4 & 3) == 1)
 						{
-							REC_Recurso rec_Recurso3 = this.DarTerminal(extension, dc);
+							REC_Recurso rec_Recurso3 = DarTerminal(extension, dc);
 							this._ControlLineas.Servicio.Servidor.EnviarEvento(this._ControlLineas.Servicio, new global::PAComun.ServicioAlarmas.NotificarPresencia
 							{
 								IDTrabajador = null,
@@ -530,7 +530,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						}
 						else
 						{
-							REC_Recurso rec_Recurso4 = this.DarTerminal(extension, dc);
+							REC_Recurso rec_Recurso4 = DarTerminal(extension, dc);
 							this._ControlLineas.Servicio.Servidor.EnviarEvento(this._ControlLineas.Servicio, new global::PAComun.ServicioAlarmas.NotificarPresencia
 							{
 								IDTrabajador = null,
@@ -547,9 +547,9 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						}
 					}
 					global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion atencion2 = new global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion();
-					atencion2.FechaAtencion = new DateTime?(fecha);
-					atencion2.IDHabitacion = this.DarHabitacion(extension, dc).ID;
-					atencion2.IDTerminal = new int?(this.DarTerminal(extension, dc).ID);
+					atencion2.FechaAtencion = fecha;
+					atencion2.IDHabitacion = DarHabitacion(extension, dc).ID;
+					atencion2.IDTerminal = new int?(DarTerminal(extension, dc).ID);
 					atencion2.IDPersona = null;
 					atencion2.PuedeSerAtencion = true;
 					atencion2.IDRecursoMedio = null;
@@ -566,7 +566,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 								int num3 = 0;
 								int num4 = (int)(datos[1] & 7);
 								string text6;
-								atencion2.IDRecursoMedio = new int?(this.DarDispositivoCableado(extension, num4 + 1, num3, out text6, dc, ref this._Motivo).ID);
+								atencion2.IDRecursoMedio = new int?(DarDispositivoCableado(extension, num4 + 1, num3, out text6, dc, ref this._Motivo).ID);
 							}
 						}
 						else if ((datos[0] & 240) == 32)
@@ -576,7 +576,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 								int num5 = (int)(datos[0] & 15);
 								int num6 = (int)(datos[1] & 7);
 								string text7;
-								atencion2.IDRecursoMedio = new int?(this.DarDispositivoCableado(extension, num6 + 1, num5, out text7, dc, ref this._Motivo).ID);
+								atencion2.IDRecursoMedio = new int?(DarDispositivoCableado(extension, num6 + 1, num5, out text7, dc, ref this._Motivo).ID);
 							}
 							catch
 							{
@@ -586,7 +586,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					else if (datos[0] == 254)
 					{
 						string text8;
-						REC_Recurso rec_Recurso5 = this.DarDispositivoInalambricoPorPosicion(extension, (int)(datos[1] - 8 + 1), out text8, dc);
+						REC_Recurso rec_Recurso5 = DarDispositivoInalambricoPorPosicion(extension, (int)(datos[1] - 8 + 1), out text8, dc);
 						if (rec_Recurso5 != null)
 						{
 							atencion2.IDRecursoMedio = new int?(rec_Recurso5.ID);
@@ -603,7 +603,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					else
 					{
 						string text9;
-						atencion2.IDRecursoMedio = new int?(this.DarDispositivoCableado(extension, (int)(datos[1] + 1), datos[0], out text9, dc, ref this._Motivo).ID);
+						atencion2.IDRecursoMedio = new int?(DarDispositivoCableado(extension, (int)(datos[1] + 1), datos[0], out text9, dc, ref this._Motivo).ID);
 					}
 					// Whatever source could not be resolved falls back to the terminal as the
 					// attending medium.
@@ -612,7 +612,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						atencion2.IDRecursoMedio = atencion2.IDTerminal;
 					}
 					atencion2.AtenderTodo = true;
-					atencion2.FechaRecepcion = new DateTime?(DateTime.Now);
+					atencion2.FechaRecepcion = DateTime.Now;
 					atencion2.EncolarSiNoPendientes = false;
 					atencion2.PuedeSerActividad = false;
 					atencion2.IDAviso = this._IDAvisoAsociado;
@@ -643,12 +643,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					{
 						this._ControlLineas.Servicio.EjecutarAtencion(new global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion
 						{
-							FechaAtencion = new DateTime?(fecha),
-							IDHabitacion = this.DarHabitacion(extension, dc).ID,
-							IDTerminal = new int?(this.DarTerminal(extension, dc).ID),
+							FechaAtencion = fecha,
+							IDHabitacion = DarHabitacion(extension, dc).ID,
+							IDTerminal = new int?(DarTerminal(extension, dc).ID),
 							IDPersona = (this._LineaAsociada != null && this._LineaAsociada is LineaLlamar) ? ((ATControlLineas.DarDect(((LineaLlamar)this._LineaAsociada).ExtensionDestino, dc) != null && ATControlLineas.DarDect(((LineaLlamar)this._LineaAsociada).ExtensionDestino, dc).PAC_Persona != null) ? new int?(ATControlLineas.DarDect(((LineaLlamar)this._LineaAsociada).ExtensionDestino, dc).PAC_Persona.ID) : null) : null,
-							IDRecursoMedio = new int?(this.DarTerminal(extension, dc).ID),
-							FechaRecepcion = new DateTime?(DateTime.Now),
+							IDRecursoMedio = new int?(DarTerminal(extension, dc).ID),
+							FechaRecepcion = DateTime.Now,
 							EncolarSiNoPendientes = false,
 							PuedeSerActividad = false,
 							PuedeSerAtencion = true,
@@ -667,9 +667,9 @@ namespace Servicio_Telefonia.Drivers_Lineas
 				{
 					origen.IDTipoRecurso = num;
 					origen.ID = this.DarIDTerminal(extension, dc);
-					pla_Zona = this.DarZonaAlarma(extension, null, dc);
+					pla_Zona = DarZonaAlarma(extension, null, dc);
 					text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AlarmaDeMedicoEn0, pla_Zona.Nombre);
-					text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Medico, this.AcortarNombre(pla_Zona.Nombre));
+					text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Medico, AcortarNombre(pla_Zona.Nombre));
 					tipoSistema = SBA_TipoAlarma.EnumTipoSistema.ALARMAPERSONAL;
 					flag = true;
 					break;
@@ -698,9 +698,9 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					}
 					else
 					{
-						acc_Acceso.IDRecurso = new int?(this.DarLectorRFIDPorPos(dc, this.DarTerminal(extension, dc), (int)datos[5]));
+						acc_Acceso.IDRecurso = new int?(DarLectorRFIDPorPos(dc, DarTerminal(extension, dc), (int)datos[5]));
 					}
-					PAC_Persona pac_Persona = this.DarPersonaPorTelef(extension, num7, dc, false, ref this._Motivo);
+					PAC_Persona pac_Persona = DarPersonaPorTelef(extension, num7, dc, false, ref this._Motivo);
 					bool flag2 = datos[7] == 1;
 					if (pac_Persona != null)
 					{
@@ -753,10 +753,10 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						{
 							try
 							{
-								REC_Recurso terminal = this.DarTerminal(extension, dc);
+								REC_Recurso terminal = DarTerminal(extension, dc);
 								this._ControlLineas.Servicio.Servidor.EnviarEvento(this._ControlLineas.Servicio, new global::PAComun.ServicioAlarmas.NotificarPresencia
 								{
-									IDTrabajador = new int?(this.DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, true, ref this._Motivo).ID),
+									IDTrabajador = new int?(DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, true, ref this._Motivo).ID),
 									IDTerminal = terminal.ID,
 									IDTipoTerminal = terminal.IDTipoRecurso,
 									Extension = extension,
@@ -771,9 +771,9 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						try
 						{
 							global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion atencion3 = new global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion();
-							atencion3.FechaAtencion = new DateTime?(fecha);
-							atencion3.IDHabitacion = this.DarHabitacion(extension, dc).ID;
-							atencion3.IDTerminal = new int?(this.DarTerminal(extension, dc).ID);
+							atencion3.FechaAtencion = fecha;
+							atencion3.IDHabitacion = DarHabitacion(extension, dc).ID;
+							atencion3.IDTerminal = new int?(DarTerminal(extension, dc).ID);
 							// Reserved card codes: all 40 bits set (0xFFFFFFFFFF) is the green
 							// button, and one less is the blue button. Neither identifies a
 							// person.
@@ -789,10 +789,10 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							}
 							else
 							{
-								atencion3.IDPersona = new int?(this.DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, true, ref this._Motivo).ID);
+								atencion3.IDPersona = new int?(DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, true, ref this._Motivo).ID);
 							}
 							atencion3.IDRecursoMedio = atencion3.IDTerminal;
-							atencion3.FechaRecepcion = new DateTime?(DateTime.Now);
+							atencion3.FechaRecepcion = DateTime.Now;
 							atencion3.EncolarSiNoPendientes = false;
 							// In hospital mode, a zero low three bits in byte 7 reports activity,
 							// with bit 7 telling getting up from lying down. Any other value is an
@@ -850,12 +850,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						}
 						else
 						{
-							acc_Acceso3.IDRecurso = new int?(this.DarLectorRFIDPorPos(dc, this.DarTerminal(extension, dc), (int)datos[5]));
+							acc_Acceso3.IDRecurso = new int?(DarLectorRFIDPorPos(dc, DarTerminal(extension, dc), (int)datos[5]));
 						}
 						this.Log("T4 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
 						// This lookup passes false, matching the null check below, so an unknown
 						// card still records a denied or unknown access.
-						PAC_Persona pac_Persona3 = this.DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, false, ref this._Motivo);
+						PAC_Persona pac_Persona3 = DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, false, ref this._Motivo);
 						this.Log("T5 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
 						bool flag5 = datos[7] == 1;
 						if (pac_Persona3 != null)
@@ -900,7 +900,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					}
 					using (BDDataContext bddataContext15 = new BDDataContext())
 					{
-						PAC_Persona persona = this.DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, true, ref this._Motivo);
+						PAC_Persona persona = DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, true, ref this._Motivo);
 						// Only workers with a presence profile get a clock-in. Others produce an
 						// incident instead.
 						if (dc.PREA_Perfil_Trabajadors.FirstOrDefault((PREA_Perfil_Trabajador x) => x.IDTrabajador == persona.ID) != null)
@@ -936,7 +936,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							}
 							else
 							{
-								pase.IDRecursoLector = new int?(this.DarLectorRFIDPorPos(dc, this.DarTerminal(extension, dc), (int)datos[5]));
+								pase.IDRecursoLector = new int?(DarLectorRFIDPorPos(dc, DarTerminal(extension, dc), (int)datos[5]));
 								REC_Recurso rec_Recurso7 = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == pase.IDRecursoLector);
 								if (rec_Recurso7 != null)
 								{
@@ -984,7 +984,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							// The incident is attached to the first resource of type -2 that has
 							// an action and is located at "PUERTA PRINCIPAL". When none matches,
 							// it is attached to nothing.
-							REC_Recurso rec_Recurso8 = dc.REC_Recursos.Where((REC_Recurso x) => x.IDTipoRecurso == -2 && x.Configuracion != null).ToList<REC_Recurso>().FirstOrDefault((REC_Recurso x) => ExtensionBD.LeerConfiguracion(x).Referencia == ExtensionBD.LeerConfiguracion(x).Referencia && ExtensionBD.LeerConfiguracion(x).AccionPresencia != null && ExtensionBD.LeerConfiguracion(x).Localizacion == "PUERTA PRINCIPAL");
+							REC_Recurso rec_Recurso8 = dc.REC_Recursos.Where((REC_Recurso x) => x.IDTipoRecurso == -2 && x.Configuracion != null).ToList<REC_Recurso>().FirstOrDefault((REC_Recurso x) => ((dynamic)ExtensionBD.LeerConfiguracion(x)).Referencia == ((dynamic)ExtensionBD.LeerConfiguracion(x)).Referencia && ((dynamic)ExtensionBD.LeerConfiguracion(x)).AccionPresencia != null && ((dynamic)ExtensionBD.LeerConfiguracion(x)).Localizacion == "PUERTA PRINCIPAL");
 							bddataContext15.REC_CrearNuevaIncidencia(new DateTime?(fecha), (rec_Recurso8 != null) ? new int?(rec_Recurso8.ID) : null, new int?(-18), string.Format("Usuario: {0} {1} {2} Tarjeta {3} no tiene perfil de presencia", new object[]
 							{
 								persona.Nombre,
@@ -1000,8 +1000,8 @@ namespace Servicio_Telefonia.Drivers_Lineas
 				case Origen.Evento_Alarma_Temperatura:
 					origen.IDTipoRecurso = num;
 					origen.ID = this.DarIDTerminal(extension, dc);
-					text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AlarmaDeTemperaturaEn0, this.DarHabitacion(extension, dc).Nombre);
-					text2 = string.Format("{0}.{1}", this.AcortarNombre(this.DarHabitacion(extension, dc).Nombre), global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Temperatura);
+					text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AlarmaDeTemperaturaEn0, DarHabitacion(extension, dc).Nombre);
+					text2 = string.Format("{0}.{1}", AcortarNombre(DarHabitacion(extension, dc).Nombre), global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Temperatura);
 					flag = true;
 					break;
 				case Origen.Evento_Alarma_TemperaturaAmbiente:
@@ -1052,7 +1052,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 				// and whether the line then waits for calls.
 				if ((flags & FlagsEvento.Adicion_Pasillo_Pendiente) != FlagsEvento.Nada)
 				{
-					REC_Recurso rec_Recurso9 = this.DarTerminal(extension, dc);
+					REC_Recurso rec_Recurso9 = DarTerminal(extension, dc);
 					saaviso.TipoAsignacion = SATipoAsignacionAviso.Todos;
 					saaviso.IDTipoAviso = 3;
 					saaviso.Origen = origen;
@@ -1069,7 +1069,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					// With no referenced resident, a client is attached only when exactly one
 					// client belongs to the zone or its child zones. The zone is taken from the
 					// origin resource when the origin is a type 3 actor.
-					saaviso.Destinos = this.DestinosAlarmas(dc);
+					saaviso.Destinos = DestinosAlarmas(dc);
 					if (saaviso.Referencia == null)
 					{
 						int? zona = saaviso.IDZona;
@@ -1105,7 +1105,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 				}
 				else if ((flags & FlagsEvento.Adicion) != FlagsEvento.Nada || esNotificacion)
 				{
-					REC_Recurso rec_Recurso11 = this.DarTerminal(extension, dc);
+					REC_Recurso rec_Recurso11 = DarTerminal(extension, dc);
 					saaviso.TipoAsignacion = SATipoAsignacionAviso.Todos;
 					saaviso.IDTipoAviso = 3;
 					saaviso.Origen = origen;
@@ -1119,7 +1119,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					}
 					saaviso.FechaCreacion = fecha;
 					saaviso.Texto = text;
-					saaviso.Destinos = this.DestinosAlarmas(dc);
+					saaviso.Destinos = DestinosAlarmas(dc);
 					if (saaviso.Referencia == null)
 					{
 						int? zona = saaviso.IDZona;
@@ -1152,7 +1152,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 				}
 				else if ((flags & FlagsEvento.Adicion_Backup) != FlagsEvento.Nada)
 				{
-					REC_Recurso rec_Recurso13 = this.DarTerminal(extension, dc);
+					REC_Recurso rec_Recurso13 = DarTerminal(extension, dc);
 					saaviso.TipoAsignacion = SATipoAsignacionAviso.Todos;
 					saaviso.IDTipoAviso = 3;
 					saaviso.Origen = origen;
@@ -1166,7 +1166,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					}
 					saaviso.FechaCreacion = fecha;
 					saaviso.Texto = text;
-					saaviso.Destinos = this.DestinosAlarmas(dc);
+					saaviso.Destinos = DestinosAlarmas(dc);
 					if (saaviso.Referencia == null)
 					{
 						int? zona = saaviso.IDZona;

@@ -1408,7 +1408,7 @@ namespace Servicio_Telefonia.IP
 
                     if (linea != null)
                     {
-                        ((linea as ICodificacionDirecta).SetDatos(nIDPersona, nIDZona, IDAviso));
+                        (linea as ICodificacionDirecta).SetDatos(nIDPersona, nIDZona, IDAviso);
                         (linea as ICodificacionDirecta).LlamarCodificar("sip:" + _ExtensionSIP + "@" + _IP);
                     }
                 }

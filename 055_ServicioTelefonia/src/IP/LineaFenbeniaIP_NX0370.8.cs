@@ -8,7 +8,9 @@ using System.Linq;
 using BD;
 using PAComun;
 using PAComun.ConfiguracionRecursosXML;
+using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.ConfiguracionServicio;
 using PGNucleo;
+using PAComun.ServicioTelefonia;
 using Protocolo;
 using Timer = System.Timers.Timer;
 

@@ -210,6 +210,9 @@ namespace Servicio_Telefonia.IP
             ESPERANDOLLAMADADIRECTA,
 
             ESPERANDOLLAMADAS2, //Estado en el que la activación se realiza con un switch dentro del mismo método
+
+            /// <summary>Connected and idle: the name the alarm actions give REPOSO.</summary>
+            CONECTADO = REPOSO,
         }
 
         /// <summary>

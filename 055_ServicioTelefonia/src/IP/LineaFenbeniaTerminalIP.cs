@@ -681,7 +681,7 @@ namespace Servicio_Telefonia.IP
 
             NewTerminalIP configuracionTerminal = (NewTerminalIP)terminal.LeerConfiguracion();
 
-            idImagen = terminal.REC_TipoRecurso.IDImagen;
+            idImagen = terminal.REC_TipoRecurso.IDImagen ?? 0;
 
             string strTextoAlarmaEntradaLargo = "Sensor de cama";
             string strTextoAlarmaEntradaCorto = "Cama";
@@ -909,10 +909,10 @@ namespace Servicio_Telefonia.IP
 
                 presencia.IdZonaTerminal = GetParamInt(xmlInfoPresencia, "Zona") ?? 0;
 
-                presencia.IdTrabajador = GetParamInt(xmlInfoPresencia, "IdPersonal");
+                presencia.IdTrabajador = GetParamInt(xmlInfoPresencia, "IdPersonal") ?? 0;
                 if (presencia.IdTrabajador == 0)
                 {
-                    presencia.IdTrabajador = null;
+                    presencia.IdTrabajador = 0;
                 }
 
                 uint timeInicio = (uint)(GetParamUInt(xmlInfoPresencia, "TimeInicio") ?? 0);
@@ -1123,7 +1123,7 @@ namespace Servicio_Telefonia.IP
         {
             idZonaPlano = recursoTerminal.IDZona.Value;
             idZonaTerminalSW = 1;
-            idImagen = recursoTerminal.REC_TipoRecurso.IDImagen;
+            idImagen = recursoTerminal.REC_TipoRecurso.IDImagen ?? 0;
             descripcionOrigenAlarmaLargo = null;
             descripcionOrigenAlarmaMedio = null;
             descripcionOrigenAlarmaCorto = null;
@@ -1147,7 +1147,7 @@ namespace Servicio_Telefonia.IP
 
                         if (tipoRecurso != null)
                         {
-                            idImagen = tipoRecurso.IDImagen;
+                            idImagen = tipoRecurso.IDImagen ?? 0;
                         }
                         else
                         {
@@ -1221,7 +1221,7 @@ namespace Servicio_Telefonia.IP
         {
             idZonaPlano = recursoTerminal.IDZona.Value;
             idZonaTerminalSW = 1;
-            idImagen = recursoTerminal.REC_TipoRecurso.IDImagen;
+            idImagen = recursoTerminal.REC_TipoRecurso.IDImagen ?? 0;
             BD.REC_Recurso dispositivoAlarma = recursoTerminal;
 
             const int noDispostivoBus = -1;
@@ -1292,7 +1292,7 @@ namespace Servicio_Telefonia.IP
                                 descripcionOrigenAlarmaCorto = "Boton";
                             }
 
-                            idImagen = recurso.REC_TipoRecurso.IDImagen;
+                            idImagen = recurso.REC_TipoRecurso.IDImagen ?? 0;
 
                             break;
                         }
@@ -1361,7 +1361,7 @@ namespace Servicio_Telefonia.IP
                             descripcionOrigenAlarmaCorto = "Boton";
                         }
 
-                        idImagen = recurso.REC_TipoRecurso.IDImagen;
+                        idImagen = recurso.REC_TipoRecurso.IDImagen ?? 0;
 
                         dispositivoAlarma = recurso;
 
@@ -1416,7 +1416,7 @@ namespace Servicio_Telefonia.IP
                                 descripcionOrigenAlarmaCorto = "Boton";
                             }
 
-                            idImagen = recurso.REC_TipoRecurso.IDImagen;
+                            idImagen = recurso.REC_TipoRecurso.IDImagen ?? 0;
 
                             break;
                         }
@@ -1446,7 +1446,7 @@ namespace Servicio_Telefonia.IP
 
                                 if (tipoRecurso != null)
                                 {
-                                    idImagen = tipoRecurso.IDImagen;
+                                    idImagen = tipoRecurso.IDImagen ?? 0;
                                 }
                                 else
                                 {
@@ -1493,7 +1493,7 @@ namespace Servicio_Telefonia.IP
             const string strTextoMedioUCRDefecto = "Pul. UCR";
             const string strTextoCortoUCRDefecto = "UCR";
 
-            idImagen = recursoTerminal.REC_TipoRecurso.IDImagen;
+            idImagen = recursoTerminal.REC_TipoRecurso.IDImagen ?? 0;
 
             idZonaTerminalSW = 1;
             if (recursoTerminal.IDZona != null)
@@ -1529,7 +1529,7 @@ namespace Servicio_Telefonia.IP
                 descripcionOrigenAlarmaCorto = configUCR.TextoCorto;
 
                 idZonaTerminalSW = configUCR.Zona;
-                idImagen = recursoUCR.REC_TipoRecurso.IDImagen;
+                idImagen = recursoUCR.REC_TipoRecurso.IDImagen ?? 0;
             }
 
             if (idPersona != null)
@@ -1579,7 +1579,7 @@ namespace Servicio_Telefonia.IP
             }
 
             //Tomamos por defecto nombres descriptivos de la linea.
-            idImagen = recursoTerminal.REC_TipoRecurso.IDImagen;
+            idImagen = recursoTerminal.REC_TipoRecurso.IDImagen ?? 0;
             idZonaTerminalSW = 1;
             idZonaPlano = recursoTerminal.IDZona.Value;
             descripcionOrigenAlarmaLargo = "Sensor de cama";
@@ -1597,7 +1597,7 @@ namespace Servicio_Telefonia.IP
                 {
                     idZonaPlano = dispositivoSensorCama.IDZona.Value;
                 }
-                idImagen = dispositivoSensorCama.REC_TipoRecurso.IDImagen;
+                idImagen = dispositivoSensorCama.REC_TipoRecurso.IDImagen ?? 0;
             }
 
             if (dispositivoSensorCama == null)
@@ -1666,7 +1666,7 @@ namespace Servicio_Telefonia.IP
                 break;
             }
 
-            idImagen = recursoTerminal.REC_TipoRecurso.IDImagen;
+            idImagen = recursoTerminal.REC_TipoRecurso.IDImagen ?? 0;
 
             idZonaPlano = recursoTerminal.IDZona.Value;
 
@@ -1678,7 +1678,7 @@ namespace Servicio_Telefonia.IP
                     idZonaPlano = dispositivoInalambrico.IDZona.Value;
                 }
 
-                idImagen = dispositivoInalambrico.REC_TipoRecurso.IDImagen;
+                idImagen = dispositivoInalambrico.REC_TipoRecurso.IDImagen ?? 0;
             }
 
             if (dispositivoInalambrico == null)
@@ -1794,7 +1794,7 @@ namespace Servicio_Telefonia.IP
                             strTextoOrigenAlarmaC = "Boton";
                         }
 
-                        idImagenEventoAlarmante = recursoTerminal.REC_TipoRecurso.IDImagen;
+                        idImagenEventoAlarmante = recursoTerminal.REC_TipoRecurso.IDImagen ?? 0;
                         break;
 
                     case 1: //Boton diferido de dispositivo bus
@@ -1936,7 +1936,7 @@ namespace Servicio_Telefonia.IP
                             strTextoEventoAlarmanteL = GetParamStr(xmlInfoAlarma, "TextoAlarmanteL");
                             strTextoEventoAlarmanteM = GetParamStr(xmlInfoAlarma, "TextoAlarmanteM");
                             strTextoEventoAlarmanteC = GetParamStr(xmlInfoAlarma, "TextoAlarmanteC");
-                            idImagenEventoAlarmante = recursoTerminal.REC_TipoRecurso.IDImagen;
+                            idImagenEventoAlarmante = recursoTerminal.REC_TipoRecurso.IDImagen ?? 0;
                         }
                         break;
                 }
@@ -2589,7 +2589,7 @@ namespace Servicio_Telefonia.IP
                 codificacion.Tipo = (PAComun.Clases.NewSistemaCodificaciones.CodificacionActividad.SACodificacion.TipoElementoCodificado)intTipoCodificacion.Value;
 
                 codificacion.UUIDInternoCodificacion = Guid.Parse(strIdCodificacionInterno);
-                codificacion.IdentificadorQualeto = intIdTareaAlarma;
+                codificacion.IdentificadorQualeto = intIdTareaAlarma ?? 0;
 
                 if (!string.IsNullOrEmpty(strIdAlarmaInterno))
                 {
@@ -2625,7 +2625,7 @@ namespace Servicio_Telefonia.IP
                     codificacion.Tipo = (PAComun.Clases.NewSistemaCodificaciones.CodificacionActividad.SACodificacion.TipoElementoCodificado)intTipoCodificacion.Value;
 
                     codificacion.UUIDInternoCodificacion = Guid.Parse(strIdCodificacionInterno);
-                    codificacion.IdentificadorQualeto = intIdTareaAlarma;
+                    codificacion.IdentificadorQualeto = intIdTareaAlarma ?? 0;
 
                     if (!string.IsNullOrEmpty(strIdAlarmaInterno))
                     {

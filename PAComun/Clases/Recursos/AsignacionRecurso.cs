@@ -9,6 +9,9 @@ namespace PAComun.Clases.Recursos
         public static void AsignarRecursoPersona(REC_Recurso recurso, PAC_Persona persona, bool asignar)
         {
             recurso.PAC_Persona = persona;
+            // A new resource reaches the context through the person's resources (as the designer's association does).
+            if (persona != null && !persona.REC_Recursos.Contains(recurso))
+                persona.REC_Recursos.Add(recurso);
         }
     }
 }

@@ -5,6 +5,8 @@ namespace PAComun.Clases.ServicioMigracion
     {
         Otro,
         MIRERIX,
-        Galtevia
+        Galtevia,
+        /// <summary>A migration made to relate items in a configuration (MIRERIX).</summary>
+        Configuracion
     }
 }

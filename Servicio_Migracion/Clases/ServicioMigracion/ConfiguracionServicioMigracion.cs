@@ -37,6 +37,9 @@ namespace Servicio_Migracion.Clases.ServicioMigracion
 
         public bool ExportarTareas { get; set; }
 
+        /// <summary>How many days back the first run looks for finished tasks to export.</summary>
+        public int DiasExportarTareas { get; set; } = 1;
+
         public bool ExportarAlarmas { get; set; }
 
         public bool ExportarFichajes { get; set; }

@@ -1008,7 +1008,7 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
                     for (int i = 0; i < resultCount; i++)
                     {
                         Evento evento = new Evento();
-                        BS2Event eventInfo = (BS2Event)Marshal.PtrToStructure(new IntPtr(recvEvents.ToInt32() + (i * Marshal.SizeOf(typeof(BS2Event)))), typeof(BS2Event));
+                        BS2Event eventInfo = (BS2Event)Marshal.PtrToStructure(IntPtr.Add(recvEvents, i * Marshal.SizeOf(typeof(BS2Event))), typeof(BS2Event));
                         pollingID = (int)eventInfo.id;                            
                         if (LogTypeEvent.EsAccesoPermitio(eventInfo.code))
                         {
@@ -1065,7 +1065,7 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
                 Result = false;
             }
 
-            Marshal.Release(recvEvents);
+            SupremaAPI.BS2_ReleaseObject(recvEvents);
 
             return Result;
         }

@@ -179,6 +179,8 @@ namespace Servicio_IntegracionNX1071.Terminales.Infraestructura
             return new List<int>();
           }
           consolasModificadas.AddRange(terminalActual.ConsolasAsociadas);
+          // The links come from the alarm rules, not from the terminal's row: they stay with the new IP.
+          nuevoTerminal.ConexionConConsolas = terminalActual.ConexionConConsolas;
           _Terminales.Remove(terminalActual);
           _Terminales.Add(nuevoTerminal);
         }

@@ -7,11 +7,9 @@ using PAComun;
 using PAComun.Clases.NewSistemaCodificaciones;
 using PAComun.Clases.NewSistemaCodificaciones.MotivosCodificacion;
 using PAComun.Constantes.TablasSistemaCodificacion;
-using PAComun.ExtensionClases;
 using Servicio_Migracion.Clases.ServicioMigracion;
 using static Servicio_Migracion.Migrador;
 using Servicio_MigracionMIRERIX.Properties;
-using PAComun.Resources.Traduccion;
 using SyteRen.Models;
 using SyteRen.Services;
 
@@ -49,11 +47,11 @@ namespace Servicio_MigracionMIRERIX.Migradores
             }
         }
 
-        public override List<ObjetoMigrable> ListaObjetosAMigrar
+        public override List<Servicio_Migracion.Migrador.ObjetoMigrable> ListaObjetosAMigrar
         {
             get
             {
-                var listaObjMigrables = new List<ObjetoMigrable>();
+                var listaObjMigrables = new List<Servicio_Migracion.Migrador.ObjetoMigrable>();
                 var recordSheets = new List<RootObject>();
                 // Blocks the getter until the web service answers; the call runs on the thread
                 // pool so awaiting it has no request context to deadlock on, and any failure comes
@@ -70,7 +68,7 @@ namespace Servicio_MigracionMIRERIX.Migradores
                         // Every imported sheet becomes a hygiene action that is done in the room
                         // and starts active.
                         var registro = new SBA_TipoMotivoAccion { ID = item.Id, Nombre = item.Name, Descripcion = item.Description, IDTipoAccion = (int)PAEnumTipoAccionMotivo.Aseo, RealizarEnHabitacion = true, Activo = true };
-                        var objetoMigrable = new ObjetoMigrableTipoMotivosAccion { IDTipoAccion = (int)PAEnumTipoAccionMotivo.Aseo, ObjetoAMigrar = registro, ListaParametros = new List<ObjetoMigrable>() };
+                        var objetoMigrable = new ObjetoMigrableTipoMotivosAccion { IDTipoAccion = (int)PAEnumTipoAccionMotivo.Aseo, ObjetoAMigrar = registro, ListaParametros = new List<Servicio_Migracion.Migrador.ObjetoMigrable>() };
 
                         // The sheet's fields arrive as a JSON string inside the record, so they
                         // are deserialized separately; a null or malformed string throws here and
@@ -78,7 +76,7 @@ namespace Servicio_MigracionMIRERIX.Migradores
                         foreach (var param in Newtonsoft.Json.JsonConvert.DeserializeObject<List<CareRegisterFieldDTO>>(item.Fields))
                         {
                             SAConfigParametroCodificacion configParametro = null;
-                            var listaObjetoMigrableValorLista = new List<ObjetoMigrable>();
+                            var listaObjetoMigrableValorLista = new List<Servicio_Migracion.Migrador.ObjetoMigrable>();
 
                             // Every parameter carries the sheet's id; the id kept for migration is
                             // the custom id set below, sheet id plus field name.

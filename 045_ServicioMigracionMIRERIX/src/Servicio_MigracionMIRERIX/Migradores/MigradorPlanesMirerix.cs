@@ -13,7 +13,6 @@ using System.Linq;
 using PAComun.Clases.NewSistemaCodificaciones.MotivosCodificacion;
 using PAComun.Clases.ServicioMigracion;
 using PAComun.SistemaAvisos;
-using PAComun.SistemaRed;
 using PGNucleo;
 using BD;
 using System.Data.Linq;
@@ -231,7 +230,7 @@ namespace Servicio_MigracionMIRERIX.Migradores
                                     TextoExtra = avisoModelo.TextoExtra,
                                     IDReferencia = residentCare.ResidentId,
                                     IDZona = idZonaPatron,
-                                    HoraFinEsperada = horaseprevista,
+                                    HoraFinEsperada = DateTime.MinValue + horaseprevista,
                                     FechaCreacion = pattern.CreatedAt
                                 },
                                 IDUsuario = null,
@@ -409,7 +408,7 @@ namespace Servicio_MigracionMIRERIX.Migradores
             {
                 ID = id,
                 Vivo = false,
-                IDTipoAviso = (int)PAComun.Clases.TipoAviso.AvisoPERSONA_PLAN,
+                IDTipoAviso = PAComun.SistemaAvisos.TipoAviso.AvisoPERSONA_PLAN,
                 FechaCreacion = fechaCreacion,
                 IDTipoAsignacion = (int)PAComun.Clases.Areas.SistemaAvisos.Clases.TipoAsignacionAviso.ReferenciaZona,
                 IDTipoOrigen = null,
@@ -422,7 +421,7 @@ namespace Servicio_MigracionMIRERIX.Migradores
                 Texto = textoDescripcion,
                 TextoExtra = textoComentarios,
                 Datos = null,
-                HoraFinEsperada = finFranja?.TimeOfDay,
+                HoraFinEsperada = DateTime.MinValue + finFranja?.TimeOfDay,
                 Prioridad = -1
             };
             return aviso;

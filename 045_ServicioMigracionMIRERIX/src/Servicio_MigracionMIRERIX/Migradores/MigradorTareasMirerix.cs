@@ -16,7 +16,7 @@ namespace Servicio_MigracionMIRERIX.Migradores
 
         protected override bool EsMigradorPlanes => false;
 
-        SyteRen.Services.MirerixClient ClienteMirerix { get; set; }
+        global::SyteRen.Services.MirerixClient ClienteMirerix { get; set; }
 
         public ConfiguracionServicio_MigracionMIRERIX ConfiguracionServicioMirerix { get; set; }
 
@@ -28,7 +28,7 @@ namespace Servicio_MigracionMIRERIX.Migradores
         /// <summary>
         /// Constructor de la clase
         /// </summary>
-        public MigradorTareasMirerix(Servicio_Migracion.Clases.ServicioMigracion.ConfiguracionServicioMigracion configuracion = null, SyteRen.Services.MirerixClient clienteMirerix = null)
+        public MigradorTareasMirerix(Servicio_Migracion.Clases.ServicioMigracion.ConfiguracionServicioMigracion configuracion = null, global::SyteRen.Services.MirerixClient clienteMirerix = null)
         {
             ClienteMirerix = clienteMirerix;
             if (configuracion != null)
@@ -37,7 +37,7 @@ namespace Servicio_MigracionMIRERIX.Migradores
                 this.Configuracion = configuracion;
                 if (clienteMirerix == null)
                 {
-                    ClienteMirerix = new SyteRen.Services.MirerixClient(
+                    ClienteMirerix = new global::SyteRen.Services.MirerixClient(
                         ConfiguracionServicioMirerix.URLMirerixService,
                         ConfiguracionServicioMirerix.MirerixUser,
                         ConfiguracionServicioMirerix.MirerixPassword);
@@ -188,7 +188,7 @@ namespace Servicio_MigracionMIRERIX.Migradores
                             #endregion
 
                             #region Datos a exportar
-                            var nuevaTareaAExportar = new SyteRen.Models.CareRegisterToSave
+                            var nuevaTareaAExportar = new global::SyteRen.Models.CareRegisterToSave
                             {
                                 ResidentId = idResidente,
                                 CareId = tipoMotivo.Id.ToString(),
@@ -202,7 +202,7 @@ namespace Servicio_MigracionMIRERIX.Migradores
                             };
 
                             var infomotivo = PAComun.Clases.NewSistemaCodificaciones.MotivosCodificacion.SAMotivoCodificacion.DeBD(accionRealizada.IDMotivoAccion ?? 0, _DC, new PAComun.Clases.NewSistemaCodificaciones.MotivosCodificacion.UsoDelTipoMotivoAccion(accionRealizada.SBA_DisparoAviso),true);
-                            nuevaTareaAExportar.Fields = new System.Collections.Generic.List<SyteRen.Models.CareRegisterFieldDTO>();
+                            nuevaTareaAExportar.Fields = new System.Collections.Generic.List<global::SyteRen.Models.CareRegisterFieldDTO>();
                             nuevaTareaAExportar.Fields = infomotivo.ListaParametros.Where(x=> x.Valor!=null).Select(parametro =>
                             {
                                 return ConvertirParametroTipoQualetoAMirerix(parametro);
@@ -211,13 +211,13 @@ namespace Servicio_MigracionMIRERIX.Migradores
 
                             if (!string.IsNullOrEmpty(accionRealizada.Observaciones))
                             {
-                                nuevaTareaAExportar.Fields = nuevaTareaAExportar.Fields.Append(new SyteRen.Models.CareRegisterFieldDTO
+                                nuevaTareaAExportar.Fields = nuevaTareaAExportar.Fields.Append(new global::SyteRen.Models.CareRegisterFieldDTO
                                 {
                                     Name = "Observaciones",
                                     Type = "Texto",
                                     Code = "TEXT",
                                     Value = accionRealizada.Observaciones,
-                                    Options = new System.Collections.Generic.List<SyteRen.Types.NameValueOption>(),
+                                    Options = new System.Collections.Generic.List<global::SyteRen.Types.NameValueOption>(),
                                 });
                             }
                             #endregion
@@ -260,19 +260,19 @@ namespace Servicio_MigracionMIRERIX.Migradores
             }
         }
 
-        private SyteRen.Models.CareRegisterFieldDTO ConvertirParametroTipoQualetoAMirerix(PAComun.Clases.NewSistemaCodificaciones.MotivosCodificacion.SAParametroCodificacion parametro)
+        private global::SyteRen.Models.CareRegisterFieldDTO ConvertirParametroTipoQualetoAMirerix(PAComun.Clases.NewSistemaCodificaciones.MotivosCodificacion.SAParametroCodificacion parametro)
         {
-            SyteRen.Models.CareRegisterFieldDTO conversionParametro = null;
+            global::SyteRen.Models.CareRegisterFieldDTO conversionParametro = null;
             try
             {
-                conversionParametro = new SyteRen.Models.CareRegisterFieldDTO
+                conversionParametro = new global::SyteRen.Models.CareRegisterFieldDTO
                 {
                     Code = Enum.GetName(typeof(ConfiguracionServicio_MigracionMIRERIX.TipoParametro), (int)parametro.TipoSistemaParametro),
                     Type = Enum.GetName(typeof(BD.SBA_TipoMotivoAccionTipoParam.EnumTipoSistema), (int)parametro.TipoSistemaParametro),
                     Name = parametro.Nombre,
                     Mandatory = parametro.Obligatorio,
                 };
-                conversionParametro.Options = new System.Collections.Generic.List<SyteRen.Types.NameValueOption>();
+                conversionParametro.Options = new System.Collections.Generic.List<global::SyteRen.Types.NameValueOption>();
                 switch ((ConfiguracionServicio_MigracionMIRERIX.TipoParametro)Enum.Parse(typeof(ConfiguracionServicio_MigracionMIRERIX.TipoParametro), ((int)parametro.TipoSistemaParametro).ToString(), true))
                 {
                     case ConfiguracionServicio_MigracionMIRERIX.TipoParametro.NUMERIC:
@@ -286,7 +286,7 @@ namespace Servicio_MigracionMIRERIX.Migradores
                         var parametroLista = (PAComun.Clases.NewSistemaCodificaciones.MotivosCodificacion.SAConfigParametroCodificacionLista)parametro.ConfiguracionParametro;
                         var valoresLista = parametroLista.ListaValores;
                         conversionParametro.Measure = string.Empty;
-                        conversionParametro.Options = valoresLista.Select(x => new SyteRen.Types.NameValueOption(x.Texto));
+                        conversionParametro.Options = valoresLista.Select(x => new global::SyteRen.Types.NameValueOption(x.Texto));
                         if (!parametroLista.SeleccionMultiple)
                         {
                             Object idValor = ((IList<int>)parametro.Valor).FirstOrDefault();

@@ -187,9 +187,11 @@ namespace Servicio_MigracionMIRERIX.Migradores
 			return _DC.MIG_Migracions.FirstOrDefault(x => x.Tabla == ObjetoMigrableHabitacionMirerix.NombreTablaMigracion && x.Objeto == ConstruirIdMirerixHabitacion(roomName))?.IDQualeto;
 		}
 
+		/// <summary>The place of the migrated bed zone (the assignments name places, not zones).</summary>
 		private static int? GetIdHnZonaCama(string roomName, string bedName)
 		{
-			return _DC.MIG_Migracions.FirstOrDefault(x => x.Tabla == ObjetoMigrableCamaMirerix.NombreTablaMigracion && x.Objeto == ConstruirIdMirerixCama(roomName, bedName))?.IDQualeto;
+			int? idZona = _DC.MIG_Migracions.FirstOrDefault(x => x.Tabla == ObjetoMigrableCamaMirerix.NombreTablaMigracion && x.Objeto == ConstruirIdMirerixCama(roomName, bedName))?.IDQualeto;
+			return _DC.PLA_Zonas.FirstOrDefault(z => z.ID == idZona)?.IDPlaza;
 		}
 
 		private static string ConstruirNombreCama(string roomName, string bedName)

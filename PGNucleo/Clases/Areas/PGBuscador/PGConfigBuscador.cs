@@ -44,7 +44,7 @@ namespace PGNucleo.Clases.Areas.PGBuscador
     }
 
     /// <summary>A search run as SQL on the database; ProcesarResultadosConsulta may filter its rows.</summary>
-    public class PGConfigBuscadorSQL : PGConfigBuscador
+    public partial class PGConfigBuscadorSQL : PGConfigBuscador
     {
         public delegate DataTable ProcesarResultados(DataTable resultados, PGSesion.PGSesion sesion);
 

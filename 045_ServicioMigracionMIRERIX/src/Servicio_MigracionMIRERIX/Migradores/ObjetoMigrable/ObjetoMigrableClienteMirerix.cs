@@ -13,14 +13,13 @@ using System.Net.Http.Headers;
 namespace Servicio_MigracionMIRERIX.Migradores.ObjetoMigrable
 {
 	/// <summary>
-	/// Residents are migrated without images and are recorded under the "Residente" migration
-	/// table.
+	/// Residents are migrated without images, under the clients' migration table that the other migrators read.
 	/// </summary>
 	public class ObjetoMigrableClienteMirerix : ObjetoMigrableCliente
 	{
 		public override bool ActualizarImagen { get { return false; } }
 
-		public override string TablaMigracion { get { return "Residente"; } }
+		public override string TablaMigracion { get { return NombreTablaMigracion; } }
 
 		protected override void Validar()
 		{

@@ -12,7 +12,7 @@ namespace Servicio_MigracionMIRERIX.Migradores.ObjetoMigrable
 	/// <summary>
 	/// Sends a clock-in record to MIRERIX and returns the id MIRERIX assigns.
 	/// </summary>
-	public class ObjetoMigrableFichajes : ObjetoMigrable
+	public class ObjetoMigrableFichajes : Servicio_Migracion.Migrador.ObjetoMigrable
 	{
 		/// <summary>
 		/// Tabla del origen que se migrará

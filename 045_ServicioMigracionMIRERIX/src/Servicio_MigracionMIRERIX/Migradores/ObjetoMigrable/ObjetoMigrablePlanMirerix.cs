@@ -1,5 +1,6 @@
 using BD;
 using PAComun.SistemaAvisos;
+using Servicio_Migracion;
 using Servicio_Migracion.Clases.ServicioMigracion;
 using static Servicio_Migracion.Migrador;
 using System.Collections.Generic;
@@ -99,7 +100,7 @@ namespace Servicio_MigracionMIRERIX.Migradores.ObjetoMigrable
             aviso.Destinos = new List<SAActorAviso>() { origen };
             aviso.Programacion = ProgramacionPeriodica;
             // A plan with no priority gets -1.
-            aviso.Prioridad = mirerix_planOrigen.Prioridad ?? -1;
+            aviso.Prioridad = (int?)mirerix_planOrigen.Prioridad ?? -1;
             aviso.Motivo = Motivo;
             evt.Aviso = aviso;
 

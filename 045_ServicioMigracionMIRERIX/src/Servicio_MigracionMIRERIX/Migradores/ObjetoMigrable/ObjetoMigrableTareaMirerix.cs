@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace Servicio_MigracionMIRERIX.Migradores.ObjetoMigrable
 {
-	public class ObjetoMigrableTareaMirerix : ObjetoMigrable
+	public class ObjetoMigrableTareaMirerix : Servicio_Migracion.Migrador.ObjetoMigrable
 	{
 		int _IdObjetoAMigrar;
 		public string NombreTrabajadorQualeto { get; set; }

@@ -7,7 +7,7 @@ namespace Servicio_MigracionMIRERIX.Migradores.ObjetoMigrable
     /// <summary>
     /// Abstract base for card migrables; it adds nothing to ObjetoMigrable.
     /// </summary>
-    abstract class ObjetoMigrableTarjeta: ObjetoMigrable
+    abstract class ObjetoMigrableTarjeta: Servicio_Migracion.Migrador.ObjetoMigrable
     {
     }
 

@@ -18,6 +18,9 @@ namespace PAComun
     /// <summary>The same resource types and states under the names the alarm rules use.</summary>
     public static class EnumTipoRecurso
     {
+        /// <summary>The two phone terminals (LineaFenbenia.DarTerminal's -5 and -26) that are looked up by their Telefono.</summary>
+        public const int TELEFONO = -5, TELEFONO_NO_DISPONIBLE = -26;
+
         public enum TipoRecurso
         {
             DispositivoTelefonico = Clases.Areas.Servicios.Servicio_DispositivosServidor.ConfiguracionRecursos.Recurso.TipoRecurso.TelefonoDelCentro
