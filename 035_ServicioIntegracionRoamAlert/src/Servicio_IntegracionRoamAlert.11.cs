@@ -17,7 +17,7 @@ namespace Servicio_IntegracionRoamAlert
     /// <summary>What the subscribed events do (the first commit has no OnProcesarEvento), and the names that TriangularTag (.6) reads.</summary>
     public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
     {
-        /// <summary>Seconds a tag last seen by a WTR (an exit) may go unseen before it counts as outside the centre.</summary>
+        /// <summary>Seconds a tag last seen by a WTR (an exit; placing it there takes a few seconds more) may go unseen before it counts as outside the centre.</summary>
         private const int SEGUNDOS_FUERA_CENTRO = 30;
 
         protected override void OnProcesarEvento(PGEvento evento)
@@ -110,8 +110,9 @@ namespace Servicio_IntegracionRoamAlert
                         if (_TagZonas.TryGetValue(t.Key, out ZonasPerfil perfil) && perfil.MaxTiempoFuera > 0 && !t.Value.EnAlarma
                             && (ahora - t.Value.UltimaDeteccionZonaPermitida).TotalSeconds > perfil.MaxTiempoFuera)
                             ausentes.Add(t.Key);
-                        if (!t.Value.EstaFuera && t.Value.UltimaVezWTR != null && t.Value.UltimaVezVisto <= t.Value.UltimaVezWTR
-                            && (ahora - t.Value.UltimaVezWTR.Value).TotalSeconds > SEGUNDOS_FUERA_CENTRO)
+                        if (!t.Value.EstaFuera && t.Value.UltimaVezWTR != null && t.Value.UltimaVezVisto != null
+                            && (t.Value.UltimaVezVisto.Value - t.Value.UltimaVezWTR.Value).TotalSeconds < 5
+                            && (ahora - t.Value.UltimaVezVisto.Value).TotalSeconds > SEGUNDOS_FUERA_CENTRO)
                         {
                             t.Value.SetEstaFuera(t.Key, true);
                             t.Value.TiempoFuera = ahora;

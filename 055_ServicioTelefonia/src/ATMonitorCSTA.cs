@@ -56,6 +56,7 @@ namespace Servicio_Telefonia
             // stay as they were.
             if (!_CSTA.Conectar(_Servicio.MiConfiguracion.ConfiguracionCSTA.IPCentral, this))
                 return false;
+            _Telefonos.Clear();
 
             foreach (var tv in _TerminalesVirtuales)
             {

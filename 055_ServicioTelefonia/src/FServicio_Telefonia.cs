@@ -1202,8 +1202,15 @@ namespace Servicio_Telefonia
 			{
 				if (sT.ControlLineas != null)
 				{
-					// A null id changes nothing. Rows are only added or updated one line at a
-					// time.
+					// A null id rebuilds the table when RehacerTablaIP asked for it; otherwise rows
+					// are only added or updated one line at a time.
+					if (idLinea == null && _RehacerTablaIP)
+					{
+						_RehacerTablaIP = false;
+						LVEstadoIP.Rows.Clear();
+						foreach (IP.LineaFenbeniaIP l in sT.ControlLineas.LineasIP.ToList())
+							ActualizarEstadoIP(l.ID);
+					}
 					if (idLinea != null)
 					{
 						IP.LineaFenbeniaIP ns = sT.ControlLineas.LineasIP.FirstOrDefault(x => x.ID == idLinea);

@@ -51,6 +51,5 @@ namespace PAComun.ConfiguracionRecursosXML
         public ConfiguracionEntrada ConfigE2 { get; set; } = new ConfiguracionEntrada();
         public ConfiguracionEntrada ConfigE3 { get; set; } = new ConfiguracionEntrada();
         public EnumDestino ModuloOrigen { get; set; }
-        public int Orden { get; set; }
     }
 }

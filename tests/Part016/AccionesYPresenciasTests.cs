@@ -168,6 +168,26 @@ namespace PAServidor.Tests.Part016
                 Assert.NotNull(dc.SBA_Presencias.Single(x => x.IDTerminal == terminal).FechaFin);
         }
 
+        // Issue 12, job 4: a presence that a terminal reports (NewEventoPresencia) is opened, and closed by its end.
+        [Fact]
+        public void NewEventoPresencia_AbreYCierraLaPresencia()
+        {
+            Iniciar();
+            PAComun.Clases.NewSistemaCodificaciones.Presencia.SAPresencia presencia = new PAComun.Clases.NewSistemaCodificaciones.Presencia.SAPresencia
+            {
+                Accion = PAComun.Clases.NewSistemaCodificaciones.Presencia.SAPresencia.TipoPresencia.NuevaPresencia, FechaInicio = DateTime.Now,
+                IdTerminal = Recurso(-44).ID, IdZonaInicio = 1, Online = true, UUIDInternoPresencia = Guid.NewGuid()
+            };
+            string uuid = presencia.UUIDInternoPresencia.ToString();
+            Func<SBA_Presencia> fila = () => { using (BDDataContext dc = new BDDataContext()) return dc.SBA_Presencias.SingleOrDefault(x => x.UUIDInterno == uuid); };
+
+            Programa.Servidor.EnviarEvento(null, new PAComun.Clases.NewSistemaCodificaciones.Eventos.NewEventoPresencia { Presencia = presencia });
+            Assert.True(Programa.Esperar(() => fila() != null));
+            Programa.Servidor.EnviarEvento(null, presencia.CrearEventoFinPresencia());
+
+            Assert.True(Programa.Esperar(() => fila().FechaFin != null));
+        }
+
         // Issue 12, job 1: ending a live notice ends its schedule and tells it.
         [Fact]
         public void FinalizarAviso_TerminaLaProgramacion()

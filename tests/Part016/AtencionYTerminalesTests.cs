@@ -134,6 +134,21 @@ namespace PAServidor.Tests.Part016
             Assert.True(Realizada(id, SATipoAccionAlarma.Aceptar));
         }
 
+        // Issue 12, job 5: a Belrimex presence opens a presence on the Belrimex terminal (-95) and attends the zone's alarm.
+        [Fact]
+        public void PresenciaBelrimex_AbrePresenciaYAtiendeLaAlarmaDeLaZona()
+        {
+            Iniciar();
+            int zona = Zona("Hab presencia Belrimex");
+            int id = Crear(Alarma(Recurso(-95).ID, "Alarma con presencia Belrimex", zona));
+
+            Programa.Servidor.EnviarEvento(null, new EventoPresenciaBelrimex { IdZona = zona, Inicio = true });
+
+            Assert.True(Realizada(id, SATipoAccionAlarma.Atender));
+            using (BDDataContext dc = new BDDataContext())
+                Assert.True(dc.SBA_Presencias.Any(p => p.IDZona == zona && p.IDTipoTerminal == -95 && p.FechaFin == null));
+        }
+
         // Issue 12, job 9: a terminal showing SOS with no tasks in its room is told to drop it; one without, isn't told.
         [Fact]
         public void CoherenciaTareasTerminal_SinTareas_DejarSOS()

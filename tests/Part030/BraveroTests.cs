@@ -36,12 +36,51 @@ namespace PAServidor.Tests.Part030
         [Fact]
         public void RespuestaUDP_CambiaLaIPReseteaYGuardaConfiguradoCOM()
         {
-            _E.Responder(2, "10.0.0.5");
+            _E.ConfigurarCOM();
             Assert.True(_E.HayTrama(t => t[0] == 3 && Encoding.ASCII.GetString(t, 66, 4) == "5101" && t[70] == 127 && t[73] == 1));
-            _E.Responder(4, "127.0.0.1", "512D");
             Assert.True(_E.HayTrama(t => t[0] == 5 && t[90] == 0x00 && t[95] == 0xAA));
             Assert.True(Programa.Esperar(() => Leer(dc => ((DispositivoBravero)dc.REC_Recursos.Single(r => r.ID == _E.IDTerminal).LeerConfiguracion()).ConfiguradoCOM), 10000));
-            Assert.True(Programa.Esperar(() => _E.Terminal.Pending(), 20000));
+            Assert.True(Programa.Esperar(() => { lock (_E.PeticionesTerminal) return _E.PeticionesTerminal.Count > 0; }, 20000));
+        }
+
+        private bool Pedido(string inicio)
+        {
+            lock (_E.PeticionesTerminal)
+                return _E.PeticionesTerminal.Any(p => p.StartsWith(inicio));
+        }
+
+        // Job 4: on TCP, the unconfigured terminal (no Configuracion.txt, empty default) is set as access-only (access
+        // on, attendance off) with its relay time, and saved configured.
+        [Fact]
+        public void Terminal_SeConfiguraComoSoloAccesos()
+        {
+            _E.ConfigurarCOM();
+            Assert.True(Programa.Esperar(() => Leer(dc => ((DispositivoBravero)dc.REC_Recursos.Single(r => r.ID == _E.IDTerminal).LeerConfiguracion()).Configurado), 40000));
+            Assert.True(Pedido("3110211") && Pedido("3110100"));
+        }
+
+        // Job 5: after reading the terminal's (empty) lists, the worker of the terminal's access profile is sent with his
+        // card.
+        [Fact]
+        public void Terminal_RecibeLosPermisosDeLaBaseDeDatos()
+        {
+            _E.ConfigurarCOM();
+            Assert.True(Programa.Esperar(() => Pedido("564" + EntornoBravero.TARJETA), 60000));
+            Assert.True(Pedido("566") && Pedido("576") && Pedido("546"));
+        }
+
+        // Job 6: the terminal's punch (an access of the card, allowed) is saved to ACC_Accesos and deleted from it; the
+        // clock is set.
+        [Fact]
+        public void Terminal_GuardaLasMarcasYPoneLaHora()
+        {
+            DateTime fecha = EntornoBravero.HoraFichaje.AddHours(3);
+            lock (_E.MarcasTerminal)
+                _E.MarcasTerminal.Enqueue(EntornoBravero.TARJETA + fecha.ToString("yyMMddHHmmss") + "2" + "0" + "00");
+            _E.ConfigurarCOM();
+            Assert.True(Programa.Esperar(() => Leer(dc => dc.ACC_Accesos.Any(a => a.IDRecurso == _E.IDTerminal && a.IDPersona == _E.IDTrabajador && a.Fecha == fecha && a.Permitido)), 60000));
+            Assert.True(Programa.Esperar(() => { lock (_E.MarcasTerminal) return _E.MarcasTerminal.Count == 0; }));
+            Assert.True(Programa.Esperar(() => Pedido("504"), 10000));
         }
 
         [Fact]

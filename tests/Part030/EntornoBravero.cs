@@ -23,14 +23,14 @@ namespace PAServidor.Tests.Part030
     /// settings not yet sent) and an NX0381 screen (-67) on 127.0.0.1; the test plays the terminals' UDP side (2000),
     /// the screen (TCP 16666), the terminal's TCP port (1001) and the log listener (27875). The readers of the libraries
     /// are there too, each on its SDK's stand-in: a Virdi (-36, access, profile with the worker), a ZKTeco (-601,
-    /// access), an X-Pass (-45, attendance, pending configuration, found by the LAN search at another address) and an
-    /// XPass2 (-97, attendance, pending configuration).
+    /// access), an X-Pass (-45, attendance, pending configuration, found by the LAN search at another address), an
+    /// XPass2 (-97, attendance, pending configuration) and an XPass2 keypad (-96; the worker uses card and PIN).
     /// </summary>
     public class EntornoBravero : IDisposable
     {
         public const string MAC = "0011223344AA";
         public const string TARJETA = "1A000000C1";
-        public const int ID_VIRDI = 3601, ID_XPASS = 4501, ID_XPASS2 = 9701;
+        public const int ID_VIRDI = 3601, ID_XPASS = 4501, ID_XPASS2 = 9701, ID_TECLADO = 9601;
         public const string IP_ZK = "127.0.0.61";
         public readonly Servicio Servicio;
         public readonly int IDTerminal, IDPantalla, IDTrabajador, IDVirdi, IDZK, IDXPass, IDXPass2, IDAna;
@@ -42,15 +42,19 @@ namespace PAServidor.Tests.Part030
         public readonly UCSAPI::RentaLia.TerminalVirdi TerminalVirdi;
         public static readonly DateTime HoraFichaje = DateTime.Today.AddHours(7).AddMinutes(5);
         public readonly Suprema.SupremaAPI.Lector XPass2 = new Suprema.SupremaAPI.Lector { Id = ID_XPASS2, Hora = 1 };
+        public readonly Suprema.SupremaAPI.Lector Teclado = new Suprema.SupremaAPI.Lector { Id = ID_TECLADO, Puerto = 51212, Tipo = Suprema.BS2DeviceTypeEnum.XPASS2_KEYPAD };
         private readonly UdpClient _Udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 2000));
         private readonly UdpClient _Log = new UdpClient(new IPEndPoint(IPAddress.Loopback, 27875));
         private readonly TcpListener _Pantalla = new TcpListener(IPAddress.Loopback, 16666);
-        public readonly TcpListener Terminal = new TcpListener(IPAddress.Loopback, 1001);
+        private readonly TcpListener _Terminal = new TcpListener(IPAddress.Loopback, 1001);
         public readonly List<byte[]> Tramas = new List<byte[]>();
         public readonly StringBuilder Log = new StringBuilder();
         public readonly List<string> PeticionesPantalla = new List<string>();
         /// <summary>Punch records (30 chars from index 4 of the reply) the screen still holds.</summary>
         public readonly Queue<string> Marcas = new Queue<string>();
+        /// <summary>The same for the Bravero terminal, on its TCP port.</summary>
+        public readonly List<string> PeticionesTerminal = new List<string>();
+        public readonly Queue<string> MarcasTerminal = new Queue<string>();
 
         public static int Crear<T>(T fila) where T : class
         {
@@ -65,7 +69,7 @@ namespace PAServidor.Tests.Part030
         public EntornoBravero()
         {
             Assert.NotNull(Programa.Servidor);
-            IDTrabajador = Crear(new PAC_Persona { NombreCompleto = "Luis Gil" });
+            IDTrabajador = Crear(new PAC_Persona { NombreCompleto = "Luis Gil", PIN = "1234" });
             Crear(new TRA_Trabajador { IDPersona = IDTrabajador, NombreCompleto = "Luis Gil" });
             Crear(new REC_Recurso { Nombre = "Tarjeta", IDTipoRecurso = -2, NSerie = TARJETA, IDPersona = IDTrabajador });
             IDTerminal = Crear(new REC_Recurso { Nombre = "Terminal", IDTipoRecurso = -15,
@@ -80,15 +84,19 @@ namespace PAServidor.Tests.Part030
                 DireccionIP = "127.0.0.1", MascaraRed = "255.0.0.0", Gateway = "127.0.0.254", PuertoTCP = 1470, PendienteConfigurar = true, NumeroPulsos = 2, DuracionPulsoON = 3 }.Serializar() });
             IDXPass2 = Crear(new REC_Recurso { Nombre = "XPass2", IDTipoRecurso = -97, Configuracion = new RFIDXpass2 { Identificador = ID_XPASS2,
                 DireccionIP = "127.0.0.1", MascaraRed = "255.0.0.0", Gateway = "127.0.0.254", Puerto = 51211, PendienteConfigurar = true }.Serializar() });
+            Crear(new REC_Recurso { Nombre = "XPass2 teclado", IDTipoRecurso = -96,
+                Configuracion = new RFIDXpass2 { Identificador = ID_TECLADO, DireccionIP = "127.0.0.1", Puerto = 51212 }.Serializar() });
+            Crear(new SUP_Persona { IDPersona = IDTrabajador, ModoIdentificacion = 1 });
             // The access profile of the Virdi and ZKTeco readers: the worker (card, and a print on the ZKTeco) and Ana,
             // whose prints the ZKTeco reader is to enrol (deferred enrolment).
             IDAna = Crear(new PAC_Persona { NombreCompleto = "Ana Ruiz" });
             int perfil = Crear(new ACC_Perfil { Nombre = "Lectores" });
-            foreach (int recurso in new[] { IDVirdi, IDZK })
+            foreach (int recurso in new[] { IDVirdi, IDZK, IDTerminal })
                 Crear(new ACC_Perfil_Recurso { IDPerfil = perfil, IDRecurso = recurso });
             foreach (int persona in new[] { IDTrabajador, IDAna })
                 Crear(new ACC_Persona { IDPersona = persona, IDPerfil = perfil, Vigente = 1 });
             Crear(new VIR_Persona { IDPersona = IDTrabajador, FichajeConTarjeta = true });
+            Crear(new KIM_Persona { IDPersona = IDTrabajador });
             Crear(new ZK_Persona { IDPersona = IDTrabajador, FichajeConTarjeta = true, FichajeConHuella = true, EstiloVerificacion = 0x80 });
             Crear(new ZK_Huella { IDPersona = IDTrabajador, FingerID = 6, Plantilla = "PLANTILLA-BD" });
             Crear(new VIR_Persona { IDPersona = IDAna, FichajeConHuella = true, AltaDiferida = true });
@@ -97,12 +105,13 @@ namespace PAServidor.Tests.Part030
             ZK.Usuarios[IDAna.ToString()].Plantillas[2] = "PLANTILLA-LECTOR";
             ZK.Registros.Add(new zkemkeeper.LectorZKTeco.Registro { EnrollNumber = IDTrabajador.ToString(), Fecha = HoraFichaje, ModoVerificacion = 4 });
             lock (BSSDKLib.BSSDK.Lectores) BSSDKLib.BSSDK.Lectores.Add(XPass);
-            lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.Add(XPass2);
+            lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.AddRange(new[] { XPass2, Teclado });
             new Thread(() => Recibir(_Udp, t => { lock (Tramas) Tramas.Add(t); })) { IsBackground = true }.Start();
             new Thread(() => Recibir(_Log, t => { lock (Log) Log.AppendLine(Encoding.ASCII.GetString(t)); })) { IsBackground = true }.Start();
             _Pantalla.Start();
-            Terminal.Start();
-            new Thread(AtenderPantalla) { IsBackground = true }.Start();
+            _Terminal.Start();
+            new Thread(() => Atender(_Pantalla, Marcas, PeticionesPantalla)) { IsBackground = true }.Start();
+            new Thread(() => Atender(_Terminal, MarcasTerminal, PeticionesTerminal)) { IsBackground = true }.Start();
 
             Servicio = Programa.Servicio<Servicio>();
             Assert.False(Servicio.Iniciado);
@@ -126,46 +135,74 @@ namespace PAServidor.Tests.Part030
             catch (Exception) { }
         }
 
-        /// <summary>Plays the screen: each request 5xy… is answered 6xy with "11" (done), the incidence list as empty
-        /// ("64800"), and a punch request with the next record of Marcas (zeros: none left); a delete takes it off.</summary>
-        private void AtenderPantalla()
+        /// <summary>Plays the screen or the terminal, one thread a connection: each request nxy… is answered (n+1)xy
+        /// with "11" (done), the lists of incidences, permissions and exceptions as empty ("6x800", "67900"), and a
+        /// punch request with the next record of the queue (zeros: none left); a delete takes it off.</summary>
+        private static void Atender(TcpListener escucha, Queue<string> marcas, List<string> peticiones)
         {
             try
             {
                 while (true)
                 {
-                    using (NetworkStream red = _Pantalla.AcceptTcpClient().GetStream())
+                    TcpClient cliente = escucha.AcceptTcpClient();
+                    new Thread(() => Servir(cliente, marcas, peticiones)) { IsBackground = true }.Start();
+                }
+            }
+            catch (Exception) { }
+        }
+
+        private static void Servir(TcpClient cliente, Queue<string> marcas, List<string> peticiones)
+        {
+            try
+            {
+                using (NetworkStream red = cliente.GetStream())
+                {
+                    List<byte> pendiente = new List<byte>();
+                    byte[] buffer = new byte[1024];
+                    int n;
+                    while ((n = red.Read(buffer, 0, buffer.Length)) > 0)
                     {
-                        List<byte> pendiente = new List<byte>();
-                        byte[] buffer = new byte[1024];
-                        int n;
-                        while ((n = red.Read(buffer, 0, buffer.Length)) > 0)
+                        pendiente.AddRange(buffer.Take(n));
+                        int fin;
+                        while ((fin = pendiente.IndexOf(3)) >= 0)
                         {
-                            pendiente.AddRange(buffer.Take(n));
-                            int fin;
-                            while ((fin = pendiente.IndexOf(3)) >= 0)
+                            string peticion = Encoding.ASCII.GetString(pendiente.Take(fin).SkipWhile(b => b != 2).Skip(1).ToArray());
+                            pendiente.RemoveRange(0, fin + 1);
+                            lock (peticiones) peticiones.Add(peticion);
+                            string codigo = (char)(peticion[0] + 1) + peticion.Substring(1, 2), respuesta = codigo + "11";
+                            lock (marcas)
                             {
-                                string peticion = Encoding.ASCII.GetString(pendiente.Take(fin).SkipWhile(b => b != 2).Skip(1).ToArray());
-                                pendiente.RemoveRange(0, fin + 1);
-                                lock (PeticionesPantalla) PeticionesPantalla.Add(peticion);
-                                string codigo = "6" + peticion.Substring(1, 2), respuesta = codigo + "11";
-                                lock (Marcas)
-                                {
-                                    if (codigo == "648")
-                                        respuesta = "64800";
-                                    else if (codigo == "687")
-                                        respuesta = "687" + (Marcas.Count > 0 ? Marcas.Peek() : new string('0', 30));
-                                    else if (codigo == "682" && Marcas.Count > 0)
-                                        Marcas.Dequeue();
-                                }
-                                byte[] datos = Encoding.ASCII.GetBytes("\u0002" + respuesta + "\u0003");
-                                red.Write(datos, 0, datos.Length);
+                                if (codigo == "648" || codigo == "668" || codigo == "679")
+                                    respuesta = codigo + "00";
+                                else if (codigo == "687")
+                                    respuesta = "687" + (marcas.Count > 0 ? marcas.Peek() : new string('0', 30));
+                                else if (codigo == "682" && marcas.Count > 0)
+                                    marcas.Dequeue();
                             }
+                            byte[] datos = Encoding.ASCII.GetBytes("\u0002" + respuesta + "\u0003");
+                            red.Write(datos, 0, datos.Length);
                         }
                     }
                 }
             }
             catch (Exception) { }
+        }
+
+        private bool _ConfiguracionCOM;
+
+        /// <summary>The terminal's replies to the network setup, once: its IP differs (a new one is sent), then the
+        /// code after which it is reset.</summary>
+        public void ConfigurarCOM()
+        {
+            lock (Tramas)
+            {
+                if (_ConfiguracionCOM)
+                    return;
+                _ConfiguracionCOM = true;
+            }
+            Responder(2, "10.0.0.5");
+            HayTrama(t => t[0] == 3);
+            Responder(4, "127.0.0.1", "512D");
         }
 
         /// <summary>A 100-byte reply of the terminal on the UDP discovery port: command, IP at 86, MAC at 90, code at 66.</summary>
@@ -217,10 +254,10 @@ namespace PAServidor.Tests.Part030
             _Udp.Close();
             _Log.Close();
             _Pantalla.Stop();
-            Terminal.Stop();
+            _Terminal.Stop();
             ZK.Retirar();
             lock (BSSDKLib.BSSDK.Lectores) BSSDKLib.BSSDK.Lectores.Remove(XPass);
-            lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.Remove(XPass2);
+            lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.RemoveAll(l => l == XPass2 || l == Teclado);
         }
     }
 }

@@ -115,8 +115,8 @@ namespace PAServidor.Tests.Part031
             return Programa.Esperar(() => { lock (_Recibido) return _Recibido.ToString().Contains(texto); }, ms);
         }
 
-        /// <summary>The next UDP frame that the service sends to the hubs with command byte orden (null: none within ms).</summary>
-        public byte[] RecibirUdp(char orden, int ms, out IPEndPoint origen)
+        /// <summary>The next UDP frame that the service sends to the hub of that MAC (this one's by default) with command byte orden (null: none within ms).</summary>
+        public byte[] RecibirUdp(char orden, int ms, out IPEndPoint origen, string mac = "001A2B3C4D5E")
         {
             origen = null;
             DateTime fin = DateTime.Now.AddMilliseconds(ms);
@@ -126,7 +126,7 @@ namespace PAServidor.Tests.Part031
                 try
                 {
                     byte[] trama = Udp.Receive(ref origen);
-                    if (trama.Length == 108 && trama[0] == '0' && trama[1] == orden)
+                    if (trama.Length == 108 && trama[0] == '0' && trama[1] == orden && Encoding.ASCII.GetString(trama, 2, 12) == mac)
                         return trama;
                 }
                 catch (SocketException) { }

@@ -85,6 +85,61 @@ namespace PAServidor.Tests.Part031
             Assert.Equal(DateTime.Now.ToString("dd/MM/yyyy"), Encoding.ASCII.GetString(trama, 14, 10));
         }
 
+        private static byte[] Trama(char orden, string mac, int posicion, string texto)
+        {
+            byte[] trama = new byte[108];
+            Encoding.ASCII.GetBytes("0" + orden + mac).CopyTo(trama, 0);
+            Encoding.ASCII.GetBytes(texto).CopyTo(trama, posicion);
+            return trama;
+        }
+
+        /// <summary>The service started again: it reads the hubs at its start (the running one rereads them every 120 s).</summary>
+        private void Reiniciar()
+        {
+            Programa.Servidor.FinalizarServicio(_E.Servicio);
+            Programa.Servidor.IniciarServicio(_E.Servicio);
+        }
+
+        [Fact]
+        public void ConfigurarCOM_UnConcentradorNuevoRecibeSuIPPorUdp_SeReinicia_YQuedaConfiguradoCOM()
+        {
+            const string MAC = "001A2B3C4D5F", IP = "127.0.0.2"; // no MySQL nor TCP there: the hub then goes on to EstadoError
+            int id = EntornoMatrix.Crear(new REC_Recurso { Nombre = "Concentrador nuevo", IDTipoRecurso = -20,
+                Configuracion = new NX0410 { DireccionMAC = "00:1A:2B:3C:4D:5F", DireccionIP = IP, MascaraRed = "255.0.0.0", Gateway = "127.0.0.1", ConfiguradoCOM = false, Configurado = false }.Serializar() });
+            try
+            {
+                Reiniciar();
+                byte[] trama = _E.RecibirUdp('1', 30000, out IPEndPoint servicio, MAC);
+                Assert.NotNull(trama);
+                Assert.Equal(IP + "\0", Encoding.ASCII.GetString(trama, 14, IP.Length + 1));
+                Assert.Equal("255.0.0.0\0", Encoding.ASCII.GetString(trama, 30, 10));
+                Assert.Equal("127.0.0.1\0", Encoding.ASCII.GetString(trama, 46, 10));
+                _E.Udp.Send(Trama('1', MAC, 14, "OK"), 108, servicio);
+                Assert.NotNull(_E.RecibirUdp('0', 10000, out _, MAC)); // reset, then the code waits 60 s for the reboot
+                Assert.NotNull(_E.RecibirUdp('3', 75000, out servicio, MAC));
+                _E.Udp.Send(Trama('3', MAC, 16, IP), 108, servicio);
+                Assert.NotNull(_E.RecibirUdp('2', 15000, out _, MAC));
+                Assert.True(Programa.Esperar(() => ((NX0410)Leer(dc => dc.REC_Recursos.Single(r => r.ID == id)).LeerConfiguracion()).ConfiguradoCOM == true, 15000));
+            }
+            finally
+            {
+                // the new hub goes, and the service's one worker thread is back for the first hub alone
+                using (BDDataContext dc = new BDDataContext())
+                    dc.ExecuteCommand("DELETE FROM REC_Recursos WHERE ID = {0}", id);
+                Reiniciar();
+            }
+        }
+
+        [Fact]
+        public void ActualizarConfiguracion_UnLectorNuevoSeEscribeEnElConcentrador_YSeReiniciaSuAplicacion()
+        {
+            EntornoMatrix.Crear(new REC_Recurso { Nombre = "Lector nuevo", IDTipoRecurso = ConfiguracionRecursoXML.TIPO_RECURSO_NX0120, IDRecursoPadre = _E.IDHub, NSerie = "LECTOR0005",
+                IDZona = _E.IDZona, Configuracion = new NX0120_En_NX0410 { Accion = NX0120_En_NX0410.AccionTarjeta.Solo_guardar_movimiento }.Serializar() });
+            Assert.NotNull(_E.RecibirUdp('5', 150000, out _)); // checked every 60 s
+            Assert.True(_E.Hub.Contar("_ParametroElemento", "Valor = 'LECTOR0005'") > 0);
+            Assert.NotNull(_E.RecibirUdp('2', 40000, out _)); // the clock set after the application's reset: the worker is free again
+        }
+
         // ---- 031-b: hub messages on TCP 16666 ----
 
         [Fact]

@@ -113,8 +113,9 @@ namespace PAServidor.Tests.Part035
 
         public void Informar(uint antena, params byte[] informe) => Informes.GetOrAdd(antena, _ => new ConcurrentQueue<byte[]>()).Enqueue(informe);
 
-        /// <summary>Waits until the antenna has been polled twice (the answer to the first poll after the test is dropped).</summary>
-        public bool Enrolada(uint antena) => Programa.Esperar(() => Recibidas.Count(t => (t[1] & 0x3F) is 46 or 10 && t[3] != 131 && _Direcciones.TryGetValue(t[2], out uint a) && a == antena) >= 2, 20000);
+        /// <summary>Waits until the antenna has been polled twice since it was last addressed (the answer to the first poll is dropped).</summary>
+        public bool Enrolada(uint antena) => Programa.Esperar(() => Enumerable.Reverse(Recibidas.ToArray()).TakeWhile(t => !((t[1] & 0x3F) == 2 && t.Length == 6 && (uint)(t[3] << 16 | t[4] << 8 | t[5]) == antena))
+            .Count(t => (t[1] & 0x3F) is 46 or 10 && t[3] != 131 && _Direcciones.TryGetValue(t[2], out uint a) && a == antena) >= 2, 20000);
 
         private void Escuchar()
         {

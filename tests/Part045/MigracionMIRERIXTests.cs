@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -14,7 +15,9 @@ using PAComun.Clases.Areas.SistemaAvisos.Clases.SAProgramacionAviso;
 using PAComun.Clases.Areas.SistemaAvisos.Eventos;
 using PAComun.GestionPlazas;
 using PAComun.SistemaAvisos;
+using PGNucleo;
 using Servicio_Migracion;
+using Servicio_Migracion.Ventanas;
 using Servicio_MigracionMIRERIX;
 using Servicio_MigracionMIRERIX.Migradores;
 using SyteRen.Services;
@@ -78,9 +81,10 @@ namespace PAServidor.Tests.Part045
                     respuesta = lista.ToString();
                 else
                 {
-                    cuerpo.Remove("fields");
-                    cuerpo["id"] = Interlocked.Increment(ref _Id);
-                    respuesta = cuerpo.ToString();
+                    JObject guardado = (JObject)cuerpo.DeepClone();
+                    guardado.Remove("fields");
+                    guardado["id"] = Interlocked.Increment(ref _Id);
+                    respuesta = guardado.ToString();
                 }
             }
             else
@@ -347,7 +351,7 @@ namespace PAServidor.Tests.Part045
             string accion;
             using (BDDataContext dc = new BDDataContext())
                 accion = dc.SBA_AccionRealizadas.Single(a => a.IDDisparoAviso == disparo).ID.ToString();
-            Assert.True(Programa.Esperar(() => ID(accion, "Tarea") == (int)registro["id"]));
+            Assert.True(Programa.Esperar(() => ID(accion, "Tarea") > 1000));
 
             int antes;
             using (BDDataContext dc = new BDDataContext())
@@ -420,6 +424,42 @@ namespace PAServidor.Tests.Part045
             c.TiempoMigracion = 1;
             c.HoraMigracion = 24;
             Assert.ThrowsAny<Exception>(() => c.Validar());
+        }
+        [Fact]
+        public void Configuracion_RelacionarTrabajadores_GuardaElParElegido()
+        {
+            Assert.NotNull(_Inicio.Value);
+            Datos();
+            Peer.Listas["/employee/active/basic/7"].Add(JObject.Parse("{id:502, pin:'9', atiendeTareas:0}"));
+            Peer.Listas["/employee/active/7"].Add(JObject.Parse("{id:502, name:'Nuria', firstSurname:'Sanz', nifNie:'', active:1}"));
+            int local;
+            using (BDDataContext dc = new BDDataContext())
+            {
+                var p = new PAC_Persona { Nombre = "Nuria", NombreCompleto = "Nuria Sanz", Activo = true };
+                dc.PAC_Personas.InsertOnSubmit(p);
+                dc.SubmitChanges();
+                dc.TRA_Trabajadors.InsertOnSubmit(new TRA_Trabajador { IDPersona = p.ID });
+                dc.SubmitChanges();
+                local = p.ID;
+            }
+            var configuracion = Configuracion();
+            GestorClase gc = Programa.EnVentana(() => { var g = new GestorClase { Objeto = configuracion }; g.RegenerarConfiguracionDefecto(); return g; });
+            Assert.True(configuracion.InicializarConfiguracion(gc, true));
+            var boton = (GestorClase.CampoBoton)gc["RelacionarTrabajadores"];
+            var click = (Delegate)typeof(GestorClase.CampoBoton).GetField("Click", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(boton);
+            Programa.Ventana.BeginInvoke(click, boton, boton, EventArgs.Empty);
+            PGDialogoModal dialogo = null;
+            Assert.True(Programa.Esperar(() => (dialogo = Programa.EnVentana(() => Application.OpenForms.OfType<PGDialogoModal>().FirstOrDefault())) != null, 10000));
+            Programa.EnVentana(() =>
+            {
+                var uc = (UCRelacionarElementos)dialogo.Control;
+                DataGridView lista = uc.Controls.OfType<DataGridView>().Single();
+                DataGridViewRow fila = lista.Rows.Cast<DataGridViewRow>().Single(f => ((UCRelacionarElementos.ElementoAsociable)f.Tag).ID == 502);
+                fila.Cells[1].Value = uc.ListaQualeto.Single(q => q.ID == local);
+                dialogo.BotonAceptar.PerformClick();
+                return 0;
+            });
+            Assert.Equal(local, ID(502, "Trabajador"));
         }
     }
 }

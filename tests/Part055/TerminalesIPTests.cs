@@ -1,0 +1,243 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Windows.Forms;
+using System.Xml;
+using BD;
+using PAComun.Clases;
+using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Eventos;
+using PAComun.ConfiguracionRecursosXML;
+using PAComun.ServicioTelefonia;
+using PGNucleo;
+using Xunit;
+using Servicio = Servicio_Telefonia.Servicio_Telefonia;
+
+namespace PAServidor.Tests.Part055
+{
+    /// <summary>
+    /// An NX0015 board played on 127.0.0.1:6660: frames STX, XML, NUL, ETX; AES (key SHA-256 of the MAC) once its
+    /// INFO_TERMINAL says version 0x103 or later.
+    /// </summary>
+    public class PlacaNX0015 : IDisposable
+    {
+        private readonly TcpListener _Escucha;
+        private TcpClient _Cliente;
+        private NetworkStream _Red;
+        private AesManaged _Aes;
+
+        public PlacaNX0015(int puerto = 6660)
+        {
+            _Escucha = new TcpListener(IPAddress.Loopback, puerto);
+            _Escucha.Start();
+        }
+
+        /// <summary>Waits for the line to connect.</summary>
+        public void Aceptar(int ms = 20000)
+        {
+            Assert.True(Programa.Esperar(() => _Escucha.Pending(), ms));
+            _Cliente = _Escucha.AcceptTcpClient();
+            _Red = _Cliente.GetStream();
+        }
+
+        public void Cifrar(string mac)
+        {
+            using (SHA256 sha = SHA256.Create())
+            {
+                byte[] clave = sha.ComputeHash(Encoding.ASCII.GetBytes(mac));
+                _Aes = new AesManaged { Padding = PaddingMode.Zeros, Key = clave, IV = sha.ComputeHash(clave).Take(16).ToArray() };
+            }
+        }
+
+        public void Enviar(string id, params (string, object)[] campos)
+        {
+            string xml = "<Mensaje><IDMensaje>" + id + "</IDMensaje>" + string.Concat(campos.Select(c => $"<{c.Item1}>{c.Item2}</{c.Item1}>")) + "</Mensaje>";
+            byte[] datos = Encoding.UTF8.GetBytes(xml + "\0");
+            if (_Aes != null)
+            {
+                byte[] claro = new byte[4].Concat(datos).ToArray();
+                using (ICryptoTransform t = _Aes.CreateEncryptor())
+                    datos = Encoding.ASCII.GetBytes(Convert.ToBase64String(t.TransformFinalBlock(claro, 0, claro.Length)));
+            }
+            _Red.WriteByte(2);
+            _Red.Write(datos, 0, datos.Length);
+            _Red.WriteByte(3);
+        }
+
+        /// <summary>The next message with that ID (others skipped), or null.</summary>
+        public XmlDocument Recibir(string id, int ms = 10000)
+        {
+            _Cliente.ReceiveTimeout = ms;
+            DateTime fin = DateTime.Now.AddMilliseconds(ms);
+            while (DateTime.Now < fin)
+            {
+                List<byte> trama = new List<byte>();
+                int b;
+                try
+                {
+                    while ((b = _Red.ReadByte()) != 2) if (b < 0) return null;
+                    while ((b = _Red.ReadByte()) != 3) trama.Add((byte)b);
+                }
+                catch (System.IO.IOException) { return null; }
+                byte[] datos = trama.ToArray();
+                if (_Aes != null)
+                {
+                    byte[] cifrado = Convert.FromBase64String(Encoding.ASCII.GetString(datos));
+                    using (ICryptoTransform t = _Aes.CreateDecryptor())
+                        datos = t.TransformFinalBlock(cifrado, 0, cifrado.Length).Skip(4).ToArray();
+                }
+                XmlDocument d = new XmlDocument();
+                d.LoadXml(Encoding.UTF8.GetString(datos).TrimEnd('\0'));
+                if (d.DocumentElement["IDMensaje"].InnerText == id)
+                    return d;
+            }
+            return null;
+        }
+
+        public void Dispose()
+        {
+            _Cliente?.Close();
+            _Escucha.Stop();
+        }
+    }
+
+    [Collection("Part055")]
+    public class TerminalesIPTests
+    {
+        private const string MAC = "00-1A-2B-3C-4D-70", MACTrama = "001A2B3C4D70", MACPerdida = "001A2B3C4D71";
+        private static readonly object _Bloqueo = new object();
+        private static int _IDPlaca, _IDPerdida, _IDZona, _IDTerminal;
+
+        public static int Crear<T>(T fila) where T : class
+        {
+            using (BDDataContext dc = new BDDataContext())
+            {
+                dc.GetTable<T>().InsertOnSubmit(fila);
+                dc.SubmitChanges();
+                return (int)typeof(T).GetProperty("ID").GetValue(fila);
+            }
+        }
+
+        /// <summary>
+        /// The service as the program would start it past the licence check, with its UDP socket on 127.0.0.1, and two
+        /// NX0015 boards (-44) in a zone: one at 127.0.0.1 (played by PlacaNX0015), one at 127.0.0.2 that never answers.
+        /// </summary>
+        private static Servicio Preparar()
+        {
+            Servicio servicio = Programa.Servicio<Servicio>();
+            lock (_Bloqueo)
+            {
+                if (_IDPlaca != 0)
+                    return servicio;
+                _IDZona = Crear(new PLA_Zona { Nombre = "Habitación 55", IDTipoZona = 1, IDPadre = 1 });
+                _IDPlaca = Crear(new REC_Recurso { Nombre = "Placa 55", IDTipoRecurso = -44, IDZona = _IDZona,
+                    Configuracion = new NX0015 { IP = "127.0.0.1", Mac = MAC, Telefono = "2055", Mascara = "255.0.0.0", Gateway = "127.0.0.1", VersionFW = "01.03" }.Serializar() });
+                _IDPerdida = Crear(new REC_Recurso { Nombre = "Placa perdida", IDTipoRecurso = -44, IDZona = _IDZona,
+                    Configuracion = new NX0015 { IP = "127.0.0.2", Mac = MACPerdida, Telefono = "2056", Mascara = "255.0.0.0", Gateway = "127.0.0.1", VersionFW = "01.03" }.Serializar() });
+                _IDTerminal = Crear(new REC_Recurso { Nombre = "Terminal IP 55", IDTipoRecurso = -500, IDZona = _IDZona,
+                    Configuracion = new NewTerminalIP { DireccionIP = "127.0.0.1:6661", DireccionMAC = "00-1A-2B-3C-4D-72", MascaraIP = "255.0.0.0", Gateway = "127.0.0.1" }.Serializar() });
+                ConfiguracionServicioTelefonia cfg = servicio.Iniciado ? servicio.MiConfiguracion : new ConfiguracionServicioTelefonia();
+                cfg.IPForzada = "127.0.0.1";
+                cfg.EscribirEnBD(PGConfiguracion.TipoConfiguracion.Servicio, servicio.IDServicio);
+                if (servicio.Iniciado)
+                    Programa.Servidor.FinalizarServicio(servicio);
+                servicio.Configuracion = PGConfiguracion.LeerDeBD(typeof(ConfiguracionServicioTelefonia), PGConfiguracion.TipoConfiguracion.Servicio, servicio.IDServicio);
+                Programa.Servidor.IniciarServicio(servicio);
+            }
+            return servicio;
+        }
+
+        /// <summary>The board connects, says who it is (version 1.03: AES from now on) and is set on time.</summary>
+        private static PlacaNX0015 Conectar()
+        {
+            PlacaNX0015 placa = new PlacaNX0015();
+            Preparar();
+            placa.Aceptar();
+            placa.Enviar("INFO_TERMINAL", ("IDSIP", "\"Placa\" &lt;sip:2055@127.0.0.1&gt;"), ("Version", 0x103), ("Mac", MAC));
+            placa.Cifrar(MAC);
+            return placa;
+        }
+
+        [Fact]
+        public void ActualizacionRecursos_KeepsALinePerZonedBoard_ShownInTheIPGrid()
+        {
+            Servicio servicio = Preparar();
+            DataGridView tabla = (DataGridView)servicio.Ventana.Controls.Find("LVEstadoIP", true)[0];
+            Assert.True(Programa.Esperar(() => Programa.EnVentana(() => tabla.Rows.Cast<DataGridViewRow>()
+                .Any(f => (int)f.Tag == _IDPlaca && (string)f.Cells[1].Value == "127.0.0.1" && (string)f.Cells[2].Value == MACTrama))));
+        }
+
+        [Fact]
+        public void InfoTerminal_IsAnsweredWithTheTime_Encrypted()
+        {
+            using (PlacaNX0015 placa = Conectar())
+            {
+                XmlDocument hora = placa.Recibir("PONER_HORA");
+                Assert.NotNull(hora);
+                Assert.Equal(DateTime.Now.Year.ToString(), hora.DocumentElement["Hora"].InnerText.Substring(8, 4));
+                Assert.NotNull(placa.Recibir("PING", 15000));
+            }
+        }
+
+        [Fact]
+        public void LostBoard_IsFoundAndReaddressedOverUDP()
+        {
+            Preparar();
+            using (UdpClient red = new UdpClient(new IPEndPoint(IPAddress.Any, 10378)))
+            {
+                red.Client.ReceiveTimeout = 10000;
+                byte[] Esperar(string cabecera)
+                {
+                    while (true)
+                    {
+                        IPEndPoint de = null;
+                        byte[] d = red.Receive(ref de);
+                        if (d.Length == 108 && Encoding.ASCII.GetString(d, 0, 14) == cabecera + MACPerdida)
+                            return d;
+                    }
+                }
+                Esperar("03");
+                byte[] respuesta = new byte[108];
+                Encoding.ASCII.GetBytes("03" + MACPerdida + "OK192.168.1.9").CopyTo(respuesta, 0);
+                red.Send(respuesta, 108, new IPEndPoint(IPAddress.Loopback, 10377));
+                byte[] nueva = Esperar("01");
+                Assert.Equal("127.0.0.2", Encoding.ASCII.GetString(nueva, 14, 16).TrimEnd('\0'));
+                red.Send(respuesta, 108, new IPEndPoint(IPAddress.Loopback, 10377));
+                Esperar("00");
+            }
+        }
+    
+        [Fact]
+        public void BoardMessages_BecomeAlarmEvents()
+        {
+            Sonda sonda = Sonda.Escuchar(typeof(CrearAlarma), typeof(GenerarAceptacion));
+            using (PlacaNX0015 placa = Conectar())
+            {
+                placa.Enviar("ALARMA", ("Origen", "BOTON"), ("Audio", 1));
+                CrearAlarma alarma = sonda.Esperar<CrearAlarma>(a => a.Aviso.IDZona == _IDZona);
+                Assert.NotNull(alarma);
+                placa.Enviar("ACEPTAR_ALARMA", ("IDPersona", 0));
+                Assert.NotNull(sonda.Esperar<GenerarAceptacion>());
+            }
+        }
+
+        [Fact]
+        public void Events_BecomeTerminalMessages()
+        {
+            Preparar();
+            Sonda sonda = Sonda.Escuchar();
+            using (PlacaNX0015 terminal = new PlacaNX0015(6661))
+            {
+                terminal.Aceptar();
+                Programa.Servidor.EnviarEvento(sonda, new EventoRecargarConfiguracionTerminal { IDRecurso = _IDTerminal });
+                Assert.NotNull(terminal.Recibir("RECARGARCFG"));
+                Programa.Servidor.EnviarEvento(sonda, new Eventos.EventoAlarmaAperturaNocturna { numCentral = _IDTerminal, GenerarAlarmaAudio = true });
+                XmlDocument alarma = terminal.Recibir("DISPARAR_ALARMA");
+                Assert.Equal("0", alarma.DocumentElement["Accion"].InnerText);
+            }
+        }
+    }
+}
