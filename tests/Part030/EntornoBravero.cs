@@ -23,14 +23,14 @@ namespace PAServidor.Tests.Part030
     /// settings not yet sent) and an NX0381 screen (-67) on 127.0.0.1; the test plays the terminals' UDP side (2000),
     /// the screen (TCP 16666), the terminal's TCP port (1001) and the log listener (27875). The readers of the libraries
     /// are there too, each on its SDK's stand-in: a Virdi (-36, access, profile with the worker), a ZKTeco (-601,
-    /// access), an X-Pass (-45, attendance, pending configuration, found by the LAN search at another address), an
-    /// XPass2 (-97, attendance, pending configuration) and an XPass2 keypad (-96; the worker uses card and PIN).
+    /// access), an X-Pass (-45, attendance, pending configuration, found by the LAN search at another address) and an
+    /// XPass2 (-97, attendance, pending configuration).
     /// </summary>
     public class EntornoBravero : IDisposable
     {
         public const string MAC = "0011223344AA";
         public const string TARJETA = "1A000000C1";
-        public const int ID_VIRDI = 3601, ID_XPASS = 4501, ID_XPASS2 = 9701, ID_TECLADO = 9601;
+        public const int ID_VIRDI = 3601, ID_XPASS = 4501, ID_XPASS2 = 9701;
         public const string IP_ZK = "127.0.0.61";
         public readonly Servicio Servicio;
         public readonly int IDTerminal, IDPantalla, IDTrabajador, IDVirdi, IDZK, IDXPass, IDXPass2, IDAna;
@@ -42,7 +42,6 @@ namespace PAServidor.Tests.Part030
         public readonly UCSAPI::RentaLia.TerminalVirdi TerminalVirdi;
         public static readonly DateTime HoraFichaje = DateTime.Today.AddHours(7).AddMinutes(5);
         public readonly Suprema.SupremaAPI.Lector XPass2 = new Suprema.SupremaAPI.Lector { Id = ID_XPASS2, Hora = 1 };
-        public readonly Suprema.SupremaAPI.Lector Teclado = new Suprema.SupremaAPI.Lector { Id = ID_TECLADO, Puerto = 51212, Tipo = Suprema.BS2DeviceTypeEnum.XPASS2_KEYPAD };
         private readonly UdpClient _Udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 2000));
         private readonly UdpClient _Log = new UdpClient(new IPEndPoint(IPAddress.Loopback, 27875));
         private readonly TcpListener _Pantalla = new TcpListener(IPAddress.Loopback, 16666);
@@ -69,7 +68,7 @@ namespace PAServidor.Tests.Part030
         public EntornoBravero()
         {
             Assert.NotNull(Programa.Servidor);
-            IDTrabajador = Crear(new PAC_Persona { NombreCompleto = "Luis Gil", PIN = "1234" });
+            IDTrabajador = Crear(new PAC_Persona { NombreCompleto = "Luis Gil" });
             Crear(new TRA_Trabajador { IDPersona = IDTrabajador, NombreCompleto = "Luis Gil" });
             Crear(new REC_Recurso { Nombre = "Tarjeta", IDTipoRecurso = -2, NSerie = TARJETA, IDPersona = IDTrabajador });
             IDTerminal = Crear(new REC_Recurso { Nombre = "Terminal", IDTipoRecurso = -15,
@@ -84,9 +83,6 @@ namespace PAServidor.Tests.Part030
                 DireccionIP = "127.0.0.1", MascaraRed = "255.0.0.0", Gateway = "127.0.0.254", PuertoTCP = 1470, PendienteConfigurar = true, NumeroPulsos = 2, DuracionPulsoON = 3 }.Serializar() });
             IDXPass2 = Crear(new REC_Recurso { Nombre = "XPass2", IDTipoRecurso = -97, Configuracion = new RFIDXpass2 { Identificador = ID_XPASS2,
                 DireccionIP = "127.0.0.1", MascaraRed = "255.0.0.0", Gateway = "127.0.0.254", Puerto = 51211, PendienteConfigurar = true }.Serializar() });
-            Crear(new REC_Recurso { Nombre = "XPass2 teclado", IDTipoRecurso = -96,
-                Configuracion = new RFIDXpass2 { Identificador = ID_TECLADO, DireccionIP = "127.0.0.1", Puerto = 51212 }.Serializar() });
-            Crear(new SUP_Persona { IDPersona = IDTrabajador, ModoIdentificacion = 1 });
             // The access profile of the Virdi and ZKTeco readers: the worker (card, and a print on the ZKTeco) and Ana,
             // whose prints the ZKTeco reader is to enrol (deferred enrolment).
             IDAna = Crear(new PAC_Persona { NombreCompleto = "Ana Ruiz" });
@@ -105,7 +101,7 @@ namespace PAServidor.Tests.Part030
             ZK.Usuarios[IDAna.ToString()].Plantillas[2] = "PLANTILLA-LECTOR";
             ZK.Registros.Add(new zkemkeeper.LectorZKTeco.Registro { EnrollNumber = IDTrabajador.ToString(), Fecha = HoraFichaje, ModoVerificacion = 4 });
             lock (BSSDKLib.BSSDK.Lectores) BSSDKLib.BSSDK.Lectores.Add(XPass);
-            lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.AddRange(new[] { XPass2, Teclado });
+            lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.Add(XPass2);
             new Thread(() => Recibir(_Udp, t => { lock (Tramas) Tramas.Add(t); })) { IsBackground = true }.Start();
             new Thread(() => Recibir(_Log, t => { lock (Log) Log.AppendLine(Encoding.ASCII.GetString(t)); })) { IsBackground = true }.Start();
             _Pantalla.Start();
@@ -257,7 +253,7 @@ namespace PAServidor.Tests.Part030
             _Terminal.Stop();
             ZK.Retirar();
             lock (BSSDKLib.BSSDK.Lectores) BSSDKLib.BSSDK.Lectores.Remove(XPass);
-            lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.RemoveAll(l => l == XPass2 || l == Teclado);
+            lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.Remove(XPass2);
         }
     }
 }

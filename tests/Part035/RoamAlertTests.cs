@@ -257,6 +257,11 @@ namespace PAServidor.Tests.Part035
 
             _Bus.Informar(BusRoamAlertSimulado.Receiver, 28, 0xA1, 0x23, 0x45, 52, 0, 0, 100);
             Assert.NotNull(sonda.Esperar<CrearAlarma>(a => a.TipoAlarma == (int)SBA_TipoAlarma.EnumTipoSistema.PulsadorEmergencia, 15000));
+
+            // Pressed again within TIEMPO_ENTRE_ALARMAS: no second alarm.
+            _Bus.Informar(BusRoamAlertSimulado.Receiver, 28, 0xA1, 0x23, 0x45, 52, 0, 0, 100);
+            Assert.True(Programa.Esperar(() => _Bus.Informes[BusRoamAlertSimulado.Receiver].IsEmpty));
+            Assert.Null(sonda.Esperar<CrearAlarma>(a => a.TipoAlarma == (int)SBA_TipoAlarma.EnumTipoSistema.PulsadorEmergencia, 2000));
         }
 
         // Job 5: the powers a receiver heard place the tag (the one-second timer): a LOC_Localizacion in its zone.

@@ -425,6 +425,7 @@ namespace PAServidor.Tests.Part045
             c.HoraMigracion = 24;
             Assert.ThrowsAny<Exception>(() => c.Validar());
         }
+
         [Fact]
         public void Configuracion_RelacionarTrabajadores_GuardaElParElegido()
         {

@@ -24,16 +24,19 @@ namespace PAServidor.Tests.Part055
     {
         public const string Extension = "3055", Boton = "9000";
         public readonly CentralitaCSTA Centralita = new CentralitaCSTA("127.0.0.1");
-        public readonly int IDZona, IDTerminal, IDDECT, IDPersona;
+        public readonly int IDZona, IDTerminal, IDDECT, IDPersona, IDPulsador;
 
         public EntornoCSTA()
         {
+            Programa.Servicio<Servicio>(); // the program starts on a new database
             IDZona = TerminalesIPTests.Crear(new PLA_Zona { Nombre = "Habitación 3055", IDTipoZona = 1, IDPadre = 1 });
             IDTerminal = TerminalesIPTests.Crear(new REC_Recurso { Nombre = "Terminal 3055", IDTipoRecurso = -26, IDZona = IDZona,
                 Configuracion = new Terminal { TipoTerminal = Terminal.TipoModeloTerminal.FENBENIA, Telefono = Extension }.Serializar() });
             IDPersona = TerminalesIPTests.Crear(new PAC_Persona { NombreCompleto = "Ana DECT" });
             IDDECT = TerminalesIPTests.Crear(new REC_Recurso { Nombre = "DECT 3055", IDTipoRecurso = -1, IDPersona = IDPersona,
                 Configuracion = new Dispositivo_Telefonico { Telefono = Extension }.Serializar() });
+            IDPulsador = TerminalesIPTests.Crear(new REC_Recurso { Nombre = "Pulsador 2", IDTipoRecurso = -6, IDZona = IDZona,
+                Configuracion = new Dispositivo_CableadoGenerico { Posicion = 2 }.Serializar() });
         }
 
         /// <summary>Starts the service anew (ServicioTelefoniaTests.Iniciar) with CSTA on at 127.0.0.1 and BOTON at 9000.</summary>
@@ -43,7 +46,10 @@ namespace PAServidor.Tests.Part055
             cfg.AtenderConDECT = true;
             cfg.ConfiguracionCSTA.IPCentral = "127.0.0.1";
             if (!sinTiposAlarma)
+            {
                 cfg.ConfiguracionCSTA.TiposAlarma.Add(new ConfiguracionServicioTelefonia.TerminalVirtual { Tipo = TipoAlarma.BOTON, Extension = Boton });
+                cfg.ConfiguracionCSTA.TiposAlarma.Add(new ConfiguracionServicioTelefonia.TerminalVirtual { Tipo = TipoAlarma.PULSADOR_2, Extension = "9002" });
+            }
         });
 
         /// <summary>The service monitoring with BOTON at 9000 (started anew when it isn't), the handset back at rest.</summary>
@@ -111,8 +117,32 @@ namespace PAServidor.Tests.Part055
             Assert.True((bool)EntornoCSTA.Valor(dect, "Monitorizando"));
             Assert.Equal(_E.IDDECT, (int)EntornoCSTA.Valor(dect, "IDRecurso"));
             DataGridView dects = (DataGridView)servicio.Ventana.Controls.Find("_DGDects", true)[0];
-            Control aviso = servicio.Ventana.Controls.Find("_HCabeceraError", true)[0];
-            Assert.True(Programa.Esperar(() => Programa.EnVentana(() => dects.Rows.Count == 1 && dects.Rows[0].Tag == dect && !aviso.Visible)));
+            Assert.True(Programa.Esperar(() => Programa.EnVentana(() => dects.Rows.Count == 1 && dects.Rows[0].Tag == dect && !Aviso(servicio))));
+        }
+
+        /// <summary>The tab's warning header is set visible (the tab itself may not be shown).</summary>
+        private static bool Aviso(Servicio servicio)
+        {
+            Control cabecera = servicio.Ventana.Controls.Find("_HCabeceraError", true)[0];
+            FieldInfo visible = typeof(Control).GetField("is_visible", BindingFlags.NonPublic | BindingFlags.Instance);
+            return visible != null ? (bool)visible.GetValue(cabecera) : cabecera.Visible;
+        }
+
+        [Fact]
+        public void Iniciar_SinRespuestaDeLaCentralita_LeavesTheDECTUnmonitoredWithTheWarning()
+        {
+            _E.Centralita.RetenerRespuestas = true;
+            try
+            {
+                Servicio servicio = _E.Arrancar();
+                Assert.False((bool)EntornoCSTA.Valor(EntornoCSTA.Telefonos(servicio).Single(), "Monitorizando"));
+                Assert.True(Programa.Esperar(() => Programa.EnVentana(() => Aviso(servicio))));
+            }
+            finally
+            {
+                _E.Centralita.RetenerRespuestas = false;
+                _E.Arrancar();
+            }
         }
 
         [Fact]
@@ -121,7 +151,7 @@ namespace PAServidor.Tests.Part055
             Servicio servicio = _E.Arrancar(sinTiposAlarma: true);
             Assert.Equal(Enum.GetValues(typeof(TipoAlarma)).Length, EntornoCSTA.Monitor(servicio).ListaTVs.Count);
             ConfiguracionServicioTelefonia bd = (ConfiguracionServicioTelefonia)PGConfiguracion.LeerDeBD(typeof(ConfiguracionServicioTelefonia), PGConfiguracion.TipoConfiguracion.Servicio, 3);
-            Assert.Equal(Enum.GetValues(typeof(TipoAlarma)).Cast<TipoAlarma>(), bd.ConfiguracionCSTA.TiposAlarma.Select(t => t.Tipo));
+            Assert.Equal(Enum.GetNames(typeof(TipoAlarma)), bd.ConfiguracionCSTA.TiposAlarma.Select(t => t.Tipo.ToString()));
         }
 
         [Fact]
@@ -136,6 +166,23 @@ namespace PAServidor.Tests.Part055
             Assert.Equal(_E.IDTerminal, alarma.Aviso.Origen.ID);
             Assert.Equal(_E.IDTerminal, alarma.IDTerminalOrigen);
             Assert.Equal("LLAMANDO", _E.Estado(servicio));
+            // ATEventoActualizarCSTA refreshes the tab.
+            DataGridView dects = (DataGridView)servicio.Ventana.Controls.Find("_DGDects", true)[0];
+            Assert.True(Programa.Esperar(() => Programa.EnVentana(() => (string)dects.Rows[0].Cells[2].Value == "LLAMANDO" && (string)dects.Rows[0].Cells[3].Value == "BOTON")));
+        }
+
+        [Fact]
+        public void Llamando_AlVirtualDelPulsador2_TakesTheRoomsPushButtonAtPosition2AsOrigin()
+        {
+            Servicio servicio = _E.Preparar();
+            Sonda sonda = Sonda.Escuchar(typeof(CrearAlarma));
+            _E.Centralita.Llamando(EntornoCSTA.Extension, EntornoCSTA.Extension, "9002");
+            CrearAlarma alarma = sonda.Esperar<CrearAlarma>(a => a.ExtensionOrigen == EntornoCSTA.Extension);
+            Assert.NotNull(alarma);
+            Assert.Equal(-6, ((SAActorAviso_Recurso)alarma.Aviso.Origen).IDTipoRecurso);
+            Assert.Equal(_E.IDPulsador, alarma.Aviso.Origen.ID);
+            Assert.Equal(_E.IDZona, alarma.Aviso.IDZona);
+            Assert.Equal("PULSADOR_2", EntornoCSTA.Valor(EntornoCSTA.Telefonos(servicio).Single(), "Alarma").ToString());
         }
 
         [Fact]
@@ -180,6 +227,30 @@ namespace PAServidor.Tests.Part055
             Assert.Equal(_E.IDDECT, atencion.Atencion.IDRecursoMedio);
             Assert.Equal(_E.IDPersona, atencion.Atencion.IDPersona);
             Assert.True(atencion.Atencion.PuedeSerAtencion);
+        }
+
+        private static T Campo<T>(Servicio servicio, string nombre) =>
+            (T)servicio.Ventana.GetType().GetField(nombre, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(servicio.Ventana);
+
+        [Fact]
+        public void GuardarCSTA_WritesTheExtensionsAndTheGeneralFields()
+        {
+            Servicio servicio = _E.Preparar();
+            DataGridView tvs = (DataGridView)servicio.Ventana.Controls.Find("_DGTerminalesV", true)[0];
+            Programa.EnVentana(() =>
+            {
+                tvs.Rows.Cast<DataGridViewRow>().Single(f => ((ConfiguracionServicioTelefonia.TerminalVirtual)f.Tag).Tipo == TipoAlarma.UCR_2).Cells[1].Value = "9107";
+                Campo<TextBox>(servicio, "_EPrefijoEntrante").Text = "55";
+                return servicio.Ventana.BeginInvoke(new Action(() => Campo<Button>(servicio, "_BGuardarCSTA").PerformClick()));
+            });
+            // The question whether to apply the changes now is closed unanswered: nothing is restarted.
+            Form pregunta = null;
+            Assert.True(Programa.Esperar(() => (pregunta = Programa.EnVentana(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal))) != null));
+            Programa.EnVentana(() => { pregunta.Close(); return 0; });
+            ConfiguracionServicioTelefonia bd = (ConfiguracionServicioTelefonia)PGConfiguracion.LeerDeBD(typeof(ConfiguracionServicioTelefonia), PGConfiguracion.TipoConfiguracion.Servicio, 3);
+            Assert.Equal("9107", bd.ConfiguracionCSTA.TiposAlarma.Single(t => t.Tipo == TipoAlarma.UCR_2).Extension);
+            Assert.Equal(EntornoCSTA.Boton, bd.ConfiguracionCSTA.TiposAlarma.Single(t => t.Tipo == TipoAlarma.BOTON).Extension);
+            Assert.Equal("55", bd.PrefijoEntrante);
         }
 
         [Fact]

@@ -140,6 +140,7 @@ namespace PAServidor.Tests.Part055
         [Fact]
         public void Temporizador10s_QuitaAlarmasDeMasDe48hYElFinLoGuarda()
         {
+            Programa.Servidor.FinalizarServicio(Programa.Servicio<Servicio>());
             PGObjetoSerializableXML.SerializarAFichero(new Servicio.Pendientes
             {
                 AlarmasEnviadasOnline = new List<Servicio.AlarmaEnviadaOnline>

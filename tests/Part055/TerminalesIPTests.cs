@@ -12,6 +12,7 @@ using PAComun.Clases;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Eventos;
 using PAComun.ConfiguracionRecursosXML;
 using PAComun.ServicioTelefonia;
+using PAComun.SistemaAvisos;
 using PGNucleo;
 using Xunit;
 using Servicio = Servicio_Telefonia.Servicio_Telefonia;
@@ -122,7 +123,8 @@ namespace PAServidor.Tests.Part055
         }
 
         /// <summary>
-        /// The service as the program would start it past the licence check, with its UDP socket on 127.0.0.1, and two
+        /// The service as the program would start it past the licence check (ServicioTelefoniaTests.Iniciar: its UDP socket
+        /// on 127.0.0.1), with two
         /// NX0015 boards (-44) in a zone: one at 127.0.0.1 (played by PlacaNX0015), one at 127.0.0.2 that never answers.
         /// </summary>
         private static Servicio Preparar()
@@ -131,7 +133,7 @@ namespace PAServidor.Tests.Part055
             lock (_Bloqueo)
             {
                 if (_IDPlaca != 0)
-                    return servicio;
+                    return servicio.Iniciado ? servicio : ServicioTelefoniaTests.Iniciar();
                 _IDZona = Crear(new PLA_Zona { Nombre = "Habitación 55", IDTipoZona = 1, IDPadre = 1 });
                 _IDPlaca = Crear(new REC_Recurso { Nombre = "Placa 55", IDTipoRecurso = -44, IDZona = _IDZona,
                     Configuracion = new NX0015 { IP = "127.0.0.1", Mac = MAC, Telefono = "2055", Mascara = "255.0.0.0", Gateway = "127.0.0.1", VersionFW = "01.03" }.Serializar() });
@@ -139,13 +141,7 @@ namespace PAServidor.Tests.Part055
                     Configuracion = new NX0015 { IP = "127.0.0.2", Mac = MACPerdida, Telefono = "2056", Mascara = "255.0.0.0", Gateway = "127.0.0.1", VersionFW = "01.03" }.Serializar() });
                 _IDTerminal = Crear(new REC_Recurso { Nombre = "Terminal IP 55", IDTipoRecurso = -500, IDZona = _IDZona,
                     Configuracion = new NewTerminalIP { DireccionIP = "127.0.0.1:6661", DireccionMAC = "00-1A-2B-3C-4D-72", MascaraIP = "255.0.0.0", Gateway = "127.0.0.1" }.Serializar() });
-                ConfiguracionServicioTelefonia cfg = servicio.Iniciado ? servicio.MiConfiguracion : new ConfiguracionServicioTelefonia();
-                cfg.IPForzada = "127.0.0.1";
-                cfg.EscribirEnBD(PGConfiguracion.TipoConfiguracion.Servicio, servicio.IDServicio);
-                if (servicio.Iniciado)
-                    Programa.Servidor.FinalizarServicio(servicio);
-                servicio.Configuracion = PGConfiguracion.LeerDeBD(typeof(ConfiguracionServicioTelefonia), PGConfiguracion.TipoConfiguracion.Servicio, servicio.IDServicio);
-                Programa.Servidor.IniciarServicio(servicio);
+                ServicioTelefoniaTests.Iniciar();
             }
             return servicio;
         }
@@ -237,6 +233,23 @@ namespace PAServidor.Tests.Part055
                 Programa.Servidor.EnviarEvento(sonda, new Eventos.EventoAlarmaAperturaNocturna { numCentral = _IDTerminal, GenerarAlarmaAudio = true });
                 XmlDocument alarma = terminal.Recibir("DISPARAR_ALARMA");
                 Assert.Equal("0", alarma.DocumentElement["Accion"].InnerText);
+            }
+        }
+    
+        [Fact]
+        public void CodingLists_FollowTheAlarmsOfTheTerminal()
+        {
+            Preparar();
+            Sonda sonda = Sonda.Escuchar();
+            using (PlacaNX0015 terminal = new PlacaNX0015(6661))
+            {
+                terminal.Aceptar();
+                SAAviso aviso = new SAAviso { IDTipoAviso = 3, IDZona = _IDZona, Texto = "Alarma 55", Origen = SAActorAviso.De(SATipoActor.Recurso, _IDTerminal) };
+                SADisparoAviso disparo = new SADisparoAviso(DateTime.Now, 0, 5501);
+                Programa.Servidor.EnviarEvento(sonda, new SAEvento_NuevaAccionPendiente { Aviso = aviso, AccionPendiente = new SAAccion_Pendiente { IDTipoAccion = 5, DisparoAviso = disparo } });
+                Assert.Equal("5501", terminal.Recibir("NUEVA_ALARMA_CODIFICAR")?.DocumentElement["ID"].InnerText);
+                Programa.Servidor.EnviarEvento(sonda, new PAComun.Clases.Areas.SistemaAvisos.Eventos.SAEvento_DisparoAvisoFinalizado { Aviso = aviso, DisparoAviso = disparo });
+                Assert.Equal("5501", terminal.Recibir("ALARMA_CODIFICADA")?.DocumentElement["ID"].InnerText);
             }
         }
     }
