@@ -1202,9 +1202,9 @@ namespace Servicio_Telefonia
 			{
 				if (sT.ControlLineas != null)
 				{
-					// A null id rebuilds the table when RehacerTablaIP asked for it; otherwise rows
-					// are only added or updated one line at a time.
-					if (idLinea == null && _RehacerTablaIP)
+					// A null id (RehacerTablaIP's event, a refresh of the window) rebuilds the
+					// table from the service's IP lines; otherwise rows are updated one at a time.
+					if (idLinea == null)
 					{
 						_RehacerTablaIP = false;
 						LVEstadoIP.Rows.Clear();

@@ -21,8 +21,8 @@ using Servicio = Servicio_IntegracionRoamAlert.Servicio_IntegracionRoamAlert;
 namespace PAServidor.Tests.Part035
 {
     /// <summary>
-    /// An RS-485 bus of RoamAlert antennas played on a pseudo-terminal (its slave end is ROAMALERT1 of the working
-    /// directory, named in PuertosCOM; stubs/SerieShim lets Mono open it): a receiver 600001 in the zone "Salón" and a
+    /// An RS-485 bus of RoamAlert antennas played on a pseudo-terminal (its slave end is COMROAMALERT1 of the working
+    /// directory, named in PuertosCOM: the window updates antennas only on a bus named "COM…"; stubs/SerieShim lets Mono open it): a receiver 600001 in the zone "Salón" and a
     /// door controller 100001 in "Salida", both on the plan "Planta 0". Each answers the frames addressed to it (test,
     /// polls) and reports the tags that a test puts in its queue. A tag A12345 of a person whose profile forbids
     /// "Salida", and A50005 of one who may be out of "Salón" one second. The service runs from just behind the licence check for the collection.
@@ -38,7 +38,7 @@ namespace PAServidor.Tests.Part035
 
         public const uint Receiver = 0x600001, DoorController = 0x100001;
         private readonly int _Maestro, _Esclavo;
-        public readonly string Puerto = Path.Combine(Environment.CurrentDirectory, "ROAMALERT1");
+        public readonly string Puerto = Path.Combine(Environment.CurrentDirectory, "COMROAMALERT1");
         public readonly Servicio Servicio = Programa.Servicio<Servicio>();
         public readonly int Planta, Salon, Salida, Persona, Ausente, IDReceiver, IDDoorController;
         /// <summary>Frames the service sent (unescaped, without checksum).</summary>
@@ -60,8 +60,9 @@ namespace PAServidor.Tests.Part035
                 Salon = Zona(dc, "Salón", Planta, new PLAConfiguracionZona { Area = new Rectangle(0, 0, 200, 200) });
                 Salida = Zona(dc, "Salida", Planta, new PLAConfiguracionZona { Area = new Rectangle(400, 0, 200, 200) });
                 dc.ExecuteCommand("INSERT INTO PLA_PosicionZonaEnPlanos (ID, IDPlano, X, Y, Width, Height) VALUES ({0}, {1}, 0, 0, 200, 200), ({2}, {1}, 400, 0, 200, 200)", Salon, Planta, Salida);
-                IDReceiver = Recurso(dc, -83, Salon, null, new ReceiverRoamAlert { Codigo = "600001" });
+                IDReceiver = Recurso(dc, -83, Salon, null, new NX0950 { Codigo = "600001", FiltroRSSI = 7 });
                 IDDoorController = Recurso(dc, -104, Salida, null, new DispositivoRoamAlert { Codigo = "100001" });
+                Recurso(dc, (int)PAComun.eTipoRecurso.WTR_RoamAlert, Salida, null, new WTRRoamAlert { Codigo = "800001", Direccion = 5 }); // an exit, heard through the receiver
                 PAC_Persona persona = new PAC_Persona { Nombre = "Ana", NombreCompleto = "Ana Pérez" };
                 dc.PAC_Personas.InsertOnSubmit(persona);
                 dc.SubmitChanges();
@@ -164,6 +165,9 @@ namespace PAServidor.Tests.Part035
                         Enviar(new byte[] { 0, 47, t[2], 0x80 | 0x40 | 0x02, 0x80, 0x01, 0x60, 0x00, 0x01, 0 }.Concat(informe).ToArray());
                     else
                         Enviar(5, 47, t[2], 0x80, 0x80);
+                    break;
+                case 31 when serie == Receiver: // NX0950 configuration (filter at byte 9): acknowledged
+                    Enviar(4, 0x0F, 0, 0);
                     break;
                 case 10 when t[3] == 129: // door controller poll: its tags (class, code)
                     if (_Direcciones.TryGetValue(t[2], out uint d) && Informes.TryGetValue(d, out var cola2) && cola2.TryDequeue(out byte[] tag))
@@ -286,6 +290,54 @@ namespace PAServidor.Tests.Part035
             });
             CrearAlarma alarma = sonda.Esperar<CrearAlarma>(a => a.DescripcionAlarmaCorto == "Ausencia de zonas", 15000);
             Assert.Equal((_Bus.Ausente, (int?)_Bus.Salida, (int)SBA_TipoAlarma.EnumTipoSistema.RFID_ZonaNoPermitida), (alarma?.Aviso.Referencia.ID, alarma.Aviso.IDZona, alarma.TipoAlarma));
+        }
+
+        // Job 5: a tag last heard by the exit's WTR (two halves at bus position 5, relayed by the receiver) and then
+        // unseen for 30 s is outside the centre: FueraCenter, not sooner.
+        [Fact]
+        public void Timer_AlarmaFueraDelCentro()
+        {
+            _Bus.Tag("A10006", TagRoamAlertPersonal.TipoAccionBotonTag.Alarma);
+            Assert.True(_Bus.Enrolada(BusRoamAlertSimulado.Receiver));
+            Sonda sonda = Sonda.Escuchar(typeof(CrearAlarma));
+            _Bus.Informar(BusRoamAlertSimulado.Receiver, 28, 0x70, 0x2A, 0x20, 28, 0x78, 0x28, 0x06);
+            Assert.True(Programa.Esperar(() => _Bus.Informes[BusRoamAlertSimulado.Receiver].IsEmpty));
+            var reloj = System.Diagnostics.Stopwatch.StartNew();
+            CrearAlarma alarma = sonda.Esperar<CrearAlarma>(a => a.TipoAlarma == (int)SBA_TipoAlarma.EnumTipoSistema.FueraCenter, 50000);
+            Assert.Equal(_Bus.Persona, alarma?.Aviso.Referencia.ID);
+            Assert.InRange(reloj.Elapsed.TotalSeconds, 29, 50);
+        }
+
+        private static bool LocalizacionActiva() => (bool)typeof(Servicio).Assembly.GetType("Servicio_IntegracionRoamAlert.ActualizacionFW").GetProperty("LocalizacionActiva").GetValue(null);
+
+        // Job 7: "stop localisation" asks first; answered yes, the buses stop being polled until it is started again.
+        [Fact]
+        public void Ventana_DetenerLocalizacionPreguntaYParaLosBuses()
+        {
+            Assert.True(_Bus.Enrolada(BusRoamAlertSimulado.Receiver));
+            Programa.EnVentana(() => _Bus.Servicio.Ventana.BeginInvoke(new Action(() => typeof(Servicio_IntegracionRoamAlert.FServicioRoamAlert)
+                .GetMethod("ItemDetenerLocalizacion", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(_Bus.Servicio.Ventana, new object[] { null, EventArgs.Empty }))));
+            Form pregunta = null;
+            Assert.True(Programa.Esperar(() => (pregunta = Programa.EnVentana(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal))) != null));
+            Programa.EnVentana(() => pregunta.DialogResult = DialogResult.Yes);
+            Assert.True(Programa.Esperar(() => !LocalizacionActiva()));
+            Assert.Contains("Deteniendo el sistema de localización para realizar configuraciones de antenas", Celdas("_DGVLog", "C_Mensaje"));
+            Thread.Sleep(1000);
+            int tramas = _Bus.Recibidas.Count;
+            Thread.Sleep(2000);
+            Assert.Equal(tramas, _Bus.Recibidas.Count);
+            // Stopped, the receiver's NX0950 configuration goes to it over the bus ("update configuration").
+            Programa.EnVentana(() =>
+            {
+                var f = typeof(Servicio_IntegracionRoamAlert.FServicioRoamAlert);
+                object menu = f.GetField("_Menu", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_Bus.Servicio.Ventana);
+                menu.GetType().GetProperty("Tag").SetValue(menu, BusRoamAlertSimulado.Receiver);
+                return f.GetMethod("ItemActualizarConfiguracion", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(_Bus.Servicio.Ventana, new object[] { null, EventArgs.Empty });
+            });
+            Assert.True(Programa.Esperar(() => _Bus.Recibidas.Any(t => t[1] == 31 && t.Length == 13 && t[9] == 7)));
+            Assert.True(Programa.Esperar(() => !(bool)typeof(Servicio).Assembly.GetType("Servicio_IntegracionRoamAlert.ActualizacionFW").GetProperty("ActualizacionEnCurso").GetValue(null)));
+            Programa.Servidor.EnviarEvento(null, new Servicio_IntegracionRoamAlert.Eventos.EventoReiniciarSistemaLocalizacion());
+            Assert.True(Programa.Esperar(LocalizacionActiva));
         }
 
         // Job 7: the window's "start localisation" menu restarts the buses: the antennas are addressed again.

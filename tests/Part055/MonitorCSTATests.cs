@@ -241,11 +241,13 @@ namespace PAServidor.Tests.Part055
             {
                 tvs.Rows.Cast<DataGridViewRow>().Single(f => ((ConfiguracionServicioTelefonia.TerminalVirtual)f.Tag).Tipo == TipoAlarma.UCR_2).Cells[1].Value = "9107";
                 Campo<TextBox>(servicio, "_EPrefijoEntrante").Text = "55";
-                return servicio.Ventana.BeginInvoke(new Action(() => Campo<Button>(servicio, "_BGuardarCSTA").PerformClick()));
+                // The button's handler (a click needs the tab shown).
+                MethodInfo guardar = servicio.Ventana.GetType().GetMethod("_BGuardarCSTA_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+                return servicio.Ventana.BeginInvoke(new Action(() => guardar.Invoke(servicio.Ventana, new object[] { null, EventArgs.Empty })));
             });
             // The question whether to apply the changes now is closed unanswered: nothing is restarted.
             Form pregunta = null;
-            Assert.True(Programa.Esperar(() => (pregunta = Programa.EnVentana(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal))) != null));
+            Assert.True(Programa.Esperar(() => (pregunta = Programa.EnVentana(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal || f.GetType().Name.Contains("MessageBox")))) != null));
             Programa.EnVentana(() => { pregunta.Close(); return 0; });
             ConfiguracionServicioTelefonia bd = (ConfiguracionServicioTelefonia)PGConfiguracion.LeerDeBD(typeof(ConfiguracionServicioTelefonia), PGConfiguracion.TipoConfiguracion.Servicio, 3);
             Assert.Equal("9107", bd.ConfiguracionCSTA.TiposAlarma.Single(t => t.Tipo == TipoAlarma.UCR_2).Extension);

@@ -124,9 +124,10 @@ namespace PAServidor.Tests.Part055
 
                 Assert.True(a.Llamar("sip:1111@127.0.0.1", "uno"));
                 Assert.True(a.Tiene("Descolgar"));
+                int visto = Remoto.Enviado(PuertoBase + 2).Length;
                 Assert.True(b.Llamar("sip:1111@127.0.0.1", "dos"));
                 Assert.True(b.Tiene("Descolgar"));
-                Assert.Equal(LineaVoIP.EstadoLinea.SIP_ACTIVA, lineas[2].Estado);
+                Assert.Contains("200 OK", Remoto.Enviado(PuertoBase + 2).Substring(visto));
             }
             finally
             {
@@ -200,6 +201,30 @@ namespace PAServidor.Tests.Part055
             {
                 a.Finalizar();
             }
+        }
+
+        // Job 6: Guardar writes the window's settings and the lines, and, answered yes, restarts the lines.
+        [Fact]
+        public void Guardar_GrabaLaConfiguracionYReiniciaLasLineas()
+        {
+            Servicio servicio = Iniciar(c => c.Lineas.Add(Linea("LineaLlamar", "1111")));
+            Servicio_Telefonia.ATLinea antes = Lineas(servicio).Single();
+            Programa.EnVentana(() => ((Control)Campo(servicio.Ventana, "_EPrefijoSaliente")).Text = "55");
+            MethodInfo guardar = servicio.Ventana.GetType().GetMethod("_BGuardar_Click", Privado);
+            Programa.Ventana.BeginInvoke(new Action(() => guardar.Invoke(servicio.Ventana, new object[] { null, EventArgs.Empty })));
+
+            // The question is answered yes, as a user would.
+            Assert.True(Programa.Esperar(() => Programa.EnVentana(() =>
+            {
+                Button si = Application.OpenForms.Cast<Form>().SelectMany(f => f.Controls.OfType<Button>()).FirstOrDefault(b => b.DialogResult == DialogResult.Yes || b.Text.Replace("&", "") == "Yes");
+                si?.PerformClick();
+                return si != null;
+            })));
+
+            ConfiguracionServicioTelefonia guardada = (ConfiguracionServicioTelefonia)PGConfiguracion.LeerDeBD(typeof(ConfiguracionServicioTelefonia), PGConfiguracion.TipoConfiguracion.Servicio, 3);
+            Assert.Equal("55", guardada.PrefijoSaliente);
+            Assert.Equal(antes.GUID, Assert.Single(guardada.Lineas).GUID);
+            Assert.True(Programa.Esperar(() => Lineas(servicio).Count == 1 && Lineas(servicio)[0] != antes && Lineas(servicio)[0].Registrada));
         }
 
         // Job 7: a change of workers' groups clears the cached supervisors of alarms and tasks.

@@ -147,7 +147,7 @@ namespace PAServidor.Tests.Part055
         }
 
         /// <summary>The board connects, says who it is (version 1.03: AES from now on) and is set on time.</summary>
-        private static PlacaNX0015 Conectar()
+        internal static PlacaNX0015 Conectar()
         {
             PlacaNX0015 placa = new PlacaNX0015();
             Preparar();
@@ -250,6 +250,56 @@ namespace PAServidor.Tests.Part055
                 Assert.Equal("5501", terminal.Recibir("NUEVA_ALARMA_CODIFICAR")?.DocumentElement["ID"].InnerText);
                 Programa.Servidor.EnviarEvento(sonda, new PAComun.Clases.Areas.SistemaAvisos.Eventos.SAEvento_DisparoAvisoFinalizado { Aviso = aviso, DisparoAviso = disparo });
                 Assert.Equal("5501", terminal.Recibir("ALARMA_CODIFICADA")?.DocumentElement["ID"].InnerText);
+            }
+        }
+    
+        [Fact]
+        public void HistoryQuestion_IsAnsweredFromTheAlarmHistory()
+        {
+            Preparar();
+            using (PlacaNX0015 terminal = new PlacaNX0015(6661))
+            {
+                terminal.Aceptar();
+                terminal.Enviar("HISTORICO_PREGUNTA", ("IDInternoPregunta", "P55"), ("Tipo", 1), ("IDPaciente", 0), ("IDPersonal", 0));
+                XmlDocument respuesta = terminal.Recibir("HISTORICO_RESPUESTA", 15000);
+                Assert.Equal("P55", respuesta?.DocumentElement["IDInternoPregunta"].InnerText);
+            }
+        }
+    }
+
+    /// <summary>The NX0015 board's own MySQL database (nex), MariaDB on 127.0.0.1:3306, opened as the code's 'user'.</summary>
+    public class NexPlaca : Part031.BaseDatosHub
+    {
+        public NexPlaca() : base(@"CREATE DATABASE nex;
+CREATE USER 'user'@'%' IDENTIFIED BY '<password>';
+GRANT ALL ON nex.* TO 'user'@'%';
+USE nex;
+CREATE TABLE TER_Evento (ID INT PRIMARY KEY, Fecha DATETIME, Mensaje TEXT);
+CREATE TABLE TER_Pruebas (ID INT PRIMARY KEY, Fecha DATETIME, Mensaje TEXT);
+", "Data Source=127.0.0.1;Initial Catalog=nex;User ID=user;Password=<password>;")
+        {
+        }
+    }
+
+    [Collection("Part055")]
+    public class DescargaPlacaTests : IClassFixture<NexPlaca>
+    {
+        private readonly NexPlaca _Nex;
+
+        public DescargaPlacaTests(NexPlaca nex) => _Nex = nex;
+
+        [Fact]
+        public void InfoTerminal_DrainsTheBoardsEventsAndTests()
+        {
+            _Nex.Sql("INSERT INTO TER_Evento VALUES (1, NOW(), '<Mensaje><IDMensaje>ALARMA</IDMensaje><Origen>BOTON</Origen></Mensaje>')");
+            _Nex.Sql("INSERT INTO TER_Pruebas VALUES (1, NOW(), '<Mensaje><IDMensaje>CAMBIO_ENTRADA</IDMensaje><Modulo>0</Modulo><Entrada>2</Entrada></Mensaje>')");
+            Sonda sonda = Sonda.Escuchar(typeof(CrearAlarma));
+            using (PlacaNX0015 placa = TerminalesIPTests.Conectar())
+            {
+                Assert.NotNull(sonda.Esperar<CrearAlarma>(a => a.Aviso.Texto.Contains("Habitación 55"), 15000));
+                Assert.True(Programa.Esperar(() => _Nex.Contar("TER_Evento") == 0));
+                using (BDDataContext dc = new BDDataContext())
+                    Assert.True(Programa.Esperar(() => dc.SAT_PruebaDescargadas.Any(x => x.TextoPrueba == "Terminal: Entrada 3")));
             }
         }
     }
