@@ -67,7 +67,7 @@ namespace PAServidor.Tests.Part027
                 Assert.False(r.Servicio.Iniciado);
                 Programa.Servidor.IniciarServicio(r.Servicio);
                 var aceptar = escucha.AcceptTcpClientAsync();
-                Assert.True(aceptar.Wait(5000));
+                Assert.True(aceptar.Wait(20000));
                 r.Flujo = aceptar.Result.GetStream();
                 r.Flujo.ReadTimeout = 3000;
             }

@@ -37,6 +37,9 @@ namespace PAServidor.Tests.Part055
         {
             Servicio servicio = Programa.Servicio<Servicio>();
             Programa.Servidor.FinalizarServicio(servicio);
+            // Other parts' tests leave live notices with no origin (the program never writes one); the start reads each origin.
+            using (global::BD.BDDataContext dc = new global::BD.BDDataContext())
+                dc.ExecuteCommand("UPDATE SBA_Avisos SET Vivo = 0 WHERE Vivo = 1 AND (IDOrigen IS NULL OR IDTipoOrigen IS NULL)");
             ConfiguracionServicioTelefonia cfg = new ConfiguracionServicioTelefonia { IPForzada = "127.0.0.1", IPCentral = "127.0.0.1", PuertoBase = PuertoBase };
             ajustar?.Invoke(cfg);
             cfg.EscribirEnBD(PGConfiguracion.TipoConfiguracion.Servicio, servicio.IDServicio);
