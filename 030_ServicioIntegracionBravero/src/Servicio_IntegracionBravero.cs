@@ -315,7 +315,6 @@ namespace Servicio_IntegracionBravero
                 pantalla.Desconectar();
             }
             _ListaNX0381.Clear();
-            _ListaNX0381 = null; // a restart's ticks wait again until OnIniciar has made the lists (OnProcesarEvento)
 
             if (_vServidor != null)
             {
