@@ -84,7 +84,7 @@ namespace BD
         {
             NX0410 = -20,
             NX0346 = -49,
-            NX0120 = -45,
+            NX0120 = -120,
             Asignable_Tarjetas = -3,
             Reservado3_TarjetaEntrada = -60,
             NX0100_ANT = -61,

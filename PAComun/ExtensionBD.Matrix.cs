@@ -14,7 +14,7 @@ namespace PAComun
             AntenaUDL500 = -50,
             AntenaRCRD = -51,
             Teclado = -52,
-            LectorActivos = -45,
+            LectorActivos = -120,
             PuntoAcceso = -55,
         }
     }

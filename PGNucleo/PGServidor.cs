@@ -176,31 +176,50 @@ namespace PGNucleo
         {
             foreach (PGEvento evento in _Cola.GetConsumingEnumerable())
             {
-                if (evento is PGEvento_FinalizarServicio finalizar)
+                try
                 {
-                    foreach (PGServicio servicio in Servicios.Where(s => s.IDServicio == finalizar.IDServicio))
-                        FinalizarServicio(servicio);
+                    Despachar(evento);
                 }
-                if (evento is PGEvento_ReiniciarServicio reiniciar)
+                catch (Exception e)
                 {
-                    foreach (PGServicio servicio in Servicios.Where(s => s.IDServicio == reiniciar.IDServicio && s.Iniciado))
-                    {
-                        FinalizarServicio(servicio);
-                        IniciarServicio(servicio);
-                    }
+                    // A service's fault, or an abort of this thread, must not end the server's event thread.
+                    if (e is ThreadAbortException)
+                        Thread.ResetAbort();
+                    PGLog.LogError("Error al despachar " + evento.GetType().Name, e);
                 }
-                foreach (var suscripcion in _Suscripciones.ToList())
+            }
+        }
+
+        private void Despachar(PGEvento evento)
+        {
+            // The list as it is now: the window's thread may load a service meanwhile.
+            PGServicio[] servicios;
+            lock (Servicios)
+                servicios = Servicios.ToArray();
+            if (evento is PGEvento_FinalizarServicio finalizar)
+            {
+                foreach (PGServicio servicio in servicios.Where(s => s.IDServicio == finalizar.IDServicio))
+                    FinalizarServicio(servicio);
+            }
+            if (evento is PGEvento_ReiniciarServicio reiniciar)
+            {
+                foreach (PGServicio servicio in servicios.Where(s => s.IDServicio == reiniciar.IDServicio && s.Iniciado))
                 {
-                    if (!suscripcion.Key.Iniciado || !suscripcion.Value.Any(t => t.IsInstanceOfType(evento)))
-                        continue;
-                    try
-                    {
-                        suscripcion.Key.ProcesarEvento(evento);
-                    }
-                    catch (Exception e)
-                    {
-                        PGLog.LogError("Error al procesar " + evento.GetType().Name + " en " + suscripcion.Key.Nombre, e);
-                    }
+                    FinalizarServicio(servicio);
+                    IniciarServicio(servicio);
+                }
+            }
+            foreach (var suscripcion in _Suscripciones.ToList())
+            {
+                if (!suscripcion.Key.Iniciado || !suscripcion.Value.Any(t => t.IsInstanceOfType(evento)))
+                    continue;
+                try
+                {
+                    suscripcion.Key.ProcesarEvento(evento);
+                }
+                catch (Exception e)
+                {
+                    PGLog.LogError("Error al procesar " + evento.GetType().Name + " en " + suscripcion.Key.Nombre, e);
                 }
             }
         }

@@ -251,7 +251,7 @@ namespace PAComun.ConfiguracionRecursosXML
         public const int TIPO_RECURSO_NX0346 = -49;
         public const int TIPO_RECURSO_NX0125 = -17;
         public const int TIPO_RECURSO_NX0126 = -23;
-        public const int TIPO_RECURSO_NX0120 = -45;
+        public const int TIPO_RECURSO_NX0120 = -120;
         public const int TIPO_RECURSO_NX0340 = -46;
         public const int TIPO_RECURSO_NX0131 = -47;
         public const int TIPO_RECURSO_NX0361 = -48;

@@ -22,7 +22,7 @@
 #include <arpa/inet.h>
 
 #define EXPORT __attribute__((visibility("default")))
-#define MAX_LINEAS 512
+#define MAX_LINEAS 8192   /* ids are not reused: each start of a telephony service takes 16 */
 #define TXT 256
 
 enum { REPOSO = 0, RINGING = 1, ACTIVA = 2 };                       /* LineaVoIP.EstadoLinea */
@@ -232,7 +232,7 @@ static void enviar(Linea *l, Bloque *b)
     char h[1024];
     if (b->tipo == B_DTMF && l->oob) {
         anotar(l, "DTMF-OOB %c %d", b->tono, b->ms);
-    } else if (!l->tx) {
+    } else if (!l->tx && b->tipo != B_FSK) {   /* TX audio off mutes the voice, not the engine's own FSK */
         return;
     } else if (b->tipo == B_DTMF) {
         anotar(l, "DTMF %c %d %d%%", b->tono, b->ms, porcentaje(b->vol));

@@ -44,11 +44,13 @@ namespace PAServidor.Tests.Part004
         [Fact]
         public void LosEventosSeGuardanComoFichajes()
         {
-            Assert.True(EntornoBravero.Esperar(() => _E.XPass.Usuarios.Count == 1));
+            // Other parts' workers with cards are on the attendance reader too: the pass is the worker's card.
+            BSSDK.BEUserHdr? usuario = null;
+            Assert.True(EntornoBravero.Esperar(() => (usuario = _E.XPass.Usuarios.Cast<BSSDK.BEUserHdr?>().FirstOrDefault(u => u.Value.cardCustomID == 0x1A && u.Value.cardID == 0xC1)) != null));
             DateTime hora = EntornoBravero.HoraFichaje.AddHours(1);
             int segundos = (int)(hora - new DateTime(1970, 1, 1)).TotalSeconds;
             lock (_E.XPass.Registro)
-                _E.XPass.Registro.Add(new BSSDK.BSLogRecord { eventType = (byte)BSSDK.EventTypes.E_EVENT_CARD_SUCCESS, eventTime = segundos, userID = _E.XPass.Usuarios[0].userID });
+                _E.XPass.Registro.Add(new BSSDK.BSLogRecord { eventType = (byte)BSSDK.EventTypes.E_EVENT_CARD_SUCCESS, eventTime = segundos, userID = usuario.Value.userID });
 
             Assert.True(EntornoBravero.Esperar(() => EntornoBravero.Leer(dc => dc.PREA_Fichajes.Any(f => f.IDRecursoLector == _E.IDXPass && f.IDTrabajador == _E.IDTrabajador && f.Fecha == hora))));
             Assert.Equal(segundos + 1, EntornoBravero.Leer(dc => ((TarjeteroXPass)dc.REC_Recursos.Single(r => r.ID == _E.IDXPass).LeerConfiguracion()).NextEventoDescargar));

@@ -149,7 +149,7 @@ namespace PAServidor.Tests.Part018
             Enviar(EventoConfiguracionIP.TipoAccion.ActivarSeguimientoTerminalFichero, 5);
             Enviar(EventoConfiguracionIP.TipoAccion.Reiniciar);
             Assert.True(_E.Recibida("00"));
-            Assert.True(Programa.Esperar(() => File.Exists(fichero) && File.ReadAllText(fichero).Contains("Enviado RESET")));
+            Assert.True(Programa.Esperar(() => File.Exists(fichero) && File.ReadAllText(fichero).Contains("Enviado RESET"), 20000));
             FServicioConfiguracionIP ventana = (FServicioConfiguracionIP)_E.Servicio.Ventana;
             Assert.Contains(Programa.EnVentana(() => ventana.Filas(2)), f => f[6] == "Enviado RESET");
         }

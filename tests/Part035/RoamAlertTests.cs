@@ -10,6 +10,7 @@ using System.Threading;
 using System.Windows.Forms;
 using BD;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Eventos;
+using PAComun;
 using PAComun.Clases.Areas.Servicios.Servicio_IntegracionRoamAlert;
 using PAComun.ConfiguracionRecursosXML;
 using PAComun.ServicioIntegracionAntenasFEIG;
@@ -47,6 +48,7 @@ namespace PAServidor.Tests.Part035
         public readonly ConcurrentDictionary<uint, ConcurrentQueue<byte[]>> Informes = new ConcurrentDictionary<uint, ConcurrentQueue<byte[]>>();
         private readonly ConcurrentDictionary<byte, uint> _Direcciones = new ConcurrentDictionary<byte, uint>();
         private volatile bool _Salir;
+        private byte _UltimoIdFW;
 
         public BusRoamAlertSimulado()
         {
@@ -168,6 +170,22 @@ namespace PAServidor.Tests.Part035
                     break;
                 case 31 when serie == Receiver: // NX0950 configuration (filter at byte 9): acknowledged
                     Enviar(4, 0x0F, 0, 0);
+                    break;
+                case 31 when t.Length == 7: // NX0950 configuration read: firmware 3.3
+                    Enviar(8, 15, t[2], 0, 0, 0, 3, 3);
+                    break;
+                case 28 when t.Length == 6: // NX0950 bus voltage
+                    Enviar(7, 12, t[2], 0, 0, 0, 200);
+                    break;
+                case 33 when serie == Receiver: // NX0950 firmware start (byte 6: the last message id): acknowledged with the serial
+                    _UltimoIdFW = t[6];
+                    Enviar(7, 0x22, 0, t[3], t[4], t[5], 0);
+                    break;
+                case 35 when serie == Receiver: // a 1K sector's CRC, then its eight 128-byte blocks: each acknowledged by its id;
+                case 36 when serie == Receiver: // after the last block the result (0x25, 0 = flashed)
+                    Enviar(7, 0x22, 0, t[3], t[4], t[5], t[6]);
+                    if (t[1] == 36 && t[6] == _UltimoIdFW)
+                        Enviar(7, 0x25, 0, t[3], t[4], t[5], 0);
                     break;
                 case 10 when t[3] == 129: // door controller poll: its tags (class, code)
                     if (_Direcciones.TryGetValue(t[2], out uint d) && Informes.TryGetValue(d, out var cola2) && cola2.TryDequeue(out byte[] tag))
@@ -338,6 +356,121 @@ namespace PAServidor.Tests.Part035
             Assert.True(Programa.Esperar(() => !(bool)typeof(Servicio).Assembly.GetType("Servicio_IntegracionRoamAlert.ActualizacionFW").GetProperty("ActualizacionEnCurso").GetValue(null)));
             Programa.Servidor.EnviarEvento(null, new Servicio_IntegracionRoamAlert.Eventos.EventoReiniciarSistemaLocalizacion());
             Assert.True(Programa.Esperar(LocalizacionActiva));
+        }
+
+        /// <summary>Runs a menu item (or another handler) of the window later, so a question it asks can be answered; the item acts on the code in the menu's Tag.</summary>
+        private void Menu(string item, uint? codigo = null, params object[] args) => Programa.EnVentana(() => _Bus.Servicio.Ventana.BeginInvoke(new Action(() =>
+        {
+            var f = typeof(Servicio_IntegracionRoamAlert.FServicioRoamAlert);
+            var p = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            object menu = f.GetField("_Menu", p).GetValue(_Bus.Servicio.Ventana);
+            if (codigo != null)
+                menu.GetType().GetProperty("Tag").SetValue(menu, codigo.Value);
+            f.GetMethod(item, p).Invoke(_Bus.Servicio.Ventana, args.Length > 0 ? args : new object[] { null, EventArgs.Empty });
+        })));
+
+        private static void Responder(DialogResult respuesta)
+        {
+            Form pregunta = null;
+            Assert.True(Programa.Esperar(() => (pregunta = Programa.EnVentana(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal))) != null, 10000));
+            Programa.EnVentana(() => pregunta.DialogResult = respuesta);
+        }
+
+        private void ConfigurarReceiver(Action<NX0950> cambio)
+        {
+            using (BDDataContext dc = new BDDataContext())
+            {
+                REC_Recurso r = dc.REC_Recursos.Single(x => x.ID == _Bus.IDReceiver);
+                NX0950 config = (NX0950)r.LeerConfiguracion();
+                cambio(config);
+                r.EscribirConfiguracion(config);
+                dc.SubmitChanges();
+            }
+        }
+
+        private object CeldaReceiver(string columna, bool tag = false) => Programa.EnVentana(() =>
+        {
+            DataGridViewCell c = ((DataGridView)_Bus.Servicio.Ventana.Controls.Find("_DGReceivers", true).Single()).Rows.Cast<DataGridViewRow>()
+                .Single(f => (uint)f.Tag == BusRoamAlertSimulado.Receiver).Cells[columna];
+            return tag ? c.Tag : c.Value;
+        });
+
+        // Job 7: the receiver registered as an NX0950 (restarted), stopped, "update firmware" sends it its LOC_Firmwares
+        // image (type 48): a start, per 1K sector its CRC and eight 128-byte blocks, each acknowledged; the antenna's
+        // result ends it, and the programming viewer (FVisorSucesos) shows the steps.
+        [Fact]
+        public void Ventana_ActualizarFirmwareEnviaLaImagenAlNX0950()
+        {
+            byte[] fw = Enumerable.Range(0, 1024).Select(i => (byte)(i * 7 + 3)).ToArray();
+            fw[0xC0] = fw[0xC1] = fw[0xC8] = 0; // image size: one sector
+            LOC_Firmware fila = new LOC_Firmware { IDTipoDispositivo = 48, Version = "03.04", FechaFichero = DateTime.Now, Firmware = new System.Data.Linq.Binary(fw) };
+            using (BDDataContext dc = new BDDataContext())
+            {
+                dc.LOC_Firmwares.InsertOnSubmit(fila);
+                dc.SubmitChanges();
+            }
+            try
+            {
+                ConfigurarReceiver(c => c.EsNX050 = true);
+                Programa.Servidor.EnviarEvento(null, new Servicio_IntegracionRoamAlert.Eventos.EventoReiniciarSistemaLocalizacion());
+                Assert.True(Programa.Esperar(() => CeldaReceiver("_CTipo", true) is Servicio_IntegracionRoamAlert.BusRoamAlert.Receiver.TipoReceiver.NX0950, 10000));
+                Assert.True(_Bus.Enrolada(BusRoamAlertSimulado.Receiver));
+                Menu("ItemDetenerLocalizacion");
+                Responder(DialogResult.Yes);
+                Assert.True(Programa.Esperar(() => !LocalizacionActiva()));
+                Menu("ItemActualizarFirmware", BusRoamAlertSimulado.Receiver);
+                Assert.True(Programa.Esperar(() => _Bus.Recibidas.Count(t => t[1] == 36 && t.Length == 137) == 8, 15000));
+                Assert.True(Programa.Esperar(() => !(bool)typeof(Servicio).Assembly.GetType("Servicio_IntegracionRoamAlert.ActualizacionFW").GetProperty("ActualizacionEnCurso").GetValue(null), 15000));
+                Assert.Equal(fw, _Bus.Recibidas.Where(t => t[1] == 36 && t.Length == 137).SelectMany(t => t.Skip(9)).ToArray());
+                string[] log = Celdas("_DGVLog", "C_Mensaje");
+                int inicio = Array.FindLastIndex(log, m => m?.StartsWith("Iniciando programación del dispostivo NX0950 600001") == true);
+                Assert.True(inicio >= 0 && log.Skip(inicio).Contains("Actualización finalizada con éxito"));
+                Menu("ItemMostrarVisorProgramarFW", BusRoamAlertSimulado.Receiver);
+                Form visor = null;
+                Assert.True(Programa.Esperar(() => (visor = Programa.EnVentana(() => Application.OpenForms.OfType<Servicio_IntegracionRoamAlert.FVisorSucesos>().FirstOrDefault(f => f.Visible))) != null));
+                Assert.Contains("Cargando fw de dispositivo", Programa.EnVentana(() => ((DataGridView)visor.Controls.Find("_DGVLog", true).Single()).Rows.Cast<DataGridViewRow>().Select(f => f.Cells["C_Mensaje"].Value?.ToString()).ToArray()));
+                Programa.EnVentana(() => { visor.Close(); return 0; });
+                Assert.False(Programa.EnVentana(() => visor.Visible));
+            }
+            finally
+            {
+                ConfigurarReceiver(c => c.EsNX050 = false);
+                using (BDDataContext dc = new BDDataContext())
+                {
+                    dc.LOC_Firmwares.DeleteOnSubmit(dc.LOC_Firmwares.Single(x => x.IDTipoDispositivo == 48));
+                    dc.SubmitChanges();
+                }
+                Programa.Servidor.EnviarEvento(null, new Servicio_IntegracionRoamAlert.Eventos.EventoReiniciarSistemaLocalizacion());
+                Assert.True(Programa.Esperar(LocalizacionActiva));
+                Assert.True(Programa.Esperar(() => CeldaReceiver("_CTipo", true) is Servicio_IntegracionRoamAlert.BusRoamAlert.Receiver.TipoReceiver.RECEIVER, 10000));
+            }
+        }
+
+        // Job 7: the receiver's "learn" button raises its maximum power with what it hears (kept in its configuration),
+        // "stop" keeps it; "reset" asks, then sets it to 0 in the grid and the configuration.
+        [Fact]
+        public void Ventana_PotenciaMaximaAprenderYReset()
+        {
+            _Bus.Tag("A30009", TagRoamAlertPersonal.TipoAccionBotonTag.Alarma);
+            Assert.True(_Bus.Enrolada(BusRoamAlertSimulado.Receiver));
+            Func<int> guardada = () => Leer(dc => ((ReceiverRoamAlert)dc.REC_Recursos.Single(r => r.ID == _Bus.IDReceiver).LeerConfiguracion()).PotenciaMaxima);
+            int fila = Programa.EnVentana(() => ((DataGridView)_Bus.Servicio.Ventana.Controls.Find("_DGReceivers", true).Single()).Rows.Cast<DataGridViewRow>().Single(f => (uint)f.Tag == BusRoamAlertSimulado.Receiver).Index);
+            Action<string> pulsar = columna => Menu("_DGReceivers_CellContentClick", null, _Bus.Servicio.Ventana.Controls.Find("_DGReceivers", true).Single(),
+                new DataGridViewCellEventArgs(Programa.EnVentana(() => ((DataGridView)_Bus.Servicio.Ventana.Controls.Find("_DGReceivers", true).Single()).Columns[columna].Index), fila));
+            Assert.True(Programa.Esperar(() => (string)CeldaReceiver("_CAprenderPM") == "Aprender"));
+            pulsar("_CAprenderPM");
+            Assert.True(Programa.Esperar(() => (string)CeldaReceiver("_CAprenderPM") == "Detener"));
+            _Bus.Informar(BusRoamAlertSimulado.Receiver, 28, 0xA3 | 0x08, 0x00, 0x09, 52, 0, 0, 77);
+            Assert.True(Programa.Esperar(() => guardada() == 77, 15000));
+            pulsar("_CAprenderPM");
+            Assert.True(Programa.Esperar(() => (string)CeldaReceiver("_CAprenderPM") == "Aprender"));
+            _Bus.Informar(BusRoamAlertSimulado.Receiver, 28, 0xA3 | 0x08, 0x00, 0x09, 52, 0, 0, 99);
+            Assert.True(Programa.Esperar(() => _Bus.Informes[BusRoamAlertSimulado.Receiver].IsEmpty));
+            Thread.Sleep(1500);
+            Assert.Equal(77, guardada());
+            pulsar("_CResetPM");
+            Responder(DialogResult.Yes);
+            Assert.True(Programa.Esperar(() => guardada() == 0 && (int)CeldaReceiver("_CPotMax") == 0));
         }
 
         // Job 7: the window's "start localisation" menu restarts the buses: the antennas are addressed again.

@@ -15,10 +15,30 @@ using Servicio = Servicio_Telefonia.Servicio_Telefonia;
 
 namespace PAServidor.Tests.Part055
 {
-    /// <summary>Stops the service after the collection: its lines leave the SIP engine that part 012's tests share.</summary>
+    /// <summary>
+    /// Stops the service after the collection: its lines leave the SIP engine that part 012's tests share. While the
+    /// collection runs, other parts' IP resources (-44, -500, -516) are set aside: the pass that builds the boards' lines
+    /// stops at a zoned -44 with no MAC (a plain terminal), and their lines would take the boards' ports played here.
+    /// At the end the collection's own IP resources go, with their zones' live notices, and the others come back.
+    /// </summary>
     public class Parada : IDisposable
     {
-        public void Dispose() => Programa.Servidor.FinalizarServicio(Programa.Servicio<Servicio>());
+        public Parada() => Sql("UPDATE REC_Recursos SET IDTipoRecurso = IDTipoRecurso - 55000 WHERE IDTipoRecurso IN (-44, -500, -516)");
+
+        private static void Sql(string sql)
+        {
+            using (global::BD.BDDataContext dc = new global::BD.BDDataContext())
+                dc.ExecuteCommand(sql);
+        }
+
+        public void Dispose()
+        {
+            Programa.Servidor.FinalizarServicio(Programa.Servicio<Servicio>());
+            Sql("UPDATE SBA_DisparoAvisos SET Vivo = 0 WHERE Vivo = 1 AND IDAviso IN (SELECT ID FROM SBA_Avisos WHERE IDZona IN (SELECT IDZona FROM REC_Recursos WHERE IDTipoRecurso IN (-44, -500, -516)))");
+            Sql("UPDATE SBA_Avisos SET Vivo = 0 WHERE Vivo = 1 AND IDZona IN (SELECT IDZona FROM REC_Recursos WHERE IDTipoRecurso IN (-44, -500, -516))");
+            Sql("DELETE FROM REC_Recursos WHERE IDTipoRecurso IN (-44, -500, -516)");
+            Sql("UPDATE REC_Recursos SET IDTipoRecurso = IDTipoRecurso + 55000 WHERE IDTipoRecurso IN (-55044, -55500, -55516)");
+        }
     }
 
     [CollectionDefinition("Part055")]
@@ -81,6 +101,53 @@ namespace PAServidor.Tests.Part055
                 && tabla.Rows.Cast<DataGridViewRow>().Select(f => (string)f.Cells[0].Value).Contains("1333"))));
         }
     
+        /// <summary>A live notice from the terminal with its live firing and, when given, the action done on it; gives the firing's ID.</summary>
+        private static int Disparo(global::BD.SBA_Aviso aviso, int? accion)
+        {
+            TerminalesIPTests.Crear(aviso);
+            int disparo = TerminalesIPTests.Crear(new global::BD.SBA_DisparoAviso { IDAviso = aviso.ID, Fecha = DateTime.Now, Vivo = true });
+            if (accion != null)
+                using (global::BD.BDDataContext dc = new global::BD.BDDataContext())
+                    dc.ExecuteCommand("INSERT INTO SBA_AccionRealizadas (IDDisparoAviso, Fecha, IDTipoAccion, IDRealizador, IDTipoRealizador) VALUES ({0}, {1}, {2}, 1, 2)", disparo, DateTime.Now, accion);
+            return disparo;
+        }
+
+        // Job 1: the start takes back the live alarms (action 5 done) of a -500 terminal and the live tasks (action 2
+        // done) of its zone, not an alarm without the action, and the resources' last state from SAT_EstadoRecursos.xml.
+        [Fact]
+        public void Inicio_RecuperaAlarmasTareasYEstadoDeRecursos()
+        {
+            Programa.Servidor.FinalizarServicio(Programa.Servicio<Servicio>());
+            int zona = TerminalesIPTests.Crear(new global::BD.PLA_Zona { Nombre = "Habitación 551", IDTipoZona = 1, IDPadre = 1 });
+            int terminal = TerminalesIPTests.Crear(new global::BD.REC_Recurso { Nombre = "Terminal 551", IDTipoRecurso = -500, IDZona = zona });
+            global::BD.SBA_Aviso Aviso(int tipo, string texto) => new global::BD.SBA_Aviso { Vivo = true, FechaCreacion = DateTime.Now, IDTipoAviso = tipo, IDTipoOrigen = 3, IDOrigen = terminal, IDZona = zona, Prioridad = -1, Texto = texto };
+            int[] disparos = { Disparo(Aviso(3, "Alarma 551"), 5), Disparo(Aviso(2, "Tarea 551"), 2), Disparo(Aviso(3, "Sin ratificar"), null) };
+            PGObjetoSerializableXML.SerializarAFichero(new List<global::BD.VREC_RecursoPlaza> { new global::BD.VREC_RecursoPlaza { IDRecurso = terminal, IDZona = zona, IDPlaza = 551 } }, "SAT_EstadoRecursos.xml");
+            Servicio servicio;
+            try
+            {
+                servicio = Iniciar();
+            }
+            finally
+            {
+                using (global::BD.BDDataContext dc = new global::BD.BDDataContext())
+                {
+                    dc.ExecuteCommand("UPDATE SBA_DisparoAvisos SET Vivo = 0 WHERE ID IN ({0}, {1}, {2})", disparos[0], disparos[1], disparos[2]);
+                    dc.ExecuteCommand("UPDATE SBA_Avisos SET Vivo = 0 WHERE ID IN (SELECT IDAviso FROM SBA_DisparoAvisos WHERE ID IN ({0}, {1}, {2}))", disparos[0], disparos[1], disparos[2]);
+                    dc.ExecuteCommand("DELETE FROM REC_Recursos WHERE ID = {0}", terminal);
+                    dc.ExecuteCommand("DELETE FROM PLA_Zonas WHERE ID = {0}", zona);
+                }
+            }
+
+            Servicio_Telefonia.AlarmaCodificar alarma = Assert.Single(servicio.GetAlarmasByIdTerminal(terminal));
+            Assert.Equal(disparos[0], alarma.Identificador);
+            Assert.Equal("Alarma 551", alarma.Texto);
+            Servicio_Telefonia.TareaCodificar tarea = Assert.Single(servicio.GetTareasByIdTerminal(terminal));
+            Assert.Equal(disparos[1], tarea.Identificador);
+            Assert.Equal(1, tarea.IdTipo);
+            Assert.Equal(551, Assert.Single((List<global::BD.VREC_RecursoPlaza>)Campo(servicio, "_EstadoRecursos")).IDPlaza);
+        }
+
         // Job 2: with the local proxy, stray SIPDB files go, the proxy starts on IPForzada and the SIP tab lists its
         // registrations.
         [Fact]
@@ -183,6 +250,10 @@ namespace PAServidor.Tests.Part055
             Assert.DoesNotContain(Lineas(servicio), l => l.Registrada);
             ((System.Timers.Timer)Campo(control, "_Timer")).Interval = 200;
             Assert.NotNull(sonda.Esperar<PGEvento_ReiniciarServicio>(e => e.IDServicio == 3));
+            // The restarts asked while the short timer ran go by on the event thread before the next test starts the service.
+            Sonda fin = Sonda.Escuchar(typeof(PGEvento_FinalizarServicio));
+            Programa.Servidor.EnviarEvento(null, new PGEvento_FinalizarServicio { IDServicio = 3 });
+            Assert.NotNull(fin.Esperar<PGEvento_FinalizarServicio>(e => e.IDServicio == 3, 60000));
         }
 
         // Job 6: a line's change of state (ATEvento_ActualizarEstadoLineas) refreshes its row in the grid.
@@ -228,6 +299,53 @@ namespace PAServidor.Tests.Part055
             Assert.Equal("55", guardada.PrefijoSaliente);
             Assert.Equal(antes.GUID, Assert.Single(guardada.Lineas).GUID);
             Assert.True(Programa.Esperar(() => Lineas(servicio).Count == 1 && Lineas(servicio)[0] != antes && Lineas(servicio)[0].Registrada));
+        }
+
+        // Job 6: New and Edit fill FNuevaLinea as a user would and make or rebuild the line, Delete ends the selected one;
+        // "..." (the last column) opens the line's log window.
+        [Fact]
+        public void VentanaLineas_NuevaEditaEliminaYAbreElLog()
+        {
+            Servicio servicio = Iniciar(c => c.Lineas.Add(Linea("LineaLlamar", "1111")));
+            DataGridView tabla = Control<DataGridView>(servicio, "_DGListaLineas");
+            void Pulsar(string boton) => servicio.Ventana.GetType().GetMethod("_PGLineas_Boton" + boton + "Pulsado", Privado).Invoke(servicio.Ventana, new object[] { null });
+            void Seleccionar(int fila) => Programa.EnVentana(() => { tabla.ClearSelection(); tabla.Rows[fila].Selected = true; return true; });
+            // The dialog is modal: it is clicked from the test while its loop runs on the window's thread.
+            void Dialogo(string boton, string extension)
+            {
+                Programa.Ventana.BeginInvoke(new Action(() => Pulsar(boton)));
+                Assert.True(Programa.Esperar(() => Programa.EnVentana(() =>
+                {
+                    Form f = Application.OpenForms.OfType<Servicio_Telefonia.FNuevaLinea>().FirstOrDefault(x => x.Visible);
+                    if (f == null)
+                        return false;
+                    ComboBox tipo = (ComboBox)Campo(f, "_CBTipoLinea");
+                    tipo.SelectedItem = tipo.Items.Cast<ParCombo>().Single(p => p.Valor.GetType().Name == "LineaLlamar");
+                    ((Control)Campo(f, "_EExtension")).Text = extension;
+                    ((Button)Campo(f, "_BCrearLinea")).PerformClick();
+                    return true;
+                })));
+            }
+
+            Dialogo("Nuevo", "1112");
+            Assert.True(Programa.Esperar(() => Lineas(servicio).Count == 2 && Lineas(servicio)[1].Extension == "1112" && Lineas(servicio)[1].Registrada));
+            Assert.True(Programa.Esperar(() => Programa.EnVentana(() => tabla.Rows.Count == 2)));
+            Guid guid = Lineas(servicio)[1].GUID;
+            Seleccionar(1);
+            Dialogo("Editar", "1113");
+            Assert.True(Programa.Esperar(() => Lineas(servicio).Count == 2 && Lineas(servicio)[1].Extension == "1113" && Lineas(servicio)[1].GUID == guid));
+            Seleccionar(1);
+            Programa.EnVentana(() => { Pulsar("Eliminar"); return true; });
+            Assert.Equal("1111", Lineas(servicio).Single().Extension);
+            Assert.Equal(1, Programa.EnVentana(() => tabla.Rows.Count));
+
+            MethodInfo clic = servicio.Ventana.GetType().GetMethod("_DGListaLineas_CellContentClick", Privado);
+            Form log = Programa.EnVentana(() =>
+            {
+                clic.Invoke(servicio.Ventana, new object[] { tabla, new DataGridViewCellEventArgs(tabla.Columns.Count - 1, 0) });
+                return Application.OpenForms.OfType<Servicio_Telefonia.Drivers_Lineas.FVentanaLog>().Single(f => f.Extension == "1111" && f.Visible);
+            });
+            Programa.EnVentana(() => { log.Close(); return true; });
         }
 
         // Job 7: a change of workers' groups clears the cached supervisors of alarms and tasks.

@@ -150,14 +150,22 @@ namespace PAServidor.Tests.Part055
         internal static PlacaNX0015 Conectar()
         {
             PlacaNX0015 placa = new PlacaNX0015();
-            Preparar();
-            placa.Aceptar();
+            try
+            {
+                Preparar();
+                placa.Aceptar();
+            }
+            catch
+            {
+                placa.Dispose();
+                throw;
+            }
             placa.Enviar("INFO_TERMINAL", ("IDSIP", "\"Placa\" &lt;sip:2055@127.0.0.1&gt;"), ("Version", 0x103), ("Mac", MAC));
             placa.Cifrar(MAC);
             return placa;
         }
 
-        [Fact(Skip = "Fails after other parts' tests in one run (seen in a full run): cause not found yet")]
+        [Fact]
         public void ActualizacionRecursos_KeepsALinePerZonedBoard_ShownInTheIPGrid()
         {
             Servicio servicio = Preparar();
@@ -166,7 +174,7 @@ namespace PAServidor.Tests.Part055
                 .Any(f => (int)f.Tag == _IDPlaca && (string)f.Cells[1].Value == "127.0.0.1" && (string)f.Cells[2].Value == MACTrama))));
         }
 
-        [Fact(Skip = "Fails after other parts' tests in one run (seen in a full run): cause not found yet")]
+        [Fact]
         public void InfoTerminal_IsAnsweredWithTheTime_Encrypted()
         {
             using (PlacaNX0015 placa = Conectar())
@@ -178,7 +186,7 @@ namespace PAServidor.Tests.Part055
             }
         }
 
-        [Fact(Skip = "Fails after other parts' tests in one run (seen in a full run): cause not found yet")]
+        [Fact]
         public void LostBoard_IsFoundAndReaddressedOverUDP()
         {
             Preparar();
@@ -206,7 +214,7 @@ namespace PAServidor.Tests.Part055
             }
         }
     
-        [Fact(Skip = "Fails after other parts' tests in one run (seen in a full run): cause not found yet")]
+        [Fact]
         public void BoardMessages_BecomeAlarmEvents()
         {
             Sonda sonda = Sonda.Escuchar(typeof(CrearAlarma), typeof(GenerarAceptacion));
@@ -220,7 +228,7 @@ namespace PAServidor.Tests.Part055
             }
         }
 
-        [Fact(Skip = "Fails after other parts' tests in one run (seen in a full run): cause not found yet")]
+        [Fact]
         public void Events_BecomeTerminalMessages()
         {
             Preparar();
@@ -236,7 +244,7 @@ namespace PAServidor.Tests.Part055
             }
         }
     
-        [Fact(Skip = "Fails after other parts' tests in one run (seen in a full run): cause not found yet")]
+        [Fact]
         public void CodingLists_FollowTheAlarmsOfTheTerminal()
         {
             Preparar();
@@ -253,7 +261,23 @@ namespace PAServidor.Tests.Part055
             }
         }
     
-        [Fact(Skip = "Fails after other parts' tests in one run (seen in a full run): cause not found yet")]
+        // Job 7: an alarm call for the board takes a free LineaVozNX0015 (1333-1336 among the default lines, ports
+        // PuertoBase+8..11) that dials the extension the board gave at its address.
+        [Fact]
+        public void AlarmCall_AFreeNX0015VoiceLineDialsTheBoard()
+        {
+            Preparar();
+            ServicioTelefoniaTests.Iniciar();
+            using (PlacaNX0015 placa = Conectar())
+            {
+                Assert.NotNull(placa.Recibir("PONER_HORA"));
+                Programa.Servidor.EnviarEvento(null, new EfectuarLlamadaAlarma { IDAviso = 5507, IDLlamada = Guid.NewGuid(), IDTerminalOrigen = _IDPlaca, IDTerminalesLlamada = new List<int> { _IDPlaca } });
+                Assert.True(Programa.Esperar(() => System.Text.RegularExpressions.Regex.IsMatch(string.Concat(Enumerable.Range(8, 4).Select(i =>
+                    Part012.Remoto.Enviado(ServicioTelefoniaTests.PuertoBase + i))), @"INVITE sip:2055@127\.0\.0\.1 De:133[3-6] Texto:ALARMA\n"), 10000));
+            }
+        }
+
+        [Fact]
         public void HistoryQuestion_IsAnsweredFromTheAlarmHistory()
         {
             Preparar();
@@ -288,7 +312,7 @@ CREATE TABLE TER_Pruebas (ID INT PRIMARY KEY, Fecha DATETIME, Mensaje TEXT);
 
         public DescargaPlacaTests(NexPlaca nex) => _Nex = nex;
 
-        [Fact(Skip = "Fails after other parts' tests in one run (seen in a full run): cause not found yet")]
+        [Fact]
         public void InfoTerminal_DrainsTheBoardsEventsAndTests()
         {
             _Nex.Sql("INSERT INTO TER_Evento VALUES (1, NOW(), '<Mensaje><IDMensaje>ALARMA</IDMensaje><Origen>BOTON</Origen></Mensaje>')");

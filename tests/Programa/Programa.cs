@@ -21,8 +21,14 @@ namespace PAServidor.Tests
 
         public static T Servicio<T>() where T : PGServicio => Servidor.Servicios.OfType<T>().Single();
 
-        /// <summary>Runs f on the main window's thread.</summary>
-        public static R EnVentana<R>(Func<R> f) => (R)Ventana.Invoke(f);
+        /// <summary>Runs f on the main window's thread; a thread that doesn't answer in a minute fails the test, not the run.</summary>
+        public static R EnVentana<R>(Func<R> f)
+        {
+            IAsyncResult r = Ventana.BeginInvoke(f);
+            if (!r.AsyncWaitHandle.WaitOne(60000))
+                throw new TimeoutException("The window's thread did not answer in 60 s");
+            return (R)Ventana.EndInvoke(r);
+        }
 
         /// <summary>Waits up to ms for the condition.</summary>
         public static bool Esperar(Func<bool> condicion, int ms = 5000)
@@ -46,6 +52,8 @@ namespace PAServidor.Tests
             {
                 Ventana = new PGFContenedorServidor(servidor);
                 Ventana.Shown += (s, e) => mostrada.Set();
+                // Mono's X11 loop may sleep through a call that another thread posts until its next event: a tick wakes it.
+                new System.Windows.Forms.Timer { Interval = 250, Enabled = true };
                 Application.Run(Ventana);
             }) { IsBackground = true, Name = "Ventana principal" };
             hilo.SetApartmentState(ApartmentState.STA);

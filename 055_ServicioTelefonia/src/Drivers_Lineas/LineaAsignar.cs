@@ -78,7 +78,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
         {
             get 
             {
-                if (Estado == EstadoLinea.SIP_RINGING)
+                if (Estado == EstadoLinea.SIP_ACTIVA)
                     return Properties.Resources.LineaAsignar_AsignandoDECT + _Telefono;
                 else
                     return Properties.Resources.ATLinea_Reposo;
@@ -371,7 +371,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
         public override RespuestaEntrante OnLlamando(string CallID, string Numero, string URI)
         {
             Log("Llamada Recibida de extension {0} ({1}) URI: {2} ", Numero, CallID, URI);
-            if (Estado == EstadoLinea.SIP_RINGING)
+            if (Estado == EstadoLinea.SIP_ACTIVA)
             {
                 Log("Respuesta: OCUPADO");
                 return RespuestaEntrante.OCUPADO;
@@ -404,7 +404,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
         /// </summary>
         public override void Worker()
         {
-            if (Estado != EstadoLinea.SIP_RINGING)
+            if (Estado != EstadoLinea.SIP_ACTIVA)
                 return;
 
             // The timeout counts from the last key or from pick-up, not from the end of the

@@ -565,7 +565,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
             // until one of those states is reached.
             if (_ColgarYa)
             {
-                if (Estado== LineaVoIP.EstadoLinea.SIP_ACTIVA || Estado== LineaVoIP.EstadoLinea.SIP_ACTIVA)
+                if (Estado== LineaVoIP.EstadoLinea.SIP_ACTIVA || Estado== LineaVoIP.EstadoLinea.SIP_RINGING)
                 {
                     Colgar();
                     _ColgarYa = false;
