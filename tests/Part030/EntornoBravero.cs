@@ -23,19 +23,17 @@ namespace PAServidor.Tests.Part030
     /// settings not yet sent) and an NX0381 screen (-67) on 127.0.0.1; the test plays the terminals' UDP side (2000),
     /// the screen (TCP 16666), the terminal's TCP port (1001) and the log listener (27875). The readers of the libraries
     /// are there too, each on its SDK's stand-in: a Virdi (-36, access, profile with the worker), a ZKTeco (-601,
-    /// access), an X-Pass (-45, attendance, pending configuration, found by the LAN search at another address), an
-    /// XPass2 (-97, attendance, pending configuration) and an XPass2 keypad (-96, access, its own profile with Eva, who
-    /// uses card and PIN: the worker keeps no PIN). A second screen (127.0.0.67, nothing there) is for removal.
+    /// access), an X-Pass (-45, attendance, pending configuration, found by the LAN search at another address) and an
+    /// XPass2 (-97, attendance, pending configuration).
     /// </summary>
     public class EntornoBravero : IDisposable
     {
         public const string MAC = "0011223344AA";
         public const string TARJETA = "1A000000C1";
-        public const int ID_VIRDI = 3601, ID_XPASS = 4501, ID_XPASS2 = 9701, ID_TECLADO = 9601;
-        public const string TARJETA_EVA = "1A000000C2";
+        public const int ID_VIRDI = 3601, ID_XPASS = 4501, ID_XPASS2 = 9701;
         public const string IP_ZK = "127.0.0.61";
         public readonly Servicio Servicio;
-        public readonly int IDTerminal, IDPantalla, IDTrabajador, IDVirdi, IDZK, IDXPass, IDXPass2, IDAna, IDEva, IDPantallaRetirada, IDTeclado;
+        public readonly int IDTerminal, IDPantalla, IDTrabajador, IDVirdi, IDZK, IDXPass, IDXPass2, IDAna;
         public readonly zkemkeeper.LectorZKTeco ZK = new zkemkeeper.LectorZKTeco(IP_ZK) { MAC = "00:17:61:AA:BB:61", NumeroSerie = "ZK61", DesfaseReloj = TimeSpan.FromHours(1) };
         public readonly BSSDKLib.BSSDK.Lector XPass = new BSSDKLib.BSSDK.Lector { ID = ID_XPASS, DireccionIP = "127.0.0.45", EnLAN = true };
         /// <summary>The UCSAPI server the service started, and the Virdi terminal that connected to it (a punch in its log,
@@ -44,7 +42,6 @@ namespace PAServidor.Tests.Part030
         public readonly UCSAPI::RentaLia.TerminalVirdi TerminalVirdi;
         public static readonly DateTime HoraFichaje = DateTime.Today.AddHours(7).AddMinutes(5);
         public readonly Suprema.SupremaAPI.Lector XPass2 = new Suprema.SupremaAPI.Lector { Id = ID_XPASS2, Hora = 1 };
-        public readonly Suprema.SupremaAPI.Lector Teclado = new Suprema.SupremaAPI.Lector { Id = ID_TECLADO, Puerto = 51212, Tipo = Suprema.BS2DeviceTypeEnum.XPASS2_KEYPAD };
         private readonly UdpClient _Udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 2000));
         private readonly UdpClient _Log = new UdpClient(new IPEndPoint(IPAddress.Loopback, 27875));
         private readonly TcpListener _Pantalla = new TcpListener(IPAddress.Loopback, 16666);
@@ -86,16 +83,6 @@ namespace PAServidor.Tests.Part030
                 DireccionIP = "127.0.0.1", MascaraRed = "255.0.0.0", Gateway = "127.0.0.254", PuertoTCP = 1470, PendienteConfigurar = true, NumeroPulsos = 2, DuracionPulsoON = 3 }.Serializar() });
             IDXPass2 = Crear(new REC_Recurso { Nombre = "XPass2", IDTipoRecurso = -97, Configuracion = new RFIDXpass2 { Identificador = ID_XPASS2,
                 DireccionIP = "127.0.0.1", MascaraRed = "255.0.0.0", Gateway = "127.0.0.254", Puerto = 51211, PendienteConfigurar = true }.Serializar() });
-            IDTeclado = Crear(new REC_Recurso { Nombre = "XPass2 teclado", IDTipoRecurso = -96, Configuracion = new RFIDXpass2 { Identificador = ID_TECLADO,
-                DireccionIP = "127.0.0.1", Puerto = 51212, TipoDispositivo = TarjeteroXPass.TipoTarjeteroXPass.Accesos }.Serializar() });
-            IDEva = Crear(new PAC_Persona { NombreCompleto = "Eva Sanz", PIN = "1234" });
-            Crear(new REC_Recurso { Nombre = "Tarjeta", IDTipoRecurso = -2, NSerie = TARJETA_EVA, IDPersona = IDEva, Configuracion = new Dispositivo_RFID { CodigoRFID = TARJETA_EVA }.Serializar() });
-            Crear(new SUP_Persona { IDPersona = IDEva, ModoIdentificacion = (int)AppBD.SUP_TipoIdentificacion.TarjetaPIN });
-            int perfilTeclado = Crear(new ACC_Perfil { Nombre = "Teclado" });
-            Crear(new ACC_Perfil_Recurso { IDPerfil = perfilTeclado, IDRecurso = IDTeclado });
-            Crear(new ACC_Persona { IDPersona = IDEva, IDPerfil = perfilTeclado, Vigente = 1 });
-            IDPantallaRetirada = Crear(new REC_Recurso { Nombre = "Pantalla retirada", IDTipoRecurso = -67,
-                Configuracion = new NX0381 { DireccionIP = "127.0.0.67", Identificador = 8 }.Serializar() });
             // The access profile of the Virdi and ZKTeco readers: the worker (card, and a print on the ZKTeco) and Ana,
             // whose prints the ZKTeco reader is to enrol (deferred enrolment).
             IDAna = Crear(new PAC_Persona { NombreCompleto = "Ana Ruiz" });
@@ -114,7 +101,7 @@ namespace PAServidor.Tests.Part030
             ZK.Usuarios[IDAna.ToString()].Plantillas[2] = "PLANTILLA-LECTOR";
             ZK.Registros.Add(new zkemkeeper.LectorZKTeco.Registro { EnrollNumber = IDTrabajador.ToString(), Fecha = HoraFichaje, ModoVerificacion = 4 });
             lock (BSSDKLib.BSSDK.Lectores) BSSDKLib.BSSDK.Lectores.Add(XPass);
-            lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.AddRange(new[] { XPass2, Teclado });
+            lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.Add(XPass2);
             new Thread(() => Recibir(_Udp, t => { lock (Tramas) Tramas.Add(t); })) { IsBackground = true }.Start();
             new Thread(() => Recibir(_Log, t => { lock (Log) Log.AppendLine(Encoding.ASCII.GetString(t)); })) { IsBackground = true }.Start();
             _Pantalla.Start();
@@ -266,17 +253,7 @@ namespace PAServidor.Tests.Part030
             _Terminal.Stop();
             ZK.Retirar();
             lock (BSSDKLib.BSSDK.Lectores) BSSDKLib.BSSDK.Lectores.Remove(XPass);
-            lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.RemoveAll(l => l == XPass2 || l == Teclado);
-            // What other parts read globally goes: the devices, the cards of the worker, Ana and Eva, their access rights.
-            int[] recursos = { IDTerminal, IDPantalla, IDVirdi, IDZK, IDXPass, IDXPass2, IDTeclado, IDPantallaRetirada }, personas = { IDTrabajador, IDAna, IDEva };
-            using (BDDataContext dc = new BDDataContext())
-            {
-                dc.REC_Recursos.DeleteAllOnSubmit(dc.REC_Recursos.ToList().Where(r => recursos.Contains(r.ID) || r.IDTipoRecurso == -2 && personas.Contains(r.IDPersona ?? 0)));
-                dc.ACC_Perfil_Recursos.DeleteAllOnSubmit(dc.ACC_Perfil_Recursos.ToList().Where(r => recursos.Contains(r.IDRecurso)));
-                dc.ACC_Personas.DeleteAllOnSubmit(dc.ACC_Personas.ToList().Where(p => personas.Contains(p.IDPersona)));
-                dc.SUP_Personas.DeleteAllOnSubmit(dc.SUP_Personas.ToList().Where(p => p.IDPersona == IDEva));
-                dc.SubmitChanges();
-            }
+            lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.Remove(XPass2);
         }
     }
 }

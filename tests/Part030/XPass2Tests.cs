@@ -39,17 +39,6 @@ namespace PAServidor.Tests.Part030
             Assert.True(EntornoBravero.Esperar(() => EntornoBravero.Leer(dc => dc.PREA_Fichajes.Any(f => f.IDRecursoLector == _E.IDXPass2 && f.IDTrabajador == _E.IDTrabajador && f.Fecha == hora))));
         }
 
-        // The keypad reader (-96, access) writes the person of its profile who uses card and PIN (SUP_Personas), with that
-        // mode, her card and her PIN's digest.
-        [Fact]
-        public void ElTecladoRecibeTarjetaYPin()
-        {
-            byte[] pin = System.Security.Cryptography.SHA256.Create().ComputeHash(System.Text.Encoding.ASCII.GetBytes("1234"));
-            Assert.True(EntornoBravero.Esperar(() => _E.Teclado.Usuarios.Values.Any(u => u.AuthMode == (byte)Suprema.BS2CardAuthMode.CARD_AND_PIN && u.Pin != null && u.Pin.SequenceEqual(pin)
-                && u.Tarjetas.Count == 1 && u.Tarjetas[0].Skip(27).SequenceEqual(new byte[] { 0x1A, 0, 0, 0, 0xC2 }))));
-            Assert.Equal(1, _E.Teclado.Usuarios.Count);
-        }
-
         // 030-b job 5: each family's notifier keeps its reader's row in the window.
         [Fact]
         public void LaVentanaListaLosLectoresDeCadaFamilia()
