@@ -86,6 +86,12 @@ namespace PAServidor.Tests.Part028
         public void Dispose()
         {
             Tableta?.Dispose();
+            // Other parts' readers take every worker's card: the cards made here go with the collection.
+            using (BDDataContext dc = new BDDataContext())
+            {
+                dc.REC_Recursos.DeleteAllOnSubmit(dc.REC_Recursos.Where(r => r.IDTipoRecurso == -2 && r.NSerie.StartsWith("TAG")));
+                dc.SubmitChanges();
+            }
         }
     }
 

@@ -206,6 +206,8 @@ namespace PAServidor.Tests.Part035
         public void Dispose()
         {
             Programa.Servidor.FinalizarServicio(Servicio);
+            // A port finalized when the test host unloads would log through the window, whose thread is gone by then.
+            typeof(Servicio).Assembly.GetType("Servicio_IntegracionRoamAlert.ActualizacionFW").GetProperty("Interface").SetValue(null, null);
             _Salir = true;
             File.Delete(Puerto);
             close(_Esclavo);

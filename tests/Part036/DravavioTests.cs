@@ -126,6 +126,12 @@ namespace PAServidor.Tests.Part036
         {
             Pasarela.Dispose();
             Programa.Servidor.FinalizarServicio(Servicio);
+            // Other parts' readers take every worker's card: the cards made here go with the collection.
+            using (BDDataContext dc = new BDDataContext())
+            {
+                dc.REC_Recursos.DeleteAllOnSubmit(dc.REC_Recursos.Where(r => r.NSerie == "T36"));
+                dc.SubmitChanges();
+            }
         }
     }
 
