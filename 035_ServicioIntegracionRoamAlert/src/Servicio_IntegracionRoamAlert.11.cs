@@ -31,6 +31,7 @@ namespace Servicio_IntegracionRoamAlert
                 }
                 if (ActualizacionFW.LocalizacionActiva)
                     TriangularTags();
+                EscribirPotenciasEnCSV();
             }
             else if (evento is PGEvento_Timer10s)
                 GenerarAlarmasTiempo();
@@ -72,6 +73,17 @@ namespace Servicio_IntegracionRoamAlert
                         }
                         bus.MarcarTagProcesado(tag.Tag);
                     }
+        }
+
+        /// <summary>Each second starts a new row of each tag's CSV power log; a log whose end has passed is written (./LOG/LogPotencias_*.csv) and dropped.</summary>
+        private void EscribirPotenciasEnCSV()
+        {
+            lock (_LogPotenciasACSV)
+                foreach (LogPotencias log in _LogPotenciasACSV.Values.ToList())
+                    if (!log.FechaFinExpirada)
+                        log.NuevaFila();
+                    else if (log.EscribirEnFichero())
+                        _LogPotenciasACSV.Remove(log.Tag);
         }
 
         /// <summary>The zones each tag may or may not enter now, from the location profiles of its person or resource.</summary>

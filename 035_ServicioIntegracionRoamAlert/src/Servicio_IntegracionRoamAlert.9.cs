@@ -335,6 +335,12 @@ namespace Servicio_IntegracionRoamAlert
         #region LOGS POTENCIAS
         internal static void EscribirLogPotenciasRecibidas(uint tag, uint receiver, uint rssi, bool esRaw)
         {
+            // A tag being saved to CSV (ComenzarAEscribirPotenciasEnCSV) gets the power in its current row.
+            Dictionary<uint, LogPotencias> logs = PosicionTag.Servicio?._LogPotenciasACSV;
+            if (logs != null)
+                lock (logs)
+                    if (logs.TryGetValue(tag, out LogPotencias log))
+                        log.InsertarFilaPotencias(receiver, (int)rssi);
         }
         internal static void EscribirLogPotenciasRecibidas(string cad)
         {
@@ -348,14 +354,18 @@ namespace Servicio_IntegracionRoamAlert
         {
             // Creates the entry on first use. Calling this again for the same tag only moves the
             // end date.
+            lock (_LogPotenciasACSV)
+            {
             if (!_LogPotenciasACSV.ContainsKey(tag))
                 _LogPotenciasACSV[tag] = new LogPotencias();
             _LogPotenciasACSV[tag].Tag = tag;
             _LogPotenciasACSV[tag].FechaFin = fechaFin;
+            }
         }
 
         public void FinEscribirPotenciasEnCSV(uint tag)
         {
+            lock (_LogPotenciasACSV)
             if (_LogPotenciasACSV.ContainsKey(tag))
                 _LogPotenciasACSV[tag].FechaFin = DateTime.Now.Date;
         }

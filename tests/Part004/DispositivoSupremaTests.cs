@@ -114,9 +114,11 @@ namespace PAServidor.Tests.Part004
             Assert.Equal("PendienteConexion", t.NombreEstado);
             Assert.Contains("7 127.0.0.1: No se puede establecer la conexión con el dispositivo 7", notificador.Textos);
 
-            Lector();
+            // The reader leaves the SDK's list: 030's X-Pass (IntegracionBravero, run later) is on the same address.
+            BSSDK.Lector lector = Lector();
             t.FallaLecturaUsuarios = true;
-            Assert.True(Hasta(t, () => t.NombreEstado == "LeyendoUsuariosBaseDatos"));
+            try { Assert.True(Hasta(t, () => t.NombreEstado == "LeyendoUsuariosBaseDatos")); }
+            finally { BSSDK.Lectores.Remove(lector); }
             t.OnMetodoPeriodico();
             Assert.Equal("PendienteConexion", t.NombreEstado);
             Assert.Contains(notificador.Textos, x => x.EndsWith("ATENCIÓN SE PASA A MODO ERROR **********"));

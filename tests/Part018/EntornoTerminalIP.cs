@@ -47,7 +47,7 @@ CREATE TABLE TER_Imagen (IdImagen INT AUTO_INCREMENT PRIMARY KEY, Img LONGBLOB, 
         }
 
         /// <summary>The two passwords that account 'user' takes from now on ('&lt;password&gt;' stays one of them, for Sql).</summary>
-        public void Claves(string otra) => Ejecutar("mariadb", $"--no-defaults -S {_Carpeta}/sock -uroot",
+        public void Claves(string otra) => Ejecutar(
             $"ALTER USER 'user'@'%' IDENTIFIED VIA mysql_native_password USING PASSWORD('<password>') OR mysql_native_password USING PASSWORD('{otra}');");
     }
 

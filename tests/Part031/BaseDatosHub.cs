@@ -1,16 +1,12 @@
 using System;
-using System.Diagnostics;
-using System.IO;
-using System.Net.Sockets;
 using MySql.Data.MySqlClient;
-using Xunit;
 
 namespace PAServidor.Tests.Part031
 {
     /// <summary>
     /// The hubs' own MySQL database (NexControl), played by Debian's MariaDB started on 127.0.0.1:3306 in a fresh data folder.
     /// </summary>
-    public class BaseDatosHub : IDisposable
+    public class BaseDatosHub : ServidorMariaDB
     {
         private const string Esquema = @"-- The hub's own database (NexControl) as the service reads and writes it; account 'usuario' takes either password.
 CREATE DATABASE NexControl;
@@ -45,8 +41,6 @@ CREATE TABLE PAC_TipoDiaInclusion (ID INT PRIMARY KEY, IDTipoDia INT, IDTipoDiaI
 INSERT INTO _Configuracion (idConfiguracion, idParametro, Valor) VALUES (1, 5000, '500');
 ";
 
-        protected readonly string _Carpeta = Path.Combine(Path.GetTempPath(), "pas031-" + Guid.NewGuid().ToString("N"));
-        private readonly Process _Servidor;
         private readonly string _Conexion;
 
         public BaseDatosHub() : this(Esquema, "Data Source=127.0.0.1;Initial Catalog=NexControl;User ID=usuario;Password=<PASSWORD>;")
@@ -54,29 +48,7 @@ INSERT INTO _Configuracion (idConfiguracion, idParametro, Valor) VALUES (1, 5000
         }
 
         /// <summary>Another device's database: its schema script and the connection string of Sql.</summary>
-        protected BaseDatosHub(string esquema, string conexion)
-        {
-            _Conexion = conexion;
-            Directory.CreateDirectory(_Carpeta);
-            Ejecutar("mariadb-install-db", $"--no-defaults --datadir={_Carpeta}/datos --user=root --auth-root-authentication-method=normal --skip-test-db", null);
-            _Servidor = Process.Start(new ProcessStartInfo("mariadbd", $"--no-defaults --datadir={_Carpeta}/datos --bind-address=127.0.0.1 --port=3306 --socket={_Carpeta}/sock --user=root --log-error={_Carpeta}/error.log")
-                { UseShellExecute = false });
-            Assert.True(Programa.Esperar(() => { try { using (new TcpClient("127.0.0.1", 3306)) return true; } catch (SocketException) { return false; } }, 30000));
-            Ejecutar("mariadb", $"--no-defaults -S {_Carpeta}/sock -uroot", esquema);
-        }
-
-        protected static void Ejecutar(string programa, string argumentos, string entrada)
-        {
-            using (Process p = Process.Start(new ProcessStartInfo(programa, argumentos) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true }))
-            {
-                if (entrada != null)
-                    p.StandardInput.Write(entrada);
-                p.StandardInput.Close();
-                p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-                Assert.Equal(0, p.ExitCode);
-            }
-        }
+        protected BaseDatosHub(string esquema, string conexion) : base(3306, "pas031", esquema) => _Conexion = conexion;
 
         /// <summary>Runs SQL on NexControl as the hub's account and returns the first column of the first row.</summary>
         public object Sql(string sql)
@@ -90,12 +62,5 @@ INSERT INTO _Configuracion (idConfiguracion, idParametro, Valor) VALUES (1, 5000
         }
 
         public long Contar(string tabla, string condicion = "1=1") => Convert.ToInt64(Sql($"SELECT COUNT(*) FROM {tabla} WHERE {condicion}"));
-
-        public void Dispose()
-        {
-            _Servidor.Kill();
-            _Servidor.WaitForExit();
-            Directory.Delete(_Carpeta, true);
-        }
     }
 }

@@ -87,10 +87,7 @@ namespace PAServidor.Tests.Part033
 
                 // The console gets the whole staff list, and one worker of a type it doesn't map stops that list (as
                 // written): the other parts' workers are set aside (inactive) while this collection runs.
-                List<PAC_Persona> otras = dc.PAC_Personas.Where(p => (p.Activo == null || p.Activo == true) && p.ID != persona.ID && dc.TRA_Trabajadors.Any(t => t.IDPersona == p.ID)).ToList();
-                _Apartados = otras.ToDictionary(p => p.ID, p => p.Activo);
-                otras.ForEach(p => p.Activo = false);
-                dc.SubmitChanges();
+                _Apartados = new Apartados(dc, persona.ID);
             }
 
             Escucha = new TcpListener(IPAddress.Loopback, 6661);
@@ -143,19 +140,14 @@ namespace PAServidor.Tests.Part033
             Consola = new ConsolaNX0418Simulada(aceptar.Result, MACSinSeparar);
         }
 
-        private readonly Dictionary<int, bool?> _Apartados;
+        private readonly Apartados _Apartados;
 
         public void Dispose()
         {
+            Programa.Servidor.FinalizarServicio(Servicio);
             Consola?.Dispose();
             Escucha.Stop();
-            using (BDDataContext dc = new BDDataContext())
-            {
-                List<int> ids = _Apartados.Keys.ToList();
-                foreach (PAC_Persona otra in dc.PAC_Personas.Where(p => ids.Contains(p.ID)))
-                    otra.Activo = _Apartados[otra.ID];
-                dc.SubmitChanges();
-            }
+            _Apartados.Dispose();
         }
     }
 }

@@ -87,7 +87,12 @@ namespace PAServidor.Tests.Part035
                 Recurso(dc, -85, null, Ausente, new TagRoamAlertPersonal { Codigo = "A50005" });
             }
             Tag("A12345", TagRoamAlertPersonal.TipoAccionBotonTag.Alarma);
-            Servicio.Configuracion = new ConfiguracionServicioRoamAlert { PuertosCOM = { Puerto } };
+            // Its log files go to ./LOG: the program's Log folder where names ignore case (Windows), a link to it here.
+            Directory.CreateDirectory("Log");
+            symlink("Log", "LOG");
+            foreach (string f in Directory.GetFiles("Log", "ErroresProtocolo_*").Concat(Directory.GetFiles("Log", "LogPotencias_*")))
+                File.Delete(f);
+            Servicio.Configuracion = new ConfiguracionServicioRoamAlert { PuertosCOM = { Puerto }, SaveLogInFile = true };
             Programa.Servidor.IniciarServicio(Servicio);
         }
 
@@ -245,6 +250,14 @@ namespace PAServidor.Tests.Part035
             Assert.Equal(SerialPort.GetPortNames().Distinct(), guardada.ListaPuertos);
             Assert.Equal(new[] { _Bus.Puerto }, guardada.PuertosCOM);
             Assert.Contains("Leída configuración de receivers", Celdas("_DGVLog", "C_Mensaje"));
+        }
+
+        // Job 7: with SaveLogInFile each log message also goes, dated, to ./LOG/ErroresProtocolo_<time>.txt.
+        [Fact]
+        public void Log_MensajesEnFicheroErroresProtocolo()
+        {
+            string[] lineas = Directory.GetFiles("LOG", "ErroresProtocolo_*.txt").SelectMany(File.ReadAllLines).ToArray();
+            Assert.Contains(lineas, l => System.Text.RegularExpressions.Regex.IsMatch(l, @"^\d\d/\d\d/\d{4} \d\d:\d\d:\d\d:\d{3} - Leída configuración de receivers"));
         }
 
         // Job 2: each antenna gets an address, answers the test and is polled; the grid shows its bus and firmware.
@@ -473,6 +486,25 @@ namespace PAServidor.Tests.Part035
             pulsar("_CResetPM");
             Responder(DialogResult.Yes);
             Assert.True(Programa.Esperar(() => guardada() == 0 && (int)CeldaReceiver("_CPotMax") == 0));
+        }
+
+        // Job 7: "save in CSV" of a tag logs the powers heard each second; "stop saving" writes ./LOG/LogPotencias_<tag>_000000.csv.
+        [Fact]
+        public void Ventana_PotenciasDeUnTagACSV()
+        {
+            _Bus.Tag("A30011", TagRoamAlertPersonal.TipoAccionBotonTag.Alarma);
+            Assert.True(_Bus.Enrolada(BusRoamAlertSimulado.Receiver));
+            Menu("ItemGuardar10min", 0xA30011);
+            Programa.EnVentana(() => 0);
+            _Bus.Informar(BusRoamAlertSimulado.Receiver, 28, 0xA3 | 0x08, 0x00, 0x11, 52, 0, 0, 66);
+            Assert.True(Programa.Esperar(() => _Bus.Informes[BusRoamAlertSimulado.Receiver].IsEmpty));
+            Thread.Sleep(500);
+            Assert.False(File.Exists("LOG/LogPotencias_A30011_000000.csv"));
+            Menu("ItemFinalizarGuardar", 0xA30011);
+            Assert.True(Programa.Esperar(() => File.Exists("LOG/LogPotencias_A30011_000000.csv"), 5000));
+            string[] lineas = File.ReadAllLines("LOG/LogPotencias_A30011_000000.csv");
+            Assert.Equal("TAG;Fecha;600001", lineas[0]);
+            Assert.Matches(@"^A30011;\d\d:\d\d:\d\d;66$", lineas[1]);
         }
 
         // Job 7: the window's "start localisation" menu restarts the buses: the antennas are addressed again.

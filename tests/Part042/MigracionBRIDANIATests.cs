@@ -1,8 +1,5 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Windows.Forms;
 using BD;
 using Eventos;
@@ -15,42 +12,11 @@ using Servicio = Servicio_MigracionBRIDANIA.Servicio_MigracionBRIDANIA;
 namespace PAServidor.Tests.Part042
 {
     /// <summary>The BRIDANIA database: Debian's MariaDB on 127.0.0.1:3309 in a fresh data folder, its users' table.</summary>
-    public class BaseDatosBRIDANIA : IDisposable
+    public class BaseDatosBRIDANIA : ServidorMariaDB
     {
-        private readonly string _Carpeta = Path.Combine(Path.GetTempPath(), "pas042-" + Guid.NewGuid().ToString("N"));
-        private readonly Process _Servidor;
-
-        public BaseDatosBRIDANIA()
+        public BaseDatosBRIDANIA() : base(3309, "pas042", @"CREATE DATABASE BRIDANIA; CREATE USER 'bridania'@'%' IDENTIFIED BY 'clave042'; GRANT ALL ON BRIDANIA.* TO 'bridania'@'%';
+USE BRIDANIA; CREATE TABLE USUARIOS (IdUsuario INT, CodPerfil INT, RFID TEXT, DNI TEXT, Nombre TEXT, Apellido1 TEXT, Apellido2 TEXT);")
         {
-            Directory.CreateDirectory(_Carpeta);
-            Ejecutar("mariadb-install-db", $"--no-defaults --datadir={_Carpeta}/datos --user=root --auth-root-authentication-method=normal --skip-test-db", null);
-            _Servidor = Process.Start(new ProcessStartInfo("mariadbd", $"--no-defaults --datadir={_Carpeta}/datos --bind-address=127.0.0.1 --port=3309 --socket={_Carpeta}/sock --user=root --log-error={_Carpeta}/error.log")
-                { UseShellExecute = false });
-            Assert.True(Programa.Esperar(() => { try { using (new TcpClient("127.0.0.1", 3309)) return true; } catch (SocketException) { return false; } }, 30000));
-            Sql(@"CREATE DATABASE BRIDANIA; CREATE USER 'bridania'@'%' IDENTIFIED BY 'clave042'; GRANT ALL ON BRIDANIA.* TO 'bridania'@'%';
-USE BRIDANIA; CREATE TABLE USUARIOS (IdUsuario INT, CodPerfil INT, RFID TEXT, DNI TEXT, Nombre TEXT, Apellido1 TEXT, Apellido2 TEXT);");
-        }
-
-        public void Sql(string sql) => Ejecutar("mariadb", $"--no-defaults -S {_Carpeta}/sock -uroot", sql);
-
-        private static void Ejecutar(string programa, string argumentos, string entrada)
-        {
-            using (Process p = Process.Start(new ProcessStartInfo(programa, argumentos) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true }))
-            {
-                if (entrada != null)
-                    p.StandardInput.Write(entrada);
-                p.StandardInput.Close();
-                p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-                Assert.Equal(0, p.ExitCode);
-            }
-        }
-
-        public void Dispose()
-        {
-            _Servidor.Kill();
-            _Servidor.WaitForExit();
-            Directory.Delete(_Carpeta, true);
         }
     }
 
@@ -97,7 +63,7 @@ USE BRIDANIA; CREATE TABLE USUARIOS (IdUsuario INT, CodPerfil INT, RFID TEXT, DN
         [Fact]
         public void Lanzamiento_ImportaUsuariosTarjetasYPerfiles_YDaAccesoEnLosVirdi()
         {
-            _BD.Sql("USE BRIDANIA; DELETE FROM USUARIOS; INSERT INTO USUARIOS VALUES (4201, 7, 'ab12', '4201X', 'Rosa', 'Vidal', 'Mar'), (4202, 7, 'cd34', NULL, 'Tomás', 'Ruiz', NULL);");
+            _BD.Ejecutar("USE BRIDANIA; DELETE FROM USUARIOS; INSERT INTO USUARIOS VALUES (4201, 7, 'ab12', '4201X', 'Rosa', 'Vidal', 'Mar'), (4202, 7, 'cd34', NULL, 'Tomás', 'Ruiz', NULL);");
             string[] lineas = Migrar();
             using (BDDataContext dc = new BDDataContext())
             {
@@ -116,7 +82,7 @@ USE BRIDANIA; CREATE TABLE USUARIOS (IdUsuario INT, CodPerfil INT, RFID TEXT, DN
         [Fact]
         public void TarjetaDeUnUsuarioNoMigrado_AvisaYNoLaCrea()
         {
-            _BD.Sql("USE BRIDANIA; DELETE FROM USUARIOS; INSERT INTO USUARIOS VALUES (4203, 7, 'ef56', '4203X', NULL, 'Sanz', NULL);");
+            _BD.Ejecutar("USE BRIDANIA; DELETE FROM USUARIOS; INSERT INTO USUARIOS VALUES (4203, 7, 'ef56', '4203X', NULL, 'Sanz', NULL);");
             string[] lineas = Migrar();
             Assert.Contains("** Atención: El usuario de la tarjeta 000000EF56 no existe en la base de datos **", lineas);
             using (BDDataContext dc = new BDDataContext())
@@ -126,7 +92,7 @@ USE BRIDANIA; CREATE TABLE USUARIOS (IdUsuario INT, CodPerfil INT, RFID TEXT, DN
         [Fact]
         public void TablaVacia_SoloAviso()
         {
-            _BD.Sql("USE BRIDANIA; DELETE FROM USUARIOS;");
+            _BD.Ejecutar("USE BRIDANIA; DELETE FROM USUARIOS;");
             int personas;
             using (BDDataContext dc = new BDDataContext())
                 personas = dc.PAC_Personas.Count();

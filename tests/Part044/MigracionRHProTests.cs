@@ -1,8 +1,5 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Windows.Forms;
 using BD;
 using Eventos;
@@ -14,7 +11,7 @@ using Xunit;
 namespace PAServidor.Tests.Part044
 {
     /// <summary>The RH Pro database: Debian's MariaDB on 127.0.0.1:3308 in a fresh data folder, its three tables filled.</summary>
-    public class BaseDatosRHPro : IDisposable
+    public class BaseDatosRHPro : ServidorMariaDB
     {
         public static readonly string Ayer = DateTime.Today.AddDays(-1).ToString("dd/MM/yyyy");
 
@@ -32,37 +29,8 @@ INSERT INTO Tarjetas VALUES ('4401', '1234567'), ('4499', '555');
 INSERT INTO Residentes VALUES (500, 'Eva', 'Luz', 'Ruiz', 'Mora', 'D-500', '1940-05-06', 'Edificio RH', 'Planta RH', '101', '12-A');
 ";
 
-        private readonly string _Carpeta = Path.Combine(Path.GetTempPath(), "pas044-" + Guid.NewGuid().ToString("N"));
-        private readonly Process _Servidor;
-
-        public BaseDatosRHPro()
+        public BaseDatosRHPro() : base(3308, "pas044", Datos)
         {
-            Directory.CreateDirectory(_Carpeta);
-            Ejecutar("mariadb-install-db", $"--no-defaults --datadir={_Carpeta}/datos --user=root --auth-root-authentication-method=normal --skip-test-db", null);
-            _Servidor = Process.Start(new ProcessStartInfo("mariadbd", $"--no-defaults --datadir={_Carpeta}/datos --bind-address=127.0.0.1 --port=3308 --socket={_Carpeta}/sock --user=root --log-error={_Carpeta}/error.log")
-                { UseShellExecute = false });
-            Assert.True(Programa.Esperar(() => { try { using (new TcpClient("127.0.0.1", 3308)) return true; } catch (SocketException) { return false; } }, 30000));
-            Ejecutar("mariadb", $"--no-defaults -S {_Carpeta}/sock -uroot", Datos);
-        }
-
-        private static void Ejecutar(string programa, string argumentos, string entrada)
-        {
-            using (Process p = Process.Start(new ProcessStartInfo(programa, argumentos) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true }))
-            {
-                if (entrada != null)
-                    p.StandardInput.Write(entrada);
-                p.StandardInput.Close();
-                p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-                Assert.Equal(0, p.ExitCode);
-            }
-        }
-
-        public void Dispose()
-        {
-            _Servidor.Kill();
-            _Servidor.WaitForExit();
-            Directory.Delete(_Carpeta, true);
         }
     }
 

@@ -1,8 +1,5 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Windows.Forms;
 using BD;
 using PAComun.Clases.ServicioTarificacionTelefonica;
@@ -29,39 +26,18 @@ INSERT INTO Operadores VALUES (7, 'Operador Siete');
 INSERT INTO Versiones VALUES (3, 7, '00', '2026-01-01', 0.15, 0.05), (4, 7, '011', '2026-01-01', 0.2, 0.1);
 ";
 
-        private readonly string _Carpeta = Path.Combine(Path.GetTempPath(), "pas054-" + Guid.NewGuid().ToString("N"));
-        private readonly Process _Servidor;
+        private readonly ServidorMariaDB _MariaDB;
 
         public TarifasTests()
         {
             Assert.NotNull(Programa.Servidor);
-            Directory.CreateDirectory(_Carpeta);
-            Ejecutar("mariadb-install-db", $"--no-defaults --datadir={_Carpeta}/datos --user=root --auth-root-authentication-method=normal --skip-test-db", null);
-            _Servidor = Process.Start(new ProcessStartInfo("mariadbd", $"--no-defaults --datadir={_Carpeta}/datos --bind-address=127.0.0.1 --port=3307 --socket={_Carpeta}/sock --user=root --log-error={_Carpeta}/error.log")
-                { UseShellExecute = false });
-            Assert.True(Programa.Esperar(() => { try { using (new TcpClient("127.0.0.1", 3307)) return true; } catch (SocketException) { return false; } }, 30000));
-            Ejecutar("mariadb", $"--no-defaults -S {_Carpeta}/sock -uroot", Esquema);
-        }
-
-        private static void Ejecutar(string programa, string argumentos, string entrada)
-        {
-            using (Process p = Process.Start(new ProcessStartInfo(programa, argumentos) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true }))
-            {
-                if (entrada != null)
-                    p.StandardInput.Write(entrada);
-                p.StandardInput.Close();
-                p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-                Assert.Equal(0, p.ExitCode);
-            }
+            _MariaDB = new ServidorMariaDB(3307, "pas054", Esquema);
         }
 
         public void Dispose()
         {
             Programa.Servidor.FinalizarServicio(Programa.Servicio<Servicio>());
-            _Servidor.Kill();
-            _Servidor.WaitForExit();
-            Directory.Delete(_Carpeta, true);
+            _MariaDB.Dispose();
         }
 
         [Fact]

@@ -57,7 +57,7 @@ namespace PAServidor.Tests.Part055
             });
 
         // Job 11: asked for the prerecorded prompts, the service answers with every line type's prompts.
-        [Fact(Skip = "Passed alone, failed in a full run (cause not found yet): see issue 18")]
+        [Fact]
         public void SolicitarMensajesPregrabados_RespondeConLosDeCadaTipoDeLinea()
         {
             Iniciar();
@@ -73,7 +73,7 @@ namespace PAServidor.Tests.Part055
 
         // Job 10 (and 11's rule): LineaTest says its Mensaje on answer; audio for a request it no longer awaits is not
         // played; '#' is answered with DTMF 1.
-        [Fact(Skip = "Passed alone, failed in a full run (cause not found yet): see issue 18")]
+        [Fact]
         public void LineaTest_DiceSuMensajeYRespondeAlaAlmohadilla()
         {
             IniciarCon(null, Linea("LineaTest", "1991"));
@@ -98,7 +98,7 @@ namespace PAServidor.Tests.Part055
         // Job 1: a free LineaLlamar dials sip:<PrefijoSaliente><ext>@<IPCentral> with the call text as caller ID and
         // answers Correcto; answered, it reports Descolgada and says the long text; key 1 accepts the alarm and bridges to
         // the calling line (ConversacionIniciada); hung up by line (job 2), the conversation ends.
-        [Fact(Skip = "Passed alone, failed in a full run (cause not found yet): see issue 18")]
+        [Fact]
         public void EfectuarLlamada_LlamaDiceElTextoYConElUnoAceptaYConecta()
         {
             List<ATLinea> lineas = IniciarCon(c => { c.MensajeAlarma = true; c.PrefijoSaliente = "0"; }, Linea("LineaLlamar", "1111"), Linea("LineaTest", "1991"));
@@ -142,7 +142,7 @@ namespace PAServidor.Tests.Part055
 
         // Job 1 (queue) and job 2: with the only line busy, a call is answered En_cola; hanging up the first by call ID
         // while it rings frees the line, and the 5 s timer dials the queued one.
-        [Fact(Skip = "Passed alone, failed in a full run (cause not found yet): see issue 18")]
+        [Fact]
         public void ColgarLlamada_PorIDLlamadaCuelgaYLaEncoladaSeMarca()
         {
             IniciarCon(null, Linea("LineaLlamar", "1111"));
@@ -165,7 +165,7 @@ namespace PAServidor.Tests.Part055
 
         // Job 5: a DECT calls LineaAsignar and keys a worker's personal code: the handset is assigned to them; called again,
         // '*' asks for their pending codings (there are: it says so) and '#' confirms: the handset is freed.
-        [Fact(Skip = "Not yet passing in a run: see issue 18")]
+        [Fact]
         public void LineaAsignar_AsignaElDECTAlCodigoYLoLibera()
         {
             int persona = TerminalesIPTests.Crear(new PAC_Persona { NombreCompleto = "Auxiliar 2970", PIN = "5570" });
@@ -210,7 +210,7 @@ namespace PAServidor.Tests.Part055
 
         // Job 6: LineaConsulta offers what the licence allows (none here: only the temperature, 4); 4 and a room's
         // extension ask the room's terminal its temperature (ConsultarDatoTerminal), the answer is said, then it hangs up.
-        [Fact(Skip = "Not yet passing in a run: see issue 18")]
+        [Fact]
         public void LineaConsulta_DiceLaTemperaturaDeLaHabitacion()
         {
             int terminal = TerminalesIPTests.Crear(new REC_Recurso { Nombre = "Terminal 2972", IDTipoRecurso = -5,
@@ -248,7 +248,7 @@ namespace PAServidor.Tests.Part055
         // Job 7: a worker's DECT calls LineaAtencionLocalizacion and keys a 6-digit tag: the tag's pending alarms are asked
         // for (ConsultarAlarmasPendientesLocalizacion) and said; the worker (known by the DECT's PIN) keys an action code
         // and the alarm is coded (GenerarCodificacion); the answer is said.
-        [Fact(Skip = "Not yet passing in a run: see issue 18")]
+        [Fact]
         public void LineaAtencionLocalizacion_DiceLasAlarmasDelTagYLasCodifica()
         {
             int persona = TerminalesIPTests.Crear(new PAC_Persona { NombreCompleto = "Enfermera 2974", PIN = "5574" });
@@ -305,7 +305,7 @@ namespace PAServidor.Tests.Part055
         }
 
         // Job 8: a call from a light's extension records an attention of all its room's alarms and is not answered.
-        [Fact(Skip = "Passed alone, failed in a full run (cause not found yet): see issue 18")]
+        [Fact]
         public void LineaAtencionTronic_AtiendeLaHabitacionDeLaLuzYRechaza()
         {
             int luz;
@@ -339,7 +339,7 @@ namespace PAServidor.Tests.Part055
 
         // Job 9: a DECT 500 dials 1333 and its data (three antenna/level groups, flags: SOS pressed); the line sends the
         // position request and holds the alarm until the answer gives its zone; unanswered, it goes after 2 s unzoned.
-        [Fact(Skip = "Passed alone, failed in a full run (cause not found yet): see issue 18")]
+        [Fact]
         public void LineaDECT500_PideLaPosicionYEnviaLaAlarmaConSuZona()
         {
             IniciarCon(c => c.SaltoEnSIP = true, Linea("LineaDECT500", "1333"));

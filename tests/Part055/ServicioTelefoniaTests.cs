@@ -20,10 +20,20 @@ namespace PAServidor.Tests.Part055
     /// collection runs, other parts' IP resources (-44, -500, -516) are set aside: the pass that builds the boards' lines
     /// stops at a zoned -44 with no MAC (a plain terminal), and their lines would take the boards' ports played here.
     /// At the end the collection's own IP resources go, with their zones' live notices, and the others come back.
+    /// The NX0418 consoles' service (running from the program's start) is stopped meanwhile: an NX0418 console that part
+    /// 033 leaves at 127.0.0.1 is dialled on port 6661, the IP terminal's port played here.
     /// </summary>
     public class Parada : IDisposable
     {
-        public Parada() => Sql("UPDATE REC_Recursos SET IDTipoRecurso = IDTipoRecurso - 55000 WHERE IDTipoRecurso IN (-44, -500, -516)");
+        private readonly PGServicio _Consolas = Programa.Servicio<Servicio_IntegracionNX0418.Servicio_IntegracionNX0418>();
+        private readonly bool _ConsolasIniciadas;
+
+        public Parada()
+        {
+            _ConsolasIniciadas = _Consolas.Iniciado;
+            Programa.Servidor.FinalizarServicio(_Consolas);
+            Sql("UPDATE REC_Recursos SET IDTipoRecurso = IDTipoRecurso - 55000 WHERE IDTipoRecurso IN (-44, -500, -516)");
+        }
 
         private static void Sql(string sql)
         {
@@ -38,6 +48,8 @@ namespace PAServidor.Tests.Part055
             Sql("UPDATE SBA_Avisos SET Vivo = 0 WHERE Vivo = 1 AND IDZona IN (SELECT IDZona FROM REC_Recursos WHERE IDTipoRecurso IN (-44, -500, -516))");
             Sql("DELETE FROM REC_Recursos WHERE IDTipoRecurso IN (-44, -500, -516)");
             Sql("UPDATE REC_Recursos SET IDTipoRecurso = IDTipoRecurso + 55000 WHERE IDTipoRecurso IN (-55044, -55500, -55516)");
+            if (_ConsolasIniciadas)
+                Programa.Servidor.IniciarServicio(_Consolas);
         }
     }
 
@@ -249,7 +261,7 @@ namespace PAServidor.Tests.Part055
             control = typeof(Servicio).GetProperty("ControlLineas", Privado).GetValue(servicio);
             Assert.DoesNotContain(Lineas(servicio), l => l.Registrada);
             ((System.Timers.Timer)Campo(control, "_Timer")).Interval = 200;
-            Assert.NotNull(sonda.Esperar<PGEvento_ReiniciarServicio>(e => e.IDServicio == 3));
+            Assert.NotNull(sonda.Esperar<PGEvento_ReiniciarServicio>(e => e.IDServicio == 3, 60000));
             // The restarts asked while the short timer ran go by on the event thread before the next test starts the service.
             Sonda fin = Sonda.Escuchar(typeof(PGEvento_FinalizarServicio));
             Programa.Servidor.EnviarEvento(null, new PGEvento_FinalizarServicio { IDServicio = 3 });

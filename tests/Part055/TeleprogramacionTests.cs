@@ -134,7 +134,7 @@ namespace PAServidor.Tests.Part055
         // Job 6: a job stored in SAT_ProgramacionPendientes is queued by the 10 s pass and a free LineaFenbenia dials the
         // terminal; the terminal answers, gets the parameter in a PeticionTeleprogramar frame over FSK and confirms it: the
         // value goes to SAT_ProgramacionActuals and the stored job is deleted.
-        [Fact(Skip = "Seen failing: the line dials the terminal but, once the far end answers, no FSK frame is seen; cause not found yet")]
+        [Fact]
         public void ProgramacionPendiente_LaLineaLlamaAlTerminalYLaProgramaPorFSK()
         {
             ServicioTelefoniaTests.Iniciar(c => c.Lineas.Add(LineaFenbenia()));
@@ -169,7 +169,7 @@ namespace PAServidor.Tests.Part055
 
         // Job 9: with AutoTeleprogramacion, the reprogramming pass (each minute; here its timer is brought forward) programs
         // a terminal flagged in REC_EstadoConfiguracionRecursos: its extension (parameter 1) is queued and the flag cleared.
-        [Fact(Skip = "Seen failing: under SQLite LineaFenbenia.ProgramarRecurso's SubmitChanges meets 'database is locked' inside the pass")]
+        [Fact(Skip = "Seen failing: the pass reads REC_EstadoConfiguracionRecursos with its reader open while LineaFenbenia.ProgramarRecurso commits on another connection; SQLite (stubs/SqlServer, rollback journal) answers 'database is locked', SQL Server would not")]
         public void AutoTeleprogramacion_ProgramaElTerminalCambiado()
         {
             Servicio_Telefonia.Servicio_Telefonia servicio = ServicioTelefoniaTests.Iniciar(c => { c.AutoTeleprogramacion = true; c.Lineas.Add(LineaFenbenia()); });
@@ -248,11 +248,11 @@ namespace PAServidor.Tests.Part055
             }
         }
 
-        private static ConfiguracionServicioTelefonia.ConfigLinea LineaFenbenia() => new ConfiguracionServicioTelefonia.ConfigLinea
+        internal static ConfiguracionServicioTelefonia.ConfigLinea LineaFenbenia() => new ConfiguracionServicioTelefonia.ConfigLinea
             { GUID = Guid.NewGuid(), Extension = "1200", TipoLinea = "Servicio_Telefonia.Drivers_Lineas.LineaFenbenia" };
 
         /// <summary>The messages in the FSK frames of a line's log ("FSK hex mark volume").</summary>
-        private static IEnumerable<object> Tramas(string log) => log.Split('\n').Where(l => l.StartsWith("FSK ")).Select(l =>
+        internal static IEnumerable<object> Tramas(string log) => log.Split('\n').Where(l => l.StartsWith("FSK ")).Select(l =>
         {
             string hex = l.Split(' ')[1];
             List<byte> cuerpo = new List<byte>();

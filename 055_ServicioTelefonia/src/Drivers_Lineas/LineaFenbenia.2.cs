@@ -187,7 +187,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 
         /// <summary>
         /// The alarm resource's own zone is used first. If it has none, the zone is taken from the
-        /// police post or agent whose phone matches the extension.
+        /// room terminal (-5, -26), else from the police post or agent, whose phone matches the extension.
         /// </summary>
         internal static PLA_Zona DarZonaAlarma(string extension, REC_Recurso recursoAlarma, BDDataContext dc)
         {
@@ -196,6 +196,9 @@ namespace Servicio_Telefonia.Drivers_Lineas
                 return recursoAlarma.PLA_Zona;
             }
             //Un puesto de policia no está en una habitación, para los agentes de policia configuramos el telefono movil del recurso para asociarlo a la zona en la qeu se encuentran después de buscarlo por habitacion
+            REC_Recurso habitacion = ATControlLineas.BuscarTerminalPorCampo(dc.REC_Recursos.Where(x => x.IDTipoRecurso == -5 || x.IDTipoRecurso == -26).ToList(), "Telefono", extension);
+            if (habitacion?.PLA_Zona != null)
+                return habitacion.PLA_Zona;
             REC_Recurso puestoPolicia = ATControlLineas.BuscarTerminalPorCampo(dc.REC_Recursos.Where(x=> x.IDTipoRecurso == (int)REC_RecursoSet.ElementosBD.PuestoPolicia || x.IDTipoRecurso == (int)REC_RecursoSet.ElementosBD.AgentePolicia).ToList(), "Telefono", extension);
             if (puestoPolicia == null)
             {

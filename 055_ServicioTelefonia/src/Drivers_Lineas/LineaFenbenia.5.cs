@@ -540,8 +540,8 @@ namespace Servicio_Telefonia.Drivers_Lineas
         {
             Log("Llamada Recibida de extension {0} ({1}) URI: {2} ", Numero, CallID, URI);
 
-            // Only a free line accepts a call; otherwise the caller gets a busy answer.
-            if (base.Estado != LineaVoIP.EstadoLinea.SIP_REPOSO)
+            // A line already in a call gives the caller a busy answer (while it is asked, the line rings).
+            if (base.Estado == LineaVoIP.EstadoLinea.SIP_ACTIVA)
             {
                 Log("Ocupado", URI);
                 return LineaVoIP.RespuestaEntrante.OCUPADO;
