@@ -128,7 +128,8 @@ namespace PAServidor.Tests.Part018
             _E.EsperarReposo();
             Sonda sonda = Sonda.Escuchar(typeof(NotificarEstadoConfiguracionTerminalIP), typeof(NotificarEliminarConfiguracionTerminalIP));
             Programa.Servidor.EnviarEvento(null, new ConsultarEstadoTeleprogramacion());
-            Assert.Equal("Reposo", sonda.Esperar<NotificarEstadoConfiguracionTerminalIP>(x => x.IdTerminal == _E.IDTerminal).Estado);
+            // A notice of the terminal's earlier state may still be on its way: the answer is the one in "Reposo".
+            Assert.NotNull(sonda.Esperar<NotificarEstadoConfiguracionTerminalIP>(x => x.IdTerminal == _E.IDTerminal && x.Estado == "Reposo"));
 
             using (BDDataContext dc = new BDDataContext())
             {
