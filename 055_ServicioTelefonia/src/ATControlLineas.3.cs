@@ -1100,8 +1100,8 @@ namespace Servicio_Telefonia
                                     PAComun.ConfiguracionRecursosXML.Terminal_Norlador cfg = ExtensionBD.LeerConfiguracion(t) as PAComun.ConfiguracionRecursosXML.Terminal_Norlador;
 
                                     // Envia alarma a la primera línea de la consola que este libre
-                                    ATLinea linea = _Lineas.FirstOrDefault(x => !x.Central);
-                                    // The -50 path uses the first non-central line, whether or not
+                                    ATLinea linea = _Lineas.FirstOrDefault(x => x is ILineaDesvioAlarma);
+                                    // The -50 path uses the first diversion line, whether or not
                                     // it is free.
                                     if (linea != null)
                                     {

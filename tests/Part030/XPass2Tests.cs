@@ -1,5 +1,8 @@
 using System;
 using System.Linq;
+using BD;
+using PAComun;
+using PAComun.ConfiguracionRecursosXML;
 using Xunit;
 
 namespace PAServidor.Tests.Part030
@@ -38,6 +41,56 @@ namespace PAServidor.Tests.Part030
 
             Assert.True(EntornoBravero.Esperar(() => EntornoBravero.Leer(dc => dc.PREA_Fichajes.Any(f => f.IDRecursoLector == _E.IDXPass2 && f.IDTrabajador == _E.IDTrabajador && f.Fecha == hora))));
         }
+
+        // The keypad reader (-96, access) added while the service runs: the next check of the lists takes it in, it is
+        // configured, and the one person of its profile, who uses card and PIN (SUP_Personas), is written with that mode,
+        // her card and her PIN's digest; her card-and-PIN pass is saved as her access.
+        [Fact]
+        public void ElTecladoEscribeTarjetaYPinYGuardaElAcceso()
+        {
+            var teclado = new Suprema.SupremaAPI.Lector { Id = 9601, Puerto = 51212, Tipo = Suprema.BS2DeviceTypeEnum.XPASS2_KEYPAD, Hora = 1 };
+            lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.Add(teclado);
+            int eva = EntornoBravero.Crear(new PAC_Persona { NombreCompleto = "Eva Sanz", PIN = "1234" });
+            int tarjeta = EntornoBravero.Crear(new REC_Recurso { Nombre = "Tarjeta", IDTipoRecurso = -2, NSerie = "1A000000C2", IDPersona = eva,
+                Configuracion = new Dispositivo_RFID { CodigoRFID = "1A000000C2" }.Serializar() });
+            EntornoBravero.Crear(new SUP_Persona { IDPersona = eva, ModoIdentificacion = (int)AppBD.SUP_TipoIdentificacion.TarjetaPIN });
+            int recurso = EntornoBravero.Crear(new REC_Recurso { Nombre = "XPass2 teclado", IDTipoRecurso = -96, Configuracion = new RFIDXpass2 { Identificador = 9601,
+                DireccionIP = "127.0.0.1", Puerto = 51212, PendienteConfigurar = true, TipoDispositivo = TarjeteroXPass.TipoTarjeteroXPass.Accesos }.Serializar() });
+            int perfil = EntornoBravero.Crear(new ACC_Perfil { Nombre = "Teclado" });
+            EntornoBravero.Crear(new ACC_Perfil_Recurso { IDPerfil = perfil, IDRecurso = recurso });
+            EntornoBravero.Crear(new ACC_Persona { IDPersona = eva, IDPerfil = perfil, Vigente = 1 });
+            try
+            {
+                Comprobar();
+                byte[] pin = System.Security.Cryptography.SHA256.Create().ComputeHash(System.Text.Encoding.ASCII.GetBytes("1234"));
+                string usuario = null;
+                Assert.True(EntornoBravero.Esperar(() => (usuario = teclado.Usuarios.Values.FirstOrDefault(u => u.AuthMode == (byte)Suprema.BS2CardAuthMode.CARD_AND_PIN
+                    && u.Pin.SequenceEqual(pin) && u.Tarjetas[0].Skip(27).SequenceEqual(new byte[] { 0x1A, 0, 0, 0, 0xC2 }))?.Id) != null, 30000));
+                Assert.Single(teclado.Usuarios);
+                Assert.True(teclado.Hora > 1);
+                DateTime hora = EntornoBravero.HoraFichaje.AddHours(3);
+                teclado.Registrar(0x1007, usuario, hora);
+                Assert.True(EntornoBravero.Esperar(() => EntornoBravero.Leer(dc => dc.ACC_Accesos.Any(a => a.IDRecurso == recurso && a.IDPersona == eva && a.Permitido && a.Fecha == hora)), 30000));
+            }
+            finally
+            {
+                using (BDDataContext dc = new BDDataContext())
+                {
+                    dc.REC_Recursos.DeleteAllOnSubmit(dc.REC_Recursos.Where(r => r.ID == recurso || r.ID == tarjeta));
+                    dc.ACC_Perfil_Recursos.DeleteAllOnSubmit(dc.ACC_Perfil_Recursos.Where(r => r.IDPerfil == perfil));
+                    dc.ACC_Personas.DeleteAllOnSubmit(dc.ACC_Personas.Where(p => p.IDPerfil == perfil));
+                    dc.ACC_Perfils.DeleteAllOnSubmit(dc.ACC_Perfils.Where(p => p.ID == perfil));
+                    dc.SUP_Personas.DeleteAllOnSubmit(dc.SUP_Personas.Where(p => p.IDPersona == eva));
+                    dc.SubmitChanges();
+                }
+                Comprobar();
+                lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.Remove(teclado);
+            }
+        }
+
+        // The service's next tick checks its lists against the database (it would within 60 s).
+        private void Comprobar() => typeof(Servicio_IntegracionBravero.Servicio_IntegracionBravero).GetField("_SegundosDesdeComprobacion",
+            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(_E.Servicio, 1000000);
 
         // 030-b job 5: each family's notifier keeps its reader's row in the window.
         [Fact]

@@ -148,6 +148,9 @@ namespace PAServidor.Tests.Part033
             Consola?.Dispose();
             Escucha.Stop();
             _Apartados.Dispose();
+            // The console at 127.0.0.1 goes: a later start of the service would dial its port 6661, which 055 plays.
+            using (BDDataContext dc = new BDDataContext())
+                dc.ExecuteCommand("DELETE FROM REC_Recursos WHERE ID = {0}", IDConsola);
         }
     }
 }

@@ -20,18 +20,11 @@ namespace PAServidor.Tests.Part055
     /// collection runs, other parts' IP resources (-44, -500, -516) are set aside: the pass that builds the boards' lines
     /// stops at a zoned -44 with no MAC (a plain terminal), and their lines would take the boards' ports played here.
     /// At the end the collection's own IP resources go, with their zones' live notices, and the others come back.
-    /// The NX0418 consoles' service (running from the program's start) is stopped meanwhile: an NX0418 console that part
-    /// 033 leaves at 127.0.0.1 is dialled on port 6661, the IP terminal's port played here.
     /// </summary>
     public class Parada : IDisposable
     {
-        private readonly PGServicio _Consolas = Programa.Servicio<Servicio_IntegracionNX0418.Servicio_IntegracionNX0418>();
-        private readonly bool _ConsolasIniciadas;
-
         public Parada()
         {
-            _ConsolasIniciadas = _Consolas.Iniciado;
-            Programa.Servidor.FinalizarServicio(_Consolas);
             Sql("UPDATE REC_Recursos SET IDTipoRecurso = IDTipoRecurso - 55000 WHERE IDTipoRecurso IN (-44, -500, -516)");
         }
 
@@ -48,8 +41,6 @@ namespace PAServidor.Tests.Part055
             Sql("UPDATE SBA_Avisos SET Vivo = 0 WHERE Vivo = 1 AND IDZona IN (SELECT IDZona FROM REC_Recursos WHERE IDTipoRecurso IN (-44, -500, -516))");
             Sql("DELETE FROM REC_Recursos WHERE IDTipoRecurso IN (-44, -500, -516)");
             Sql("UPDATE REC_Recursos SET IDTipoRecurso = IDTipoRecurso + 55000 WHERE IDTipoRecurso IN (-55044, -55500, -55516)");
-            if (_ConsolasIniciadas)
-                Programa.Servidor.IniciarServicio(_Consolas);
         }
     }
 

@@ -134,12 +134,14 @@ namespace PAServidor.Tests.Part055
         // Job 6: a job stored in SAT_ProgramacionPendientes is queued by the 10 s pass and a free LineaFenbenia dials the
         // terminal; the terminal answers, gets the parameter in a PeticionTeleprogramar frame over FSK and confirms it: the
         // value goes to SAT_ProgramacionActuals and the stored job is deleted.
-        [Fact(Skip = "Passes alone and with Part055; in the full run the line's INVITE to the terminal was followed by its BYE before the answer (cause not found yet)")]
+        [Fact]
         public void ProgramacionPendiente_LaLineaLlamaAlTerminalYLaProgramaPorFSK()
         {
             ServicioTelefoniaTests.Iniciar(c => c.Lineas.Add(LineaFenbenia()));
             int puerto = ServicioTelefoniaTests.PuertoBase;
             int terminal = Crear(-5, new Terminal { TipoTerminal = Terminal.TipoModeloTerminal.Fenbenia, Telefono = "2963" }, false);
+            // The port's log is kept for the whole run: the staff-call tests dial 2963 from this port too.
+            int antes = Remoto.Enviado(puerto).Length;
             SAT_ProgramacionPendiente pendiente = new SAT_ProgramacionPendiente { IDRecurso = terminal, IDParametro = 20, Valor = "7", EsLectura = false };
             using (BDDataContext dc = new BDDataContext())
             {
@@ -147,7 +149,7 @@ namespace PAServidor.Tests.Part055
                 dc.SubmitChanges();
             }
 
-            Assert.True(Programa.Esperar(() => Remoto.Enviado(puerto).Contains("INVITE sip:2963@127.0.0.1"), 25000));
+            Assert.True(Programa.Esperar(() => Remoto.Enviado(puerto).Substring(antes).Contains("INVITE sip:2963@127.0.0.1"), 25000));
             int visto = Remoto.Enviado(puerto).Length;
             Remoto.Remoto_Descolgar(puerto);
             Protocolo.PeticionTeleprogramar peticion = null;
@@ -169,7 +171,7 @@ namespace PAServidor.Tests.Part055
 
         // Job 9: with AutoTeleprogramacion, the reprogramming pass (each minute; here its timer is brought forward) programs
         // a terminal flagged in REC_EstadoConfiguracionRecursos: its extension (parameter 1) is queued and the flag cleared.
-        [Fact(Skip = "Seen failing: the pass reads REC_EstadoConfiguracionRecursos with its reader open while LineaFenbenia.ProgramarRecurso commits on another connection; SQLite (stubs/SqlServer, rollback journal) answers 'database is locked', SQL Server would not")]
+        [Fact]
         public void AutoTeleprogramacion_ProgramaElTerminalCambiado()
         {
             Servicio_Telefonia.Servicio_Telefonia servicio = ServicioTelefoniaTests.Iniciar(c => { c.AutoTeleprogramacion = true; c.Lineas.Add(LineaFenbenia()); });

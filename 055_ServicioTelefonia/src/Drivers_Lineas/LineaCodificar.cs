@@ -1124,7 +1124,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                 foreach (var recTelefono in terminal)
                 {
                     var aux = recTelefono.LeerConfiguracion();
-                    if (((PAComun.ConfiguracionRecursosXML.TelefonoAtencion)aux).Extension == telefono)
+                    if ((aux as PAComun.ConfiguracionRecursosXML.TelefonoAtencion)?.Extension == telefono) // other -61 resources (no settings) are skipped
                     {
                         //extension conectada a terminal
                         if (recTelefono.IDRecursoPadre != null)

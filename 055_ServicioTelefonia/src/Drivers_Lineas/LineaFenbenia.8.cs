@@ -2239,6 +2239,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                     // in consultation mode for 30 before finishing.
                     _EntrarEnModoCodificacionAlAcabar = false;
                     _CommTerminal.FinalizarTransmision();
+                    ActivarFSK(true); // the menu's requests come by FSK (FinalizarTransmision turned the receiver off)
                     CambiarEstado(EstadoDescarga.MODOCODIFICACIONCONSULTA, 30, EstadoDescarga.FINALIZAR);
                 }
             }

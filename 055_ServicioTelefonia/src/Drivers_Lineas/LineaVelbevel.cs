@@ -2175,9 +2175,8 @@ namespace Servicio_Telefonia.Drivers_Lineas
                         _ControlLineas.Servicio.Servidor.EnviarEvento(_ControlLineas.Servicio, ev);
                     }
                 }
-                // While a call is in progress only the INICIARTP step runs here; everything else
-                // is driven by tones and timeouts.
-                if (Estado != EstadoLinea.SIP_REPOSO)
+                // An idle line only runs the INICIARTP step here; in a call every step runs.
+                if (Estado != EstadoLinea.SIP_ACTIVA)
                 {
                     if (_EstadoDescarga != EstadoDescarga.INICIARTP)
                     {

@@ -151,7 +151,7 @@ namespace Servicio_Telefonia.IP
         {
             if (_Conexion != null)
             {
-                if (_Conexion.Connected) _Conexion.GetStream().Close();
+                if (_Conexion.Client?.Connected == true) _Conexion.GetStream().Close(); // closed elsewhere: no socket
                 _Conexion.Close();
             }
         }
