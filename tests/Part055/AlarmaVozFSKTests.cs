@@ -36,15 +36,9 @@ namespace PAServidor.Tests.Part055
             Remoto.Remoto_Colgar(Puerto, 3, 0);
             Remoto.Remoto_Colgar(Puerto + 1, 3, 0);
             using (BDDataContext dc = new BDDataContext())
-            {
                 foreach (string sql in _Borrar)
                     dc.ExecuteCommand(sql);
-                dc.ExecuteCommand("UPDATE SBA_DisparoAvisos SET Vivo = 0 WHERE IDAviso IN (SELECT ID FROM SBA_Avisos WHERE IDZona = {0})", _Zona);
-                dc.ExecuteCommand("UPDATE SBA_Avisos SET Vivo = 0 WHERE IDZona = {0}", _Zona);
-                dc.ExecuteCommand("DELETE FROM SAT_TerminalUltimaDescargas WHERE IDRecurso = {0}", _Terminal);
-                dc.ExecuteCommand("DELETE FROM REC_Recursos WHERE ID = {0}", _Terminal);
-                dc.ExecuteCommand("DELETE FROM PLA_Zonas WHERE ID = {0}", _Zona);
-            }
+            TerminalesFSKTests.Borrar(_Zona, _Terminal);
             ServicioTelefoniaTests.Iniciar();
         }
 
@@ -54,7 +48,7 @@ namespace PAServidor.Tests.Part055
             {
                 c.Lineas.Add(TeleprogramacionTests.LineaFenbenia());
                 foreach (string tipo in otras)
-                    c.Lineas.Add(new ConfiguracionServicioTelefonia.ConfigLinea { GUID = Guid.NewGuid(), Extension = "1111", TipoLinea = "Servicio_Telefonia.Drivers_Lineas." + tipo });
+                    c.Lineas.Add(ServicioTelefoniaTests.Linea(tipo, "1111"));
             });
             List<Servicio_Telefonia.ATLinea> lineas = ServicioTelefoniaTests.Lineas(servicio);
             Assert.True(Programa.Esperar(() => lineas.Count == 1 + otras.Length && lineas.All(l => l.Registrada)));

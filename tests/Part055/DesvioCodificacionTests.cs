@@ -24,9 +24,6 @@ namespace PAServidor.Tests.Part055
     [Collection("Part055")]
     public class DesvioCodificacionTests
     {
-        private static ConfiguracionServicioTelefonia.ConfigLinea Linea(string tipo, string extension) =>
-            new ConfiguracionServicioTelefonia.ConfigLinea { GUID = Guid.NewGuid(), Extension = extension, TipoLinea = "Servicio_Telefonia.Drivers_Lineas." + tipo };
-
         /// <summary>Whether the line on that port sends the text (after the first 'desde' characters of its log).</summary>
         private static bool HaEnviado(int puerto, int desde, string texto, int ms = 5000) =>
             Programa.Esperar(() => Remoto.Enviado(puerto).Substring(desde).Contains(texto), ms);

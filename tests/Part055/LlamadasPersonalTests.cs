@@ -23,9 +23,6 @@ namespace PAServidor.Tests.Part055
     [Collection("Part055")]
     public class LlamadasPersonalTests
     {
-        private static ConfiguracionServicioTelefonia.ConfigLinea Linea(string tipo, string extension) =>
-            new ConfiguracionServicioTelefonia.ConfigLinea { GUID = Guid.NewGuid(), Extension = extension, TipoLinea = "Servicio_Telefonia.Drivers_Lineas." + tipo };
-
         /// <summary>Starts the service with these lines (ports PuertoBase, PuertoBase+1, ...), all registered.</summary>
         private static List<ATLinea> IniciarCon(Action<ConfiguracionServicioTelefonia> ajustar, params ConfiguracionServicioTelefonia.ConfigLinea[] lineas)
         {

@@ -83,7 +83,7 @@ namespace PAServidor.Tests.Part055
             return (List<Servicio_Telefonia.ATLinea>)control.GetType().GetProperty("Lineas", Privado).GetValue(control);
         }
 
-        private static ConfiguracionServicioTelefonia.ConfigLinea Linea(string tipo, string extension) =>
+        internal static ConfiguracionServicioTelefonia.ConfigLinea Linea(string tipo, string extension) =>
             new ConfiguracionServicioTelefonia.ConfigLinea { GUID = Guid.NewGuid(), Extension = extension, TipoLinea = "Servicio_Telefonia.Drivers_Lineas." + tipo };
 
         internal static T Control<T>(Servicio servicio, string nombre) where T : Control => (T)servicio.Ventana.Controls.Find(nombre, true).Single();

@@ -30,15 +30,21 @@ namespace PAServidor.Tests.Part055
         {
             Programa.Servidor.EnviarEvento(null, new EliminarActualizacionFirmware { IDTerminales = { _Terminal } });
             Remoto.Remoto_Colgar(Puerto, 3, 0);
+            Borrar(_Zona, _Terminal);
+            ServicioTelefoniaTests.Iniciar();
+        }
+
+        /// <summary>Closes the zone's live notices and deletes the terminal and its zone.</summary>
+        internal static void Borrar(int zona, int terminal)
+        {
             using (BDDataContext dc = new BDDataContext())
             {
-                dc.ExecuteCommand("UPDATE SBA_DisparoAvisos SET Vivo = 0 WHERE IDAviso IN (SELECT ID FROM SBA_Avisos WHERE IDZona = {0})", _Zona);
-                dc.ExecuteCommand("UPDATE SBA_Avisos SET Vivo = 0 WHERE IDZona = {0}", _Zona);
-                dc.ExecuteCommand("DELETE FROM SAT_TerminalUltimaDescargas WHERE IDRecurso = {0}", _Terminal);
-                dc.ExecuteCommand("DELETE FROM REC_Recursos WHERE ID = {0}", _Terminal);
-                dc.ExecuteCommand("DELETE FROM PLA_Zonas WHERE ID = {0}", _Zona);
+                dc.ExecuteCommand("UPDATE SBA_DisparoAvisos SET Vivo = 0 WHERE IDAviso IN (SELECT ID FROM SBA_Avisos WHERE IDZona = {0})", zona);
+                dc.ExecuteCommand("UPDATE SBA_Avisos SET Vivo = 0 WHERE IDZona = {0}", zona);
+                dc.ExecuteCommand("DELETE FROM SAT_TerminalUltimaDescargas WHERE IDRecurso = {0}", terminal);
+                dc.ExecuteCommand("DELETE FROM REC_Recursos WHERE ID = {0}", terminal);
+                dc.ExecuteCommand("DELETE FROM PLA_Zonas WHERE ID = {0}", zona);
             }
-            ServicioTelefoniaTests.Iniciar();
         }
 
         /// <summary>Plays the terminal: answers each new request that the line sends with the reply of its kind (RespuestaX

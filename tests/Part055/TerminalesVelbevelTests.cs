@@ -19,8 +19,7 @@ namespace PAServidor.Tests.Part055
 
         public TerminalesVelbevelTests()
         {
-            ServicioTelefoniaTests.Iniciar(c => c.Lineas.Add(new ConfiguracionServicioTelefonia.ConfigLinea
-                { GUID = Guid.NewGuid(), Extension = "1300", TipoLinea = "Servicio_Telefonia.Drivers_Lineas.LineaVelbevel" }));
+            ServicioTelefoniaTests.Iniciar(c => c.Lineas.Add(ServicioTelefoniaTests.Linea("LineaVelbevel", "1300")));
             _Zona = TerminalesIPTests.Crear(new PLA_Zona { Nombre = "Habitación Velbevel", IDTipoZona = 1, IDPadre = 1 });
             _Terminal = TerminalesIPTests.Crear(new REC_Recurso { Nombre = "Terminal Velbevel", IDTipoRecurso = -5, IDZona = _Zona,
                 Configuracion = new Terminal { TipoTerminal = Terminal.TipoModeloTerminal.CenterComM, Telefono = "2971" }.Serializar() });
@@ -29,14 +28,7 @@ namespace PAServidor.Tests.Part055
         public void Dispose()
         {
             Remoto.Remoto_Colgar(Puerto, 3, 0);
-            using (BDDataContext dc = new BDDataContext())
-            {
-                dc.ExecuteCommand("UPDATE SBA_DisparoAvisos SET Vivo = 0 WHERE IDAviso IN (SELECT ID FROM SBA_Avisos WHERE IDZona = {0})", _Zona);
-                dc.ExecuteCommand("UPDATE SBA_Avisos SET Vivo = 0 WHERE IDZona = {0}", _Zona);
-                dc.ExecuteCommand("DELETE FROM SAT_TerminalUltimaDescargas WHERE IDRecurso = {0}", _Terminal);
-                dc.ExecuteCommand("DELETE FROM REC_Recursos WHERE ID = {0}", _Terminal);
-                dc.ExecuteCommand("DELETE FROM PLA_Zonas WHERE ID = {0}", _Zona);
-            }
+            TerminalesFSKTests.Borrar(_Zona, _Terminal);
             ServicioTelefoniaTests.Iniciar();
         }
 
