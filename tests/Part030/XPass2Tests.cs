@@ -92,13 +92,24 @@ namespace PAServidor.Tests.Part030
         private void Comprobar() => typeof(Servicio_IntegracionBravero.Servicio_IntegracionBravero).GetField("_SegundosDesdeComprobacion",
             System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(_E.Servicio, 1000000);
 
-        // 030-b job 5: each family's notifier keeps its reader's row in the window.
+        // 030-b job 5: each family's notifier keeps its reader's row in the window and writes its lines to the log.
         [Fact]
         public void LaVentanaListaLosLectoresDeCadaFamilia()
         {
             foreach (int id in new[] { EntornoBravero.ID_VIRDI, EntornoBravero.ID_XPASS, EntornoBravero.ID_XPASS2, _E.IDZK })
                 Assert.True(EntornoBravero.Esperar(() => _E.FilaDispositivo(id)?[4]?.Length > 0, 10000), id.ToString());
             Assert.True(EntornoBravero.Esperar(() => _E.FilaDispositivo(EntornoBravero.ID_XPASS2)[4] == "EnReposo", 30000));
+            // The families' lines (the log keeps 100): Virdi and ZKTeco by their readers' addresses, X-Pass and XPass2 (on
+            // 127.0.0.1) by their texts.
+            System.Windows.Forms.DataGridView sucesos = ((Servicio_IntegracionBravero.FServicioBravero)_E.Servicio.Ventana).listaSucesos;
+            var faltan = new System.Collections.Generic.List<string> { "127.0.0.36", EntornoBravero.IP_ZK, "dispositivo " + EntornoBravero.ID_XPASS, "dispositivo " + EntornoBravero.ID_XPASS2 };
+            Assert.True(EntornoBravero.Esperar(() =>
+            {
+                foreach (string[] l in Programa.EnVentana(() => sucesos.Rows.Cast<System.Windows.Forms.DataGridViewRow>()
+                    .Select(f => new[] { f.Cells[1].Value?.ToString(), f.Cells[3].Value?.ToString() }).ToArray()))
+                    faltan.RemoveAll(b => b == l[0] || l[1]?.Contains(b) == true);
+                return faltan.Count == 0;
+            }, 30000), string.Join(", ", faltan));
         }
     }
 }
