@@ -128,7 +128,9 @@ namespace PAServidor.Tests.Part046
                 // The window's thread is held: the due run waits at its first line while the service is stopped.
                 Programa.Ventana.BeginInvoke(new Action(() => soltar.WaitOne()));
                 Thread.Sleep(vence.AddSeconds(0.3) - DateTime.Now);
-                Programa.Servidor.EnviarEvento(null, new PGEvento_Timer10s());
+                // The tick goes to the service directly: the server's one event thread may be waiting meanwhile on another
+                // service's call into the held window.
+                new Thread(() => servicio.ProcesarEvento(new PGEvento_Timer10s())) { IsBackground = true }.Start();
                 Assert.True(Programa.Esperar(() => servicio.EstaEjecutandoMigracion));
                 Thread.Sleep(500);
                 Programa.Servidor.FinalizarServicio(servicio);
