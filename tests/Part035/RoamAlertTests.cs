@@ -501,8 +501,10 @@ namespace PAServidor.Tests.Part035
             Thread.Sleep(500);
             Assert.False(File.Exists("LOG/LogPotencias_A30011_000000.csv"));
             Menu("ItemFinalizarGuardar", 0xA30011);
-            Assert.True(Programa.Esperar(() => File.Exists("LOG/LogPotencias_A30011_000000.csv"), 5000));
-            string[] lineas = File.ReadAllLines("LOG/LogPotencias_A30011_000000.csv");
+            // The file is written line by line: it is read once it holds the row.
+            string[] lineas = new string[0];
+            Assert.True(Programa.Esperar(() => File.Exists("LOG/LogPotencias_A30011_000000.csv")
+                && (lineas = File.ReadAllLines("LOG/LogPotencias_A30011_000000.csv")).Length > 1, 5000));
             Assert.Equal("TAG;Fecha;600001", lineas[0]);
             Assert.Matches(@"^A30011;\d\d:\d\d:\d\d;66$", lineas[1]);
         }

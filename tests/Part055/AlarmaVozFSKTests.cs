@@ -24,7 +24,6 @@ namespace PAServidor.Tests.Part055
 
         public AlarmaVozFSKTests()
         {
-            ServicioTelefoniaTests.Iniciar(); // first in the collection, the FSK line was seen not to answer without a start before
             _Zona = TerminalesIPTests.Crear(new PLA_Zona { Nombre = "Habitación 5572", IDTipoZona = 1, IDPadre = 1 });
             _Terminal = TerminalesIPTests.Crear(new REC_Recurso { Nombre = "Terminal FSK 2", IDTipoRecurso = -5, IDZona = _Zona,
                 Configuracion = new Terminal { TipoTerminal = Terminal.TipoModeloTerminal.Fenbenia, Telefono = Telefono }.Serializar() });

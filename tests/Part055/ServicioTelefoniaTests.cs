@@ -25,6 +25,7 @@ namespace PAServidor.Tests.Part055
     {
         public Parada()
         {
+            _ = Programa.Servidor; // its start makes a new database: before any test writes a row
             Sql("UPDATE REC_Recursos SET IDTipoRecurso = IDTipoRecurso - 55000 WHERE IDTipoRecurso IN (-44, -500, -516)");
         }
 
@@ -264,6 +265,7 @@ namespace PAServidor.Tests.Part055
         public void CambioDeEstado_RefrescaLaFilaDeLaLinea()
         {
             Servicio servicio = Iniciar(c => c.Lineas.Add(Linea("LineaLlamar", "1111")));
+            Assert.True(Programa.Esperar(() => Lineas(servicio).All(l => l.Registrada)));
             DataGridView tabla = Control<DataGridView>(servicio, "_DGListaLineas");
             Assert.True(Programa.Esperar(() => Programa.EnVentana(() => tabla.Rows.Count == 1)));
             string reposo = Programa.EnVentana(() => (string)tabla.Rows[0].Cells[3].Value);
