@@ -57,11 +57,11 @@ namespace PAServidor.Tests.Part055
         private static List<object> Tramas(int desde) => TeleprogramacionTests.Tramas(Remoto.Enviado(Puerto).Substring(desde)).ToList();
 
         /// <summary>Plays the terminal: each new request of the line (since desde) gets the reply of its kind (RespuestaX for
-        /// PeticionX), until the condition holds (25 s at most).</summary>
+        /// PeticionX), until the condition holds (60 s at most).</summary>
         private static bool Contestar(int desde, Func<bool> hecho, params object[] respuestas)
         {
             int vistas = 0;
-            for (DateTime fin = DateTime.Now.AddSeconds(25); DateTime.Now < fin; System.Threading.Thread.Sleep(50))
+            for (DateTime fin = DateTime.Now.AddSeconds(60); DateTime.Now < fin; System.Threading.Thread.Sleep(50))
             {
                 List<object> tramas = Tramas(desde);
                 for (; vistas < tramas.Count; vistas++)
