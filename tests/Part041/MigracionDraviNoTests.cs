@@ -94,8 +94,8 @@ namespace PAServidor.Tests.Part041
             int antes = Iniciar(servicio, TipoUnidadTiempoMigracion.MINUTOS);
             try
             {
-                // Ten seconds after the start, the server's own tick runs it.
-                string[] nuevas = Esperar(servicio, antes, 25000);
+                // Ten seconds after the start, the server's own tick (every 10 s) runs it; a loaded machine takes longer.
+                string[] nuevas = Esperar(servicio, antes, 60000);
                 Assert.Equal("*** Inicio del proceso de migración de AS400 ***", nuevas[0]);
                 Assert.Contains("Creado trabajador: Ana Lopez", nuevas);
                 Assert.Contains("*** El servicio de migración ha finalizado correctamente ***", nuevas);

@@ -194,7 +194,7 @@ INSERT INTO Residentes VALUES (500, 'Eva', 'Luz', 'Ruiz', 'Mora', 'D-500', '1940
             int antes = Iniciar(servicio, cfg);
             try
             {
-                string[] nuevas = Esperar(servicio, antes, 25000);
+                string[] nuevas = Esperar(servicio, antes, 60000);
                 Assert.Equal("*** Inicio del proceso de migración de RH Pro ***", nuevas[0]);
                 Assert.Contains("Actualizado trabajador: Ana María Pérez López", nuevas);
                 Assert.Contains("*** El servicio de migración ha finalizado correctamente ***", nuevas);

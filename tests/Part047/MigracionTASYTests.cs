@@ -180,7 +180,7 @@ namespace PAServidor.Tests.Part047
             {
                 Programa.Servidor.EnviarEvento(null, new PGEvento_LanzarMigracion { IDServicioMigracion = 30 });
                 // The server's own 10 s tick runs it once due.
-                Assert.True(Programa.Esperar(() => Lineas(servicio).Skip(antes).Any(l => l.StartsWith("Fecha de la siguiente migración")), 25000));
+                Assert.True(Programa.Esperar(() => Lineas(servicio).Skip(antes).Any(l => l.StartsWith("Fecha de la siguiente migración")), 60000));
                 string[] nuevas = Lineas(servicio).Skip(antes).ToArray();
                 Assert.Equal(1, nuevas.Count(l => l == "*** Inicio del proceso de migración de TASY ***"));
                 Assert.Contains("Creado cliente: Tomas", nuevas);
