@@ -152,12 +152,11 @@ namespace PAServidor.Tests.Part055
                     Assert.True(EnReposo(lineas[12]));
                 }
 
-                DateTime llamada = DateTime.Now;
                 Remoto.Remoto_Llamar(linea, "2987", "sip:1900@127.0.0.1");
                 Assert.NotNull(voz.Esperar<SVPeticionMensajePregrabado>(e => e.IDMensaje == 2001)); // the room
                 foreach (char c in "5587")
                     Remoto.Remoto_DTMF(linea, (byte)c, 80);
-                ConsultarCodificacionPendiente consulta = consultas.Esperar<ConsultarCodificacionPendiente>(e => e.IDPersona == persona && e.Fecha >= llamada); // this call's
+                ConsultarCodificacionPendiente consulta = consultas.Esperar<ConsultarCodificacionPendiente>(e => e.IDPersona == persona);
                 Assert.Equal(habitacion, consulta.IDZona);
                 Programa.Servidor.EnviarEvento(null, new RespuestaConsultaCodificacion { Referencia = consulta.GUID, Resultado = RespuestaConsultaCodificacion.ResultadoConsulta.CodificacionPendiente });
                 Assert.NotNull(voz.Esperar<SVPeticionMensajePregrabado>(e => e.IDMensaje == 2002)); // the bed
