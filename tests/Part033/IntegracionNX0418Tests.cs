@@ -65,7 +65,8 @@ namespace PAServidor.Tests.Part033
         public void ConexionFallida_BuscaPorUDP_CambiaLaIPYReinicia()
         {
             const string mac = "00:1A:2B:3C:4D:99";
-            int id;
+            int id = 0;
+            bool quitada;
             _E.Escucha.Stop();
             try
             {
@@ -107,9 +108,12 @@ namespace PAServidor.Tests.Part033
                     dc.SubmitChanges();
                 }
                 Timer1m();
+                // The port listens again only once the console is gone: a connection it made meanwhile would wait there,
+                // and the next test would take it for the console of the collection.
+                quitada = Programa.Esperar(() => !_E.Servicio.ConsolasRegistradas.Any(c => c.ID == id));
                 _E.Escucha.Start();
             }
-            Assert.True(Programa.Esperar(() => !_E.Servicio.ConsolasRegistradas.Any(c => c.ID == id)));
+            Assert.True(quitada);
         }
 
         [Fact]

@@ -260,25 +260,26 @@ namespace PAServidor.Tests.Part055
             Assert.NotNull(fin.Esperar<PGEvento_FinalizarServicio>(e => e.IDServicio == 3, 60000));
         }
 
-        // Job 6: a line's change of state (ATEvento_ActualizarEstadoLineas) refreshes its row in the grid.
+        // Job 6: a line's change of state (ATEvento_ActualizarEstadoLineas) refreshes its row in the grid. The line calls out
+        // and nobody answers, so it stays out of rest until the call is hung up (a call to it is hung up at once).
         [Fact]
         public void CambioDeEstado_RefrescaLaFilaDeLaLinea()
         {
             Servicio servicio = Iniciar(c => c.Lineas.Add(Linea("LineaLlamar", "1111")));
-            Assert.True(Programa.Esperar(() => Lineas(servicio).All(l => l.Registrada)));
+            Servicio_Telefonia.ATLinea linea = Lineas(servicio).Single();
+            Assert.True(Programa.Esperar(() => linea.Registrada));
             DataGridView tabla = Control<DataGridView>(servicio, "_DGListaLineas");
-            Assert.True(Programa.Esperar(() => Programa.EnVentana(() => tabla.Rows.Count == 1)));
+            Assert.True(Programa.Esperar(() => Programa.EnVentana(() => tabla.Rows.Count == 1 && tabla.Rows[0].Tag == linea)));
             string reposo = Programa.EnVentana(() => (string)tabla.Rows[0].Cells[3].Value);
-            LineaPrueba a = new LineaPrueba(PuertoBase + 42, "2957");
+            Guid llamada = Guid.NewGuid();
+            Programa.Servidor.EnviarEvento(null, new EfectuarLlamada { Extensiones = { new EfectuarLlamada.ExtensionLlamada("2957", false) }, IDLlamada = llamada, TextoLlamada = "uno" });
             try
             {
-                Assert.True(a.Llamar("sip:1111@127.0.0.1", "uno"));
-                Assert.True(a.Tiene("Descolgar"));
                 Assert.True(Programa.Esperar(() => Programa.EnVentana(() => (string)tabla.Rows[0].Cells[3].Value != reposo)));
             }
             finally
             {
-                a.Finalizar();
+                Programa.Servidor.EnviarEvento(null, new ColgarLlamada { IDLlamada = llamada });
             }
         }
 
