@@ -74,10 +74,12 @@ namespace PAServidor.Tests.Part053
                 Enviar(cliente, Peticion((uint)(terminal - Epoca).TotalSeconds));
                 Enviar(cliente, Peticion((uint)(terminal.AddHours(1) - Epoca).TotalSeconds));
             }
-            string[][] filas = Programa.EnVentana(() => rejilla.Rows.Cast<DataGridViewRow>()
-                .Select(f => f.Cells.Cast<DataGridViewCell>().Select(c => (string)c.Value).ToArray()).ToArray());
+            // The grid is updated once the reply has gone out.
+            string esperada = new DateTime(2026, 5, 1, 11, 0, 0, DateTimeKind.Utc).ToLocalTime().ToString();
+            string[][] filas = null;
+            Assert.True(Programa.Esperar(() => (filas = Programa.EnVentana(() => rejilla.Rows.Cast<DataGridViewRow>()
+                .Select(f => f.Cells.Cast<DataGridViewCell>().Select(c => (string)c.Value).ToArray()).ToArray())).Any(f => f[0] == "127.0.0.1" && f[2] == esperada)));
             string[] fila = Assert.Single(filas, f => f[0] == "127.0.0.1");
-            Assert.Equal(new DateTime(2026, 5, 1, 11, 0, 0, DateTimeKind.Utc).ToLocalTime().ToString(), fila[2]);
             Assert.True(DateTime.Now - DateTime.Parse(fila[1]) < TimeSpan.FromMinutes(1));
         }
 

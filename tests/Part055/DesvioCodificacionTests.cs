@@ -141,6 +141,8 @@ namespace PAServidor.Tests.Part055
                     GenerarAtencion atencion = codificaciones.Esperar<GenerarAtencion>();
                     Assert.True(atencion.Atencion.AtenderTodo);
                     Assert.Equal(new int?[] { tablero.ID, tablero.IDZona }, new int?[] { atencion.Atencion.IDTerminal, atencion.Atencion.IDHabitacion });
+                    // The line's pick-up ends with a prompt: each call is hung up only then, or its pick-up would run into the next call's.
+                    Assert.NotNull(voz.Esperar<SVPeticionMensajePregrabado>());
                     Remoto.Remoto_Colgar(linea, (int)LineaVoIP.CallEndReason.EndedByRemoteUser, 0);
                     Assert.True(EnReposo(lineas[12]));
 
@@ -148,6 +150,7 @@ namespace PAServidor.Tests.Part055
                     Assert.True(HaEnviado(linea, desde, "INVITE sip:2055@127.0.0.1 De:1900 Texto:CODIFICAR"));
                     Remoto.Remoto_Descolgar(linea);
                     Assert.NotNull(consultas.Esperar<ConsultarCodificacionPendiente>(e => e.IDPersona == persona && e.IDZona == tablero.IDZona));
+                    Assert.NotNull(voz.Esperar<SVPeticionMensajePregrabado>());
                     Remoto.Remoto_Colgar(linea, (int)LineaVoIP.CallEndReason.EndedByRemoteUser, 0);
                     Assert.True(EnReposo(lineas[12]));
                 }
