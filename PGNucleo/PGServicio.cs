@@ -98,6 +98,9 @@ namespace PGNucleo
             }
         }
 
+        /// <summary>Whether OnIniciar runs: the periodic events and method that come meanwhile are skipped.</summary>
+        private volatile bool _Iniciando;
+
         public void Iniciar()
         {
             lock (_Bloqueo)
@@ -105,7 +108,15 @@ namespace PGNucleo
                 if (Iniciado)
                     return;
                 Iniciado = true;
-                OnIniciar();
+                _Iniciando = true;
+                try
+                {
+                    OnIniciar();
+                }
+                finally
+                {
+                    _Iniciando = false;
+                }
             }
             PGLog.LogInfo("Servicio iniciado: " + Nombre);
             Ventana?.ActualizarControles();
@@ -126,13 +137,13 @@ namespace PGNucleo
 
         public void ProcesarEvento(PGEvento evento)
         {
-            if (Iniciado)
+            if (Iniciado && !(_Iniciando && (evento is Eventos.PGEvento_Timer1s || evento is Eventos.PGEvento_Timer10s || evento is Eventos.PGEvento_Timer1m)))
                 OnProcesarEvento_Async(evento).GetAwaiter().GetResult();
         }
 
         public void MetodoPeriodico()
         {
-            if (Iniciado)
+            if (Iniciado && !_Iniciando)
                 OnMetodoPeriodico();
         }
 
