@@ -281,6 +281,7 @@ namespace PAServidor.Tests.Part055
             {
                 Programa.Servidor.EnviarEvento(null, new ColgarLlamada { IDLlamada = llamada });
             }
+            Assert.True(Programa.Esperar(() => linea.Estado == LineaVoIP.EstadoLinea.SIP_REPOSO));
         }
 
         // Job 6: Guardar writes the window's settings and the lines, and, answered yes, restarts the lines.
