@@ -15,7 +15,6 @@ using PAComun.ConfiguracionRecursosXML;
 using PAComun.ServicioAlarmas;
 using PAComun.ServicioTelefonia;
 using PAComun.SistemaAvisos;
-using PGNucleo;
 using Xunit;
 using static PAServidor.Tests.Part016.AlarmasTests;
 
@@ -262,11 +261,7 @@ namespace PAServidor.Tests.Part016
             finally
             {
                 // The check may come before the last of the 60 ticks: the rest go by every service before the next test.
-                Sonda sonda = Sonda.Escuchar(typeof(PGEvento));
-                PGEvento marca = new PGEvento();
-                Programa.Servidor.EnviarEvento(null, marca);
-                sonda.Esperar<PGEvento>(e => e.GUID == marca.GUID, 120000);
-                Programa.Servidor.FinalizarServicio(sonda);
+                Programa.EsperarEventos(120000);
                 using (BDDataContext dc = new BDDataContext())
                     dc.ExecuteCommand("DELETE FROM SAT_TerminalUltimaDescargas WHERE IDRecurso = {0}", terminal);
             }

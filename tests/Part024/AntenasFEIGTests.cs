@@ -234,12 +234,8 @@ namespace PAServidor.Tests.Part024
         /// <summary>Sends the event and waits until the server has handed it to every service.</summary>
         private static void Procesar(PGEvento evento)
         {
-            Sonda sonda = Sonda.Escuchar(typeof(PGEvento));
-            PGEvento marca = new PGEvento();
             Programa.Servidor.EnviarEvento(null, evento);
-            Programa.Servidor.EnviarEvento(null, marca);
-            Assert.NotNull(sonda.Esperar<PGEvento>(e => e.GUID == marca.GUID));
-            Programa.Servidor.FinalizarServicio(sonda);
+            Assert.True(Programa.EsperarEventos());
         }
 
         [Fact]

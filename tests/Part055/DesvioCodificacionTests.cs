@@ -28,7 +28,6 @@ namespace PAServidor.Tests.Part055
         private static bool HaEnviado(int puerto, int desde, string texto, int ms = 5000) =>
             Programa.Esperar(() => Remoto.Enviado(puerto).Substring(desde).Contains(texto), ms);
 
-        private static bool EnReposo(ATLinea linea) => Programa.Esperar(() => linea.Estado == LineaVoIP.EstadoLinea.SIP_REPOSO);
 
         private static void Sql(string sql, params object[] p)
         {

@@ -77,6 +77,9 @@ namespace PAServidor.Tests.Part055
 
         internal static object Campo(object o, string nombre) => (o.GetType().GetField(nombre, Privado) ?? o.GetType().BaseType.GetField(nombre, Privado)).GetValue(o);
 
+        /// <summary>Whether the line comes back to rest.</summary>
+        internal static bool EnReposo(Servicio_Telefonia.ATLinea linea) => Programa.Esperar(() => linea.Estado == LineaVoIP.EstadoLinea.SIP_REPOSO);
+
         /// <summary>The service's live lines (ControlLineas.Lineas).</summary>
         internal static List<Servicio_Telefonia.ATLinea> Lineas(Servicio servicio)
         {
@@ -281,7 +284,7 @@ namespace PAServidor.Tests.Part055
             {
                 Programa.Servidor.EnviarEvento(null, new ColgarLlamada { IDLlamada = llamada });
             }
-            Assert.True(Programa.Esperar(() => linea.Estado == LineaVoIP.EstadoLinea.SIP_REPOSO));
+            Assert.True(EnReposo(linea));
         }
 
         // Job 6: Guardar writes the window's settings and the lines, and, answered yes, restarts the lines.

@@ -42,6 +42,17 @@ namespace PAServidor.Tests
             return condicion();
         }
 
+        /// <summary>Waits up to ms until every event sent so far has been handed to every service (a marker sent now comes through).</summary>
+        public static bool EsperarEventos(int ms = 5000)
+        {
+            Sonda sonda = Sonda.Escuchar(typeof(PGEvento));
+            PGEvento marca = new PGEvento();
+            Servidor.EnviarEvento(null, marca);
+            bool pasada = sonda.Esperar<PGEvento>(e => e.GUID == marca.GUID, ms) != null;
+            Servidor.FinalizarServicio(sonda);
+            return pasada;
+        }
+
         private static PGServidor Arrancar()
         {
             // Each run starts on a new database, made from BD.sql.
