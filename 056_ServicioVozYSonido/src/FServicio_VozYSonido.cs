@@ -237,6 +237,8 @@ namespace Servicio_VozYSonido
 
                 using (System.Media.SoundPlayer miSonido = new System.Media.SoundPlayer(memStream))
                 {
+                    // Mono's Play() reads the stream later on a pool thread: loaded here, before the stream is closed.
+                    miSonido.Load();
                     miSonido.Play();
                 }
 

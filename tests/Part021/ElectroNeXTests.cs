@@ -116,6 +116,21 @@ namespace PAServidor.Tests.Part021
             Assert.Equal(new[] { _F.IDDetector }, alarma.IDRecursosDestino);
         }
 
+        // A device with only a long text keeps it; one with no long text is named by its code.
+        [Fact]
+        public void TramaDeAlarma_SinTextoCorto_UsaElLargo_YSinLargo_ElCodigo()
+        {
+            int radar = ElectroNeXFixture.Crear(new REC_Recurso { Nombre = "Radar", IDTipoRecurso = PAComun.TipoRecurso.Codigo_ElectroNeX_Mando, IDZona = _F.IDZona,
+                Configuracion = new DispositivoElectroNeX { Codigo = "0F1E99", TipoAlarma = 0, TextoAlarmaLargo = "Radar" }.Serializar() });
+            int mudo = ElectroNeXFixture.Crear(new REC_Recurso { Nombre = "Mudo", IDTipoRecurso = PAComun.TipoRecurso.Codigo_ElectroNeX_Mando, IDZona = _F.IDZona,
+                Configuracion = new DispositivoElectroNeX { Codigo = "0F1E9A", TipoAlarma = 0, TextoAlarmaCorto = "Mu" }.Serializar() });
+            Sonda sonda = Sonda.Escuchar(typeof(CrearAlarma));
+            _F.EnviarTrama(0x0C, new byte[] { 0x0F, 0x1E, 0x99 });
+            _F.EnviarTrama(0x0C, new byte[] { 0x0F, 0x1E, 0x9A });
+            Assert.Equal("Alarma de Radar en Habitación 7", sonda.Esperar<CrearAlarma>(a => a.IDTerminalOrigen == radar)?.Aviso.Texto);
+            Assert.Equal("Alarma de Código 0F1E9A en Habitación 7", sonda.Esperar<CrearAlarma>(a => a.IDTerminalOrigen == mudo)?.Aviso.Texto);
+        }
+
         [Fact]
         public void TramaDeCancelar_GeneraAtencionEnLaZona()
         {

@@ -161,6 +161,39 @@ namespace PAServidor.Tests.Part056
             Assert.Equal(new[] { "9003/Espere", "9004/Alarma" }, ids);
         }
 
+        // The window's "P" plays a prerecorded message (here, with no sound device, nothing) and the program stays up:
+        // under Mono Play() read the stream later on a pool thread, after the window had closed it. The test host
+        // forgives an exception on a pool thread, a program does not: the window runs in a program of its own.
+        [Fact]
+        public void Ventana_PlayDelMensajeNoCierraElPrograma()
+        {
+            Rampa(8000, 8000).GrabarArchivoSonido(Path.Combine(Mensajes, "9005.snd"));
+            string dir = AppDomain.CurrentDomain.BaseDirectory, fuente = Path.Combine(dir, "Play056.cs");
+            File.WriteAllText(fuente, @"using System.Windows.Forms;
+                static class Play056 { static void Main() {
+                    var g = (DataGridView)new Servicio_VozYSonido.FServicio_VozYSonido { Servicio = new Servicio_VozYSonido.ServicioVoz() }.Controls.Find(""_DGListaMensajes"", true)[0];
+                    g.Rows[g.Rows.Add()].Tag = 9005;
+                    for (int i = 0; i < 3; i++)
+                        typeof(DataGridView).GetMethod(""OnCellContentClick"", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                            .Invoke(g, new object[] { new DataGridViewCellEventArgs(g.Columns[""_CPlay""].Index, 0) });
+                    System.Threading.Thread.Sleep(2000);
+                    System.Console.Write(""vivo"");
+                } }");
+            string programa = Path.Combine(dir, "Play056.exe");
+            Assert.Equal("", Correr("mcs", $"-r:System.Windows.Forms.dll -r:Servicio_VozYSonido.dll -r:PGNucleo.dll -r:ComponentFactory.Krypton.Toolkit.dll -lib:{dir} -out:{programa} {fuente}"));
+            Assert.Equal("vivo", Correr("mono", programa));
+        }
+
+        private static string Correr(string programa, string argumentos)
+        {
+            using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(programa, argumentos) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                string salida = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return salida;
+            }
+        }
+
         // Job 6: the first report of a started service asks for the prerecorded messages again, only once.
         [Fact]
         public void InformacionServicios_PideLosMensajesUnaSolaVez()

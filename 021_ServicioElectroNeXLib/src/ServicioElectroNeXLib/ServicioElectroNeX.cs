@@ -303,7 +303,7 @@ namespace ServicioElectroNeXLib
                     string textoBrev = null;
                     string descripcionAlarmaLargo = dispositivo.TextoAlarmaLargo;
                     string descripcionAlarmaCorto = dispositivo.TextoAlarmaCorto;
-                    if (String.IsNullOrEmpty(descripcionAlarmaCorto))
+                    if (String.IsNullOrEmpty(descripcionAlarmaLargo))
                         descripcionAlarmaLargo = String.Format("Código {0}", codigo);
 
                     if (String.IsNullOrEmpty(descripcionAlarmaCorto))
