@@ -355,6 +355,7 @@ CREATE TABLE SBA_TipoAlarmas (
     Nombre TEXT,
     Prioridad INTEGER NOT NULL DEFAULT 0
 );
+INSERT INTO SBA_TipoAlarmas (ID, Nombre) VALUES (1, 'Alarma');
 
 CREATE TABLE PAC_Calendarios (
     ID INTEGER PRIMARY KEY AUTOINCREMENT,
@@ -415,6 +416,9 @@ CREATE TABLE SBA_TipoAccions (
     Nombre TEXT,
     Configuracion TEXT
 );
+
+INSERT INTO SBA_TipoAvisos (ID, Nombre) VALUES (1, 'Notificación'), (2, 'Tarea'), (3, 'Alarma');
+INSERT INTO SBA_TipoAccions (ID, IDTipoAviso, Orden, Nombre) VALUES (2, 2, 1, 'Tarea'), (3, 3, 1, 'Aceptar'), (4, 3, 2, 'Atender'), (5, 3, 3, 'Codificar');
 
 CREATE TABLE SBA_TipoActors (
     ID INTEGER PRIMARY KEY,

@@ -923,7 +923,7 @@ namespace Servicio_AlarmasResidenciales
 
                             BD.SBA_Aviso sbaaviso = null;
                             if (aviso.IDAviso != null)
-                                sbaaviso = _DC.SBA_Avisos.FirstOrDefault(x => x.ID == aviso.IDAviso);
+                                sbaaviso = dc.SBA_Avisos.FirstOrDefault(x => x.ID == aviso.IDAviso);
                             if (sbaaviso == null)
                             {
                                 sbaaviso = new BD.SBA_Aviso();
@@ -955,7 +955,7 @@ namespace Servicio_AlarmasResidenciales
                             // leaves the entity lookup empty.
                             if (sbaaviso.IDZona != aviso.IDZona)
                             {
-                                sbaaviso.PLA_Zona = _DC.PLA_Zonas.FirstOrDefault(x => x.ID == aviso.IDZona);
+                                sbaaviso.PLA_Zona = dc.PLA_Zonas.FirstOrDefault(x => x.ID == aviso.IDZona);
                             }
 
                             var avVivo = _AvisosVivos.FirstOrDefault(x => x.Aviso.IDAviso == aviso.IDAviso);

@@ -75,7 +75,9 @@ namespace PAComun.SistemaAvisos
     /// <summary>What part 016 keeps of a pending action.</summary>
     public partial class SAAccion_Pendiente
     {
-        public const int INT_TipoAccion_Notificacion = 1;
+        // An alarm's pending actions as part 016's queries name them: its coding once attended (the note left to whoever
+        // attended it) and its acceptance.
+        public const int INT_TipoAccion_Notificacion = 5;
         public const int INT_TipoAccion_Aceptacion = 3;
 
         public List<SAActorAviso> Destinos { get; set; } = new List<SAActorAviso>();

@@ -3,6 +3,7 @@ using System.Linq;
 using BD;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Eventos;
+using PAComun.Clases.Areas.SistemaAvisos.Clases.SAProgramacionAviso;
 using PAComun.ServicioAlarmas;
 using PAComun.SistemaAvisos;
 using PAComun.SistemaAvisos.Eventos;
@@ -186,6 +187,35 @@ namespace PAServidor.Tests.Part016
             Programa.Servidor.EnviarEvento(null, presencia.CrearEventoFinPresencia());
 
             Assert.True(Programa.Esperar(() => fila().FechaFin != null));
+        }
+
+        // Issue 73, job 3: an edited notice keeps its new schedule in SBA_Avisos.
+        [Fact]
+        public void EditarAviso_GuardaLaNuevaProgramacion()
+        {
+            Iniciar();
+            Sonda creados = Sonda.Escuchar(typeof(SAEvento_NuevoAvisoCreado));
+            Programa.Servidor.EnviarEvento(null, new SAEvento_CrearNuevoAviso
+            {
+                Aviso = new SAAviso
+                {
+                    IDTipoAviso = 1, Texto = "Aviso a editar", TipoAsignacion = SATipoAsignacionAviso.CualquierRecurso, Origen = new SAActorAviso_Sistema(),
+                    Programacion = new SAProgramacionAviso_Periodico { FechaInicio = DateTime.Now.AddHours(1) }
+                }
+            });
+            int id = creados.Esperar<SAEvento_NuevoAvisoCreado>(x => x.Aviso.Texto == "Aviso a editar").Aviso.IDAviso.Value;
+
+            Programa.Servidor.EnviarEvento(null, new SAEvento_EditarAviso { Aviso = new SAAviso
+            {
+                IDAviso = id, IDTipoAviso = 1, Texto = "Aviso a editar",
+                Programacion = new SAProgramacionAviso_Periodico { FechaInicio = DateTime.Now.AddHours(3), IntervaloMinutos = 120 }
+            } });
+
+            Assert.True(Programa.Esperar(() =>
+            {
+                using (BDDataContext dc = new BDDataContext())
+                    return (dc.SBA_Avisos.Single(x => x.ID == id).LeerProgramacion() as SAProgramacionAviso_Periodico)?.IntervaloMinutos == 120;
+            }));
         }
 
         // Issue 12, job 1: ending a live notice ends its schedule and tells it.

@@ -35,7 +35,7 @@ namespace PAServidor.Tests.Part016
     {
         private static bool _Datos;
 
-        /// <summary>The engine (re)started just behind the licence check, over the notice types it needs.</summary>
+        /// <summary>The engine (re)started just behind the licence check.</summary>
         internal static Servicio Iniciar()
         {
             Servicio servicio = Programa.Servicio<Servicio>();
@@ -46,9 +46,6 @@ namespace PAServidor.Tests.Part016
                 {
                     // Live notices that other parts' tests wrote by hand, without the firings the engine recovers.
                     dc.ExecuteCommand("UPDATE SBA_Avisos SET Vivo = 0");
-                    dc.ExecuteCommand("INSERT OR IGNORE INTO SBA_TipoAvisos (ID, Nombre) VALUES (1, 'Notificación'), (2, 'Tarea'), (3, 'Alarma')");
-                    dc.ExecuteCommand("INSERT OR IGNORE INTO SBA_TipoAccions (ID, IDTipoAviso, Nombre) VALUES (3, 3, 'Aceptar'), (4, 3, 'Atender'), (5, 3, 'Codificar')");
-                    dc.ExecuteCommand("INSERT OR IGNORE INTO SBA_TipoAlarmas (ID, Nombre, Prioridad) VALUES (1, 'Alarma', 5)");
                 }
             }
             Programa.Servidor.FinalizarServicio(servicio);
@@ -89,7 +86,8 @@ namespace PAServidor.Tests.Part016
             Assert.Contains("Inicialización finalizada", Log(servicio));
         }
 
-        // Issue 10, job 3: CrearAlarma makes the notice, its firing and pending action, tells them and lists the notice live.
+        // Issue 10, job 3, and issue 73, job 0 (over the types BD.sql ships): CrearAlarma makes the notice, live, its firing
+        // and pending action, and tells them.
         [Fact]
         public void CrearAlarma_CreaAvisoDisparoYAccionPendiente()
         {
@@ -107,6 +105,7 @@ namespace PAServidor.Tests.Part016
             {
                 SBA_Aviso aviso = dc.SBA_Avisos.Single(x => x.ID == creada.IDAviso);
                 Assert.Equal("Alarma de prueba", aviso.Texto);
+                Assert.True(aviso.Vivo);
                 int disparo = dc.SBA_DisparoAvisos.Single(x => x.IDAviso == aviso.ID).ID;
                 Assert.True(dc.SBA_AccionPendientes.Any(x => x.IDDisparoAviso == disparo));
             }

@@ -196,6 +196,63 @@ namespace PAServidor.Tests.Part016
             Assert.True(Realizada(id, SATipoAccionAlarma.Aceptar));
         }
 
+        // Issue 73, job 1: a fresh alarm reaches the console not yet accepted, by a rule's delayed notice and by the console's
+        // query; once accepted, the query gives it accepted.
+        [Fact]
+        public void Consola_AlarmaSinAceptarYAceptada()
+        {
+            Iniciar();
+            int zona = Zona("Hab consola 73");
+            using (BDDataContext dc = new BDDataContext())
+            {
+                ConfiguracionAccionesAlarma acciones = new ConfiguracionAccionesAlarma();
+                acciones.AccionesAlarma.Add(new AccionAlarma_EnviarConsolaEnfermera { ConsolasEnfermera = { 7300 } });
+                acciones.AccionesAlarma.Add(new AccionAlarma_EnviarConsolaEnfermera { Retraso = 1, ConsolasEnfermera = { 7301 } });
+                dc.SAT_ReglaAlarmas.InsertOnSubmit(new SAT_ReglaAlarma { IDZona = zona, Configuracion = acciones.Serializar() });
+                dc.SubmitChanges();
+            }
+            Sonda sonda = Sonda.Escuchar(typeof(NotificarAlarmaEnConsolaEnfermera), typeof(RespuestaAlarmasPendientesConsola));
+            CrearAlarma alarma = Alarma(0, "Alarma de consola", zona);
+            alarma.Aviso.Origen = SAActorAviso.De(SATipoActor.Trabajador, 7373);
+            int id = Crear(alarma);
+            Func<int?> estado = () =>
+            {
+                Programa.Servidor.EnviarEvento(null, new ConsultarAlarmasPendientesConsola { IDRecurso = 7300 });
+                return sonda.Esperar<RespuestaAlarmasPendientesConsola>(r => r.IDConsola == 7300)?.AlarmasPendientesConsola.FirstOrDefault(x => x.IDAviso == id)?.IDEstado;
+            };
+
+            Assert.Equal(1, sonda.Esperar<NotificarAlarmaEnConsolaEnfermera>(x => x.IDAviso == id && x.IDConsolas.Contains(7301))?.IDEstado);
+            Assert.Equal(1, estado());
+            Programa.Servidor.EnviarEvento(null, new GenerarAceptacion { Aceptacion = new Aceptacion { IDAviso = id, FechaAceptacion = DateTime.Now } });
+            Assert.True(Programa.Esperar(() => estado() == 2));
+        }
+
+        // Issue 73, job 2: a terminal's coding of a new notice makes it, codes it and links it to the coding's presence.
+        [Fact]
+        public void CodificacionTerminal_DeUnAviso_LoCreaYLoEnlazaConLaPresencia()
+        {
+            Iniciar();
+            SBA_Presencia presencia = new SBA_Presencia { UUIDInterno = Guid.NewGuid().ToString(), IDZona = 1, FechaInicio = DateTime.Now, FechaFin = DateTime.Now };
+            using (BDDataContext dc = new BDDataContext())
+            {
+                dc.SBA_Presencias.InsertOnSubmit(presencia);
+                dc.SubmitChanges();
+            }
+
+            Programa.Servidor.EnviarEvento(null, new NewEventoCodificacionTerminal { Codificaciones =
+            {
+                new SACodificacion { Tipo = SACodificacion.TipoElementoCodificado.Aviso, Texto = "Aviso codificado 73", UUIDInternoPresencia = Guid.Parse(presencia.UUIDInterno) }
+            } });
+
+            Assert.True(Programa.Esperar(() =>
+            {
+                using (BDDataContext dc = new BDDataContext())
+                    return dc.SBA_Presencia_Atencions.Any(x => x.IDPresencia == presencia.ID);
+            }));
+            using (BDDataContext dc = new BDDataContext())
+                Assert.True(dc.SBA_AccionRealizadas.Any(x => x.SBA_DisparoAviso.SBA_Aviso.Texto == "Aviso codificado 73"));
+        }
+
         // Issue 12, job 7: every 5 minutes the cards of workers who may attend alarms are written and their change told.
         [Fact]
         public void ProgramarPermisosTarjetas_EscribeLasTarjetasYAvisaDelCambio()

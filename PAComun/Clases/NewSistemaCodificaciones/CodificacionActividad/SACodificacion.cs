@@ -42,6 +42,7 @@ namespace PAComun.Clases.NewSistemaCodificaciones.CodificacionActividad
                 Aviso = new SAAviso
                 {
                     IDTipoAviso = TipoAviso.TIPO2_TareaUnitaria,
+                    TipoAsignacion = SATipoAsignacionAviso.POR_DEFECTO,
                     FechaCreacion = Fecha,
                     IDZona = IDZona,
                     Texto = Texto,

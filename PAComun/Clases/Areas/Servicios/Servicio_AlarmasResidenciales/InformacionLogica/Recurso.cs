@@ -21,7 +21,7 @@ namespace PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Informaci
         public enum EstadoAlarma
         {
             SinAtender = ServicioAlarmas.NotificarAlarmaEnConsolaEnfermera.EstadoDisparoAlarma_ReferenciaCompatible_Pendiente,
-            Aceptada = ServicioAlarmas.NotificarAlarmaEnConsolaEnfermera.EstadoDisparoAlarma_ReferenciaCompatible_Aceptada,
+            Aceptada = ServicioAlarmas.NotificarAlarmaEnConsolaEnfermera.EstadoDisparoAlarma_ReferenciaCompatible_Realizada,
             Atendida = ServicioAlarmas.NotificarAlarmaEnConsolaEnfermera.EstadoDisparoAlarma_ReferenciaCompatible_Atendida
         }
     }
