@@ -22,5 +22,8 @@ namespace PGNucleo
 
         /// <summary>Text of the event for logs.</summary>
         public string Descripcion => ToString();
+
+        /// <summary>A copy of the event as it is now (its fields; what they point to is shared, GUID included).</summary>
+        internal PGEvento Copiar() => (PGEvento)MemberwiseClone();
     }
 }

@@ -168,8 +168,9 @@ namespace PGNucleo
         {
             if (origen != null)
                 evento.IDServicioOrigen = origen.IDServicio;
+            // The event as it is sent: the sender may change the same object and send it again.
             if (!_Cola.IsAddingCompleted)
-                _Cola.Add(evento);
+                _Cola.Add(evento.Copiar());
         }
 
         private void Despachar()

@@ -72,7 +72,7 @@ namespace PAServidor.Tests.Part019
             Sonda sonda = _Sonda.Value;
             Programa.Servidor.EnviarEvento(null, new PGEvento_Timer1m());
             Programa.Servidor.EnviarEvento(null, marca);
-            Assert.NotNull(sonda.Esperar<Marca>(m => m == marca, 30000));
+            Assert.NotNull(sonda.Esperar<Marca>(m => m.GUID == marca.GUID, 30000));
         }
 
         private static int Insertar(BDDataContext dc, string sql, params object[] valores)

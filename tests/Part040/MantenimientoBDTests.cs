@@ -24,7 +24,7 @@ namespace PAServidor.Tests.Part040
             Marca marca = new Marca();
             Programa.Servidor.EnviarEvento(null, new PGEvento_Timer1m());
             Programa.Servidor.EnviarEvento(null, marca);
-            Assert.NotNull(sonda.Esperar<Marca>(m => m == marca, 15000));
+            Assert.NotNull(sonda.Esperar<Marca>(m => m.GUID == marca.GUID, 15000));
         }
 
         [Fact]

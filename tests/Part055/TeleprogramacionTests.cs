@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Windows.Forms;
 using BD;
 using PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.ConfiguracionServicio;
 using PAComun.ConfiguracionRecursosXML;
@@ -129,6 +132,37 @@ namespace PAServidor.Tests.Part055
             Estado escrito = Assert.Single(Cola(terminal), e => e.IDParametro == 30);
             Assert.Equal("2", escrito.Valor);
             Assert.False(escrito.EsManual);
+        }
+
+        // Issue 79: the window's .xcfg button sends one TeleprogramarParametros object to each listed terminal, changing
+        // only its IDTerminal between the sends: the file's parameter is queued for each of them.
+        [Fact]
+        public void Xcfg_EncolaElParametroParaCadaTerminal()
+        {
+            Form ventana = ServicioTelefoniaTests.Iniciar().Ventana;
+            int[] terminales = new[] { "2967", "2968", "2969" }.Select(tel => Crear(-5, new Terminal { TipoTerminal = Terminal.TipoModeloTerminal.Fenbenia, Telefono = tel }, false)).ToArray();
+            string fichero = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Teleprogramacion79.xcfg");
+            PGObjetoSerializableXML.SerializarAFichero(new List<Protocolo.Configuracion.ParConfig> { new Protocolo.Configuracion.ParConfig(40, "2") }, fichero);
+            Programa.EnVentana(() =>
+            {
+                ((RadioButton)ventana.Controls.Find("_RBHabitacion", true).Single()).Checked = true;
+                ((ListBox)ventana.Controls.Find("_LBTerminales", true).Single()).Items.AddRange(terminales.Select(t => new ParCombo("T" + t, t)).ToArray());
+                MethodInfo boton = ventana.GetType().GetMethod("_Botonxcfg_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+                return ventana.BeginInvoke(new Action(() => boton.Invoke(ventana, new object[] { null, EventArgs.Empty })));
+            });
+            // The file is chosen in the open dialog as a user does: its name typed, then Open.
+            Form dialogo = null;
+            Assert.True(Programa.Esperar(() => (dialogo = Programa.EnVentana(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm"))) != null));
+            Programa.EnVentana(() =>
+            {
+                object abrir = ServicioTelefoniaTests.Campo(dialogo, "owner");
+                ((ComboBox)ServicioTelefoniaTests.Campo(abrir, "fileNameComboBox")).Text = fichero;
+                ((Button)ServicioTelefoniaTests.Campo(abrir, "openSaveButton")).PerformClick();
+                return 0;
+            });
+
+            Assert.All(terminales, t => Assert.True(EnCola(t, 40, e => e.Valor == "2")));
+            File.Delete(fichero);
         }
 
         // Job 6: a job stored in SAT_ProgramacionPendientes is queued by the 10 s pass and a free LineaFenbenia dials the
