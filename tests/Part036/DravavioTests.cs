@@ -277,5 +277,13 @@ namespace PAServidor.Tests.Part036
             Assert.True(Programa.Esperar(() => fila()?.Contains("MEDIP 36") == true));
             Assert.True(Programa.Esperar(() => Programa.EnVentana(() => ((DataGridView)_F.Servicio.Ventana.Controls.Find("_DGVMensajes", true).Single()).Rows.Count > 0)));
         }
+
+        [Fact]
+        public void Ventana_LasEtiquetasNoTapanLaRejilla()
+        {
+            // Opened as from the main window (its first page, Terminales): the grid lies whole in its panel, below the labels.
+            Control[] c = Programa.EnVentana(() => { _F.Servicio.Ventana.Show(); return new[] { "_GridClientes", "kryptonLabel1", "LEstado" }.Select(n => _F.Servicio.Ventana.Controls.Find(n, true).Single()).ToArray(); });
+            Assert.True(Programa.EnVentana(() => c[0].Parent.ClientRectangle.Contains(c[0].Bounds) && !c.Skip(1).Any(l => l.Bounds.IntersectsWith(c[0].Bounds))));
+        }
     }
 }

@@ -294,5 +294,13 @@ namespace PAServidor.Tests.Part050
                 .Cast<DataGridViewRow>().Select(r => r.Cells.Cast<DataGridViewCell>().Select(c => c.Value?.ToString()).ToArray()).FirstOrDefault(r => r[1] == "PT50"));
             Assert.True(Programa.Esperar(() => fila()?[2] == "127.0.0.1"));
         }
+
+        [Fact]
+        public void Ventana_LasEtiquetasNoTapanLaRejilla()
+        {
+            // Opened as from the main window (its first page, Pantallas táctiles): the grid lies whole in its panel, below the labels.
+            Control[] c = Programa.EnVentana(() => { _F.Servicio.Ventana.Show(); return new[] { "_GridClientes", "kryptonLabel1", "LEstado" }.Select(n => _F.Servicio.Ventana.Controls.Find(n, true).Single()).ToArray(); });
+            Assert.True(Programa.EnVentana(() => c[0].Parent.ClientRectangle.Contains(c[0].Bounds) && !c.Skip(1).Any(l => l.Bounds.IntersectsWith(c[0].Bounds))));
+        }
     }
 }
