@@ -546,7 +546,7 @@ CREATE TABLE MIG_Migracion (
     Migrado BIT NOT NULL DEFAULT 1
 );
 
-INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-200, 'Recurso Qualeto');
+INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-205, 'Recurso Qualeto');
 INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-201, 'Tarjeta Wiegand');
 INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-202, 'Tarjeta MifareDESFire/UHF');
 INSERT INTO REC_TipoRecursos (ID, Nombre) VALUES (-203, 'TAG médico');

@@ -13,7 +13,7 @@ namespace BD
             Tirador_Inalambrico = -8,
             UCRPort = -9,
             // Migrations (Servicio_Migracion): cards and the medical tag.
-            RecursoQualeto = -200,
+            RecursoQualeto = -205,
             Wiegand = -201,
             SistemaDeControl_DoorEnvironment_MifareDESFire_ASIC_UHF_GEN_Based = -202,
             TAG_Medico = -203,

@@ -102,9 +102,9 @@ namespace BD
             TerminalTelefonia = EnumTipoSistema.TERMINALFISICO_INTELIGENTE
         }
 
-        /// <summary>Whether resources of the type are room terminals.</summary>
+        /// <summary>Whether resources of the type are room terminals (the bedside and IP terminals, and Belrimex's).</summary>
         public static bool EsTerminal(int idTipoRecurso) =>
-            idTipoRecurso == (int)EnumTipoSistema.TERMINALFISICO_INTELIGENTE || idTipoRecurso == (int)PAComun.PARecursoTipo.TerminalBELRIMEX;
+            PAComun.GlobalVariables.ListaTiposRecursoTerminal.Contains(idTipoRecurso) || idTipoRecurso == (int)PAComun.PARecursoTipo.TerminalBELRIMEX;
     }
 
     /// <summary>The kinds of action a terminal reports on an alarm (the alarm's action types).</summary>

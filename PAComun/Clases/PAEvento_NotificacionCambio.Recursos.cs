@@ -12,6 +12,6 @@ namespace PAComun.Clases
             public int IDTipoRecurso { get; set; }
         }
 
-        public List<RecursoModificado> RecursosModificados { get; set; }
+        public List<RecursoModificado> RecursosModificados { get; set; } = new List<RecursoModificado>();
     }
 }

@@ -20,7 +20,7 @@ namespace PAComun.ConfiguracionRecursosXML
     /// <summary>NX0390 keypad/display on a terminal's bus (module ModuloBus); it may also have its own IP link.</summary>
     public partial class NX0390 : Dispositivo_IP
     {
-        public enum EnumModulo { Base = 0 }
+        public enum EnumModulo { Base = 0, Modulo1, Modulo2, Modulo3, Modulo4, Modulo5, Modulo6, Modulo7, Modulo8, Modulo9, Modulo10, Modulo11, Modulo12, Modulo13, Modulo14, Modulo15 }
 
         public EnumModulo ModuloBus { get; set; }
         public bool UsarConexionIP { get; set; }
@@ -32,7 +32,7 @@ namespace PAComun.ConfiguracionRecursosXML
     /// <summary>NX0392 input board on a terminal's bus.</summary>
     public partial class NX0392 : ConfiguracionRecursoXML
     {
-        public enum EnumModulo { Base = 0 }
+        public enum EnumModulo { Base = 0, Modulo1, Modulo2, Modulo3, Modulo4, Modulo5, Modulo6, Modulo7, Modulo8, Modulo9, Modulo10, Modulo11, Modulo12, Modulo13, Modulo14, Modulo15 }
 
         public EnumModulo ModuloBus { get; set; }
         public bool SoloInicioTarjeta { get; set; }

@@ -68,6 +68,58 @@ namespace PAServidor.Tests.Part034
             Assert.True(Programa.Esperar(() => Log().Any(m => m != null && m.StartsWith("Recibido mensaje Desconocido") && m.Contains("GET_NADA"))));
         }
 
+        [Fact]
+        public void GetPacientes_ListaLosClientesDeLaHabitacionDeUnTerminalIP()
+        {
+            // Issue 74 job 1: a client placed in a room whose terminal is an IP terminal (−500) is that terminal's patient.
+            int terminal, cama, habitacion, cliente, plaza;
+            using (global::BD.BDDataContext dc = new global::BD.BDDataContext())
+            {
+                var zona = new global::BD.PLA_Zona { Nombre = "Habitación 1074", IDPadre = _E.IDHabitacion, IDTipoZona = 1 };
+                var p = new global::BD.PLA_Plaza { Nombre = "Cama 1074" };
+                var persona = new global::BD.PAC_Persona { NombreCompleto = "Paciente 1074", Activo = true };
+                dc.PLA_Zonas.InsertOnSubmit(zona);
+                dc.PLA_Plazas.InsertOnSubmit(p);
+                dc.PAC_Personas.InsertOnSubmit(persona);
+                dc.SubmitChanges();
+                var c = new global::BD.PLA_Zona { Nombre = "Cama 1074", IDPadre = zona.ID, IDPlaza = p.ID };
+                var t = new global::BD.REC_Recurso { Nombre = "Terminal 1074", IDTipoRecurso = -500, IDZona = zona.ID, Configuracion = "<NewTerminalIP><DireccionIP>127.0.0.4</DireccionIP></NewTerminalIP>" };
+                dc.PLA_Zonas.InsertOnSubmit(c);
+                dc.REC_Recursos.InsertOnSubmit(t);
+                dc.CLI_Clientes.InsertOnSubmit(new global::BD.CLI_Cliente { IDPersona = persona.ID });
+                dc.PLA_AsignacionPlazas.InsertOnSubmit(new global::BD.PLA_AsignacionPlaza { IDCliente = persona.ID, IDPlaza = p.ID, FechaInicio = DateTime.Now });
+                dc.SubmitChanges();
+                (terminal, cama, habitacion, cliente, plaza) = (t.ID, c.ID, zona.ID, persona.ID, p.ID);
+            }
+            try
+            {
+                Programa.Servidor.EnviarEvento(null, new PAComun.Clases.PAEvento_NotificacionCambio { Tipo = PAComun.Clases.PAEvento_NotificacionCambio.TipoNotificacion.ConfigModificadaReglasAlarma });
+                Assert.NotNull(_E.Consola.Esperar("CONFIG_CONEXIONES", x => x.Descendants().Any(e => e.Value == "127.0.0.4")));
+                _E.Consola.Enviar("<GET_PACIENTES><IP>127.0.0.4</IP></GET_PACIENTES>");
+                Assert.NotNull(_E.Consola.Esperar("PACIENTES_TERMINAL", x => x.Descendants().Any(e => e.Value == "Paciente 1074")));
+            }
+            finally
+            {
+                using (global::BD.BDDataContext dc = new global::BD.BDDataContext())
+                {
+                    dc.ExecuteCommand("DELETE FROM REC_Recursos WHERE ID = {0}", terminal);
+                    dc.ExecuteCommand("DELETE FROM PLA_Zonas WHERE ID = {0} OR ID = {1}", cama, habitacion);
+                    dc.ExecuteCommand("DELETE FROM PLA_AsignacionPlazas WHERE IDCliente = {0}", cliente);
+                    dc.ExecuteCommand("DELETE FROM CLI_Clientes WHERE IDPersona = {0}", cliente);
+                    dc.ExecuteCommand("DELETE FROM PAC_Personas WHERE ID = {0}", cliente);
+                    dc.ExecuteCommand("DELETE FROM PLA_Plaza WHERE ID = {0}", plaza);
+                }
+            }
+        }
+
+        [Fact]
+        public void CambioDeZonasSinListaDeRecursos_SeAtiendeHastaRefrescarLasConsolas()
+        {
+            // Issue 74 job 2: the notice is sent without RecursosModificados.
+            Programa.Servidor.EnviarEvento(null, new PAComun.Clases.PAEvento_NotificacionCambio { Tipo = PAComun.Clases.PAEvento_NotificacionCambio.TipoNotificacion.ConfigModificadaZonas });
+            Assert.True(Programa.Esperar(() => Log().Contains("Refrescando las consolas en el servidor UDP")));
+        }
+
         private void RenombrarConsola(string nombre)
         {
             using (global::BD.BDDataContext dc = new global::BD.BDDataContext())
