@@ -159,6 +159,10 @@ namespace PAServidor.Tests.Part056
             Assert.True(Programa.Esperar(() => Programa.EnVentana(() => rejilla.Rows.Cast<DataGridViewRow>().Count(f => (int)f.Tag >= 9003)) == 2));
             string[] ids = Programa.EnVentana(() => rejilla.Rows.Cast<DataGridViewRow>().Where(f => (int)f.Tag >= 9003).Select(f => (string)f.Cells[0].Value + "/" + f.Cells[1].Value).ToArray());
             Assert.Equal(new[] { "9003/Espere", "9004/Alarma" }, ids);
+            // Opened as from the main window: the list's group lies whole in its page, clear of the button, and the
+            // progress label (shown while generating) lies clear of the list.
+            Control[] c = Programa.EnVentana(() => { servicio.Ventana.Show(); return new[] { "kryptonHeaderGroup3", "_BAutoGenerar", "_DGListaMensajes", "_LGenerando" }.Select(n => servicio.Ventana.Controls.Find(n, true).Single()).ToArray(); });
+            Assert.True(Programa.EnVentana(() => c[0].Parent.ClientRectangle.Contains(c[0].Bounds) && !c[1].Bounds.IntersectsWith(c[0].Bounds) && c[2].Parent.ClientRectangle.Contains(c[2].Bounds) && !c[3].Bounds.IntersectsWith(c[2].Bounds)));
         }
 
         // The window's "P" plays a prerecorded message (here, with no sound device, nothing) and the program stays up:
