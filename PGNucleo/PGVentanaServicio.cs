@@ -93,7 +93,9 @@ namespace PGNucleo
                 _ListaCategorias.Items.Add(categoria);
             if (_ListaCategorias.Items.Count > 0)
                 _ListaCategorias.SelectedIndex = 0;
-            ActualizarControles();
+            // A service's window reads what only a started service has; starting it refreshes the window.
+            if (Servicio == null || Servicio.Iniciado)
+                ActualizarControles();
         }
 
         private void MostrarCategoria(PGCategoriaVentana categoria)

@@ -159,6 +159,17 @@ namespace PAServidor.Tests.Part022
                 m.Dispose();
         }
 
+        // The main window opens the window of a stopped service (as it lists those with no licence) and goes on: the
+        // window's first refresh read what only a started service has, and Mono ended the window thread on it.
+        [Fact]
+        public void Ventana_DelServicioDetenido_SeAbreSinCerrarElPrograma()
+        {
+            Servicio nuevo = new Servicio(); // as the program has it before any start
+            Programa.EnVentana(() => { nuevo.Ventana.Show(); return 0; });
+            Assert.True(Programa.EnVentana(() => nuevo.Ventana.Visible && Programa.Ventana.Visible));
+            Programa.EnVentana(() => { nuevo.Ventana.Dispose(); return 0; });
+        }
+
         [Fact]
         public void Inicio_GuardaLosPuertosDelEquipoYMuestraUnaFilaPorModem()
         {
