@@ -145,7 +145,7 @@ namespace PAServidor.Tests.Part038
             }
         }
 
-        [Fact(Skip = "In a full run after 027's tests the window's thread stops answering for over a minute during this test: cause not found yet")]
+        [Fact]
         public void Ventana_DispositivosLogYMenu()
         {
             Pedir("/iclock/ping?SN=ZK38");
@@ -153,18 +153,19 @@ namespace PAServidor.Tests.Part038
             DataGridView log = (DataGridView)v.Controls.Find("_DGVLog", true).Single();
             Assert.True(Programa.Esperar(() => Programa.EnVentana(() => ((DataGridView)v.Controls.Find("_DGVDevice", true).Single()).Rows
                 .Cast<DataGridViewRow>().Any(r => (string)r.Cells["C_Dev_SerialNumber"].Value == "ZK38" && r.Cells["C_Dev_Status"].Value != null))));
-            Func<string, KryptonContextMenuItem> menu = texto => Programa.EnVentana(() =>
+            // Runs on the window's thread (inside EnVentana): a call of EnVentana from there would wait on itself.
+            Func<string, KryptonContextMenuItem> menu = texto =>
             {
                 typeof(FServicio_IntegracionZKTecoProfaceX).GetMethod("_DGVLog_CellMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(v, new object[] { log, new DataGridViewCellMouseEventArgs(0, 0, 0, 0, new MouseEventArgs(MouseButtons.Right, 1, 0, 0, 0)) });
                 var m = (KryptonContextMenu)typeof(FServicio_IntegracionZKTecoProfaceX).GetField("_Menu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(v);
                 return ((KryptonContextMenuItems)m.Items[0]).Items.OfType<KryptonContextMenuItem>().Single(i => i.Text.StartsWith(texto));
-            });
+            };
             Assert.True(Programa.Esperar(() => Programa.EnVentana(() => log.Rows.Count > 0)));
             Programa.EnVentana(() => { menu("Limpiar").PerformClick(); return 0; });
             Assert.Equal(0, Programa.EnVentana(() => log.Rows.Count));
             Programa.EnVentana(() => { menu("Mostrar mensajes de DEBUG").PerformClick(); return 0; });
-            Assert.NotNull(menu("Ignorar mensajes de DEBUG"));
+            Assert.NotNull(Programa.EnVentana(() => menu("Ignorar mensajes de DEBUG")));
             Programa.EnVentana(() => { menu("Ignorar").PerformClick(); return 0; });
         }
     }

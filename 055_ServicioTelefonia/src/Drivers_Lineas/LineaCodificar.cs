@@ -817,11 +817,13 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                             // acted on, so answers meant for another call or
                                             // another line are ignored.
                                             _ConsultaEsperada = consulta.GUID;
-                                            _ControlLineas.Servicio.Servidor.EnviarEvento(_ControlLineas.Servicio, consulta);
                                             if (!SiguienteCampo())
                                             {
                                                 _NoHayMas = true;
                                             }
+                                            // Sent once the field has moved on: its reply (OnEventoRecibido,
+                                            // on the event thread) may come before this thread goes on.
+                                            _ControlLineas.Servicio.Servidor.EnviarEvento(_ControlLineas.Servicio, consulta);
                                             return;
                                         }
                                     }
@@ -843,11 +845,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                     {
                                         consulta.IDPersona = int.Parse(campoPersona.Valor);
                                         _ConsultaEsperada = consulta.GUID;
-                                        _ControlLineas.Servicio.Servidor.EnviarEvento(_ControlLineas.Servicio, consulta);
                                         if (!SiguienteCampo())
                                         {
                                             _NoHayMas = true;
                                         }
+                                        // Sent once the field has moved on, as above.
+                                        _ControlLineas.Servicio.Servidor.EnviarEvento(_ControlLineas.Servicio, consulta);
                                         return;
                                     }
 
@@ -932,8 +935,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                     }
                                 }
                                 codificar.FechaCodificacion = _FechaDescolgado;
-                                Guid petGUID = _ControlLineas.Servicio.EjecutarCodificacion(codificar);
-                                _EjecucionEsperada = petGUID;
+                                // Its reply may come (on the event thread) before the GUID is noted: it
+                                // waits for this lock in OnEventoRecibido.
+                                lock (this)
+                                {
+                                    _EjecucionEsperada = _ControlLineas.Servicio.EjecutarCodificacion(codificar);
+                                }
 
 
                             }
@@ -1446,7 +1453,10 @@ namespace Servicio_Telefonia.Drivers_Lineas
                 var res = evento as RespuestaCodificacion;
                 // Replies for other requests are ignored. Every known result arms COLGAR, so the
                 // call ends after its closing prompt.
-                if (_EjecucionEsperada.HasValue && (_EjecucionEsperada.Value == res.Referencia))
+                bool esperada;
+                lock (this)
+                    esperada = _EjecucionEsperada.HasValue && (_EjecucionEsperada.Value == res.Referencia);
+                if (esperada)
                 {
                     this.StopBuffer();
                     _ColgarAlAcabar = EstadoColgarAcabar.COLGAR;
