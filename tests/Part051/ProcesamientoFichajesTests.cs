@@ -61,7 +61,7 @@ namespace PAServidor.Tests.Part051
         {
             PREA_TipoHora normal = tipo.IDTipoAccion == (int)Accion.InicioPeriodo ? _Normal : null;
             DateTime hora = Ahora.AddMinutes(minutos);
-            PREA_FichajeTeorico teorico = new PREA_FichajeTeorico { IDTrabajador = trabajador.IDPersona, Fecha = Ahora.Date, Minutos = (int)(hora - Ahora.Date).TotalMinutes, PREA_TipoIncidencia = tipo, IDFichajesTeoricos = 1, PREA_TipoHora = normal };
+            PREA_FichajeTeorico teorico = new PREA_FichajeTeorico { IDTrabajador = trabajador.IDPersona, Fecha = Ahora.Date, Minutos = (int)Math.Floor((hora - Ahora.Date).TotalMinutes), PREA_TipoIncidencia = tipo, IDFichajesTeoricos = 1, PREA_TipoHora = normal };
             _Dc.PREA_FichajeTeoricos.InsertOnSubmit(teorico);
             _Dc.SubmitChanges();
             return teorico;
