@@ -189,21 +189,27 @@ namespace PAServidor.Tests.Part016
             Assert.True(Programa.Esperar(() => fila().FechaFin != null));
         }
 
-        // Issue 73, job 3: an edited notice keeps its new schedule in SBA_Avisos.
-        [Fact]
-        public void EditarAviso_GuardaLaNuevaProgramacion()
+        /// <summary>Creates a live periodic notice of the system, any resource, from that time on; its ID.</summary>
+        private static int CrearAvisoPeriodico(string texto, DateTime inicio)
         {
-            Iniciar();
             Sonda creados = Sonda.Escuchar(typeof(SAEvento_NuevoAvisoCreado));
             Programa.Servidor.EnviarEvento(null, new SAEvento_CrearNuevoAviso
             {
                 Aviso = new SAAviso
                 {
-                    IDTipoAviso = 1, Texto = "Aviso a editar", TipoAsignacion = SATipoAsignacionAviso.CualquierRecurso, Origen = new SAActorAviso_Sistema(),
-                    Programacion = new SAProgramacionAviso_Periodico { FechaInicio = DateTime.Now.AddHours(1) }
+                    IDTipoAviso = 1, Texto = texto, TipoAsignacion = SATipoAsignacionAviso.CualquierRecurso, Origen = new SAActorAviso_Sistema(),
+                    Programacion = new SAProgramacionAviso_Periodico { FechaInicio = inicio }
                 }
             });
-            int id = creados.Esperar<SAEvento_NuevoAvisoCreado>(x => x.Aviso.Texto == "Aviso a editar").Aviso.IDAviso.Value;
+            return creados.Esperar<SAEvento_NuevoAvisoCreado>(x => x.Aviso.Texto == texto).Aviso.IDAviso.Value;
+        }
+
+        // Issue 73, job 3: an edited notice keeps its new schedule in SBA_Avisos.
+        [Fact]
+        public void EditarAviso_GuardaLaNuevaProgramacion()
+        {
+            Iniciar();
+            int id = CrearAvisoPeriodico("Aviso a editar", DateTime.Now.AddHours(1));
 
             Programa.Servidor.EnviarEvento(null, new SAEvento_EditarAviso { Aviso = new SAAviso
             {
@@ -223,16 +229,7 @@ namespace PAServidor.Tests.Part016
         public void FinalizarAviso_TerminaLaProgramacion()
         {
             Iniciar();
-            Sonda creados = Sonda.Escuchar(typeof(SAEvento_NuevoAvisoCreado));
-            Programa.Servidor.EnviarEvento(null, new SAEvento_CrearNuevoAviso
-            {
-                Aviso = new SAAviso
-                {
-                    IDTipoAviso = 1, Texto = "Aviso periódico", TipoAsignacion = SATipoAsignacionAviso.CualquierRecurso, Origen = new SAActorAviso_Sistema(),
-                    Programacion = new PAComun.Clases.Areas.SistemaAvisos.Clases.SAProgramacionAviso.SAProgramacionAviso_Periodico { FechaInicio = DateTime.Now.AddMinutes(-1) }
-                }
-            });
-            int id = creados.Esperar<SAEvento_NuevoAvisoCreado>(x => x.Aviso.Texto == "Aviso periódico").Aviso.IDAviso.Value;
+            int id = CrearAvisoPeriodico("Aviso periódico", DateTime.Now.AddMinutes(-1));
 
             Programa.Servidor.EnviarEvento(null, new SAEvento_FinalizarAviso { IDAviso = id });
 
