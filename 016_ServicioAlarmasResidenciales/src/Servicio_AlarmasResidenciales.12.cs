@@ -160,6 +160,7 @@ namespace Servicio_AlarmasResidenciales
                         // Null when the trigger had no pending actions; the alarm is still added
                         // and raised.
                         alarma.AccionPendiente = ad.AccionesPendientes.FirstOrDefault();
+                        alarma.UltimaAccionRealizada = ad.AccionesRealizadas.LastOrDefault();
                         alarma.Procesando = false;
                         alarma.GuidAlarma = av.Aviso.GuidAviso;
                         if (av.Aviso.Origen != null && av.Aviso.Origen is SAActorAviso_Recurso)

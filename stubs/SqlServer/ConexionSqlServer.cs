@@ -29,7 +29,8 @@ namespace SqlServer
         {
             _ficheroBD = ficheroBD;
             _ficheroEsquema = ficheroEsquema;
-            _conexion = new SqliteConnection("Data Source=" + ficheroBD + ";Version=3;Default Timeout=30");
+            // BinaryGUID=False: a Guid is kept as its text, as it reads back from a TEXT column (SBA_Avisos.UUIDInterno)
+            _conexion = new SqliteConnection("Data Source=" + ficheroBD + ";Version=3;Default Timeout=30;BinaryGUID=False");
         }
 
         internal SqliteConnection ConexionSqlite { get { return _conexion; } }
@@ -184,7 +185,7 @@ namespace SqlServer
 
         protected override DbConnection DbConnection { get { return _conexion; } }
         public override IsolationLevel IsolationLevel { get { return Transaccion.IsolationLevel; } }
-        public override void Commit() { LectorSqlServer.VaciarOtros(_conexion); Transaccion.Commit(); }
+        public override void Commit() { Transaccion.Commit(); }
         public override void Rollback() { Transaccion.Rollback(); }
 
         protected override void Dispose(bool disposing)
@@ -232,12 +233,10 @@ namespace SqlServer
             _comando.Connection = _conexion.ConexionSqlite;
             _comando.Transaction = _transaccion == null ? null : _transaccion.Transaccion;
             _comando.CommandText = ConexionSqlServer.TraducirSql(CommandText);
-            if (_transaccion == null && !Regex.IsMatch(_comando.CommandText, @"^\s*SELECT\b", RegexOptions.IgnoreCase))
-                LectorSqlServer.VaciarOtros(_conexion);
             return _comando;
         }
 
-        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) { return new LectorSqlServer(Preparar().ExecuteReader(behavior), _conexion); }
+        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) { return new LectorSqlServer(Preparar().ExecuteReader(behavior)); }
         public override int ExecuteNonQuery() { return Preparar().ExecuteNonQuery(); }
         public override object ExecuteScalar() { return Preparar().ExecuteScalar(); }
 
@@ -250,42 +249,29 @@ namespace SqlServer
 
     /// <summary>
     /// Lector de <see cref="ComandoSqlServer"/>. SQLite mantiene bloqueada la base mientras una sentencia tiene filas por leer,
-    /// y quien escribe por otra conexión en el mismo hilo (p. ej. dentro de un foreach sobre una consulta de LINQ to SQL)
-    /// no podría confirmar nunca ("database is locked"); SQL Server suelta cada fila leída. Antes de esa escritura, los
-    /// lectores abiertos del hilo en otras conexiones leen el resto de su resultado y lo dan desde memoria.
+    /// y una escritura de otra conexión, de este hilo o de otro, no podría confirmar hasta que se lean ("database is locked");
+    /// SQL Server suelta cada fila leída. Por eso el lector lee todas las filas de su resultado al abrirse y las da desde memoria.
     /// </summary>
     public class LectorSqlServer : DbDataReader
     {
-        [ThreadStatic] private static System.Collections.Generic.List<WeakReference<LectorSqlServer>> _abiertos;
         private readonly SqliteDataReader _lector;
-        private readonly ConexionSqlServer _conexion;
         private System.Collections.Generic.Queue<object[]> _resto;
+        private bool _conFilas;
         private object[] _fila;
-        private bool _enFila;
 
-        internal LectorSqlServer(SqliteDataReader lector, ConexionSqlServer conexion)
+        internal LectorSqlServer(SqliteDataReader lector)
         {
             _lector = lector;
-            _conexion = conexion;
-            if (_abiertos == null) _abiertos = new System.Collections.Generic.List<WeakReference<LectorSqlServer>>();
-            _abiertos.RemoveAll(w => !w.TryGetTarget(out LectorSqlServer l) || l._lector.IsClosed);
-            _abiertos.Add(new WeakReference<LectorSqlServer>(this));
-        }
-
-        internal static void VaciarOtros(ConexionSqlServer conexion)
-        {
-            if (_abiertos != null)
-                foreach (WeakReference<LectorSqlServer> w in _abiertos.ToArray())
-                    if (w.TryGetTarget(out LectorSqlServer l) && l._conexion != conexion && !l._lector.IsClosed && l._resto == null)
-                        l.Vaciar();
+            Vaciar();
         }
 
         private void Vaciar()
         {
-            _fila = _enFila ? Leer() : null;
+            _fila = null;
             _resto = new System.Collections.Generic.Queue<object[]>();
             while (_lector.Read())
                 _resto.Enqueue(Leer());
+            _conFilas = _resto.Count > 0;
         }
 
         private object[] Leer()
@@ -309,13 +295,12 @@ namespace SqlServer
         private static readonly System.Globalization.CultureInfo Inv = System.Globalization.CultureInfo.InvariantCulture;
         public override bool Read()
         {
-            if (_resto == null) return _enFila = _lector.Read();
             _fila = _resto.Count > 0 ? _resto.Dequeue() : null;
-            return _enFila = _fila != null;
+            return _fila != null;
         }
-        public override bool NextResult() { _resto = null; _fila = null; _enFila = false; return _lector.NextResult(); }
+        public override bool NextResult() { if (!_lector.NextResult()) return false; Vaciar(); return true; }
         public override int FieldCount { get { return _lector.FieldCount; } }
-        public override bool HasRows { get { return _lector.HasRows; } }
+        public override bool HasRows { get { return _conFilas; } }
         public override bool IsClosed { get { return _lector.IsClosed; } }
         public override int RecordsAffected { get { return _lector.RecordsAffected; } }
         public override int Depth { get { return _lector.Depth; } }
@@ -330,39 +315,35 @@ namespace SqlServer
         protected override void Dispose(bool disposing) { if (disposing) _lector.Dispose(); base.Dispose(disposing); }
         public override System.Collections.IEnumerator GetEnumerator() { return new DbEnumerator(this); }
 
-        public override object GetValue(int i) { return _resto == null ? _lector.GetValue(i) : Valor(i); }
+        public override object GetValue(int i) { return Valor(i); }
         public override int GetValues(object[] valores)
         {
-            if (_resto == null) return _lector.GetValues(valores);
             int n = Math.Min(valores.Length, _fila.Length);
             for (int i = 0; i < n; i++) valores[i] = Valor(i);
             return n;
         }
-        public override bool IsDBNull(int i) { return _resto == null ? _lector.IsDBNull(i) : Valor(i) is DBNull; }
-        public override bool GetBoolean(int i) { return _resto == null ? _lector.GetBoolean(i) : Convert.ToBoolean(Valor(i), Inv); }
-        public override byte GetByte(int i) { return _resto == null ? _lector.GetByte(i) : Convert.ToByte(Valor(i), Inv); }
-        public override char GetChar(int i) { return _resto == null ? _lector.GetChar(i) : Valor(i) is string s ? s[0] : Convert.ToChar(Valor(i), Inv); }
-        public override short GetInt16(int i) { return _resto == null ? _lector.GetInt16(i) : Convert.ToInt16(Valor(i), Inv); }
-        public override int GetInt32(int i) { return _resto == null ? _lector.GetInt32(i) : Convert.ToInt32(Valor(i), Inv); }
-        public override long GetInt64(int i) { return _resto == null ? _lector.GetInt64(i) : Convert.ToInt64(Valor(i), Inv); }
-        public override float GetFloat(int i) { return _resto == null ? _lector.GetFloat(i) : Convert.ToSingle(Valor(i), Inv); }
-        public override double GetDouble(int i) { return _resto == null ? _lector.GetDouble(i) : Convert.ToDouble(Valor(i), Inv); }
-        public override decimal GetDecimal(int i) { return _resto == null ? _lector.GetDecimal(i) : Convert.ToDecimal(Valor(i), Inv); }
-        public override string GetString(int i) { return _resto == null ? _lector.GetString(i) : Convert.ToString(Valor(i), Inv); }
+        public override bool IsDBNull(int i) { return Valor(i) is DBNull; }
+        public override bool GetBoolean(int i) { return Convert.ToBoolean(Valor(i), Inv); }
+        public override byte GetByte(int i) { return Convert.ToByte(Valor(i), Inv); }
+        public override char GetChar(int i) { return Valor(i) is string s ? s[0] : Convert.ToChar(Valor(i), Inv); }
+        public override short GetInt16(int i) { return Convert.ToInt16(Valor(i), Inv); }
+        public override int GetInt32(int i) { return Convert.ToInt32(Valor(i), Inv); }
+        public override long GetInt64(int i) { return Convert.ToInt64(Valor(i), Inv); }
+        public override float GetFloat(int i) { return Convert.ToSingle(Valor(i), Inv); }
+        public override double GetDouble(int i) { return Convert.ToDouble(Valor(i), Inv); }
+        public override decimal GetDecimal(int i) { return Convert.ToDecimal(Valor(i), Inv); }
+        public override string GetString(int i) { return Convert.ToString(Valor(i), Inv); }
         public override DateTime GetDateTime(int i)
         {
-            if (_resto == null) return _lector.GetDateTime(i);
             return Valor(i) is string s ? DateTime.Parse(s, Inv) : Convert.ToDateTime(Valor(i), Inv);
         }
         public override Guid GetGuid(int i)
         {
-            if (_resto == null) return _lector.GetGuid(i);
             object v = Valor(i);
             return v is Guid g ? g : v is byte[] b ? new Guid(b) : new Guid(Convert.ToString(v, Inv));
         }
         public override long GetBytes(int i, long desde, byte[] destino, int inicio, int largo)
         {
-            if (_resto == null) return _lector.GetBytes(i, desde, destino, inicio, largo);
             byte[] b = (byte[])Valor(i);
             if (destino == null) return b.Length;
             int n = (int)Math.Max(0, Math.Min(largo, b.Length - desde));
@@ -371,7 +352,6 @@ namespace SqlServer
         }
         public override long GetChars(int i, long desde, char[] destino, int inicio, int largo)
         {
-            if (_resto == null) return _lector.GetChars(i, desde, destino, inicio, largo);
             string s = GetString(i);
             if (destino == null) return s.Length;
             int n = (int)Math.Max(0, Math.Min(largo, s.Length - desde));

@@ -34,6 +34,21 @@ namespace PAServidor.Tests.Part016
             }
         }
 
+        /// <summary>A room whose alarm rule notifies one console at once and another 1 s later: the room's ID.</summary>
+        static int Regla(string habitacion, int consola, int consolaRetrasada)
+        {
+            int zona = Zona(habitacion);
+            using (BDDataContext dc = new BDDataContext())
+            {
+                ConfiguracionAccionesAlarma acciones = new ConfiguracionAccionesAlarma();
+                acciones.AccionesAlarma.Add(new AccionAlarma_EnviarConsolaEnfermera { ConsolasEnfermera = { consola } });
+                acciones.AccionesAlarma.Add(new AccionAlarma_EnviarConsolaEnfermera { Retraso = 1, ConsolasEnfermera = { consolaRetrasada } });
+                dc.SAT_ReglaAlarmas.InsertOnSubmit(new SAT_ReglaAlarma { IDZona = zona, Configuracion = acciones.Serializar() });
+                dc.SubmitChanges();
+            }
+            return zona;
+        }
+
         static bool Realizada(int idAviso, SATipoAccionAlarma tipo) => Programa.Esperar(() =>
         {
             using (BDDataContext dc = new BDDataContext())
@@ -202,15 +217,7 @@ namespace PAServidor.Tests.Part016
         public void Consola_AlarmaSinAceptarYAceptada()
         {
             Iniciar();
-            int zona = Zona("Hab consola 73");
-            using (BDDataContext dc = new BDDataContext())
-            {
-                ConfiguracionAccionesAlarma acciones = new ConfiguracionAccionesAlarma();
-                acciones.AccionesAlarma.Add(new AccionAlarma_EnviarConsolaEnfermera { ConsolasEnfermera = { 7300 } });
-                acciones.AccionesAlarma.Add(new AccionAlarma_EnviarConsolaEnfermera { Retraso = 1, ConsolasEnfermera = { 7301 } });
-                dc.SAT_ReglaAlarmas.InsertOnSubmit(new SAT_ReglaAlarma { IDZona = zona, Configuracion = acciones.Serializar() });
-                dc.SubmitChanges();
-            }
+            int zona = Regla("Hab consola 73", 7300, 7301);
             Sonda sonda = Sonda.Escuchar(typeof(NotificarAlarmaEnConsolaEnfermera), typeof(RespuestaAlarmasPendientesConsola));
             CrearAlarma alarma = Alarma(0, "Alarma de consola", zona);
             alarma.Aviso.Origen = SAActorAviso.De(SATipoActor.Trabajador, 7373);
@@ -225,6 +232,27 @@ namespace PAServidor.Tests.Part016
             Assert.Equal(1, estado());
             Programa.Servidor.EnviarEvento(null, new GenerarAceptacion { Aceptacion = new Aceptacion { IDAviso = id, FechaAceptacion = DateTime.Now } });
             Assert.True(Programa.Esperar(() => estado() == 2));
+        }
+
+        // Issue 82: after the engine restarts, the rule's delayed notice gives an accepted alarm as accepted, with its time.
+        [Fact]
+        public void Consola_TrasReiniciar_LaAlarmaAceptadaLlegaAceptada()
+        {
+            var servicio = Iniciar();
+            int zona = Regla("Hab consola 82", 8200, 8201);
+            CrearAlarma alarma = Alarma(0, "Alarma aceptada antes de reiniciar", zona);
+            alarma.Aviso.Origen = SAActorAviso.De(SATipoActor.Trabajador, 8282);
+            int id = Crear(alarma);
+            Programa.Servidor.EnviarEvento(null, new GenerarAceptacion { Aceptacion = new Aceptacion { IDAviso = id, FechaAceptacion = DateTime.Now } });
+            Assert.True(Realizada(id, SATipoAccionAlarma.Aceptar));
+            Sonda sonda = Sonda.Escuchar(typeof(NotificarAlarmaEnConsolaEnfermera));
+
+            Programa.Servidor.FinalizarServicio(servicio);
+            Programa.Servidor.IniciarServicio(servicio);
+
+            NotificarAlarmaEnConsolaEnfermera n = sonda.Esperar<NotificarAlarmaEnConsolaEnfermera>(x => x.IDAviso == id && x.IDConsolas.Contains(8201), 10000);
+            Assert.Equal(2, n?.IDEstado);
+            Assert.NotNull(n.FechaAceptacion);
         }
 
         // Issue 73, job 2: a terminal's coding of a new notice makes it, codes it and links it to the coding's presence.

@@ -292,13 +292,38 @@ namespace PAServidor.Tests.Part032
             }
         }
 
+        // Issue 83: the restart comes back up while another service commits (its window lists the devices meanwhile).
         [Fact]
         public void CadaTreintaMinutos_PideReiniciarElServicio()
         {
+            int id = Dispositivo("Tablet R1", new DispositivoAndroid { Identificador = "AND-R1" });
+            Dispositivo("Tablet R2", new DispositivoAndroid { Identificador = "AND-R2" });
+            bool fin = false;
+            Thread otroServicio = new Thread(() =>
+            {
+                using (BDDataContext dc = new BDDataContext())
+                {
+                    REC_Recurso recurso = dc.REC_Recursos.Single(x => x.ID == id);
+                    for (int n = 0; !Volatile.Read(ref fin); n++)
+                    {
+                        recurso.Nombre = "Tablet R1 " + n;
+                        dc.SubmitChanges();
+                    }
+                }
+            });
+            otroServicio.Start();
             Sonda sonda = Sonda.Escuchar(typeof(PGEvento_ReiniciarServicio));
-            for (int i = 0; i < 30; i++)
-                Servicio.ProcesarEvento(new PGEvento_Timer1m());
-            Assert.Equal(37, sonda.Esperar<PGEvento_ReiniciarServicio>().IDServicio);
+            try
+            {
+                for (int i = 0; i < 30; i++)
+                    Servicio.ProcesarEvento(new PGEvento_Timer1m());
+                Assert.Equal(37, sonda.Esperar<PGEvento_ReiniciarServicio>(null, 20000)?.IDServicio);
+            }
+            finally
+            {
+                Volatile.Write(ref fin, true);
+                otroServicio.Join();
+            }
             Assert.Null(sonda.Esperar<PGEvento_ReiniciarServicio>(null, 500));
             EsperarREST();
         }
