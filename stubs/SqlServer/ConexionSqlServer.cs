@@ -258,6 +258,8 @@ namespace SqlServer
         private System.Collections.Generic.Queue<object[]> _resto;
         private bool _conFilas;
         private object[] _fila;
+        // Column types as on the first row: SQLite gives an expression's type by the value it is on
+        private Type[] _tipos;
 
         internal LectorSqlServer(SqliteDataReader lector)
         {
@@ -268,9 +270,13 @@ namespace SqlServer
         private void Vaciar()
         {
             _fila = null;
+            _tipos = null;
             _resto = new System.Collections.Generic.Queue<object[]>();
             while (_lector.Read())
+            {
+                if (_tipos == null) _tipos = Enumerable.Range(0, _lector.FieldCount).Select(_lector.GetFieldType).ToArray();
                 _resto.Enqueue(Leer());
+            }
             _conFilas = _resto.Count > 0;
         }
 
@@ -309,8 +315,17 @@ namespace SqlServer
         public override string GetName(int i) { return _lector.GetName(i); }
         public override int GetOrdinal(string nombre) { return _lector.GetOrdinal(nombre); }
         public override string GetDataTypeName(int i) { return _lector.GetDataTypeName(i); }
-        public override Type GetFieldType(int i) { return _lector.GetFieldType(i); }
-        public override DataTable GetSchemaTable() { return _lector.GetSchemaTable(); }
+        public override Type GetFieldType(int i) { return _tipos != null ? _tipos[i] : _lector.GetFieldType(i); }
+        public override DataTable GetSchemaTable()
+        {
+            DataTable esquema = _lector.GetSchemaTable();
+            if (_tipos == null) return esquema;
+            DataColumn tipo = esquema.Columns[SchemaTableColumn.DataType];
+            tipo.ReadOnly = false;
+            foreach (DataRow f in esquema.Rows)
+                f[tipo] = _tipos[Convert.ToInt32(f[SchemaTableColumn.ColumnOrdinal])];
+            return esquema;
+        }
         public override void Close() { _lector.Close(); }
         protected override void Dispose(bool disposing) { if (disposing) _lector.Dispose(); base.Dispose(disposing); }
         public override System.Collections.IEnumerator GetEnumerator() { return new DbEnumerator(this); }
