@@ -285,7 +285,8 @@ namespace SqlServer
             object[] v = new object[_lector.FieldCount];
             for (int i = 0; i < v.Length; i++)
             {
-                try { v[i] = _lector.GetValue(i); }
+                // a REAL column reads back as float: its value kept whole as double
+                try { v[i] = _lector.GetValue(i); if (v[i] is float) v[i] = _lector.GetDouble(i); }
                 catch (Exception e) { v[i] = System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e); }
             }
             return v;
