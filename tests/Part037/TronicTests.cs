@@ -263,9 +263,9 @@ namespace PAServidor.Tests.Part037
             DataGridView rejilla = (DataGridView)_F.Servicio.Ventana.Controls.Find("LVEstadoIP", true).Single();
             Func<object[]> fila = () => Programa.EnVentana(() => rejilla.Rows.Cast<DataGridViewRow>()
                 .Where(f => (int)f.Cells[0].Value == _F.IDAutomata).Select(f => f.Cells.Cast<DataGridViewCell>().Select(c => c.Value).ToArray()).FirstOrDefault());
-            Assert.True(Programa.Esperar(() => fila() != null, 7000));
+            // The window refreshes every 5 s: a row made before the PLC's link shows it DESCONECTADO until the next tick.
+            Assert.True(Programa.Esperar(() => fila()?[2] as string == "CONECTADO", 12000));
             Assert.Equal("127.0.0.1", fila()[1]);
-            Assert.Equal("CONECTADO", fila()[2]);
         }
     }
 }
