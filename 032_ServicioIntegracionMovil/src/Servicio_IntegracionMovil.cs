@@ -263,8 +263,11 @@ namespace Servicio_IntegracionMovil
                 private void FinalizarWebService()
                 {
                         // The host is null if starting it failed or was never attempted.
+                        // Abort, not Close: under Mono a Close that comes just after the host opened (a restart
+                        // right after a start) is lost by its listener thread and waits out the one-minute CloseTimeout
+                        // on the server's event thread.
                         if (_WebServiceHost != null)
-                                _WebServiceHost.Close();
+                                _WebServiceHost.Abort();
                 }
 
                 internal void EnviarEvento(PGEvento evento)
