@@ -150,14 +150,19 @@ namespace PAServidor.Tests.Part055
                 MethodInfo boton = ventana.GetType().GetMethod("_Botonxcfg_Click", BindingFlags.NonPublic | BindingFlags.Instance);
                 return ventana.BeginInvoke(new Action(() => boton.Invoke(ventana, new object[] { null, EventArgs.Empty })));
             });
-            // The file is chosen in the open dialog as a user does: its name typed, then Open.
+            // The file is chosen in the open dialog as a user does: its folder typed, then Open, then its name, then Open.
+            // (The dialog opens on the folder it last used, kept in ~/.mono; when that folder is gone, Open with a whole
+            // path warns that the shown folder doesn't exist.)
             Form dialogo = null;
             Assert.True(Programa.Esperar(() => (dialogo = Programa.EnVentana(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm"))) != null));
             Programa.EnVentana(() =>
             {
                 object abrir = ServicioTelefoniaTests.Campo(dialogo, "owner");
-                ((ComboBox)ServicioTelefoniaTests.Campo(abrir, "fileNameComboBox")).Text = fichero;
-                ((Button)ServicioTelefoniaTests.Campo(abrir, "openSaveButton")).PerformClick();
+                foreach (string texto in new[] { Path.GetDirectoryName(fichero), Path.GetFileName(fichero) })
+                {
+                    ((ComboBox)ServicioTelefoniaTests.Campo(abrir, "fileNameComboBox")).Text = texto;
+                    ((Button)ServicioTelefoniaTests.Campo(abrir, "openSaveButton")).PerformClick();
+                }
                 return 0;
             });
 
