@@ -243,11 +243,16 @@ namespace PAServidor.Tests.Part016
             CrearAlarma alarma = Alarma(0, "Alarma aceptada antes de reiniciar", zona);
             alarma.Aviso.Origen = SAActorAviso.De(SATipoActor.Trabajador, 8282);
             int id = Crear(alarma);
-            Programa.Servidor.EnviarEvento(null, new GenerarAceptacion { Aceptacion = new Aceptacion { IDAviso = id, FechaAceptacion = DateTime.Now } });
-            Assert.True(Realizada(id, SATipoAccionAlarma.Aceptar));
-            Sonda sonda = Sonda.Escuchar(typeof(NotificarAlarmaEnConsolaEnfermera));
+            // The answer comes once the acceptance is done and the next pending action stored.
+            Sonda respuestas = Sonda.Escuchar(typeof(RespuestaAceptacion));
+            GenerarAceptacion aceptar = new GenerarAceptacion { Aceptacion = new Aceptacion { IDAviso = id, FechaAceptacion = DateTime.Now } };
+            Programa.Servidor.EnviarEvento(null, aceptar);
+            Assert.True(respuestas.Esperar<RespuestaAceptacion>(x => x.Referencia == aceptar.GUID, 25000)?.Resultado);
 
+            // Only the notices of the restarted service count: the running one's delayed notice may still be on its way.
             Programa.Servidor.FinalizarServicio(servicio);
+            Assert.True(Programa.EsperarEventos());
+            Sonda sonda = Sonda.Escuchar(typeof(NotificarAlarmaEnConsolaEnfermera));
             Programa.Servidor.IniciarServicio(servicio);
 
             NotificarAlarmaEnConsolaEnfermera n = sonda.Esperar<NotificarAlarmaEnConsolaEnfermera>(x => x.IDAviso == id && x.IDConsolas.Contains(8201), 10000);

@@ -138,10 +138,14 @@ namespace PAServidor.Tests.Part025
         [Fact]
         public void Diagnostico_FijaElEstadoDeLasAntenas()
         {
-            using (LectorFEIG lector = new LectorFEIG(_F.Puerto))
-                lector.Diagnostico("\t0: No\n\t1: No\n\t2: Sí\n\t3: No");
-            Assert.True(Programa.Esperar(() => "Funcionando".Equals(Fila("_DGVAntenas", _F.IDAntena)?[5]?.ToString())
-                && "Antenas: 1 OK, 2 OK, 3 ERROR, 4 OK".Equals(Fila("_DGVConcentradores", _F.IDConcentrador)?[5])));
+            // The reader repeats its diagnostic, as a reader does: the fixture's 1.2 s reload lists the antennas anew as idle.
+            Assert.True(Programa.Esperar(() =>
+            {
+                using (LectorFEIG lector = new LectorFEIG(_F.Puerto))
+                    lector.Diagnostico("\t0: No\n\t1: No\n\t2: Sí\n\t3: No");
+                return Programa.Esperar(() => "Funcionando".Equals(Fila("_DGVAntenas", _F.IDAntena)?[5]?.ToString())
+                    && "Antenas: 1 OK, 2 OK, 3 ERROR, 4 OK".Equals(Fila("_DGVConcentradores", _F.IDConcentrador)?[5]), 1000);
+            }, 15000));
         }
 
         [Fact]
