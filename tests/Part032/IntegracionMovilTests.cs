@@ -133,6 +133,8 @@ namespace PAServidor.Tests.Part032
         public void Arranque_AbreElServicioYPideLasAlarmas_LaParadaLoCierra()
         {
             Assert.True(Servicio.Iniciado);
+            // Restarts that other tests' Timer1m ticks queued are done first (a tick handled in the first pass may queue one).
+            Assert.True(Programa.EsperarEventos() && Programa.EsperarEventos());
             Sonda sonda = Sonda.Escuchar(typeof(SAEvento_SolicitarAccionesPendientes));
             Programa.Servidor.FinalizarServicio(Servicio);
             try
