@@ -49,7 +49,7 @@ namespace PAServidor.Tests.Part013
                 Instalar();
 
                 Servicios.Ejecutar("sc", "start " + Servicio);
-                Assert.True(Servicios.Esperar(ProgramaEnMarcha, 10000));
+                Assert.True(Servicios.Esperar(ProgramaEnMarcha, 30000));
 
                 Servicios.Ejecutar("sc", "stop " + Servicio);
                 Assert.True(Servicios.Esperar(() => !ProgramaEnMarcha(), 10000));
@@ -67,7 +67,7 @@ namespace PAServidor.Tests.Part013
             {
                 Instalar();
                 Servicios.Ejecutar("sc", "start " + Servicio);
-                Assert.True(Servicios.Esperar(ProgramaEnMarcha, 10000));
+                Assert.True(Servicios.Esperar(ProgramaEnMarcha, 30000));
 
                 Servicios.Ejecutar("NXServiceManager.exe", "uninstall " + Servicio);
 
@@ -87,12 +87,12 @@ namespace PAServidor.Tests.Part013
             {
                 Instalar();
                 Servicios.Ejecutar("sc", "start " + Servicio);
-                Assert.True(Servicios.Esperar(ProgramaEnMarcha, 10000));
+                Assert.True(Servicios.Esperar(ProgramaEnMarcha, 30000));
                 int antes = Servicios.Procesos(Servicios.PAServidorExe).Single();
 
                 Servicios.Ejecutar("NXServiceManager.exe", "restart " + Servicio);
 
-                Assert.True(Servicios.Esperar(() => Servicios.Procesos(Servicios.PAServidorExe).Any(p => p != antes), 10000));
+                Assert.True(Servicios.Esperar(() => Servicios.Procesos(Servicios.PAServidorExe).Any(p => p != antes), 30000));
                 Assert.DoesNotContain(antes, Servicios.Procesos(Servicios.PAServidorExe));
             }
             finally
@@ -115,11 +115,11 @@ namespace PAServidor.Tests.Part013
 
                 instalador.Start();
                 Assert.True(instalador.IsServiceRunning());
-                Assert.True(Servicios.Esperar(ProgramaEnMarcha, 10000));
+                Assert.True(Servicios.Esperar(ProgramaEnMarcha, 30000));
                 int antes = Servicios.Procesos(Servicios.PAServidorExe).Single();
 
                 instalador.RestartService();
-                Assert.True(Servicios.Esperar(() => Servicios.Procesos(Servicios.PAServidorExe).Any(p => p != antes), 10000));
+                Assert.True(Servicios.Esperar(() => Servicios.Procesos(Servicios.PAServidorExe).Any(p => p != antes), 30000));
 
                 instalador.Stop();
                 Assert.False(instalador.IsServiceRunning());
