@@ -389,6 +389,8 @@ namespace PAServidor.Tests.Part017
                 Programa.Servidor.EnviarEvento(null, new SAEvento_NuevaAccionPendiente { Aviso = aviso, AccionPendiente = new SAAccion_Pendiente { IDAccionPendiente = 1, DisparoAviso = d, IDTipoAccion = 2 } });
                 Assert.Contains((JArray)JObject.Parse(app.Esperar("socket-object").Content)["Tareas"], t => (int)t["id"] == disparo);
 
+                // The service clears the device's flag after it sent the list: that send is let end first.
+                Assert.True(Programa.EsperarEventos());
                 Servicio.ListaDispositivos.Single(x => x.IDRecurso == _Dispositivo).TieneNotificacionesPendientes = true;
                 Programa.Servidor.EnviarEvento(null, new ListaNotificacionesActivas());
                 Assert.NotNull(app.Esperar("socket-object"));
