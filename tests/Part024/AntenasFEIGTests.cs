@@ -258,6 +258,12 @@ namespace PAServidor.Tests.Part024
                 Procesar(new PAEvento_RecursoModificado { IDRecurso = id, IDTipoRecurso = -87, ConfiguracionModificada = true });
                 lector.Leer("8;E2003412FFFFFFFF", "4;E2003412FFFFFFFF");
                 Assert.True(Programa.Esperar(() => incidencias(3) == antes3 + 1));
+                // The row goes before the event, as when it is deleted: the fixture's 1.2 s reload would bring it back.
+                using (BDDataContext dc = new BDDataContext())
+                {
+                    dc.REC_Recursos.DeleteOnSubmit(dc.REC_Recursos.Single(r => r.ID == id));
+                    dc.SubmitChanges();
+                }
                 Procesar(new PAEvento_RecursoModificado { IDRecurso = id, IDTipoRecurso = -87, AccionRealizada = PAEvento_RecursoModificado.TipoAccion.Eliminada });
                 lector.Leer("8;E2003412FFFFFFFF");
                 Assert.True(Programa.Esperar(() => incidencias(4) == antes4 + 2));
