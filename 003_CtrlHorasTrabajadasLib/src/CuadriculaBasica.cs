@@ -375,6 +375,7 @@ namespace CtrlHorasTrabajadasLib
                     elem.IniY == nuevoElemento.IniY &&
                     elem.GetType().ToString() == nuevoElemento.GetType().ToString())
                 {
+                    _ElementosPre.Remove(elem);
                     break;
                 }
             }
