@@ -478,6 +478,7 @@ namespace DispositivoSupremaLib
             horarioBD.Identificador = nextId;
             horarioBD.Accion = SprHorario.TipoAccion.INSERTAR;
             _HorariosDispositivo.Add(horarioBD);
+            _HorariosDispositivo = _HorariosDispositivo.OrderBy(x => x.Identificador).ToList();
 
         }
 
@@ -705,6 +706,7 @@ namespace DispositivoSupremaLib
             grupoBD.Identificador = nextId;
             grupoBD.Accion = SprGrupo.TipoAccion.INSERTAR;
             _GruposDispositivo.Add(grupoBD);
+            _GruposDispositivo = _GruposDispositivo.OrderBy(x => x.Identificador).ToList();
         }
 
         public virtual bool Insertar(SprGrupo grupo)
