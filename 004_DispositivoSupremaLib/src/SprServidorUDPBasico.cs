@@ -130,15 +130,19 @@ namespace DispositivoSupremaLib
                             // The current address is kept because the write must still be sent to
                             // where the device answers now, not to its new address.
                             UInt32 ipActual = ConfigData.ipAddr;
-                            System.Net.IPAddress ip;
-                            // IPAddress.Parse throws on a malformed string, which escapes this
-                            // method and leaves the socket open.
-                            ip = System.Net.IPAddress.Parse(p.DireccionIP);
+                            System.Net.IPAddress ip, gw, mascara;
+                            // A malformed address, gateway or mask marks this device as failed
+                            // and nothing is written to it.
+                            if (!System.Net.IPAddress.TryParse(p.DireccionIP, out ip) || !System.Net.IPAddress.TryParse(p.Gateway, out gw) || !System.Net.IPAddress.TryParse(p.MascaraRed, out mascara))
+                            {
+                                System.Runtime.InteropServices.Marshal.FreeHGlobal(pData);
+                                Notificar(string.Format("Error en la configuración IP del dispositivo {0}", listaDireccionesIP[posicionDispositivo]));
+                                r = false;
+                                continue;
+                            }
                             ConfigData.ipAddr = (UInt32)ip.Address;
-                            ip = System.Net.IPAddress.Parse(p.Gateway);
-                            ConfigData.gateway = (UInt32)ip.Address;
-                            ip = System.Net.IPAddress.Parse(p.MascaraRed);
-                            ConfigData.subnetMask = (UInt32)ip.Address;
+                            ConfigData.gateway = (UInt32)gw.Address;
+                            ConfigData.subnetMask = (UInt32)mascara.Address;
                             ConfigData.serverIpAddr = 0x00;
                             ConfigData.port = p.PuertoTCP;
                             // Copies the edited struct back into the buffer; passing true frees
