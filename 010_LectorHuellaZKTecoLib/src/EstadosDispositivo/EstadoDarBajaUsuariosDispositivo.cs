@@ -14,11 +14,12 @@ namespace LectorHuellaZKTecoLib.EstadosDispositivo
         }
 
         /// <summary>
-        /// Unlike the add state, the index is not reset here, so re-entering resumes where the
-        /// previous pass stopped.
+        /// As in the add state, the index is reset here, so each entry starts a new pass from
+        /// the first user.
         /// </summary>
         internal override void Activar()
         {
+            indice = 0;
             InformarActivacion();
         }
 
