@@ -101,8 +101,9 @@ namespace LectorHuellaVirdiLib
                     j = ( _IndiceActivo + i ) % _Contenido.Count();
                     if( _Contenido.Values.ToList()[j].EstaConectado() )
                     {
-                        // The new choice is returned without calling Activar, unlike the
+                        // The new choice is activated and returned, as in the
                         // first-choice path.
+                        _Contenido.Values.ToList()[j].Activar();
                         _IndiceActivo = j;
                         return _Contenido.Values.ToList()[j];
                     }
