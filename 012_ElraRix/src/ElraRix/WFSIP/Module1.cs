@@ -252,6 +252,21 @@ namespace ElraRix.WFSIP
         }
 
         /// <summary>
+        /// Hands a callback's exception to its line. When the line is not found either, the
+        /// exception is dropped, so it never returns into the native caller.
+        /// </summary>
+        private static void Excepcion(uint IDLinea, global::System.Exception val)
+        {
+            try
+            {
+                VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnExcepcion(val);
+            }
+            catch (global::System.Exception)
+            {
+            }
+        }
+
+        /// <summary>
         /// The sbyte digit is cast straight to char, so it is passed on as a tone character such as
         /// '5' or '#'.
         /// </summary>
@@ -267,7 +282,7 @@ namespace ElraRix.WFSIP
             catch (global::System.Exception val2)
             {
                 val = val2;
-                VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnExcepcion(val);
+                Excepcion(IDLinea, val);
             }
 
         }
@@ -284,7 +299,7 @@ namespace ElraRix.WFSIP
             catch (global::System.Exception val2)
             {
                 val = val2;
-                VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnExcepcion(val);
+                Excepcion(IDLinea, val);
             }
 
         }
@@ -302,7 +317,7 @@ namespace ElraRix.WFSIP
             catch (global::System.Exception val2)
             {
                 val = val2;
-                VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnExcepcion(val);
+                Excepcion(IDLinea, val);
             }
 
         }
@@ -322,7 +337,7 @@ namespace ElraRix.WFSIP
             catch (global::System.Exception val2)
             {
                 val = val2;
-                VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnExcepcion(val);
+                Excepcion(IDLinea, val);
             }
             return result;
 
@@ -348,7 +363,7 @@ namespace ElraRix.WFSIP
             catch (global::System.Exception val2)
             {
                 val = val2;
-                VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnExcepcion(val);
+                Excepcion(IDLinea, val);
                 // An exception is reported to the line and then turned into false, so no partial
                 // destination is written.
                 return false;
@@ -383,7 +398,7 @@ namespace ElraRix.WFSIP
             catch (global::System.Exception val2)
             {
                 val = val2;
-                VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnExcepcion(val);
+                Excepcion(IDLinea, val);
             }
 
         }
@@ -402,7 +417,7 @@ namespace ElraRix.WFSIP
             catch (global::System.Exception val2)
             {
                 val = val2;
-                VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnExcepcion(val);
+                Excepcion(IDLinea, val);
             }
 
         }
@@ -435,7 +450,7 @@ namespace ElraRix.WFSIP
             catch (global::System.Exception val3)
             {
                 val2 = val3;
-                VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnExcepcion(val2);
+                Excepcion(IDLinea, val2);
             }
 
         }
@@ -454,7 +469,7 @@ namespace ElraRix.WFSIP
             catch (global::System.Exception val2)
             {
                 val = val2;
-                VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnExcepcion(val);
+                Excepcion(IDLinea, val);
             }
 
         }
@@ -469,7 +484,7 @@ namespace ElraRix.WFSIP
             catch (global::System.Exception val2)
             {
                 val = val2;
-                VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnExcepcion(val);
+                Excepcion(IDLinea, val);
             }
 
         }
@@ -488,7 +503,7 @@ namespace ElraRix.WFSIP
             catch (global::System.Exception val2)
             {
                 val = val2;
-                VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnExcepcion(val);
+                Excepcion(IDLinea, val);
             }
 
         }
