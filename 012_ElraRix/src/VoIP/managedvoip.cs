@@ -203,7 +203,7 @@ namespace VoIP
 			pos=0.0;
 			// Example: 16000 Hz 16-bit mono with 320 bytes gives q = 160 and factor = 2.0, so
 			// samples 0, 2, 4 and so on are kept.
-			q = Origen.Length*8000/Frecuencia;
+			q = (int)((long)Origen.Length*8000/Frecuencia);
 			if (Frecuencia==8000 && _16bits && (!Stereo)) {
 				Destino = Origen;
 				return true;
