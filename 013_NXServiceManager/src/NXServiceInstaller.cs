@@ -280,15 +280,16 @@ public class NXServiceInstaller
     {
         using (ServiceController service = new ServiceController(serviceName))
         {
-            // Each wait allows 2 seconds and throws a timeout exception if the status is not
+            // Each wait polls for about 30 seconds and throws if the status is not
             // reached.
-            TimeSpan timeout = TimeSpan.FromMilliseconds(2000);
-
-            service.Stop();
-            service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
+            if (service.Status != ServiceControllerStatus.Stopped)
+            {
+                service.Stop();
+                WaitForStatusChange(service, ServiceControllerStatus.Stopped);
+            }
 
             service.Start();
-            service.WaitForStatus(ServiceControllerStatus.Running, timeout);
+            WaitForStatusChange(service, ServiceControllerStatus.Running);
         }
     }
 
