@@ -22,9 +22,9 @@ namespace NXServiceManager
                         return;
                     case "restart":
                         NXServiceInstaller.Internal_Restart(args[1]);
-                        // Unlike the other verbs this breaks rather than returns, so after
-                        // restarting the process goes on to ServiceBase.Run.
-                        break;
+                        // Like the other verbs this returns, so after restarting the process
+                        // does not go on to ServiceBase.Run.
+                        return;
                 }
             }
             // With no recognised verb the process is the service itself, as started by the service
