@@ -220,8 +220,12 @@ namespace Servicio_AlarmasResidenciales
                                                 List<int?> idsZonasSipa = null;
                                                 SAT_ReglaAlarma ra = dc.SAT_ReglaAlarmas.FirstOrDefault(x => x.ID == accion.ID);
                                                 if (ra != null) {
-                                                    idsZonasSipa = (from x in dc.PLA_LeerZonasHijas(ra.IDZona) select x.IDZona).ToList();
-                                                    idsZonasSipa.Add(ra.IDZona);
+                                                    if (ra.IDZona == null) {
+                                                        idsZonasSipa = new List<int?>(); idsZonasSipa.AddRange(from x in dc.PLA_Zonas select (int?)x.ID);
+                                                    } else {
+                                                        idsZonasSipa = (from x in dc.PLA_LeerZonasHijas(ra.IDZona) select x.IDZona).ToList();
+                                                        idsZonasSipa.Add(ra.IDZona);
+                                                    }
                                                 }
 
                                                 foreach (SAPresencia pres in _GestorPresencias.PresenciasConPersonalIdentificado) {
