@@ -340,12 +340,13 @@ namespace Servicio_AlarmasResidenciales
                     dc.SubmitChanges();
                 }
             }
-            // Ignoramos el problema y ya se comprobara en el siguiente
+            // Se descarta la insercion pendiente y se propaga el error al llamador
             catch (Exception ex)
             {
                 PGLog.LogInfo(String.Format("No se puede crear un nuevo disparo con info: IDAviso={0}, Texto={1}, Fecha={2}", aviso.IDAviso.Value, aviso.Texto, fechaDisparo));
                 PGLog.LogError($"Error creando un nuevo aviso", ex);
-                return;
+                dc.SBA_DisparoAvisos.DeleteOnSubmit(bda);
+                throw;
             }
             //Se registra el nuevo disparo del aviso creado en la lista de disparos del aviso
             SetEventoLog(FServicio_AlarmasResidenciales.TipoNivelLog.DEBUG_2, "Se ha generado un nuevo disparo con ID " + bda.ID);
