@@ -56,7 +56,7 @@ namespace Servicio_AlarmasResidenciales
                                 using (BD.BDDataContext bd = new BD.BDDataContext())
                                 {
                                     // Alojar en tbl. Presencia_Atencion
-                                    BD.SBA_Presencia_Atencion presenciaAtencion = _DC.SBA_Presencia_Atencions.FirstOrDefault(x => x.IDDisparo == idDisparoAvisoActividad);
+                                    BD.SBA_Presencia_Atencion presenciaAtencion = bd.SBA_Presencia_Atencions.FirstOrDefault(x => x.IDDisparo == idDisparoAvisoActividad);
                                     if (presenciaAtencion != null)
                                     {
                                         // The presence row is copied only when the scheduled
@@ -67,13 +67,18 @@ namespace Servicio_AlarmasResidenciales
                                             BD.SBA_Presencia_Atencion pja = new BD.SBA_Presencia_Atencion();
                                             pja.IDDisparo = disparoProg.Disparo.IDDisparoAviso;
                                             pja.IDPresencia = presenciaAtencion.IDPresencia;
+                                            bd.SBA_Presencia_Atencions.InsertOnSubmit(pja);
+                                            bd.SubmitChanges();
                                         }
                                     }
 
                                     // Quitar de _AvisosVivos
                                     _AvisosVivos.Remove(actividadVivo);
 
-                                    _TareasPendientes.RemoveAll(x => x.AccionPendiente.DisparoAviso.IDDisparoAviso == idDisparoAvisoActividad);
+                                    lock (_TareasPendientes)
+                                    {
+                                        _TareasPendientes.RemoveAll(x => x.AccionPendiente != null && x.AccionPendiente.DisparoAviso.IDDisparoAviso == idDisparoAvisoActividad);
+                                    }
 
                                     // Quitar la accion
                                     AccionesPendientes.ToList().Remove(actividadVivo.AccionesPendientes.FirstOrDefault(x => x.DisparoAviso.IDDisparoAviso == disparoActividad.IDDisparoAviso));
