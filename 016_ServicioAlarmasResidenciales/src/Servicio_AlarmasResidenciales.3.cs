@@ -222,7 +222,11 @@ namespace Servicio_AlarmasResidenciales
                 // here, and only in the read room or one of its child zones. EsDestino may open a
                 // database context for every candidate, so this scan queries the database once per
                 // pending task.
-                TareaPendiente tarea = _TareasPendientes.FirstOrDefault(x => x.AccionPendiente != null && x.Aviso.Prioridad != -1 && zonashijas.Contains(x.Aviso.IDZona) && EsDestino(x.Aviso.Destinos, atencion, listaGruposAlarmas));
+                TareaPendiente tarea;
+                lock (_TareasPendientes)
+                {
+                    tarea = _TareasPendientes.FirstOrDefault(x => x.AccionPendiente != null && x.Aviso.Prioridad != -1 && zonashijas.Contains(x.Aviso.IDZona) && EsDestino(x.Aviso.Destinos, atencion, listaGruposAlarmas));
+                }
 
                 if (tarea != null)
                 {
