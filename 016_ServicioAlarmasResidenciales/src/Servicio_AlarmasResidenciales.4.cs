@@ -326,7 +326,7 @@ namespace Servicio_AlarmasResidenciales
                         alarmaPendiente.Texto = eventoAlarma.DescripcionAlarmaLargo;
                         alarmaPendiente.NombreOrigen = eventoAlarma.NombreOrigen;
                         alarmaPendiente.NombreOrigenMedio = eventoAlarma.DescripcionOrigenMedio;
-                        alarmaPendiente.NombreOrigenCorto = eventoAlarma.DescripcionAlarmaCorto;
+                        alarmaPendiente.NombreOrigenCorto = eventoAlarma.DescripcionOrigenCorto;
                         alarmaPendiente.Zona = eventoAlarma.NombreZonaLargo;
                         alarmaPendiente.ZonaMedio = eventoAlarma.NombreZonaMedio;
                         alarmaPendiente.ZonaCorto = eventoAlarma.NombreZonaCorto;
