@@ -192,8 +192,9 @@ namespace Servicio_AlarmasResidenciales
         {
             lock (_AlarmasPendientes)
             {
-                // AccionPendiente is read without a null check, unlike the other lookups.
+                // AccionPendiente is checked for null first, like the other lookups.
                 return _AlarmasPendientes.Where(x =>
+                            x.AccionPendiente != null &&
                             (x.AccionPendiente.IDTipoAccion == (int)SATipoAccionAlarma.Codificar ||
                                 x.AccionPendiente.IDTipoAccion == (int)SATipoAccionAlarma.Atender) &&
                             x.AccionPendiente.Destinos.Count(w => w.IDTipoActor == (int)SATipoActor.Trabajador && w.ID == IDPersonal) > 0 &&
@@ -267,10 +268,12 @@ namespace Servicio_AlarmasResidenciales
                     }
                     else
                     {
-                        // This lookup does not check AccionPendiente for null or Procesando, so an
-                        // alarm already being processed can be matched again by its IDAviso.
+                        // This lookup checks AccionPendiente for null and skips an alarm that is
+                        // already being processed.
                         alarmaPendiente = _AlarmasPendientes.Where(x =>
                                     x.Aviso.IDAviso == codificacion.IDAviso &&
+                                    x.AccionPendiente != null &&
+                                    !x.Procesando &&
                                     ((x.AccionPendiente.IDTipoAccion == (int)SATipoAccionAlarma.Atender || x.AccionPendiente.IDTipoAccion == (int)SATipoAccionAlarma.Aceptar))
                                 ).FirstOrDefault();
                     }
