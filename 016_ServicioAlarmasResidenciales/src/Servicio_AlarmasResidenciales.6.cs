@@ -272,7 +272,7 @@ namespace Servicio_AlarmasResidenciales
                     // Only a Busqueda action is executed and marked Procesando so later searches
                     // skip it. With another action type, the call still returns true if an alert
                     // ID was given, but nothing is executed.
-                    if (alarma.AccionPendiente.IDTipoAccion == (int)REC_TipoEvento.Enum.Busqueda)
+                    if (alarma.AccionPendiente != null && alarma.AccionPendiente.IDTipoAccion == (int)REC_TipoEvento.Enum.Busqueda)
                     {
                         IDAvisoAceptado = alarma.Aviso.IDAviso;
                         alarma.Procesando = true;
