@@ -411,12 +411,12 @@ namespace Servicio_AlarmasResidenciales
         {
             DateTime fechaActual = DateTime.Now;
             bool bSerializar = false;
-            lock(_TareasPendientes)
+            lock(_AlarmasPendientes)
             {
                 // Attendances still unmatched after HorasEsperaGeneradorMicroavisos hours are
-                // dropped outright, with no action taken. This runs under the _TareasPendientes
-                // lock even though it changes _AtencionesPendientes, which
-                // ComprobarAccionesPendientes guards with _AlarmasPendientes.
+                // dropped outright, with no action taken. This runs under the _AlarmasPendientes
+                // lock, the same one ComprobarAccionesPendientes uses to guard
+                // _AtencionesPendientes.
                 foreach (Atencion atencion in _AtencionesPendientes.Where(x => (fechaActual - x.FechaAtencion).TotalHours >= (double)MiConfiguracion.HorasEsperaGeneradorMicroavisos).ToList()) //Si la atención no ha sido asociada al cabo de un tiempo, tampoco se asociará nunca
                 {
                     _AtencionesPendientes.Remove(atencion);
