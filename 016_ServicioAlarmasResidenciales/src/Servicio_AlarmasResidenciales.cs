@@ -685,7 +685,8 @@ namespace Servicio_AlarmasResidenciales
                 else
                 {
                     var trabajador = dc.TRA_Trabajadors.FirstOrDefault(x => x.IDPersona == eRecibido.Atencion.IDPersona);
-                    eRecibido.Atencion.GruposPersona = trabajador.ListaGruposTrabajadores.Select(x => x.ID).ToList();
+                    if (trabajador != null)
+                        eRecibido.Atencion.GruposPersona = trabajador.ListaGruposTrabajadores.Select(x => x.ID).ToList();
                 }
 
                 if (eRecibido.Atencion.IDPersona == null)
