@@ -107,7 +107,10 @@ namespace Servicio_ComunicacionMovil
 
         public void SetResidentesAsignablesHabitacion()
         {
-            ListaPersonasAsignables.AddRange(ListaPacientesEnHabitacion);
+            if(!ReferenceEquals(ListaPersonasAsignables, ListaPacientesEnHabitacion))
+            {
+                ListaPersonasAsignables.AddRange(ListaPacientesEnHabitacion);
+            }
         }
 
         /// <summary>
