@@ -146,9 +146,9 @@ namespace Servicio_ComunicacionMovil
                     throw new CustomException("device not found");
                 }
 
-                Conexion conexion = new Conexion(new TcpClient(new System.Net.IPEndPoint(
-                    Dns.GetHostAddresses(getRequestIP()).FirstOrDefault(), servicio.MiConfiguracion.Puerto_Comm_Dispositivos
-                )), null);
+                Conexion conexion = new Conexion(new TcpClient(
+                    getRequestIP(), servicio.MiConfiguracion.Puerto_Comm_Dispositivos
+                ), null);
 
                 disp.DireccionTCP = conexion;
 
