@@ -689,6 +689,8 @@ namespace Servicio_ComunicacionMovil
 								if (persona != null)
 								{
 									PersonalSanitario personal = this.Login(disp, persona.PIN);
+									if (personal == null)
+										return;
 									var user = this.ObtenerModeloRespuestaUsuario(personal?.ID ?? 0, personal?.Nombre ?? string.Empty, personal.IdTipoPersonal, personal.PuedeCodificarAlarmas, personal.PuedeAtenderAlarmasMedico,  personal.PuedeCodificarTareas, personal.PuedeSeleccionarPacientes, personal.PuedeVerHabitacionEnSeleccionPacientes);
 									user.PIN = persona.PIN;
 									this.InterfazMensajeTexto(FServicio_ComunicacionMovil.TipoEntradaLog.INFO, disp.IDRecurso.ToString(), disp.Identificador, disp.Nombre, disp.DireccionTCP.IP, $"Enviando {user.ActionReasons.Where(x => x.AsignadoParaAlarmas).Count()} motivos de codificación de alarmas");
