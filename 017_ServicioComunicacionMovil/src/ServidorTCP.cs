@@ -274,6 +274,8 @@ namespace Servicio_ComunicacionMovil
             int msgLength = 0;
             int startIndex = 0;
             StringBuilder buffer_string = new StringBuilder();
+            Decoder decoder = Encoding.UTF8.GetDecoder();
+            char[] chars = new char[Encoding.UTF8.GetMaxCharCount(MSG_BUFFER_SIZE)];
             string msg = "";
 
             while (!cliente.Desconectar && IsConnected(cliente.ClienteTCP))
@@ -290,7 +292,8 @@ namespace Servicio_ComunicacionMovil
                             break;
                         }
 
-                        buffer_string.Append(Encoding.UTF8.GetString(buffer, 0, msgLength));
+                        int charCount = decoder.GetChars(buffer, 0, msgLength, chars, 0);
+                        buffer_string.Append(chars, 0, charCount);
 
                         while(!cliente.Desconectar)
                         {
