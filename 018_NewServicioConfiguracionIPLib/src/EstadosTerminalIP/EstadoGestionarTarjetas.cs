@@ -450,6 +450,8 @@ MySqlCommand("DELETE FROM TER_TarjetasNombre ", con))
                     _Terminal.InterfazMensajeTexto(FServicioConfiguracionIP.TipoMensaje.Error, FIDMensajes.GetId(ex.Message), ex.Message);
                     _Terminal.InterfazMensajeTexto(FServicioConfiguracionIP.TipoMensaje.Error, FIDMensajes.GetId(ex.StackTrace), ex.StackTrace);
                     _Terminal.InterfazMensajeTexto(FServicioConfiguracionIP.TipoMensaje.Error, FIDMensajes.GetId("Cancelada la actualización por error de las tarjetas en la BD interna del terminal"), "Cancelada la actualización por error de las tarjetas en la BD interna del terminal");
+                    con.Close();
+                    return false;
                 }
                 con.Close();
 
