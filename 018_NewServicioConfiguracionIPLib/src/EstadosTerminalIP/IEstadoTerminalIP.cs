@@ -188,9 +188,9 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
                 if (NumSegundosComprobacionPeriodica == 0)
                     return null;
 
-                // Before the first activation, the next check is reported as now. This also stores
-                // that value.
-                if (FechaLastActivacion == null)
+                // Before the first activation, or while no next check has been scheduled yet, the
+                // next check is reported as now. This also stores that value.
+                if (FechaLastActivacion == null || FechaNextActivacion == null)
                     FechaNextActivacion = DateTime.UtcNow;
                 // Stored times are UTC and converted to local time only for display.
                 return FechaNextActivacion.Value.ToLocalTime();
