@@ -41,7 +41,7 @@ namespace NewServicioConfiguracionIPLib.NewConfiguracion
 
         public void CargarEnMemoriaFuncionesTrabajadoresBD()
         {
-            GetTrabajadoresConPINEnMemoria();
+            _FuncionesTrabajadoresBD = GetTrabajadoresConPINEnMemoria();
         }
 
         public void CargarEnMemoriaFuncionesTrabajadoresHW(string direccionIP)
