@@ -362,7 +362,7 @@ namespace NewServicioConfiguracionIPLib.ObjetosConfiguracion
             if (NombreCompleto != funcionTrabajador.NombreCompleto) return false;
             if (PIN != funcionTrabajador.PIN) return false;
             if (!SonIguales(this.Tarjetas, funcionTrabajador.Tarjetas)) return false;
-            if (GetTipoEnTerminal().Value != funcionTrabajador.GetTipoEnTerminal().Value) return false;
+            if (GetTipoEnTerminal() != funcionTrabajador.GetTipoEnTerminal()) return false;
             if (Permisos != funcionTrabajador.Permisos) return false;
             if (OpcionesMenuToString() != funcionTrabajador.OpcionesMenuToString()) return false;
             if (MaxTiempoPresencia != funcionTrabajador.MaxTiempoPresencia) return false;
@@ -380,7 +380,7 @@ namespace NewServicioConfiguracionIPLib.ObjetosConfiguracion
             if (PIN != funcionProgramada.PIN) return false;
             if (MaxTiempoPresencia != funcionProgramada.MaxTiempoPresencia) return false;
             if (!SonIguales(this.Tarjetas, funcionProgramada.Tarjetas)) return false;
-            if (GetTipoEnTerminal().Value != funcionProgramada.IdTipo) return false;
+            if (GetTipoEnTerminal() != funcionProgramada.IdTipo) return false;
             if (Permisos != funcionProgramada.Permiso) return false;
             if (OpcionesMenuToString() != funcionProgramada.OpcionesMenu) return false;
             if (!EsMismaImagen(funcionProgramada.BufferImagen)) return false;
