@@ -75,7 +75,7 @@ namespace NewServicioConfiguracionIPLib.ObjetosConfiguracionTerminal.Configuraci
         }
         public bool EsIgual(Image imagen)
         {
-            byte[] newImagen = GestorImagen.TransformarImagen(imagen, _DimImagenX, DimMaxImagenY, (GestorImagen.TipoFormato)FormatoImagen);
+            byte[] newImagen = GestorImagen.TransformarImagen(imagen, _DimImagenX, _DimImagenY, (GestorImagen.TipoFormato)FormatoImagen);
             return EsIgual(newImagen);
         }
         public bool EsIgual(ImagenMotivoCodificacion imagen)
