@@ -160,7 +160,7 @@ namespace NewServicioConfiguracionIPLib.ObjetosConfiguracionTerminal.Configuraci
             };
             cod.PermitirVacio = this.PermitirVacio ? 1 : 0;
             cod.Imagen = new ImagenMotivoCodificacion();
-            cod.Imagen.BufferImagen = _Imagen.BufferImagen.ToArray();
+            cod.Imagen.BufferImagen = _Imagen.BufferImagen == null ? null : _Imagen.BufferImagen.ToArray();
             return cod;
         }
 
