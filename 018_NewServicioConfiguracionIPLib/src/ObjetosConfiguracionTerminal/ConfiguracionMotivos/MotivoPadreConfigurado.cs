@@ -162,9 +162,9 @@ namespace NewServicioConfiguracionIPLib.ObjetosConfiguracionTerminal.Configuraci
                     return false;
             }
 
-            // The result of the image comparison is discarded. A parent that differs only in its
-            // image still returns true here.
-            EsMismaImagen(motivoPadre.BufferImagen);
+            // A parent that differs only in its image returns false here.
+            if (!EsMismaImagen(motivoPadre.BufferImagen))
+                return false;
 
             return true;
         }
