@@ -429,7 +429,7 @@ namespace NewServicioConfiguracionIPLib
                                 PerifericoBus perifericoHW = new PerifericoBus(this);
                                 perifericoHW.Identificador = _PerifericosHW.Count() + 1;
                                 perifericoHW.Posicion = sqlReader.GetInt32(0) - 1100;
-                                String strSerie = sqlReader.GetString(1);
+                                String strSerie = sqlReader.IsDBNull(1) ? null : sqlReader.GetString(1);
                                 int numSerie = 0;
                                 if (!String.IsNullOrEmpty(strSerie))
                                 {
@@ -465,7 +465,7 @@ namespace NewServicioConfiguracionIPLib
                         // Every row is recorded here, peripheral or not. DesdeSoftware is true
                         // only when Razon is set and does not start with "WEB".
                         ParametroConfiguracionHW parametro = new ParametroConfiguracionHW();
-                        parametro.Contenido = new ParConfig(sqlReader.GetInt32(0), sqlReader.GetString(1));
+                        parametro.Contenido = new ParConfig(sqlReader.GetInt32(0), sqlReader.IsDBNull(1) ? null : sqlReader.GetString(1));
                         parametro.DesdeSoftware = !configuracionGen;
                         _ConfiguracionHW.Add(parametro);
                     }
@@ -491,7 +491,7 @@ namespace NewServicioConfiguracionIPLib
                     while (sqlReader.Read())
                     {
                         PerifericoBus perifericoHW = new PerifericoBus(this);
-                        ParConfig parametro = new ParConfig(sqlReader.GetInt32(0), sqlReader.GetString(1));
+                        ParConfig parametro = new ParConfig(sqlReader.GetInt32(0), sqlReader.IsDBNull(1) ? null : sqlReader.GetString(1));
                         _ConfiguracionDefectoHW.Add(parametro);
                         if (sqlReader.GetInt32(0) >= 1301 && sqlReader.GetInt32(0) <= 1331)
                         {
@@ -544,12 +544,12 @@ namespace NewServicioConfiguracionIPLib
                                 {
                                     // Values that arrive for a slot with no default peripheral are
                                     // logged only when they are non-empty.
-                                    if (!String.IsNullOrEmpty(sqlReader.GetString(1)))
+                                    if (!String.IsNullOrEmpty(parametro.Valor))
                                         InterfazMensajeTexto(FServicioConfiguracionIP.TipoMensaje.Error, 55347254, $"Se recibe configuracion y no hay, por defecto , periferico configurado en la posicion {posicion} ");
                                 }
                                 else
                                 {
-                                    perifericoDef.Configuracion[(int)grupo] = sqlReader.GetString(1);
+                                    perifericoDef.Configuracion[(int)grupo] = parametro.Valor;
                                 }
                             }
                         }
