@@ -453,6 +453,7 @@ namespace NewServicioConfiguracionIPLib
                         // When GetPrimeraPosicionLibre finds no free slot, the position is 0, so
                         // the parameter written below is 1300.
                         periferico.Posicion = PosicionLibre;
+                        Action configurarLector = null;
                         if (perifericoBD.IDTipoRecurso == -22)
                         {
                             NewNX0125 nuewlector = new NewNX0125();
@@ -465,7 +466,7 @@ namespace NewServicioConfiguracionIPLib
                             // -506, so that ActualizarNumeroSerieByTipo works on the reader model
                             // that was actually configured.
                             periferico.IdTipo = -506;
-                            nuewlector.GetConfiguracion(this._NewConfiguracionSW);
+                            configurarLector = () => nuewlector.GetConfiguracion(this._NewConfiguracionSW);
                         }
                         else if (perifericoBD.IDTipoRecurso == -24)
                         {
@@ -477,7 +478,7 @@ namespace NewServicioConfiguracionIPLib
                             // told apart only by IdTipo -507.
                             periferico.IdTipo = -507;
 
-                            nuewlector.GetConfiguracion(this._NewConfiguracionSW);
+                            configurarLector = () => nuewlector.GetConfiguracion(this._NewConfiguracionSW);
                         }
                         else if (perifericoBD.IDTipoRecurso == -21)
                         {
@@ -488,7 +489,7 @@ namespace NewServicioConfiguracionIPLib
                             // Type -21 uses the NewNX0120 model and takes reader type -505.
                             periferico.IdTipo = -505;
 
-                            nuewlector.GetConfiguracion(this._NewConfiguracionSW);
+                            configurarLector = () => nuewlector.GetConfiguracion(this._NewConfiguracionSW);
                         }
                         else
                         {
@@ -499,6 +500,7 @@ namespace NewServicioConfiguracionIPLib
 
                         if (periferico.ActualizarNumeroSerieByTipo() == false)
                             continue;
+                        configurarLector();
                         // The reader must be added before the next loop pass so that
                         // GetPrimeraPosicionLibre treats its position as taken.
                         this._PerifericosSW.Add(periferico);
