@@ -200,7 +200,7 @@ namespace NewServicioConfiguracionIPLib
                         if (valorHW != null)
                         {
                             string ValorLim = valorHW.Contenido.Valor;
-                            string ValorPer = val.Valor;
+                            string ValorPer = val != null ? val.Valor : "";
 
                            if (string.IsNullOrEmpty(ValorPer)) { ValorPer = ""; }
                            if (string.IsNullOrEmpty(ValorLim)) { ValorLim = ""; }
@@ -213,7 +213,7 @@ namespace NewServicioConfiguracionIPLib
                         }
 
                         datoLocal.IDParametro = valorConfigurar[contador] + posicion;
-                        datoLocal.Valor = val.Valor;
+                        datoLocal.Valor = val != null ? val.Valor : "";
                         valoresAConfigurar.Add(datoLocal);
 
                     }
