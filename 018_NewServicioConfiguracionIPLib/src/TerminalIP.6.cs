@@ -373,11 +373,12 @@ namespace NewServicioConfiguracionIPLib
 					{
 						try
 						{
-							// Rows are deleted by Tag. Every row in TER_TarjetasNombre that shares
-							// the same Tag is removed by one statement.
-							using (MySqlCommand comando = new MySqlCommand("DELETE FROM TER_TarjetasNombre " + "WHERE Tag = @Tag ", sqlConexion))
+							// Rows are deleted by Tag and PIN, so PIN-only rows that share the
+							// fixed Tag are removed one at a time.
+							using (MySqlCommand comando = new MySqlCommand("DELETE FROM TER_TarjetasNombre " + "WHERE Tag = @Tag AND PIN = @PIN ", sqlConexion))
 							{
 								comando.Parameters.AddWithValue("@Tag", _t.Codigo ?? "");
+								comando.Parameters.AddWithValue("@PIN", _t.PIN ?? "");
 								comando.ExecuteNonQuery();
 								lEliminadas++;
 							}
