@@ -35,7 +35,7 @@ namespace NewServicioConfiguracionIPLib
                 if (value == PendienteComprobacionManualMotivosCodificacion)
                     return;
 
-                _PendienteComprobacionManualMotivosCodificacion = true;
+                _PendienteComprobacionManualMotivosCodificacion = value;
                 InterfazSetTerminal();
             }
         }
@@ -51,7 +51,7 @@ namespace NewServicioConfiguracionIPLib
                 if (value == _PendienteComprobacionMotivosCodificacionPorCambios)
                     return;
 
-                _PendienteComprobacionMotivosCodificacionPorCambios = true;
+                _PendienteComprobacionMotivosCodificacionPorCambios = value;
                 InterfazSetTerminal();
             }
         }
@@ -144,7 +144,7 @@ namespace NewServicioConfiguracionIPLib
                             // when one of these three differs, so a change to the photo alone does
                             // not refresh the cached image here.
                             if (clienteSW.Nombre != personaBD.NombreCompleto ||
-                                clienteSW.Observaciones != personaBD.Observaciones ||
+                                clienteSW.Observaciones != (personaBD.Observaciones ?? "") ||
                                 clienteSW.Cama != auxCama)
                             {
                                 Modificado = true;
