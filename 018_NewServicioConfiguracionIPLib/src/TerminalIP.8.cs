@@ -33,12 +33,13 @@ namespace NewServicioConfiguracionIPLib
             minutosFin = HoraFinConfiguracion.Value.Hour * 60 + HoraFinConfiguracion.Value.Minute;
 
             // A window that crosses midnight, such as 22:00 to 06:00, becomes 1320 to 1800
-            // minutes. minutosAhora stays in 0 to 1439, so after midnight, for example at 02:00
-            // (120), the time falls outside that range.
+            // minutes. After midnight, for example at 02:00 (120), minutosAhora is moved up by
+            // 1440 as well, so it falls inside that range.
             if (minutosFin < minutosInicio) minutosFin += 1440; // 24 horas
 
             var ahora = DateTime.Now;
             var minutosAhora = ahora.Hour * 60 + ahora.Minute;
+            if (minutosFin >= 1440 && minutosAhora < minutosInicio) minutosAhora += 1440;
 
 
             // The start minute is inside the window and the end minute is not. When start equals
