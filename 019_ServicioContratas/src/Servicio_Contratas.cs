@@ -8,6 +8,7 @@ using Servicio_Contratas.Properties;
 using PAComun;
 using System.Text;
 using System.Drawing;
+using System.Data.Linq;
 using PAComun.ServicioContratas;
 
 namespace Servicio_Contratas
@@ -256,8 +257,8 @@ namespace Servicio_Contratas
                     }
 
                     // Both helpers are called even when the error section is empty. Each one marks
-                    // its images as notified and submits those marks before the mail is sent, so a
-                    // later send failure does not undo them.
+                    // its images as notified; those marks are submitted only after the mail is sent
+                    // and are discarded when the send fails.
                     StringBuilder msgPuntoCaducar = APuntoDeCaducar(emp.ID, dc, docs, docsact);
                     StringBuilder msgRehusados = Rehusados(emp.ID, dc, docs);
 
@@ -296,13 +297,20 @@ namespace Servicio_Contratas
                             // individual recipients here.
                             string error = NetworkUtils.SendMail(keyValue.Value.Split(';'), "Resumen de incidencias", mensaje.ToString());
                             if (string.IsNullOrEmpty(error))
+                            {
+                                dc.SubmitChanges();
                                 EnviarMensajeLogInfo("Se ha mandado un correo a la empresa " + keyValue.Key.Nombre, true);
+                            }
                             else
+                            {
+                                dc.Refresh(RefreshMode.OverwriteCurrentValues, dc.GetChangeSet().Updates);
                                 EnviarMensajeLogInfo(error, true);
+                            }
                         }
                         catch (Exception ex)
                         {
                             EnviarMensajeLogError("Error enviando correo de notificación a la empresa " + keyValue.Key.Nombre, ex);
+                            dc.Refresh(RefreshMode.OverwriteCurrentValues, dc.GetChangeSet().Updates);
                         }
 
                     }
@@ -356,10 +364,6 @@ namespace Servicio_Contratas
                 try
                 {
                     result = NetworkUtils.GenerateTable(titulos, campos, "");
-                    // The NotifError flags are submitted only after the table builds. On failure
-                    // the method returns an empty section, and the flags set in memory stay
-                    // pending on the shared context.
-                    db.SubmitChanges();
                 }
                 catch (Exception ex)
                 {
@@ -407,9 +411,9 @@ namespace Servicio_Contratas
                 DateTime fecha = now.Value.AddDays(item.DiasAntelacion ?? 10);
 
                 // Besides falling in the window, the document is listed only when the entity has
-                // another document of the same type that starts on or before this one's expiry and
+                // no other document of the same type that starts on or before this one's expiry and
                 // ends after it.
-                if (fecha >= item.FechaFin && docs.FirstOrDefault(x => x.IDTipoDoc == item.IDTipoDoc && x.IDEntidad == item.IDEntidad && x.FechaInicio <= item.FechaFin && x.FechaFin > item.FechaFin) != null)
+                if (fecha >= item.FechaFin && docs.FirstOrDefault(x => x.IDTipoDoc == item.IDTipoDoc && x.IDEntidad == item.IDEntidad && x.FechaInicio <= item.FechaFin && x.FechaFin > item.FechaFin) == null)
                 {
                     campos.Add(item.NombreEntidad);
                     campos.Add(Utils.NombreEntidad(item.Tipo));
@@ -424,7 +428,6 @@ namespace Servicio_Contratas
             {
                 try
                 {
-                    db.SubmitChanges();
                     result = NetworkUtils.GenerateTable(titulos, campos, "");
                 }
                 catch (Exception ex)
@@ -492,7 +495,6 @@ namespace Servicio_Contratas
             {
                 try
                 {
-                    db.SubmitChanges();
                     result = NetworkUtils.GenerateTable(titulos, campos, "");
                 }
                 catch (Exception ex)
