@@ -8,7 +8,7 @@ namespace Servicio_EnvioSMS
     {
         internal static String _ConversionGSM7 =
             "@£$¥èéùìòÇ`Øø`ÅåΔ_ΦΓΛΩΠΨΣΘΞ`ÆæßÉ"
-            + " !\"#¤%&'()*=,-./0123456789:;<=>?"
+            + " !\"#¤%&'()*+,-./0123456789:;<=>?"
             + "¡ABCDEFGHIJKLMNOPQRSTUVWXYZÄÖÑÜ`¿"
             + "abcdefghijklmnopqrstuvwxyzäöñüà";
 
@@ -132,7 +132,7 @@ namespace Servicio_EnvioSMS
                     }
                     break;
                 case 0x05: //Alfanumerico
-                    this.Numero = this.DecGSM7(tamNumero, 0);
+                    num.Append(this.DecGSM7((byte)(tamNumero * 4 / 7), 0));
                     break;
                 case 0x06: //Reservado
                     break;
@@ -202,6 +202,7 @@ namespace Servicio_EnvioSMS
             {
                 byte udhl = this.GetByte();
                 this.Saltar(udhl);
+                b = (byte)(b - udhl - 1);
             }
             byte[] mensaje = new byte[b];
             for (int i = 0; i < b; i++)
@@ -213,7 +214,7 @@ namespace Servicio_EnvioSMS
             }
             if (((this.DCS >> 2) & 0x03) == 0x02)//UTF16
             {
-                this.Texto = Encoding.Unicode.GetString(mensaje, 0, b);
+                this.Texto = Encoding.BigEndianUnicode.GetString(mensaje, 0, b);
                 return;
             }
             this.Texto="";
@@ -223,6 +224,7 @@ namespace Servicio_EnvioSMS
     class EncPDU
     {
         private List<byte> _TmpPDU = new List<byte>();
+        private int _Septetos;
         private int _BitPos;
         private byte _ByteBuffer;
 
@@ -280,11 +282,14 @@ namespace Servicio_EnvioSMS
                 pos = AlfabetoGSM7._ConversionEXT7.IndexOf(ch);
                 if (pos != -1)
                 {
+                    if (t + 2 > 160)
+                        break;
                     this.Put7Bit(27);
                     this.Put7Bit((byte)pos);
-                    t++;
+                    t += 2;
                 }
             }
+            this._Septetos = t;
             this.FillBits();
         }
         private void PutNumero(String numero)
@@ -330,8 +335,9 @@ namespace Servicio_EnvioSMS
                 this._TmpPDU.Add(0x00);
 
             this._TmpPDU.Add(0xAA);
-            this._TmpPDU.Add((byte)texto.Length);
+            int posTam = this._TmpPDU.Count;
             this.EncGSM7(texto);
+            this._TmpPDU.Insert(posTam, (byte)this._Septetos);
             this.PDU = this._TmpPDU.ToArray();
         }
     }
