@@ -86,6 +86,10 @@ namespace Servicio_EnvioSMS
 		bool _Iniciado;
 
 		int _NumSMS;
+		/// <summary>
+		/// Objeto de sincronizacion entre el thread del modem y las llamadas de envio
+		/// </summary>
+		readonly object _Bloqueo = new object();
 		#endregion
 
 		#region Propiedades
@@ -377,7 +381,7 @@ namespace Servicio_EnvioSMS
 		{
 			// A send that times out is reported as failed and the port is reopened; any other
 			// timeout also waits 5 seconds before the reconnection starts.
-			if (Estado == EstadoModem.ENVIANDOSMS)
+			if (Estado == EstadoModem.ENVIANDOSMS || Estado == EstadoModem.ESPERANDOINICIOSMS)
 			{
 				if (_Notificacion != null)
 					_Notificacion.ResultadoSMS(ResultadoEnvioSMS.TipoResultado.Fallo, _ReferenciaRespuesta);
@@ -406,6 +410,7 @@ namespace Servicio_EnvioSMS
 				{
 					try
 					{
+						lock (_Bloqueo)
 						switch (Estado)
 						{
 							case EstadoModem.INICIAL:
@@ -458,6 +463,7 @@ namespace Servicio_EnvioSMS
 				}
 				else
 				{
+					lock (_Bloqueo)
 					if (_Timeout != -1)
 					{
 						//Debe comprobar si ha habido timeout
@@ -471,6 +477,7 @@ namespace Servicio_EnvioSMS
 
 					// A timeout of -1 marks the idle wait in LISTO, which never expires; that is
 					// the only wait from which the periodic coverage check is started.
+					lock (_Bloqueo)
 					if (_Timeout == -1 && Estado == EstadoModem.LISTO && _TiempoChk != null)
 					{
 						if ((DateTime.Now - _TiempoChk.Value).TotalSeconds > 60)
@@ -489,6 +496,7 @@ namespace Servicio_EnvioSMS
 							if (_Puerto.BytesToRead == 0)
 								Thread.Sleep(100);
 							//Lee todos los caracteres disponibles en el buffer hasta acabar
+							lock (_Bloqueo)
 							while (_Puerto.BytesToRead > 0)
 							{
 								Int32 b = _Puerto.ReadChar();
@@ -543,6 +551,7 @@ namespace Servicio_EnvioSMS
 					{
 						// A read or write failure closes the port, and the state returns to
 						// INICIAL so the next pass reconnects.
+						lock (_Bloqueo)
 						Desconectar();
 						continue;
 					}
@@ -607,16 +616,21 @@ namespace Servicio_EnvioSMS
 			// receiving.
 			if (Estado != EstadoModem.LISTO && Estado != EstadoModem.CHECK)
 				return false;
-			string textoLimpio = ProcesarTextoSMS(texto);
-			_ReferenciaRespuesta = referencia;
-			_PDUAEnviar = new EncPDU(telefono, textoLimpio, tipo);
-			// The length given to AT+CMGS excludes the leading SMSC block: the first PDU byte is
-			// that block's length, so with a 20-byte PDU starting with 0 the command sends 20 - (0
-			// + 1) = 19.
-			EnviarComando("AT+CMGS=" + (_PDUAEnviar.PDU.Length - (_PDUAEnviar.PDU[0] + 1)));
-			Estado = EstadoModem.ESPERANDOINICIOSMS;
-			EsperarRespuesta(5);
-			return true;
+			lock (_Bloqueo)
+			{
+				if (Estado != EstadoModem.LISTO && Estado != EstadoModem.CHECK)
+					return false;
+				string textoLimpio = ProcesarTextoSMS(texto);
+				_ReferenciaRespuesta = referencia;
+				_PDUAEnviar = new EncPDU(telefono, textoLimpio, tipo);
+				// The length given to AT+CMGS excludes the leading SMSC block: the first PDU byte is
+				// that block's length, so with a 20-byte PDU starting with 0 the command sends 20 - (0
+				// + 1) = 19.
+				EnviarComando("AT+CMGS=" + (_PDUAEnviar.PDU.Length - (_PDUAEnviar.PDU[0] + 1)));
+				Estado = EstadoModem.ESPERANDOINICIOSMS;
+				EsperarRespuesta(5);
+				return true;
+			}
 		}
 
 		private enum EstadoModem

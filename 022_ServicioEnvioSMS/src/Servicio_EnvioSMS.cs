@@ -155,9 +155,8 @@ namespace Servicio_EnvioSMS
 			for (int i = 0; i < _Modems.Count(); i++)
 			{
 				modemused %= _Modems.Count();
-				if (_Modems[modemused].PuedeEnviar)
+				if (_Modems[modemused].PuedeEnviar && _Modems[modemused].EnviarSMS(numero, sms.Texto, sms.GUID, sms.Tipo))
 				{
-					_Modems[modemused].EnviarSMS(numero, sms.Texto, sms.GUID, sms.Tipo);
 					ok = true;
 					break;
 				}
