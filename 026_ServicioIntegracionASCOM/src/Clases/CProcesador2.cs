@@ -304,14 +304,14 @@ namespace Servicio_IntegracionASCOM.Clases
                         String numeroHabitacion = GetNumeroHabitacion(txtAlarma);
                         recurso = (from x in conexionDatos.REC_Recursos
                                    where x.IDTipoRecurso == (int)WCOMEnumTipoRecurso.Ascom &&
-                                   x.NSerie.ToUpper().Contains(numeroHabitacion)
+                                   numeroHabitacion != "" && x.NSerie.ToUpper().Contains(numeroHabitacion)
                                    select x).FirstOrDefault();
                         if (recurso == null)
                         {
                             NotificarInterfazAlarma("Se busca recurso ASCOM por numero de habitacion: " + txtAlarma);
                             recurso = (from x in conexionDatos.REC_Recursos
                                        where x.IDTipoRecurso == (int)WCOMEnumTipoRecurso.Ascom &&
-                                       x.Descripcion.ToUpper().Contains(numeroHabitacion)
+                                       numeroHabitacion != "" && x.Descripcion.ToUpper().Contains(numeroHabitacion)
                                        select x).FirstOrDefault();
                             if (recurso == null)
                             {
