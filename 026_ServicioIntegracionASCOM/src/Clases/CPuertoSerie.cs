@@ -124,7 +124,8 @@ namespace Servicio_IntegracionASCOM.Clases
                 try
                 {
                     recepcion = new byte[Num_Bytes];
-                    _PuertoSerie.Read(recepcion, 0, Num_Bytes);
+                    int leidos = _PuertoSerie.Read(recepcion, 0, Num_Bytes);
+                    Array.Resize(ref recepcion, leidos);
 
                     String hex = "";
 
