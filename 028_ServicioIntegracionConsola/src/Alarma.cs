@@ -155,10 +155,10 @@ namespace Servicio_IntegracionConsola
             TextoLargo = notificarAlarma.TextoAlarma;
 
             FechaCreacion = notificarAlarma.FechaDisparo;
-            // Unlike the constructor, this sets the acceptance and attention dates to now instead
-            // of reading them from the notification.
-            FechaAtencion = DateTime.Now;
-            FechaAceptacion = DateTime.Now;
+            // As in the constructor, the acceptance and attention dates are read from the
+            // notification.
+            FechaAtencion = notificarAlarma.FechaAtencion;
+            FechaAceptacion = notificarAlarma.FechaAceptacion;
             Prioridad = notificarAlarma.PrioridadAlarma;
 
             using (var bd = new BD.BDDataContext())
