@@ -663,8 +663,16 @@ namespace Servicio_IntegracionConsola
 
             string accion = mensaje.Substring(0, 4).ToUpper();
             // Unescaping happens before the action is checked, so a malformed escape in the
-            // parameter throws here, outside the try blocks below, and reaches the caller.
-            string param = ConvertirMensajeATexto(mensaje.Substring(4));
+            // parameter turns the whole frame into an error here.
+            string param;
+            try
+            {
+                param = ConvertirMensajeATexto(mensaje.Substring(4));
+            }
+            catch
+            {
+                return new MensajeRecibidoError(mensaje);
+            }
 
             if (accion == ACCION_PONG)
                 return new MensajeRecibidoPONG();
