@@ -639,8 +639,8 @@ namespace Servicio_IntegracionBravero
            fecha.Month, fecha.Day, fecha.Hour, fecha.Minute, fecha.Second, dia);
 
             // BaseUtcOffset does not include daylight saving. For a negative offset the TimeSpan
-            // components are already negative, so D2 formats them with their own minus sign after
-            // the '-' prefix.
+            // components are negative, so their absolute values are formatted after the '-'
+            // prefix.
             TimeSpan diferencia = TimeZoneInfo.Local.BaseUtcOffset;
             string diferenciaStr;
             if (diferencia.Ticks >= 0)
@@ -649,7 +649,7 @@ namespace Servicio_IntegracionBravero
             }
             else
             {
-                diferenciaStr = string.Format("-{0:D2}{1:D2}{2:D2}", diferencia.Hours, diferencia.Minutes, diferencia.Seconds);
+                diferenciaStr = string.Format("-{0:D2}{1:D2}{2:D2}", Math.Abs(diferencia.Hours), Math.Abs(diferencia.Minutes), Math.Abs(diferencia.Seconds));
             }
 
             texto += diferenciaStr;
@@ -779,10 +779,10 @@ namespace Servicio_IntegracionBravero
         {
             string identificadorTxt = string.Format("{0:X4}", identificador);
 
-            // Text longer than maxLenTexto is cut to maxLenTexto-1 and shorter text is padded to
+            // Text longer than maxLenTexto-1 is cut to maxLenTexto-1 and shorter text is padded to
             // maxLenTexto-1, so with the flag character added the field is always maxLenTexto
             // long.
-            if (texto.Length > maxLenTexto)
+            if (texto.Length > (maxLenTexto - 1))
             {
                 texto = texto.Substring(0, (maxLenTexto - 1));
             }
