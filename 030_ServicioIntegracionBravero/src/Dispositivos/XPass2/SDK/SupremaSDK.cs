@@ -421,9 +421,9 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2.SDK
         }
 
         /// <summary>
-        /// The allocated buffer is returned in every case. It holds card bytes only when a
-        /// non-smart card was read, and it is freed through ReleasePointersUserBlob after
-        /// enrolment.
+        /// The allocated buffer is returned only when a non-smart card was read, and it is then
+        /// freed through ReleasePointersUserBlob after enrolment. Otherwise the buffer is freed
+        /// here and IntPtr.Zero is returned.
         /// </summary>
         private IntPtr RegisterCardByScan(uint deviceId)
         {
@@ -444,7 +444,8 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2.SDK
                 }
             }
 
-            return ptrCard;
+            Marshal.FreeHGlobal(ptrCard);
+            return IntPtr.Zero;
         }
 
         private byte[] GenerateCardData(string cardCode)
@@ -563,7 +564,7 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2.SDK
             string pin = "")
         {            
             // A null list means one card is scanned from the reader, so the user record declares
-            // exactly one card.
+            // one card, or none if the scan yields no usable card.
             var cardCount = (cardCodes == null) ? 1 : cardCodes.Count;
             BS2UserBlob[] userBlobs = GenerateUserBlobs(userID, username, cardCount);
 
@@ -575,6 +576,11 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2.SDK
             else
             {
                 userBlobs[0].cardObjs = this.RegisterCardsByCode(deviceID, cardCodes);                
+            }
+
+            if (userBlobs[0].cardObjs == IntPtr.Zero)
+            {
+                userBlobs[0].user.numCards = 0;
             }
 
             if (!string.IsNullOrEmpty(pin))
