@@ -155,22 +155,23 @@ namespace Servicio_IntegracionBravero
                             //Si cambia el texto lo enviamos y activamos el flag de que procesado
                             if ((ProcesarTextoIncidencia(incidencia.Texto) != texto) || (incidencia.ActivarSalida != ActivarSalida))
                             {
-                                incidencia.Texto = texto;
-                                incidencia.ActivarSalida = tipoIncidencia.ActivarSalida;
                                 hayCambios = true;
                             }
                         }
                         if (hayCambios)
                         {
-                            byte[] MsgConstr = ConstructorMensajes.SetIncidencia(incidencia.Identificador, incidencia.Texto, incidencia.ActivarSalida);
+                            byte[] MsgConstr = ConstructorMensajes.SetIncidencia(incidencia.Identificador, texto, ActivarSalida);
                             byte[] buffer = Dispositivo.EmitirPeticion(MsgConstr);
-                            // After a failed insert the loop still continues and the entry is
-                            // still marked as processed.
+                            // After a failed insert the pass stops and the entry is not stored,
+                            // so it is sent again on the next pass.
                             if (!EsRespuestaCorrectaInsertar(buffer))
                             {
                                 Dispositivo.NotificarError("Se ha recibido una respuesta no esperada del dispositivo insertando incidencias");
                                 Dispositivo.CambiarEstadoError(true);
+                                return;
                             }
+                            incidencia.Texto = texto;
+                            incidencia.ActivarSalida = ActivarSalida;
                         }
                         // The entry is marked as processed even when nothing was sent, so it
                         // survives the deletion pass.
