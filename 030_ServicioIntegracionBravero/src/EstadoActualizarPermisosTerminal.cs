@@ -69,7 +69,7 @@ namespace Servicio_IntegracionBravero
 					{
 						//Hay que dar de alta un permiso con tarjeta y pin
 						buffer=global::Servicio_IntegracionBravero.ConstructorMensajes.AltaConTarjeta(permisoBD.Identificador,permisoBD.Pin);
-						Dispositivo.NotificarEvento(String.Format("Alta con tarjeta y Pin de {0}/{1}",permisoBD.Identificador,permisoBD.Pin));
+						Dispositivo.NotificarEvento(String.Format("Alta con tarjeta y Pin de {0}",permisoBD.Identificador));
 						//Unos dispositivos si poseen la huella , otro no...
 						permisoBD.DatosHuella=null;
 					}
@@ -122,7 +122,7 @@ namespace Servicio_IntegracionBravero
 							{
 								//El permiso del terminal no usa PIN
 								permisoTerminal.Procesado=false;
-								Dispositivo.NotificarEvento(String.Format("Alta con tarjeta y Pin de {0}/{1}. Antes sin PIN",permisoBD.Identificador,permisoBD.Pin));
+								Dispositivo.NotificarEvento(String.Format("Alta con tarjeta y Pin de {0}. Antes sin PIN",permisoBD.Identificador));
 								permisoBD.DatosHuella=null;
 							}
 							else
@@ -131,7 +131,7 @@ namespace Servicio_IntegracionBravero
 								{
 									//El PIN en BD es diferente al del terminal
 									permisoTerminal.Procesado=false;
-									Dispositivo.NotificarEvento(String.Format("Alta con tarjeta y Pin de {0}/{1}. Cambio de PIN",permisoBD.Identificador,permisoBD.Pin));
+									Dispositivo.NotificarEvento(String.Format("Alta con tarjeta y Pin de {0}. Cambio de PIN",permisoBD.Identificador));
 									permisoBD.DatosHuella=null;
 								}
 							}
