@@ -14,8 +14,10 @@ namespace Servicio_IntegracionBravero
 	{
 		private bool EsRespuestaCorrecta(byte[] buffer)
 		{
-			// Unlike the other states, this does no null or length check before indexing the
+			// Like the other states, this checks for null and length before indexing the
 			// reply.
+			if (buffer == null || buffer.Length < 4)
+				return false;
 			return ((buffer[1]==(Convert.ToByte('6')) && 
 			buffer[2]==(Convert.ToByte('7')) &&
 			buffer[3]==(Convert.ToByte('6'))) ||
