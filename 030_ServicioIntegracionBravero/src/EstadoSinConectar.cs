@@ -23,7 +23,11 @@ namespace Servicio_IntegracionBravero
 			{
 				Dispositivo.Conectar();
 				//Comprobamos de nuevo el establecimiento de la conexión TCP
-				if (Dispositivo.EstaConectado())
+				if (!Dispositivo.EstaConectado())
+				{
+					return;
+				}
+				else
 				{
 					Dispositivo.NotificarEvento("Establecida la conexión TCP");
 					
@@ -39,8 +43,8 @@ namespace Servicio_IntegracionBravero
 				Dispositivo.CambiarEstadoError(false);
 				return;
 			}
-			// Reached even when EstaConectado returns false, since only an exception stops the
-			// change.
+			// Reached only when EstaConectado returns true; otherwise the state is kept and the
+			// connection is tried again on the next tick.
 			Dispositivo.CambiarEstado();
 		}
 		public override void Desactivar()
