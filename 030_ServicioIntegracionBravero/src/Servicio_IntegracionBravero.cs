@@ -141,9 +141,10 @@ namespace Servicio_IntegracionBravero
             {
                 _kNotificador.Evento("", "", "Error creando el servidor encargado de comunicar con los ZKLectores de huella");
                 _kNotificador.Evento("", "", e.Message);
+                return;
             }
 
-            // This runs even when the constructor above threw, leaving _zkServidor unset.
+            // This runs only when the constructor above succeeded.
             ZKTeco.ZKNotificadorInterfaz zKNotificadorInterfaz = new ZKTeco.ZKNotificadorInterfaz();
             _zkServidor.NotificadorInterfaz = zKNotificadorInterfaz;
             zKNotificadorInterfaz.Ventana = Ventana as FServicioBravero;
@@ -321,7 +322,10 @@ namespace Servicio_IntegracionBravero
                 _vServidor.Finalizar();
             }
 
-            _zkServidor.Finalizar();
+            if (_zkServidor != null)
+            {
+                _zkServidor.Finalizar();
+            }
 
             OnDetenerSprDispositivos();
             _SprDispositivos.Clear();
@@ -523,7 +527,10 @@ namespace Servicio_IntegracionBravero
         }
         public void OnLlamadaPeriodicaZKDispositivos()
         {
-            _zkServidor.OnMetodoPeriodico();
+            if (_zkServidor != null)
+            {
+                _zkServidor.OnMetodoPeriodico();
+            }
         }
 
         /// <summary>
@@ -544,8 +551,11 @@ namespace Servicio_IntegracionBravero
                 foreach (BD.REC_Recurso dispositivo in db.REC_Recursos.Where(r => r.IDTipoRecurso == -15).ToList())
                 {
                     PAComun.ConfiguracionRecursosXML.DispositivoBravero config = (PAComun.ConfiguracionRecursosXML.DispositivoBravero)dispositivo.LeerConfiguracion();
-                    // Unlike Trasformar, this path does not check the configuration or its MAC for
-                    // null before using them.
+                    // Like Trasformar, records without configuration or MAC are skipped.
+                    if (config == null || config.DireccionMAC == null)
+                    {
+                        continue;
+                    }
                     string DireccionMAC = NormalizarDireccionMAC(config.DireccionMAC);
                     if (!_kDispositivos.ContainsKey(DireccionMAC))
                     {
@@ -639,6 +649,10 @@ namespace Servicio_IntegracionBravero
         }
         public void OnComprobarZKDispositivos()
         {
+            if (_zkServidor == null)
+            {
+                return;
+            }
             using (BD.BDDataContext db = new BD.BDDataContext())
             {
                 foreach (BD.REC_Recurso dispositivo in db.REC_Recursos.Where(r => r.IDTipoRecurso == -601).ToList())
@@ -680,7 +694,7 @@ namespace Servicio_IntegracionBravero
                 foreach (BD.REC_Recurso oDispositivo in db.REC_Recursos.Where(r => r.IDTipoRecurso == -15).ToList())
                 {
                     PAComun.ConfiguracionRecursosXML.DispositivoBravero config = (PAComun.ConfiguracionRecursosXML.DispositivoBravero)oDispositivo.LeerConfiguracion();
-                    if (config != null)
+                    if (config != null && config.DireccionMAC != null)
                     {
                         string DireccionMAC = NormalizarDireccionMAC(config.DireccionMAC);
                         if (DireccionMAC == dispositivo.DireccionMAC)
@@ -977,8 +991,8 @@ namespace Servicio_IntegracionBravero
                     dispositivo.NextEventoDescargar = tarjetero.NextEventoDescargar;
                     dispositivo.NumCiclos = tarjetero.NumeroPulsos ?? 1;
                     dispositivo.TiempoOFF = tarjetero.DuracionPulsoOFF ?? 0;
-                    // A missing on time defaults to 0 here but to 1 at start-up.
-                    dispositivo.TiempoON = tarjetero.DuracionPulsoON ?? 0;
+                    // A missing on time defaults to 1, as at start-up.
+                    dispositivo.TiempoON = tarjetero.DuracionPulsoON ?? 1;
                     dispositivo.Accesos = tarjetero.TipoDispositivo == PAComun.ConfiguracionRecursosXML.RFIDXpass2.TipoTarjeteroXPass.Accesos;
                     dispositivo.PendienteConfigurar = tarjetero.PendienteConfigurar;
                     if (dispositivo.PendienteConfigurar)
