@@ -59,12 +59,15 @@ namespace Servicio_IntegracionBravero
                             // sharing a calendar end up as one group.
                             calendariosPerfiles[IdPerfil_Calendario = perfil_Recurso.PAC_Calendario.ID] = perfil_Recurso.PAC_Calendario;
                         }
+                        else if (perfil_Recurso.ACC_Perfil.PAC_Calendario != null)
+                        {
+                            // Falls back to the profile's own calendar when the link has none; a
+                            // profile without any calendar is skipped below.
+                            calendariosPerfiles[IdPerfil_Calendario = perfil_Recurso.ACC_Perfil.PAC_Calendario.ID] = perfil_Recurso.ACC_Perfil.PAC_Calendario;
+                        }
                         else
                         {
-                            // Reaches through the profile to its calendar with no null check, so a
-                            // profile without a calendar throws here when the link has none
-                            // either.
-                            calendariosPerfiles[IdPerfil_Calendario = perfil_Recurso.ACC_Perfil.PAC_Calendario.ID] = perfil_Recurso.ACC_Perfil.PAC_Calendario;
+                            continue;
                         }
 
                         // Añadimos los usuarios disponibles
@@ -336,8 +339,11 @@ namespace Servicio_IntegracionBravero
                 }
                 PREA_Fichaje infoFichaje = new PREA_Fichaje();
                 PAComun.ConfiguracionRecursosXML.TarjeteroXPass configuracion = (PAComun.ConfiguracionRecursosXML.TarjeteroXPass)recursoLector.LeerConfiguracion();
-                // Attendance mode casts IdUsuario with no null check, unlike access mode, so an
-                // event without a user throws here.
+                // Attendance mode needs a worker, so an event without a user is not recorded.
+                if (evento.IdUsuario == null)
+                {
+                    return true;
+                }
                 infoFichaje.IDTrabajador = (int)evento.IdUsuario;
                 infoFichaje.Fecha = evento.Fecha;
                 infoFichaje.IDRecursoLector = IdRecurso;
