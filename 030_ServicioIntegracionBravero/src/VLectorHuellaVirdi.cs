@@ -637,8 +637,8 @@ namespace Servicio_IntegracionBravero
                     //crea la huella
                     VIR_Huella huella = new VIR_Huella();
                     huella.IDPersona = permiso.Identificador;
-                    // Every fingerprint saved from a terminal is stored with FingerID 0.
-                    huella.FingerID = 0;
+                    // Each fingerprint saved from a terminal keeps the finger ID it was enrolled with.
+                    huella.FingerID = item.IdDedo;
 
                     Huella_Virdi virdi = new Huella_Virdi();
                     virdi.ListaSamples = new List<byte[]>();
