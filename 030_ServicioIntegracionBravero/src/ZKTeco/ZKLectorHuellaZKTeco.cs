@@ -231,6 +231,7 @@ namespace Servicio_IntegracionBravero.ZKTeco
                 case ZKAcceso.ModoVerificacionAcceso.Tarjeta:
                 case ZKAcceso.ModoVerificacionAcceso.Tarjeta_y_huella:
                     return BD.ACC_TipoIdentificacion.EnumTipoSistema.Tarjeta;
+                case ZKAcceso.ModoVerificacionAcceso.Huella:
                 case ZKAcceso.ModoVerificacionAcceso.Huella_y_PIN:
                     return BD.ACC_TipoIdentificacion.EnumTipoSistema.Huella;
                 default:
