@@ -806,7 +806,9 @@ namespace Servicio_IntegracionBravero {
                     }
                 }
 
-                _PermisoBD.Clear();
+                if(ModoFuncionamiento!=2 && ModoFuncionamiento!=3) {
+                    _PermisoBD.Clear();
+                }
                 foreach(VKIM_PREA_Persona per in datBD.VKIM_PREA_Personas) {
                     if(idSede==null || per.IDSede==idSede.Value) {
                         foreach(kPermisoBD perBD in Transformar(per)) {
@@ -923,12 +925,14 @@ namespace Servicio_IntegracionBravero {
                         fechaActual=fechaHoy;
                         idPerAct=excep.IDPersona.Value;
                     }
-                    // Overlapping windows leave no gap. fechaActual is then set to the current
-                    // window's end, even if that is earlier than the cursor.
+                    // Overlapping windows leave no gap. fechaActual then moves to the current
+                    // window's end only if that is later than the cursor.
                     if(fechaActual<fechaDesde) {
                         AnularPeriodobyIdPersona(idPerAct, fechaActual, fechaDesde);
                     }
-                    fechaActual=fechaHasta;
+                    if(fechaHasta>fechaActual) {
+                        fechaActual=fechaHasta;
+                    }
                 }
                 // Closes the tail of the last person handled.
                 if(fechaActual<fechaSigDia && idPerAct!=0) {
@@ -1043,9 +1047,9 @@ Estados
                         acceso.Fecha=fechaMarca;
                         acceso.IDRecurso=Identificador;
                         acceso.IDTipoIdentificacion=tipoIdent;
-                        // Only states 0, 2 and 3 count as allowed. Refusals map to state 4 for
+                        // Only states 0, 1, 2 and 3 count as allowed. Refusals map to state 4 for
                         // minimum time between marks (state 6) and to 3 for everything else.
-                        acceso.Permitido=(estado=="0" || estado=="2" || estado=="3");
+                        acceso.Permitido=(estado=="0" || estado=="1" || estado=="2" || estado=="3");
                         if(acceso.Permitido==true) {
                             acceso.IDTipoEstado=1;
                         }
