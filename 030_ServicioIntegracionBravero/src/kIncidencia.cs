@@ -49,9 +49,8 @@ namespace Servicio_IntegracionBravero
                 _Identificador = Int32.Parse(info.Substring(0, 4), System.Globalization.NumberStyles.HexNumber);
                 // Characters 4 to 22 (19 long) form the text, with trailing spaces removed.
                 _Texto         = info.Substring(4, 19).TrimEnd(new char [] {' '});
-                // The flag is character 19, which also lies inside the text taken above, so a '*'
-                // there appears in both.
-                _ActivarSalida = (info.Substring(19, 1)[0] == '*');
+                // The flag is the last character, 23, just after the text taken above.
+                _ActivarSalida = (info.Substring(23, 1)[0] == '*');
                 }
             // ================
             // Vigi10
@@ -59,10 +58,10 @@ namespace Servicio_IntegracionBravero
             else if (info.Length == 64)
                 {
                 _Identificador = Int32.Parse(info.Substring(0, 4), System.Globalization.NumberStyles.HexNumber);
-                // Characters 4 to 62 (59 long), trailing spaces removed; the flag at 59 again
-                // falls inside this text.
+                // Characters 4 to 62 (59 long), trailing spaces removed; the flag is the last
+                // character, 63, after this text.
                 _Texto         = info.Substring(4, 59).TrimEnd(new char [] {' '});
-                _ActivarSalida = (info.Substring(59, 1)[0] == '*');
+                _ActivarSalida = (info.Substring(63, 1)[0] == '*');
                 }
             else
                 {
