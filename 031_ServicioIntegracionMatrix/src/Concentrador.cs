@@ -441,8 +441,8 @@ namespace Servicio_IntegracionMatrix
             if (posicionIncidencia == 0)
                 numeroSerieIncidencia = null;
 
-            if (parametro == null && numeroSerieIncidencia == null)
-                return false;
+            if (parametro == null)
+                return numeroSerieIncidencia != null;
             int id_elemento = parametro.IdElemento;
 
             //Buscar numserie entrada leída
@@ -1680,6 +1680,7 @@ namespace Servicio_IntegracionMatrix
             {
                 banda.Codigo = tarjetaVisita.Codigo;
                 banda.IdPerfil = tarjetaVisita.IdPerfil;
+                banda.Procesado = true;
             }
         }
         public void EliminarTarjetaVisita(int idTarjeta)
