@@ -346,8 +346,12 @@ namespace Servicio_IntegracionMatrix
                             // connections: positions 1 to 1, and 4 to 2. Continue then skips the
                             // generic reader element, the incident element and the parameters
                             // below.
+                            // A keypad with no access point configured has nothing to connect to.
+                            if (teclado.PuntoAcceso == null)
+                            {
+                                continue;
+                            }
                             int idTeclado = InsertarTeclado(NSerieSalida, teclado, ref Primaria);
-                            // This cast throws if the keypad has no access point configured.
                             idPuntoAcceso = (int)teclado.PuntoAcceso;
                             // ComprobarPuntoAcceso shares ListaPuntosAcceso with the readers, so a
                             // keypad and a reader on the same door connect to a single
@@ -571,6 +575,7 @@ namespace Servicio_IntegracionMatrix
                             NX0361 lector = (NX0361)configuracion;
                             // An NX0361 is always an opening reader, whatever its configuration.
                             IdLectorAccesos = 0;
+                            AntenaRFID = 16;
 
                             if (lector.UsarPuntoAcceso == true)
                             {
@@ -596,9 +601,8 @@ namespace Servicio_IntegracionMatrix
                                 NumeroPulsos = (int)lector.NumeroPulsos;
                                 DuracionON = (double)lector.DuracionPulsoON;
                                 DuracionOFF = (double)lector.DuracionPulsoOFF;
-                                // The antenna kind 16 is set only on the relay path. With an
-                                // access point the previous value stays, which is 1 because of the
-                                // reset at the top of the loop.
+                                // The antenna kind 16 is set for both the relay and the
+                                // access-point paths.
                                 AntenaRFID = 16;
                                 calendarioExterior = 0;
                                 if (lector.CalendarioApertura != null)
