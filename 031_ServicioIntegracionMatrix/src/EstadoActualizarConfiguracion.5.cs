@@ -215,7 +215,7 @@ namespace Servicio_IntegracionMatrix
                                 // decides which of those two sources is read.
                                 UsarPuntoAccesoSecundario = ConfNX0125.UsarPuntoAccesoSecundario.GetValueOrDefault() || !string.IsNullOrEmpty(ConfNX0125.NSerieModuloESSecundario);
                                 // Acceso secundario selección de punto de acceso 
-                                if (UsarPuntoAccesoSecundario && ConfNX0125.UsarPuntoAccesoSecundario.Value)
+                                if (UsarPuntoAccesoSecundario && ConfNX0125.UsarPuntoAccesoSecundario == true)
                                 {
 
                                     puntoAccesoSecundario = ConfNX0125.PuntoAccesoSecundario ?? 0;
@@ -516,7 +516,8 @@ namespace Servicio_IntegracionMatrix
                                     if (ConfNX0131.UsarPuntoAcceso.Value)
                                     {
                                         GetPuntoAcceso(ConfNX0131.PuntoAcceso ?? 0);
-                                        CalendarioAperturaUCR = ConfNX0131.CalendarioAperturaUCR.Value;
+                                        // The rebuild writes the reader's own UCR calendar, with or without an access point.
+                                        CalendarioAperturaUCR = ConfNX0131.CalendarioAperturaUCR ?? 0;
                                     }
                                     else
                                     {
@@ -733,7 +734,7 @@ namespace Servicio_IntegracionMatrix
 
                             UsarPuntoAccesoSecundario = !string.IsNullOrEmpty(ConfNX0361.NSerieModuloESSecundario) || ConfNX0361.UsarPuntoAccesoSecundario == true;
                             // Acceso secundario selección de punto de acceso 
-                            if (UsarPuntoAccesoSecundario && ConfNX0361.UsarPuntoAccesoSecundario.Value)
+                            if (UsarPuntoAccesoSecundario && ConfNX0361.UsarPuntoAccesoSecundario == true)
                             {
 
                                 puntoAccesoSecundario = ConfNX0361.PuntoAccesoSecundario ?? 0;
@@ -1186,7 +1187,7 @@ namespace Servicio_IntegracionMatrix
 
                                         if (!falloConfiguracion)
                                         {
-                                            falloConfiguracion = this.Concentrador.CalendarioAccesoLibre_2(lectorLlamada.Identificador, CalendarioAperturaLlamada);
+                                            falloConfiguracion = this.Concentrador.CalendarioAccesoLibre_1(lectorLlamada.Identificador, CalendarioAperturaLlamada);
                                             if (falloConfiguracion)
                                             {
                                                 Notificador.Evento(this.Concentrador.DireccionMAC, this.Concentrador.DireccionIP, string.Format("Se rehace la configuracion porque hay cambio en calendario de acceso libre en NX0340 {0} por codigo principal", numSerieTarjetero));
@@ -1303,7 +1304,7 @@ namespace Servicio_IntegracionMatrix
 
                                     if (!falloConfiguracion && pa != null)
                                     {
-                                        falloConfiguracion = this.ComprobarElementosSeguridad(modulo.Identificador, 1, pa);
+                                        falloConfiguracion = this.ComprobarElementosSeguridad(moduloPrincipal.Identificador, 1, pa);
                                     }
 
                                     Elemento lectorSecundario = null;
@@ -1403,7 +1404,7 @@ namespace Servicio_IntegracionMatrix
 
                                         if (!falloConfiguracion && pa != null)
                                         {
-                                            falloConfiguracion = this.ComprobarElementosSeguridad(modulo.Identificador, 1, pa);
+                                            falloConfiguracion = this.ComprobarElementosSeguridad(moduloSecundario.Identificador, 1, pa);
                                         }
                                     }
                                 }
@@ -1539,7 +1540,7 @@ namespace Servicio_IntegracionMatrix
 
                                     if (!falloConfiguracion && pa != null)
                                     {
-                                        this.ComprobarElementosSeguridad(modulo.Identificador, 1, pa);
+                                        falloConfiguracion = this.ComprobarElementosSeguridad(modulo.Identificador, 1, pa);
                                     }
 
                                     Elemento lectorPrincipal = null;
@@ -1658,14 +1659,14 @@ namespace Servicio_IntegracionMatrix
 
                                     if (!falloConfiguracion && pa != null)
                                     {
-                                        falloConfiguracion = this.ComprobarElementosSeguridad(modulo.Identificador, 1, pa);
+                                        falloConfiguracion = this.ComprobarElementosSeguridad((moduloPrincipal ?? modulo).Identificador, 1, pa);
                                     }
 
                                     Elemento lectorSecundario = null;
                                     Elemento moduloSecundario = null;
                                     int CalendarioAperturaCodigoSecundario = 0;
                                     NX0346 ConfNX0346S = (NX0346)config;
-                                    if (ConfNX0346S.UsarPuntoAccesoPrincipal)
+                                    if (ConfNX0346S.UsarPuntoAccesoSecundario == true)
                                     {
                                         PuntoAcceso pa2 = GetPuntoAcceso(ConfNX0346S.PuntoAccesoSecundario ?? 0);
                                         if (pa2 != null)
@@ -1775,7 +1776,7 @@ namespace Servicio_IntegracionMatrix
 
                                     if (!falloConfiguracion && pa != null)
                                     {
-                                        this.ComprobarElementosSeguridad(modulo.Identificador, 1, pa);
+                                        falloConfiguracion = this.ComprobarElementosSeguridad((moduloSecundario ?? modulo).Identificador, 1, pa);
                                     }
 
                                 }
