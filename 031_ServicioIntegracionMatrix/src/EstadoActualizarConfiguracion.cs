@@ -618,7 +618,7 @@ namespace Servicio_IntegracionMatrix
             //Invertir tecla de aceptar con tecla back
             if (configuracion.InvertirTeclaAceptar)
             {
-                sQuery = string.Format(@"INSERT _ParametroElemento( idParametro , idElemento , Orden , Valor) VALUE ( {0} , {1} , {2} ,'{3}')", nextIdentificador, idelemento, (int)PAComun.ConstantesParametrosElemento.TECLADO_INVERTIR_TECLA_ACEPTAR, configuracion.InvertirTeclaAceptar);
+                sQuery = string.Format(@"INSERT _ParametroElemento( idParametro , idElemento , Orden , Valor) VALUE ( {0} , {1} , {2} ,'{3}')", nextIdentificador, idelemento, (int)PAComun.ConstantesParametrosElemento.TECLADO_INVERTIR_TECLA_ACEPTAR, configuracion.InvertirTeclaAceptar ? "1" : "0");
                 using (MySqlCommand myCommand = new MySqlCommand(sQuery, conexion))
                 {
                     myCommand.ExecuteNonQuery();
