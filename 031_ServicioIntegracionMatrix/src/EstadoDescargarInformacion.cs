@@ -44,7 +44,7 @@ namespace Servicio_IntegracionMatrix
                 NX0120_En_NX0410 configLector = r.LeerConfiguracion() as NX0120_En_NX0410;
 
 
-                if (dc.PREA_TipoIncidencias.FirstOrDefault(x => x.ID == configLector.AccionPresencia) == null)
+                if (configLector == null || dc.PREA_TipoIncidencias.FirstOrDefault(x => x.ID == configLector.AccionPresencia) == null)
                     return null;
                 else
                     return configLector.AccionPresencia;
@@ -306,14 +306,14 @@ namespace Servicio_IntegracionMatrix
                             string codigoTarjeta = reader.GetString(1);
                             int idPersonaLocal = default(int);
                             bool existeTrabajadorPersona = false;
+                            infoAdicional = null;
 
                             // Asumimos que los primeros cuatro digitos son ceros en el caso de que sea un PIN de 4 digitos
                             int modoIdentificacion = 0;
 
-                            // A 4-character code is treated as a PIN. Every other branch reads
-                            // Substring(8, 2) or Substring(7, 3), so a code shorter than 10
-                            // characters throws here. The outer catch then moves the controller to
-                            // the error state, and this block is not deleted.
+                            // A 4-character code is treated as a PIN. The other branches read
+                            // Substring(8, 2) or Substring(7, 3) only for codes of at least 10
+                            // characters; shorter codes are looked up as employee cards.
                             if (codigoTarjeta.Length == 4)
                             {
                                 //PIN de 4 digitos
@@ -324,7 +324,7 @@ namespace Servicio_IntegracionMatrix
 
                                 modoIdentificacion = 5;
                             }
-                            else if (codigoTarjeta.Substring(8, 2) == "UU")
+                            else if (codigoTarjeta.Length >= 10 && codigoTarjeta.Substring(8, 2) == "UU")
                             {
                                 codigoTarjeta = codigoTarjeta.Substring(0, 8);
                                 // The first 8 characters are hex and are stored as decimal text,
@@ -341,7 +341,7 @@ namespace Servicio_IntegracionMatrix
                                 }
                                 modoIdentificacion = 1; //Credencial
                             }
-                            else if (codigoTarjeta.Substring(7, 3) == "TAG") // Tratamos los cinco caracteres y miramos si son TAG
+                            else if (codigoTarjeta.Length >= 10 && codigoTarjeta.Substring(7, 3) == "TAG") // Tratamos los cinco caracteres y miramos si son TAG
                             {
                                 // Only the first 6 characters identify the location tag. The "TAG"
                                 // marker sits at positions 7 to 9.
@@ -362,7 +362,7 @@ namespace Servicio_IntegracionMatrix
                                 registrarEnLogPresenciaErroneo = !(resultadoLector == 4 || resultadoLector == 5);
 
                             }
-                            else if (codigoTarjeta.Substring(8, 2) == "RR") //Los códigos que contienen las 10RR
+                            else if (codigoTarjeta.Length >= 10 && codigoTarjeta.Substring(8, 2) == "RR") //Los códigos que contienen las 10RR
                             {
                                 codigoTarjeta = codigoTarjeta.Substring(0, 8);
                                 // The hex value is a phone number. It is compared as an int with
@@ -430,7 +430,7 @@ namespace Servicio_IntegracionMatrix
 
                                 modoIdentificacion = 3;
                             }
-                            else if (codigoTarjeta.Substring(8, 2) == "TT")
+                            else if (codigoTarjeta.Length >= 10 && codigoTarjeta.Substring(8, 2) == "TT")
                             {
                                 codigoTarjeta = codigoTarjeta.Substring(0, 8);
 
