@@ -55,8 +55,8 @@ namespace Servicio_IntegracionMatrix
 			lock(this)
 			{
 				DateTime M = DateTime.Now;
-				// The 12-hour "hh" has no AM/PM marker, so 13:05 and 01:05 both show as 01:05.
-				String Fecha = M.ToString("hh:mm:ss dd.MM.yyyy");
+				// The 24-hour "HH" keeps 13:05 and 01:05 apart.
+				String Fecha = M.ToString("HH:mm:ss dd.MM.yyyy");
 					
 				foreach (DataGridViewRow item in listaDispositivos.Rows)
 				{
@@ -95,7 +95,7 @@ namespace Servicio_IntegracionMatrix
 			lock(this)
 			{
 				DateTime M = DateTime.Now;
-				String Fecha = M.ToString("hh:mm dd.MM.yyyy");
+				String Fecha = M.ToString("HH:mm dd.MM.yyyy");
 			
 				// Drops the oldest rows until one slot is free, so after the add the log holds at
 				// most _NumMaximoSucesos rows (100 gives rows 0..99).
