@@ -367,6 +367,7 @@ namespace Servicio_IntegracionMatrix
                     // the same type version 0.
                     matrix.NumeroVersion = 1;
                     matrix.Procesado = true;
+                    matrix.VersionHardware = 1;
 
                     // Buscar en la lista de concentradores
                     Concentrador concentrador = Concentradores.FirstOrDefault(x => x.Identificador == matrix.Identificador);
@@ -438,6 +439,7 @@ namespace Servicio_IntegracionMatrix
                         matrix.NumeroVersion = this.GetNumeroVersion(nx0015.VersionFW);
                         matrix.ComunicacionUDP = this;
                         matrix.VersionHardware = 2;
+                        matrix.Procesado = true;
 
                         // Buscar en la lista de concentradores
                         Concentrador concentrador = Concentradores.FirstOrDefault(x => x.Identificador == matrix.Identificador);
@@ -495,6 +497,7 @@ namespace Servicio_IntegracionMatrix
                         matrix.NumeroVersion = 1;
                         matrix.ComunicacionUDP = this;
                         matrix.VersionHardware = 3;
+                        matrix.Procesado = true;
 
                         // Buscar en la lista de concentradores
                         Concentrador concentrador = Concentradores.FirstOrDefault(x => x.Identificador == matrix.Identificador);
