@@ -68,6 +68,14 @@ namespace Servicio_IntegracionMatrix
         /// </summary>
         private System.Timers.Timer _Temporizador;
         /// <summary>
+        /// Indica que el temporizador no debe volver a arrancarse
+        /// </summary>
+        private bool _Detenido;
+        /// <summary>
+        /// Bloqueo para arrancar o detener el temporizador
+        /// </summary>
+        private readonly object _BloqueoTemporizador = new object();
+        /// <summary>
         /// Número de segundos para operaciones de sincronización
         /// </summary>
         private int _SegundosComprobacion = 120;
@@ -200,7 +208,11 @@ namespace Servicio_IntegracionMatrix
         {
             // Starting again stops the old timer first, so two polling loops do not run over the
             // same connections.
-            if (_Temporizador != null) _Temporizador.Stop();
+            lock (_BloqueoTemporizador)
+            {
+                if (_Temporizador != null) _Temporizador.Stop();
+                _Detenido = true;
+            }
 
             // The static configuration and notifier of Concentrador are set before the
             // synchronisation object is started, which may depend on them.
@@ -232,7 +244,11 @@ namespace Servicio_IntegracionMatrix
             ActualizarListaClientesTCP();
 
             // Activo el temporizador
-            _Temporizador.Start();
+            lock (_BloqueoTemporizador)
+            {
+                _Detenido = false;
+                _Temporizador.Start();
+            }
         }
 
         /// <summary>
@@ -333,8 +349,11 @@ namespace Servicio_IntegracionMatrix
             finally
             {
                 // The restart sits in finally so that polling goes on even after an exception,
-                // which the outer catch swallows in silence.
-                _Temporizador.Start();
+                // which the outer catch swallows in silence, unless the service has been stopped.
+                lock (_BloqueoTemporizador)
+                {
+                    if (!_Detenido && sender == _Temporizador) _Temporizador.Start();
+                }
             }
         }
 
@@ -407,7 +426,11 @@ namespace Servicio_IntegracionMatrix
         {
             // The timer is stopped before the clients are disconnected so that a new pass does not
             // reconnect them during shutdown.
-            _Temporizador.Stop();
+            lock (_BloqueoTemporizador)
+            {
+                _Temporizador.Stop();
+                _Detenido = true;
+            }
 
             // Finalizar todas las conexiones
             foreach (var cliente in _ListaClientesTCP)
@@ -541,8 +564,10 @@ namespace Servicio_IntegracionMatrix
                     // Abrir la conexión con la base de datos
                     //---------------------------------------------------------
                     dbConection = new MySqlConnection(string.Format("Data Source={0};Initial Catalog={1};User ID={2};Password={3};", direccion, "NexControl", "usuario", "<PASSWORD>"));
-                    // Open is outside any try, so one controller that cannot be reached stops the
-                    // programming of the controllers after it in this list.
+                    // A controller that cannot be reached is logged and the programming goes on
+                    // with the controllers after it in this list.
+                    try
+                    {
                     dbConection.Open();
 
                     //---------------------------------------------------------
@@ -629,9 +654,18 @@ namespace Servicio_IntegracionMatrix
                         }
                     }
 
+                    }
+                    catch (Exception ex)
+                    {
+                        _Notificador.Error("", direccion, "Excepcion programando la tarjeta de visitas");
+                        _Notificador.Error("", direccion, ex.Message);
+                    }
+                    finally
+                    {
                     // Cerrar la conexión con la base de datos
                     dbConection.Close();
                     dbConection.Dispose();
+                    }
                 }
             }
         }
@@ -685,6 +719,10 @@ namespace Servicio_IntegracionMatrix
                 // Abrir la conexión con la base de datos
                 //---------------------------------------------------------
                 dbConection = new MySqlConnection(string.Format("Data Source={0};Initial Catalog={1};User ID={2};Password={3};", direccion, "NexControl", "usuario", "<PASSWORD>"));
+                // A controller that cannot be reached is logged and the removal goes on with the
+                // controllers after it in this list.
+                try
+                {
                 dbConection.Open();
 
                 //---------------------------------------------------------
@@ -711,9 +749,17 @@ namespace Servicio_IntegracionMatrix
 
                         _Notificador.Evento("", direccion, String.Format("Se elimina la información de accesos de la tarjeta de visitas {0}", codigo));
                     }
-                    // The connection is closed inside the lock of the controller list.
-                    dbConection.Close();
-                    dbConection.Dispose();
+                }
+                }
+                catch (Exception ex)
+                {
+                    _Notificador.Error("", direccion, "Excepcion eliminando la tarjeta de visitas");
+                    _Notificador.Error("", direccion, ex.Message);
+                }
+                finally
+                {
+                dbConection.Close();
+                dbConection.Dispose();
                 }
             }
         }
