@@ -31,7 +31,7 @@ namespace Servicio_IntegracionMovil
 
                     DispositivoAndroid disp = (DispositivoAndroid)ExtensionBD.LeerConfiguracion(recurso);
 
-                    if (disp.Identificador == code)
+                    if (disp != null && disp.Identificador == code)
                     {
                         Notificador.SetEvento("Nuevo registro en dispositivo " + recurso.Nombre);
                         disp.Android_ID = androidID;
@@ -57,7 +57,7 @@ namespace Servicio_IntegracionMovil
 
                     DispositivoAndroid disp = (DispositivoAndroid)ExtensionBD.LeerConfiguracion(recurso);
 
-                    if (disp.Android_ID == androidID)
+                    if (disp != null && disp.Android_ID == androidID)
                     {
                         Notificador.SetEvento("Eliminado el registro del dispositivo " + recurso.Nombre);
                         disp.Android_ID = "";
