@@ -225,7 +225,7 @@ namespace Servicio_IntegracionMovil
                                 foreach (var recurso in bd.REC_Recursos.Where(x => x.IDTipoRecurso == (int)BD.Enumerados.EnumTiposRecurso.Dispositivo_Android))
                                 {
                                         DispositivoAndroid configuracion = (DispositivoAndroid)recurso.LeerConfiguracion();
-                                        if (configuracion.Android_Token == token)
+                                        if (configuracion != null && configuracion.Android_Token == token)
                                                 return recurso.Nombre;
                                 }
 
@@ -341,12 +341,12 @@ namespace Servicio_IntegracionMovil
                         tRequest.Headers.Add("Authorization: key=" + _AuthInfo);
                         tRequest.Headers.Add(string.Format("Sender: id={0}", _SenderID));
 
-                        using (Stream dataStream = tRequest.GetRequestStream())
-                        {
-                                dataStream.Write(byteArray, 0, byteArray.Length);
-                        }
                         try
                         {
+                                using (Stream dataStream = tRequest.GetRequestStream())
+                                {
+                                        dataStream.Write(byteArray, 0, byteArray.Length);
+                                }
                                 // For a non-success HTTP status, GetResponse throws WebException,
                                 // so those cases also end in the catch and return "ERROR".
                                 using (System.Net.HttpWebResponse tResponse = (System.Net.HttpWebResponse)tRequest.GetResponse())
@@ -423,7 +423,7 @@ namespace Servicio_IntegracionMovil
 
 
                                         //  imagen
-                                        PAC_Imagen img = bd.PAC_Personas.FirstOrDefault(x => x.ID == _Aviso.Referencia.ID).PAC_Imagen;
+                                        PAC_Imagen img = bd.PAC_Personas.FirstOrDefault(x => x.ID == _Aviso.Referencia.ID)?.PAC_Imagen;
 
                                         //  tiene foto? si no tiene cogemos la del tipoRecurso
                                         if (img != null)
@@ -543,13 +543,13 @@ namespace Servicio_IntegracionMovil
                                         string valor = (string)cv.getValor();
 
                                         //si es un valor JSON no se entrecomilla
-                                        if (valor.StartsWith("[") && valor.EndsWith("]"))
+                                        if (cv.getClave() == "list" && valor.StartsWith("[") && valor.EndsWith("]"))
                                         {
                                                 output += valor;
                                         }
                                         else
                                         {
-                                                output += "\"" + valor + "\"";
+                                                output += "\"" + HttpUtility.JavaScriptStringEncode(valor) + "\"";
                                         }
                                 }
                                 // si es otro JSON
@@ -596,7 +596,7 @@ namespace Servicio_IntegracionMovil
                                 {
                                         // Get Configuracion de recursos
                                         DispositivoAndroid configuracion = (DispositivoAndroid)d.LeerConfiguracion();
-                                        if (!string.IsNullOrEmpty(configuracion.Android_Token))
+                                        if (configuracion != null && !string.IsNullOrEmpty(configuracion.Android_Token))
                                                 res.Add(configuracion.Android_Token);
                                 }
 
