@@ -231,7 +231,7 @@ namespace Servicio_IntegracionNX0418
                             }
                             if(destino is SAActorAviso_GrupoTrabajador  && idTrabajador > 0)
                             {
-                                if (bd.TRA_Trabajadors.FirstOrDefault(p => p.IDPersona == idTrabajador).PGT_Usuario.PGT_Usuario_Perfils.Select(pe => pe.IDPerfil).Contains(destino.ID) == true)
+                                if (bd.TRA_Trabajadors.FirstOrDefault(p => p.IDPersona == idTrabajador)?.PGT_Usuario?.PGT_Usuario_Perfils.Select(pe => pe.IDPerfil).Contains(destino.ID) == true)
                                 {
                                     mostrar = true;
                                     break;
