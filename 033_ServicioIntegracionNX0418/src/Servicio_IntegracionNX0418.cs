@@ -759,8 +759,8 @@ namespace Servicio_IntegracionNX0418
                 cont_EnvioInfoSecundaria++;
 
                 // The counter is reset only after a full refresh, so an exception in the refresh
-                // leaves it past 10 and the full refresh does not run again.
-                if (cont_EnvioInfoSecundaria == _MinutosReenvioInfoConsolas)
+                // leaves it past 10 and the full refresh is tried again the next minute.
+                if (cont_EnvioInfoSecundaria >= _MinutosReenvioInfoConsolas)
                 {
                     using (BDDataContext l_DC = new BDDataContext())
                     {
