@@ -80,15 +80,18 @@ namespace Servicio_IntegracionNX1071.Avisos.Infraestructura
         /// </summary>
         public UseCaseResult NewAlarm(Alarm alarm)
         {
-            try
+            lock (_RepoAlarmas)
             {
-                Alarm tareaExistente = GetAlarm(alarm.IDAlarma);
-                return new UseCaseResult(UseCaseResult.Results.Error);
-            }
-            catch (Dominio.Exceptions.ExceptionAlarmNotFound)
-            {
-                _RepoAlarmas.Add(alarm);
-                return new UseCaseResult(UseCaseResult.Results.OK);
+                try
+                {
+                    Alarm tareaExistente = GetAlarm(alarm.IDAlarma);
+                    return new UseCaseResult(UseCaseResult.Results.Error);
+                }
+                catch (Dominio.Exceptions.ExceptionAlarmNotFound)
+                {
+                    _RepoAlarmas.Add(alarm);
+                    return new UseCaseResult(UseCaseResult.Results.OK);
+                }
             }
         }
         /// <summary>
@@ -97,15 +100,18 @@ namespace Servicio_IntegracionNX1071.Avisos.Infraestructura
         /// </summary>
         public UseCaseResult NewTask(Task task)
         {
-            try
+            lock (_RepoTareas)
             {
-                Task tareaExistente = GetTask(task.IDTarea);
-                return new UseCaseResult(UseCaseResult.Results.Error);
-            }
-            catch (Dominio.Exceptions.ExceptionTaskNotFound)
-            {
-                _RepoTareas.Add(task);
-                return new UseCaseResult(UseCaseResult.Results.OK);
+                try
+                {
+                    Task tareaExistente = GetTask(task.IDTarea);
+                    return new UseCaseResult(UseCaseResult.Results.Error);
+                }
+                catch (Dominio.Exceptions.ExceptionTaskNotFound)
+                {
+                    _RepoTareas.Add(task);
+                    return new UseCaseResult(UseCaseResult.Results.OK);
+                }
             }
         }
         #endregion
