@@ -81,9 +81,11 @@ namespace Servicio_IntegracionNX1071.MotivosCodificacion.Infraestructura
             var listaLeida = _RepoPersistence.GetAll();
             lock (_ListaMotivos)
             {
-                // The whole list is swapped in one assignment; an exception from GetAll propagates
+                // The whole list is replaced in place; an exception from GetAll propagates
                 // and keeps the old cache.
-                _ListaMotivos = listaLeida.ToList();                                            
+                var nuevaLista = listaLeida.ToList();
+                _ListaMotivos.Clear();
+                _ListaMotivos.AddRange(nuevaLista);
             }
             var res = new UseCaseResult();
             res.SetResult(UseCaseResult.ResultadoUsoCasos.OK);
