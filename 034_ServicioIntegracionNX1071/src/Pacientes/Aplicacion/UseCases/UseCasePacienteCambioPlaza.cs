@@ -55,8 +55,15 @@ namespace Servicio_IntegracionNX1071.Pacientes.Aplicacion.UseCases
                 // Each message is built for its own console from that console's resource ID, so it
                 // cannot be shared between consoles.
                 _RepoServicio.LogEventos.MensajeInformacion(consola.DireccionIP, consola.DireccionMAC, "Actualizando lista de terminales en la consola", "0x0009A5");
-                // A failure sending to one console stops the loop for the remaining consoles.
-                consola.EnviarMensaje(mensaje);
+                // A failure sending to one console is logged and the loop continues with the remaining consoles.
+                try
+                {
+                    consola.EnviarMensaje(mensaje);
+                }
+                catch (Exception ex)
+                {
+                    _RepoServicio.LogEventos.MensajeExcepcion(consola.DireccionIP, consola.DireccionMAC, "Error enviando la lista de conexiones a la consola", "0x0009A5", ex);
+                }
             }
         }
     }
