@@ -82,8 +82,8 @@ namespace Servicio_IntegracionNX1071.Pacientes.Infraestructura
                 Paciente pac = Get(idPaciente);
                 lock (_ListaPacientes)
                 {
-                    // Removes the instance found by Get. If the list was swapped by RefreshAll in
-                    // between, this has no effect on the new list.
+                    // Removes the instance found by Get. If the list was reloaded by RefreshAll in
+                    // between, this has no effect on the new contents.
                     _ListaPacientes.Remove(pac);
                 }
                 result.SetResult((int)UseCaseResult.Result.Removed);
@@ -186,7 +186,8 @@ namespace Servicio_IntegracionNX1071.Pacientes.Infraestructura
                 {
                     // Only patients whose terminal ID is among the known terminals are kept. For
                     // example, terminals 3 and 7 keep a patient on 7 and drop one on 9.
-                    _ListaPacientes = nuevaListaFiltrada.ToList();
+                    _ListaPacientes.Clear();
+                    _ListaPacientes.AddRange(nuevaListaFiltrada);
                 }
                 // AllFine is returned even if the filter leaves no patients.
                 result.SetResult((int)UseCaseResult.Result.AllFine);
