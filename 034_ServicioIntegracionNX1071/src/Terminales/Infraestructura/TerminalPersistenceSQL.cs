@@ -124,9 +124,16 @@ namespace Servicio_IntegracionNX1071.Terminales.Infraestructura
                   x => x.ID == terminalBD.ID);
                 if (terminal == null)
                 {
-                  // Convert throws on a terminal with no IP; this is not caught here, so one bad
-                  // terminal makes the whole GetAll fail.
-                  terminal = Convert(dc, terminalBD);
+                  // Convert throws on a terminal with no IP; such a terminal is skipped so the
+                  // rest of the list is still returned.
+                  try
+                  {
+                    terminal = Convert(dc, terminalBD);
+                  }
+                  catch (ExceptionTerminalNoIP)
+                  {
+                    continue;
+                  }
                   result.Add(terminal);
                 }
                 // A terminal can collect several consoles and both connection types, across
