@@ -150,8 +150,7 @@ namespace Servicio_IntegracionNX1071.Terminales.Infraestructura
       try
       {
         // Persistence throws NotFound or IncorrectType instead of returning null; the catch below
-        // turns both into an empty list without logging. So a terminal deleted or retyped in the
-        // database stays in memory.
+        // treats both like a terminal that disappeared, without logging.
         var nuevoTerminal = _PersistenceRepository.Get(idTerminal);
         if (nuevoTerminal == null)
         {
@@ -190,7 +189,14 @@ namespace Servicio_IntegracionNX1071.Terminales.Infraestructura
       {
         if (ex is ExceptionTerminalNotFound ||
             ex is ExceptionTerminalIncorrectType)
+        {
+          if (terminalActual != null)
+          {
+            _Terminales.Remove(terminalActual);
+            return terminalActual.ConsolasAsociadas.ToList();
+          }
           return new List<int>();
+        }
 
         _LogEventos.MensajeExcepcion("", "",
           string.Format(
