@@ -56,6 +56,7 @@ namespace Servicio_IntegracionNX1071.TiposEmpleado.Aplicacion.UseCases
           "0x000641",ex);
         return new UseCaseResult(UseCaseResult.Codes.RepositoryEmpty);
       }
+      bool l_ErrorEnvio = false;
       foreach (var consola in _RepoConsolas.GetAll())
       {
         try
@@ -68,11 +69,12 @@ namespace Servicio_IntegracionNX1071.TiposEmpleado.Aplicacion.UseCases
             consola.DireccionIP, consola.DireccionMAC,
             "Error enviando mensaje de actualización de trabajadores a la consola",
             "0x000650",ex);
-          // The first console that fails ends the loop, so consoles later in the list get no
-          // update in this run.
-          return new UseCaseResult(UseCaseResult.Codes.RepositoryEmpty);
+          // A console that fails is logged and the loop goes on with the remaining consoles.
+          l_ErrorEnvio = true;
         }
       }
+      if (l_ErrorEnvio)
+        return new UseCaseResult(UseCaseResult.Codes.RepositoryEmpty);
       return new UseCaseResult(UseCaseResult.Codes.OK);
     }
 
