@@ -108,7 +108,21 @@ namespace Servicio_IntegracionRoamAlert
 				ActualizacionEnCurso = false;
 				return;
 			}
-			_PuertoSeleccionado.Open();
+			try
+			{
+				_PuertoSeleccionado.Open();
+			}
+			catch (Exception ex)
+			{
+				PGLog.LogError("Error abriendo puerto serie " + _Puerto, ex);
+				MensajeVisorEventos("Error abriendo puerto serie " + _Puerto + ": " + ex.Message, FServicioRoamAlert.TipoMensajeLog.ERROR);
+				ActualizacionEnCurso = false;
+				if (_TipoAccion == TipoAccion.FW)
+					InterfaceFinalizacion?.ActualizacionFWFinalizada(_NSerie);
+				else
+					InterfaceFinalizacion?.ActualizacionConfigFinalizada(_NSerie);
+				return;
+			}
 			if (_TipoAccion == TipoAccion.FW)
 			{
 				switch (_TipoDispositivo)
@@ -312,10 +326,19 @@ namespace Servicio_IntegracionRoamAlert
 
 		private bool ActualizarConfigNX0950(uint nSerie, MiSerialPort puerto)
 		{
-			NX0950_Comm nX0950_Comm = new NX0950_Comm();
-			// The "as" cast yields null when _Config is not an NX0950, and that null is passed on
-			// as is.
-			return nX0950_Comm.ActualizarConfigNX0950(puerto, nSerie, _Config as NX0950);
+			try
+			{
+				NX0950_Comm nX0950_Comm = new NX0950_Comm();
+				// The "as" cast yields null when _Config is not an NX0950, and that null is passed on
+				// as is.
+				return nX0950_Comm.ActualizarConfigNX0950(puerto, nSerie, _Config as NX0950);
+			}
+			catch (Exception ex)
+			{
+				PGLog.LogError("Error en la actualización de la configuración de NX0950", ex);
+				MensajeVisorEventos("Error en la actualización: " + ex.Message, FServicioRoamAlert.TipoMensajeLog.ERROR);
+				return false;
+			}
 		}
 	}
 }
