@@ -1240,8 +1240,9 @@ namespace Servicio_IntegracionRoamAlert
             {
                 tag.UltimaRecepcion = DateTime.Now;
                 tag.Procesado = false;
-                // This add is outside the lock, unlike the other changes to _TagsRecibidos.
-                _TagsRecibidos.Add(tag);
+                // This add is under the lock, like the other changes to _TagsRecibidos.
+                lock (_TagsRecibidos)
+                    _TagsRecibidos.Add(tag);
                 tagRecibido = tag;
             }
             foreach( PotenciaRecibida potencia in tag.PotenciasRecibidas )
