@@ -503,9 +503,9 @@ namespace Servicio_IntegracionRoamAlert
                     row.Cells[_CEstado.Name].Value = BusRoamAlert.Receiver.EstadoError.CORRECTO;
 
                     // Según el tipo, se habilitan los botones
-                    if (row.Cells[_CTipo.Name].Value.ToString() == BusRoamAlert.Receiver.TipoReceiver.SATELITE.ToStringTrans() ||
-                        row.Cells[_CTipo.Name].Value.ToString() == BusRoamAlert.Receiver.TipoReceiver.RECEIVER.ToStringTrans() ||
-                        row.Cells[_CTipo.Name].Value.ToString() == BusRoamAlert.Receiver.TipoReceiver.NX0950.ToStringTrans())
+                    if (row.Cells[_CTipo.Name].Value?.ToString() == BusRoamAlert.Receiver.TipoReceiver.SATELITE.ToStringTrans() ||
+                        row.Cells[_CTipo.Name].Value?.ToString() == BusRoamAlert.Receiver.TipoReceiver.RECEIVER.ToStringTrans() ||
+                        row.Cells[_CTipo.Name].Value?.ToString() == BusRoamAlert.Receiver.TipoReceiver.NX0950.ToStringTrans())
                     {
                         ((DataGridViewButtonCell)row.Cells[_CAprenderPM.Name]).Value = estaAprendiendo ? Properties.Resources.Detener : Properties.Resources.Aprender;
                         ((DataGridViewButtonCell)row.Cells[_CResetPM.Name]).Value = "Reset";
@@ -1004,7 +1004,7 @@ namespace Servicio_IntegracionRoamAlert
             try
             {
                 // Only NX0950, NX0360 and NX0362 have firmware updates. Other types do nothing,
-                // and exceptions are swallowed, so the batch queue can stop without a message.
+                // and exceptions are logged before the batch queue moves on to the next device.
                 switch (tipo)
                 {
                     case BusRoamAlert.Receiver.TipoReceiver.NX0950:
@@ -1020,6 +1020,9 @@ namespace Servicio_IntegracionRoamAlert
             }
             catch (Exception ex)
             {
+                EscribirMensajeVisorSucesos(nSerie.ToString("X6"), "Error actualizando el firmware del dispositivo " + nSerie.ToString("X6") + ": " + ex.Message, TipoMensajeLog.ERROR);
+                ActualizacionFW.ActualizacionEnCurso = false;
+                ActualizacionFWFinalizada(nSerie);
             }
         }
 
@@ -1034,6 +1037,9 @@ namespace Servicio_IntegracionRoamAlert
             }
             catch (Exception ex)
             {
+                EscribirMensajeVisorSucesos(nSerie.ToString("X6"), "Error actualizando la configuración del dispositivo " + nSerie.ToString("X6") + ": " + ex.Message, TipoMensajeLog.ERROR);
+                ActualizacionFW.ActualizacionEnCurso = false;
+                ActualizacionConfigFinalizada(nSerie);
             }
 
         }
