@@ -133,6 +133,10 @@ namespace Servicio_IntegracionRoamAlert
         /// </summary>
         private void FVisorSucesos_FormClosing(object sender, FormClosingEventArgs e)
         {
+            if (e.CloseReason != CloseReason.UserClosing)
+            {
+                return;
+            }
             e.Cancel = true;
             Hide();
             VentanaMostrada = false;
