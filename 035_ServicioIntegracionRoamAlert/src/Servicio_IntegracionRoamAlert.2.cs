@@ -184,6 +184,10 @@ public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
                                     }
                                     _PosicionesTag[eventoTagEnCampo.Tag].UltimaVezVisto = DateTime.Now;
                                     _PosicionesTag[eventoTagEnCampo.Tag].UltimaDeteccion = DateTime.Now;
+                                    if (receiver2 == null)
+                                    {
+                                        continue;
+                                    }
                                     // From here on receiver2 is dereferenced without a null check,
                                     // so this line assumes the receiver ID is in _Receivers.
                                     _PosicionesTag[eventoTagEnCampo.Tag].UltimoPiso = receiver2.IDZonaPlanta;
@@ -212,7 +216,10 @@ public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
                                 else
                                 {
                                     PosicionTag posicionTag = new PosicionTag();
-                                    posicionTag.UltimoPiso = receiver2.IDZonaPlanta;
+                                    if (receiver2 != null)
+                                    {
+                                        posicionTag.UltimoPiso = receiver2.IDZonaPlanta;
+                                    }
                                     // A new tag is added to _PosicionesTag only when its receiver
                                     // is known. Otherwise it stays unknown until a later
                                     // detection.
@@ -359,19 +366,24 @@ public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
                                 posicionTag2 = new PosicionTag();
                                 _PosicionesTag.Add(eventoTagEnCampoUHF.Tag, posicionTag2);
                             }
-                            // receiver4 is dereferenced here before the null check further down.
-                            // An unknown receiver ID throws at this point, so the null-receiver
-                            // log message below is never reached from this path.
-                            posicionTag2.UltimoPiso = receiver4.IDZonaPlanta;
-                            posicionTag2.X = receiver4.Posicion.X;
-                            posicionTag2.Y = receiver4.Posicion.Y;
-                            posicionTag2.IDPlanta = receiver4.IDZonaPlanta;
+                            // receiver4 is dereferenced here only when it is known. An unknown
+                            // receiver ID reaches the null-receiver log message below.
+                            if (receiver4 != null)
+                            {
+                                posicionTag2.UltimoPiso = receiver4.IDZonaPlanta;
+                                posicionTag2.X = receiver4.Posicion.X;
+                                posicionTag2.Y = receiver4.Posicion.Y;
+                                posicionTag2.IDPlanta = receiver4.IDZonaPlanta;
+                            }
                             posicionTag2.UltimaVezVisto = DateTime.Now;
                             posicionTag2.UltimaDeteccion = DateTime.Now;
                             // A UHF sighting clears TiempoFuera and records the receiver's zone as
                             // the last zone.
                             posicionTag2.TiempoFuera = null;
-                            posicionTag2.IDUltimaZona = receiver4.IDZona;
+                            if (receiver4 != null)
+                            {
+                                posicionTag2.IDUltimaZona = receiver4.IDZona;
+                            }
                         }
                         lock (_TagZonas)
                         {
