@@ -413,11 +413,11 @@ namespace Servicio_IntegracionRoamAlert
         private static REC_Recurso DarTag(BDDataContext dc, uint tag)
         {
             // Codes are stored as six-digit upper-case hex, so the lookup uses the same format.
-            // Type -100 is also accepted here, but DarTagsPersona does not read it, while
-            // DarTagsPersona accepts -107, which is not accepted here.
+            // Type -100 is also accepted here, but DarTagsPersona does not read it.
             foreach (VREC_CodigoRecurso codigoRecurso in dc.VREC_CodigoRecursos.Where(x => x.Codigo == tag.ToString("X6")))
             {
                 if (codigoRecurso.IDTipoRecurso != -100 &&
+                    codigoRecurso.IDTipoRecurso != -107 &&
                     codigoRecurso.IDTipoRecurso != -102 &&
                     codigoRecurso.IDTipoRecurso != -101 &&
                     codigoRecurso.IDTipoRecurso != -84 &&
