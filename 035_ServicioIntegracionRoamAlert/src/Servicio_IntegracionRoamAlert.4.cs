@@ -143,7 +143,7 @@ namespace Servicio_IntegracionRoamAlert
                     {
                         recursoAlarma.IDTipoRecurso = -87;
                         recursoAlarma.ID = idRecursoAntena; // Es aviso de armario
-                        MensajeLog("", "Tag en Zona no permitida --> Generando alarma por detección de tag de prendas de " + recurso.PAC_Persona.NombreCompleto, FServicioRoamAlert.TipoMensajeLog.ATENCION, false, false);
+                        MensajeLog("", "Tag en Zona no permitida --> Generando alarma por detección de tag de prendas de " + (recurso.PAC_Persona != null ? recurso.PAC_Persona.NombreCompleto : tag.ToString("X6")), FServicioRoamAlert.TipoMensajeLog.ATENCION, false, false);
                     }
                     else
                     {
