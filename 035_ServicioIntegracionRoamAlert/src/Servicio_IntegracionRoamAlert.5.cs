@@ -78,7 +78,7 @@ namespace Servicio_IntegracionRoamAlert
                                     // zone.
                                     if (((PAComun.Clases.Areas.Servicios.Servicio_IntegracionRoamAlert.ConfiguracionServicioRoamAlert)this.Configuracion).DecirNombrePlaza)
                                     {
-                                        var plazas = BDD.PLA_LeerPlazasCliente(REC.PAC_Persona.ID, -1, DateTime.Now);
+                                        var plazas = BDD.PLA_LeerPlazasCliente(REC.PAC_Persona.ID, -1, DateTime.Now).ToList();
 
                                         if (plazas.Count() >= 1)
                                         {
