@@ -66,11 +66,11 @@ namespace Servicio_IntegracionRoamAlert
                 }
                 // Compares the enum's ToString text, so renaming the enum members would silently
                 // send those zones to the Mas Potente list.
-                if (modoTriangulacion == "TRIANGULACION_EXTERIOR")
+                if (modoTriangulacion == "TRIANGULACION_EXTERIOR" || modoTriangulacion == ConfiguracionServicioRoamAlert.TipoTriangulacion.Exterior.ToString())
                 {
                     triangulacionExterior.Add((int)tribloque.Valor);
                 }
-                else if (modoTriangulacion == "TRIANGULACION_INTERIOR")
+                else if (modoTriangulacion == "TRIANGULACION_INTERIOR" || modoTriangulacion == ConfiguracionServicioRoamAlert.TipoTriangulacion.Interior.ToString())
                 {
                     triangulacionInterior.Add((int)tribloque.Valor);
                 }
@@ -316,8 +316,8 @@ namespace Servicio_IntegracionRoamAlert
                 .Select(w => new { Planta = w.Key, Potencia = w.Sum(k => k.Potencia) }).OrderByDescending(j => j.Potencia);
 
             // Returns the floor with the highest summed RSSI, or 0 when no reading matched a known
-            // receiver. Since RSSI values are usually negative, a floor heard by more receivers
-            // can end up with a lower sum.
+            // receiver. RSSI is a byte (higher is nearer), so a floor heard by more receivers
+            // sums higher.
             if (potenciaxplanta.Count() >= 1)
                 return potenciaxplanta.First().Planta;
 
