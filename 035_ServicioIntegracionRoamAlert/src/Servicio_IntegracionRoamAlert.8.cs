@@ -278,7 +278,7 @@ namespace Servicio_IntegracionRoamAlert
 															localizacion.IDZona = zonas.FirstOrDefault(k => k.IDZona == zp.IDZona).IDZona;
 															localizacion.IDZonaPlano = idPlanta;
 
-															SetNuevaPosicionTag(tag, dc, x, y, localizacion.IDZona, localizacion.IDZonaPlano);
+															SetNuevaPosicionTag(tag, dc, x, y, localizacion.IDZonaPlano, localizacion.IDZona);
 
 															// Database errors are swallowed so the in-memory
 															// state below is still updated.
@@ -370,7 +370,7 @@ namespace Servicio_IntegracionRoamAlert
                 zonas = DarZonasXY(dc, idPlanta.Value, x, y, tag);
 				SetInfoActualizacionPosicionTag(tag, FServicioRoamAlert.InfoPosicionTag.OK);
 
-				SetNuevaPosicionTag(tag, dc, x, y, idPlanta, _PosicionesTag[tag].ListaZonas.FirstOrDefault()?.IDZona);
+				SetNuevaPosicionTag(tag, dc, x, y, idPlanta, zonas.Count > 0 ? zonas[0].IDZona : idPlanta);
 
                 PGLog.LogInfoDebug("Calculando posicion de tag " + tag.ToString("X6") + " 23");
 				try
