@@ -389,9 +389,9 @@ namespace Servicio_IntegracionRoamAlert
             }
             if (!localizacion.IDZona.HasValue)
                 return;
-            // Looks up _PosicionesTag[tag] before the ContainsKey check further down, so a tag
-            // with no entry yet throws KeyNotFoundException here rather than being added.
-            if (_PosicionesTag[tag].ListaZonas.Select(x => x.IDZona).Contains(localizacion.IDZona.Value))
+            // A tag with no entry yet is reported as OK here, and its entry is added further
+            // down.
+            if (_PosicionesTag.ContainsKey(tag) && _PosicionesTag[tag].ListaZonas.Select(x => x.IDZona).Contains(localizacion.IDZona.Value))
                 this.SetInfoActualizacionPosicionTag(tag, FServicioRoamAlert.InfoPosicionTag.NO_VARIACION);
             else
                 this.SetInfoActualizacionPosicionTag(tag, FServicioRoamAlert.InfoPosicionTag.OK);
