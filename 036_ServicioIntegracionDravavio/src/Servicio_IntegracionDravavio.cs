@@ -259,7 +259,7 @@ namespace Servicio_IntegracionDravavio
 			//Si la persona estaba logada en otro terminal dejamos ese terminal sin nadie logado
 			if (idPersona != null)
 			{
-				foreach (var otroTerminal in _TerminalesConectados)
+				foreach (var otroTerminal in TerminalesConectados)
 				{
 					if (otroTerminal.IDPersona == idPersona.Value)
 					{
@@ -407,7 +407,7 @@ namespace Servicio_IntegracionDravavio
 				}
 
 				bool hayNuevoCliente = false;
-				lock (this._TerminalesConectados)
+				lock (this)
 				{
 					_BDTerminales = bdTerminales;
 					_MotivosAlarma = nuevosmotivosAlarma;
@@ -484,7 +484,7 @@ namespace Servicio_IntegracionDravavio
 			{
 				EnviarMensaje(new Mensajes.Ping());
 
-				foreach (var terminal in _TerminalesConectados)
+				foreach (var terminal in TerminalesConectados)
 				{
 					terminal.Update10Segundos();
 				}
@@ -563,7 +563,7 @@ namespace Servicio_IntegracionDravavio
 		void ClienteDesconectado()
 		{
 			//Ponemos todos los MEDIPS desconocidos
-			foreach (var terminal in _TerminalesConectados)
+			foreach (var terminal in TerminalesConectados)
 			{
 				terminal.Estado = Terminal_MEDIP.TEstadoTerminal.DESCONOCIDO;
 			}
@@ -790,7 +790,7 @@ namespace Servicio_IntegracionDravavio
 														if (terminalActual.IDCama.ToUpper() == "ALL")
 														{
 															//Se lo aplicamos a todos los terminales conectados actualmente
-															foreach (var terminal in _TerminalesConectados)
+															foreach (var terminal in TerminalesConectados)
 															{
 																switch (terminalActual.Estado)
 																{
