@@ -45,6 +45,7 @@ namespace Servicio_IntegracionZKTecoProfaceX.Clases
         private void ProcessRequest(HttpProcessor p, StreamReader inputData = null)
         {
             string message = "OK";
+            bool headersWritten = false;
 
             try
             {
@@ -60,6 +61,7 @@ namespace Servicio_IntegracionZKTecoProfaceX.Clases
                 _Servicio.InterfaceNotifier.MessageLog(deviceSN, p.HttpRequest, FServicio_IntegracionZKTecoProfaceX.TipoMensajeLog.DEBUG);
 
 
+                headersWritten = true;
                 switch (p.HttpPathInfo)
                 {
                     #region Ping
@@ -127,11 +129,11 @@ namespace Servicio_IntegracionZKTecoProfaceX.Clases
                                         _Servicio.InterfaceNotifier.MessageLog(p.GetParameter("SN"), "Verificación de la conexión con el dispositivo", FServicio_IntegracionZKTecoProfaceX.TipoMensajeLog.INFO);
                                         if (device.Registered)
                                         {
-                                            message = "registry=okRegistryCode=" + device.RegistryCode;
+                                            message = "registry=ok\nRegistryCode=" + device.RegistryCode + "\n";
                                             message += GetServiceParameters();
                                         }
                                         else
-                                            message = "PushProtVer=" + ServerPushVersion + "OK";
+                                            message = "PushProtVer=" + ServerPushVersion + "\nOK";
                                         break;
                                     }
                                 #endregion
@@ -278,7 +280,9 @@ namespace Servicio_IntegracionZKTecoProfaceX.Clases
             }
             catch (Exception ex)
             {
-                p.WriteFailure();
+                _Servicio.InterfaceNotifier.MessageLog(p.GetParameter("SN"), ex.ToString(), FServicio_IntegracionZKTecoProfaceX.TipoMensajeLog.ERROR);
+                if (!headersWritten)
+                    p.WriteFailure();
                 message = "404";
             }
             finally
@@ -300,16 +304,16 @@ namespace Servicio_IntegracionZKTecoProfaceX.Clases
         {
             StringBuilder str = new StringBuilder();
 
-            str.Append("ServerVersion=" + ServerVersion);
-            str.Append("ServerName=qualeto");
-            str.Append("PushVersion=" + ServerPushVersion);
-            str.Append("ErrorDelay=30");
-            str.Append("RequestDelay=5");
-            str.Append("TransTimes=00:30\t13:00");
-            str.Append("TransInterval=1");
-            str.Append("TransTables=User\tTransaction");
+            str.Append("ServerVersion=" + ServerVersion + "\n");
+            str.Append("ServerName=qualeto\n");
+            str.Append("PushVersion=" + ServerPushVersion + "\n");
+            str.Append("ErrorDelay=30\n");
+            str.Append("RequestDelay=5\n");
+            str.Append("TransTimes=00:30\t13:00\n");
+            str.Append("TransInterval=1\n");
+            str.Append("TransTables=User\tTransaction\n");
 
-            str.Append("Realtime=1");
+            str.Append("Realtime=1\n");
 
 
             return str.ToString();
