@@ -216,12 +216,12 @@ namespace Servicio_Lavanderia
             {
                 case TipoUnidadTiempoMigracion.segundos: tunidad = 1; break;
                 case TipoUnidadTiempoMigracion.minutos: tunidad = 60; break;
-                default: tunidad = 60 * 24; break;
+                default: tunidad = 60 * 60; break;
             }
 
-            // The result is in minutes: segundos gives 1, minutos 60, anything else 1440. For
-            // example, minutos with TiempoMigracion 2 schedules the next run 120 minutes ahead.
-            _FechaSiguienteMigracion = DateTime.Now.AddMinutes(tunidad * MiConfiguracion.TiempoMigracion);
+            // The result is in seconds: segundos gives 1, minutos 60, anything else 3600. For
+            // example, minutos with TiempoMigracion 2 schedules the next run 120 seconds ahead.
+            _FechaSiguienteMigracion = DateTime.Now.AddSeconds(tunidad * MiConfiguracion.TiempoMigracion);
         }
 
         private bool CheckEmpresas()
