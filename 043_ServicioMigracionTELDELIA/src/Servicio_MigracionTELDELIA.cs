@@ -123,7 +123,10 @@ namespace Servicio_MigracionTELDELIA
             {
                 // A launch request only applies when its service id matches this one.
                 if (this.IDServicio == ((PGEvento_LanzarMigracion)evento).IDServicioMigracion)
+                {
+                    _FechaSiguienteMigracion = DateTime.Now;
                     RealizarMigracion();
+                }
             }
         }
 
@@ -146,7 +149,7 @@ namespace Servicio_MigracionTELDELIA
         {
             EstaEjecutandoMigracion = true;
 
-            // A manual launch also waits until the next run time has passed.
+            // A manual launch sets the next run time to now, so it runs at once.
             if (DateTime.Now >= _FechaSiguienteMigracion)
             {
                 MigradorTELDELIA migrador = new MigradorTELDELIA();
