@@ -403,7 +403,7 @@ namespace Servicio_MigracionRHPro
         private BD.PLA_Zona GetCama(DataRow row)
         {
             string codigocama = row.Field<string>("codigocama");
-            if (codigocama.Contains('-'))
+            if (codigocama != null && codigocama.Contains('-'))
                 codigocama = "Cama " + codigocama.Replace("-","");
             return GetZona(row, codigocama, Zona.Cama);
         }
