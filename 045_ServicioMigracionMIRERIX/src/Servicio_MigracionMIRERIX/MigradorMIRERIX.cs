@@ -306,9 +306,8 @@ namespace Servicio_MigracionMIRERIX
                     SBA_Aviso avisoEntero = _DC.SBA_Avisos.FirstOrDefault(x => x.ID == alarma.IDAviso);
                     if (avisoEntero != null)
                     {
-                        // Every firing of the alarm is exported, not only the firing selected in
-                        // the outer query. Firings already recorded may therefore be sent again.
-                        foreach (SBA_DisparoAviso disparoAviso in avisoEntero.SBA_DisparoAvisos)
+                        // Only the firing selected in the outer query is exported.
+                        foreach (SBA_DisparoAviso disparoAviso in avisoEntero.SBA_DisparoAvisos.Where(d => d.ID == alarma.IDDisparoAviso))
                         {
                            SAAviso aviso = SAAviso.DeBD(avisoEntero, disparoAviso);
                            SADisparoAviso disparo=new SADisparoAviso { Fecha = disparoAviso.Fecha, IDAviso = disparoAviso.IDAviso, IDDisparoAviso = disparoAviso.ID };
@@ -318,9 +317,11 @@ namespace Servicio_MigracionMIRERIX
                    
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                string errorString = $"ERROR: Migrando las alarmas no migradas - {ex.Message}.";
+                PGLog.LogError(errorString, ex);
+                EnviarEventoLog(errorString);
             }
         }
 
@@ -855,15 +856,15 @@ namespace Servicio_MigracionMIRERIX
             // parent's migrated id and name. Example: a reason maps to Mirerix id 40 and has a
             // parent that maps to 12, and that parent has a parent of its own. Then (12, parent
             // name) is returned. If the parent were top-level, (40, own name) would be returned.
-            if (cuidadoQualeto.IDPadre == null)
+            if (cuidadoQualeto?.IDPadre == null)
             {
                 idCuidado = idMotivoAccionMirerix;
-                motivoAccion = cuidadoQualeto.Nombre;
+                motivoAccion = cuidadoQualeto?.Nombre;
             }
             else
             {
                 SBA_TipoMotivoAccion cuidadoPadre = listaCuidadosHN.FirstOrDefault(c => c.ID == cuidadoQualeto.IDPadre);
-                if (cuidadoPadre.IDPadre != null)
+                if (cuidadoPadre?.IDPadre != null)
                 {
                     // First throws if the parent has no migration row, and int.Parse throws if its
                     // Objeto is not numeric.
