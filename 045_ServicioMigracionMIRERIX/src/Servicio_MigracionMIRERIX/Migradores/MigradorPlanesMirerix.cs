@@ -77,9 +77,10 @@ namespace Servicio_MigracionMIRERIX.Migradores
             var idAviso = BuscarIDQualetoPorIDMigracion(id);
             if (idAviso > 0)
             {
-                // FirstOrDefault can return null here. The next line dereferences it without a
-                // check.
+                // FirstOrDefault can return null here. In that case nothing is done.
                 var aviso = _DC.SBA_Avisos.FirstOrDefault(x => x.ID == idAviso);
+                if (aviso == null)
+                    return;
                 // An alert that has already fired is finished through a server event instead of
                 // being deleted, which keeps its firing history. Alerts that never fired are
                 // deleted when the DataContext is submitted.
