@@ -184,6 +184,13 @@ namespace Servicio_MigracionMIRERIX.Migradores
 
                             #region Conversión del tipo motivo a exportar
                             var motivoAccionMirerix = GetTipoMotivoAccionMirerix(idMotivoAccionMirerix, accionesRealizadasMigradas, listaCuidadosHN);
+                            if (motivoAccionMirerix == null)
+                            {
+                                RegistrarTareaNoMigrada($"{mensajeTareaIgnorada} ha sido realizada con una acción que no es un cuidado. IDMotivoAccion:{accionRealizada.IDMotivoAccion}");
+                                NuevoRegistroMigracion(accionRealizada.ID, "", ObjetoMigrableTarea.NombreTablaMigracion);
+                                MarcarComoMigrado(accionRealizada.ID, ObjetoMigrableTarea.NombreTablaMigracion);
+                                continue;
+                            }
                             var tipoMotivo = Cast(motivoAccionMirerix, new { Id = 0, Nombre = "" });
                             #endregion
 
@@ -207,7 +214,7 @@ namespace Servicio_MigracionMIRERIX.Migradores
                             {
                                 return ConvertirParametroTipoQualetoAMirerix(parametro);
                             });
-                            nuevaTareaAExportar.Fields = nuevaTareaAExportar.Fields.Where(f => f.Value != null);
+                            nuevaTareaAExportar.Fields = nuevaTareaAExportar.Fields.Where(f => f != null && f.Value != null);
 
                             if (!string.IsNullOrEmpty(accionRealizada.Observaciones))
                             {
@@ -323,6 +330,8 @@ namespace Servicio_MigracionMIRERIX.Migradores
             System.Nullable<int> idCuidadoQualeto = motivosMigrados.FirstOrDefault(mm => mm.Objeto == idMotivoAccionMirerix.ToString())?.IDQualeto;
 
             var tipoMotivoCuidado = listaCuidadosHN.FirstOrDefault(tma => tma.ID == idCuidadoQualeto);
+            if (tipoMotivoCuidado == null)
+                return null;
 
             int idTipoMotivoCast;
             string nombreTipoMotivoCast;
