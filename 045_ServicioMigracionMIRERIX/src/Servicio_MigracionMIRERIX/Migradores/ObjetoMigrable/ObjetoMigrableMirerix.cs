@@ -77,6 +77,10 @@ namespace Servicio_MigracionMIRERIX.Migradores.ObjetoMigrable
                 Descripcion = ((PLA_Zona)ObjetoDestino).Descripcion,
                 IDPadre = origen.IDPadre
             };
+            if (origen.IDPadrePLA_Zona != null)
+            {
+                destino.IDPadrePLA_Zona = origen.IDPadrePLA_Zona;
+            }
 
             try
             {
