@@ -64,11 +64,14 @@ namespace Servicio_MigracionMIRERIX.Migradores.ObjetoMigrable
 			CareRegisterSaved respuesta = null;
 			Task.Run(async () => { respuesta = await ClienteMirerix.PostAsync<CareRegisterToSave, CareRegisterSaved>(Resources.UriCareRegistration, (CareRegisterToSave)ObjetoDestino); }).Wait();
 
-			// A null response is stored as -1, yet the migration record and the migrated mark are
-			// still written, so the task is not retried.
+			// A null response returns -1 and writes neither the migration record nor the migrated
+			// mark, so the task is retried.
 			int res = respuesta != null ? respuesta.Id : -1;
-			NuevoRegistroMigracion(IDTareaAExportar, res, TablaMigracion);
-			MarcarComoMigrado(IDTareaAExportar, NombreTablaMigracion);
+			if (respuesta != null)
+			{
+				NuevoRegistroMigracion(IDTareaAExportar, res, TablaMigracion);
+				MarcarComoMigrado(IDTareaAExportar, NombreTablaMigracion);
+			}
 			return res;
 		}
 
