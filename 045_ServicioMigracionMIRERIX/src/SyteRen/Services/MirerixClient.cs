@@ -104,8 +104,7 @@ namespace SyteRen.Services
             try
             {
                 Uri url = new Uri(BaseUri + resource);
-                // On any failure the error is logged and the empty list is returned, so callers
-                // cannot tell a failed request from an empty result.
+                // On any failure the error is logged and rethrown to the caller.
                 collecction = JsonConvert.DeserializeObject<IEnumerable<T>>(await client.DownloadStringTaskAsync(url));
             }
             catch (Exception ex)
@@ -113,6 +112,7 @@ namespace SyteRen.Services
                 PGLog.LogError("ERROR: SyteRen.Services.GetAsync - " +
                                "Resource: " + BaseUri + resource +
                                " - Mensaje: " + ex.Message, ex);
+                throw;
             }
             return collecction;
         }
@@ -127,8 +127,7 @@ namespace SyteRen.Services
         /// <returns>Objeto con la respuesta del servicio</returns>
         public async Task<O> PostAsync<I, O>(string resource, I data)
         {
-            // On failure the error is logged and default(O) is returned: null for reference types
-            // and zero or false for value types.
+            // On failure the error is logged and rethrown to the caller.
             O respuesta = default(O);
             string json = string.Empty;
             try
@@ -153,6 +152,7 @@ namespace SyteRen.Services
                                "Resource: " + BaseUri + resource +
                                " - Datos: " + json +
                                " - Mensaje: " + ex.Message, ex);
+                throw;
             }
 
             return respuesta;
