@@ -15,6 +15,11 @@ namespace Servicio_MigracionTASY
 
         public void MensajeLog(string mensaje)
         {
+            if (ListaMensajes.InvokeRequired)
+            {
+                ListaMensajes.BeginInvoke(new Action<string>(MensajeLog), mensaje);
+                return;
+            }
             // Serializes concurrent callers so the trim and the add happen as one step.
             lock (this)
             {
