@@ -74,8 +74,8 @@ namespace Servicio_MigracionGaltevia.Model.Migradores.Clientes
                     // The document is normalised before validation so that the check sees the
                     // stored form.
                     persona.Documento = PAC_Persona.NormalizarDocumento(clienteGaltevia.Nif);
-                    if (!persona.ValidarNumeroNIFNIE())
-                        persona.IDTipoDocumento = 1; // Si por lo que sea no se valida el documento pues se deja como DNI. Y que sea lo que sea.
+                    if (persona.ValidarNumeroNIFNIE())
+                        persona.IDTipoDocumento = 1; // Si el documento se valida como NIF/NIE se deja como DNI.
                     else
                         persona.IDTipoDocumento = GalteviaTools.BuscarTipoDocumentoPasaporte(Migrador._DC) ?? 1;
                 }
