@@ -46,8 +46,8 @@ namespace Servicio_MigracionGaltevia.Model.Migradores.Clientes
                         if (!string.IsNullOrWhiteSpace(item.Nif))
                         {
                             persona.Documento = PAC_Persona.NormalizarDocumento(item.Nif);
-                            if (!persona.ValidarNumeroNIFNIE())
-                                persona.IDTipoDocumento = 1; // Si por lo que sea no se valida el documento pues se deja como DNI. Y que sea lo que sea.
+                            if (persona.ValidarNumeroNIFNIE())
+                                persona.IDTipoDocumento = 1; // Si se valida el documento se deja como DNI.
                             else
                                 persona.IDTipoDocumento = GalteviaTools.BuscarTipoDocumentoPasaporte(Migrador._DC) ?? 1;
                         }
