@@ -67,10 +67,27 @@ namespace Servicio_MigracionGaltevia.Model.Migradores.Tareas
         {
             lock (Migrador.TareasCuidadosMigradas)
             {
-                // Matching uses Contains on the plan key "plan--...--usuariotarea--{id}", so id 1
-                // also matches keys holding 12 or 123; only the first match is ended.
-                var migracion = Migrador._DC.MIG_Migracions.Where(plan => plan.Tabla == ObjetoMigrablePlan.NombreTablaMigracion && plan.Objeto.Contains(string.Format("usuariotarea--{0}", idAfectado))).FirstOrDefault();
-                if (migracion != null)
+                // Matching uses the end of the plan key "plan--...--usuariotarea--{id}", and every
+                // matching plan is ended.
+                string sufijo = string.Format("--usuariotarea--{0}", idAfectado);
+                var migraciones = Migrador._DC.MIG_Migracions.Where(plan => plan.Tabla == ObjetoMigrablePlan.NombreTablaMigracion && plan.Objeto.EndsWith(sufijo)).ToList();
+                foreach (var migracion in migraciones)
+                {
+                    SistemaAvisos.SAEvento_FinalizarAviso eventoFinalizarAviso = new SistemaAvisos.SAEvento_FinalizarAviso()
+                    {
+                        IDAviso = migracion.IDQualeto
+                    };
+                    Migrador.ServicioMigracion.Servidor.EnviarEvento(Migrador.ServicioMigracion, eventoFinalizarAviso);
+                }
+            }
+        }
+        private void EliminarTarea(int idTarea)
+        {
+            lock (Migrador.TareasCuidadosMigradas)
+            {
+                string prefijo = string.Format("plan--tarea--{0}--", idTarea);
+                var migraciones = Migrador._DC.MIG_Migracions.Where(plan => plan.Tabla == ObjetoMigrablePlan.NombreTablaMigracion && plan.Objeto.StartsWith(prefijo)).ToList();
+                foreach (var migracion in migraciones)
                 {
                     SistemaAvisos.SAEvento_FinalizarAviso eventoFinalizarAviso = new SistemaAvisos.SAEvento_FinalizarAviso()
                     {
@@ -114,9 +131,9 @@ namespace Servicio_MigracionGaltevia.Model.Migradores.Tareas
                     else
                     {
 
-                        // The task was not found, so the id from the trigger is used to end any
-                        // plan whose key contains "usuariotarea--" with that id.
-                        EliminarUserTask(item.IdAfectado);
+                        // The task was not found, so the id from the trigger is used to end every
+                        // plan whose key belongs to that task.
+                        EliminarTarea(item.IdAfectado);
                     }
                 }
             }
