@@ -47,9 +47,9 @@ namespace Servicio_MigracionGaltevia.Model.Migradores.Tratamientos
         {
             if (Migrador._DC == null)
                 Migrador.CrearDC();
-            // Only rows not yet marked Migrado are matched. For any other ID nothing happens and
-            // no event is sent.
-            MIG_Migracion mig = Migrador._DC.MIG_Migracions.FirstOrDefault(x => !x.Migrado &&
+            // Only rows in the plan table are matched, whether or not they are marked Migrado. For
+            // any other ID nothing happens and no event is sent.
+            MIG_Migracion mig = Migrador._DC.MIG_Migracions.FirstOrDefault(x =>
                         x.Tabla == ObjetoMigrablePlan.NombreTablaMigracion &&
                         x.ID == id);
 
@@ -98,7 +98,7 @@ namespace Servicio_MigracionGaltevia.Model.Migradores.Tratamientos
         private void EliminarTratamiento(int idAfectado)
         {
             // This matches every migration row whose object starts with the treatment prefix. Only
-            // rows in the plan table that are not yet migrated lead to an event.
+            // rows in the plan table lead to an event.
             List<MIG_Migracion> planes = Migrador._DC.MIG_Migracions
                 .Where(plan => plan.Objeto.StartsWith($"tratamiento--{idAfectado}--"))
                 .ToList();
