@@ -62,7 +62,7 @@ namespace Servicio_MigracionGaltevia.Service.Configuracion
         #endregion
 
         #region Métodos
-        public async override void Validar()
+        public override void Validar()
         {
             int unidad;
             switch (UnidadesMigracion)
@@ -87,7 +87,7 @@ namespace Servicio_MigracionGaltevia.Service.Configuracion
                 throw new Exception(PAComun.Properties.Resources.ServicioMigracion_ElTiempoMinimoEntreDosMigracionesConsecutivasE_Etc);
             }
 
-            if(!await TestConnection(ApiKey, DevEnvironment).ConfigureAwait(false))
+            if(!Task.Run(() => TestConnection(ApiKey, DevEnvironment)).GetAwaiter().GetResult())
             {
                 throw new Exception(Properties.Resources.FalloConexionGaltevia);
             }
@@ -133,7 +133,7 @@ namespace Servicio_MigracionGaltevia.Service.Configuracion
         {
             try
             {
-                if ((ServicioMigracion.TipoUnidadTiempoMigracion)gc["UnidadesTiempoMigracion"].Valor == ServicioMigracion.TipoUnidadTiempoMigracion.Dias)
+                if ((ServicioMigracion.TipoUnidadTiempoMigracion)gc["UnidadesMigracion"].Valor == ServicioMigracion.TipoUnidadTiempoMigracion.Dias)
                 {
                     gc["HoraMigracion"].Visible = true;
                 }
@@ -148,7 +148,7 @@ namespace Servicio_MigracionGaltevia.Service.Configuracion
         void ConfiguracionServicioMigracion_UnidadesCambiado(object sender, GestorClase.Campo campo, EventArgs e)
         {
             GestorClase gc = sender as GestorClase;
-            if (campo.Nombre == "UnidadesTiempoMigracion")
+            if (campo.Nombre == "UnidadesMigracion")
             {
                 ActualizarHorariosMigracion(gc);
             }
