@@ -102,8 +102,8 @@ namespace Servicio_MigracionGaltevia.Service
 
         DateTime inicioMigracion;
         /// <summary>
-        /// Because this is async void, exceptions that escape the try blocks, such as a failure of
-        /// GetTriggerData on the initial pass, cannot be caught by the caller.
+        /// Because this is async void, exceptions that escape the try blocks cannot be caught by
+        /// the caller.
         /// </summary>
         public override async void Migrar()
         {
@@ -197,14 +197,22 @@ namespace Servicio_MigracionGaltevia.Service
                         EnviarEventoLog(e.Message);
                     }
 
-                    // This call is outside any try block, so a failure here skips OnEndMigration
-                    // on the initial pass.
-                    var triggerData = await triggerDataManager.GetTriggerData(lastTriggerID).ConfigureAwait(false);
-                    // Moves the cursor only up to changes dated no later than the start of this
-                    // run. Changes logged while the full copy was running stay after the cursor,
-                    // so the next periodic run picks them up. If no entry qualifies, the cursor
-                    // keeps its previous value.
-                    lastTriggerID = triggerData.Where(x => x.Fecha <= inicioMigracion).Select(x => x.Id).DefaultIfEmpty(lastTriggerID).Max(); // Guardamos el ID del último trigger procesado
+                    // A failure here is logged and reported through OnEndMigration on the
+                    // initial pass.
+                    try
+                    {
+                        var triggerData = await triggerDataManager.GetTriggerData(lastTriggerID).ConfigureAwait(false);
+                        // Moves the cursor only up to changes dated no later than the start of this
+                        // run. Changes logged while the full copy was running stay after the cursor,
+                        // so the next periodic run picks them up. If no entry qualifies, the cursor
+                        // keeps its previous value.
+                        lastTriggerID = triggerData.Where(x => x.Fecha <= inicioMigracion).Select(x => x.Id).DefaultIfEmpty(lastTriggerID).Max(); // Guardamos el ID del último trigger procesado
+                    }
+                    catch (Exception e)
+                    {
+                        allOK = false;
+                        EnviarEventoLog(e.Message);
+                    }
                 }
                 else
                 {
@@ -219,6 +227,7 @@ namespace Servicio_MigracionGaltevia.Service
                             var changedTasks = new List<Model.ObjetosGaltevia.TriggerData>();
                             var changedUserTasks = new List<Model.ObjetosGaltevia.TriggerData>();
                             var changedZones = new List<Model.ObjetosGaltevia.TriggerData>();
+                            var nuevoLastTriggerID = lastTriggerID;
 
                             // Walks the change log from last to first, so for each Id the copy
                             // kept is the last one in the list. Later copies with the same Id are
@@ -275,12 +284,13 @@ namespace Servicio_MigracionGaltevia.Service
                                         break;
                                 }
 
-                                // The cursor becomes the highest Id seen in this batch, whatever
-                                // its table. Entries with an unknown table are still counted as
-                                // processed and will not be fetched again.
-                                if (data.Id > lastTriggerID)
+                                // The new cursor is the highest Id seen in this batch, whatever
+                                // its table, and is kept only when every step below succeeds.
+                                // Entries with an unknown table are still counted as processed
+                                // and will not be fetched again.
+                                if (data.Id > nuevoLastTriggerID)
                                 {
-                                    lastTriggerID = data.Id; // Guardamos el ID del último trigger procesado
+                                    nuevoLastTriggerID = data.Id;
                                 }
                             }
 
@@ -349,6 +359,9 @@ namespace Servicio_MigracionGaltevia.Service
                                 allOK = false;
                                 EnviarEventoLog(e.Message);
                             }
+
+                            if (allOK)
+                                lastTriggerID = nuevoLastTriggerID; // Guardamos el ID del último trigger procesado
                         }
                     }
                     catch (Exception e)
@@ -495,9 +508,8 @@ namespace Servicio_MigracionGaltevia.Service
             var residenteQualeto = _DC.MIG_Migracions.FirstOrDefault(m => m.Tabla == ObjetoMigrableCliente.NombreTablaMigracion && m.IDQualeto == idresidente);
             if (residenteQualeto == null)
             {
-                // This message reads aviso.Referencia.ID even when the resident came from the
-                // coding action.
-                ProcesarError($"La alarma con ID {disparo.IDDisparoAviso} está asignada a un paciente (ID {aviso.Referencia.ID}) que no existe en Galtevia");
+                // This message shows the resident id that was chosen above.
+                ProcesarError($"La alarma con ID {disparo.IDDisparoAviso} está asignada a un paciente (ID {idresidente}) que no existe en Galtevia");
                 return;
             }
 
@@ -506,7 +518,7 @@ namespace Servicio_MigracionGaltevia.Service
             var residente = _DC.CLI_Clientes.FirstOrDefault(cli => cli.IDPersona == idresidente);
             if (residente == null)
             {
-                ProcesarError($"La alarma con ID {disparo.IDDisparoAviso} está asignada a un paciente (ID {aviso.Referencia.ID}) que no existe");
+                ProcesarError($"La alarma con ID {disparo.IDDisparoAviso} está asignada a un paciente (ID {idresidente}) que no existe");
                 return;
             }
 
@@ -597,7 +609,7 @@ namespace Servicio_MigracionGaltevia.Service
                                 tipoEnvioTarea = "tratamiento";
                                 // The stored plan object is split on "--". Parts 1 and 3 are sent
                                 // as treatment id and dosage, so it must have at least four parts
-                                // or the empty catch below swallows the failure.
+                                // or the catch below logs the failure.
                                 var array = tratamiento.Objeto.ToString().Split(new[] { "--" }, StringSplitOptions.None);
                                 var donDajusTreatmentId = array[1];
                                 var posologia = array[3];
@@ -691,8 +703,8 @@ namespace Servicio_MigracionGaltevia.Service
 
                                     // Parameters are sent under the third "--" part of their
                                     // migration record. A parameter with no migration record
-                                    // throws here, and the whole task is dropped by the empty
-                                    // catch.
+                                    // throws here, and the whole task is dropped and logged by
+                                    // the catch below.
                                     var deckIdsList = teMotivoAccionParametro.Objeto.Split(new[] { "--" }, StringSplitOptions.None);
                                     if (deckIdsList.Length > 2)
                                     {
@@ -737,8 +749,9 @@ namespace Servicio_MigracionGaltevia.Service
                     }
                 }
             }
-            catch
+            catch (Exception e)
             {
+                ProcesarError($"Tarea {disparo.IDDisparoAviso} no migrada: {e.Message}");
             }
         }
 
@@ -771,6 +784,8 @@ namespace Servicio_MigracionGaltevia.Service
                        accion.SBA_DisparoAviso.Fecha,
                        accion.SBA_DisparoAviso.IDAviso,
                        accion.SBA_DisparoAviso.ID));
+
+                accionesRealizadasYaMigradas.Add(accion.IDDisparoAviso);
             }
         }
 
@@ -788,15 +803,17 @@ namespace Servicio_MigracionGaltevia.Service
                 if (accionesRealizadasYaMigradas.Count > 0)
                     alarmas = alarmas.Where(a => !accionesRealizadasYaMigradas.Contains(a.IDDisparoAviso)).ToList();
 
+                Exception primerError = null;
                 foreach (var alarma in alarmas)
                 {
                     var avisoContinuo = _DC.SBA_Avisos.FirstOrDefault(x => x.ID == alarma.IDAviso);
                     if (avisoContinuo != null)
                     {
-                        // Sends every trigger of the same alarm, including ones already migrated
-                        // or still live, and each one goes through the full checks again.
+                        // Sends only the ended, unmigrated trigger listed for this alarm.
                         foreach (var dispAviso in avisoContinuo.SBA_DisparoAvisos)
                         {
+                            if (dispAviso.ID != alarma.IDDisparoAviso) continue;
+
                             var avisoCastDesdeBD = SAAviso.DeBD(avisoContinuo, dispAviso);
                             var disparo = new SADisparoAviso()
                             {
@@ -805,14 +822,25 @@ namespace Servicio_MigracionGaltevia.Service
                                 IDDisparoAviso = dispAviso.ID
                             };
 
-                            ExportarAlarmaFinalizadaAGaltevia(avisoCastDesdeBD, disparo);
+                            try
+                            {
+                                ExportarAlarmaFinalizadaAGaltevia(avisoCastDesdeBD, disparo);
+                            }
+                            catch (Exception e)
+                            {
+                                EnviarEventoLog(e.Message);
+                                primerError = primerError ?? e;
+                            }
                         }
                     }
                 }
+
+                if (primerError != null)
+                    throw primerError;
             }
             catch
             {
-                // ignore
+                throw;
             }
         }
 
