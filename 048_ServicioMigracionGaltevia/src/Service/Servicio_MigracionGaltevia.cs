@@ -111,7 +111,7 @@ namespace Servicio_MigracionGaltevia.Service
             switch (currentConfig.UnidadesMigracion)
             {
                 case ServicioMigracion.TipoUnidadTiempoMigracion.Dias:
-                    _FechaSiguienteMigracion = DateTime.Now.AddDays(currentConfig.TiempoMigracion);
+                    _FechaSiguienteMigracion = DateTime.Today.AddHours(currentConfig.HoraMigracion).AddDays(currentConfig.TiempoMigracion);
                     break;
                 case ServicioMigracion.TipoUnidadTiempoMigracion.Horas:
                     _FechaSiguienteMigracion = DateTime.Now.AddHours(currentConfig.TiempoMigracion);
