@@ -348,8 +348,8 @@ namespace Servicio_NotificacionDeInformes
                                                                                                                  i.Incidencia,
                                                                                                                  i.Observaciones,
                                                                                                                  i.Contador.ToString(),
-                                                                                                                 i.FechaInicio.ToString("dd/MM/yyyy hh:mm:ss"),
-                                                                                                                 i.FechaUltimoMensaje.ToString("dd/MM/yyyy hh:mm:ss")
+                                                                                                                 i.FechaInicio.ToString("dd/MM/yyyy HH:mm:ss"),
+                                                                                                                 i.FechaUltimoMensaje.ToString("dd/MM/yyyy HH:mm:ss")
                                                                                                                 }).ToList();
                             strCuerpo.Append(CrearHTMLParaTabla(new List<string>() { Properties.Resources.Servicio_NotificacionDeInformes_Recurso,
                                                                                       Properties.Resources.Servicio_NotificacionDeInformes_TipoDeRecurso,
