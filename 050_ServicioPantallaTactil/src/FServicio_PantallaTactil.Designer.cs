@@ -75,6 +75,10 @@ namespace Servicio_PantallaTactil
 			this.PanelCategoria1.Controls.Add(this.LEstado);
 			this.PanelCategoria1.Controls.Add(this.kryptonLabel1);
 			this.PanelCategoria1.Controls.Add(this._GridClientes);
+			// 
+			// PanelCategoria2
+			// 
+			this.PanelCategoria2.Controls.Add(this._ListaEventos);
 
 			// 
 			// _GridClientes
