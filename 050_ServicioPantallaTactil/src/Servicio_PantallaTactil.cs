@@ -630,7 +630,7 @@ namespace Servicio_PantallaTactil
                                 //Se guarda el mensaje serializado en str y se procesa
                                 string seri = buffer.Substring(inicio + Token_InicioMensaje.Length, fin - inicio - Token_InicioMensaje.Length);
                                 buffer = buffer.Remove(0, fin + Token_FinMensaje.Length);
-                                buffer = ProcesarBufferRecibido(buffer);
+                                seri = ProcesarBufferRecibido(seri);
 
                                 try
                                 {
