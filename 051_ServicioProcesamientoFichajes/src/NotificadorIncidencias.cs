@@ -28,7 +28,9 @@ namespace Servicio_ProcesamientoFichajes
 
             // Each branch compares a null id with "== null" explicitly so the query matches rows
             // whose column is NULL.
-            if(idReal == null)
+            if (idReal == null && idTeorico == null)
+                return _ConexionDatos.PREA_Notificacions.Where(x => x.IDTipoEventoNotificacion == idTipoNotificacion && x.IDFichajeTeorico == null && x.IDFichajeReal == null).Count() > 0;
+            else if(idReal == null)
                 return _ConexionDatos.PREA_Notificacions.Where(x => x.IDTipoEventoNotificacion == idTipoNotificacion && x.IDFichajeTeorico == idTeorico && x.IDFichajeReal == null).Count() > 0;
             else if (idTeorico == null)
                 return _ConexionDatos.PREA_Notificacions.Where(x => x.IDTipoEventoNotificacion == idTipoNotificacion && x.IDFichajeTeorico == null && x.IDFichajeReal == idReal).Count() > 0;
@@ -119,15 +121,10 @@ namespace Servicio_ProcesamientoFichajes
                         else if (accion is AccionNotificacion_EnviarSMS)
                         {
                             AccionNotificacion_EnviarSMS aSMS = accion as AccionNotificacion_EnviarSMS;
-                            PAComun.ServicioEnvioSMS.EnviarSMS eventoSMS = new PAComun.ServicioEnvioSMS.EnviarSMS();
-                            // Each number overwrites NumeroDestino on the same event object, so
-                            // the resulting event carries only the last number in the list.
+                            // One SMS is sent per phone number, each with the same text.
                             foreach (string telefono in aSMS.Telefonos)
-                            {
-                                eventoSMS.NumeroDestino = telefono;
-                                eventoSMS.Texto = texto;
-                            }
-                            eventoNotificacion = eventoSMS;
+                                notificaciones.Add(new PAComun.ServicioEnvioSMS.EnviarSMS { NumeroDestino = telefono, Texto = texto });
+                            continue;
                         }
                         //Una vez creado el evento para la notificación lo añadimos a la lista de las accione  
                         notificaciones.Add(eventoNotificacion);
