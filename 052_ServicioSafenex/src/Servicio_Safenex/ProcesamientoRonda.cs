@@ -73,7 +73,7 @@ namespace Servicio_Safenex
                     if (reg.IdRecursoTag != null)
                     {
                         codigoRecurso =
-                         dc.VREC_CodigoRecursos.Where(x => x.IDRecurso == reg.IdRecursoTag).FirstOrDefault().Codigo;
+                         dc.VREC_CodigoRecursos.Where(x => x.IDRecurso == reg.IdRecursoTag).FirstOrDefault()?.Codigo ?? string.Empty;
                     }
                     RON_Paso nuevoPaso = new RON_Paso()
                     {
@@ -98,7 +98,11 @@ namespace Servicio_Safenex
                         // Advances only on a successful submit, so stored orders stay consecutive.
                         numOrden++;
                     }
-                    catch (Exception err) { }
+                    catch (Exception err)
+                    {
+                        nuevoPaso.RON_Descarga = null;
+                        dc.RON_Pasos.DeleteOnSubmit(nuevoPaso);
+                    }
                 }
 
                 RON_Paso pasoRondaFin = new RON_Paso() { ID = 0, IDDescarga = iDescarga, Fecha = fechaFin, Tipo = 6, IDPersona = idPersonaRonda, RON_Descarga = nuevaDescarga, Orden = numOrden };
@@ -140,7 +144,7 @@ namespace Servicio_Safenex
                     IDDescarga = iDescarga,
                     Manual = false,
                     PasoInicial = 0,
-                    PasoFinal = (maxOrden == 0) ? 1 : pasosRonda.Count - 1,
+                    PasoFinal = (maxOrden == 0) ? numOrden : pasosRonda.Count - 1,
                     Minutos = (fechaInicio == DateTime.MinValue || fechaFin == DateTime.MinValue) ? (int?)null : (int)fechaFin.Subtract(fechaInicio).TotalMinutes,
                     Incidencias = incidencias
                 };
@@ -165,6 +169,7 @@ namespace Servicio_Safenex
             }catch(Exception err)
             {
                 LogIncoming("Se ha producido un error procesando la ronda con GUID " + guid + ": " + err.Message);
+                return IDPersona;
 
             }
 
