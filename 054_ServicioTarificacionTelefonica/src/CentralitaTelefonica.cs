@@ -685,8 +685,9 @@ namespace Servicio_TarificacionTelefonica
                     // call to the same destination whose start is no earlier than two hours before
                     // this leg's start. Its duration and steps are added to that call instead of
                     // creating a new row.
+                    string tfnoDestinoBD = PreProcesarTelefono(tfnoDestino, _Configuracion.PrefijoInternacional);
                     ll = dc.TAR_Llamadas
-                        .Where(x => x.TelefonoDestino == tfnoDestino && x.HoraInicio >= horaInicio.AddHours(-2))
+                        .Where(x => x.TelefonoDestino == tfnoDestinoBD && x.HoraInicio >= horaInicio.AddHours(-2))
                         .OrderByDescending(x => x.HoraInicio).FirstOrDefault();
 
                     // When no earlier leg matches, the transfer is logged and reported as handled
