@@ -106,6 +106,7 @@ namespace Servicio_TarificacionTelefonica
 				{
 					Thread.Sleep(100);
 
+					lock (_BloqueoEspera)
 					if (!EsperaNuevaConexionActiva)
 					{
 						// Se pide aceptar de forma asíncrona, el servidor se quedará pendiente de 
@@ -131,6 +132,12 @@ namespace Servicio_TarificacionTelefonica
 
 
 		/// <summary>
+		/// Objeto de sincronización para iniciar las esperas de conexión
+		/// </summary>
+		readonly object _BloqueoEspera = new object();
+
+
+		/// <summary>
 		/// Se ejecuta cuando se ha aceptado una conexión entrante
 		/// </summary>
 		/// <param name="ar"></param>
@@ -152,24 +159,27 @@ namespace Servicio_TarificacionTelefonica
 				// and is then closed.
 				conexion = _ServidorTCP.EndAcceptTcpClient(ar);
 
-				// Se define el stream de comunicación
-				Stream = conexion.GetStream();
-
-				// Se leen los datos
-				try
+				lock (Buffer)
 				{
-					bool error;
-					string datos = LeerBuffer(out error);
+					// Se define el stream de comunicación
+					Stream = conexion.GetStream();
 
-					// Empty reads are dropped; each non-empty read becomes one entry in Buffer,
-					// with no framing across entries.
-					if (!String.IsNullOrEmpty(datos))
+					// Se leen los datos
+					try
 					{
-						Buffer.Add(datos);
+						bool error;
+						string datos = LeerBuffer(out error);
+
+						// Empty reads are dropped; each non-empty read becomes one entry in Buffer,
+						// with no framing across entries.
+						if (!String.IsNullOrEmpty(datos))
+						{
+							Buffer.Add(datos);
+						}
 					}
-				}
-				catch
-				{
+					catch
+					{
+					}
 				}
 
 				// Se cierra la conexión
@@ -183,11 +193,13 @@ namespace Servicio_TarificacionTelefonica
 				try
 				{
 					// Se vuelve a esperar nuevamente a la siguiente conexión entrante
+					lock (_BloqueoEspera)
 					if (!EsperaNuevaConexionActiva)
 					{
 						// A new accept is started here right after a client is handled, as well as
 						// by the polling loop, whichever runs first.
 						_ServidorTCP.BeginAcceptTcpClient(Callback_ConexionClienteAceptada, null);
+						EsperaNuevaConexionActiva = true;
 					}
 				}
 				catch
