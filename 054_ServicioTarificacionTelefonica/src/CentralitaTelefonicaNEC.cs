@@ -38,7 +38,14 @@ namespace Servicio_TarificacionTelefonica
                 {
                     string mensaje = _Mensajes.First();
                     _Mensajes.RemoveAt(0);
-                    ProcesarMensaje(mensaje);
+                    try
+                    {
+                        ProcesarMensaje(mensaje);
+                    }
+                    catch (Exception ex)
+                    {
+                        EnviarEventoLog("***ERROR***: No se puede procesar el mensaje recibido: " + mensaje + " (" + ex.Message + ")", false);
+                    }
                 }
             }
         }
