@@ -98,6 +98,7 @@ namespace Servicio_TarificacionTelefonica
 
         public override int ProcesarMensaje(String mensaje)
         {
+            int? checksumTicket = null;
             try
             {
                 // These are declared once per message and reused by every CallAccounting node in
@@ -153,6 +154,7 @@ namespace Servicio_TarificacionTelefonica
                         // A non-numeric Checksum throws into the outer catch. No checksum is known
                         // at that point, so the ticket cannot be deleted.
                         int checksum = Int32.Parse(nodoCheck.InnerText);                        
+                        checksumTicket = checksum;
                         //Comprobamos el tipo de llamada
                         nodoCheck = DaNodoNombre((nodo as XmlElement).ChildNodes,"TicketType");
                         if(nodoCheck ==null ||nodoCheck.InnerText!="Call")
@@ -248,8 +250,8 @@ namespace Servicio_TarificacionTelefonica
                             // A duration hour field of 24 or more is reduced by 24 only once. For
                             // example, "25:01:05" becomes 1*3600 + 1*60 + 5 = 3665 seconds. The
                             // string must have at least three colon-separated parts. Otherwise the
-                            // indexing or parse throws into the outer catch, and the ticket is not
-                            // deleted.
+                            // indexing or parse throws into the outer catch, which deletes the
+                            // ticket.
                             if (int.Parse(duracion[0]) >= 24)
                             {
                                 duracion[0] = (int.Parse(duracion[0])-24).ToString();
@@ -343,6 +345,8 @@ namespace Servicio_TarificacionTelefonica
             }
             catch(Exception ex)
             {
+                if (checksumTicket.HasValue)
+                    ser.deleteCurrentTicket(idSesion, checksumTicket.Value);
                 PGLog.LogInfo(DateTime.Now.ToString() + ": ERROR 3");
                 PGLog.LogInfo(DateTime.Now.ToString() + ex.Message);
                 return 1;
