@@ -11,6 +11,7 @@ namespace Servicio_TarificacionTelefonica
     class Centralita_Aastra_A5000: CentralitaTelefonicaIPCliente
     {
         private List<string> _Mensajes = new List<string>();
+        private string _Parcial = "";
 
 
         public override TipoCentralita GetTipoCentralita
@@ -29,14 +30,18 @@ namespace Servicio_TarificacionTelefonica
 
             if (_Mensajes.Count > 0)
                 res = _Mensajes[0] + res;
+            res = _Parcial + res;
+            _Parcial = "";
             // A record starts where character 4 is '0'; lines before that are dropped one CRLF at
             // a time, and with no CRLF left the buffer is emptied.
-            while (res[4] != '0')
+            while (res.Length > 4 && res[4] != '0')
             {
                 int pos = res.IndexOf("\r\n");
                 if (pos == -1) res = "";
                 else res = res.Substring(pos + 2);
             }
+
+            if (res.Length < 5) return;
 
             // The first four characters are cut so the record begins at the '0' that
             // ProcesarMensaje checks at position 0.
@@ -91,6 +96,13 @@ namespace Servicio_TarificacionTelefonica
                     }
                 }
 
+                // A record cut short by the end of the read is kept and completed by the next read.
+                if (res.Length < longitud)
+                {
+                    _Parcial = new string(' ', 4) + res;
+                    break;
+                }
+
                 // Only records matching the configured version are queued; the others are logged
                 // and skipped, but their length is still consumed.
                 if (Configuracion.Version_A5000 == version_trama)
@@ -99,8 +111,7 @@ namespace Servicio_TarificacionTelefonica
                     EnviarEventoLog("***ERROR***: Se ha recibido una trama en formato " + version_trama.ToString() +
                                     " y se esperaba una trama en formato " + Configuracion.Version_A5000.ToString(), true);
 
-                // If the declared length is longer than what arrived, Substring throws here,
-                // because the record is not cut against the buffer length.
+                // The declared length was checked against the buffer length above.
                 res = res.Substring(longitud);
             }
 
