@@ -73,7 +73,7 @@ namespace Servicio_TarificacionTelefonica.Clases
                 _Año = Int32.Parse(mensaje.Substring(79, 2));
                 _Horas = Int32.Parse(mensaje.Substring(0, 2));
                 _Minutos = Int32.Parse(mensaje.Substring(3, 2));
-                _Segundos = Int32.Parse(mensaje.Substring(7, 2));
+                _Segundos = Int32.Parse(mensaje.Substring(6, 2));
                 H = new DateTime(2000 + _Año, _Mes, _Dia, _Horas, _Minutos, _Segundos);
             }
             catch
