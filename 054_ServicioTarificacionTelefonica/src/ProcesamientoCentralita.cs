@@ -66,6 +66,12 @@ namespace Servicio_TarificacionTelefonica
             if (_Configuracion == null)
                 return;
 
+            // Threads from an earlier connection must have ended before _Finalizar is reset.
+            if (_HebraProceso != null)
+                _HebraProceso.Join();
+            if (_HebraDescargaTarifas != null)
+                _HebraDescargaTarifas.Join();
+
             _Finalizar = false;
 
             // The new threads take the caller's UI culture, so the resource messages they log come
@@ -190,7 +196,10 @@ namespace Servicio_TarificacionTelefonica
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                PGLog.LogError("Error en el procesamiento de la centralita", ex);
+            }
         }
 
         /// <summary>
