@@ -227,13 +227,13 @@ namespace Servicio_Telefonia
 
                 //Si todas las líneas dan timeout/ocupado, contestar a la línea origen que no ha habido respuesta en ninguna
                 var lineas = this._Lineas.Where(y => y is ILlamada).Where(x => ((ILlamada)x).DarIDLlamada() == llamada.DarIDLlamada());
-                // Ocupado is not counted here, only NoHayRespuesta, so a line that ends busy keeps
-                // the total above the no-answer count. Example: three lines, two with no answer
-                // and one busy, gives 2 against 3 and no reply is sent.
+                // Both Ocupado and NoHayRespuesta count as failed. Example: three lines, two with
+                // no answer and one busy, gives 3 against 3 and the reply is sent.
                 int totalLineas = 0, totalOcupadoEnCola = 0;
                 foreach (ATLinea x in lineas)
                 {
-                    if ((x as ILlamada).DarEstadoProgresoLlamada() == ProgresoLlamada.TipoAccion.NoHayRespuesta)
+                    var estadoProgreso = (x as ILlamada).DarEstadoProgresoLlamada();
+                    if (estadoProgreso == ProgresoLlamada.TipoAccion.NoHayRespuesta || estadoProgreso == ProgresoLlamada.TipoAccion.Ocupado)
                         totalOcupadoEnCola++;
                     totalLineas++;
                 }
@@ -241,7 +241,7 @@ namespace Servicio_Telefonia
                     totalLineas += _LlamadasPendientes.Count(x => x.IDLlamada == llamada.DarIDLlamada());
 
                 // A call counts as failed only when every line sharing its ID reports
-                // NoHayRespuesta and no copy is still queued; the queued copies raise the total,
+                // NoHayRespuesta or Ocupado and no copy is still queued; the queued copies raise the total,
                 // so any queued copy keeps the origin line waiting.
                 if (totalOcupadoEnCola == totalLineas)
                 {
