@@ -268,9 +268,12 @@ namespace Servicio_Telefonia
 
         internal Teleprogramacion DarTeleprogOVLPendiente(int IDTerminal)
         {
-            // This lookup runs without taking the lock that the other accessors of
+            // This lookup takes the same lock that the other accessors of
             // _ListaTeleprogramaciones use.
-            return _ListaTeleprogramaciones.FirstOrDefault(x => x.IDTerminal == IDTerminal && x.Estado == EstadoTeleprogramacion.Pendiente && x.Tipo == Teleprogramacion.TipoProgramacion.OVERLAY);
+            lock (_ListaTeleprogramaciones)
+            {
+                return _ListaTeleprogramaciones.FirstOrDefault(x => x.IDTerminal == IDTerminal && x.Estado == EstadoTeleprogramacion.Pendiente && x.Tipo == Teleprogramacion.TipoProgramacion.OVERLAY);
+            }
         }
 
         /// <summary>
