@@ -576,9 +576,12 @@ namespace Servicio_Telefonia
         /// <param name="llamada">La Llamada Esperada si existe o NULL si no.</param>
         public void HayLlamadaEsperada(String extension, out LlamadaEsperada llamada)
         {
-            // This search runs without taking the lock that EsperarLlamada uses when adding to the
+            // This search takes the same lock that EsperarLlamada uses when adding to the
             // list.
-            llamada = (from x in _LlamadaEsperada where x.Extension == extension select x).FirstOrDefault();
+            lock (_LlamadaEsperada)
+            {
+                llamada = (from x in _LlamadaEsperada where x.Extension == extension select x).FirstOrDefault();
+            }
         }
 
         /// <summary>
