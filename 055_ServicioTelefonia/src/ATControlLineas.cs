@@ -498,7 +498,10 @@ namespace Servicio_Telefonia
                 // this run dials. Higher Prioridad goes first, and equal priorities keep their
                 // queue order.
                 lock (_LlamadasPendientes)
+                {
+                    _LlamadasPendientes.RemoveAll(x => (DateTime.Now - x.Fecha).TotalMinutes > _Servicio.MiConfiguracion.MinutosMaximoLlamadas);
                     ll = _LlamadasPendientes.OrderByDescending(x => x.Prioridad).ToList();
+                }
 
                 List<LlamadaPendiente> llamadasEncurso = new List<LlamadaPendiente>();
                 foreach (LlamadaPendiente l in ll)
