@@ -1137,9 +1137,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
                         if (recTelefono.IDRecursoPadre != null)
                         {
                             recursoOrigen = dc.REC_Recursos.FirstOrDefault(x => x.ID == recTelefono.IDRecursoPadre.Value && x.IDTipoRecurso == -44);
-                            Log("Conectada al terminal {0}", recursoOrigen.Nombre);
-                            Log("Se van a atender las alarmas generadas desde el terminal {0}", recursoOrigen.Nombre);
-                            break;
+                            if (recursoOrigen != null)
+                            {
+                                Log("Conectada al terminal {0}", recursoOrigen.Nombre);
+                                Log("Se van a atender las alarmas generadas desde el terminal {0}", recursoOrigen.Nombre);
+                                break;
+                            }
                         }
                     }
                 }
