@@ -315,7 +315,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                     }
 
                     //Envío el comando
-                    _ControlLineas.TeleprogramarMascara(terminal.ID, 1320 + (int)lector.ModuloBus, (((uint)lector.Accion << 24) | (lector.InvertirPolaridadSalida ? (1u<<7) : 0u)).ToString(), (0xFFFFF & ~(1 << 7)).ToString(), null);
+                    _ControlLineas.TeleprogramarMascara(terminal.ID, 1320 + (int)lector.ModuloBus, (((uint)lector.Accion << 24) | (lector.InvertirPolaridadSalida ? (1u<<7) : 0u)).ToString(), (0xFFFFFF & ~(1 << 7)).ToString(), null);
                 }
 
                 if (recurso.IDTipoRecurso == -14)
@@ -684,7 +684,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                             if (tirador.PosicionLuz > 4) //La posición de la luz no pertenece a una posición de La 0048
                             {
                                 TeleprogramarAccionEntrada(terminal.ID, (int)tirador.ModuloLuz, tirador.PosicionLuz.Value - 4, 15);
-                                TeleprogramarPolaridadEntrada(terminal.ID, (int)tirador.ModuloLuz, tirador.PosicionLuz.Value, 0);
+                                TeleprogramarPolaridadEntrada(terminal.ID, (int)tirador.ModuloLuz, tirador.PosicionLuz.Value - 4, 0);
                             }
 
                         }
