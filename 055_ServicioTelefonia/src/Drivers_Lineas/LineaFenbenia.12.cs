@@ -29,8 +29,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                     var conf = ExtensionBD.LeerConfiguracion(rec) as Luz_Pasillo_NX0171;
                     if (conf != null && (int)conf.ModuloBus <= posicion)
                     {
-                        // A corridor light uses four slots, but its removal in DesprogramarRecurso
-                        // clears only three of them, from accionBase + 1 to accionBase + 3.
+                        // A corridor light uses four slots, from accionBase + 1 to accionBase + 4.
                         accionBase -= 4;
                     }
                 }
@@ -266,11 +265,13 @@ namespace Servicio_Telefonia.Drivers_Lineas
                         int accionBase = DarAccionBase(terminal, (int)conf.ModuloBus);
                         _ControlLineas.Teleprogramar(terminal.ID, (int)TeleParTerminalFenbenia.Accion + accionBase + 1, "0");
                         _ControlLineas.Teleprogramar(terminal.ID, (int)TeleParTerminalFenbenia.ExcluirAccion + accionBase + 1, "0");
-                        // These offsets clear three slots, starting at accionBase + 1.
+                        // These offsets clear four slots, starting at accionBase + 1.
                         _ControlLineas.Teleprogramar(terminal.ID, (int)TeleParTerminalFenbenia.Accion + accionBase + 1 + 1, "0");
                         _ControlLineas.Teleprogramar(terminal.ID, (int)TeleParTerminalFenbenia.ExcluirAccion + accionBase + 1 + 1, "0");
                         _ControlLineas.Teleprogramar(terminal.ID, (int)TeleParTerminalFenbenia.Accion + accionBase + 1 + 2, "0");
                         _ControlLineas.Teleprogramar(terminal.ID, (int)TeleParTerminalFenbenia.ExcluirAccion + accionBase + 1 + 2, "0");
+                        _ControlLineas.Teleprogramar(terminal.ID, (int)TeleParTerminalFenbenia.Accion + accionBase + 1 + 3, "0");
+                        _ControlLineas.Teleprogramar(terminal.ID, (int)TeleParTerminalFenbenia.ExcluirAccion + accionBase + 1 + 3, "0");
                     }
                     else if (rConf is Boton_Atencion)
                     {
