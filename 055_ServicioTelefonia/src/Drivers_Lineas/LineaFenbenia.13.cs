@@ -802,6 +802,15 @@ namespace Servicio_Telefonia.Drivers_Lineas
                     if (_PeticionAccesosPendiente == null) // No hay cambios en esta tabla
                     {
                         FinAtencion();
+                        _NReintentos = 0;
+                        DarBloqueTeleprogs(null);
+
+                        if (_TeleprogsActuales.Count == 0)
+                        {
+                            CambiarEstado(EstadoDescarga.TXMOTIVOFIN, 5, EstadoDescarga.TXMOTIVOFIN);
+                            return;
+                        }
+                        CambiarEstado(EstadoDescarga.TXTRAMATP, 5, EstadoDescarga.TXTRAMATP);
                         return;
                     }
                     _EstadoProgramacionAcceso = EstadoProgramacionAcceso.Escribiendo;
