@@ -54,9 +54,9 @@ namespace Servicio_Telefonia.Drivers_Lineas
                     else
                     {
                         // Three guards bound each batch: the end of the table, position 512, and
-                        // the batch size. Because the count is checked with <= before each add, a
-                        // batch holds up to 13 elements, not 12.
-                        while (_ElemActual < tabla.Elementos.Count && _ElemActual != ultimoborrado && acc.Elementos.Count <= MaxElemsTrama)
+                        // the batch size. Because the count is checked with < before each add, a
+                        // batch holds up to 12 elements.
+                        while (_ElemActual < tabla.Elementos.Count && _ElemActual != ultimoborrado && acc.Elementos.Count < MaxElemsTrama)
                         {
                             Protocolo.ElementoAccesos elem = new Protocolo.ElementoAccesos();
                             elem.Posicion = (ushort)_ElemActual;
