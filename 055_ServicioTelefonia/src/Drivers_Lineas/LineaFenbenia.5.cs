@@ -244,11 +244,10 @@ namespace Servicio_Telefonia.Drivers_Lineas
                             if (TerminalConfig != null)
                             {
                                 SAT_Firmware FirmBD = bdd.SAT_Firmwares.FirstOrDefault(x => x.IDTipoTerminal == (int)TerminalConfig.TipoTerminal);
-                                if (FirmBD != null && FirmBD.Firmware != null)
+                                if (FirmBD != null && FirmBD.Overlay != null)
                                 {
-                                    // The check above is on Firmware, but the data read here is
-                                    // Overlay. A record whose Firmware is set but whose Overlay is
-                                    // null throws at ToArray.
+                                    // The check above is on Overlay, the same data read here, so
+                                    // a record without an overlay goes to the error branch.
                                     _Firmware = FirmBD.Overlay.ToArray();
                                     if (!string.IsNullOrEmpty(_ControlLineas.Servicio.MiConfiguracion.ExtensionPuenteTeleprog))
                                     {
