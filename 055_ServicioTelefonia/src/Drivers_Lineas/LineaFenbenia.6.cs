@@ -67,8 +67,9 @@ namespace Servicio_Telefonia.Drivers_Lineas
                     }
 
                     // An idle line only gets past this point in a state that starts an outgoing
-                    // call (INICIAR*) or follows one (LLAMANDOLLAMADA, ERRORLLAMADA). Every other
-                    // state needs an active call, so the step returns here.
+                    // call (INICIAR*) or follows one (LLAMANDOLLAMADA, ERRORLLAMADA,
+                    // LLAMANDOCONSULTA, ERRORCONSULTA). Every other state needs an active call,
+                    // so the step returns here.
                     if (Estado != EstadoLinea.SIP_ACTIVA &&
                         _EstadoDescarga != EstadoDescarga.INICIARTP &&
                         _EstadoDescarga != EstadoDescarga.INICIARFW &&
@@ -78,6 +79,8 @@ namespace Servicio_Telefonia.Drivers_Lineas
                         _EstadoDescarga != EstadoDescarga.INICIARCONSULTA &&
                         _EstadoDescarga != EstadoDescarga.INICIARLLAMADA &&
                         _EstadoDescarga != EstadoDescarga.LLAMANDOLLAMADA &&
+                        _EstadoDescarga != EstadoDescarga.LLAMANDOCONSULTA &&
+                        _EstadoDescarga != EstadoDescarga.ERRORCONSULTA &&
                         _EstadoDescarga != EstadoDescarga.ERRORLLAMADA)
                         return;
                     // The periodic update of the terminal link only runs on lines that passed the
@@ -358,13 +361,13 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                                     PAComun.ConfiguracionRecursosXML.Terminal Conf = r.LeerConfiguracion() as PAComun.ConfiguracionRecursosXML.Terminal;
                                                     SAT_Firmware fw = null;
 
-                                                    _TeleprogsActuales.Clear();
-                                                    _TeleprogsActuales.Add(telefwovl);
-                                                    telefwovl.Estado = EstadoTeleprogramacion.Comenzando;
                                                     fw = bd.SAT_Firmwares.FirstOrDefault(x => x.IDTipoTerminal == (int)Conf.TipoTerminal);
                                                     // The overlay is taken from the same firmware row as
                                                     // the main image.
                                                     _Firmware = fw.Overlay.ToArray();
+                                                    _TeleprogsActuales.Clear();
+                                                    _TeleprogsActuales.Add(telefwovl);
+                                                    telefwovl.Estado = EstadoTeleprogramacion.Comenzando;
                                                     _PosicionFW = 0;
                                                     CambiarEstado(EstadoDescarga.TXTRAMAOVL, 1, EstadoDescarga.TXTRAMAOVL);
                                                     SeguirEnviandoMotivo = false;
@@ -1321,6 +1324,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                 Resp.Respuesta = RespuestaDatoTerminal.TipoRespuesta.Error;
                                 _ControlLineas.Servicio.Servidor.EnviarEvento(_ControlLineas.Servicio, Resp);
                                 _ConsultaDatos = null;
+                            }
+                            // A query call that was never answered is hung up, as ERRORLLAMADA does.
+                            if (Estado != EstadoLinea.SIP_ACTIVA)
+                            {
+                                Colgar();
+                                break;
                             }
                             CambiarEstado(EstadoDescarga.TXMOTIVOFIN, 5, EstadoDescarga.TXMOTIVOFIN);
                             break;
