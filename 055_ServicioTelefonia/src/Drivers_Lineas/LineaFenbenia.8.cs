@@ -223,7 +223,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                 // Cause-frame events are processed immediately, whereas
                                 // bulk-downloaded events wait for the terminal to confirm
                                 // deletion. hayEventos is true if any of them asks to continue.
-                                hayEventos = hayEventos || ProcesarEvento(e.Origen, e.Flags, e.DatosEvento, e.Fecha, extension, bd, true, false, reqConf);
+                                hayEventos = ProcesarEvento(e.Origen, e.Flags, e.DatosEvento, e.Fecha, extension, bd, true, false, reqConf) || hayEventos;
 
                                 //Tarjeta del último evento
                                 if (e.Origen == Protocolo.Origen.TarjetaHabitacion && nEvento == causa.Eventos.Count - 1 && causa.VersionTerminal >= 265 && _ControlLineas.Servicio.MiConfiguracion.SegundosCodificacionTarjeta != 0)
