@@ -924,9 +924,9 @@ namespace Servicio_Telefonia.Drivers_Lineas
                             case 14:
                                 {
                                     int ucr = (datos[3] >> 4) & 0xf;
-                                    // Here the raw nibble is passed to DarUCR, while the incident
-                                    // text shows it plus one.
-                                    REC_Recurso ucr1 = DarUCR(extension, ucr, dc);
+                                    // The nibble is 0-based, so DarUCR and the incident text both
+                                    // use it plus one.
+                                    REC_Recurso ucr1 = DarUCR(extension, ucr + 1, dc);
                                     if (ucr1 == null)
                                     {
                                         break;
@@ -941,7 +941,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                             case 15:
                                 {
                                     int ucr = (datos[3] >> 4) & 0xf;
-                                    REC_Recurso ucr1 = DarUCR(extension, ucr, dc);
+                                    REC_Recurso ucr1 = DarUCR(extension, ucr + 1, dc);
                                     if (ucr1 == null)
                                     {
                                         break;
