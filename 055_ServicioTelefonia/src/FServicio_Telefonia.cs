@@ -371,6 +371,11 @@ namespace Servicio_Telefonia
 		private void _BGuardar_Click(object sender, EventArgs e)
 		{
 			Servicio_Telefonia servicioT = this.Servicio as Servicio_Telefonia;
+			if (!int.TryParse(this._EPuertoBase.Text, out int puertoBase) || !int.TryParse(this._ETamAccion.Text, out int digitosAccion) || !int.TryParse(this._ETamExtension.Text, out int digitosHabitacion))
+			{
+				PGMessageBox.Informar(Properties.Resources.IntroduceUnValorEnteroParaElParametro, Properties.Resources.FServicio_Telefonia_Aviso);
+				return;
+			}
 
 			servicioT.MiConfiguracion.IPProxy = this._EIPProxy.Text;
 			servicioT.MiConfiguracion.UsarProxyLocal = _RBProxyLocal.Checked;
@@ -378,12 +383,12 @@ namespace Servicio_Telefonia
 			servicioT.MiConfiguracion.PrefijoSaliente = this._EPrefijoSaliente.Text;
 
 			servicioT.MiConfiguracion.IPCentral = this._EIPCentral.Text;
-			// int.Parse throws on empty or non-numeric text. The port and digit fields must hold
-			// plain integers.
-			servicioT.MiConfiguracion.PuertoBase = int.Parse(this._EPuertoBase.Text);
+			// The port and digit fields must hold plain integers. They were parsed at the start
+			// of this method.
+			servicioT.MiConfiguracion.PuertoBase = puertoBase;
 
-			servicioT.MiConfiguracion.DigitosAccion = int.Parse(this._ETamAccion.Text);
-			servicioT.MiConfiguracion.DigitosHabitacion = int.Parse(this._ETamExtension.Text);
+			servicioT.MiConfiguracion.DigitosAccion = digitosAccion;
+			servicioT.MiConfiguracion.DigitosHabitacion = digitosHabitacion;
 
 			servicioT.MiConfiguracion.ConfiguracionCSTA.IPCentral = this._EIPCentralCSTA.Text;
 			servicioT.MiConfiguracion.MonitorizacionCSTA = this._CBActivarCSTA.Checked;
@@ -646,20 +651,26 @@ namespace Servicio_Telefonia
 									{
 										// For the TELEFONO parameter with no value typed, the
 										// terminal's own configured phone number is sent.
+										string valorNex = _TeleprogNex.Valor;
 										if (_TeleprogNex.Parametro == (int)Protocolo.ParametroTeleprog.TELEFONO)
 										{
 											if (string.IsNullOrEmpty(_TeleprogNex.Valor))
 											{
-												_TeleprogNex.Valor = terminalDescripcion.Telefono;
+												valorNex = terminalDescripcion.Telefono;
 											}
 										}
-										sT.ControlLineas.Teleprogramar(terminal.ID, _TeleprogNex.Parametro, _TeleprogNex.Valor, null);
+										sT.ControlLineas.Teleprogramar(terminal.ID, _TeleprogNex.Parametro, valorNex, null);
 									}
 									else
 									{
 										// When a manual code is typed it replaces the combo
-										// parameter. It must parse as an int, or int.Parse throws.
-										sT.ControlLineas.Teleprogramar(terminal.ID, int.Parse(this._CodManual.Text), _TeleprogNex.Valor, null);
+										// parameter. It must parse as an int.
+										if (!int.TryParse(this._CodManual.Text, out int codManual))
+										{
+											PGMessageBox.Informar(Properties.Resources.IntroduceUnValorEnteroParaElParametro, Properties.Resources.FServicio_Telefonia_Aviso);
+											return;
+										}
+										sT.ControlLineas.Teleprogramar(terminal.ID, codManual, _TeleprogNex.Valor, null);
 									}
 								}
 							}
@@ -669,14 +680,15 @@ namespace Servicio_Telefonia
 								{
 									// Velbevel parameter 0 with an empty value likewise falls back
 									// to the terminal's configured phone number.
+									string valorST = _TeleprogST.Valor;
 									if (_TeleprogST.Parametro == 0)
 									{
 										if (string.IsNullOrEmpty(_TeleprogST.Valor))
 										{
-											_TeleprogST.Valor = terminalDescripcion.Telefono;
+											valorST = terminalDescripcion.Telefono;
 										}
 									}
-									sT.ControlLineas.Teleprogramar(terminal.ID, (int)_TeleprogST.Parametro, _TeleprogST.Valor, null);
+									sT.ControlLineas.Teleprogramar(terminal.ID, (int)_TeleprogST.Parametro, valorST, null);
 								}
 							}
 						}
@@ -761,34 +773,41 @@ namespace Servicio_Telefonia
 										{
 											if (string.IsNullOrEmpty(this._CodManual.Text))
 											{
+												string valorNex = _TeleprogNex.Valor;
 												if (_TeleprogNex.Parametro == (int)Protocolo.ParametroTeleprog.TELEFONO)
 												{
 													if (string.IsNullOrEmpty(_TeleprogNex.Valor))
 													{
 														if (string.IsNullOrEmpty(_TeleprogNex.Valor))
 														{
-															_TeleprogNex.Valor = terminalDescripcion.Telefono;
+															valorNex = terminalDescripcion.Telefono;
 														}
 													}
 												}
-												sT.ControlLineas.Teleprogramar(terminal.ID, _TeleprogNex.Parametro, _TeleprogNex.Valor, null);
+												sT.ControlLineas.Teleprogramar(terminal.ID, _TeleprogNex.Parametro, valorNex, null);
 											}
 											else
 											{
-												sT.ControlLineas.Teleprogramar(terminal.ID, int.Parse(this._CodManual.Text), _TeleprogNex.Valor, null);
+												if (!int.TryParse(this._CodManual.Text, out int codManual))
+												{
+													PGMessageBox.Informar(Properties.Resources.IntroduceUnValorEnteroParaElParametro, Properties.Resources.FServicio_Telefonia_Aviso);
+													return;
+												}
+												sT.ControlLineas.Teleprogramar(terminal.ID, codManual, _TeleprogNex.Valor, null);
 											}
 										}
 									}
 									else if (terminalDescripcion.TipoTerminal == Terminal.TipoModeloTerminal.SNT260 || terminalDescripcion.TipoTerminal == Terminal.TipoModeloTerminal.SNT170)
 									{
+										string valorST = _TeleprogST.Valor;
 										if (_TeleprogST.Parametro == 0)
 										{
 											if (string.IsNullOrEmpty(_TeleprogST.Valor))
 											{
-												_TeleprogST.Valor = terminalDescripcion.Telefono;
+												valorST = terminalDescripcion.Telefono;
 											}
 										}
-										sT.ControlLineas.Teleprogramar(IDTerminal, (int)_TeleprogST.Parametro, _TeleprogST.Valor, null);
+										sT.ControlLineas.Teleprogramar(IDTerminal, (int)_TeleprogST.Parametro, valorST, null);
 									}
 								}
 							}
