@@ -398,6 +398,18 @@ namespace Servicio_Telefonia.IP
                                             {
                                                 param.Valor = tp.Valor;
                                             }
+                                            // The configuration-changed flag is restored after the write, as
+                                            // the other configuration writes do.
+                                            REC_EstadoConfiguracionRecurso estado = db.REC_EstadoConfiguracionRecursos.FirstOrDefault(x => x.IDRecurso == terminal.ID);
+                                            bool flagCambioConfiguracion = estado != null && estado.CambioConfiguracion;
+                                            terminal.EscribirConfiguracion(config);
+                                            db.SubmitChanges();
+                                            if (estado != null)
+                                            {
+                                                db.Refresh(System.Data.Linq.RefreshMode.OverwriteCurrentValues, estado);
+                                                estado.CambioConfiguracion = flagCambioConfiguracion;
+                                                db.SubmitChanges();
+                                            }
                                         }                                      
                                     }
 
