@@ -220,6 +220,7 @@ namespace Servicio_Telefonia.IP
                     case RecursoDefinition.ID_BOTON_ENCLAVAMIENTO:
                         {
                             Boton_Enclavamiento config = recurso.LeerConfiguracion() as Boton_Enclavamiento;
+                            if (config == null) { break;}
                             uint zona = DarZonaDeRecurso(recurso, terminal);
 
                             uint accionComunPrioridad = 0;
@@ -417,21 +418,21 @@ namespace Servicio_Telefonia.IP
                     // For example, input 6 gives a shift of 8, so the mask is 0xFFFFF000 and the
                     // value is action << 8. Bits shifted out of the top of the mask are lost, and
                     // zeros enter from the bottom.
-                    mask = (uint)(mask << (entrada - 1) * 8);
+                    mask = (uint)~(~mask << (entrada - 1) * 8);
                     accion = (accion << (entrada - 1) * 8);
                     _ControlLineas.TeleprogramarMascara(idterminal, 1350 + modulo, accion.ToString(), mask.ToString());
                 }
                 else if (entrada >= 5 && entrada <= 8)
                 {
                     uint mask = 0xfffffff0;
-                    mask = (uint)(mask << (entrada - 5) * 8);
+                    mask = (uint)~(~mask << (entrada - 5) * 8);
                     accion = (accion << (entrada - 5) * 8);
                     _ControlLineas.TeleprogramarMascara(idterminal, 1400 + modulo, accion.ToString(), mask.ToString());
                 }
                 else if (entrada >= 9 && entrada <= 12)
                 {
                     uint mask = 0xfffffff0;
-                    mask = (uint)(mask << (entrada - 9) * 8);
+                    mask = (uint)~(~mask << (entrada - 9) * 8);
                     accion = (accion << (entrada - 9) * 8);
                     _ControlLineas.TeleprogramarMascara(idterminal, 1550 + modulo, accion.ToString(), mask.ToString());
                 }
@@ -472,21 +473,21 @@ namespace Servicio_Telefonia.IP
                 if (entrada >= 1 && entrada <= 4)
                 {
                     uint mask = 0xffffff0f;
-                    mask = (uint)(mask << (entrada - 1) * 8);
+                    mask = (uint)~(~mask << (entrada - 1) * 8);
                     polaridad = (polaridad << (entrada - 1) * 8);
                     _ControlLineas.TeleprogramarMascara(idterminal, 1350 + modulo, polaridad.ToString(), mask.ToString());
                 }
                 else if (entrada >= 5 && entrada <= 8)
                 {
-                    uint mask = 0xfffffff0;
-                    mask = (uint)(mask << (entrada - 5) * 8);
+                    uint mask = 0xffffff0f;
+                    mask = (uint)~(~mask << (entrada - 5) * 8);
                     polaridad = (polaridad << (entrada - 5) * 8);
                     _ControlLineas.TeleprogramarMascara(idterminal, 1400 + modulo, polaridad.ToString(), mask.ToString());
                 }
                 else if (entrada >= 9 && entrada <= 12)
                 {
-                    uint mask = 0xfffffff0;
-                    mask = (uint)(mask << (entrada - 9) * 8);
+                    uint mask = 0xffffff0f;
+                    mask = (uint)~(~mask << (entrada - 9) * 8);
                     polaridad = (polaridad << (entrada - 9) * 8);
                     _ControlLineas.TeleprogramarMascara(idterminal, 1550 + modulo, polaridad.ToString(), mask.ToString());
                 }
@@ -509,7 +510,7 @@ namespace Servicio_Telefonia.IP
                 entrada >= 1 && entrada <= 8)
             {
                 uint mask = 0xfffffff0;
-                mask = (uint)(mask << (entrada - 1) * 4);
+                mask = (uint)~(~mask << (entrada - 1) * 4);
                 // For example, input 3 with zone 5 gives a shift of 8, value 0x500 and mask
                 // 0xFFFFF000. A zone above 15 would spill into the next input's nibble.
                 zona = (zona << (entrada - 1) * 4);
