@@ -428,11 +428,13 @@ namespace Servicio_Telefonia.IP
                             if (rec_conf.ModoGeneracionAlarma != Sensor_Cama_NX0320.ModoAlarma.RangoActivo)
                                 rangos = 0;
 
-                            // These three writes read Posicion.Value directly, so a sensor with no
-                            // position throws here. The HasValue checks come only after them.
-                            _ControlLineas.Teleprogramar(terminal.ID, 1150 + rec_conf.Posicion.Value, rangos.ToString());
-                            _ControlLineas.Teleprogramar(terminal.ID, 1050 + rec_conf.Posicion.Value, minutos_fuera.ToString());
-                            _ControlLineas.Teleprogramar(terminal.ID, 1200 + rec_conf.Posicion.Value, modo_aviso.ToString());
+                            // These three writes are sent only when the sensor has a position.
+                            if (rec_conf.Posicion.HasValue)
+                            {
+                                _ControlLineas.Teleprogramar(terminal.ID, 1150 + rec_conf.Posicion.Value, rangos.ToString());
+                                _ControlLineas.Teleprogramar(terminal.ID, 1050 + rec_conf.Posicion.Value, minutos_fuera.ToString());
+                                _ControlLineas.Teleprogramar(terminal.ID, 1200 + rec_conf.Posicion.Value, modo_aviso.ToString());
+                            }
                             // When the RF code is not yet known, the terminal's slot is read back
                             // and linked to this resource instead of being written.
                             if (String.IsNullOrEmpty(rec_conf.CodigoRF))
