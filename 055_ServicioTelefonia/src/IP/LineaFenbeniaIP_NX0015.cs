@@ -483,10 +483,14 @@ namespace Servicio_Telefonia.IP
                         {
                             using (BDDataContext dc = new BDDataContext())
                             {
-                                var who = dc.PAC_Personas.FirstOrDefault(x => x.ID == alarma.Aviso.Referencia.ID).NombreCompleto;
-                                if (who.Length > 20)
-                                    who = who.Substring(0, 20);
-                                SetParamStrBase64(rs, "Usuario", Encoding.GetEncoding(1251).GetBytes(who));
+                                var persona = dc.PAC_Personas.FirstOrDefault(x => x.ID == alarma.Aviso.Referencia.ID);
+                                var who = persona != null ? persona.NombreCompleto : null;
+                                if (who != null)
+                                {
+                                    if (who.Length > 20)
+                                        who = who.Substring(0, 20);
+                                    SetParamStrBase64(rs, "Usuario", Encoding.GetEncoding(1251).GetBytes(who));
+                                }
                             }
                         }
                     }
