@@ -669,8 +669,9 @@ namespace Servicio_Telefonia.IP
                         {
                             try
                             {
+                                var idTrabajador = LineaFenbenia.DarPersonaPorTag(extension, tarjeta.Codigo, dc, true, ref _Motivo).ID;
                                 aviso.Referencia = new PAComun.SistemaAvisos.SAActorAviso_Trabajador();
-                                aviso.Referencia.ID = LineaFenbenia.DarPersonaPorTag(extension, tarjeta.Codigo, dc, true, ref _Motivo).ID;
+                                aviso.Referencia.ID = idTrabajador;
                             }
                             catch
                             {
