@@ -230,10 +230,10 @@ namespace Servicio_Telefonia.IP
 
 						eventCodificar.Cama = ev.Cama;
 						eventCodificar.FechaCodificacion = DateTime.Now;
-						// The code is looked up as two uppercase hex digits, so byte 0x12 becomes
+						// The code is looked up as at least two decimal digits, so byte 12 becomes
 						// "12". If no action matches, DarAccion returns null, .ID throws, and the
 						// catch answers with result 0.
-						eventCodificar.IDAccion = DarAccion(ev.Codigo.ToString("X2"), dc).ID;
+						eventCodificar.IDAccion = DarAccion(ev.Codigo.ToString("D2"), dc).ID;
 						eventCodificar.IDHabitacion = Drivers_Lineas.LineaFenbenia.DarHabitacion(_ExtensionPadre, dc).ID;
 						// An ID of 0 means no notice is attached, so IDAviso keeps its default.
 						if (ev.ID != 0)
