@@ -505,7 +505,7 @@ namespace Servicio_Telefonia.IP
                                         {
                                             using (BDDataContext bd2 = new BDDataContext())
                                             {
-                                                estado = bd.REC_EstadoConfiguracionRecursos.FirstOrDefault(x => x.IDRecurso == terminal.ID);
+                                                estado = bd2.REC_EstadoConfiguracionRecursos.FirstOrDefault(x => x.IDRecurso == terminal.ID);
                                                 estado.CambioConfiguracion = !cambioConf;
                                                 estado.CambioConfiguracion = cambioConf;
                                                 bd2.SubmitChanges();
@@ -690,8 +690,13 @@ namespace Servicio_Telefonia.IP
                                             {
                                                 _NReintentos = 0;
 
-                                                // With no tests left, the pending-actions step is
-                                                // skipped here, unlike after events are deleted.
+                                                // With no tests left, the pending actions are sent
+                                                // next, as after events are deleted.
+                                                if (_AccionesATX.Count != 0)
+                                                {
+                                                    CambiarEstado(EstadoDescarga.TXACCION, 5, EstadoDescarga.TXACCION);
+                                                }
+                                                else
                                                 if (_FueraDeHora)
                                                 {
                                                     CambiarEstado(EstadoDescarga.TXPONERENHORA, 5, EstadoDescarga.TXPONERENHORA);
@@ -1831,7 +1836,7 @@ namespace Servicio_Telefonia.IP
                                                                                                         {
                                                                                                             using (BDDataContext bdTmp = new BDDataContext())
                                                                                                             {
-                                                                                                                estado = bd2.REC_EstadoConfiguracionRecursos.FirstOrDefault(x => x.IDRecurso == terminal.ID);
+                                                                                                                estado = bdTmp.REC_EstadoConfiguracionRecursos.FirstOrDefault(x => x.IDRecurso == terminal.ID);
                                                                                                                 estado.CambioConfiguracion = !cambioConf;
                                                                                                                 estado.CambioConfiguracion = cambioConf;
                                                                                                                 bdTmp.SubmitChanges();
@@ -1896,7 +1901,7 @@ namespace Servicio_Telefonia.IP
                                                                                                             {
                                                                                                                 using (BDDataContext bdTmp = new BDDataContext())
                                                                                                                 {
-                                                                                                                    estado = bd2.REC_EstadoConfiguracionRecursos.FirstOrDefault(x => x.IDRecurso == terminal.ID);
+                                                                                                                    estado = bdTmp.REC_EstadoConfiguracionRecursos.FirstOrDefault(x => x.IDRecurso == terminal.ID);
                                                                                                                     estado.CambioConfiguracion = !cambioConf;
                                                                                                                     estado.CambioConfiguracion = cambioConf;
                                                                                                                     bdTmp.SubmitChanges();
@@ -1998,7 +2003,7 @@ namespace Servicio_Telefonia.IP
                                                                                                     {
                                                                                                         using (BDDataContext bdTmp = new BDDataContext())
                                                                                                         {
-                                                                                                            estado = bdContext.REC_EstadoConfiguracionRecursos.FirstOrDefault(x => x.IDRecurso == terminal.ID);
+                                                                                                            estado = bdTmp.REC_EstadoConfiguracionRecursos.FirstOrDefault(x => x.IDRecurso == terminal.ID);
                                                                                                             estado.CambioConfiguracion = !cambioConf;
                                                                                                             estado.CambioConfiguracion = cambioConf;
                                                                                                             bdTmp.SubmitChanges();
