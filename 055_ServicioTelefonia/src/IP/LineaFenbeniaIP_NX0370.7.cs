@@ -502,7 +502,7 @@ namespace Servicio_Telefonia.IP
 							codificacionPendiente.Tipo = 0;
 							if (accionesPendiente.Texto.Length > 18)
 							{
-								accionesPendiente.Texto = accionesPendiente.Texto.Substring(18);
+								accionesPendiente.Texto = accionesPendiente.Texto.Substring(0, 18);
 							}
 							codificacionPendiente.Nombre = Encoding.GetEncoding(1251).GetBytes(accionesPendiente.Texto);
 						}
@@ -525,7 +525,7 @@ namespace Servicio_Telefonia.IP
 							text += text2;
 							if (text.Length > 18)
 							{
-								text = text.Substring(18);
+								text = text.Substring(0, 18);
 							}
 							codificacionPendiente.Nombre = Encoding.GetEncoding(1251).GetBytes(text);
 						}
@@ -658,7 +658,7 @@ namespace Servicio_Telefonia.IP
 						_ElemActual = num;
 						return null;
 					}
-					while (_ElemActual < tablaNueva.Elementos.Count && _ElemActual != num && peticionEscribirElementoAccesos.Elementos.Count <= _MaxElemsTrama)
+					while (_ElemActual < tablaNueva.Elementos.Count && _ElemActual != num && peticionEscribirElementoAccesos.Elementos.Count < _MaxElemsTrama)
 					{
 						ElementoAccesos item = new ElementoAccesos
 						{
@@ -679,7 +679,7 @@ namespace Servicio_Telefonia.IP
 					ConfiguracionTerminalFenbenia.EstadoConfiguracionAccesos.TablaAcceso tablaAcceso = TablaDeID(_AccesosNuevo, _TablaActual);
 					ConfiguracionTerminalFenbenia.EstadoConfiguracionAccesos.TablaAcceso tablaAcceso2 = TablaDeID(_AccesosAnt, _TablaActual);
 					int num2 = MaxElementoTabla(_TablaActual);
-					while (_ElemActual < tablaAcceso.Elementos.Count && _ElemActual != num2 && peticionEscribirElementoAccesos2.Elementos.Count <= _MaxElemsTrama)
+					while (_ElemActual < tablaAcceso.Elementos.Count && _ElemActual != num2 && peticionEscribirElementoAccesos2.Elementos.Count < _MaxElemsTrama)
 					{
 						// Elements past the end of the old table, or differing from it, are sent.
 						// Unchanged ones only advance _ElemActual, so a scan can end with nothing
