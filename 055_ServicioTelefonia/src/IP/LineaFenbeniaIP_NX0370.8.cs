@@ -356,7 +356,7 @@ namespace Servicio_Telefonia.IP
                                 {
                                     using (BDDataContext dc2 = new BDDataContext())
                                     {
-                                        estadoConf = dc.REC_EstadoConfiguracionRecursos.FirstOrDefault(x => x.IDRecurso == _TeleprogsActuales[0].IDTerminal);
+                                        estadoConf = dc2.REC_EstadoConfiguracionRecursos.FirstOrDefault(x => x.IDRecurso == _TeleprogsActuales[0].IDTerminal);
                                         // Setting the flag to its opposite and then back leaves
                                         // the stored value unchanged. The write is kept only so
                                         // the configuration-changed trigger fires.
@@ -386,7 +386,7 @@ namespace Servicio_Telefonia.IP
                                     {
                                         using (BDDataContext dc2 = new BDDataContext())
                                         {
-                                            estadoConf = dc.REC_EstadoConfiguracionRecursos.FirstOrDefault(x => x.IDRecurso == _TeleprogsActuales[0].IDTerminal);
+                                            estadoConf = dc2.REC_EstadoConfiguracionRecursos.FirstOrDefault(x => x.IDRecurso == _TeleprogsActuales[0].IDTerminal);
                                             estadoConf.CambioConfiguracion = !cambioConfActual; //truco para que salte el trigger de Configuración cambiada
                                             estadoConf.CambioConfiguracion = cambioConfActual;
                                             dc2.SubmitChanges();
@@ -557,6 +557,12 @@ namespace Servicio_Telefonia.IP
                     {
                         // si no hay más elementos que enviar para la actualización de la tabla actual empezaremos a mandar operaciones de fin de tabla, uno por cada tabla
                         FinAtencion();
+                        _NReintentos = 0;
+                        DarBloqueTeleprogs(null);
+                        if (_TeleprogsActuales.Count == 0)
+                            CambiarEstado(EstadoDescarga.TXMOTIVOFIN, 5, EstadoDescarga.TXMOTIVOFIN);
+                        else
+                            CambiarEstado(EstadoDescarga.TXTRAMATP, 5, EstadoDescarga.TXTRAMATP);
                     }
                     else
                     {
