@@ -12,6 +12,7 @@ namespace PAServidor.Tests.Part004
     public class Terminal : SprDispositivoBasico
     {
         public Func<List<SprUsuario>> UsuariosBD = () => new List<SprUsuario>();
+        public int[] FinesHorariosBD = { 840 };
         public bool FallaLecturaUsuarios;
         public readonly List<SprEvento> Guardados = new List<SprEvento>();
 
@@ -25,16 +26,20 @@ namespace PAServidor.Tests.Part004
             Tipo = TipoDispositivo.XPASS;
         }
 
-        // Database schedule 10: weekdays 8:00 to 14:00; group 20 on it.
+        // Database schedule 10: weekdays 8:00 to 14:00 (the next ones, 11, 12...: 8:00 to the other ends); group 20 on it.
         public override bool LeerHorariosBaseDatos()
         {
-            SprHorario horario = new SprHorario { Identificador = 10 };
-            for (int dia = 0; dia < 5; dia++)
+            _HorariosBaseDatos = new List<SprHorario>();
+            foreach (int fin in FinesHorariosBD)
             {
-                horario.SetInicio(dia, 0, 480);
-                horario.SetFin(dia, 0, 840);
+                SprHorario horario = new SprHorario { Identificador = (uint)(10 + _HorariosBaseDatos.Count) };
+                for (int dia = 0; dia < 5; dia++)
+                {
+                    horario.SetInicio(dia, 0, 480);
+                    horario.SetFin(dia, 0, fin);
+                }
+                _HorariosBaseDatos.Add(horario);
             }
-            _HorariosBaseDatos = new List<SprHorario> { horario };
             return true;
         }
 
@@ -122,6 +127,31 @@ namespace PAServidor.Tests.Part004
             t.OnMetodoPeriodico();
             Assert.Equal("PendienteConexion", t.NombreEstado);
             Assert.Contains(notificador.Textos, x => x.EndsWith("ATENCIÓN SE PASA A MODO ERROR **********"));
+        }
+
+        // Job 2: new database schedules take the reader's free ids and leave the schedules it keeps as they are.
+        [Fact]
+        public void Horarios_LosNuevosTomanIdentificadoresLibres()
+        {
+            Terminal t = Iniciado();
+            BSSDK.Lector lector = Lector();
+            try
+            {
+                Assert.True(t.Conectar());
+                foreach (int[] fines in new[] { new[] { 840, 900, 960 }, new[] { 960 }, new[] { 960, 1020, 1080, 1140 } })
+                {
+                    t.FinesHorariosBD = fines;
+                    Assert.True(t.LeerHorariosDispositivo() && t.LeerHorariosBaseDatos() && t.ProcesarHorarios() && t.ActualizarHorariosDispositivo());
+                }
+                // 16:00 stays on id 3; 17:00, 18:00 and 19:00 take 1, 2 and 4.
+                Assert.Equal(new[] { 1, 2, 3, 4 }, lector.Horarios.Select(h => h.scheduleID).OrderBy(x => x));
+                Assert.Equal(960, lector.Horarios.Single(h => h.scheduleID == 3).timeCode[0].codeElement[0].endTime);
+            }
+            finally
+            {
+                t.Desconectar();
+                BSSDK.Lectores.Remove(lector);
+            }
         }
 
     }
