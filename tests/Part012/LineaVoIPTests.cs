@@ -290,5 +290,13 @@ namespace PAServidor.Tests.Part012
             var l = new LineaPrueba(16091, null);
             Assert.Throws<VoIPException>(() => l.Transfer("600"));
         }
+
+        [Fact]
+        public void ResampleDeVariosSegundosA8kHz()
+        {
+            // 300000 bytes of 44.1 kHz 16-bit mono (3.4 s) make 54421 bytes at 8 kHz.
+            Assert.True(LineaVoIP.Resample(new byte[300000], 44100, false, true, out byte[] destino));
+            Assert.Equal(54421, destino.Length);
+        }
     }
 }
