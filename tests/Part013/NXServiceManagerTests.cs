@@ -102,6 +102,23 @@ namespace PAServidor.Tests.Part013
         }
 
         [Fact]
+        public void Restart_ConElServicioDetenidoLoInicia()
+        {
+            try
+            {
+                Instalar();
+
+                Servicios.Ejecutar("NXServiceManager.exe", "restart " + Servicio);
+
+                Assert.True(Servicios.Esperar(ProgramaEnMarcha, 30000));
+            }
+            finally
+            {
+                Servicios.Quitar(Servicio);
+            }
+        }
+
+        [Fact]
         public void LlamadasPublicas_InstalanInicianReinicianDetienenYDesinstalan()
         {
             NXServiceInstaller instalador = new NXServiceInstaller { ServiceName = Servicio, ExecutableCommand = Servicios.PAServidorExe };
