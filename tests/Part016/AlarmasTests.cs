@@ -111,6 +111,23 @@ namespace PAServidor.Tests.Part016
             }
         }
 
+        // Issue 86: the reply's short origin name is the request's short origin, not the short alarm text.
+        [Fact]
+        public void CrearAlarma_ResponderConElNombreCortoDelOrigen()
+        {
+            Iniciar();
+            Sonda sonda = Sonda.Escuchar(typeof(AlarmaCreada));
+            CrearAlarma alarma = Alarma(Recurso(-95).ID, "Alarma origen corto");
+            alarma.DescripcionAlarmaCorto = "Alarma.C";
+            alarma.DescripcionOrigenCorto = "Origen.C";
+
+            Programa.Servidor.EnviarEvento(null, alarma);
+
+            AlarmaCreada creada = sonda.Esperar<AlarmaCreada>(x => x.GuidAlarma == alarma.GuidAlarma);
+            Assert.NotNull(creada);
+            Assert.Equal("Origen.C", creada.NombreOrigenCorto);
+        }
+
         // Issue 10, jobs 3 and 7: the window lists the live notice and fills the generator's notice types from SBA_TipoAvisos.
         [Fact]
         public void Ventana_ListaElAvisoVivoYLlenaElGenerador()
