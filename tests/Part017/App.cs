@@ -31,7 +31,11 @@ namespace PAServidor.Tests.Part017
 
         public void EnviarTexto(string texto)
         {
-            byte[] datos = Encoding.UTF8.GetBytes(texto);
+            EnviarBytes(Encoding.UTF8.GetBytes(texto));
+        }
+
+        public void EnviarBytes(byte[] datos)
+        {
             _Flujo.Write(datos, 0, datos.Length);
         }
 

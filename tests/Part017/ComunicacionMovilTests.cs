@@ -213,6 +213,40 @@ namespace PAServidor.Tests.Part017
             }
         }
 
+        // Issue 86: a character of two bytes cut between two reads still reads whole (the mobile's name has an accent).
+        [Fact]
+        public void Enlace_CaracterPartidoEntreDosLecturas()
+        {
+            int id;
+            using (BDDataContext dc = new BDDataContext())
+            {
+                REC_Recurso movil = new REC_Recurso { Nombre = "Móvil 1702", IDTipoRecurso = -77, Configuracion = new DispositivoMovil { Identificador = "móvil-1702" }.Serializar() };
+                dc.REC_Recursos.InsertOnSubmit(movil);
+                dc.SubmitChanges();
+                id = movil.ID;
+            }
+            try
+            {
+                Iniciar(true);
+                using (App app = new App(Puerto))
+                {
+                    app.Enviar("ping", "");
+                    Assert.NotNull(app.Esperar("id-response"));
+                    byte[] datos = System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new Envelope("id-request", new IDRequest { DeviceID = "móvil-1702" }.ToJson())) + "<EOF>");
+                    int corte = Array.IndexOf(datos, (byte)0xC3) + 1;
+                    app.EnviarBytes(datos.Take(corte).ToArray());
+                    System.Threading.Thread.Sleep(300);
+                    app.EnviarBytes(datos.Skip(corte).ToArray());
+                    Assert.Equal("success", IDResponse.FromJson(app.Esperar("id-response").Content).Result);
+                }
+            }
+            finally
+            {
+                using (BDDataContext dc = new BDDataContext())
+                    dc.ExecuteCommand("DELETE FROM REC_Recursos WHERE ID = {0}", id);
+            }
+        }
+
         // Issue 33, job 3: identification, PIN login (user, alarm list, presences; the mobile is given to the worker) and logout.
         [Fact]
         public void Identificacion_LoginYLogout()
