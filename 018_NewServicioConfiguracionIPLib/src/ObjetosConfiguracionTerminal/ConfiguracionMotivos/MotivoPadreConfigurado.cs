@@ -170,8 +170,8 @@ namespace NewServicioConfiguracionIPLib.ObjetosConfiguracionTerminal.Configuraci
         }
 
         /// <summary>
-        /// Copies the image bytes with ToArray so the encoding does not share the buffer. This
-        /// throws if BufferImagen is null.
+        /// Copies the image bytes with ToArray so the encoding does not share the buffer. A null
+        /// BufferImagen stays null.
         /// </summary>
         private MotivoCodificacion GetMotivoCodificacion()
         {
@@ -183,7 +183,7 @@ namespace NewServicioConfiguracionIPLib.ObjetosConfiguracionTerminal.Configuraci
             codificacion.Prioridad = Prioridad;
 
             codificacion.Imagen = new ImagenMotivoCodificacion();
-            codificacion.Imagen.BufferImagen = _Imagen.BufferImagen.ToArray();
+            codificacion.Imagen.BufferImagen = _Imagen.BufferImagen == null ? null : _Imagen.BufferImagen.ToArray();
             codificacion.Imagen.FormatoImagen = _FormatoImagen;
 
             codificacion.IdCodigoIcono = IdCodigoIcono;
