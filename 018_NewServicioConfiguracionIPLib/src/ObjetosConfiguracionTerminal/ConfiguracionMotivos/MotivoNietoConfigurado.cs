@@ -62,7 +62,7 @@ namespace NewServicioConfiguracionIPLib.ObjetosConfiguracionTerminal.Configuraci
             motivoCodificacion.Imagen = new ImagenMotivoCodificacion();
             // The bytes are copied so that the outgoing reason does not share the buffer with this
             // one.
-            motivoCodificacion.Imagen.BufferImagen = _Imagen.BufferImagen.ToArray();
+            motivoCodificacion.Imagen.BufferImagen = _Imagen.BufferImagen == null ? null : _Imagen.BufferImagen.ToArray();
             return motivoCodificacion;
         }
 
