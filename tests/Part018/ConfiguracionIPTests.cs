@@ -108,7 +108,7 @@ namespace PAServidor.Tests.Part018
         {
             _E = new EntornoTerminalIP(_Nex);
             _E.EsperarReposo();
-            _Nex.Sql("DELETE FROM TER_ConfiguracionDefecto"); // without its factory values the configuration fails
+            _Nex.Sql("RENAME TABLE TER_ConfiguracionDefecto TO TER_ConfiguracionDefecto_"); // without its factory values the configuration fails
             try
             {
                 Enviar(EventoConfiguracionIP.TipoAccion.GestionarConfiguracion);
@@ -117,7 +117,7 @@ namespace PAServidor.Tests.Part018
             }
             finally
             {
-                _Nex.Sql("INSERT INTO TER_ConfiguracionDefecto VALUES (1330, ''), (1380, ''), (1430, ''), (1480, ''), (1530, ''), (1580, '')");
+                _Nex.Sql("RENAME TABLE TER_ConfiguracionDefecto_ TO TER_ConfiguracionDefecto");
             }
         }
 
