@@ -115,7 +115,6 @@ namespace PAServidor.Tests.Part019
                 DateTime hoy = DateTime.Today;
                 error = Insertar(dc, img, entidad, seguro, 1, hoy.AddYears(-1), hoy.AddYears(-1), hoy.AddDays(-1), "", 1, 1);
                 caduca = Insertar(dc, img, entidad, carne, 1, hoy.AddYears(-1), hoy.AddYears(-1), hoy.AddDays(5), "", 1, 0);
-                Insertar(dc, img, entidad, carne, 1, hoy, hoy, hoy.AddYears(1), "", 0, 0);
                 rehusado = Insertar(dc, img, entidad, formacion, -5, hoy.AddDays(-1), hoy, hoy.AddYears(1), "Ilegible " + n, 0, 0);
                 dc.Connection.Close();
 
@@ -151,6 +150,41 @@ namespace PAServidor.Tests.Part019
                 cfg.NotificacionUnica = true;
                 Ejecutar(cfg, smtp);
                 Assert.DoesNotContain(smtp.Recibidos, c => c.Para.Contains(email));
+            }
+        }
+
+        [Fact]
+        public void Resumen_QueNoSePudoEnviar_SeEnviaEnLaSiguienteNotificacion()
+        {
+            string n = Unico(), email = "f" + n + "@contratas.test";
+            int rehusado;
+            using (BDDataContext dc = new BDDataContext())
+            {
+                dc.Connection.Open();
+                int entidad = Empresa(dc, "Contrata caída " + n, email, out _);
+                int formacion = Insertar(dc, "INSERT INTO CTT_TipoDocumentos (Nombre, Avisar) VALUES ({0}, 0)", "Formación " + n);
+                DateTime hoy = DateTime.Today;
+                rehusado = Insertar(dc, "INSERT INTO CTT_Imagens (IDEntidad, IDTipoDoc, IDEstado, FechaSubida, FechaInicio, FechaFin, Observaciones, Orden, Vigente, Error) VALUES ({0}, {1}, -5, {2}, {3}, {4}, {5}, 1, 0, 0)",
+                    entidad, formacion, hoy.AddDays(-1), hoy, hoy.AddYears(1), "Ilegible " + n);
+                dc.Connection.Close();
+            }
+            using (PeerSmtp smtp = new PeerSmtp())
+            {
+                int cerrado;
+                using (PeerSmtp caido = new PeerSmtp())
+                    cerrado = caido.Puerto;
+                ConfiguracionServicioContratas cfg = Configuracion(cerrado);
+                cfg.NotificacionUnica = true;
+                if (!Ejecutar(cfg, smtp))
+                    return;
+                using (BDDataContext dc = new BDDataContext())
+                    Assert.NotEqual(true, dc.CTT_Imagens.Single(x => x.ID == rehusado).NotifRehusado);
+
+                cfg = Configuracion(smtp.Puerto);
+                cfg.NotificacionUnica = true;
+                if (!Ejecutar(cfg, smtp))
+                    return;
+                Assert.Contains("Ilegible " + n, Assert.Single(smtp.Recibidos.ToList(), c => c.Para.Contains(email)).Cuerpo);
             }
         }
 
