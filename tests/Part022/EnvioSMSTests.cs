@@ -224,6 +224,29 @@ namespace PAServidor.Tests.Part022
         }
 
         [Fact]
+        public void EnviarSMS_MasIgualYLlaves_SeCodificanConSuLongitudEnSeptetos()
+        {
+            ModemSimulado m = new ModemSimulado();
+            ArrancarListo(ConfiguracionServicioEnvioSMS.TipoModoEnvio.PRIMERO_LIBRE, m);
+            Programa.Servidor.EnviarEvento(null, SMS("34600111222", "1+1={2}"));
+            // '+' is 0x2B and '=' 0x3D; each brace goes as escape 0x1B and its code: 9 septets.
+            Esperar(m, "AT+CMGS=22");
+            Assert.Equal("0011000BA14306101122F20010AA09B155ACB741C93629", m.Siguiente());
+        }
+
+        [Fact]
+        public void EnviarSMS_SinPromptDelModem_EsFallo()
+        {
+            ModemSimulado m = new ModemSimulado();
+            m.Responder = l => l.StartsWith("AT+CMGS") ? null : m.Modem(l);
+            ArrancarListo(ConfiguracionServicioEnvioSMS.TipoModoEnvio.PRIMERO_LIBRE, m);
+            Sonda sonda = Sonda.Escuchar(typeof(ResultadoEnvioSMS));
+            EnviarSMS sms = SMS("600111222", "uno");
+            Programa.Servidor.EnviarEvento(null, sms);
+            Assert.Equal(ResultadoEnvioSMS.TipoResultado.Fallo, sonda.Esperar<ResultadoEnvioSMS>(x => x.Referencia == sms.GUID, 15000)?.Resultado);
+        }
+
+        [Fact]
         public void EnviarSMS_RechazadoOSinContestar_EsFallo()
         {
             ModemSimulado m = new ModemSimulado();
@@ -297,6 +320,19 @@ namespace PAServidor.Tests.Part022
             SMSRecibido r = sonda.Esperar<SMSRecibido>();
             Assert.Equal("600111222", r?.NumeroOrigen);
             Assert.Equal("Recibido", r.Texto);
+        }
+
+        [Fact]
+        public void SMSEntrante_EnUCS2_SeDecodifica()
+        {
+            ModemSimulado m = new ModemSimulado();
+            ArrancarListo(ConfiguracionServicioEnvioSMS.TipoModoEnvio.PRIMERO_LIBRE, m);
+            Sonda sonda = Sonda.Escuchar(typeof(SMSRecibido));
+
+            // DCS 0x08: UCS-2, big-endian as GSM sends it, "¡Olé!".
+            m.Enviar("\r\n+CMT: ,29\r\n07911326040000F0040B914306101122F20008622131415200000A00A1004F006C00E90021\r\n");
+            SMSRecibido r = sonda.Esperar<SMSRecibido>();
+            Assert.Equal("¡Olé!", r?.Texto);
         }
 
         [Fact]
