@@ -149,6 +149,25 @@ namespace PAServidor.Tests.Part026
             }
         }
 
+        // Job 2: a call text with no digits matches no room, so the "ASCOM" resource takes it, not the first one listed.
+        [Fact]
+        public void Alarma_TextoSinNumeroVaAlRecursoPorDefecto()
+        {
+            Recurso("H301", "Habitación 301", Zona("Habitación 301", 1));
+            REC_Recurso porDefecto = Recurso(null, "ascom", Zona("Control", 1));
+            Sonda sonda = Sonda.Escuchar(typeof(CrearAlarma));
+            try
+            {
+                _Linea.Enviar(Trama("Bano"));
+                Assert.Equal(porDefecto.ID, sonda.Esperar<CrearAlarma>()?.Aviso.Origen.ID);
+            }
+            finally
+            {
+                using (BDDataContext dc = new BDDataContext())
+                    dc.ExecuteCommand("DELETE FROM REC_Recursos WHERE ID = {0}", porDefecto.ID);
+            }
+        }
+
         // Job 3: the window lists what the line brings and the alarms, 255 rows at most each.
         [Fact]
         public void Ventana_ListaEventosYAlarmasHasta255Filas()
