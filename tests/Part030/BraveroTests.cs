@@ -83,6 +83,18 @@ namespace PAServidor.Tests.Part030
             Assert.True(Programa.Esperar(() => Pedido("504"), 10000));
         }
 
+        // Job 6: an access mark in state 1 (entry) is an allowed access.
+        [Fact]
+        public void Terminal_GuardaLaEntradaComoPermitida()
+        {
+            DateTime fecha = EntornoBravero.HoraFichaje.AddHours(4);
+            lock (_E.MarcasTerminal)
+                _E.MarcasTerminal.Enqueue(EntornoBravero.TARJETA + fecha.ToString("yyMMddHHmmss") + "2" + "1" + "00");
+            _E.ConfigurarCOM();
+            Assert.True(Programa.Esperar(() => Leer(dc => dc.ACC_Accesos.Any(a => a.IDRecurso == _E.IDTerminal && a.Fecha == fecha)), 60000));
+            Assert.True(Leer(dc => dc.ACC_Accesos.Single(a => a.IDRecurso == _E.IDTerminal && a.Fecha == fecha).Permitido));
+        }
+
         [Fact]
         public void Pantalla_GuardaLaMarcaYLaBorra()
         {
