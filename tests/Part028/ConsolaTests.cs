@@ -323,6 +323,23 @@ namespace PAServidor.Tests.Part028
             Assert.DoesNotContain(lista, t => EsAlarma(t, idAviso));
         }
 
+        // A second notification of a known alarm updates it with the notification's own dates.
+        [Fact]
+        public void Notificacion_DeAlarmaConocidaLlevaSusFechasALaConsola()
+        {
+            int idAviso = Interlocked.Increment(ref _Siguiente);
+            Programa.Servidor.EnviarEvento(null, Notificacion(idAviso));
+            Assert.NotNull(_F.Tableta.EsperarLista(l => l.Any(t => EsAlarma(t, idAviso))));
+
+            NotificarAlarmaEnConsolaEnfermera aceptada = Notificacion(idAviso);
+            aceptada.IDEstado = 2;
+            aceptada.FechaAceptacion = new DateTime(2026, 3, 4, 5, 8, 9);
+            Programa.Servidor.EnviarEvento(null, aceptada);
+            List<string> lista = _F.Tableta.EsperarLista(l => l.Any(t => EsAlarma(t, idAviso) && t.StartsWith("ALAR2")));
+            Assert.NotNull(lista);
+            Assert.Equal("040326050809", lista.Single(t => EsAlarma(t, idAviso)).Substring(33, 12));
+        }
+
         [Fact]
         public void Version_MasAntiguaQueLaDeUpdate_InstalaLaAplicacionConAdb()
         {
