@@ -161,15 +161,17 @@ namespace Servicio_IntegracionNX1071.Avisos.Infraestructura
                 return;
             }
 
-            // The lists are swapped only after both reads succeeded, so tasks and alarms never
-            // come from different reloads on failure.
+            // The lists are reloaded in place only after both reads succeeded, so tasks and
+            // alarms never come from different reloads on failure.
             lock (_RepoTareas)
             {
-                _RepoTareas = TodasTareas.ToList();
+                _RepoTareas.Clear();
+                _RepoTareas.AddRange(TodasTareas);
             }
             lock (_RepoAlarmas)
             {
-                _RepoAlarmas = TodasAlarmas.ToList();
+                _RepoAlarmas.Clear();
+                _RepoAlarmas.AddRange(TodasAlarmas);
             }
             return;
         }
