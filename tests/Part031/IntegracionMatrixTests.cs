@@ -77,6 +77,18 @@ namespace PAServidor.Tests.Part031
         }
 
         [Fact]
+        public void Descarga_UnCodigoDeMenosDeDiezCaracteres_PasaABD_YSeBorraDelConcentrador()
+        {
+            Assert.True(Programa.Esperar(() => (Leer(dc => dc.REC_Recursos.Single(r => r.ID == _E.IDHub)).LeerConfiguracion() as NX0410).Configurado == true, 30000));
+            _E.Hub.Sql($"INSERT INTO _PasoTarjeta (CodigoTarjeta, IdTarjetero, Fecha, Resultado) VALUES ('123456', {_E.IDLector}, '2026-03-03 08:00:00', 4)");
+
+            Assert.True(Programa.Esperar(() => _E.Hub.Contar("_PasoTarjeta") == 0, 120000));
+            ACC_Acceso acceso = Leer(dc => dc.ACC_Accesos.Single(a => a.Codigo == "123456"));
+            Assert.False(acceso.Permitido);
+            Assert.Equal(_E.IDLector, acceso.IDRecurso);
+        }
+
+        [Fact]
         public void Reposo_PoneEnHoraElConcentradorPorUdp()
         {
             byte[] trama = _E.RecibirUdp('2', 120000, out IPEndPoint origen);
