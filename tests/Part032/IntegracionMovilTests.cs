@@ -169,6 +169,25 @@ namespace PAServidor.Tests.Part032
         }
 
         [Fact]
+        public void Registro_YBaja_UnDispositivoSinConfiguracionNoImpidenLosDeLosDemas()
+        {
+            EsperarREST();
+            Insertar("INSERT INTO REC_Recursos (Nombre, IDTipoRecurso) VALUES ('Tablet sin configurar', -68)");
+            try
+            {
+                int id = Dispositivo("Tablet planta 2", new DispositivoAndroid { Identificador = "AND-2" });
+                Assert.Equal("\"ok\"", Llamar("/register?token=tok-2&androidID=droid-2&code=AND-2"));
+                Assert.Equal("tok-2", Leer(id).Android_Token);
+                Assert.Equal("\"ok\"", Llamar("/deregister?token=tok-2&androidID=droid-2"));
+                Assert.Equal("", Leer(id).Android_Token);
+            }
+            finally
+            {
+                Insertar("DELETE FROM REC_Recursos WHERE IDTipoRecurso = -68 AND Configuracion IS NULL");
+            }
+        }
+
+        [Fact]
         public void BajaDelRegistro_BorraTokenEId()
         {
             EsperarREST();
@@ -291,6 +310,20 @@ namespace PAServidor.Tests.Part032
                 string envio = gcm.Esperar();
                 Assert.Contains("\"estado\": \"1\"", envio);
                 Assert.Contains("\"to\": \"gcm-t\"", envio);
+            }
+        }
+
+        [Fact]
+        public void NotificarAlarma_ConComillasEnElTexto_EnviaUnJSONValido()
+        {
+            EsperarREST();
+            int d = Dispositivo("Tablet Q", new DispositivoAndroid { Identificador = "AND-Q", Android_Token = "gcm-q" });
+            using (PasarelaGCM gcm = new PasarelaGCM())
+            {
+                NuevaAlarma(3291, "Caida \"grave\"");
+                Programa.Servidor.EnviarEvento(null, new NotificarAlarmaEnDispositivoAndroid { IDAviso = 3291, IDDispositivos = new List<int> { d } });
+                string envio = gcm.Esperar();
+                Assert.Contains("\"texto\": \"Caida \\\"grave\\\"\"", envio);
             }
         }
 
