@@ -108,8 +108,8 @@ namespace PAServidor.Tests.Part033
             };
         }
 
-        /// <summary>A live notice of that type in the room, with one firing; a task waits for any worker. Returns the firing.</summary>
-        public int CrearAviso(int tipo, string texto)
+        /// <summary>A live notice of that type in the room, with one firing; a task waits for any worker (or the given destination). Returns the firing.</summary>
+        public int CrearAviso(int tipo, string texto, SAActorAviso destino = null)
         {
             using (BDDataContext dc = new BDDataContext())
             {
@@ -124,7 +124,7 @@ namespace PAServidor.Tests.Part033
                     IDDisparoAviso = disparo.ID,
                     IDTipoAccion = tipo == 3 ? 5 : 2,
                     Fecha = DateTime.Now,
-                    Destinos = XElement.Parse(PGObjetoSerializableXML.Serializar(new List<SAActorAviso> { new SAActorAviso_TodosTrabajadores() }))
+                    Destinos = XElement.Parse(PGObjetoSerializableXML.Serializar(new List<SAActorAviso> { destino ?? new SAActorAviso_TodosTrabajadores() }))
                 });
                 dc.SubmitChanges();
                 return disparo.ID;

@@ -164,6 +164,24 @@ namespace PAServidor.Tests.Part033
         }
 
         [Fact]
+        public void ListaTareas_UnaTareaDeGrupo_NoDejaSinTareasAQuienNoTieneUsuario()
+        {
+            int deGrupo = _E.CrearAviso(2, "Tarea de grupo NX", new SAActorAviso_GrupoTrabajador { ID = 1 });
+            try
+            {
+                _E.Consola.Enviar("<GET_LISTA_TAREAS><IDEmpleado>987654</IDEmpleado></GET_LISTA_TAREAS>");
+                XElement tareas = _E.Consola.Esperar("LISTA_TAREAS");
+                Assert.Contains(tareas.Descendants("Tarea"), t => Valor(t, "IDTarea") == _E.IDTarea.ToString());
+                Assert.DoesNotContain(tareas.Descendants("Tarea"), t => Valor(t, "IDTarea") == deGrupo.ToString());
+            }
+            finally
+            {
+                using (BDDataContext dc = new BDDataContext())
+                    dc.ExecuteCommand("UPDATE SBA_DisparoAvisos SET Vivo = 0 WHERE ID = {0}", deGrupo);
+            }
+        }
+
+        [Fact]
         public void Codificar_EnviaRealizarAccion_YSinRespuestaEn5sFinalizaConResultado0()
         {
             Sonda sonda = Sonda.Escuchar(typeof(SAEvento_RealizarAccion));
