@@ -112,6 +112,29 @@ namespace PAServidor.Tests.Part034
         }
 
         [Fact]
+        public void UnTerminalSinIP_NoImpideReenviarLasConexionesDeLosDemas()
+        {
+            int sinIP;
+            using (global::BD.BDDataContext dc = new global::BD.BDDataContext())
+            {
+                var terminal = new global::BD.REC_Recurso { Nombre = "Terminal sin IP", IDTipoRecurso = -500, IDZona = _E.IDHabitacion, Configuracion = "<NewTerminalIP><DireccionIP></DireccionIP></NewTerminalIP>" };
+                dc.REC_Recursos.InsertOnSubmit(terminal);
+                dc.SubmitChanges();
+                sinIP = terminal.ID;
+            }
+            try
+            {
+                Enviar(new PAEvento_NotificacionCambio { Tipo = PAEvento_NotificacionCambio.TipoNotificacion.ConfigModificadaReglasAlarma });
+                Assert.NotNull(_E.Consola.Esperar("CONFIG_CONEXIONES", x => x.Descendants().Any(e => e.Value == "127.0.0.2")));
+            }
+            finally
+            {
+                using (global::BD.BDDataContext dc = new global::BD.BDDataContext())
+                    dc.ExecuteCommand("DELETE FROM REC_Recursos WHERE ID = {0}", sinIP);
+            }
+        }
+
+        [Fact]
         public void CambiosDeTerminalPlazaYReglas_ReenvianConexiones_AgendaYMotivosLosSuyos()
         {
             CambiarIPTerminal("127.0.0.3");
