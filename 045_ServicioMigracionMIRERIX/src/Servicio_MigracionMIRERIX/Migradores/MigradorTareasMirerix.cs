@@ -343,7 +343,7 @@ namespace Servicio_MigracionMIRERIX.Migradores
             else
             {
                 var cuidadoPadre = listaCuidadosHN.FirstOrDefault(c => c.ID == tipoMotivoCuidado.IDPadre);
-                if (cuidadoPadre.IDPadre == null) 
+                if (cuidadoPadre?.IDPadre == null) 
                 { 
                     idTipoMotivoCast = idMotivoAccionMirerix;
                     nombreTipoMotivoCast = tipoMotivoCuidado.Nombre;
