@@ -397,7 +397,7 @@ namespace Servicio_IntegracionRoamAlert
                             {
                                 // The arguments -1 and DateTime.Now ask for the client's places
                                 // valid at this moment. Only the first returned place is used.
-                                var plazaVig = db.PLA_LeerPlazasCliente(recurso.PAC_Persona.ID, -1, DateTime.Now);
+                                var plazaVig = db.PLA_LeerPlazasCliente(recurso.PAC_Persona.ID, -1, DateTime.Now).ToList();
                                 if (plazaVig.Count() >= 1)
                                 {
                                     var plaza = plazaVig.FirstOrDefault();
