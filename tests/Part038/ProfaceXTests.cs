@@ -91,7 +91,7 @@ namespace PAServidor.Tests.Part038
         public void Registro_DaCodigo_YEntregaLosComandosUnaVez()
         {
             Registrar();
-            Assert.Contains("registry=okRegistryCode=" + _F.Servicio.DeviceList.Single().RegistryCode, Pedir("/iclock/cdata?SN=ZK38"));
+            Assert.Contains("registry=ok\nRegistryCode=" + _F.Servicio.DeviceList.Single().RegistryCode + "\n", Pedir("/iclock/cdata?SN=ZK38"));
             string comandos = Pedir("/iclock/getrequest?SN=ZK38");
             Assert.Contains("DATA UPDATE timezone TimezoneId=2", comandos);
             Assert.Contains("DATA QUERY tablename=user", comandos);
