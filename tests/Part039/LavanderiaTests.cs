@@ -511,6 +511,30 @@ namespace PAServidor.Tests.Part039
         }
 
         [Fact]
+        public void Timer10s_EnSegundos_MigraDeNuevoTrasEsosSegundos()
+        {
+            ConfiguracionLavanderias configuracion = ConCliente();
+            configuracion.UnidadesMigracion = TipoUnidadTiempoMigracion.segundos;
+            configuracion.TiempoMigracion = 2;
+            WebSocketServer remoto = Remoto();
+            try
+            {
+                Arrancar(configuracion);
+                Assert.True(Programa.Esperar(() => ClienteRemoto.Sesion != null));
+                System.Threading.Thread.Sleep(5500);
+                Programa.Servidor.EnviarEvento(null, new PGEvento_Timer10s());
+                Assert.True(ClienteRemoto.Recibidos.TryTake(out _, 15000));
+                System.Threading.Thread.Sleep(2500);
+                Programa.Servidor.EnviarEvento(null, new PGEvento_Timer10s());
+                Assert.True(ClienteRemoto.Recibidos.TryTake(out _, 15000));
+            }
+            finally
+            {
+                remoto.Stop();
+            }
+        }
+
+        [Fact]
         public void ConfiguracionWebsockets_SeGuardaComoPrivadaSinTocarLaDelServicio()
         {
             new ConfiguracionLavanderias { Puerto = Puerto, Password = "guardada" }.EscribirEnBD(PGConfiguracion.TipoConfiguracion.Servicio, 27);
