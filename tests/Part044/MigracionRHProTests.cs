@@ -26,6 +26,7 @@ INSERT INTO Personal VALUES (4401, 'P-4401', 'Ana', 'María', 'Pérez', 'López'
 INSERT INTO Personal VALUES (4402, 'P-4402', 'Bruno', NULL, 'Gil', NULL, 99, '', '" + Ayer + @"');
 INSERT INTO Personal VALUES (4403, NULL, 'Carla', NULL, 'Sanz', '', 10, '2099-01-01', NULL);
 INSERT INTO Tarjetas VALUES ('4401', '1234567'), ('4499', '555');
+INSERT INTO Residentes VALUES (499, 'Iker', NULL, 'Sol', NULL, 'D-499', '1950-01-01', 'Edificio RH', 'Planta RH', '101', NULL);
 INSERT INTO Residentes VALUES (500, 'Eva', 'Luz', 'Ruiz', 'Mora', 'D-500', '1940-05-06', 'Edificio RH', 'Planta RH', '101', '12-A');
 ";
 
@@ -182,6 +183,14 @@ INSERT INTO Residentes VALUES (500, 'Eva', 'Luz', 'Ruiz', 'Mora', 'D-500', '1940
                 Assert.True(dc.CLI_Clientes.Any(c => c.IDPersona == eva.ID));
                 Assert.Equal(_Plaza, dc.PLA_AsignacionPlazas.Single(a => a.IDCliente == eva.ID && a.FechaFin == null).IDPlaza);
             }
+        }
+
+        [Fact]
+        public void Residentes_SinCodigoDeCama_NoParanLasPlazasDeLosDemas()
+        {
+            Assert.NotNull(_Migracion.Value);
+            Assert.NotNull(ID("499", "Residentes"));
+            Assert.Contains("Asignada la plaza Cama 12A a Eva Ruiz Mora", _Migracion.Value);
         }
 
         [Fact]
