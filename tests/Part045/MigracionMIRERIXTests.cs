@@ -38,6 +38,8 @@ namespace PAServidor.Tests.Part045
         private int _Id = 1000;
         public readonly ConcurrentDictionary<string, JArray> Listas = new ConcurrentDictionary<string, JArray>();
         public readonly ConcurrentQueue<(string ruta, JObject cuerpo)> Posts = new ConcurrentQueue<(string, JObject)>();
+        /// <summary>A GET of this path fails with 500.</summary>
+        public volatile string Fallar;
 
         public Mirerix()
         {
@@ -71,6 +73,11 @@ namespace PAServidor.Tests.Part045
             else if (c.Request.Headers["x-mirerix-token"] != "t1")
             {
                 c.Response.StatusCode = 401;
+                return;
+            }
+            else if (ruta == Fallar)
+            {
+                c.Response.StatusCode = 500;
                 return;
             }
             else if (c.Request.HttpMethod == "POST")
@@ -192,6 +199,24 @@ namespace PAServidor.Tests.Part045
                 Assert.True(dc.REC_Recursos.Any(r => r.NSerie == "C500" && r.IDPersona == lucia));
                 Assert.NotNull(ID(501, "Trabajador"));
             }
+        }
+
+        [Fact]
+        public void Trabajadores_SiMirerixFallaAlListarlos_SeQuedan()
+        {
+            Assert.NotNull(_Inicio.Value);
+            int? lucia = ID(500, "Trabajador");
+            Assert.NotNull(lucia);
+            Peer.Fallar = "/employee/active/7";
+            try
+            {
+                Iniciar();
+            }
+            finally
+            {
+                Peer.Fallar = null;
+            }
+            Assert.Equal(lucia, ID(500, "Trabajador"));
         }
 
         [Fact]
