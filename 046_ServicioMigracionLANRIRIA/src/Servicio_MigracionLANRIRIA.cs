@@ -112,7 +112,10 @@ namespace Servicio_MigracionLANRIRIA
             if ((evento as PGEvento_Timer10s) != null)
                 RealizarMigracion();
             else if ((evento as PGEvento_LanzarMigracion) != null && IDServicio == (evento as PGEvento_LanzarMigracion).IDServicioMigracion && !EstaEjecutandoMigracion)
+            {
+                _FechaSiguienteMigracion = DateTime.Now;
                 RealizarMigracion();
+            }
         }
 
         #endregion //PGServicio
