@@ -64,11 +64,13 @@ namespace PAServidor.Tests.Part046
                 DateTime siguiente = DateTime.Parse(nuevas[3].Substring("Fecha de la siguiente migración: ".Length));
                 Assert.InRange(siguiente, fin.AddMinutes(5).AddSeconds(-5), fin.AddMinutes(5).AddSeconds(1));
 
-                // The next run waits for that date.
+                // The next tick waits for that date; a launch of its ID runs at once.
                 Programa.Servidor.EnviarEvento(null, new PGEvento_Timer10s());
-                Programa.Servidor.EnviarEvento(null, new PGEvento_LanzarMigracion { IDServicioMigracion = 21 });
                 Thread.Sleep(500);
                 Assert.Equal(antes + 4, Lineas(servicio).Length);
+                Programa.Servidor.EnviarEvento(null, new PGEvento_LanzarMigracion { IDServicioMigracion = 21 });
+                Assert.True(Programa.Esperar(() => Lineas(servicio).Length >= antes + 8, 20000));
+                Assert.Equal("*** Inicio del proceso de migración ***", Lineas(servicio)[antes + 4]);
             }
             finally
             {
