@@ -540,5 +540,17 @@ namespace PAServidor.Tests.Part035
             int virtual88 = Leer(dc => dc.REC_Recursos.Single(r => r.IDTipoRecurso == -88 && r.IDPersona == _Bus.Persona).ID);
             Assert.True(Leer(dc => dc.LOC_Localizacions.Any(l => l.IDRecursoTag == virtual88 && l.IDPersonaLocalizada == _Bus.Persona && l.IDZona == _Bus.Salida)));
         }
+
+        // A UHF read by an antenna that is no receiver here leaves the queue: a later button still raises its alarm.
+        [Fact]
+        public void TagUHF_DeAntenaDesconocida_NoDetieneLosEventos()
+        {
+            Programa.Servidor.EnviarEvento(null, new TagUHFEnCampoEventArgs { Antena = -1, Persona = _Bus.Persona, Tag = "E200002", Zona = _Bus.Salida });
+            _Bus.Tag("A30077", TagRoamAlertPersonal.TipoAccionBotonTag.Alarma);
+            Assert.True(_Bus.Enrolada(BusRoamAlertSimulado.Receiver));
+            Sonda sonda = Sonda.Escuchar(typeof(CrearAlarma));
+            _Bus.Informar(BusRoamAlertSimulado.Receiver, 28, 0xA3, 0x00, 0x77, 52, 0, 0, 100);
+            Assert.NotNull(sonda.Esperar<CrearAlarma>(a => a.TipoAlarma == (int)SBA_TipoAlarma.EnumTipoSistema.PulsadorEmergencia, 15000));
+        }
     }
 }
