@@ -322,12 +322,11 @@ namespace Servicio_Telefonia.IP
                                 accionComunPrioridad |= 0x2000;
                                 accionComunPrioridad |= (uint)((((uint)config.ModuloLuz - 1) << 8 * 1) + (config.PosicionLuz.Value - 1));
                                 // Positions 1 to 4 on a bus module get no input action or polarity
-                                // here. Above 4, the action is written at position - 4 while the
-                                // polarity uses the unadjusted position.
+                                // here. Above 4, both are written at position - 4.
                                 if (config.PosicionLuz > 4)
                                 {
                                     TeleprogramarAccionEntrada(terminal.ID, (int)config.ModuloLuz, config.PosicionLuz.Value - 4, 15);
-                                    TeleprogramarPolaridadEntrada(terminal.ID, (int)config.ModuloLuz, config.PosicionLuz.Value, 0);
+                                    TeleprogramarPolaridadEntrada(terminal.ID, (int)config.ModuloLuz, config.PosicionLuz.Value - 4, 0);
                                 }
 
                             }
