@@ -233,11 +233,9 @@ namespace Servicio_Telefonia.IP
                                     if (e.Fecha > DateTime.Now) e.Fecha = DateTime.Now;
                                 }
 
-                                // The short-circuit || stops ProcesarEvento from being called for
-                                // later events once one has returned true. Only the events up to
-                                // and including the first one that returns true are processed
-                                // here.
-                                hayEventos = hayEventos || ProcesarEvento(e.Origen, e.Flags, e.DatosEvento, e.Fecha, _ExtensionPadre, bd, true, false, corregirHora);
+                                // ProcesarEvento runs for every event; hayEventos is true if any
+                                // of them returns true.
+                                hayEventos = ProcesarEvento(e.Origen, e.Flags, e.DatosEvento, e.Fecha, _ExtensionPadre, bd, true, false, corregirHora) || hayEventos;
                                 // solo para las tarjetas hogar. El tipo de respuesta no aporta informacion sobre la tarjeta que se esta controlando
                                 if (e.Origen == Origen.Tarjeta && ie == causa.Eventos.Count - 1 && causa.VersionTerminal >= 265 && _ControlLineas.Servicio.MiConfiguracion.SegundosCodificacionTarjeta != 0)
                                 {
