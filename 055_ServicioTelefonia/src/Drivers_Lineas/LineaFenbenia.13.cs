@@ -601,7 +601,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                 {
                                     using (BDDataContext bddAction = new BDDataContext())
                                     {
-                                        estConfRecu = (from x in bdd.REC_EstadoConfiguracionRecursos where x.IDRecurso == _TeleprogsActuales[0].IDTerminal select x).FirstOrDefault();
+                                        estConfRecu = (from x in bddAction.REC_EstadoConfiguracionRecursos where x.IDRecurso == _TeleprogsActuales[0].IDTerminal select x).FirstOrDefault();
                                         estConfRecu.CambioConfiguracion = !CambioOldValue;
                                         estConfRecu.CambioConfiguracion = CambioOldValue;
                                         bddAction.SubmitChanges();
@@ -628,7 +628,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                     {
                                         using (BDDataContext bddAction = new BDDataContext())
                                         {
-                                            estConfRecu = (from x in bdd.REC_EstadoConfiguracionRecursos where x.IDRecurso == _TeleprogsActuales[0].IDTerminal select x).FirstOrDefault();
+                                            estConfRecu = (from x in bddAction.REC_EstadoConfiguracionRecursos where x.IDRecurso == _TeleprogsActuales[0].IDTerminal select x).FirstOrDefault();
                                             estConfRecu.CambioConfiguracion = !CambioOldValue;
                                             estConfRecu.CambioConfiguracion = CambioOldValue;
                                             bddAction.SubmitChanges();
