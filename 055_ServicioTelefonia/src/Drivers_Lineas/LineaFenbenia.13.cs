@@ -292,8 +292,8 @@ namespace Servicio_Telefonia.Drivers_Lineas
                     for (; _ElemActual < tabla.Elementos.Count; _ElemActual++)
                     {
                         // Elements stop at the table's maximum from MaxElementoTabla. The block
-                        // keeps growing while it holds _MaxElemsTrama elements or fewer.
-                        if (_ElemActual != maximaTabla && devolver.Elementos.Count <= _MaxElemsTrama)
+                        // keeps growing while it holds fewer than _MaxElemsTrama elements.
+                        if (_ElemActual != maximaTabla && devolver.Elementos.Count < _MaxElemsTrama)
                         {
                             ElementoAccesos eleAcc = new ElementoAccesos();
                             eleAcc.Posicion = (ushort)_ElemActual;
@@ -318,7 +318,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                     // carrying only the changed ones.
                     for (; _ElemActual < tabla.Elementos.Count; _ElemActual++)
                     {
-                        if (_ElemActual == maximaTabla || devolver2.Elementos.Count > _MaxElemsTrama)
+                        if (_ElemActual == maximaTabla || devolver2.Elementos.Count >= _MaxElemsTrama)
                             break;
                         // Positions beyond the end of the old table are always treated as changed.
                         if (_ElemActual >= tablaVieja.Elementos.Count || !CompararElemento(tablaVieja.Elementos[_ElemActual], tabla.Elementos[_ElemActual]))
