@@ -646,10 +646,9 @@ namespace Servicio_Telefonia.IP
                     return null;
                 }
 
-                // A block stops at 512 elements, at the end of the table, or once it holds more
-                // than _MaxElemsTrama elements, so one frame can carry up to _MaxElemsTrama + 1
-                // elements.
-                while ((_ElemActual != MaxElementoTabla) && (peticion.Elementos.Count <= _MaxElemsTrama) &&
+                // A block stops at 512 elements, at the end of the table, or once it holds
+                // _MaxElemsTrama elements.
+                while ((_ElemActual != MaxElementoTabla) && (peticion.Elementos.Count < _MaxElemsTrama) &&
                        (_ElemActual < tabla.Elementos.Count))
                 {
                     ElementoAccesos elem = new ElementoAccesos();
