@@ -704,7 +704,11 @@ namespace Servicio_Telefonia.Drivers_Lineas
                         {
                             _NReintentos = 0;
 
-                            if (_FueraDeHora)
+                            if (_AccionesATX.Count != 0)
+                            {
+                                CambiarEstado(EstadoDescarga.TXACCION, 5, EstadoDescarga.TXACCION);
+                            }
+                            else if (_FueraDeHora)
                             {
                                 CambiarEstado(EstadoDescarga.TXPONERENHORA, 5, EstadoDescarga.TXPONERENHORA);
                             }
