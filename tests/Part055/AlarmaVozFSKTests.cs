@@ -115,6 +115,20 @@ namespace PAServidor.Tests.Part055
             Assert.Equal(Protocolo.ControlAudio.Conectar, Tramas(visto).OfType<Protocolo.PeticionControlAudio>().Last().Control);
         }
 
+        // A cause frame with two alarm events (button, then help) raises both alarms, not only the first.
+        [Fact]
+        public void CausaConDosAlarmas_CreaLasDos()
+        {
+            Iniciar();
+            Sonda sonda = Sonda.Escuchar(typeof(CrearAlarma));
+            int visto = Remoto.Enviado(Puerto).Length;
+            Remoto.Remoto_Llamar(Puerto, Telefono, "sip:1200@127.0.0.1");
+            Protocolo.RespuestaCausa causa = Causa(Protocolo.Origen.Evento_Alarma_Boton, Protocolo.FlagsEvento.Adicion);
+            causa.Eventos.Add(new Protocolo.Evento { Origen = Protocolo.Origen.Evento_Alarma_Ayuda, Flags = Protocolo.FlagsEvento.Adicion, Fecha = DateTime.Now, DatosEvento = new byte[8] });
+            Assert.True(Contestar(visto, () => sonda.Esperar<CrearAlarma>(a => a.IDTerminalOrigen == _Terminal, 100) != null, causa), Remoto.Enviado(Puerto));
+            Assert.NotNull(sonda.Esperar<CrearAlarma>(a => a.IDTerminalOrigen == _Terminal));
+        }
+
         // A terminal whose call ends its keypad programming (FinProgramacion) is put in coding mode; its menu's coding
         // (PeticionEjecutarCodificacion: action code, carer's PIN) goes out as GenerarCodificacion for its room.
         [Fact]
