@@ -22,6 +22,7 @@ namespace Servicio_TarificacionTelefonica.Clases
             String strBuffer;
 
             //Sacamos el primer elemento del buffer de recepción
+            lock (Buffer)
             if (Buffer.Count > 0)
             {
                 strBuffer = Buffer[0];
