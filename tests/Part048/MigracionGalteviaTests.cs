@@ -370,5 +370,20 @@ namespace PAServidor.Tests.Part048
             new Cfg_Servicio_MigracionGaltevia { ApiKey = "clave", TiempoMigracion = 1, UnidadesMigracion = PAComun.Clases.ServicioMigracion.TipoUnidadTiempoMigracion.Horas }.Validar();
             Assert.True(Programa.Esperar(() => Peer.Gets.Contains("plantas")));
         }
+
+        [Fact]
+        public void Residentes_ConNIFValidoSonDNI_YLosDemasPasaporte()
+        {
+            Assert.NotNull(_Inicio.Value);
+            Peer.Tablas["usuario"].Add(JObject.Parse("{id:32, nombre:'Ciro', apellidos:'Lago', nif:'12345678Z', habitacion:'', cama:''}"));
+            Peer.Tablas["usuario"].Add(JObject.Parse("{id:33, nombre:'Lia', apellidos:'Mar', nif:'AB1234567', habitacion:'', cama:''}"));
+            Assert.Contains("*** PROCESO DE MIGRACIÓN FINALIZADO CORRECTAMENTE ***", Iniciar());
+            using (BDDataContext dc = new BDDataContext())
+            {
+                int ciro = ID(32, "Cliente").Value, lia = ID(33, "Cliente").Value;
+                Assert.Equal(1, dc.PAC_Personas.Single(p => p.ID == ciro).IDTipoDocumento);
+                Assert.Equal(dc.PAC_TipoDocumentos.Single(t => t.Texto == "Pasaporte").ID, dc.PAC_Personas.Single(p => p.ID == lia).IDTipoDocumento);
+            }
+        }
     }
 }
