@@ -212,5 +212,23 @@ namespace PAServidor.Tests.Part051
             Assert.Equal("600000002", eventos.OfType<EnviarSMS>().Single(e => e.Texto == texto).NumeroDestino);
             Assert.Equal(1, _Dc.PREA_Notificacions.Count(x => x.IDTipoEventoNotificacion == 2 && x.IDFichajeReal == manual.ID && x.IDFichajeTeorico == null));
         }
+
+        [Fact]
+        public void Notificador_SmsAVariosTelefonos_LlegaACadaUno()
+        {
+            PREA_TipoIncidencia inicio = Incidencia(Accion.InicioPeriodo), fin = Incidencia(Accion.FinPeriodo);
+            PREA_TipoIncidencia gestion = Incidencia(Accion.Salida, null, "Gestión");
+            TRA_Trabajador trabajador = Trabajador(51401, "Varios Uno", Perfil(false));
+            Teorico(trabajador, -50, inicio);
+            Teorico(trabajador, 120, fin);
+            Real(trabajador, -49);
+            Real(trabajador, -15, gestion, true);
+            Regla(2, new AccionNotificacion_EnviarSMS { Telefonos = new List<string> { "600000011", "600000012" } }, null, gestion.ID);
+
+            Sonda sonda = Sonda.Escuchar(typeof(EnviarSMS));
+            DarUnaVuelta();
+
+            Assert.Equal(new[] { "600000011", "600000012" }, sonda.Recibidos.OfType<EnviarSMS>().Where(e => e.Texto.StartsWith("Varios Uno")).Select(e => e.NumeroDestino).OrderBy(n => n));
+        }
     }
 }
