@@ -157,6 +157,42 @@ namespace PAServidor.Tests.Part052
         }
 
         [Fact]
+        public void CerrarRonda_ConUnaLecturaDeUnTagSinCodigo_GuardaLaRondaHastaElPasoFin()
+        {
+            var servicio = Arrancar(Puerto);
+            string guid = Guid.NewGuid().ToString();
+            DateTime t0 = new DateTime(2026, 5, 3, 8, 0, 0);
+            int persona;
+            using (var dc = new BDDataContext())
+            {
+                var p = new PAC_Persona { NombreCompleto = "Vigilante sin código" };
+                dc.PAC_Personas.InsertOnSubmit(p);
+                dc.SubmitChanges();
+                persona = p.ID;
+                // The tag read was removed since, so it has no code row.
+                dc.RON_DescargaNFCs.InsertAllOnSubmit(new[] {
+                    new RON_DescargaNFC { GUID = guid, Fecha = t0, IDPersona = persona },
+                    new RON_DescargaNFC { GUID = guid, Fecha = t0.AddMinutes(5), IDPersona = persona, IdRecursoTag = 987654 },
+                });
+                dc.SubmitChanges();
+            }
+
+            Sonda sonda = Sonda.Escuchar(typeof(PGEvento_InformacionRondaActualizada));
+            Programa.Servidor.EnviarEvento(null, new PGEvento_CerrarRonda { Guid = guid, Fecha = t0.AddMinutes(15) });
+            Assert.NotNull(sonda.Esperar<PGEvento_InformacionRondaActualizada>(e => e.IDTrabajador == persona));
+            string error = Filas(servicio).FirstOrDefault(f => f[3].Contains(guid))?[3];
+            Assert.True(error == null, error);
+
+            using (var dc = new BDDataContext())
+            {
+                RON_Ronda ronda = dc.RON_Rondas.Single(r => r.IDPersona == persona);
+                var pasos = dc.RON_Pasos.Where(x => x.IDDescarga == ronda.IDDescarga).OrderBy(x => x.Orden).ToList();
+                Assert.Equal(new byte[] { 5, 2, 6 }, pasos.Select(x => x.Tipo).ToArray());
+                Assert.Equal(2, ronda.PasoFinal);
+            }
+        }
+
+        [Fact]
         public void Ventana_GuardaLosUltimos500Mensajes()
         {
             var servicio = Arrancar(Puerto);
