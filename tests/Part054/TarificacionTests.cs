@@ -338,5 +338,36 @@ namespace PAServidor.Tests.Part054
                 CentralitaCAP.Quitar("127.0.0.54");
             }
         }
+
+        [Fact]
+        public void OXO_TramoTransferidoConPrefijoInternacional_SeSumaASuLlamada()
+        {
+            CentralitaCAP cap = CentralitaCAP.Registrar("127.0.0.55", "tarificador", "clave");
+            try
+            {
+                string Ticket(int checksum, string comunicacion, string duracion) => "<CallAccounting><Checksum>" + checksum + "</Checksum><TicketType>Call</TicketType>" +
+                    "<CommunicationType>" + comunicacion + "</CommunicationType><Date>" + DateTime.Today.ToString("yyyy-MM-dd") + "</Date><Time>10:30:00</Time>" +
+                    "<DialledNumber>0034600999111</DialledNumber><CallDuration>" + duracion + "</CallDuration><TaxesAmount>3</TaxesAmount>" +
+                    "<ChargedUserID>101</ChargedUserID><BusinessCode>1</BusinessCode></CallAccounting>";
+                cap.AgregarTicket(Ticket(81, "Outgoing", "00:01:05"));
+                cap.AgregarTicket(Ticket(82, "OutgoingTransfer", "00:00:30"));
+                Iniciar(new ConfiguracionServicioTarificacion
+                {
+                    Centralita = TipoCentralita.OXO, DireccionIP = "127.0.0.55", Usuario = "tarificador", Password = "clave",
+                    Tarificacion = TipoTarificacion.SoloInterna, CodigoNegocio = TipoCodigoNegocio.NumeroCompleto
+                });
+                Assert.True(Programa.Esperar(() => cap.Pendientes().Count == 0, 10000));
+                using (BDDataContext dc = new BDDataContext())
+                {
+                    TAR_Llamada llamada = dc.TAR_Llamadas.Single(x => x.TelefonoDestino == "34600999111");
+                    Assert.Equal(95, llamada.Duracion);
+                    Assert.Equal(6, llamada.Pasos);
+                }
+            }
+            finally
+            {
+                CentralitaCAP.Quitar("127.0.0.55");
+            }
+        }
     }
 }
