@@ -891,7 +891,7 @@ namespace Servicio_PantallaTactil
                             }
                             if ((destino is SAActorAviso_GrupoTrabajador) && idTrabajador > 0)
                             {
-                                if (bd.TRA_Trabajadors.FirstOrDefault(p => p.IDPersona == idTrabajador).PGT_Usuario.PGT_Usuario_Perfils.Select(pe => pe.IDPerfil).Contains(destino.ID))
+                                if (bd.TRA_Trabajadors.FirstOrDefault(p => p.IDPersona == idTrabajador)?.PGT_Usuario?.PGT_Usuario_Perfils.Select(pe => pe.IDPerfil).Contains(destino.ID) == true)
                                 {
                                     hayRecurso = true;
                                     break;
