@@ -1407,7 +1407,7 @@ namespace Servicio_IntegracionDravavio
 										}
 										else if (destino is SAActorAviso_GrupoTrabajador)
 										{
-											if (bd.TRA_Trabajadors.FirstOrDefault(p => p.IDPersona == terminal.IDPersona).PGT_Usuario.PGT_Usuario_Perfils.Select(pe => pe.IDPerfil).Contains(destino.ID))
+											if (bd.TRA_Trabajadors.FirstOrDefault(p => p.IDPersona == terminal.IDPersona)?.PGT_Usuario?.PGT_Usuario_Perfils.Select(pe => pe.IDPerfil).Contains(destino.ID) == true)
 											{
 												accionParaTerminalLogado = true;
 												break;
