@@ -65,28 +65,21 @@ namespace Servicio_MigracionGaltevia.Model.Migradores.Tareas
         }
         private void EliminarUserTask(int idAfectado)
         {
-            lock (Migrador.TareasCuidadosMigradas)
-            {
-                // Matching uses the end of the plan key "plan--...--usuariotarea--{id}", and every
-                // matching plan is ended.
-                string sufijo = string.Format("--usuariotarea--{0}", idAfectado);
-                var migraciones = Migrador._DC.MIG_Migracions.Where(plan => plan.Tabla == ObjetoMigrablePlan.NombreTablaMigracion && plan.Objeto.EndsWith(sufijo)).ToList();
-                foreach (var migracion in migraciones)
-                {
-                    SistemaAvisos.SAEvento_FinalizarAviso eventoFinalizarAviso = new SistemaAvisos.SAEvento_FinalizarAviso()
-                    {
-                        IDAviso = migracion.IDQualeto
-                    };
-                    Migrador.ServicioMigracion.Servidor.EnviarEvento(Migrador.ServicioMigracion, eventoFinalizarAviso);
-                }
-            }
+            // Matching uses the end of the plan key "plan--...--usuariotarea--{id}", and every
+            // matching plan is ended.
+            string sufijo = string.Format("--usuariotarea--{0}", idAfectado);
+            FinalizarPlanes(plan => plan.Objeto.EndsWith(sufijo));
         }
         private void EliminarTarea(int idTarea)
         {
+            string prefijo = string.Format("plan--tarea--{0}--", idTarea);
+            FinalizarPlanes(plan => plan.Objeto.StartsWith(prefijo));
+        }
+        private void FinalizarPlanes(System.Linq.Expressions.Expression<Func<MIG_Migracion, bool>> clave)
+        {
             lock (Migrador.TareasCuidadosMigradas)
             {
-                string prefijo = string.Format("plan--tarea--{0}--", idTarea);
-                var migraciones = Migrador._DC.MIG_Migracions.Where(plan => plan.Tabla == ObjetoMigrablePlan.NombreTablaMigracion && plan.Objeto.StartsWith(prefijo)).ToList();
+                var migraciones = Migrador._DC.MIG_Migracions.Where(plan => plan.Tabla == ObjetoMigrablePlan.NombreTablaMigracion).Where(clave).ToList();
                 foreach (var migracion in migraciones)
                 {
                     SistemaAvisos.SAEvento_FinalizarAviso eventoFinalizarAviso = new SistemaAvisos.SAEvento_FinalizarAviso()
