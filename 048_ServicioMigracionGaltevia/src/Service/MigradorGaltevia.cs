@@ -791,57 +791,50 @@ namespace Servicio_MigracionGaltevia.Service
 
         private void EnviarAlarmasNoMigradas()
         {
-            try
+            // Only alarms of type 3 whose trigger has ended are sent.
+            var alarmas = _DC.VSBA_AvisoDisparados.Where(a => (a.IDTipoAviso == 3) && !a.DisparoVivo).ToList();
+
+            var accionesRealizadasYaMigradas = _DC.MIG_Migracions.Where(tm => tm.Tabla == ObjetoMigrableAlarma.NombreTablaMigracion).Select(x => x.IDQualeto).ToHashSet();
+
+            // Filters out any alarm whose trigger already has a migration record in the alarm
+            // table.
+            if (accionesRealizadasYaMigradas.Count > 0)
+                alarmas = alarmas.Where(a => !accionesRealizadasYaMigradas.Contains(a.IDDisparoAviso)).ToList();
+
+            Exception primerError = null;
+            foreach (var alarma in alarmas)
             {
-                // Only alarms of type 3 whose trigger has ended are sent.
-                var alarmas = _DC.VSBA_AvisoDisparados.Where(a => (a.IDTipoAviso == 3) && !a.DisparoVivo).ToList();
-
-                var accionesRealizadasYaMigradas = _DC.MIG_Migracions.Where(tm => tm.Tabla == ObjetoMigrableAlarma.NombreTablaMigracion).Select(x => x.IDQualeto).ToHashSet();
-
-                // Filters out any alarm whose trigger already has a migration record in the alarm
-                // table.
-                if (accionesRealizadasYaMigradas.Count > 0)
-                    alarmas = alarmas.Where(a => !accionesRealizadasYaMigradas.Contains(a.IDDisparoAviso)).ToList();
-
-                Exception primerError = null;
-                foreach (var alarma in alarmas)
+                var avisoContinuo = _DC.SBA_Avisos.FirstOrDefault(x => x.ID == alarma.IDAviso);
+                if (avisoContinuo != null)
                 {
-                    var avisoContinuo = _DC.SBA_Avisos.FirstOrDefault(x => x.ID == alarma.IDAviso);
-                    if (avisoContinuo != null)
+                    // Sends only the ended, unmigrated trigger listed for this alarm.
+                    foreach (var dispAviso in avisoContinuo.SBA_DisparoAvisos)
                     {
-                        // Sends only the ended, unmigrated trigger listed for this alarm.
-                        foreach (var dispAviso in avisoContinuo.SBA_DisparoAvisos)
+                        if (dispAviso.ID != alarma.IDDisparoAviso) continue;
+
+                        var avisoCastDesdeBD = SAAviso.DeBD(avisoContinuo, dispAviso);
+                        var disparo = new SADisparoAviso()
                         {
-                            if (dispAviso.ID != alarma.IDDisparoAviso) continue;
+                            Fecha = dispAviso.Fecha,
+                            IDAviso = dispAviso.IDAviso,
+                            IDDisparoAviso = dispAviso.ID
+                        };
 
-                            var avisoCastDesdeBD = SAAviso.DeBD(avisoContinuo, dispAviso);
-                            var disparo = new SADisparoAviso()
-                            {
-                                Fecha = dispAviso.Fecha,
-                                IDAviso = dispAviso.IDAviso,
-                                IDDisparoAviso = dispAviso.ID
-                            };
-
-                            try
-                            {
-                                ExportarAlarmaFinalizadaAGaltevia(avisoCastDesdeBD, disparo);
-                            }
-                            catch (Exception e)
-                            {
-                                EnviarEventoLog(e.Message);
-                                primerError = primerError ?? e;
-                            }
+                        try
+                        {
+                            ExportarAlarmaFinalizadaAGaltevia(avisoCastDesdeBD, disparo);
+                        }
+                        catch (Exception e)
+                        {
+                            EnviarEventoLog(e.Message);
+                            primerError = primerError ?? e;
                         }
                     }
                 }
+            }
 
-                if (primerError != null)
-                    throw primerError;
-            }
-            catch
-            {
-                throw;
-            }
+            if (primerError != null)
+                throw primerError;
         }
 
         #endregion
