@@ -306,16 +306,20 @@ namespace PAServidor.Tests.Part054
             }
         }
 
+        // A call ticket of the OXO's accounting service, as CentralitaCAP hands it on, dated today.
+        static string TicketOXO(int checksum, string tipo, string comunicacion, string hora, string numero, string duracion) =>
+            "<CallAccounting><Checksum>" + checksum + "</Checksum><TicketType>" + tipo + "</TicketType><CommunicationType>" + comunicacion +
+            "</CommunicationType><Date>" + DateTime.Today.ToString("yyyy-MM-dd") + "</Date><Time>" + hora + "</Time><DialledNumber>" + numero +
+            "</DialledNumber><CallDuration>" + duracion + "</CallDuration><TaxesAmount>3</TaxesAmount><ChargedUserID>101</ChargedUserID>" +
+            "<BusinessCode>1</BusinessCode></CallAccounting>";
+
         [Fact]
         public void OXO_TicketsDelServicioCAP_SeGuardanYSeBorran()
         {
             CentralitaCAP cap = CentralitaCAP.Registrar("127.0.0.54", "tarificador", "clave");
             try
             {
-                string Ticket(int checksum, string tipo, string numero) => "<CallAccounting><Checksum>" + checksum + "</Checksum><TicketType>" + tipo +
-                    "</TicketType><CommunicationType>Outgoing</CommunicationType><Date>" + DateTime.Today.ToString("yyyy-MM-dd") + "</Date><Time>09:30:00</Time>" +
-                    "<DialledNumber>" + numero + "</DialledNumber><CallDuration>00:01:05</CallDuration><TaxesAmount>3</TaxesAmount>" +
-                    "<ChargedUserID>101</ChargedUserID><BusinessCode>1</BusinessCode></CallAccounting>";
+                string Ticket(int checksum, string tipo, string numero) => TicketOXO(checksum, tipo, "Outgoing", "09:30:00", numero, "00:01:05");
                 cap.AgregarTicket(Ticket(71, "Fax", "0034600555666"));
                 cap.AgregarTicket(Ticket(72, "Call", "0034600777888"));
                 Iniciar(new ConfiguracionServicioTarificacion
@@ -345,10 +349,7 @@ namespace PAServidor.Tests.Part054
             CentralitaCAP cap = CentralitaCAP.Registrar("127.0.0.55", "tarificador", "clave");
             try
             {
-                string Ticket(int checksum, string comunicacion, string duracion) => "<CallAccounting><Checksum>" + checksum + "</Checksum><TicketType>Call</TicketType>" +
-                    "<CommunicationType>" + comunicacion + "</CommunicationType><Date>" + DateTime.Today.ToString("yyyy-MM-dd") + "</Date><Time>10:30:00</Time>" +
-                    "<DialledNumber>0034600999111</DialledNumber><CallDuration>" + duracion + "</CallDuration><TaxesAmount>3</TaxesAmount>" +
-                    "<ChargedUserID>101</ChargedUserID><BusinessCode>1</BusinessCode></CallAccounting>";
+                string Ticket(int checksum, string comunicacion, string duracion) => TicketOXO(checksum, "Call", comunicacion, "10:30:00", "0034600999111", duracion);
                 cap.AgregarTicket(Ticket(81, "Outgoing", "00:01:05"));
                 cap.AgregarTicket(Ticket(82, "OutgoingTransfer", "00:00:30"));
                 Iniciar(new ConfiguracionServicioTarificacion
