@@ -199,9 +199,11 @@ namespace PAServidor.Tests.Part022
             Arrancar(ConfiguracionServicioEnvioSMS.TipoModoEnvio.PRIMERO_LIBRE, m);
             Assert.Equal("ATE0", m.Siguiente());
             Assert.True(Programa.Esperar(() => Celdas()[0][1] == "ENVIARATE0"));
+            // 2 s without an answer, the port is closed, 5 s later it is opened again. The modem speaks only once
+            // the port is closed, so the first ATE0 stays unanswered however late the modem's reply is decided.
+            Assert.True(Programa.Esperar(() => Celdas()[0][1] == "Desconectado"));
             callado = false;
 
-            // 2 s without an answer, the port is closed, 5 s later it is opened again.
             Assert.Equal("ATE0", m.Siguiente(10000));
             Assert.True(Programa.Esperar(() => Celdas()[0][1] == "LISTO"));
         }
