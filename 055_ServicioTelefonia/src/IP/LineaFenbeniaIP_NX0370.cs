@@ -397,11 +397,13 @@ namespace Servicio_Telefonia.IP
                 using (BDDataContext dbx = new BDDataContext())
                 {
                     REC_Recurso r = dbx.REC_Recursos.FirstOrDefault(x => x.ID == _IDTerminalPadre);
-                    // r is used without a null check, so this assumes a record exists for
-                    // _IDTerminalPadre.
-                    dbx.REC_CrearNuevaIncidencia(DateTime.Now, r.ID, (int)Incidencia.DesconexionTerminal,
-                        Resources.FServicio_Telefonia_Terminal + " " + r.Descripcion + ". " + Resources.LineaFenbenia_NSerie + " " + r.NSerie);
-                    dbx.SubmitChanges();
+                    // The incident is recorded only when a record exists for _IDTerminalPadre.
+                    if (r != null)
+                    {
+                        dbx.REC_CrearNuevaIncidencia(DateTime.Now, r.ID, (int)Incidencia.DesconexionTerminal,
+                            Resources.FServicio_Telefonia_Terminal + " " + r.Descripcion + ". " + Resources.LineaFenbenia_NSerie + " " + r.NSerie);
+                        dbx.SubmitChanges();
+                    }
                     if (Conectada)
                     {
                         _EstadoConexion = EstadoConexion.NO_BUS;
@@ -539,6 +541,8 @@ namespace Servicio_Telefonia.IP
                         try
                         {
                             _Conexion.EndConnect(_AsyncConnect);
+                            _NBytesEth = 0;
+                            _PosEth = 0;
                             // Connecting to the hub is not enough: the state stays NO_BUS until a
                             // status frame confirms the terminal is on the bus.
                             _EstadoConexion = EstadoConexion.NO_BUS;
