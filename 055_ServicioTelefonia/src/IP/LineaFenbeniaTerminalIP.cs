@@ -3250,9 +3250,6 @@ namespace Servicio_Telefonia.IP
                 peticion.FechaInicioPeriodo = peticion.FechaFinPeriodo.AddDays(-1);
             }
 
-            peticion.FechaFinPeriodo = DateTime.Today;
-            peticion.FechaInicioPeriodo = peticion.FechaFinPeriodo.AddDays(-1);
-
             this._PeticionesHistorico.Add(peticion);
 
             peticion.ProcesarPeticion();
