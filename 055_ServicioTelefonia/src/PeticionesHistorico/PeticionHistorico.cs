@@ -226,10 +226,9 @@ namespace Servicio_Telefonia.PeticionesHistorico
                     // datos simples
                     EventoInformacionAlarma evento = new EventoInformacionAlarma();
 
-                    // Only the first firing is read for alarms, and First throws if a notice has
-                    // no firings, which would abort the whole request thread before the closing
-                    // event is sent.
-                    var acciones = aviso.SBA_DisparoAvisos.First().SBA_AccionRealizadas.ToList();
+                    // Only the first firing is read for alarms; a notice with no firings gives an
+                    // empty action list.
+                    var acciones = aviso.SBA_DisparoAvisos.Take(1).SelectMany(d => d.SBA_AccionRealizadas).ToList();
 
                     evento.FechaDisparo = aviso.FechaCreacion.ToString("dd/MM/yyyy HH:mm");
                     evento.FechaAceptacion = acciones.FirstOrDefault(x => x.IDTipoAccion == (int)SAAvisos.Acciones.Aceptado)?.Fecha.ToString(FormatoFechaHora);
@@ -553,7 +552,7 @@ namespace Servicio_Telefonia.PeticionesHistorico
             // for tasks) was referenced to this resident, even if the notice itself points
             // elsewhere. The creation-date window still applies, so a notice created before the
             // period but resolved inside it is not included.
-            eventos.AddRange(dc.SBA_AccionRealizadas.Where(x => x.IDTipoAccion == idTipoAccion && x.IDReferencia == idPaciente ).Select(x => x.SBA_DisparoAviso.SBA_Aviso).Where(x => x.FechaCreacion >= inicio && x.FechaCreacion < fin));
+            eventos.AddRange(dc.SBA_AccionRealizadas.Where(x => x.IDTipoAccion == idTipoAccion && x.IDReferencia == idPaciente ).Select(x => x.SBA_DisparoAviso.SBA_Aviso).Where(x => !x.Vivo && x.IDTipoAviso == idTipoAviso && x.FechaCreacion >= inicio && x.FechaCreacion < fin));
             // Both queries can return the same notice, so duplicates are removed. Within one data
             // context LINQ to SQL returns the same entity instance for the same row, so reference
             // equality is enough here.
