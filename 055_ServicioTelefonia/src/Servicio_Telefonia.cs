@@ -328,7 +328,7 @@ namespace Servicio_Telefonia
                 _TimerActualizar.Start();
 
                 // The interval is 24 * 60 * 1000 ms, which is 24 minutes, not a day. The handler
-                // does not restart this timer, so it fires only once after the direct call below.
+                // restarts this timer in finally after each pass.
                 _TimerActualizacionHoraria = new System.Timers.Timer(24 * 60 * 1000);
                 _TimerActualizacionHoraria.Elapsed += new ElapsedEventHandler(OnActualizacionHoraria);
                 _TimerActualizacionHoraria.AutoReset = false;
@@ -372,7 +372,16 @@ namespace Servicio_Telefonia
 
         void OnActualizacionHoraria(object sender, ElapsedEventArgs e)
         {
-            ComprobarActualizacionHoraria();
+            try
+            {
+                ComprobarActualizacionHoraria();
+            }
+            finally
+            {
+                System.Timers.Timer timer = _TimerActualizacionHoraria;
+                if (timer != null)
+                    timer.Start();
+            }
         }
 
         void ComprobarActualizacionHoraria()
@@ -410,6 +419,12 @@ namespace Servicio_Telefonia
                 {
                     _TimerConfiguracion.Dispose();
                     _TimerConfiguracion = null;
+                }
+
+                if (_TimerActualizacionHoraria != null)
+                {
+                    _TimerActualizacionHoraria.Dispose();
+                    _TimerActualizacionHoraria = null;
                 }
 
                 SerializarPendientes();
@@ -1527,8 +1542,8 @@ namespace Servicio_Telefonia
                 alarma.GuidAlarma = accion.Aviso.GuidAviso;
 
                 REC_Recurso terminal = null;
-                // Reads IDZona.Value without a check, so an alarm with no zone throws here.
-                REC_Recurso auxTerminal = GetTerminal(accion.Aviso.IDZona.Value);
+                // An alarm with no zone has no zone terminal.
+                REC_Recurso auxTerminal = accion.Aviso.IDZona.HasValue ? GetTerminal(accion.Aviso.IDZona.Value) : null;
                 using (BDDataContext dc = new BDDataContext())
                 {
                     terminal = dc.REC_Recursos.FirstOrDefault(x => x.ID == idRecurso);
@@ -1618,12 +1633,12 @@ namespace Servicio_Telefonia
                             if (terminal != null)
                             {
 
-                                // Only -500 terminals or their children are restored here, while
-                                // live handling also accepts -516.
-                                if (terminal.IDTipoRecurso != -500)
+                                // Only -500 or -516 terminals or their children are restored
+                                // here, as in live handling.
+                                if (terminal.IDTipoRecurso != -500 && terminal.IDTipoRecurso != -516)
                                 {
                                     terminal = terminal.IDRecursoPadreREC_Recurso;
-                                    if (terminal == null || terminal.IDTipoRecurso != -500)
+                                    if (terminal == null || (terminal.IDTipoRecurso != -500 && terminal.IDTipoRecurso != -516))
                                     {
                                         continue;
                                     }
