@@ -189,7 +189,7 @@ namespace Servicio_VozYSonido
         /// </summary>
         private void _DGListaMensajes_CellContentClick(object sender, System.Windows.Forms.DataGridViewCellEventArgs e)
         {
-            if (e.ColumnIndex == this._CSelSonido.Index)
+            if (e.ColumnIndex == this._CSelSonido.Index && e.RowIndex >= 0)
             {
                 // The row index comes from the click event and the ID from that row's Tag, so
                 // sorting rows by columns does not change which message is used.
@@ -221,7 +221,7 @@ namespace Servicio_VozYSonido
                     }
                 }
             }
-            if (e.ColumnIndex == this._CPlay.Index)
+            if (e.ColumnIndex == this._CPlay.Index && e.RowIndex >= 0)
             {
                 int idMensaje = (int)_DGListaMensajes.Rows[e.RowIndex].Tag;
 
@@ -266,9 +266,11 @@ namespace Servicio_VozYSonido
             // replacing it with the combo's Voz.
             _Servicio.MiConfiguracion.VozActiva.ID = vozSel.ID;
             _Servicio.MiConfiguracion.VozActiva.TipoSapi = vozSel.TipoSapi;
-            // The cache size is parsed with int.Parse and no validation, so empty or non-numeric
-            // text throws before the configuration is saved.
-            _Servicio.MiConfiguracion.NumMensajesEnCache = int.Parse(this._ETamCache.Text);
+            // The cache size is parsed with int.TryParse; empty or non-numeric text keeps the
+            // current value.
+            int numCache;
+            if (int.TryParse(this._ETamCache.Text, out numCache))
+                _Servicio.MiConfiguracion.NumMensajesEnCache = numCache;
 
             // The configuration is saved before SeleccionarVoz so the newly stored voice is the
             // one selected.
@@ -288,8 +290,8 @@ namespace Servicio_VozYSonido
             this._PBGenerando.Visible = true;
             this._PBGenerando.Modo = PGControlProgreso.ModoProgreso.marquesina;
             // Uses the list from the last reply; if no reply has arrived yet the field is still
-            // null and the loop throws.
-            foreach (MensajePregrabado mens in this._MensajesRecibidos)
+            // null and nothing is regenerated.
+            foreach (MensajePregrabado mens in this._MensajesRecibidos ?? new System.Collections.Generic.List<MensajePregrabado>())
             {
                 if (mens.Texto != null)
                 {
