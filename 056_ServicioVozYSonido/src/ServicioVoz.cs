@@ -183,8 +183,12 @@ namespace Servicio_VozYSonido
                 }
                 catch
                 {                    
-                    _GeneradorVozSAPI5.Dispose();
+                    _GeneradorVozSAPI5?.Dispose();
                     reintentos++;
+                    if (reintentos >= 3)
+                    {
+                        throw;
+                    }
                     continue;
                 }
             }
@@ -337,6 +341,7 @@ namespace Servicio_VozYSonido
                 // Voices whose name contains "IVONA" in any letter case are always spoken at rate
                 // -2, overriding the requested speed. The request object itself is changed, so
                 // anything reading it later sees -2.
+                int velocidadPedida = peticion.Velocidad;
                 if (MiConfiguracion.VozActiva.Nombre.ToUpper().Contains("IVONA"))
                 {
                     peticion.Velocidad = -2;
@@ -423,6 +428,7 @@ namespace Servicio_VozYSonido
                 if (peticion.Cacheable)
                 {
                     this.CachearMensaje(audio, peticion.Mensaje);
+                    this._CacheMensajes[this._CacheMensajes.Count - 1].Velocidad = velocidadPedida;
                 }
             }
             else if (evento is SVGenerarMensajeVoz)
