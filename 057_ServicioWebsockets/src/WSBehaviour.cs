@@ -234,7 +234,8 @@ namespace Servicio_Websockets
                                 }
                                 catch (Exception e2)
                                 {
-                                    
+                                    dc.LAV_Prendas.DeleteOnSubmit(obj);
+                                    LogIncoming("Error al registrar prenda: " + e2.Message);
                                 }
                             }
                             if(i > 0)
@@ -257,6 +258,7 @@ namespace Servicio_Websockets
                             if (total > 0)
                                 LogIncoming("Bajas en cliente: " + total);
                             long maxstamp = 0;
+                            var fallos = false;
                             for (var i = 0; i < total; i++)
                             {
                                 var datos = ReadData(sr, 7);
@@ -289,6 +291,7 @@ namespace Servicio_Websockets
                                 var obj = dc2.LAV_Prendas.FirstOrDefault(x => x.IDTag == datos[14]);
                                 if (obj != null && obj.IDEmpresa != empresaCliente)
                                     continue;
+                                var nuevo = obj == null;
                                 if (obj == null)
                                 {
                                     obj = new LAV_Prenda();
@@ -314,11 +317,18 @@ namespace Servicio_Websockets
                                 }
                                 catch (Exception e2)
                                 {
+                                    if (nuevo)
+                                        dc2.LAV_Prendas.DeleteOnSubmit(obj);
+                                    else
+                                        dc2.Refresh(System.Data.Linq.RefreshMode.OverwriteCurrentValues, obj);
+                                    fallos = true;
+                                    LogIncoming("Error al guardar prenda de cliente: " + e2.Message);
                                 }
                             }
 
                             // enviar último stamp
-                            SendDeleteStamp(maxstamp);
+                            if (!fallos)
+                                SendDeleteStamp(maxstamp);
 
                             LogIncoming("Cliente actualizado");
                         }
@@ -355,6 +365,8 @@ namespace Servicio_Websockets
                             }
                             catch (Exception e2)
                             {
+                                LogIncoming("Error al guardar busquedas: " + e2.Message);
+                                i = 0;
                             }
                             if(i > 0)
                                 LogIncoming($"Busquedas: {i} busquedas desde pistola");
@@ -460,13 +472,20 @@ namespace Servicio_Websockets
             try
             {
                 var files = Directory.GetFiles(Path.Combine(".", "Update"), "TagNex*.apk");
-                var biggest = files.OrderByDescending(x => x).FirstOrDefault();
+                var biggest = files.OrderByDescending(ApkVersion).ThenByDescending(x => x).FirstOrDefault();
                 return biggest;
             }
             catch (Exception e)
             {
                 return string.Empty;
             }
+        }
+
+        private static System.Version ApkVersion(string file)
+        {
+            System.Version v;
+            var name = Path.GetFileNameWithoutExtension(file);
+            return name.Length > 7 && System.Version.TryParse(name.Substring(7), out v) ? v : new System.Version(0, 0);
         }
 
         private static int? IntParse(StreamReader reader)

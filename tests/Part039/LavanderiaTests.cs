@@ -244,10 +244,10 @@ namespace PAServidor.Tests.Part039
                     File.WriteAllBytes(Path.Combine(carpeta, "TagNex_1.10.0.apk"), new byte[] { 4 });
                     ws.Send("TagNex-demo");
                     Assert.True(respuestas.TryTake(out r, 5000));
-                    Assert.Equal("1.2.3", r.Data);
+                    Assert.Equal("1.10.0", r.Data);
                     ws.Send("update");
                     Assert.True(respuestas.TryTake(out r, 5000));
-                    Assert.Equal(new byte[] { 1, 2, 3 }, r.RawData);
+                    Assert.Equal(new byte[] { 4 }, r.RawData);
 
                     using (BDDataContext dc = new BDDataContext())
                         dc.ExecuteCommand("INSERT INTO LAV_Talla (Nombre) VALUES ('XL')");
