@@ -218,8 +218,11 @@ namespace Servicio_Telefonia.IP
                     using (BDDataContext dc = new BDDataContext())
                     {
                         REC_Recurso term = dc.REC_Recursos.FirstOrDefault(x => x.ID == _IDTerminalPadre);
-                        dc.REC_CrearNuevaIncidencia(DateTime.Now, term.ID, -16, Resources.FServicio_Telefonia_Terminal + " " + term.Descripcion + ". " + Resources.LineaFenbenia_NSerie + " " + term.NSerie);
-                        dc.SubmitChanges();
+                        if (term != null)
+                        {
+                            dc.REC_CrearNuevaIncidencia(DateTime.Now, term.ID, -16, Resources.FServicio_Telefonia_Terminal + " " + term.Descripcion + ". " + Resources.LineaFenbenia_NSerie + " " + term.NSerie);
+                            dc.SubmitChanges();
+                        }
                         if (Conectada)
                         {
                             _EstadoConexion = EstadoConexion.CONECTADO;
