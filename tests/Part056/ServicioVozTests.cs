@@ -111,6 +111,29 @@ namespace PAServidor.Tests.Part056
             Assert.Equal(cacheados + 1, Directory.GetFiles(Cache, "*.snd").Length);
         }
 
+        // Cache: a phrase is cached at the speed it was asked at: at normal speed it is spoken anew (not given the fast
+        // audio), and at the fast speed again it comes from the cache.
+        [Fact]
+        public void MensajeVoz_SeCacheaConSuVelocidad()
+        {
+            Iniciar();
+            int cacheados = Directory.GetFiles(Cache, "*.snd").Length;
+            Sonda sonda = Sonda.Escuchar(typeof(SVRespuestaAudioGenerado));
+            string texto = "Llamada en el baño " + Guid.NewGuid().ToString("N").Substring(0, 4);
+            Func<int, SVRespuestaAudioGenerado> pedir = velocidad =>
+            {
+                SVPeticionMensajeVoz p = new SVPeticionMensajeVoz { Mensaje = texto, Velocidad = velocidad, Formato = new FormatoAudio(8000, false, 16), Origen = "127.0.0.1" };
+                Programa.Servidor.EnviarEvento(null, p);
+                return sonda.Esperar<SVRespuestaAudioGenerado>(x => x.Referencia == p.GUID, 15000);
+            };
+
+            SVRespuestaAudioGenerado rapida = pedir(10), normal = pedir(0);
+
+            Assert.True(normal.Audio.Datos.Length > rapida.Audio.Datos.Length * 3 / 2, $"a velocidad 0, {normal.Audio.Datos.Length} bytes; a velocidad 10, {rapida.Audio.Datos.Length}");
+            Assert.Equal(rapida.Audio.Datos, pedir(10).Audio.Datos);
+            Assert.Equal(cacheados + 2, Directory.GetFiles(Cache, "*.snd").Length);
+        }
+
         // Cache: with room for one phrase, a new phrase evicts the least recently used one's file.
         [Fact]
         public void MensajeVoz_ConLaCacheLlenaSeDesechaElMenosUsado()
