@@ -297,7 +297,7 @@ namespace PAServidor.Tests.Part039
         public void Binario_PistolaGuardaEstadosPrendasYBusquedas()
         {
             Servicio servicio = Arrancar();
-            string tag = "P-" + Guid.NewGuid();
+            string tag = "P-" + Guid.NewGuid(), otra = "O-" + Guid.NewGuid();
             string prenda = tag + "\n0\n1\n1\n1\n1\n4\n1\n3\n1\n2\n1\n1\n\n\nLavandería\nK1\n2026-01-02\n2026-01-03\n\nTrue\n\n\n";
             // Demo mode registers up to 20 garments in all.
             using (BDDataContext dc = new BDDataContext())
@@ -309,6 +309,8 @@ namespace PAServidor.Tests.Part039
                 ws.Send(Orden(0xFF, 2, prenda));
                 ws.Send(Orden(0xDE, 20, prenda));
                 Assert.True(Registrado(servicio, "Recibidas 1 altas desde pistola"));
+                // A garment that can't be stored (its tag is there already) doesn't keep out the next one.
+                ws.Send(Orden(0xDE, 20, prenda + prenda.Replace(tag, otra)));
                 ws.Send(Orden(0xFF, 1, tag + "\n5\n2026-05-01 10:00:00\n0\n7\n"));
                 Assert.True(Registrado(servicio, "Recibidos 1 cambios de estado"));
                 ws.Send(Orden(0xFF, 4, "Sábanas|2026-05-01 11:00:00|3|a;b\n"));
@@ -323,6 +325,7 @@ namespace PAServidor.Tests.Part039
                 LAV_Log log = dc.LAV_Logs.Single(x => x.IDPrenda == p.ID);
                 Assert.Equal(5, log.IDEstado);
                 Assert.Equal(7, log.IDUsuario);
+                Assert.True(dc.LAV_Prendas.Any(x => x.IDTag == otra));
                 Assert.Single(dc.LAV_Busquedas.Where(x => x.Titulo == "Sábanas" && x.Version == 3 && x.Csv == "a;b"));
             }
         }
