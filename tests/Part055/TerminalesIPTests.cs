@@ -14,6 +14,7 @@ using PAComun.ConfiguracionRecursosXML;
 using PAComun.ServicioTelefonia;
 using PAComun.SistemaAvisos;
 using PGNucleo;
+using Servicio_Telefonia.PeticionesHistorico.Eventos;
 using Xunit;
 using Servicio = Servicio_Telefonia.Servicio_Telefonia;
 
@@ -261,6 +262,38 @@ namespace PAServidor.Tests.Part055
             }
         }
     
+        // A live alarm of a -516 terminal (action 5 done) is taken back at the start, as for a -500 one, and sent to the
+        // terminal when it connects.
+        [Fact]
+        public void Restart_KeepsTheLiveAlarmsOfA516Terminal()
+        {
+            Preparar();
+            int terminal = Crear(new REC_Recurso { Nombre = "Terminal IP 516", IDTipoRecurso = -516, IDZona = _IDZona,
+                Configuracion = new NewTerminalIP { DireccionIP = "127.0.0.1:6662", DireccionMAC = "00-1A-2B-3C-4D-73", MascaraIP = "255.0.0.0", Gateway = "127.0.0.1" }.Serializar() });
+            int aviso = Crear(new SBA_Aviso { Vivo = true, FechaCreacion = DateTime.Now, IDTipoAviso = 3, IDTipoOrigen = 3, IDOrigen = terminal, IDZona = _IDZona, Texto = "Alarma 516" });
+            int disparo = Crear(new SBA_DisparoAviso { IDAviso = aviso, Fecha = DateTime.Now, Vivo = true });
+            Crear(new SBA_AccionRealizada { IDDisparoAviso = disparo, Fecha = DateTime.Now, IDTipoAccion = 5, IDRealizador = 1, IDTipoRealizador = 2 });
+            try
+            {
+                ServicioTelefoniaTests.Iniciar();
+                using (PlacaNX0015 placa = new PlacaNX0015(6662))
+                {
+                    placa.Aceptar();
+                    placa.Enviar("INFO_TERMINAL");
+                    Assert.Equal(disparo.ToString(), placa.Recibir("NUEVA_ALARMA_CODIFICAR")?.DocumentElement["ID"].InnerText);
+                }
+            }
+            finally
+            {
+                using (BDDataContext dc = new BDDataContext())
+                {
+                    dc.ExecuteCommand("UPDATE SBA_DisparoAvisos SET Vivo = 0 WHERE ID = {0}", disparo);
+                    dc.ExecuteCommand("UPDATE SBA_Avisos SET Vivo = 0 WHERE ID = {0}", aviso);
+                    dc.ExecuteCommand("DELETE FROM REC_Recursos WHERE ID = {0}", terminal);
+                }
+            }
+        }
+
         // Job 7: an alarm call for the board takes a free LineaVozNX0015 (1333-1336 among the default lines, ports
         // PuertoBase+8..11) that dials the extension the board gave at its address.
         [Fact]
@@ -287,6 +320,39 @@ namespace PAServidor.Tests.Part055
                 terminal.Enviar("HISTORICO_PREGUNTA", ("IDInternoPregunta", "P55"), ("Tipo", 1), ("IDPaciente", 0), ("IDPersonal", 0));
                 XmlDocument respuesta = terminal.Recibir("HISTORICO_RESPUESTA", 15000);
                 Assert.Equal("P55", respuesta?.DocumentElement["IDInternoPregunta"].InnerText);
+            }
+        }
+
+        // A resident's ended alarm with no firing is still counted, and the request is closed.
+        [Fact]
+        public void HistoryQuestion_AnAlarmWithNoFiringIsCountedAndTheQuestionClosed()
+        {
+            Preparar();
+            Crear(new SBA_Aviso { Vivo = false, FechaCreacion = DateTime.Now, IDTipoAviso = 3, IDTipoReferencia = 1, IDReferencia = 5561, Texto = "Alarma 5561" });
+            Sonda sonda = Sonda.Escuchar(typeof(EventoFinPeticionHistorico));
+            using (PlacaNX0015 terminal = new PlacaNX0015(6661))
+            {
+                terminal.Aceptar();
+                terminal.Enviar("HISTORICO_PREGUNTA", ("IDInternoPregunta", "P5561"), ("Tipo", 1), ("IDPaciente", 5561), ("IDPersonal", 0));
+                Assert.Equal(1, sonda.Esperar<EventoFinPeticionHistorico>(e => e.IdPeticion == "P5561", 15000)?.NumRegistrosPeticion);
+            }
+        }
+
+        // A task whose resolution names the resident is not one of the resident's alarms.
+        [Fact]
+        public void HistoryQuestion_ListsNoTaskAmongTheResidentsAlarms()
+        {
+            Preparar();
+            int tarea = Crear(new SBA_Aviso { Vivo = false, FechaCreacion = DateTime.Now, IDTipoAviso = 2, Texto = "Tarea 5562" });
+            int disparo = Crear(new SBA_DisparoAviso { IDAviso = tarea, Fecha = DateTime.Now, Vivo = false });
+            Crear(new SBA_AccionRealizada { IDDisparoAviso = disparo, Fecha = DateTime.Now, IDTipoAccion = 5, IDRealizador = 1, IDTipoRealizador = 3, IDTipoReferencia = 1, IDReferencia = 5562 });
+            using (PlacaNX0015 terminal = new PlacaNX0015(6661))
+            {
+                terminal.Aceptar();
+                terminal.Enviar("HISTORICO_PREGUNTA", ("IDInternoPregunta", "P5562"), ("Tipo", 1), ("IDPaciente", 5562), ("IDPersonal", 0));
+                XmlDocument respuesta = terminal.Recibir("HISTORICO_RESPUESTA", 15000);
+                Assert.Equal("P5562", respuesta?.DocumentElement["IDInternoPregunta"].InnerText);
+                Assert.Equal("No se han encontrado registros", respuesta.DocumentElement["Titulo1LB"]?.InnerText);
             }
         }
     }
