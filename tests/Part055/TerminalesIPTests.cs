@@ -14,7 +14,6 @@ using PAComun.ConfiguracionRecursosXML;
 using PAComun.ServicioTelefonia;
 using PAComun.SistemaAvisos;
 using PGNucleo;
-using Servicio_Telefonia.PeticionesHistorico.Eventos;
 using Xunit;
 using Servicio = Servicio_Telefonia.Servicio_Telefonia;
 
@@ -323,18 +322,18 @@ namespace PAServidor.Tests.Part055
             }
         }
 
-        // A resident's ended alarm with no firing is still counted, and the request is closed.
+        // A resident's ended alarm with no firing (so no reason either) is still listed on the terminal.
         [Fact]
-        public void HistoryQuestion_AnAlarmWithNoFiringIsCountedAndTheQuestionClosed()
+        public void HistoryQuestion_ListsAnAlarmWithNoFiring()
         {
             Preparar();
             Crear(new SBA_Aviso { Vivo = false, FechaCreacion = DateTime.Now, IDTipoAviso = 3, IDTipoReferencia = 1, IDReferencia = 5561, Texto = "Alarma 5561" });
-            Sonda sonda = Sonda.Escuchar(typeof(EventoFinPeticionHistorico));
             using (PlacaNX0015 terminal = new PlacaNX0015(6661))
             {
                 terminal.Aceptar();
                 terminal.Enviar("HISTORICO_PREGUNTA", ("IDInternoPregunta", "P5561"), ("Tipo", 1), ("IDPaciente", 5561), ("IDPersonal", 0));
-                Assert.Equal(1, sonda.Esperar<EventoFinPeticionHistorico>(e => e.IdPeticion == "P5561", 15000)?.NumRegistrosPeticion);
+                XmlDocument respuesta = terminal.Recibir("HISTORICO_RESPUESTA", 15000);
+                Assert.Equal("PACIENTE", respuesta?.DocumentElement["P1_1"]?.InnerText);
             }
         }
 

@@ -3342,7 +3342,7 @@ namespace Servicio_Telefonia.IP
             SetParamStr(RespuestaXmlDoc, string.Format("V{0}_{1}", informacionAlarma.Contador, lineasDescripcion), informacionAlarma.Motivo);
             lineasDescripcion++;
 
-            for (int i = 0; i < informacionAlarma.ValorParametros.Count(); ++i)
+            for (int i = 0; i < (informacionAlarma.ValorParametros?.Count() ?? 0); ++i)
             {
                 SetParamStr(RespuestaXmlDoc, string.Format("P{0}_{1}", informacionAlarma.Contador, lineasDescripcion), informacionAlarma.NombreParametros[i].ToUpper());
                 SetParamStr(RespuestaXmlDoc, string.Format("V{0}_{1}", informacionAlarma.Contador, lineasDescripcion), informacionAlarma.ValorParametros[i]);
@@ -3429,7 +3429,7 @@ namespace Servicio_Telefonia.IP
             SetParamStr(RespuestaXmlDoc, string.Format("V{0}_{1}", informacionTarea.Contador, lineasDescripcion), informacionTarea.Motivo);
             lineasDescripcion++;
 
-            for (int i = 0; i < informacionTarea.ValorParametros.Count(); ++i)
+            for (int i = 0; i < (informacionTarea.ValorParametros?.Count() ?? 0); ++i)
             {
                 SetParamStr(RespuestaXmlDoc, string.Format("P{0}_{1}", informacionTarea.Contador, lineasDescripcion), informacionTarea.NombreParametros[i].ToUpper());
                 SetParamStr(RespuestaXmlDoc, string.Format("V{0}_{1}", informacionTarea.Contador, lineasDescripcion), informacionTarea.ValorParametros[i]);
