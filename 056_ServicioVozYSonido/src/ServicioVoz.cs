@@ -427,8 +427,7 @@ namespace Servicio_VozYSonido
                 // conversion.
                 if (peticion.Cacheable)
                 {
-                    this.CachearMensaje(audio, peticion.Mensaje);
-                    this._CacheMensajes[this._CacheMensajes.Count - 1].Velocidad = velocidadPedida;
+                    this.CachearMensaje(audio, peticion.Mensaje, velocidadPedida);
                 }
             }
             else if (evento is SVGenerarMensajeVoz)
@@ -494,7 +493,7 @@ namespace Servicio_VozYSonido
             }
         }
 
-        private void CachearMensaje(MensajeAudio sonido, string Texto)
+        private void CachearMensaje(MensajeAudio sonido, string Texto, int velocidad)
         {
             // Least recently used eviction: entries are removed oldest first until the count drops
             // below the configured limit, making room for the one about to be added. The index
@@ -514,6 +513,7 @@ namespace Servicio_VozYSonido
             MensajeCacheado mensaje = new MensajeCacheado();
             mensaje.UltimoUso = DateTime.Now;
             mensaje.Texto = Texto;
+            mensaje.Velocidad = velocidad;
 
             Random random = new Random();
             // File names are random non-negative integers. Drawing again while the file already
