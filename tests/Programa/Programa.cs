@@ -70,6 +70,9 @@ namespace PAServidor.Tests
             hilo.SetApartmentState(ApartmentState.STA);
             hilo.Start();
             mostrada.WaitOne(60000);
+            // As when the program ends, its window closes and stops every service: before the test domain unloads and aborts
+            // their threads, which could then wait on the window forever.
+            AppDomain.CurrentDomain.DomainUnload += (s, e) => Ventana.Invoke((Action)Ventana.Close);
             servidor.Arrancado.WaitOne(60000);
             return servidor;
         }
