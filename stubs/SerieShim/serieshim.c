@@ -1,7 +1,7 @@
 /* Stand-in for the modem lines of a serial port on a pseudo-terminal (LD_PRELOAD shim).
  * Mono's SerialPort.Open sets DTR/RTS with TIOCMGET/TIOCMSET, which a pty refuses ("Inappropriate ioctl for device").
  * Here those modem-line ioctls succeed on any terminal that refuses them (no line is up); every other call is libc's.
- * Built by 022_ServicioEnvioSMS/Servicio_EnvioSMS.csproj into libSerieShim.so; run: LD_PRELOAD=/path/libSerieShim.so mono ... */
+ * Built by Servicio_EnvioSMS/Servicio_EnvioSMS.csproj into libSerieShim.so; run: LD_PRELOAD=/path/libSerieShim.so mono ... */
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <stdarg.h>

@@ -1,5 +1,5 @@
 /*
- * Stand-in for the native half of the SIP/RTP engine whose managed half is 012_ElraRix
+ * Stand-in for the native half of the SIP/RTP engine whose managed half is ElraRix
  * (ElraRix.WFSIP.Module1 imports these functions from "WFSIP"). It is not a SIP stack and uses no
  * network: it keeps lines, registrations, call states and audio buffers in memory, plays each
  * line's buffer in real time (8 kHz, 16-bit mono), routes a call to another of its own registered
