@@ -10,7 +10,7 @@ namespace PAServidor.Tests.Part001
 {
     public class AxVallezaIdAxTests
     {
-        // Job 3, as it runs here: the control is never attached, so every forwarding member throws
+        // As it runs here, the control is never attached, so every forwarding member throws
         // InvalidActiveXStateException naming itself.
         [Fact]
         public void SinControlCadaMiembroLanzaNombrandoseASiMismo()

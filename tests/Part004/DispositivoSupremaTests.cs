@@ -108,7 +108,7 @@ namespace PAServidor.Tests.Part004
 
         private static int Ahora => (int)(DateTime.Now - new DateTime(1970, 1, 1)).TotalSeconds;
 
-        // Job 2, errors: an unreachable reader stays pending; a failed step goes to error mode and starts over.
+        // Errors: an unreachable reader stays pending; a failed step goes to error mode and starts over.
         [Fact]
         public void Sincronizacion_SinLectorEsperaYUnFalloVuelveAConectar()
         {
@@ -129,7 +129,7 @@ namespace PAServidor.Tests.Part004
             Assert.Contains(notificador.Textos, x => x.EndsWith("ATENCIÓN SE PASA A MODO ERROR **********"));
         }
 
-        // Job 2: new database schedules take the reader's free ids and leave the schedules it keeps as they are.
+        // New database schedules take the reader's free ids and leave the schedules it keeps as they are.
         [Fact]
         public void Horarios_LosNuevosTomanIdentificadoresLibres()
         {

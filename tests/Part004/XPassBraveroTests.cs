@@ -22,14 +22,14 @@ namespace PAServidor.Tests.Part004
             _E = entorno;
         }
 
-        // Job 1: the start initialised the SDK and listed the reader.
+        // The start initialised the SDK and listed the reader.
         [Fact]
         public void ElInicioListaElLector()
         {
             Assert.Equal("127.0.0.1", _E.FilaDispositivo(EntornoBravero.ID_XPASS)?[2]);
         }
 
-        // Job 2: the sync writes the worker's card (attendance: every card of a worker) in the reader's built-in
+        // The sync writes the worker's card (attendance: every card of a worker) in the reader's built-in
         // always-open group, which the attendance schedule and group of the database map to (none written).
         [Fact]
         public void LaSincronizacionEscribeLosUsuariosEnElGrupoSiempre()
@@ -39,7 +39,7 @@ namespace PAServidor.Tests.Part004
             Assert.Empty(_E.XPass.Grupos);
         }
 
-        // Job 3: a card pass in the reader's log is saved as the worker's punch, and the next event to read is kept in
+        // A card pass in the reader's log is saved as the worker's punch, and the next event to read is kept in
         // the resource's configuration.
         [Fact]
         public void LosEventosSeGuardanComoFichajes()
@@ -56,7 +56,7 @@ namespace PAServidor.Tests.Part004
             Assert.Equal(segundos + 1, EntornoBravero.Leer(dc => ((TarjeteroXPass)dc.REC_Recursos.Single(r => r.ID == _E.IDXPass).LeerConfiguracion()).NextEventoDescargar));
         }
 
-        // Job 4: the pending reader got its clock, an empty log and the relay pulses of its resource, and is saved as
+        // The pending reader got its clock, an empty log and the relay pulses of its resource, and is saved as
         // configured.
         [Fact]
         public void ElLectorPendienteSeConfigura()
@@ -67,7 +67,7 @@ namespace PAServidor.Tests.Part004
             Assert.Equal((1, (ushort)3000, (ushort)2), (_E.XPass.Salida.numOfEvent, rele.high, rele.count));
         }
 
-        // Job 5: the LAN search found the reader at another address and wrote it the resource's address, mask, gateway
+        // The LAN search found the reader at another address and wrote it the resource's address, mask, gateway
         // and port.
         [Fact]
         public void ElServidorUDPEscribeLaRedDelLector()

@@ -7,7 +7,7 @@ namespace PAServidor.Tests.Part005
 {
     public class EventosUCBioBSPTests
     {
-        // Job 2: OnEnrollEvent/OnCaptureEvent reach handlers through _IUCBioBSPEvents_EventProvider
+        // OnEnrollEvent/OnCaptureEvent reach handlers through _IUCBioBSPEvents_EventProvider
         // and one _IUCBioBSPEvents_SinkHelper per handler; a removal unadvises one matching helper.
         [Fact]
         public void LosEventosLleganPorElProveedorYCadaBajaQuitaUnSumidero()

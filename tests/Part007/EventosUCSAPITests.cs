@@ -9,7 +9,7 @@ namespace PAServidor.Tests.Part007
 {
     public class EventosUCSAPITests
     {
-        // Job 3: a handler added through the provider that each event interface names is advised
+        // A handler added through the provider that each event interface names is advised
         // as a sink at the server's connection point and gets the event raised there.
         [Fact]
         public void ElManejadorRecibeElEventoDelPuntoDeConexion()

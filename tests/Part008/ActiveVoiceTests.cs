@@ -35,7 +35,7 @@ namespace PAServidor.Tests.Part008
             public void EnumConnections(out IEnumConnections ppEnum) { throw new NotSupportedException(); }
         }
 
-        // Job 3: each handler added gets its own sink helper advised on the _DirectSSEvents connection point; the
+        // Each handler added gets its own sink helper advised on the _DirectSSEvents connection point; the
         // sink calls it; removing it unadvises that sink only.
         [Fact]
         public void Eventos_CadaManejadorTieneSuSumideroYLaBajaLoDesconecta()
@@ -62,7 +62,7 @@ namespace PAServidor.Tests.Part008
             Assert.Single(punto.Sumideros);
         }
 
-        // Job 2 (and 1): 056's start lists the SAPI4 voice of the control, and with it active a spoken message is
+        // 056's start lists the SAPI4 voice of the control, and with it active a spoken message is
         // audio made through Sapi4Voz.Speech.Generar (the stand-in's silence, 60 ms a character at 11025 Hz).
         [Fact]
         public void VozSAPI4_SeListaYGeneraElAudioDeLaRespuesta()

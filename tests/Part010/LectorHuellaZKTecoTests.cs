@@ -85,7 +85,7 @@ namespace PAServidor.Tests.Part010
             return u;
         }
 
-        // Job 2: connecting sets the reader's clock and reads its MAC, serial number and firmware;
+        // Connecting sets the reader's clock and reads its MAC, serial number and firmware;
         // a reader that refuses the communication password is not connected.
         [Fact]
         public void ConectarPoneLaHoraYLeeLosDatosDelLector()

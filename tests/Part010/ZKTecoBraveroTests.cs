@@ -20,7 +20,7 @@ namespace PAServidor.Tests.Part010
             _E = entorno;
         }
 
-        // Job 1: the reader of the -601 resource was added under the resource's id and connected (its row in the
+        // The reader of the -601 resource was added under the resource's id and connected (its row in the
         // window shows the MAC read from it).
         [Fact]
         public void ElServicioAñadeYConectaElLector()
@@ -29,14 +29,14 @@ namespace PAServidor.Tests.Part010
             Assert.Equal(EntornoBravero.IP_ZK, _E.FilaDispositivo(_E.IDZK)[2]);
         }
 
-        // Job 2: connecting set the reader's clock.
+        // Connecting set the reader's clock.
         [Fact]
         public void ConectarPoneElRelojEnHora()
         {
             Assert.Equal(TimeSpan.Zero, _E.ZK.DesfaseReloj);
         }
 
-        // Job 3: the cycle writes the worker of the access profile with his card (the code after its first two
+        // The cycle writes the worker of the access profile with his card (the code after its first two
         // characters, in decimal), his print and his verification style.
         [Fact]
         public void ElCicloEscribeLosUsuariosDelPerfil()
@@ -47,7 +47,7 @@ namespace PAServidor.Tests.Part010
             Assert.Equal(("Luis Gil", "193", "PLANTILLA-BD", 0x80), (usuario.Nombre, usuario.Tarjeta, usuario.Plantillas[6], usuario.EstiloVerificacion));
         }
 
-        // Job 4: the access in the reader's log is saved to ACC_Accesos (a card access) and removed from the reader.
+        // The access in the reader's log is saved to ACC_Accesos (a card access) and removed from the reader.
         [Fact]
         public void LosAccesosSeGuardanYSeBorranDelLector()
         {
@@ -56,7 +56,7 @@ namespace PAServidor.Tests.Part010
             Assert.True(EntornoBravero.Esperar(() => _E.ZK.Registros.Count == 0));
         }
 
-        // Job 5: Ana's print, enrolled on the reader, is saved to ZK_Huellas and her deferred enrolment cleared.
+        // Ana's print, enrolled on the reader, is saved to ZK_Huellas and her deferred enrolment cleared.
         [Fact]
         public void LasHuellasEnroladasSeGuardan()
         {

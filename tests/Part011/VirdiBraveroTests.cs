@@ -20,7 +20,7 @@ namespace PAServidor.Tests.Part011
             _E = entorno;
         }
 
-        // Job 1: the service's start created the UCSAPI server on 9870 and registered the -36 reader; its
+        // The service's start created the UCSAPI server on 9870 and registered the -36 reader; its
         // terminal, once connected, is driven by the service's ticks (it asks for the user count).
         [Fact]
         public void ElServicioIniciaElServidorYActivaElTerminal()
@@ -30,7 +30,7 @@ namespace PAServidor.Tests.Part011
             Assert.True(EntornoBravero.Esperar(() => _E.TerminalVirdi.Registros.Count == 0));
         }
 
-        // Job 2: the server's events reach the handlers: an unknown terminal is kept unregistered; the firmware
+        // The server's events reach the handlers: an unknown terminal is kept unregistered; the firmware
         // version of the registered one turns live punches on, and a live punch is saved as an access.
         [Fact]
         public void LosEventosLleganAlLectorDelServicio()
@@ -44,7 +44,7 @@ namespace PAServidor.Tests.Part011
             Assert.True(EntornoBravero.Esperar(() => EntornoBravero.Leer(dc => dc.ACC_Accesos.Any(a => a.IDRecurso == _E.IDVirdi && a.Fecha == EntornoBravero.HoraFichaje.AddMinutes(30))), 5000));
         }
 
-        // Job 3: the cycle sends the people of the reader's access profile (the worker and his card) and saves the
+        // The cycle sends the people of the reader's access profile (the worker and his card) and saves the
         // print of the deferred enrolment (Ana) to VIR_Huellas.
         [Fact]
         public void ElCicloEnviaLosUsuariosYGuardaLasHuellasEnroladas()
@@ -53,7 +53,7 @@ namespace PAServidor.Tests.Part011
             Assert.True(EntornoBravero.Esperar(() => EntornoBravero.Leer(dc => dc.VIR_Huellas.Any(h => h.IDPersona == _E.IDAna) && !dc.VIR_Personas.Single(p => p.IDPersona == _E.IDAna).AltaDiferida)));
         }
 
-        // Job 4: the punch in the terminal's log becomes an access of the reader (an access reader: ACC_Accesos).
+        // The punch in the terminal's log becomes an access of the reader (an access reader: ACC_Accesos).
         [Fact]
         public void ElFichajeDescargadoSeGuardaComoAcceso()
         {

@@ -15,7 +15,7 @@ namespace PAServidor.Tests.Part016
     [Collection("AlarmasResidenciales")]
     public class AccionesYPresenciasTests
     {
-        // Issue 11, jobs 1 and 2: an alarm with a rule makes its zero-delay call at once; the timer sends its SMS.
+        // An alarm with a rule makes its zero-delay call at once; the timer sends its SMS.
         [Fact]
         public void AlarmaConRegla_LlamaEnseguidaYElTemporizadorEnviaElSMS()
         {
@@ -39,7 +39,7 @@ namespace PAServidor.Tests.Part016
             Assert.NotNull(sonda.Esperar<PAComun.ServicioEnvioSMS.EnviarSMS>(x => x.NumeroDestino == "600100200", 10000));
         }
 
-        // Issue 11, job 3: an alarm that no rule covers tells ErrorEjecucionAcciones and opens an incidence (-17) only in
+        // An alarm that no rule covers tells ErrorEjecucionAcciones and opens an incidence (-17) only in
         // a build without DEBUG; in a DEBUG build (as the tests run) neither happens.
         [Fact]
         public void AlarmaSinRegla_SoloSinDEBUG_AvisaDelErrorYCreaIncidencia()
@@ -70,7 +70,7 @@ namespace PAServidor.Tests.Part016
 #endif
         }
 
-        // Issue 11, job 4: accepting an alarm does its pending action (a row of SBA_AccionRealizadas) and answers.
+        // Accepting an alarm does its pending action (a row of SBA_AccionRealizadas) and answers.
         [Fact]
         public void GenerarAceptacion_RealizaLaAccionYResponde()
         {
@@ -92,7 +92,7 @@ namespace PAServidor.Tests.Part016
             }));
         }
 
-        // Issue 11, job 4 (error path): accepting an alarm that isn't pending answers false.
+        // Error path: accepting an alarm that isn't pending answers false.
         [Fact]
         public void GenerarAceptacion_DeUnaAlarmaDesconocida_RespondeFalse()
         {
@@ -107,7 +107,7 @@ namespace PAServidor.Tests.Part016
             Assert.False(r.Resultado);
         }
 
-        // Issue 11, job 9: deleting a pending alarm removes its notice and answers.
+        // Deleting a pending alarm removes its notice and answers.
         [Fact]
         public void EliminarAlarma_BorraElAvisoYResponde()
         {
@@ -128,7 +128,7 @@ namespace PAServidor.Tests.Part016
             }));
         }
 
-        // Issue 11, job 10: a terminal asks whether a coding is pending in a zone with no alarm.
+        // A terminal asks whether a coding is pending in a zone with no alarm.
         [Fact]
         public void ConsultarCodificacionPendiente_SinAlarmas_RespondeNoPendiente()
         {
@@ -143,7 +143,7 @@ namespace PAServidor.Tests.Part016
             Assert.Equal(RespuestaConsultaCodificacion.ResultadoConsulta.NoPendiente, r.Resultado);
         }
 
-        // Issue 12, job 4: a presence at a terminal is opened, told, listed on request and closed.
+        // A presence at a terminal is opened, told, listed on request and closed.
         [Fact]
         public void NotificarPresencia_AbreCuentaYCierraLaPresencia()
         {
@@ -169,7 +169,7 @@ namespace PAServidor.Tests.Part016
                 Assert.NotNull(dc.SBA_Presencias.Single(x => x.IDTerminal == terminal).FechaFin);
         }
 
-        // Issue 12, job 4: a presence that a terminal reports (NewEventoPresencia) is opened, and closed by its end.
+        // A presence that a terminal reports (NewEventoPresencia) is opened, and closed by its end.
         [Fact]
         public void NewEventoPresencia_AbreYCierraLaPresencia()
         {
@@ -204,7 +204,7 @@ namespace PAServidor.Tests.Part016
             return creados.Esperar<SAEvento_NuevoAvisoCreado>(x => x.Aviso.Texto == texto).Aviso.IDAviso.Value;
         }
 
-        // Issue 73, job 3: an edited notice keeps its new schedule in SBA_Avisos.
+        // An edited notice keeps its new schedule in SBA_Avisos.
         [Fact]
         public void EditarAviso_GuardaLaNuevaProgramacion()
         {
@@ -224,7 +224,7 @@ namespace PAServidor.Tests.Part016
             }));
         }
 
-        // Issue 12, job 1: ending a live notice ends its schedule and tells it.
+        // Ending a live notice ends its schedule and tells it.
         [Fact]
         public void FinalizarAviso_TerminaLaProgramacion()
         {

@@ -78,7 +78,7 @@ namespace PAServidor.Tests.Part016
             GuidAlarma = Guid.NewGuid().ToString()
         };
 
-        // Issue 10, job 1: the start loads the types and live notices and logs the end of its start.
+        // The start loads the types and live notices and logs the end of its start.
         [Fact]
         public void Inicio_TerminaConElLogDeInicializacion()
         {
@@ -86,7 +86,7 @@ namespace PAServidor.Tests.Part016
             Assert.Contains("Inicialización finalizada", Log(servicio));
         }
 
-        // Issue 10, job 3, and issue 73, job 0 (over the types BD.sql ships): CrearAlarma makes the notice, live, its firing
+        // Over the types BD.sql ships: CrearAlarma makes the notice, live, its firing
         // and pending action, and tells them.
         [Fact]
         public void CrearAlarma_CreaAvisoDisparoYAccionPendiente()
@@ -111,7 +111,7 @@ namespace PAServidor.Tests.Part016
             }
         }
 
-        // Issue 86: the reply's short origin name is the request's short origin, not the short alarm text.
+        // The reply's short origin name is the request's short origin, not the short alarm text.
         [Fact]
         public void CrearAlarma_ResponderConElNombreCortoDelOrigen()
         {
@@ -128,7 +128,7 @@ namespace PAServidor.Tests.Part016
             Assert.Equal("Origen.C", creada.NombreOrigenCorto);
         }
 
-        // Issue 10, jobs 3 and 7: the window lists the live notice and fills the generator's notice types from SBA_TipoAvisos.
+        // The window lists the live notice and fills the generator's notice types from SBA_TipoAvisos.
         [Fact]
         public void Ventana_ListaElAvisoVivoYLlenaElGenerador()
         {
@@ -164,7 +164,7 @@ namespace PAServidor.Tests.Part016
             return creada.IDAviso.Value;
         }
 
-        // Issue 10, jobs 2 and 1: the stop keeps the pending actions in SAR_AccionesPendientes.xml and withdraws them from
+        // The stop keeps the pending actions in SAR_AccionesPendientes.xml and withdraws them from
         // the users; the next start announces them again.
         [Fact]
         public void Parada_GuardaYRetiraLasAccionesPendientes_ElInicioLasAnuncia()
@@ -186,7 +186,7 @@ namespace PAServidor.Tests.Part016
             Assert.NotNull(sonda.Esperar<SAEvento_NuevaAccionPendiente>(x => x.Aviso.IDAviso == id));
         }
 
-        // Issue 10, job 4: with Solo1Disparo a repeat of a pending alarm is dropped; EsRedisparo fires the same alarm again.
+        // With Solo1Disparo a repeat of a pending alarm is dropped; EsRedisparo fires the same alarm again.
         [Fact]
         public void Repeticiones_Solo1DisparoLaDescarta_RedisparoLaAnota()
         {
@@ -215,7 +215,7 @@ namespace PAServidor.Tests.Part016
             }
         }
 
-        // Issue 10, job 5: a notice that another service creates is made here too.
+        // A notice that another service creates is made here too.
         [Fact]
         public void CrearNuevoAviso_DeOtroServicio_CreaElAviso()
         {
@@ -234,7 +234,7 @@ namespace PAServidor.Tests.Part016
                 Assert.True(dc.SBA_DisparoAvisos.Any(x => x.IDAviso == creado.Aviso.IDAviso));
         }
 
-        // Issue 10, job 6: once the users' service (2) is up, the engine asks for and tells the pending actions.
+        // Once the users' service (2) is up, the engine asks for and tells the pending actions.
         [Fact]
         public void InformacionServicios_ConElGestorIniciado_PideYCuentaLasAccionesPendientes()
         {

@@ -55,7 +55,7 @@ namespace PAServidor.Tests.Part016
                 return dc.SBA_AccionRealizadas.Any(x => x.SBA_DisparoAviso.IDAviso == idAviso && x.IDTipoAccion == (int)tipo);
         }, 25000);
 
-        // Issue 11, job 5: an unidentified attendance of a pending alarm accepts and attends it and answers with it.
+        // An unidentified attendance of a pending alarm accepts and attends it and answers with it.
         [Fact]
         public void GenerarAtencion_AtiendeLaAlarmaYResponde()
         {
@@ -73,7 +73,7 @@ namespace PAServidor.Tests.Part016
             Assert.True(Realizada(id, SATipoAccionAlarma.Atender));
         }
 
-        // Issue 11, job 6: coding an alarm still to accept (by the room's unidentified person, 0) attends and codes it, and answers OK.
+        // Coding an alarm still to accept (by the room's unidentified person, 0) attends and codes it, and answers OK.
         [Fact]
         public void GenerarCodificacion_CodificaLaAlarmaYResponde()
         {
@@ -91,7 +91,7 @@ namespace PAServidor.Tests.Part016
             Assert.True(Realizada(id, SATipoAccionAlarma.Codificar));
         }
 
-        // Issue 11, job 7: an attendance with no alarm in its room is queued (kept up to 5 minutes, and 1 hour before it
+        // An attendance with no alarm in its room is queued (kept up to 5 minutes, and 1 hour before it
         // is given up); the periodic check accepts, then attends the alarm that comes.
         [Fact]
         public void AtencionEncolada_LaComprobacionPeriodicaAtiendeLaAlarmaQueLlega()
@@ -113,7 +113,7 @@ namespace PAServidor.Tests.Part016
             Assert.True(Realizada(id, SATipoAccionAlarma.Atender));
         }
 
-        // Issue 11, job 8: a done action is written and told; one of an unknown firing is refused.
+        // A done action is written and told; one of an unknown firing is refused.
         [Fact]
         public void RealizarAccion_LaAnotaYLaCuenta_LaDeUnDisparoDesconocidoSeRechaza()
         {
@@ -136,7 +136,7 @@ namespace PAServidor.Tests.Part016
             Assert.NotNull(sonda.Esperar<PAEvento_ErrorAtendiendoAviso>(x => x.IDDisparoAviso == 999999));
         }
 
-        // Issue 12, job 5: a Belrimex acceptance accepts the zone's alarm.
+        // A Belrimex acceptance accepts the zone's alarm.
         [Fact]
         public void AlarmaBelrimexAceptada_AceptaLaAlarmaDeLaZona()
         {
@@ -149,7 +149,7 @@ namespace PAServidor.Tests.Part016
             Assert.True(Realizada(id, SATipoAccionAlarma.Aceptar));
         }
 
-        // Issue 12, job 5: a Belrimex presence opens a presence on the Belrimex terminal (-95) and attends the zone's alarm.
+        // A Belrimex presence opens a presence on the Belrimex terminal (-95) and attends the zone's alarm.
         [Fact]
         public void PresenciaBelrimex_AbrePresenciaYAtiendeLaAlarmaDeLaZona()
         {
@@ -164,7 +164,7 @@ namespace PAServidor.Tests.Part016
                 Assert.True(dc.SBA_Presencias.Any(p => p.IDZona == zona && p.IDTipoTerminal == -95 && p.FechaFin == null));
         }
 
-        // Issue 12, job 9: a terminal showing SOS with no tasks in its room is told to drop it; one without, isn't told.
+        // A terminal showing SOS with no tasks in its room is told to drop it; one without, isn't told.
         [Fact]
         public void CoherenciaTareasTerminal_SinTareas_DejarSOS()
         {
@@ -180,7 +180,7 @@ namespace PAServidor.Tests.Part016
             Assert.Null(sonda.Esperar<NotificarAccionAlarmaTerminal>(x => x.IDTerminal == 424242, 500));
         }
 
-        // Issue 12, job 2: on the minute timer an action past its expected end is told once.
+        // On the minute timer an action past its expected end is told once.
         [Fact]
         public void Timer1m_AccionConFechaFinEsperadaSuperada_SeNotifica()
         {
@@ -195,7 +195,7 @@ namespace PAServidor.Tests.Part016
             Assert.NotNull(sonda.Esperar<SAEvento_FechaFinEsperadaSuperada>(x => x.AccionPendiente.DisparoAviso.IDAviso == id));
         }
 
-        // Issue 12, job 6: a terminal's coding of an alarm (by its GUID) does the alarm's pending action (here, accepting).
+        // A terminal's coding of an alarm (by its GUID) does the alarm's pending action (here, accepting).
         [Fact]
         public void CodificacionTerminal_CodificaLaAlarma()
         {
@@ -211,7 +211,7 @@ namespace PAServidor.Tests.Part016
             Assert.True(Realizada(id, SATipoAccionAlarma.Aceptar));
         }
 
-        // Issue 73, job 1: a fresh alarm reaches the console not yet accepted, by a rule's delayed notice and by the console's
+        // A fresh alarm reaches the console not yet accepted, by a rule's delayed notice and by the console's
         // query; once accepted, the query gives it accepted.
         [Fact]
         public void Consola_AlarmaSinAceptarYAceptada()
@@ -234,7 +234,7 @@ namespace PAServidor.Tests.Part016
             Assert.True(Programa.Esperar(() => estado() == 2));
         }
 
-        // Issue 82: after the engine restarts, the rule's delayed notice gives an accepted alarm as accepted, with its time.
+        // After the engine restarts, the rule's delayed notice gives an accepted alarm as accepted, with its time.
         [Fact]
         public void Consola_TrasReiniciar_LaAlarmaAceptadaLlegaAceptada()
         {
@@ -260,7 +260,7 @@ namespace PAServidor.Tests.Part016
             Assert.NotNull(n.FechaAceptacion);
         }
 
-        // Issue 73, job 2: a terminal's coding of a new notice makes it, codes it and links it to the coding's presence.
+        // A terminal's coding of a new notice makes it, codes it and links it to the coding's presence.
         [Fact]
         public void CodificacionTerminal_DeUnAviso_LoCreaYLoEnlazaConLaPresencia()
         {
@@ -286,7 +286,7 @@ namespace PAServidor.Tests.Part016
                 Assert.True(dc.SBA_AccionRealizadas.Any(x => x.SBA_DisparoAviso.SBA_Aviso.Texto == "Aviso codificado 73"));
         }
 
-        // Issue 12, job 7: every 5 minutes the cards of workers who may attend alarms are written and their change told.
+        // Every 5 minutes the cards of workers who may attend alarms are written and their change told.
         [Fact]
         public void ProgramarPermisosTarjetas_EscribeLasTarjetasYAvisaDelCambio()
         {
@@ -326,7 +326,7 @@ namespace PAServidor.Tests.Part016
             }
         }
 
-        // Issue 12, job 8: each hour a smart terminal that hasn't downloaded for longer than allowed raises an incidence.
+        // Each hour a smart terminal that hasn't downloaded for longer than allowed raises an incidence.
         [Fact]
         public void ComprobacionDescargas_TerminalSinDescargar_CreaIncidencia()
         {
@@ -357,7 +357,7 @@ namespace PAServidor.Tests.Part016
             }
         }
 
-        // Issue 12, job 11: an event the engine no longer takes, come from another service, is logged and notified.
+        // An event the engine no longer takes, come from another service, is logged and notified.
         [Fact]
         public void EventoQueYaNoSeProcesa_DeOtroServicio_SeNotifica()
         {
@@ -377,7 +377,7 @@ namespace PAServidor.Tests.Part016
             }));
         }
 
-        // Issue 12, job 10: the end of a firing of an ExportarDatos type posts the alarm's form once to the export address.
+        // The end of a firing of an ExportarDatos type posts the alarm's form once to the export address.
         [Fact]
         public void DisparoFinalizado_DeUnTipoExportable_PublicaLaAlarmaUnaVez()
         {

@@ -146,7 +146,7 @@ namespace PAServidor.Tests.Part017
 
         private static T Campo<T>(object o, string nombre) => (T)o.GetType().GetField(nombre, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o);
 
-        // Issue 33, job 1: the start loads rooms, mobiles, reasons and live tasks, asks for the presences and listens.
+        // The start loads rooms, mobiles, reasons and live tasks, asks for the presences and listens.
         [Fact]
         public void Inicio_CargaHabitacionesMovilesYTareas_PidePresencias_YEscucha()
         {
@@ -182,7 +182,7 @@ namespace PAServidor.Tests.Part017
             }
         }
 
-        // Issue 33, job 2: envelopes may come in pieces; over the licence cap a link is refused; a silent one is dropped.
+        // Envelopes may come in pieces; over the licence cap a link is refused; a silent one is dropped.
         [Fact]
         public void Enlace_TrozosLimiteYSilencio()
         {
@@ -213,7 +213,7 @@ namespace PAServidor.Tests.Part017
             }
         }
 
-        // Issue 86: a character of two bytes cut between two reads still reads whole (the mobile's name has an accent).
+        // A character of two bytes cut between two reads still reads whole (the mobile's name has an accent).
         [Fact]
         public void Enlace_CaracterPartidoEntreDosLecturas()
         {
@@ -247,7 +247,7 @@ namespace PAServidor.Tests.Part017
             }
         }
 
-        // Issue 33, job 3: identification, PIN login (user, alarm list, presences; the mobile is given to the worker) and logout.
+        // Identification, PIN login (user, alarm list, presences; the mobile is given to the worker) and logout.
         [Fact]
         public void Identificacion_LoginYLogout()
         {
@@ -275,7 +275,7 @@ namespace PAServidor.Tests.Part017
             }
         }
 
-        // Issue 33, job 3 (error paths): an unknown device is refused and dropped; a wrong PIN logs nobody in; requests before identifying are answered not-authenticated.
+        // Error paths: an unknown device is refused and dropped; a wrong PIN logs nobody in; requests before identifying are answered not-authenticated.
         [Fact]
         public void Identificacion_Errores()
         {
@@ -295,7 +295,7 @@ namespace PAServidor.Tests.Part017
             }
         }
 
-        // Issue 33, jobs 4 and 6: the alarm reaches the mobile; its status change becomes the worker's action for part 016.
+        // The alarm reaches the mobile; its status change becomes the worker's action for part 016.
         [Fact]
         public void Alarma_LlegaAlMovil_YSuEstadoEsUnaAccion()
         {
@@ -337,7 +337,7 @@ namespace PAServidor.Tests.Part017
             }
         }
 
-        // Issue 33, job 4: a task coded without an ID is a new coding of the worker for part 016.
+        // A task coded without an ID is a new coding of the worker for part 016.
         [Fact]
         public void TareaNoProgramada_EsUnaCodificacion()
         {
@@ -359,7 +359,7 @@ namespace PAServidor.Tests.Part017
             }
         }
 
-        // Issue 33, job 5: history, a patient's card and the patients.
+        // History, a patient's card and the patients.
         [Fact]
         public void Historial_Paciente_YPacientes()
         {
@@ -399,7 +399,7 @@ namespace PAServidor.Tests.Part017
             }
         }
 
-        // Issue 33, job 6: a new task for every worker, and the list asked again, reach the mobile.
+        // A new task for every worker, and the list asked again, reach the mobile.
         [Fact]
         public void TareaNueva_YListaDeNotificaciones_LleganAlMovil()
         {
@@ -436,7 +436,7 @@ namespace PAServidor.Tests.Part017
                 dc.ExecuteCommand("UPDATE SBA_Avisos SET Vivo = 0 WHERE ID = {0}", aviso.IDAviso);
         }
 
-        // Issue 33, job 7: a presence at the room's terminal shows in its alarms; reasons and places changing resend the user.
+        // A presence at the room's terminal shows in its alarms; reasons and places changing resend the user.
         [Fact]
         public void Presencias_Motivos_YPlazas()
         {
@@ -460,7 +460,7 @@ namespace PAServidor.Tests.Part017
             }
         }
 
-        // Issue 33, job 8: the room's door opened by the worker logs them in on the room's mobile, and out when already in.
+        // The room's door opened by the worker logs them in on the room's mobile, and out when already in.
         [Fact]
         public void AperturaPuerta_LoginYLogout()
         {
@@ -477,7 +477,7 @@ namespace PAServidor.Tests.Part017
             }
         }
 
-        // Issue 33, job 9: a call to a mobile's extension gets its address ext@ip:sipPort.
+        // A call to a mobile's extension gets its address ext@ip:sipPort.
         [Fact]
         public void LlamadaP2P_DaLaDireccionDelMovil()
         {
@@ -494,7 +494,7 @@ namespace PAServidor.Tests.Part017
             }
         }
 
-        // Issue 33, job 10: each minute the presences go out; every 30 minutes the rooms are read again.
+        // Each minute the presences go out; every 30 minutes the rooms are read again.
         [Fact]
         public void Minuto_EnviaPresencias_YCada30RecargaHabitaciones()
         {
@@ -517,7 +517,7 @@ namespace PAServidor.Tests.Part017
             }
         }
 
-        // Issue 33, job 11: the window logs and lists the mobile with its address, SIP port and user.
+        // The window logs and lists the mobile with its address, SIP port and user.
         [Fact]
         public void Ventana_ListaElMovilYElLog()
         {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace PAServidor.Tests.Part018
 {
-    /// <summary>Part 018, issue 7: the IP terminals' network and firmware over UDP and HTTP, the events and the window.</summary>
+    /// <summary>The IP terminals' network and firmware over UDP and HTTP, the events and the window.</summary>
     [Collection("NewServicioConfiguracionIP")]
     public class ConfiguracionIPTests : IDisposable
     {

@@ -16,7 +16,7 @@ using Xunit;
 
 namespace PAServidor.Tests.Part018
 {
-    /// <summary>Part 018, issue 8: each job writes the terminal's own tables (MySQL nex) from BD, on its event.</summary>
+    /// <summary>Each job writes the terminal's own tables (MySQL nex) from BD, on its event.</summary>
     [Collection("NewServicioConfiguracionIP")]
     public class TablasTerminalTests : IDisposable
     {

@@ -95,7 +95,7 @@ namespace PAServidor.Tests.Part026
         private string[] Filas(string rejilla) => Programa.EnVentana(() =>
             ((DataGridView)_Linea.Servicio.Ventana.Controls.Find(rejilla, true).Single()).Rows.Cast<DataGridViewRow>().Select(f => f.Cells[0].Value as string).ToArray());
 
-        // Job 1: bytes from the line make frames: junk and a cancel raise nothing, a frame cut between two reads is completed.
+        // Bytes from the line make frames: junk and a cancel raise nothing, a frame cut between two reads is completed.
         [Fact]
         public void Trama_CanceladaNoAlarmaYPartidaSeCompleta()
         {
@@ -114,7 +114,7 @@ namespace PAServidor.Tests.Part026
             Assert.Contains("Detectada una cancelación", Filas("_ListaEventos"));
         }
 
-        // Job 2: the resource is found by NSerie (its zone names the alarm; the one client of its child zones is the
+        // The resource is found by NSerie (its zone names the alarm; the one client of its child zones is the
         // reference); with no match the "ASCOM" resource takes the call's text; with neither an incidence is written.
         [Fact]
         public void Alarma_PorNSerieOPorDefectoYSinRecursoIncidencia()
@@ -149,7 +149,7 @@ namespace PAServidor.Tests.Part026
             }
         }
 
-        // Job 2: a call text with no digits matches no room, so the "ASCOM" resource takes it, not the first one listed.
+        // A call text with no digits matches no room, so the "ASCOM" resource takes it, not the first one listed.
         [Fact]
         public void Alarma_TextoSinNumeroVaAlRecursoPorDefecto()
         {
@@ -168,7 +168,7 @@ namespace PAServidor.Tests.Part026
             }
         }
 
-        // Job 3: the window lists what the line brings and the alarms, 255 rows at most each.
+        // The window lists what the line brings and the alarms, 255 rows at most each.
         [Fact]
         public void Ventana_ListaEventosYAlarmasHasta255Filas()
         {

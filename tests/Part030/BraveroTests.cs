@@ -49,7 +49,7 @@ namespace PAServidor.Tests.Part030
                 return _E.PeticionesTerminal.Any(p => p.StartsWith(inicio));
         }
 
-        // Job 4: on TCP, the unconfigured terminal (no Configuracion.txt, empty default) is set as access-only (access
+        // On TCP, the unconfigured terminal (no Configuracion.txt, empty default) is set as access-only (access
         // on, attendance off) with its relay time, and saved configured.
         [Fact]
         public void Terminal_SeConfiguraComoSoloAccesos()
@@ -59,7 +59,7 @@ namespace PAServidor.Tests.Part030
             Assert.True(Pedido("3110211") && Pedido("3110100"));
         }
 
-        // Job 5: after reading the terminal's (empty) lists, the worker of the terminal's access profile is sent with his
+        // After reading the terminal's (empty) lists, the worker of the terminal's access profile is sent with his
         // card.
         [Fact]
         public void Terminal_RecibeLosPermisosDeLaBaseDeDatos()
@@ -69,7 +69,7 @@ namespace PAServidor.Tests.Part030
             Assert.True(Pedido("566") && Pedido("576") && Pedido("546"));
         }
 
-        // Job 6: the terminal's punch (an access of the card, allowed) is saved to ACC_Accesos and deleted from it; the
+        // The terminal's punch (an access of the card, allowed) is saved to ACC_Accesos and deleted from it; the
         // clock is set.
         [Fact]
         public void Terminal_GuardaLasMarcasYPoneLaHora()
@@ -83,7 +83,7 @@ namespace PAServidor.Tests.Part030
             Assert.True(Programa.Esperar(() => Pedido("504"), 10000));
         }
 
-        // Job 6: an access mark in state 1 (entry) is an allowed access.
+        // An access mark in state 1 (entry) is an allowed access.
         [Fact]
         public void Terminal_GuardaLaEntradaComoPermitida()
         {

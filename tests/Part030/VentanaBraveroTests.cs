@@ -14,7 +14,7 @@ using Servicio = Servicio_IntegracionBravero.Servicio_IntegracionBravero;
 namespace PAServidor.Tests.Part030
 {
     /// <summary>
-    /// Issue 31 (030-a), job 8: the service started again after the Bravero collection, just behind the licence check,
+    /// The service started again after the Bravero collection, just behind the licence check,
     /// over one NX0381 screen (127.0.0.38:16666, played here); the other devices of its types are set aside meanwhile.
     /// </summary>
     [Collection("IntegracionBraveroVentana")]

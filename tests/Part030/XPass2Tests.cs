@@ -8,7 +8,7 @@ using Xunit;
 namespace PAServidor.Tests.Part030
 {
     /// <summary>
-    /// Issue 030-b, job 4 (and the window of job 5): the -97 XPass2 card reader (id 9701, attendance, pending
+    /// The -97 XPass2 card reader (id 9701, attendance, pending
     /// configuration) that the service's start made, on the BioStar 2 stand-in, driven by the service's ticks.
     /// </summary>
     [Collection("IntegracionBravero")]
@@ -92,7 +92,7 @@ namespace PAServidor.Tests.Part030
         private void Comprobar() => typeof(Servicio_IntegracionBravero.Servicio_IntegracionBravero).GetField("_SegundosDesdeComprobacion",
             System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(_E.Servicio, 1000000);
 
-        // 030-b job 5: each family's notifier keeps its reader's row in the window and writes its lines to the log.
+        // Each family's notifier keeps its reader's row in the window and writes its lines to the log.
         [Fact]
         public void LaVentanaListaLosLectoresDeCadaFamilia()
         {

@@ -31,7 +31,7 @@ namespace PAServidor.Tests.Part031
                 return consulta(dc);
         }
 
-        // ---- 031-a: the hub's database kept in step with BD ----
+        // ---- The hub's database kept in step with BD ----
 
         [Fact]
         public void Concentrador_SeConfiguraVaciandoSusTablas_YQuedaConfiguradoConSuVersion()
@@ -152,7 +152,7 @@ namespace PAServidor.Tests.Part031
             Assert.NotNull(_E.RecibirUdp('2', 40000, out _)); // the clock set after the application's reset: the worker is free again
         }
 
-        // ---- 031-b: hub messages on TCP 16666 ----
+        // ---- Hub messages on TCP 16666 ----
 
         [Fact]
         public void Enlace_ConectaAlPuerto16666DelConcentrador_YLeEnviaTUCada10s()

@@ -327,7 +327,7 @@ namespace PAServidor.Tests.Part032
             }
         }
 
-        // Issue 83: the restart comes back up while another service commits (its window lists the devices meanwhile).
+        // The restart comes back up while another service commits (its window lists the devices meanwhile).
         [Fact]
         public void CadaTreintaMinutos_PideReiniciarElServicio()
         {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace PAServidor.Tests.Part034
 {
-    /// <summary>Server events carried to the console (issue 034-b), and the console's codings carried back.</summary>
+    /// <summary>Server events carried to the console, and the console's codings carried back.</summary>
     [Collection("NX1071")]
     public class EventosNX1071Tests
     {

@@ -71,7 +71,7 @@ namespace PAServidor.Tests.Part034
         [Fact]
         public void GetPacientes_ListaLosClientesDeLaHabitacionDeUnTerminalIP()
         {
-            // Issue 74 job 1: a client placed in a room whose terminal is an IP terminal (−500) is that terminal's patient.
+            // A client placed in a room whose terminal is an IP terminal (−500) is that terminal's patient.
             int terminal, cama, habitacion, cliente, plaza;
             using (global::BD.BDDataContext dc = new global::BD.BDDataContext())
             {
@@ -115,7 +115,7 @@ namespace PAServidor.Tests.Part034
         [Fact]
         public void CambioDeZonasSinListaDeRecursos_SeAtiendeHastaRefrescarLasConsolas()
         {
-            // Issue 74 job 2: the notice is sent without RecursosModificados.
+            // The notice is sent without RecursosModificados.
             Programa.Servidor.EnviarEvento(null, new PAComun.Clases.PAEvento_NotificacionCambio { Tipo = PAComun.Clases.PAEvento_NotificacionCambio.TipoNotificacion.ConfigModificadaZonas });
             Assert.True(Programa.Esperar(() => Log().Contains("Refrescando las consolas en el servidor UDP")));
         }

@@ -242,7 +242,7 @@ namespace PAServidor.Tests.Part035
         private string[] Celdas(string rejilla, string columna) => Programa.EnVentana(() =>
             ((DataGridView)_Bus.Servicio.Ventana.Controls.Find(rejilla, true).Single()).Rows.Cast<DataGridViewRow>().Select(f => f.Cells[columna].Value?.ToString()).ToArray());
 
-        // Job 1: the start writes the port names to ListaPuertos, loads the OPERATIVO receivers and logs it.
+        // The start writes the port names to ListaPuertos, loads the OPERATIVO receivers and logs it.
         [Fact]
         public void Inicio_GuardaPuertosYCargaReceivers()
         {
@@ -252,7 +252,7 @@ namespace PAServidor.Tests.Part035
             Assert.Contains("Leída configuración de receivers", Celdas("_DGVLog", "C_Mensaje"));
         }
 
-        // Job 7: with SaveLogInFile each log message also goes, dated, to ./LOG/ErroresProtocolo_<time>.txt.
+        // With SaveLogInFile each log message also goes, dated, to ./LOG/ErroresProtocolo_<time>.txt.
         [Fact]
         public void Log_MensajesEnFicheroErroresProtocolo()
         {
@@ -260,7 +260,7 @@ namespace PAServidor.Tests.Part035
             Assert.Contains(lineas, l => System.Text.RegularExpressions.Regex.IsMatch(l, @"^\d\d/\d\d/\d{4} \d\d:\d\d:\d\d:\d{3} - Leída configuración de receivers"));
         }
 
-        // Job 2: each antenna gets an address, answers the test and is polled; the grid shows its bus and firmware.
+        // Each antenna gets an address, answers the test and is polled; the grid shows its bus and firmware.
         [Fact]
         public void Bus_DireccionTestYEncuesta()
         {
@@ -269,7 +269,7 @@ namespace PAServidor.Tests.Part035
             Assert.True(Programa.Esperar(() => Celdas("_DGReceivers", "_CVersion").Contains("3.3") && Celdas("_DGReceivers", "_CBus").Contains(_Bus.Puerto)));
         }
 
-        // Job 3: a door controller reports a tag in a zone its profile forbids: RFID_ZonaNoPermitida and the relay fires.
+        // A door controller reports a tag in a zone its profile forbids: RFID_ZonaNoPermitida and the relay fires.
         [Fact]
         public void TagEnCampo_ZonaProhibidaAlarmaYRele()
         {
@@ -281,7 +281,7 @@ namespace PAServidor.Tests.Part035
             Assert.True(Programa.Esperar(() => _Bus.Recibidas.Any(t => t.Length == 13 && t[1] % 64 == 10 && t[3] == 131)));
         }
 
-        // Job 4: a pressed button raises PulsadorEmergencia, or asks part 031 to show the person (MostrarPersona).
+        // A pressed button raises PulsadorEmergencia, or asks part 031 to show the person (MostrarPersona).
         [Fact]
         public void Boton_AlarmaOMostrarPersona()
         {
@@ -301,7 +301,7 @@ namespace PAServidor.Tests.Part035
             Assert.Null(sonda.Esperar<CrearAlarma>(a => a.TipoAlarma == (int)SBA_TipoAlarma.EnumTipoSistema.PulsadorEmergencia, 2000));
         }
 
-        // Job 5: the powers a receiver heard place the tag (the one-second timer): a LOC_Localizacion in its zone.
+        // The powers a receiver heard place the tag (the one-second timer): a LOC_Localizacion in its zone.
         [Fact]
         public void Triangulacion_EscribeLocalizacion()
         {
@@ -311,7 +311,7 @@ namespace PAServidor.Tests.Part035
             Assert.True(Programa.Esperar(() => Leer(dc => dc.LOC_Localizacions.Any(l => l.IDRecursoTag == tag && l.IDZona == _Bus.Salon && l.X == 100 && l.Y == 100)), 15000));
         }
 
-        // Job 5: the ten-second timer raises the absence alarm of a tag away from its allowed zones too long.
+        // The ten-second timer raises the absence alarm of a tag away from its allowed zones too long.
         [Fact]
         public void Timer_AlarmaAusenciaDeZonas()
         {
@@ -325,7 +325,7 @@ namespace PAServidor.Tests.Part035
             Assert.Equal((_Bus.Ausente, (int?)_Bus.Salida, (int)SBA_TipoAlarma.EnumTipoSistema.RFID_ZonaNoPermitida), (alarma?.Aviso.Referencia.ID, alarma.Aviso.IDZona, alarma.TipoAlarma));
         }
 
-        // Job 5: a tag last heard by the exit's WTR (two halves at bus position 5, relayed by the receiver) and then
+        // A tag last heard by the exit's WTR (two halves at bus position 5, relayed by the receiver) and then
         // unseen for 30 s is outside the centre: FueraCenter, not sooner.
         [Fact]
         public void Timer_AlarmaFueraDelCentro()
@@ -343,7 +343,7 @@ namespace PAServidor.Tests.Part035
 
         private static bool LocalizacionActiva() => (bool)typeof(Servicio).Assembly.GetType("Servicio_IntegracionRoamAlert.ActualizacionFW").GetProperty("LocalizacionActiva").GetValue(null);
 
-        // Job 7: "stop localisation" asks first; answered yes, the buses stop being polled until it is started again.
+        // "stop localisation" asks first; answered yes, the buses stop being polled until it is started again.
         [Fact]
         public void Ventana_DetenerLocalizacionPreguntaYParaLosBuses()
         {
@@ -410,7 +410,7 @@ namespace PAServidor.Tests.Part035
             return tag ? c.Tag : c.Value;
         });
 
-        // Job 7: the receiver registered as an NX0950 (restarted), stopped, "update firmware" sends it its LOC_Firmwares
+        // The receiver registered as an NX0950 (restarted), stopped, "update firmware" sends it its LOC_Firmwares
         // image (type 48): a start, per 1K sector its CRC and eight 128-byte blocks, each acknowledged; the antenna's
         // result ends it, and the programming viewer (FVisorSucesos) shows the steps.
         [Fact]
@@ -461,7 +461,7 @@ namespace PAServidor.Tests.Part035
             }
         }
 
-        // Job 7: the receiver's "learn" button raises its maximum power with what it hears (kept in its configuration),
+        // The receiver's "learn" button raises its maximum power with what it hears (kept in its configuration),
         // "stop" keeps it; "reset" asks, then sets it to 0 in the grid and the configuration.
         [Fact]
         public void Ventana_PotenciaMaximaAprenderYReset()
@@ -488,7 +488,7 @@ namespace PAServidor.Tests.Part035
             Assert.True(Programa.Esperar(() => guardada() == 0 && (int)CeldaReceiver("_CPotMax") == 0));
         }
 
-        // Job 7: "save in CSV" of a tag logs the powers heard each second; "stop saving" writes ./LOG/LogPotencias_<tag>_000000.csv.
+        // "save in CSV" of a tag logs the powers heard each second; "stop saving" writes ./LOG/LogPotencias_<tag>_000000.csv.
         [Fact]
         public void Ventana_PotenciasDeUnTagACSV()
         {
@@ -509,7 +509,7 @@ namespace PAServidor.Tests.Part035
             Assert.Matches(@"^A30011;\d\d:\d\d:\d\d;66$", lineas[1]);
         }
 
-        // Job 7: the window's "start localisation" menu restarts the buses: the antennas are addressed again.
+        // The window's "start localisation" menu restarts the buses: the antennas are addressed again.
         [Fact]
         public void Ventana_IniciarLocalizacionReiniciaLosBuses()
         {
@@ -521,7 +521,7 @@ namespace PAServidor.Tests.Part035
             Assert.Contains("Reiniciando el sistema de localización", Celdas("_DGVLog", "C_Mensaje"));
         }
 
-        // Job 6: part 055's positions of a resource are placed the same way; a UHF tag of part 024 in a forbidden zone
+        // Part 055's positions of a resource are placed the same way; a UHF tag of part 024 in a forbidden zone
         // gets the person's virtual tag, a row and an alarm.
         [Fact]
         public void PosicionRecursoYTagUHF()

@@ -227,7 +227,7 @@ namespace PAServidor.Tests.Part036
             Assert.Equal("236", desvio.ExtensionDestino);
             Assert.Equal(3603, desvio.IDAviso);
 
-            // Job 6: the ends asked for come back to the terminal
+            // The ends asked for come back to the terminal
             Programa.Servidor.EnviarEvento(null, new SAEvento_DisparoAvisoFinalizado { IDAviso = 3601, IDDisparoAviso = 1 });
             Assert.NotNull(_F.Pasarela.Esperar<AlarmaFinalizada>(m => m.IDAlarma == 3601 && m.IDCama == "CAMA36"));
             Programa.Servidor.EnviarEvento(null, new SAEvento_DisparoAvisoFinalizado { IDAviso = 1, IDDisparoAviso = 3602 });

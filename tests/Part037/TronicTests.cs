@@ -210,7 +210,7 @@ namespace PAServidor.Tests.Part037
         [Fact]
         public void EntradaDelModulo1_CreaLaAlarmaDeSuDispositivo()
         {
-            // Issue 74 job 3: input 0830 is module 1, input 6 (the attended button is input 6 of module 0).
+            // Input 0830 is module 1, input 6 (the attended button is input 6 of module 0).
             int id = TronicFixture.Crear(new REC_Recurso { Nombre = "Pulsador cama", IDTipoRecurso = (int)PAComun.TipoRecurso.Fijo.ENTRADA_CABLEADO_GENERICO, IDZona = _F.IDZona, IDRecursoPadre = _F.IDAutomata,
                 Configuracion = new Dispositivo_CableadoGenerico { Posicion = 6, Modulo = (Dispositivo_Cableado.EnumModulo)1, NombreAMostrar = "Pulsador cama" }.Serializar() });
             Sonda sonda = Sonda.Escuchar(typeof(CrearAlarma));

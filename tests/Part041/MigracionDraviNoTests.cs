@@ -138,7 +138,7 @@ namespace PAServidor.Tests.Part041
                 Assert.Equal(antes, Lineas(servicio).Length);
                 Assert.Contains("Creado trabajador: Bruno Gil", Lanzar(servicio));
                 Assert.NotNull(ID("000000B0B0", "FTP_Recurso"));
-                // Issue 74 job 4: the migrated card is not of the type of 036's MEDIP terminals.
+                // The migrated card is not of the type of 036's MEDIP terminals.
                 using (BDDataContext dc = new BDDataContext())
                     Assert.DoesNotContain(dc.REC_Recursos.Where(r => r.IDTipoRecurso == (int)SIdentificadoresRecursos.MEDIP_01), r => r.ID == ID("000000B0B0", "FTP_Recurso"));
             }

@@ -78,7 +78,7 @@ USE BRIDANIA; CREATE TABLE USUARIOS (IdUsuario INT, CodPerfil INT, RFID TEXT, DN
             Assert.Contains(lineas, l => l.StartsWith("Permisos de tarjeta en los lectores VIRDI"));
         }
 
-        // Issue 54, job 4: a row whose user can't be migrated (no name) leaves its card unmade, with a warning line.
+        // A row whose user can't be migrated (no name) leaves its card unmade, with a warning line.
         [Fact]
         public void TarjetaDeUnUsuarioNoMigrado_AvisaYNoLaCrea()
         {

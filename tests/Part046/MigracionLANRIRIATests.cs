@@ -14,7 +14,7 @@ namespace PAServidor.Tests.Part046
     [Collection("MigracionLANRIRIA")]
     public class MigracionLANRIRIATests
     {
-        // Issue 58, job 6 (no window): the program always gives the service its window (PGServicio.Ventana), so a
+        // No window: the program always gives the service its window (PGServicio.Ventana), so a
         // notifier without one is met only here, on the internal class itself: the line is dropped.
         [Fact]
         public void Notificador_SinVentana_DejaCaerLaLinea()

@@ -12,7 +12,7 @@ using Accesos = PAComun.ConfiguracionRecursosXML.ConfiguracionTerminalFenbenia.E
 
 namespace PAServidor.Tests.Part055
 {
-    /// <summary>Issue 17 job 2: a FSK terminal's voice alarm bridged to a LineaLlamar, its keypad menu's codings, its
+    /// <summary>A FSK terminal's voice alarm bridged to a LineaLlamar, its keypad menu's codings, its
     /// access tables. The test plays the terminal at the SIP stand-in's far end and the alarm service (016).</summary>
     [Collection("Part055")]
     public class AlarmaVozFSKTests : IDisposable

@@ -18,7 +18,7 @@ using Servicio = Servicio_Telefonia.Servicio_Telefonia;
 namespace PAServidor.Tests.Part055
 {
     /// <summary>
-    /// Issue 18, jobs 3 and 4: the alarm diversion line and the coding line. The test plays the far end of each line
+    /// The alarm diversion line and the coding line. The test plays the far end of each line
     /// (part 012's engine stand-in), the alarm service (it answers the coding queries) and the boards.
     /// </summary>
     [Collection("Part055")]
@@ -35,7 +35,7 @@ namespace PAServidor.Tests.Part055
                 dc.ExecuteCommand(sql, p);
         }
 
-        // Job 3: alarm calls for a MEDIP terminal (-200, at the Dravavio gateway's SIP address) and a Norlador (-50, at
+        // Alarm calls for a MEDIP terminal (-200, at the Dravavio gateway's SIP address) and a Norlador (-50, at
         // IPCentral) go out on the diversion line. An alarm being called through (the terminal's alarm line and the staff call
         // of the same notice, joined) is diverted: the line dials sip:<ExtensionDestino>@<IPDestino> and, answered, takes
         // the staff call over from the alarm line.
@@ -102,7 +102,7 @@ namespace PAServidor.Tests.Part055
             }
         }
 
-        // Job 4: a call to LineaCodificar (1900 among the default lines) from a room's attention phone (-61 under a board)
+        // A call to LineaCodificar (1900 among the default lines) from a room's attention phone (-61 under a board)
         // attends all the board's alarms (GenerarAtencion). The board's CODIFICARONLINE makes a free LineaCodificar call the
         // board, which, answered, asks for the pending codings of the zone and person given. A worker's DECT keys the room:
         // the pending codings are asked for (ConsultarCodificacionPendiente); with an alarm pending, the bed and action keyed

@@ -17,7 +17,7 @@ using Servicio = Servicio_Telefonia.Servicio_Telefonia;
 namespace PAServidor.Tests.Part055
 {
     /// <summary>
-    /// Issue 18: the lines that call staff and answer voice-menu calls. The test plays the far end of each line
+    /// The lines that call staff and answer voice-menu calls. The test plays the far end of each line
     /// (part 012's engine stand-in) and the voice service (056, behind its licence): it answers SVPeticionMensajeVoz.
     /// </summary>
     [Collection("Part055")]
@@ -53,7 +53,7 @@ namespace PAServidor.Tests.Part055
                 Audio = new MensajeAudio { Formato = new FormatoAudio(8000, false, 16), Datos = new byte[n] }
             });
 
-        // Job 11: asked for the prerecorded prompts, the service answers with every line type's prompts.
+        // Asked for the prerecorded prompts, the service answers with every line type's prompts.
         [Fact]
         public void SolicitarMensajesPregrabados_RespondeConLosDeCadaTipoDeLinea()
         {
@@ -68,7 +68,7 @@ namespace PAServidor.Tests.Part055
             Assert.True(r.Mensajes.Select(m => m.IDMensaje).Distinct().Count() > 5);
         }
 
-        // Job 10 (and 11's rule): LineaTest says its Mensaje on answer; audio for a request it no longer awaits is not
+        // LineaTest says its Mensaje on answer; audio for a request it no longer awaits is not
         // played; '#' is answered with DTMF 1.
         [Fact]
         public void LineaTest_DiceSuMensajeYRespondeAlaAlmohadilla()
@@ -92,9 +92,9 @@ namespace PAServidor.Tests.Part055
             Remoto.Remoto_Colgar(PuertoBase, (int)LineaVoIP.CallEndReason.EndedByRemoteUser, 0);
         }
 
-        // Job 1: a free LineaLlamar dials sip:<PrefijoSaliente><ext>@<IPCentral> with the call text as caller ID and
+        // A free LineaLlamar dials sip:<PrefijoSaliente><ext>@<IPCentral> with the call text as caller ID and
         // answers Correcto; answered, it reports Descolgada and says the long text; key 1 accepts the alarm and bridges to
-        // the calling line (ConversacionIniciada); hung up by line (job 2), the conversation ends.
+        // the calling line (ConversacionIniciada); hung up by line, the conversation ends.
         [Fact]
         public void EfectuarLlamada_LlamaDiceElTextoYConElUnoAceptaYConecta()
         {
@@ -137,7 +137,7 @@ namespace PAServidor.Tests.Part055
             Assert.Equal("2961", conversacion.Esperar<ConversacionFinalizada>(e => e.IDAviso == 55001)?.ExtensionDECT);
         }
 
-        // Job 1 (queue) and job 2: with the only line busy, a call is answered En_cola; hanging up the first by call ID
+        // Queue: with the only line busy, a call is answered En_cola; hanging up the first by call ID
         // while it rings frees the line, and the 5 s timer dials the queued one.
         [Fact]
         public void ColgarLlamada_PorIDLlamadaCuelgaYLaEncoladaSeMarca()
@@ -160,7 +160,7 @@ namespace PAServidor.Tests.Part055
             Assert.True(Programa.Esperar(() => Nuevo(PuertoBase).Split('\n').Count(x => x == "BYE") == 2));
         }
 
-        // Job 5: a DECT calls LineaAsignar and keys a worker's personal code: the handset is assigned to them; called again,
+        // A DECT calls LineaAsignar and keys a worker's personal code: the handset is assigned to them; called again,
         // '*' asks for their pending codings (there are: it says so) and '#' confirms: the handset is freed.
         [Fact]
         public void LineaAsignar_AsignaElDECTAlCodigoYLoLibera()
@@ -205,7 +205,7 @@ namespace PAServidor.Tests.Part055
             }
         }
 
-        // Job 6: LineaConsulta offers what the licence allows (none here: only the temperature, 4); 4 and a room's
+        // LineaConsulta offers what the licence allows (none here: only the temperature, 4); 4 and a room's
         // extension ask the room's terminal its temperature (ConsultarDatoTerminal), the answer is said, then it hangs up.
         [Fact]
         public void LineaConsulta_DiceLaTemperaturaDeLaHabitacion()
@@ -242,7 +242,7 @@ namespace PAServidor.Tests.Part055
             }
         }
 
-        // Job 7: a worker's DECT calls LineaAtencionLocalizacion and keys a 6-digit tag: the tag's pending alarms are asked
+        // A worker's DECT calls LineaAtencionLocalizacion and keys a 6-digit tag: the tag's pending alarms are asked
         // for (ConsultarAlarmasPendientesLocalizacion) and said; the worker (known by the DECT's PIN) keys an action code
         // and the alarm is coded (GenerarCodificacion); the answer is said.
         [Fact]
@@ -301,7 +301,7 @@ namespace PAServidor.Tests.Part055
             }
         }
 
-        // Job 8: a call from a light's extension records an attention of all its room's alarms and is not answered.
+        // A call from a light's extension records an attention of all its room's alarms and is not answered.
         [Fact]
         public void LineaAtencionTronic_AtiendeLaHabitacionDeLaLuzYRechaza()
         {
@@ -334,7 +334,7 @@ namespace PAServidor.Tests.Part055
             }
         }
 
-        // Job 9: a DECT 500 dials 1333 and its data (three antenna/level groups, flags: SOS pressed); the line sends the
+        // A DECT 500 dials 1333 and its data (three antenna/level groups, flags: SOS pressed); the line sends the
         // position request and holds the alarm until the answer gives its zone; unanswered, it goes after 2 s unzoned.
         [Fact]
         public void LineaDECT500_PideLaPosicionYEnviaLaAlarmaConSuZona()

@@ -92,7 +92,7 @@ namespace PAServidor.Tests.Part055
 
         internal static T Control<T>(Servicio servicio, string nombre) where T : Control => (T)servicio.Ventana.Controls.Find(nombre, true).Single();
 
-        // Job 1: a first start builds the 16 default lines, each registered on its own port from PuertoBase; the grid
+        // A first start builds the 16 default lines, each registered on its own port from PuertoBase; the grid
         // lists them.
         [Fact]
         public void Inicio_CreaLasLineasPorDefectoRegistradasYLasMuestra()
@@ -119,7 +119,7 @@ namespace PAServidor.Tests.Part055
             return disparo;
         }
 
-        // Job 1: the start takes back the live alarms (action 5 done) of a -500 terminal and the live tasks (action 2
+        // The start takes back the live alarms (action 5 done) of a -500 terminal and the live tasks (action 2
         // done) of its zone, not an alarm without the action, and the resources' last state from SAT_EstadoRecursos.xml.
         [Fact]
         public void Inicio_RecuperaAlarmasTareasYEstadoDeRecursos()
@@ -155,7 +155,7 @@ namespace PAServidor.Tests.Part055
             Assert.Equal(551, Assert.Single((List<global::BD.VREC_RecursoPlaza>)Campo(servicio, "_EstadoRecursos")).IDPlaza);
         }
 
-        // Job 2: with the local proxy, stray SIPDB files go, the proxy starts on IPForzada and the SIP tab lists its
+        // With the local proxy, stray SIPDB files go, the proxy starts on IPForzada and the SIP tab lists its
         // registrations.
         [Fact]
         public void ProxyLocal_LimpiaSIPDBArrancaYListaLosRegistros()
@@ -177,7 +177,7 @@ namespace PAServidor.Tests.Part055
             })));
         }
 
-        // Job 3: with SaltoEnSIP, a call to 1333xxxx reaches the DECT500 line 1333 with xxxx as the dialled number, and a
+        // With SaltoEnSIP, a call to 1333xxxx reaches the DECT500 line 1333 with xxxx as the dialled number, and a
         // call to a busy line goes to a free line of its type.
         [Fact]
         public void SaltoEnSIP_LlevaLaLlamadaAlDECTYALaLineaLibre()
@@ -213,7 +213,7 @@ namespace PAServidor.Tests.Part055
             }
         }
 
-        // Job 4 (10 s): online alarms older than 48 h are dropped; job 5: the stop saves the held alarms and the
+        // 10 s: online alarms older than 48 h are dropped; the stop saves the held alarms and the
         // resources' state, ends the lines and the proxy.
         [Fact]
         public void Temporizador10s_QuitaAlarmasDeMasDe48hYElFinLoGuarda()
@@ -240,7 +240,7 @@ namespace PAServidor.Tests.Part055
             Assert.Empty(Lineas(servicio));
         }
 
-        // Job 4 (5 min): the lines register again when some is registered; with none, the service asks to be restarted.
+        // 5 min: the lines register again when some is registered; with none, the service asks to be restarted.
         [Fact]
         public void Temporizador5min_ReRegistraOPideReiniciar()
         {
@@ -263,7 +263,7 @@ namespace PAServidor.Tests.Part055
             Assert.NotNull(fin.Esperar<PGEvento_FinalizarServicio>(e => e.IDServicio == 3, 60000));
         }
 
-        // Job 6: a line's change of state (ATEvento_ActualizarEstadoLineas) refreshes its row in the grid. The line calls out
+        // A line's change of state (ATEvento_ActualizarEstadoLineas) refreshes its row in the grid. The line calls out
         // and nobody answers, so it stays out of rest until the call is hung up (a call to it is hung up at once).
         [Fact]
         public void CambioDeEstado_RefrescaLaFilaDeLaLinea()
@@ -287,7 +287,7 @@ namespace PAServidor.Tests.Part055
             Assert.True(EnReposo(linea));
         }
 
-        // Job 6: Guardar writes the window's settings and the lines, and, answered yes, restarts the lines.
+        // Guardar writes the window's settings and the lines, and, answered yes, restarts the lines.
         [Fact]
         public void Guardar_GrabaLaConfiguracionYReiniciaLasLineas()
         {
@@ -311,7 +311,7 @@ namespace PAServidor.Tests.Part055
             Assert.True(Programa.Esperar(() => Lineas(servicio).Count == 1 && Lineas(servicio)[0] != antes && Lineas(servicio)[0].Registrada));
         }
 
-        // Job 6: New and Edit fill FNuevaLinea as a user would and make or rebuild the line, Delete ends the selected one;
+        // New and Edit fill FNuevaLinea as a user would and make or rebuild the line, Delete ends the selected one;
         // "..." (the last column) opens the line's log window.
         [Fact]
         public void VentanaLineas_NuevaEditaEliminaYAbreElLog()
@@ -358,7 +358,7 @@ namespace PAServidor.Tests.Part055
             Programa.EnVentana(() => { log.Close(); return true; });
         }
 
-        // Job 7: a change of workers' groups clears the cached supervisors of alarms and tasks.
+        // A change of workers' groups clears the cached supervisors of alarms and tasks.
         [Fact]
         public void NotificacionCambio_OlvidaLosSupervisores()
         {

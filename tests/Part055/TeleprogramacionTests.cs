@@ -18,7 +18,7 @@ using Estado = PAComun.ServicioTelefonia.RespuestaEstadoProgramacion.EstadoTelep
 
 namespace PAServidor.Tests.Part055
 {
-    /// <summary>The teleprogramming queue (issue 17): jobs queued by events and SAT_ProgramacionPendientes, sent by a
+    /// <summary>The teleprogramming queue: jobs queued by events and SAT_ProgramacionPendientes, sent by a
     /// line that dials the terminal (played through the SIP stand-in's far end).</summary>
     [Collection("Part055")]
     public class TeleprogramacionTests : IDisposable
@@ -82,7 +82,7 @@ namespace PAServidor.Tests.Part055
             ServicioTelefoniaTests.Iniciar();
         }
 
-        // Job 8: a change of attention cards queues parameter 9006 for every zoned NX0015 board (-44) and, when the alarm
+        // A change of attention cards queues parameter 9006 for every zoned NX0015 board (-44) and, when the alarm
         // service programs card permissions, for zoned Fenbenia 754 terminals (-5); other -5 models are left alone.
         [Fact]
         public void CambioTarjetasAtencion_Programa9006EnPlacasY754ConZona()
@@ -115,7 +115,7 @@ namespace PAServidor.Tests.Part055
             }
         }
 
-        // Job 6: TeleprogramarParametros and TeleleerParametros queue one job a parameter; a second write of a pending
+        // TeleprogramarParametros and TeleleerParametros queue one job a parameter; a second write of a pending
         // parameter replaces its value instead of queueing another.
         [Fact]
         public void TeleprogramarYTeleleer_EncolanUnTrabajoPorParametro()
@@ -134,7 +134,7 @@ namespace PAServidor.Tests.Part055
             Assert.False(escrito.EsManual);
         }
 
-        // Issue 79: the window's .xcfg button sends one TeleprogramarParametros object to each listed terminal, changing
+        // The window's .xcfg button sends one TeleprogramarParametros object to each listed terminal, changing
         // only its IDTerminal between the sends: the file's parameter is queued for each of them.
         [Fact]
         public void Xcfg_EncolaElParametroParaCadaTerminal()
@@ -170,7 +170,7 @@ namespace PAServidor.Tests.Part055
             File.Delete(fichero);
         }
 
-        // Job 6: a job stored in SAT_ProgramacionPendientes is queued by the 10 s pass and a free LineaFenbenia dials the
+        // A job stored in SAT_ProgramacionPendientes is queued by the 10 s pass and a free LineaFenbenia dials the
         // terminal; the terminal answers, gets the parameter in a PeticionTeleprogramar frame over FSK and confirms it: the
         // value goes to SAT_ProgramacionActuals and the stored job is deleted.
         [Fact]
@@ -208,7 +208,7 @@ namespace PAServidor.Tests.Part055
             }, 10000), Remoto.Enviado(puerto) + string.Join(";", Cola(terminal).Select(e => e.IDParametro + " " + e.Estado)));
         }
 
-        // Job 9: with AutoTeleprogramacion, the reprogramming pass (each minute; here its timer is brought forward) programs
+        // With AutoTeleprogramacion, the reprogramming pass (each minute; here its timer is brought forward) programs
         // a terminal flagged in REC_EstadoConfiguracionRecursos: its extension (parameter 1) is queued and the flag cleared.
         [Fact]
         public void AutoTeleprogramacion_ProgramaElTerminalCambiado()
@@ -230,7 +230,7 @@ namespace PAServidor.Tests.Part055
             }, 15000));
         }
 
-        // Job 4: an NX0370 board (-28, under its terminal) is reached on TCP 10380; once its hub reports it on the bus, a
+        // An NX0370 board (-28, under its terminal) is reached on TCP 10380; once its hub reports it on the bus, a
         // ConsultarDatoTerminal to the terminal goes out as a PeticionConsultarDato in COMANDO_FSK frames, and the reply
         // in COMANDO_FSK_LAST frames comes back as RespuestaDatoTerminal.
         [Fact]

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace PAServidor.Tests.Part055
 {
-    /// <summary>A Fenbenia terminal that talks FSK with a LineaFenbenia (issue 17), played through the SIP stand-in's far end.</summary>
+    /// <summary>A Fenbenia terminal that talks FSK with a LineaFenbenia, played through the SIP stand-in's far end.</summary>
     [Collection("Part055")]
     public class TerminalesFSKTests : IDisposable
     {
@@ -77,7 +77,7 @@ namespace PAServidor.Tests.Part055
         private static Protocolo.RespuestaCausa Causa(params Protocolo.Evento[] eventos) => new Protocolo.RespuestaCausa
             { IDTerminal = 2970, NumSerie = 2970, VersionTerminal = 0x0109, FechaTerminal = DateTime.Now, Eventos = eventos.ToList() };
 
-        // Job 1: a terminal calls in; the line asks its cause, the cause carries a button alarm: CrearAlarma goes out for
+        // A terminal calls in; the line asks its cause, the cause carries a button alarm: CrearAlarma goes out for
         // the terminal and its zone, and the terminal's last download is written.
         [Fact]
         public void TerminalLlama_CausaConAlarmaDeBoton_CreaLaAlarmaYAnotaLaDescarga()
@@ -97,7 +97,7 @@ namespace PAServidor.Tests.Part055
             }));
         }
 
-        // Job 3: a ConsultarDatoTerminal for a terminal the line last spoke with makes the line dial it and send a
+        // A ConsultarDatoTerminal for a terminal the line last spoke with makes the line dial it and send a
         // PeticionConsultarDato; the terminal's RespuestaConsultarDato comes back as RespuestaDatoTerminal.
         [Fact]
         public void ConsultarDato_LaLineaLlamaAlTerminalYDevuelveLaRespuesta()
@@ -120,7 +120,7 @@ namespace PAServidor.Tests.Part055
             Assert.Equal(33, dato.Valor);
         }
 
-        // Job 7: ActualizarFirmware queues the terminal's update; the 10 s pass hands it to the free FSK line, which dials
+        // ActualizarFirmware queues the terminal's update; the 10 s pass hands it to the free FSK line, which dials
         // the terminal and, once answered, sends the image of its model (SAT_Firmwares) in 128-byte PeticionEscribirFirmware
         // frames from address 0x10000.
         [Fact]

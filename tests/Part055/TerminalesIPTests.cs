@@ -293,7 +293,7 @@ namespace PAServidor.Tests.Part055
             }
         }
 
-        // Job 7: an alarm call for the board takes a free LineaVozNX0015 (1333-1336 among the default lines, ports
+        // An alarm call for the board takes a free LineaVozNX0015 (1333-1336 among the default lines, ports
         // PuertoBase+8..11) that dials the extension the board gave at its address.
         [Fact]
         public void AlarmCall_AFreeNX0015VoiceLineDialsTheBoard()

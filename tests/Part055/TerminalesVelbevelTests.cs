@@ -9,7 +9,7 @@ using Xunit;
 
 namespace PAServidor.Tests.Part055
 {
-    /// <summary>A Velbevel terminal that talks DTMF with a LineaVelbevel (issue 17), played through the SIP stand-in's far end.</summary>
+    /// <summary>A Velbevel terminal that talks DTMF with a LineaVelbevel, played through the SIP stand-in's far end.</summary>
     [Collection("Part055")]
     public class TerminalesVelbevelTests : IDisposable
     {
@@ -58,7 +58,7 @@ namespace PAServidor.Tests.Part055
                 Remoto.Remoto_DTMF(Puerto, (byte)c, 80);
         }
 
-        // Job 5: a Velbevel terminal calls; the line asks its CIU, the log's occupancy and its records, then clears the log
+        // A Velbevel terminal calls; the line asks its CIU, the log's occupancy and its records, then clears the log
         // (minutes since reset); ATVelbevelProcesarDatos gives each record to the line, and a button record raises the
         // room's alarm for the terminal.
         [Fact]

@@ -44,7 +44,7 @@ namespace PAServidor.Tests.Part056
             return new MensajeAudio { Formato = new FormatoAudio(frecuencia, false, 16), Datos = datos };
         }
 
-        // Job 1: the start makes the cache folder, lists and saves espeak-ng's and the SAPI4 voices, deletes stray
+        // The start makes the cache folder, lists and saves espeak-ng's and the SAPI4 voices, deletes stray
         // cached sounds and asks for the prerecorded messages.
         [Fact]
         public void Inicio_GuardaLasVocesBorraSonidosSueltosYPideLosMensajes()
@@ -62,7 +62,7 @@ namespace PAServidor.Tests.Part056
             Assert.Contains(guardada.Voces, v => v.TipoSapi == ConfiguracionServicioVoz.TipoSAPI.SAPI4);
         }
 
-        // Job 2: a prerecorded message is read from <ID>.snd and answered in the asked format to the requester.
+        // A prerecorded message is read from <ID>.snd and answered in the asked format to the requester.
         [Fact]
         public void MensajePregrabado_SeRespondeConvertidoAlFormatoPedido()
         {
@@ -83,7 +83,7 @@ namespace PAServidor.Tests.Part056
             Assert.Equal(20, BitConverter.ToInt16(r.Audio.Datos, 2));
         }
 
-        // Job 3: a text is spoken by espeak-ng (44.1 kHz mono, then converted), answered, and cached for the next request.
+        // A text is spoken by espeak-ng (44.1 kHz mono, then converted), answered, and cached for the next request.
         [Fact]
         public void MensajeVoz_SeHablaSeRespondeYSeCachea()
         {
@@ -149,7 +149,7 @@ namespace PAServidor.Tests.Part056
             Assert.True(Programa.Esperar(() => Directory.GetFiles(Cache, "*.snd").Length == 1));
         }
 
-        // Job 4 (the window's regenerate button): SVGenerarMensajeVoz writes <ID>.snd from its text.
+        // The window's regenerate button: SVGenerarMensajeVoz writes <ID>.snd from its text.
         [Fact]
         public void GenerarMensajeVoz_EscribeElSonidoDelMensaje()
         {
@@ -164,7 +164,7 @@ namespace PAServidor.Tests.Part056
             Assert.Equal(new FormatoAudio(44100, false, 16), MensajeAudio.LeerArchivoSonido(fichero).Formato);
         }
 
-        // Job 5: the list of prerecorded messages (from 055) fills the window's grid, one row per new ID.
+        // The list of prerecorded messages (from 055) fills the window's grid, one row per new ID.
         [Fact]
         public void RespuestaMensajesPregrabados_LlenaLaRejilla()
         {
@@ -221,7 +221,7 @@ namespace PAServidor.Tests.Part056
             }
         }
 
-        // Job 6: the first report of a started service asks for the prerecorded messages again, only once.
+        // The first report of a started service asks for the prerecorded messages again, only once.
         [Fact]
         public void InformacionServicios_PideLosMensajesUnaSolaVez()
         {
@@ -240,7 +240,7 @@ namespace PAServidor.Tests.Part056
             Assert.Null(segunda);
         }
 
-        // Job 7: stopping saves the cache index, which the next start keeps (its files are not swept).
+        // Stopping saves the cache index, which the next start keeps (its files are not swept).
         [Fact]
         public void Finalizar_GuardaElIndiceDeLaCache()
         {
@@ -259,7 +259,7 @@ namespace PAServidor.Tests.Part056
             Assert.Equal(ficheros, Directory.GetFiles(Cache, "*.snd"));
         }
 
-        // Job 8: the window's Guardar stores the chosen voice and cache size.
+        // The window's Guardar stores the chosen voice and cache size.
         [Fact]
         public void Ventana_GuardarAlmacenaLaVozYElTamañoDeCache()
         {
