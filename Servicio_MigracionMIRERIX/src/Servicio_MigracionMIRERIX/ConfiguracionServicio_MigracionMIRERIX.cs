@@ -650,11 +650,11 @@ namespace Servicio_MigracionMIRERIX
                 foreach (KeyValuePair<string, int> entry in ucRelacionarZonas.GetListaAsociaciones(tabla))
                 {
                     var originElementoAsociable = listaResiplus.FirstOrDefault(x => x.ID.ToString() == entry.Key && x.TablaTipo == tabla);
-                    var destynationElementoAsociable = listaQualeto.FirstOrDefault(x => x.ID == entry.Value && x.TablaTipo == tabla);
+                    var destinationElementoAsociable = listaQualeto.FirstOrDefault(x => x.ID == entry.Value && x.TablaTipo == tabla);
 
                     if (originElementoAsociable != null)
                     {
-                        listaAsociaciones[originElementoAsociable] = destynationElementoAsociable;
+                        listaAsociaciones[originElementoAsociable] = destinationElementoAsociable;
                     }
                 }
             }
@@ -675,11 +675,11 @@ namespace Servicio_MigracionMIRERIX
                 foreach (KeyValuePair<string, int> entry in ucRelacionarZonas.GetListaAsociaciones(tabla))
                 {
                     var originElementoAsociable = listaResiplus.FirstOrDefault(x => x.IDString == entry.Key && x.TablaTipo == tabla);
-                    var destynationElementoAsociable = listaQualeto.FirstOrDefault(x => x.ID == entry.Value && x.TablaTipo == tabla);
+                    var destinationElementoAsociable = listaQualeto.FirstOrDefault(x => x.ID == entry.Value && x.TablaTipo == tabla);
 
                     if (originElementoAsociable != null)
                     {
-                        listaAsociaciones[originElementoAsociable] = destynationElementoAsociable;
+                        listaAsociaciones[originElementoAsociable] = destinationElementoAsociable;
                     }
                 }
             }

@@ -23,8 +23,8 @@ namespace Servicio_MigracionMIRERIX
             // the clear button, which runs on the UI thread without locking.
             lock (this)
             {
-                DateTime AHora = DateTime.Now;
-                String ASoloHora = AHora.ToString("dd.MM.yyyy HH:mm:ss ");
+                DateTime ahora = DateTime.Now;
+                String fechaTexto = ahora.ToString("dd.MM.yyyy HH:mm:ss ");
                 // Removing the oldest row before adding keeps the grid at no more than 500 rows.
                 if (this.ListaMensajes.Rows.Count >= this._MaxMensajes)
                 {
@@ -32,7 +32,7 @@ namespace Servicio_MigracionMIRERIX
                 }
                 // Add(1) returns the index of the new row, so that row is fetched and filled in.
                 DataGridViewRow linea = ListaMensajes.Rows[ListaMensajes.Rows.Add(1)];
-                linea.Cells[0].Value = ASoloHora;
+                linea.Cells[0].Value = fechaTexto;
                 linea.Cells[1].Value = mensaje;
             }
          }

@@ -132,17 +132,17 @@ namespace Servicio_MigracionMIRERIX.Migradores
 
                                     // Same filling as the LIST case; here priority is counted as a
                                     // short, and yes/no fields are stored as list parameters.
-                                    var listIndex2 = (short)1;
+                                    var prioridadSiNo = (short)1;
                                     foreach (var optionValue in param.Options)
                                     {
                                         listaObjetoMigrableValorLista.Add(new ObjetoMigrableValorLista
                                         {
                                             GenerateCustomId = true,
                                             CustomId = item.Id + "-" + param.Name + "-" + optionValue.Name,
-                                            ObjetoAMigrar = new SBA_TipoMotivoAccionParam_ListaValore { Texto = optionValue.Name, Prioridad = listIndex2, Eliminado = false },
+                                            ObjetoAMigrar = new SBA_TipoMotivoAccionParam_ListaValore { Texto = optionValue.Name, Prioridad = prioridadSiNo, Eliminado = false },
                                         });
 
-                                        listIndex2++;
+                                        prioridadSiNo++;
                                     }
                                     break;
 

@@ -157,7 +157,7 @@ namespace Servicio_MigracionMIRERIX.Migradores
                     if (careRegistrationFields.Value is string && string.IsNullOrEmpty(careRegistrationFields.Value.ToString()))
                         continue;
 
-                    string menSinparametro = string.Empty;
+                    string mensajeSinParametro = string.Empty;
 
                     object idParametroQualeto = BuscarIDQualetoDesdeIDOrigen(
                                                     $"{careRegistration.Id}-{careRegistrationFields.Name}",
@@ -192,12 +192,12 @@ namespace Servicio_MigracionMIRERIX.Migradores
                         }
                     }
 
-                    else { menSinparametro = "El parámetro tipo " + careRegistrationFields.Code + " " + "'" + careRegistrationFields.Name + "' " + "no se encuentra migrado."; }
+                    else { mensajeSinParametro = "El parámetro tipo " + careRegistrationFields.Code + " " + "'" + careRegistrationFields.Name + "' " + "no se encuentra migrado."; }
 
-                    if (!string.IsNullOrEmpty(menSinparametro))
+                    if (!string.IsNullOrEmpty(mensajeSinParametro))
                     {
-                        PGLog.LogInfo(menSinparametro);
-                        EnviarMensajeLog(menSinparametro);
+                        PGLog.LogInfo(mensajeSinParametro);
+                        EnviarMensajeLog(mensajeSinParametro);
                     }
                 }
 
@@ -206,7 +206,7 @@ namespace Servicio_MigracionMIRERIX.Migradores
                 {
                     // The duration is taken from the resident's dates but is only set when the
                     // plan itself has an end date. Otherwise it is null.
-                    var horaseprevista = careRegistration.EndDate != null ? residentCare.EndDate - residentCare.StartDate : null;
+                    var duracionPrevista = careRegistration.EndDate != null ? residentCare.EndDate - residentCare.StartDate : null;
                     idOrigenRegistroMotivo = residentCare.Id.ToString();
                     var idModelo = avisoModelo.ID + residentCare.Id * desplazamientoResidentCareId;
                     foreach (var pattern in careRegistration.Patterns)
@@ -218,7 +218,7 @@ namespace Servicio_MigracionMIRERIX.Migradores
                         if (!tiene_zonas || (idZonaPatron != null && idzonas.Contains((int)idZonaPatron)))
                         {
                             var idComposite = idModelo + pattern.Id;
-                            var soScheduling = new ObjetoMigrablePlanMirerix
+                            var planMigrable = new ObjetoMigrablePlanMirerix
                             {
                                 Motivo = motivo,
                                 ObjetoAMigrar = new SBA_Aviso()
@@ -231,7 +231,7 @@ namespace Servicio_MigracionMIRERIX.Migradores
                                     TextoExtra = avisoModelo.TextoExtra,
                                     IDReferencia = residentCare.ResidentId,
                                     IDZona = idZonaPatron,
-                                    HoraFinEsperada = DateTime.MinValue + horaseprevista,
+                                    HoraFinEsperada = DateTime.MinValue + duracionPrevista,
                                     FechaCreacion = pattern.CreatedAt
                                 },
                                 IDUsuario = null,
@@ -239,17 +239,17 @@ namespace Servicio_MigracionMIRERIX.Migradores
                                 IDPlan = $"{idOrigenRegistroMotivosPrograma}-{idOrigenRegistroMotivo}-{idOrigenRegistroMotivos}",
                                 idPlanOriginal = idComposite
                             };
-                            PGLog.LogInfo($"Conversion de ID: {idComposite.ToString()} --> {soScheduling.IDPlan.ToString()}");
+                            PGLog.LogInfo($"Conversion de ID: {idComposite.ToString()} --> {planMigrable.IDPlan.ToString()}");
                             // Plans ending before today get no schedule, but they are still added
                             // to the list.
                             if (careRegistration.EndDate == null ||
                                 careRegistration.EndDate.Value.Date >= DateTime.Today)
                             {
-                                soScheduling.ProgramacionPeriodica =
+                                planMigrable.ProgramacionPeriodica =
                                     CrearProgramacionPro(pattern, careRegistration.StartDate, careRegistration.EndDate);
                             }
 
-                            amigrar.Add(soScheduling);
+                            amigrar.Add(planMigrable);
                         }
 
                     }
@@ -257,11 +257,11 @@ namespace Servicio_MigracionMIRERIX.Migradores
                 }
             }
 
-            var amigrar2 = amigrar.Select(o => o.IDObjetoAMigrar).ToList();
+            var idsAMigrar = amigrar.Select(o => o.IDObjetoAMigrar).ToList();
             {
                 IdentificadoresPlanesAEliminar = _DC.MIG_Migracions
                     .Where(x => x.Tabla == ObjetoMigrablePlan.NombreTablaMigracion
-                                && !amigrar2.Contains(x.Objeto))
+                                && !idsAMigrar.Contains(x.Objeto))
                     .Select(x => x.ID);
             }
             return amigrar;
@@ -388,11 +388,11 @@ namespace Servicio_MigracionMIRERIX.Migradores
             // Imported plans whose Objeto is not among this run's IDs are queued for deletion.
             // This query is deferred, so it runs against the database when
             // IdentificadoresPlanesAEliminar is enumerated, not here.
-            var amigrar2 = amigrar.Select(o => o.IDObjetoAMigrar).ToList();
+            var idsAMigrar = amigrar.Select(o => o.IDObjetoAMigrar).ToList();
             {
                 IdentificadoresPlanesAEliminar = _DC.MIG_Migracions
                     .Where(x => x.Tabla == ObjetoMigrablePlan.NombreTablaMigracion
-                                && !amigrar2.Contains(x.Objeto))
+                                && !idsAMigrar.Contains(x.Objeto))
                     .Select(x => x.ID);
             }
             return amigrar;

@@ -137,10 +137,10 @@ namespace Servicio_MigracionMIRERIX.Migradores.ObjetoMigrable
                     // se aprovecha  PARA  ACTUALIZAR el idObjeto (ID de calendar), (porque al marcarse inicialmente solo guarda mirerix)
                     using (BDDataContext _DC = new BDDataContext())
                     {
-                        MIG_Migracion obj = _DC.MIG_Migracions.FirstOrDefault(x => x.Objeto == idPlanOriginal.ToString() && x.Tabla == TablaMigracion);
-                        if (obj!=null)
+                        MIG_Migracion migracion = _DC.MIG_Migracions.FirstOrDefault(x => x.Objeto == idPlanOriginal.ToString() && x.Tabla == TablaMigracion);
+                        if (migracion!=null)
                         {
-                            obj.Objeto = IDObjetoAMigrar.ToString();
+                            migracion.Objeto = IDObjetoAMigrar.ToString();
                             _DC.SubmitChanges();
                         }
                     }
