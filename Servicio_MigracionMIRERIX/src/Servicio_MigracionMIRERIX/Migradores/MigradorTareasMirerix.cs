@@ -354,8 +354,7 @@ namespace Servicio_MigracionMIRERIX.Migradores
                     nombreTipoMotivoCast = cuidadoPadre.Nombre;
                 }
             }
-            var motivoCast = new { Id = idTipoMotivoCast, Nombre = nombreTipoMotivoCast };
-            return motivoCast;
+            return new { Id = idTipoMotivoCast, Nombre = nombreTipoMotivoCast };
         }
 
         private T Cast<T>(object obj, T type)
@@ -378,8 +377,7 @@ namespace Servicio_MigracionMIRERIX.Migradores
                 {
                     foreach (int? idResidente in _DC.PLA_LeerClientesEnZona(idZona).Select(lcez => lcez.IDCliente))
                     {
-                        int idResidenteInt = (int)idResidente;
-                        listaResidentesPorPreferenciaSeleccionada.Add(idResidenteInt);
+                        listaResidentesPorPreferenciaSeleccionada.Add((int)idResidente);
                     }
                 }
             }

@@ -94,7 +94,7 @@ namespace Servicio_MigracionMIRERIX.Migradores.ObjetoMigrable
             }
             catch (Exception)
             {
-                destino.Posicion = (int)1;
+                destino.Posicion = 1;
 
             }
             destino.PLA_TipoZona = _DC.PLA_TipoZonas.FirstOrDefault(x => x.ID == ((PLA_Zona)ObjetoDestino).IDTipoZona);
