@@ -610,10 +610,10 @@ namespace Servicio_MigracionGaltevia.Service
                                 // The stored plan object is split on "--". Parts 1 and 3 are sent
                                 // as treatment id and dosage, so it must have at least four parts
                                 // or the catch below logs the failure.
-                                var array = tratamiento.Objeto.ToString().Split(new[] { "--" }, StringSplitOptions.None);
-                                var donDajusTreatmentId = array[1];
-                                var posologia = array[3];
-                                var fechaFranja = array[5];
+                                var partes = tratamiento.Objeto.ToString().Split(new[] { "--" }, StringSplitOptions.None);
+                                var donDajusTreatmentId = partes[1];
+                                var posologia = partes[3];
+                                var fechaFranja = partes[5];
 
                                 datosAExportar.Add("tratamiento", donDajusTreatmentId);
                                 datosAExportar.Add("posologia", posologia);
@@ -629,8 +629,8 @@ namespace Servicio_MigracionGaltevia.Service
                             {
                                 tipoEnvioTarea = "tarea";
                                 var origen = motivoAccion.Objeto.ToString();
-                                var array = origen.Split(new[] { "--" }, StringSplitOptions.None);
-                                var idMotivoGaltevia = array[1];
+                                var partes = origen.Split(new[] { "--" }, StringSplitOptions.None);
+                                var idMotivoGaltevia = partes[1];
 
                                 var parametros = "";
 
@@ -705,10 +705,10 @@ namespace Servicio_MigracionGaltevia.Service
                                     // migration record. A parameter with no migration record
                                     // throws here, and the whole task is dropped and logged by
                                     // the catch below.
-                                    var deckIdsList = teMotivoAccionParametro.Objeto.Split(new[] { "--" }, StringSplitOptions.None);
-                                    if (deckIdsList.Length > 2)
+                                    var partesParametro = teMotivoAccionParametro.Objeto.Split(new[] { "--" }, StringSplitOptions.None);
+                                    if (partesParametro.Length > 2)
                                     {
-                                        var idParametro = deckIdsList[2];
+                                        var idParametro = partesParametro[2];
                                         parametros += $"parameter: {idParametro} value: {valueString},";
                                         datosAExportar.Add(idParametro, valueString);
                                     }

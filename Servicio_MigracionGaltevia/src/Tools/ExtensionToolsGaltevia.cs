@@ -23,7 +23,7 @@ namespace Servicio_MigracionGaltevia.Tools
                 // Lower case lets the comparison with the lower-case table work for upper-case
                 // input.
                 string nif = string.Copy(NIF).ToLower();
-                string nierLetters = "xyz";
+                string letrasNIE = "xyz";
                 if (Char.IsLetter(nif.Last()))
                 {
                     letra = nif.Last();
@@ -31,7 +31,7 @@ namespace Servicio_MigracionGaltevia.Tools
 
                     if (Char.IsLetter(nif.First()))
                     {
-                        if (nierLetters.Contains(nif.First()))
+                        if (letrasNIE.Contains(nif.First()))
                         {
                             // A leading x, y or z is replaced by 0, 1 or 2 before the number is
                             // taken, e.g. "x1234567" becomes "01234567".
@@ -55,10 +55,10 @@ namespace Servicio_MigracionGaltevia.Tools
                                 // Any non-digit left in the eight characters makes Parse throw,
                                 // which the catch turns into false; eight digits always fit in an
                                 // int.
-                                int num = int.Parse(nif);
+                                int numero = int.Parse(nif);
                                 // Example: 12345678 % 23 = 14, which the table maps to 'z', so
                                 // "12345678Z" passes.
-                                int resto = num % 23;
+                                int resto = numero % 23;
                                 char? codigoLetra = CalcularCodigoControlNIFNIE(resto);
                                 if (codigoLetra != null && codigoLetra == letra)
                                 {
@@ -83,8 +83,8 @@ namespace Servicio_MigracionGaltevia.Tools
                     {
                         try
                         {
-                            int num = int.Parse(nif);
-                            int resto = num % 23;
+                            int numero = int.Parse(nif);
+                            int resto = numero % 23;
                             char? codigoLetra = CalcularCodigoControlNIFNIE(resto);
                             if (codigoLetra != null && codigoLetra == letra)
                             {

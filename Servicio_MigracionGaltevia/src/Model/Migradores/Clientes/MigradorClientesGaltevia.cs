@@ -147,8 +147,8 @@ namespace Servicio_MigracionGaltevia.Model.Migradores.Clientes
             if (idmig is int idmig_value)
             {
                 //mirar si tiene dependencias.
-                var obj = Migrador._DC.PAC_Personas.FirstOrDefault(x => x.ID == idmig_value);
-                if (obj is PAC_Persona persona)
+                var registroPersona = Migrador._DC.PAC_Personas.FirstOrDefault(x => x.ID == idmig_value);
+                if (registroPersona is PAC_Persona persona)
                 {
                     if (persona.CLI_Contacto != null)
                     {

@@ -125,8 +125,8 @@ namespace Servicio_MigracionGaltevia.Model.Migradores.Clientes
             if (idP is int idP_value)
             {
                 //mirar si tiene dependencias.
-                var obj = Migrador._DC.PAC_Personas.FirstOrDefault(x => x.ID == idP_value);
-                if (obj is PAC_Persona persona)
+                var registroPersona = Migrador._DC.PAC_Personas.FirstOrDefault(x => x.ID == idP_value);
+                if (registroPersona is PAC_Persona persona)
                 {
                     if (persona.CLI_Contacto != null)
                     {

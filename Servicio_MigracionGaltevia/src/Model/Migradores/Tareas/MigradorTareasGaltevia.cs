@@ -260,9 +260,9 @@ namespace Servicio_MigracionGaltevia.Model.Migradores.Tareas
                                     Activo = true,
                                     Obligatorio = parameter.Requerido
                                 };
-                                bool avoid = false;
+                                bool descartar = false;
                                 // Only text, list and multi-button fields produce a parameter; any
-                                // other type sets avoid and is dropped.
+                                // other type sets descartar and is dropped.
                                 switch (parameter.Tipo)
                                 {
                                     case TipoCampoTareaGaltevia.Texto:
@@ -346,10 +346,10 @@ namespace Servicio_MigracionGaltevia.Model.Migradores.Tareas
                                         break;
 
                                     default:
-                                        avoid = true;
+                                        descartar = true;
                                         break;
                                 }
-                                if (!avoid)
+                                if (!descartar)
                                 {
                                     ExtensionBD.EscribirConfiguracion(nuevoParametro, configuracionParametro);
                                     ObjetoMigrableTipoMotivosAccionParametro parametroMigrable = new ObjetoMigrableTipoMotivosAccionParametro()

@@ -49,8 +49,8 @@ namespace Servicio_MigracionGaltevia.Model.ObjetosGaltevia.Tareas
         {
             // A one-element int array holds at most 32 bits, so CopyTo throws if CadDias is longer
             // than that.
-            int[] a = new int[1];
-            CadDias.CopyTo(a, 0);
+            int[] cadDiasEntero = new int[1];
+            CadDias.CopyTo(cadDiasEntero, 0);
             StringBuilder sbda = new StringBuilder();
             sbda.Append('[');
             // Writes the first six days followed by commas and the seventh without one, giving
@@ -84,7 +84,7 @@ namespace Servicio_MigracionGaltevia.Model.ObjetosGaltevia.Tareas
                 CadNum,
                 CadTipo,
                 CadMensual,
-                a[0],
+                cadDiasEntero[0],
                 sbda,
                 Notas,
                 sbfa);
