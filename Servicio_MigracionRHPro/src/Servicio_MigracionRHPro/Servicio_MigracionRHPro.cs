@@ -124,8 +124,7 @@ namespace Servicio_MigracionRHPro
 
         private string GetDocumento(DataRow row)
         {
-            string Documento = row.Field<string>("Pasaporte");
-            return Documento;
+            return row.Field<string>("Pasaporte");
         }
 
 
@@ -358,8 +357,7 @@ namespace Servicio_MigracionRHPro
         }
         private string GetDocumentoCliente(DataRow row)
         {
-            string Documento = row.Field<string>("numdoc");
-            return Documento;
+            return row.Field<string>("numdoc");
         }
 
         /// <summary>
@@ -368,9 +366,9 @@ namespace Servicio_MigracionRHPro
         private string GetIDCliente(DataRow row)
         {
             dbg("# numorden");
-            int? a= row.Field<int?>("numorden");
-            if (a != null)
-                return a.ToString();
+            int? numOrden= row.Field<int?>("numorden");
+            if (numOrden != null)
+                return numOrden.ToString();
             return null;
         }
         private DateTime? FechaNacimiento(DataRow row)
