@@ -19,7 +19,7 @@ namespace Servicio_MigracionLANRIRIA
             lock (this)
             {
                 DateTime ahora = DateTime.Now;
-                string ahora2 = ahora.ToString("dd.MM.yyyy HH:mm:ss ");
+                string fechaTexto = ahora.ToString("dd.MM.yyyy HH:mm:ss ");
                 // Drops the oldest row before adding, so the grid never holds more than
                 // _MaxMensajes (500) rows.
                 if (ListaMensajes.Rows.Count >= _MaxMensajes)
@@ -27,7 +27,7 @@ namespace Servicio_MigracionLANRIRIA
                     ListaMensajes.Rows.RemoveAt(0);
                 }
                 DataGridViewRow row = ListaMensajes.Rows[ListaMensajes.Rows.Add(1)];
-                row.Cells[0].Value = ahora2;
+                row.Cells[0].Value = fechaTexto;
                 row.Cells[1].Value = mensaje;
             }
         }
