@@ -30,10 +30,10 @@ namespace Servicio_MigracionDraviNo
 
             public override string NombreArchivoFTP(FtpListItem[] lista)
             {
-                var lista2 = ListaFtp(lista);
+                var archivosAcceso = ListaFtp(lista);
                 // With no matching file this returns null rather than an empty name.
-                if (lista2.Length == 0) return null;
-                else return lista2[0].Name;
+                if (archivosAcceso.Length == 0) return null;
+                else return archivosAcceso[0].Name;
             }
 
             public FtpListItem[] ListaFtp(FtpListItem[] lista)
