@@ -97,7 +97,7 @@ namespace Servicio_MigracionBRIDANIA
         string GetDocumento(DataRow row) { return row.Field<string>("DNI"); }
         string GetNombre(DataRow row)
         {
-            string str = "";
+            string apellido2 = "";
             // Nombre and Apellido1 are trimmed with no null check, so a DBNull value in either
             // field throws.
             string nombre = row.Field<string>("Nombre").Trim();
@@ -106,7 +106,7 @@ namespace Servicio_MigracionBRIDANIA
             {
                 // Apellido2 is read inside a try so a failing read, such as a missing column,
                 // leaves the second surname empty instead of aborting the name.
-                str = row.Field<string>("Apellido2").Trim();
+                apellido2 = row.Field<string>("Apellido2").Trim();
             }
             catch
             {
@@ -116,8 +116,8 @@ namespace Servicio_MigracionBRIDANIA
             // "", "Ruiz" gives "Ana Ruiz" with no double spaces.
             if (!String.IsNullOrEmpty(apellido1))
                 nombre += " " + apellido1;
-            if (!String.IsNullOrEmpty(str))
-                nombre += " " + str;
+            if (!String.IsNullOrEmpty(apellido2))
+                nombre += " " + apellido2;
             return nombre;
         }
         bool DatosUsuario(DataRow row, bool crea) { return base.DatosUsuario(GetID(row), GetNombre(row), GetDocumento(row), crea); }
