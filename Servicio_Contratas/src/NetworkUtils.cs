@@ -113,7 +113,7 @@ namespace Servicio_Contratas
             using (mail)
             {
                 // A malformed address throws here, before any connection is made.
-                foreach (var m in to) mail.To.Add(new MailAddress(m));
+                foreach (var direccion in to) mail.To.Add(new MailAddress(direccion));
 
                 SmtpClient smtp = new SmtpClient();
                 smtp.UseDefaultCredentials = false;

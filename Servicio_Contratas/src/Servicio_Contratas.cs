@@ -119,10 +119,10 @@ namespace Servicio_Contratas
             MiConfiguracion.FechaUltimaNotificacion = DateTime.Now;
             using (BDDataContext dc = new BDDataContext())
             {
-                PGT_Servicio s = dc.PGT_Servicios.FirstOrDefault(x => x.ID == IDServicio);
-                if (s != null)
+                PGT_Servicio servicio = dc.PGT_Servicios.FirstOrDefault(x => x.ID == IDServicio);
+                if (servicio != null)
                 {
-                    s.EscribirConfiguracion(MiConfiguracion);
+                    servicio.EscribirConfiguracion(MiConfiguracion);
                     dc.SubmitChanges();
                 }
             }
@@ -325,7 +325,7 @@ namespace Servicio_Contratas
         /// </summary>
         private StringBuilder EntidadesConError(int idemp, BDDataContext db, List<VCTT_DocsActualesEntidadActiva> docsact)
         {
-            var emps = docsact.ToList().Where(x => x.IDEmpresa == idemp && x.Error > 0);
+            var docsConError = docsact.ToList().Where(x => x.IDEmpresa == idemp && x.Error > 0);
 
             StringBuilder result = new StringBuilder();
             string[] titulos = new string[]
@@ -335,9 +335,9 @@ namespace Servicio_Contratas
 
             List<string> campos = new List<string>();
 
-            foreach (var emp in emps)
+            foreach (var doc in docsConError)
             {
-                int idEntidad = emp.IDEntidad;
+                int idEntidad = doc.IDEntidad;
 
                 List<int?> imagenesVista = db.VCTT_DocsEntidadActivas.Where(x => x.IDEntidad == idEntidad).Select(x => x.IDImagen).ToList();
 
@@ -348,10 +348,10 @@ namespace Servicio_Contratas
                 // each entity's errors are sent once.
                 if (!MiConfiguracion.NotificacionUnica || imagenesEntidad.Count() != 0)
                 {
-                    campos.Add(emp.NombreEntidad);
-                    campos.Add(Utils.NombreEntidad(emp.Tipo));
-                    campos.Add(emp.NombreDoc);
-                    campos.Add(emp.Nombre);
+                    campos.Add(doc.NombreEntidad);
+                    campos.Add(Utils.NombreEntidad(doc.Tipo));
+                    campos.Add(doc.NombreDoc);
+                    campos.Add(doc.Nombre);
 
                     foreach (var item in imagenesEntidad)
                         if (item != null)
@@ -385,7 +385,7 @@ namespace Servicio_Contratas
 
             DateTime? now = DateTime.Today;
 
-            var emps = docsact.Where(x => x.IDEmpresa == idemp && x.Avisar.HasValue && x.Avisar.Value && x.Error == 0 && x.FechaFin > now).OrderBy(x => x.FechaFin);
+            var docsAvisar = docsact.Where(x => x.IDEmpresa == idemp && x.Avisar.HasValue && x.Avisar.Value && x.Error == 0 && x.FechaFin > now).OrderBy(x => x.FechaFin);
 
             string[] titulos = new string[]
             {
@@ -394,7 +394,7 @@ namespace Servicio_Contratas
 
             List<string> campos = new List<string>();
 
-            foreach (var item in emps)
+            foreach (var item in docsAvisar)
             {
                 var img = db.CTT_Imagens.FirstOrDefault(x => x.ID == item.IDImagen);
 
@@ -448,8 +448,8 @@ namespace Servicio_Contratas
         {
             StringBuilder result = new StringBuilder();
 
-            var emps = docs.Where(x => x.IDEmpresa == idemp && x.FechaFin > DateTime.Today).OrderByDescending(x => x.Orden);
-            var rehz = emps.Where(x => x.IDEstado == -5);
+            var docsEmpresa = docs.Where(x => x.IDEmpresa == idemp && x.FechaFin > DateTime.Today).OrderByDescending(x => x.Orden);
+            var rehusados = docsEmpresa.Where(x => x.IDEstado == -5);
 
             string[] titulos = new string[]
             {
@@ -458,7 +458,7 @@ namespace Servicio_Contratas
 
             List<string> campos = new List<string>();
 
-            foreach (var item in rehz)
+            foreach (var item in rehusados)
             {
                 var img = db.CTT_Imagens.FirstOrDefault(x => x.ID == item.IDImagen);
 
@@ -475,7 +475,7 @@ namespace Servicio_Contratas
                 // Counts documents of the same entity, type and Vigente value with a lower Orden
                 // that are error-free or rejected. The rejection is reported only when there are
                 // none.
-                var vigente = emps.Count(x => x.IDEntidad == item.IDEntidad && x.IDTipoDoc == item.IDTipoDoc && x.Vigente == item.Vigente && (x.Error == 0 || x.IDEstado == -5) && x.Orden < item.Orden);
+                var vigente = docsEmpresa.Count(x => x.IDEntidad == item.IDEntidad && x.IDTipoDoc == item.IDTipoDoc && x.Vigente == item.Vigente && (x.Error == 0 || x.IDEstado == -5) && x.Orden < item.Orden);
 
                 if (vigente == 0)
                 {

@@ -50,33 +50,33 @@ namespace Servicio_Contratas
             using (DbCommand command = conn.CreateCommand())
             {
                 command.CommandText = "SELECT u.id, u.email,e .IdEmpresa FROM AspNetUsers u, AspNetUserEmpresas e WHERE u.Id = e.ApplicationUser_Id AND e.IdEmpresa = " + idEmpresa;
-                DbDataReader r = command.ExecuteReader();
+                DbDataReader lector = command.ExecuteReader();
                 try
                 {
-                    if (r.HasRows)
+                    if (lector.HasRows)
                     {
-                        while (r.Read())
+                        while (lector.Read())
                         {
                             // A NULL email comes back as DBNull, whose ToString is empty, so NULL
                             // and blank addresses are both skipped.
-                            if (String.IsNullOrEmpty(r[1].ToString()) == false)
+                            if (String.IsNullOrEmpty(lector[1].ToString()) == false)
                             {
                                 // The separator goes before every address except the first, so two
                                 // addresses give "a;b" with no trailing ';'. No rows give an empty
                                 // string.
                                 if (sb.Length != 0) sb.Append(";");
-                                sb.Append(r[1].ToString());
+                                sb.Append(lector[1].ToString());
                             }
                         }
                     }
                     // The reader is closed on both the success and the error path so the shared
                     // connection can run its next command. The connection itself stays open.
-                    r.Close();
+                    lector.Close();
                     return sb.ToString();
                 }
                 catch (Exception)
                 {
-                    r.Close();
+                    lector.Close();
                     throw;
                 }
             }
@@ -100,29 +100,29 @@ namespace Servicio_Contratas
             {
                 command.CommandText = "SELECT u.id, u.email FROM AspNetUsers u WHERE u.id NOT IN " +
                 " (SELECT ApplicationUser_Id FROM AspNetUserEmpresas) AND u.Email != 'admin@admin.com'";
-                DbDataReader r = null;
+                DbDataReader lector = null;
                 try
                 {
-                    r = command.ExecuteReader();
+                    lector = command.ExecuteReader();
 
-                    if (r.HasRows)
+                    if (lector.HasRows)
                     {
-                        while (r.Read())
+                        while (lector.Read())
                         {
-                            if (String.IsNullOrEmpty(r[1].ToString()) == false)
+                            if (String.IsNullOrEmpty(lector[1].ToString()) == false)
                             {
                                 // Duplicates are kept. With no matching rows the list is empty,
                                 // not null.
-                                admins.Add(r[1].ToString());
+                                admins.Add(lector[1].ToString());
                             }
                         }
                     }
-                    r.Close();
+                    lector.Close();
                     return admins;
                 }
                 catch
                 {
-                    r.Close();
+                    lector.Close();
                     throw;
                 }
             }
