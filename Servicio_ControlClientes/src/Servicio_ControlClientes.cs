@@ -93,50 +93,50 @@ namespace Servicio_ControlClientes
         {
             var destinos = eventoUsuario.Destinos;
             var excepciones = eventoUsuario.Excepciones;
-            var r = new List<Cliente>();
+            var clientes = new List<Cliente>();
             foreach (var destino in destinos)
             {
                 if (destino is PGDestino_Usuario)
                 {
-                    r.AddRange(_Clientes.Values.Where(c => c.IDUsuario == (destino as PGDestino_Usuario).IDUsuario));
+                    clientes.AddRange(_Clientes.Values.Where(c => c.IDUsuario == (destino as PGDestino_Usuario).IDUsuario));
                 }
                 else if (destino is PGDestino_Perfil)
                 {
-                    r.AddRange(_Clientes.Values.Where(c => c.Perfiles.Contains((destino as PGDestino_Perfil).IDPerfil)));
+                    clientes.AddRange(_Clientes.Values.Where(c => c.Perfiles.Contains((destino as PGDestino_Perfil).IDPerfil)));
                 }
                 else if (destino is PGDestino_IP)
                 {
-                    r.AddRange(_Clientes.Values.Where(c => c.Direccion == (destino as PGDestino_IP).Direccion));
+                    clientes.AddRange(_Clientes.Values.Where(c => c.Direccion == (destino as PGDestino_IP).Direccion));
                 }
                 else if (destino is PGDestino_Todos)
                 {
-                    r.AddRange(_Clientes.Values);
+                    clientes.AddRange(_Clientes.Values);
                 }
                 else if (destino is PGDestino_PCCliente)
                 {
-                    r.AddRange(_Clientes.Values.Where(c => c.IDRecurso == (destino as PGDestino_PCCliente).IDPCCliente));
+                    clientes.AddRange(_Clientes.Values.Where(c => c.IDRecurso == (destino as PGDestino_PCCliente).IDPCCliente));
                 }
             }
             foreach (var excepcion in excepciones)
             {
                 if (excepcion is PGDestino_Usuario)
                 {
-                    r.RemoveAll(c => c.IDUsuario == (excepcion as PGDestino_Usuario).IDUsuario);
+                    clientes.RemoveAll(c => c.IDUsuario == (excepcion as PGDestino_Usuario).IDUsuario);
                 }
                 if (excepcion is PGDestino_Perfil)
                 {
-                    r.RemoveAll(c => c.Perfiles.Contains((excepcion as PGDestino_Perfil).IDPerfil));
+                    clientes.RemoveAll(c => c.Perfiles.Contains((excepcion as PGDestino_Perfil).IDPerfil));
                 }
                 if (excepcion is PGDestino_IP)
                 {
-                    r.RemoveAll(c => c.Direccion == (excepcion as PGDestino_IP).Direccion);
+                    clientes.RemoveAll(c => c.Direccion == (excepcion as PGDestino_IP).Direccion);
                 }
                 if (excepcion is PGDestino_PCCliente)
                 {
-                    r.RemoveAll(c => c.IDRecurso == (excepcion as PGDestino_PCCliente).IDPCCliente);
+                    clientes.RemoveAll(c => c.IDRecurso == (excepcion as PGDestino_PCCliente).IDPCCliente);
                 }
             }
-            return r.Distinct().ToList();
+            return clientes.Distinct().ToList();
         }
 
 

@@ -31,7 +31,7 @@ namespace Servicio_ControlClientes
 
             //se ponen varios intentos de escuhar en el puerto por si el proceso anterior no ha liberado todavía el puerto
             Exception ex = null;
-            int i = 0;
+            int intentosFallidos = 0;
             for (int j = 0; j < 20; j++)
             {
                 ex = null;
@@ -41,7 +41,7 @@ namespace Servicio_ControlClientes
                 }
                 catch (Exception e)
                 {
-                    i++;
+                    intentosFallidos++;
                     ex = e;
                     Thread.Sleep(500);
                     continue;
