@@ -462,37 +462,37 @@ namespace Servicio_NotificacionDeInformes
                     if (emailConfiguracion.Destinos.Count == 0 && emailConfiguracion.DestinosBCC.Count == 0 && emailConfiguracion.DestinosCC.Count == 0)
                         return; //Nada que enviar                    
 
-                    MailMessage smtp = new MailMessage();
-                    smtp.From = new MailAddress(cfgNucleo.UsuarioEmailOrigen, cfgNucleo.UsuarioEmailOrigen);
-                    smtp.BodyEncoding = UTF8Encoding.UTF8;
-                    smtp.IsBodyHtml = true;
+                    MailMessage correo = new MailMessage();
+                    correo.From = new MailAddress(cfgNucleo.UsuarioEmailOrigen, cfgNucleo.UsuarioEmailOrigen);
+                    correo.BodyEncoding = UTF8Encoding.UTF8;
+                    correo.IsBodyHtml = true;
 
                     foreach (string destinoBCC in emailConfiguracion.DestinosBCC)
-                        smtp.Bcc.Add(destinoBCC);
+                        correo.Bcc.Add(destinoBCC);
 
                     foreach (string destinoCC in emailConfiguracion.DestinosCC)
-                        smtp.CC.Add(destinoCC);
+                        correo.CC.Add(destinoCC);
 
                     foreach (string destino in emailConfiguracion.Destinos)
-                        smtp.To.Add(destino);
+                        correo.To.Add(destino);
 
                     foreach (Adjunto adjunto in emailConfiguracion.Adjuntos)
                     {
                         // Each attachment is read from its byte array through a new MemoryStream.
-                        smtp.Attachments.Add(new System.Net.Mail.Attachment(new MemoryStream(adjunto.Datos), adjunto.Nombre, adjunto.TipoMIME));
+                        correo.Attachments.Add(new System.Net.Mail.Attachment(new MemoryStream(adjunto.Datos), adjunto.Nombre, adjunto.TipoMIME));
                     }
 
-                    smtp.Subject = emailConfiguracion.Asunto;
-                    smtp.Body = emailConfiguracion.Cuerpo;
+                    correo.Subject = emailConfiguracion.Asunto;
+                    correo.Body = emailConfiguracion.Cuerpo;
 
                     // When requested, the standard do-not-reply footer is appended after the
                     // supplied body.
                     if (emailConfiguracion.IncluirPieEstandar)
                     {//Añadimos el pie habitual para los emails
-                        smtp.Body += "<P>";
-                        smtp.Body += "____________________________________________________________________";
-                        smtp.Body += "<BR>" + "(" + Properties.Resources.Servicio_NotificacionDeInformes_NoResponderEsteMensajeHaSidoEnviadoDeManeraAut_Etc + ")</BR>";
-                        smtp.Body += "</P>";
+                        correo.Body += "<P>";
+                        correo.Body += "____________________________________________________________________";
+                        correo.Body += "<BR>" + "(" + Properties.Resources.Servicio_NotificacionDeInformes_NoResponderEsteMensajeHaSidoEnviadoDeManeraAut_Etc + ")</BR>";
+                        correo.Body += "</P>";
                     }
 
                     //Configuro el cliente SMTP
@@ -513,7 +513,7 @@ namespace Servicio_NotificacionDeInformes
                         oSmtpClient.Credentials = new System.Net.NetworkCredential(cfgNucleo.UsuarioServidorSMTP, cfgNucleo.PasswordEmailOrigen);
                     }
 
-                    oSmtpClient.Send(smtp);
+                    oSmtpClient.Send(correo);
                 }
                 catch (Exception ex)
                 {
@@ -532,18 +532,18 @@ namespace Servicio_NotificacionDeInformes
         {
             PGConfiguracionNucleo cfgNucleo = PGConfiguracionNucleo.DeBD();
 
-            using (MailMessage m = new MailMessage())
+            using (MailMessage correo = new MailMessage())
             {
-                m.BodyEncoding = UTF8Encoding.UTF8;
-                m.IsBodyHtml = true;
+                correo.BodyEncoding = UTF8Encoding.UTF8;
+                correo.IsBodyHtml = true;
 
                 // The display name is fixed, while the address comes from the core configuration.
-                m.From = new MailAddress(cfgNucleo.UsuarioEmailOrigen, "FENBENIA");
+                correo.From = new MailAddress(cfgNucleo.UsuarioEmailOrigen, "FENBENIA");
 
                 foreach (string destino in destinos)
-                    m.Bcc.Add(destino);
+                    correo.Bcc.Add(destino);
 
-                m.Subject = "Qualeto, " + Properties.Resources.Servicio_NotificacionDeInformes_InformeDeResultados + ": ";
+                correo.Subject = "Qualeto, " + Properties.Resources.Servicio_NotificacionDeInformes_InformeDeResultados + ": ";
 
                 string periodo = "";
                 // The label is chosen by the window length in days. 1 means a day and 7 means a
@@ -560,16 +560,16 @@ namespace Servicio_NotificacionDeInformes
                 else
                     periodo = Properties.Resources.PalabraPeriodo + ": " + cfg.FechaInicio.ToString("dd-MMMM-yyyy") + " <--> " + cfg.FechaFin.ToString("dd-MMMM-yyyy");
 
-                m.Subject += periodo;
+                correo.Subject += periodo;
 
                 string strMensaje = Properties.ResourcesHTML.HTML_InicioDocumento;
-                m.Body = "";
+                correo.Body = "";
                 strMensaje = strMensaje.Replace("@@Titulo", Properties.Resources.Titulo);
                 strMensaje = strMensaje.Replace("@@PalabraCentro", Properties.Resources.PalabraCentro);
                 strMensaje = strMensaje.Replace("@@Centro", cfgNucleo.NombreCentro);
                 strMensaje = strMensaje.Replace("@@PalabraPeriodo", Properties.Resources.PalabraPeriodo);
                 strMensaje = strMensaje.Replace("@@Periodo", periodo);
-                m.Body = m.Body + strMensaje;
+                correo.Body = correo.Body + strMensaje;
 
                 // Every subclass of InformeDeServicioNotificacion is created by reflection, so
                 // each needs a public parameterless constructor. Its results are added to the body
@@ -583,20 +583,20 @@ namespace Servicio_NotificacionDeInformes
                     string strModulo = Properties.ResourcesHTML.HTML_Modulo;
                     strModulo = strModulo.Replace("@@Modulo", informe.Titulo);
 
-                    m.Body = m.Body + Properties.ResourcesHTML.HTML_LineaEnBlanco;
-                    m.Body = m.Body + strModulo;
+                    correo.Body = correo.Body + Properties.ResourcesHTML.HTML_LineaEnBlanco;
+                    correo.Body = correo.Body + strModulo;
 
 
                     // Each result fills one row template with its title, value and comment.
-                    foreach (PAComun.Clases.Areas.Servicios.Servicio_NotificacionDeInformes.Clases.InformeDeServicioNotificacion.Resultado r in informe.Generar(cfg))
+                    foreach (PAComun.Clases.Areas.Servicios.Servicio_NotificacionDeInformes.Clases.InformeDeServicioNotificacion.Resultado resultado in informe.Generar(cfg))
                     {
 
                         string strResultado = Properties.ResourcesHTML.HTML_Resultado;
-                        strResultado = strResultado.Replace("@@Resultado", r.Titulo);
-                        strResultado = strResultado.Replace("@@Total", r.Valor);
-                        strResultado = strResultado.Replace("@@Comentario", r.Comentario);
+                        strResultado = strResultado.Replace("@@Resultado", resultado.Titulo);
+                        strResultado = strResultado.Replace("@@Total", resultado.Valor);
+                        strResultado = strResultado.Replace("@@Comentario", resultado.Comentario);
 
-                        m.Body = m.Body + strResultado;
+                        correo.Body = correo.Body + strResultado;
                     }
 
                 }
@@ -604,8 +604,8 @@ namespace Servicio_NotificacionDeInformes
                 string strPie = Properties.ResourcesHTML.HTML_FinDocumento;
                 strPie = strPie.Replace("@@Pie", Properties.Resources.Pie + pie);
 
-                m.Body = m.Body + Properties.ResourcesHTML.HTML_LineaEnBlanco;
-                m.Body = m.Body + strPie;
+                correo.Body = correo.Body + Properties.ResourcesHTML.HTML_LineaEnBlanco;
+                correo.Body = correo.Body + strPie;
 
                 // This path always sends without SSL and uses the SMTP user name, whatever the
                 // host. An exception here goes up to ProcesarEnvioInformes, which logs it, and any
@@ -617,7 +617,7 @@ namespace Servicio_NotificacionDeInformes
                     oSmtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
                     oSmtpClient.Credentials = new System.Net.NetworkCredential(cfgNucleo.UsuarioServidorSMTP, cfgNucleo.PasswordEmailOrigen);
 
-                    oSmtpClient.Send(m);
+                    oSmtpClient.Send(correo);
                 }
             }
         }
@@ -628,27 +628,27 @@ namespace Servicio_NotificacionDeInformes
         /// </summary>
         private void EnviarInforme(PGConfiguracionNucleo cfgNucleo, MailAddress origen, List<string> destinos, string asunto, string body, string pie, List<Attachment> adjuntos)
         {
-            using (MailMessage m = new MailMessage())
+            using (MailMessage correo = new MailMessage())
             {
                 try
                 {
-                    m.BodyEncoding = UTF8Encoding.UTF8;
-                    m.IsBodyHtml = true;
+                    correo.BodyEncoding = UTF8Encoding.UTF8;
+                    correo.IsBodyHtml = true;
 
-                    m.From = origen;
+                    correo.From = origen;
 
                     foreach (string destino in destinos)
-                        m.To.Add(destino);
+                        correo.To.Add(destino);
 
-                    m.Subject = asunto;
+                    correo.Subject = asunto;
 
-                    m.Body = body;
+                    correo.Body = body;
 
                     if (adjuntos.Count > 0)
                     {
                         foreach (Attachment attAdjunto in adjuntos)
                         {
-                            m.Attachments.Add(attAdjunto);
+                            correo.Attachments.Add(attAdjunto);
                         }
                     }
 
@@ -669,7 +669,7 @@ namespace Servicio_NotificacionDeInformes
                             oSmtpClient.Credentials = new System.Net.NetworkCredential(cfgNucleo.UsuarioServidorSMTP, cfgNucleo.PasswordEmailOrigen);
                         }
 
-                        oSmtpClient.Send(m);
+                        oSmtpClient.Send(correo);
                     }
                 }
                 catch (Exception ex)
@@ -915,8 +915,8 @@ namespace Servicio_NotificacionDeInformes
                                 // it anywhere.
                                 string nombreFichero = nombreCompone[0] + fechaAdd + ((informe.NombreFichero.Contains(".csv")) ? (String.Empty) : (".csv"));
 
-                                ExportarACSV excr = new ExportarACSV();
-                                excr.GardarSecuenciaBytesComoFichero(informe.RutaFichero, nombreFichero, informeCSV);
+                                ExportarACSV exportador = new ExportarACSV();
+                                exportador.GardarSecuenciaBytesComoFichero(informe.RutaFichero, nombreFichero, informeCSV);
                             }
                         } catch (Exception ex2) {
                             PGLog.LogError("Error guardando en fichero el informe " + informe.InformeAEnviar, ex2);
