@@ -212,7 +212,7 @@ namespace Servicio_ProcesamientoFichajes
                                 // 00:00 plus 480 gives 08:00.
                                 DateTime fechaTeorica = fechaFichaje.AddMinutes(fichajeTeorico.Minutos);
 
-                                string texto = string.Format(Resources.Servicio_ProcesamientoFichajes_FichaEl1EstabaConfiguradaSuNotificacion, (object)trabajador.NombreCompleto, (object)fechaTeorica.ToString("dd/MM/yyyy HH:mm"));
+                                string texto = string.Format(Resources.Servicio_ProcesamientoFichajes_FichaEl1EstabaConfiguradaSuNotificacion, trabajador.NombreCompleto, fechaTeorica.ToString("dd/MM/yyyy HH:mm"));
 
 
                                 // Type 1 covers a real punch that does not match its theoretical
@@ -229,7 +229,7 @@ namespace Servicio_ProcesamientoFichajes
                                     continue;
                                 DateTime fechaFicada = fichajeReal.Fecha;
 
-                                string texto = string.Format(Resources.Servicio_ProcesamientoFichajes_FichaEl1UnaIncidenciaDeTipo2, (object)trabajador.NombreCompleto, (object)fechaFicada.ToString("dd/MM/yyyy HH:mm"), (object)tipoFicada.Descripcion);
+                                string texto = string.Format(Resources.Servicio_ProcesamientoFichajes_FichaEl1UnaIncidenciaDeTipo2, trabajador.NombreCompleto, fechaFicada.ToString("dd/MM/yyyy HH:mm"), tipoFicada.Descripcion);
 
 
                                 // Type 2 covers a manual punch with an incidence and no
@@ -248,7 +248,7 @@ namespace Servicio_ProcesamientoFichajes
                                     fichajeTeorico = (PREA_FichajeTeorico)((FichajeReal)fichajeProcesado.Teorico).Parametro;
                                 DateTime fechaTeorica = fichajeReal.Fecha;
 
-                                string texto = string.Format(Resources.Servicio_ProcesamientoFichajes_FichaEl1DeFormaIncoherente, (object)trabajador.NombreCompleto, (object)fechaTeorica.ToString("dd/MM/yyyy HH:mm"));
+                                string texto = string.Format(Resources.Servicio_ProcesamientoFichajes_FichaEl1DeFormaIncoherente, trabajador.NombreCompleto, fechaTeorica.ToString("dd/MM/yyyy HH:mm"));
                                 // Type 4 covers an incoherent punch; the theoretical punch may be
                                 // null here.
                                 eventosNotificaciones = _Notificador.GetNotificaciones(4, fichajeTeorico, fichajeReal, texto);
@@ -275,7 +275,7 @@ namespace Servicio_ProcesamientoFichajes
                                         // With 15 and an 08:00 entry, it fires from 08:15.
                                         if (difMinutos.TotalMinutes >= numMinutosReloj)
                                         {
-                                            string texto = string.Format(Resources.Servicio_ProcesamientoFichajes_SeEsperabaSuEntradaALas1, (object)trabajador.NombreCompleto, (object)fechaTeorica.ToString("dd/MM/yyyy HH:mm"));
+                                            string texto = string.Format(Resources.Servicio_ProcesamientoFichajes_SeEsperabaSuEntradaALas1, trabajador.NombreCompleto, fechaTeorica.ToString("dd/MM/yyyy HH:mm"));
                                             // Type 5 covers an entry that is still pending.
                                             eventosNotificaciones = _Notificador.GetNotificaciones(5, fichajeTeorico, null, texto);
                                         }
@@ -293,7 +293,7 @@ namespace Servicio_ProcesamientoFichajes
                                 DateTime fechaTeorica = fichajeTeorico.Fecha;
                                 DateTime fechaFichaje = fechaTeorica.AddMinutes(fichajeTeorico.Minutos);
 
-                                string texto = string.Format(Resources.Servicio_ProcesamientoFichajes_NoFichoEl1, (object)trabajador.NombreCompleto, (object)fechaFichaje.ToString("dd/MM/yyyy HH:mm"));
+                                string texto = string.Format(Resources.Servicio_ProcesamientoFichajes_NoFichoEl1, trabajador.NombreCompleto, fechaFichaje.ToString("dd/MM/yyyy HH:mm"));
                                 // Type 3 covers a missing punch.
                                 eventosNotificaciones = _Notificador.GetNotificaciones(3, fichajeTeorico, null, texto);
                             }
