@@ -54,12 +54,12 @@ namespace Servicio_SincroHora
         {
             byte[] Datos = new byte[1024];
 
-            Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, true);
+            Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, true);
             try
             {
                 // On bind failure the thread asks the server to stop this service and ends.
-                s.Bind(new IPEndPoint(IPAddress.Any, 12321));
+                socket.Bind(new IPEndPoint(IPAddress.Any, 12321));
             }
             catch
             {
@@ -77,7 +77,7 @@ namespace Servicio_SincroHora
             while (!_Salir)
             {
                 List<Socket> sockets = new List<Socket>();
-                sockets.Add(s);
+                sockets.Add(socket);
 
                 // Waits at most 100 ms (the value is in microseconds), so _Salir is checked well
                 // within the 2 s join. Select empties the list when nothing arrived, so the list
@@ -92,7 +92,7 @@ namespace Servicio_SincroHora
                     // serving.
                     try
                     {
-                        int recibidos = s.ReceiveFrom(Datos, ref HostRemoto);
+                        int recibidos = socket.ReceiveFrom(Datos, ref HostRemoto);
 
                         // Only a 48-byte request whose first byte is 27 gets an answer, and 28 is
                         // written back in its place. Other datagrams are read and dropped.
@@ -127,7 +127,7 @@ namespace Servicio_SincroHora
 
                             // The same buffer and length are sent back, so all bytes except 0 and
                             // 40 to 43 are echoed unchanged to the sender.
-                            s.SendTo(Datos, recibidos, SocketFlags.None, HostRemoto);
+                            socket.SendTo(Datos, recibidos, SocketFlags.None, HostRemoto);
 
                             // Invoke blocks until the UI thread has updated the grid with the
                             // server's time and the terminal's.
@@ -143,7 +143,7 @@ namespace Servicio_SincroHora
                 }
             }
 
-            s.Close();
+            socket.Close();
         }
 
         protected override void OnIniciar()
