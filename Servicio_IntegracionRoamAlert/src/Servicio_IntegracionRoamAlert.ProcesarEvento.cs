@@ -14,7 +14,7 @@ using static Servicio_IntegracionRoamAlert.BusRoamAlert;
 
 namespace Servicio_IntegracionRoamAlert
 {
-    /// <summary>What the subscribed events do (the first commit has no OnProcesarEvento), and the names that TriangularTag (.6) reads.</summary>
+    /// <summary>What the subscribed events do, and the names that TriangularTag reads.</summary>
     public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
     {
         /// <summary>Seconds a tag last seen by a WTR (an exit; placing it there takes a few seconds more) may go unseen before it counts as outside the centre.</summary>
@@ -135,7 +135,7 @@ namespace Servicio_IntegracionRoamAlert
             fuera.ForEach(GenerarAlarmaFueraCentro);
         }
 
-        /// <summary>A wandering person's UHF tag read by an antenna (part 024): the person's virtual location tag (made when missing) is placed at the antenna.</summary>
+        /// <summary>A wandering person's UHF tag read by an antenna: the person's virtual location tag (made when missing) is placed at the antenna.</summary>
         private void TagUHFEnCampo(TagUHFEnCampoEventArgs uhf)
         {
             using (BDDataContext dc = new BDDataContext())
