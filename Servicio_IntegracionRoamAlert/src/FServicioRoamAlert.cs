@@ -1138,11 +1138,11 @@ namespace Servicio_IntegracionRoamAlert
                     Servicio_IntegracionRoamAlert.Receiver rec = (Servicio as Servicio_IntegracionRoamAlert).Receivers.FirstOrDefault(x => x.ID == pot.Receiver);
                     if (rec != null && rec.AprenderPotenciaMaxima)
                     {
-                        int? num = rec.PotenciaMaxima;
+                        int? potenciaMaxima = rec.PotenciaMaxima;
                         // The stored maximum only rises while learning is on. A null maximum is
                         // never replaced here, so learning starts only from a value already set,
                         // for example the 0 written by Reset.
-                        if (num != null && num.Value <= pot.RSSI)
+                        if (potenciaMaxima != null && potenciaMaxima.Value <= pot.RSSI)
                         {
                             rec.PotenciaMaxima = pot.RSSI;
                             SetPotenciaMaxima(rec.ID, rec.PotenciaMaxima.Value);
@@ -2001,7 +2001,7 @@ namespace Servicio_IntegracionRoamAlert
                 if (ofd.ShowDialog() == DialogResult.OK)
                 {
                     //Verificar que el fw corresponde al instrumento seleccionado
-                    Firmware fw = Firmware.GetirmwareFromFile(ofd.FileName, idTipo);
+                    Firmware fw = Firmware.GetFirmwareFromFile(ofd.FileName, idTipo);
                     if (fw == null)
                         return;
 

@@ -15,9 +15,9 @@ namespace Servicio_IntegracionRoamAlert
 			get
 			{
 				// High byte is major, low byte minor: 0x0203 gives "02.03".
-				int num = (_Version >> 8) & 0xFF;
-				int num2 = _Version & 0xFF;
-				return num.ToString("D2") + "." + num2.ToString("D2");
+				int mayor = (_Version >> 8) & 0xFF;
+				int menor = _Version & 0xFF;
+				return mayor.ToString("D2") + "." + menor.ToString("D2");
 			}
 		}
 
@@ -29,14 +29,14 @@ namespace Servicio_IntegracionRoamAlert
 		/// Reads the whole file, builds the parser for the device type and rejects a mismatching
 		/// type. Returns null after showing a message box on any parse or type error.
 		/// </summary>
-		public static Firmware GetirmwareFromFile(string file, int idDeviceType)
+		public static Firmware GetFirmwareFromFile(string file, int idDeviceType)
 		{
-			byte[] array = null;
+			byte[] contenido = null;
 			using (FileStream input = new FileStream(file, FileMode.Open, FileAccess.Read))
 			{
 				BinaryReader binaryReader = new BinaryReader(input);
-				long num = new FileInfo(file).Length;
-				array = binaryReader.ReadBytes((int)num);
+				long longitud = new FileInfo(file).Length;
+				contenido = binaryReader.ReadBytes((int)longitud);
 				binaryReader.Close();
 				input.Close();
 			}
@@ -47,7 +47,7 @@ namespace Servicio_IntegracionRoamAlert
 			{
 				try
 				{
-					firmware = new Firmware_LPC(array, file);
+					firmware = new Firmware_LPC(contenido, file);
 				}
 				catch (Exception ex)
 				{
@@ -64,11 +64,11 @@ namespace Servicio_IntegracionRoamAlert
 			{
 				try
 				{
-					firmware = new FirmwareFenbenia(array, file);
+					firmware = new FirmwareFenbenia(contenido, file);
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					PGMessageBox.Error(ex2.Message);
+					PGMessageBox.Error(ex.Message);
 					return null;
 				}
 				if (firmware.IdDeviceType != idDeviceType)

@@ -69,25 +69,25 @@ namespace Servicio_IntegracionRoamAlert
 			errorMessage = "";
 			// Little-endian 32-bit value at offset 256, minus 3072, gives the file offset of the
 			// header.
-			uint num = base.FW[259];
-			num = (num << 8) | base.FW[258];
-			num = (num << 8) | base.FW[257];
-			num = (num << 8) | base.FW[256];
-			num -= 3072;
+			uint posicionCabecera = base.FW[259];
+			posicionCabecera = (posicionCabecera << 8) | base.FW[258];
+			posicionCabecera = (posicionCabecera << 8) | base.FW[257];
+			posicionCabecera = (posicionCabecera << 8) | base.FW[256];
+			posicionCabecera -= 3072;
 			// Subtraction is unsigned, so a stored value below 3072 wraps to a large number and is
-			// rejected here. The header reads up to num + 7, which this check alone does not
+			// rejected here. The header reads up to posicionCabecera + 7, which this check alone does not
 			// bound.
-			if ((long)(ulong)num >= base.FW.Length)
+			if ((long)(ulong)posicionCabecera >= base.FW.Length)
 			{
 				errorMessage = "La longitud del fichero de firmware no es correcta";
 				return false;
 			}
-			int num2 = base.FW[num + 7] << 8 | base.FW[num + 6];
-			if (num2 == 3)
+			int codigoTipo = base.FW[posicionCabecera + 7] << 8 | base.FW[posicionCabecera + 6];
+			if (codigoTipo == 3)
 			{
 				base.IdDeviceType = 32;
 			}
-			else if (num2 == 9)
+			else if (codigoTipo == 9)
 			{
 				base.IdDeviceType = 34;
 			}
@@ -97,22 +97,22 @@ namespace Servicio_IntegracionRoamAlert
 				return false;
 			}
 			// Version is little-endian here, unlike Firmware_LPC.
-			base._Version = (base.FW[num + 5] << 8) | base.FW[num + 4];
+			base._Version = (base.FW[posicionCabecera + 5] << 8) | base.FW[posicionCabecera + 4];
 			// The four signature bytes are checked after IdDeviceType and _Version are set; a bad
 			// signature returns false with an empty errorMessage.
-			if (base.FW[num] != 78)
+			if (base.FW[posicionCabecera] != 78)
 			{
 				return false;
 			}
-			if (base.FW[num + 1] != 69)
+			if (base.FW[posicionCabecera + 1] != 69)
 			{
 				return false;
 			}
-			if (base.FW[num + 2] != 88)
+			if (base.FW[posicionCabecera + 2] != 88)
 			{
 				return false;
 			}
-			if (base.FW[num + 3] != 55)
+			if (base.FW[posicionCabecera + 3] != 55)
 			{
 				return false;
 			}

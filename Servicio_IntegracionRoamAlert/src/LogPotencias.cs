@@ -57,21 +57,21 @@ namespace Servicio_IntegracionRoamAlert
 		{
 			// Column set is the sorted union of antennas seen in any row, so every row has the
 			// same columns.
-			List<uint> list = new List<uint>();
+			List<uint> antenas = new List<uint>();
 			foreach (KeyValuePair<DateTime, List<FilaLogPotencia>> listaPotencia in ListaPotencias)
 			{
-				list.AddRange(listaPotencia.Value.Select((FilaLogPotencia x) => x.Antena));
+				antenas.AddRange(listaPotencia.Value.Select((FilaLogPotencia x) => x.Antena));
 			}
-			list = list.Distinct().OrderBy((uint x) => x).ToList();
+			antenas = antenas.Distinct().OrderBy((uint x) => x).ToList();
 			ExportarACSV exportarACSV = new ExportarACSV();
 			exportarACSV.NuevaFila();
 			exportarACSV.NuevoCampo("TAG");
 			exportarACSV.NuevoCampo("Fecha");
-			foreach (uint item in list)
+			foreach (uint idAntena in antenas)
 			{
 				// Cast to int before hex formatting; antenna ids above int.MaxValue would print as
 				// negative two's-complement hex.
-				int r = (int)item;
+				int r = (int)idAntena;
 				exportarACSV.NuevoCampo(r.ToString("X6"));
 			}
 			foreach (KeyValuePair<DateTime, List<FilaLogPotencia>> listaPotencia2 in ListaPotencias.OrderBy((KeyValuePair<DateTime, List<FilaLogPotencia>> x) => x.Key))
@@ -80,9 +80,9 @@ namespace Servicio_IntegracionRoamAlert
 				exportarACSV.NuevoCampo(Tag.ToString("X6"));
 				exportarACSV.NuevoCampo(listaPotencia2.Key.ToString("HH:mm:ss"));
 				List<FilaLogPotencia> value = listaPotencia2.Value;
-				foreach (uint item2 in list)
+				foreach (uint idAntena in antenas)
 				{
-					int antena = (int)item2;
+					int antena = (int)idAntena;
 					// An antenna missing from a row is written as 0; if one appears twice in a row
 					// only the first reading is used.
 					FilaLogPotencia filaLogPotencia = value.FirstOrDefault((FilaLogPotencia x) => x.Antena == antena);

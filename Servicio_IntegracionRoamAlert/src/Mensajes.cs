@@ -158,22 +158,22 @@ namespace Servicio_IntegracionRoamAlert
 		{
 			// Fixed 137-byte frame: 9 header bytes and 128 data bytes; bloque must hold at least
 			// 128 bytes or the copy throws.
-			byte[] array = new byte[137];
-			array[0] = 137;
-			array[1] = 36;
-			array[2] = 0;
-			array[3] = (byte)((nSerie >> 16) & 0xFF);
-			array[4] = (byte)((nSerie >> 8) & 0xFF);
-			array[5] = (byte)(nSerie & 0xFF);
-			array[6] = nMensaje;
+			byte[] mensaje = new byte[137];
+			mensaje[0] = 137;
+			mensaje[1] = 36;
+			mensaje[2] = 0;
+			mensaje[3] = (byte)((nSerie >> 16) & 0xFF);
+			mensaje[4] = (byte)((nSerie >> 8) & 0xFF);
+			mensaje[5] = (byte)(nSerie & 0xFF);
+			mensaje[6] = nMensaje;
 			// Only the low byte of paquetesFaltan is sent.
-			array[7] = (byte)paquetesFaltan;
-			array[8] = 0;
+			mensaje[7] = (byte)paquetesFaltan;
+			mensaje[8] = 0;
 			for (int i = 0; i < 128; i++)
 			{
-				array[i + 9] = bloque[i];
+				mensaje[i + 9] = bloque[i];
 			}
-			return array;
+			return mensaje;
 		}
 
 		internal static byte[] MensajeLeerConfigNX0950(int contador, byte direccion)
@@ -210,23 +210,23 @@ namespace Servicio_IntegracionRoamAlert
 		internal static byte[] MensajeUpdateBloqueSectorNX036x(byte direccion, int offset, byte[] bloque)
 		{
 			// The length byte wraps above 255, so bloque must stay at or below 248 bytes.
-			byte[] array = new byte[7 + bloque.Length];
-			array[0] = (byte)(7 + bloque.Length);
-			array[1] = 52;
-			array[2] = direccion;
-			array[3] = 88;
+			byte[] mensaje = new byte[7 + bloque.Length];
+			mensaje[0] = (byte)(7 + bloque.Length);
+			mensaje[1] = 52;
+			mensaje[2] = direccion;
+			mensaje[3] = 88;
 			// NX036x frames carry offset, CRC and length little-endian, unlike the big-endian
 			// serial in NX0950 frames.
-			array[4] = (byte)(offset & 0xFF);
-			array[5] = (byte)((offset >> 8) & 0xFF);
+			mensaje[4] = (byte)(offset & 0xFF);
+			mensaje[5] = (byte)((offset >> 8) & 0xFF);
 			// Length in 32-bit words: a 128-byte block gives 32; a length that is not a multiple
 			// of 4 is truncated.
-			array[6] = (byte)(bloque.Length / 4);
+			mensaje[6] = (byte)(bloque.Length / 4);
 			for (int i = 0; i < bloque.Length; i++)
 			{
-				array[7 + i] = bloque[i];
+				mensaje[7 + i] = bloque[i];
 			}
-			return array;
+			return mensaje;
 		}
 
 		internal static byte[] MensajePedirCRCFirmwareNX036x(byte direccion, int offset, uint crc)

@@ -142,10 +142,10 @@ namespace Servicio_IntegracionRoamAlert
             // next call.
             for (int i = 0; i < bytesToRead; i++)
             {
-                byte num3 = (byte) this.ReadByte();
+                byte dato = (byte) this.ReadByte();
                 if (buffer != null)
                 {
-                    buffer[i] = num3;
+                    buffer[i] = dato;
                 }
             }
             // Null when nothing was queued.

@@ -49,7 +49,7 @@ namespace Servicio_IntegracionRoamAlert
         {
             int filelen = fileBuf.Length;
             byte versionHW = fileBuf[769];
-            byte flag = fileBuf[770];
+            byte subVersionHW = fileBuf[770];
             byte[] mensaje;
             byte[] respuesta;
             int timeout = 1500;
@@ -94,9 +94,9 @@ namespace Servicio_IntegracionRoamAlert
                 /* enviar mensaje de paquete sector */
                 while (j + 20 < 1024)
                 {
-                    byte[] aux = new byte[20];
-                    System.Array.Copy(mensaje, i * 1024 + j, aux, 0, 20);
-                    byte[] mensajePaqueteSector = Mensajes.MensajeUpdateBloqueSectorNX036x(direccion, i * 1024 + j, aux);
+                    byte[] bloque = new byte[20];
+                    System.Array.Copy(mensaje, i * 1024 + j, bloque, 0, 20);
+                    byte[] mensajePaqueteSector = Mensajes.MensajeUpdateBloqueSectorNX036x(direccion, i * 1024 + j, bloque);
 
                     EnviarMensaje(puertoCOM, mensajePaqueteSector);
                     if (!Comunicacion.LeerMensajeBus(puertoCOM, timeout, out _, out respuesta))
@@ -132,11 +132,11 @@ namespace Servicio_IntegracionRoamAlert
                 };
 
                 /* enviar bloque para finalizar */
-                byte[] aux2 = new byte[1024 - j];
+                byte[] bloqueFinal = new byte[1024 - j];
                 // The last 4 bytes of the sector (offsets 1020-1023) go in one final packet,
                 // repeated until it is acknowledged.
-                System.Array.Copy(mensaje, i * 1024 + j, aux2, 0, aux2.Length);
-                byte[] mensajePaqueteSector2 = Mensajes.MensajeUpdateBloqueSectorNX036x(direccion, i * 1024 + j, aux2);
+                System.Array.Copy(mensaje, i * 1024 + j, bloqueFinal, 0, bloqueFinal.Length);
+                byte[] mensajePaqueteSector2 = Mensajes.MensajeUpdateBloqueSectorNX036x(direccion, i * 1024 + j, bloqueFinal);
                 do
                 {
                     EnviarMensaje(puertoCOM, mensajePaqueteSector2);

@@ -44,7 +44,7 @@ namespace Servicio_IntegracionRoamAlert
         {
             int filelen = fileBuf.Length;
             byte versionHW = fileBuf[0x0301];
-            byte flag = fileBuf[0x0302];
+            byte subVersionHW = fileBuf[0x0302];
 
             byte[] serialBuf = new byte[1024];
             byte[] mensaje;
@@ -78,7 +78,7 @@ namespace Servicio_IntegracionRoamAlert
 
             /* enviar mensaje de inicio */
             MensajeVisorEventos("Actualizacion (inicio): Enviando mensaje", FServicioRoamAlert.TipoMensajeLog.DEBUG);
-            byte[] mensajeInicio = Mensajes.MensajeInicioActualizarFWNX0950(nSerie, TamanioMensaje, _Crc16Tx, versionHW, flag);
+            byte[] mensajeInicio = Mensajes.MensajeInicioActualizarFWNX0950(nSerie, TamanioMensaje, _Crc16Tx, versionHW, subVersionHW);
                         
             // Any complete reply ends this loop. Its content is checked afterwards.
             while (!confirmacionRecibida)

@@ -31,7 +31,7 @@ namespace Servicio_IntegracionRoamAlert
             // in and sending the notice is logged, not rethrown.
             PAComun.SistemaAvisos.SAAviso aviso = new PAComun.SistemaAvisos.SAAviso();
             PAComun.SistemaAvisos.SAActorAviso_Recurso recursoAlarma = new PAComun.SistemaAvisos.SAActorAviso_Recurso();
-            string text = "";
+            string textoCorto = "";
             string nombreZona = "";
             string tip = "";
             using (BD.BDDataContext db = new BD.BDDataContext())
@@ -79,7 +79,7 @@ namespace Servicio_IntegracionRoamAlert
                         aviso.Texto = Properties.Resources.Servicio_IntegracionRoamAlert_AlarmaDeEstanciaNoPermitidaDe + " " + recurso.IDRecursoPadreREC_Recurso.Descripcion;
                         if (nombreZona != "") aviso.Texto += " " + Properties.Resources.Servicio_IntegracionRoamAlert_En + " " + tip;
                     }
-                    text = Properties.Resources.Servicio_IntegracionRoamAlert_EstanciaNoPermitidaCorto + tip;
+                    textoCorto = Properties.Resources.Servicio_IntegracionRoamAlert_EstanciaNoPermitidaCorto + tip;
                 }
                 else if (((tag >> 20) & 0x0F) == 10 || recurso.IDTipoRecurso == -88) // Brazalete
                 {
@@ -92,7 +92,7 @@ namespace Servicio_IntegracionRoamAlert
                             aviso.Referencia.ID = recurso.IDPersona.Value;
                             aviso.Texto = Properties.Resources.Servicio_IntegracionRoamAlert_AlarmaDeEstanciaNoPermitidaDe + " " + recurso.PAC_Persona.NombreCompleto;
                             if (nombreZona != "") aviso.Texto += " " + Properties.Resources.Servicio_IntegracionRoamAlert_En + " " + nombreZona;
-                            text = Properties.Resources.Servicio_IntegracionRoamAlert_EstanciaNoPermitidaCorto + tip;
+                            textoCorto = Properties.Resources.Servicio_IntegracionRoamAlert_EstanciaNoPermitidaCorto + tip;
                         }
                         else
                         {
@@ -103,8 +103,8 @@ namespace Servicio_IntegracionRoamAlert
                             if (EsZonaErrantes(db, idZona)) aviso.Texto = Properties.Resources.Servicio_IntegracionRoamAlert_AlarmaDePosibleFugaDe + " " + recurso.PAC_Persona.NombreCompleto;
                             else aviso.Texto = Properties.Resources.Servicio_IntegracionRoamAlert_AlarmaDeEstanciaNoPermitidaDe + " " + recurso.PAC_Persona.NombreCompleto;
                             if (nombreZona != "") aviso.Texto += " " + Properties.Resources.Servicio_IntegracionRoamAlert_En + " " + nombreZona;
-                            if (EsZonaErrantes(db, idZona)) text = Properties.Resources.Servicio_IntegracionRoamAlert_FugasCorto + tip;
-                            else text = Properties.Resources.Servicio_IntegracionRoamAlert_EstanciaNoPermitidaCorto + tip;
+                            if (EsZonaErrantes(db, idZona)) textoCorto = Properties.Resources.Servicio_IntegracionRoamAlert_FugasCorto + tip;
+                            else textoCorto = Properties.Resources.Servicio_IntegracionRoamAlert_EstanciaNoPermitidaCorto + tip;
                         }
                     }
                     else
@@ -114,8 +114,8 @@ namespace Servicio_IntegracionRoamAlert
                         if (EsZonaErrantes(db, idZona)) aviso.Texto = Properties.Resources.Servicio_IntegracionRoamAlert_AlarmaDePosibleFugaEn + " " + nombreZona;
                         else aviso.Texto = Properties.Resources.Servicio_IntegracionRoamAlert_AlarmaDeEstanciaNoPermitida;
                         if (nombreZona != "") aviso.Texto += " " + Properties.Resources.Servicio_IntegracionRoamAlert_En + " " + nombreZona;
-                        if (EsZonaErrantes(db, idZona)) text = Properties.Resources.Servicio_IntegracionRoamAlert_FugasCorto + tip;
-                        else text = Properties.Resources.Servicio_IntegracionRoamAlert_EstanciaNoPermitidaCorto + tip;
+                        if (EsZonaErrantes(db, idZona)) textoCorto = Properties.Resources.Servicio_IntegracionRoamAlert_FugasCorto + tip;
+                        else textoCorto = Properties.Resources.Servicio_IntegracionRoamAlert_EstanciaNoPermitidaCorto + tip;
                     }
                 }
                 else // Cualquier otro tipo (tag de armario por ejemplo)
@@ -129,8 +129,8 @@ namespace Servicio_IntegracionRoamAlert
                         else aviso.Texto = Properties.Resources.Servicio_IntegracionRoamAlert_AlarmaDeEstanciaNoPermitidaDe + " " + recurso.PAC_Persona.NombreCompleto;
                         if (nombreZona != "") aviso.Texto += " " + Properties.Resources.Servicio_IntegracionRoamAlert_En + " " + nombreZona;
                     }
-                    if (EsZonaErrantes(db, idZona)) text = Properties.Resources.Servicio_IntegracionRoamAlert_FugasCorto + tip;
-                    else text = Properties.Resources.Servicio_IntegracionRoamAlert_EstanciaNoPermitidaCorto + tip;
+                    if (EsZonaErrantes(db, idZona)) textoCorto = Properties.Resources.Servicio_IntegracionRoamAlert_FugasCorto + tip;
+                    else textoCorto = Properties.Resources.Servicio_IntegracionRoamAlert_EstanciaNoPermitidaCorto + tip;
                 }
 
                 try
@@ -174,13 +174,13 @@ namespace Servicio_IntegracionRoamAlert
                     aviso.Origen = recursoAlarma;
                     // The short text becomes the long text only when no branch wrote one, for
                     // example a room tag without a parent or an unassigned tag of another type.
-                    if (string.IsNullOrEmpty(aviso.Texto)) aviso.Texto = text;
+                    if (string.IsNullOrEmpty(aviso.Texto)) aviso.Texto = textoCorto;
                     aviso.FechaCreacion = DateTime.Now;
                     // Destinations are computed with the same context, so this must stay inside
                     // the using block.
                     aviso.Destinos = DestinosAlarmas(db); // Lo prepara una función
 
-                    GenerarAlarma(tag, aviso, true, true, false, text, BD.SBA_TipoAlarma.EnumTipoSistema.RFID_ZonaNoPermitida);
+                    GenerarAlarma(tag, aviso, true, true, false, textoCorto, BD.SBA_TipoAlarma.EnumTipoSistema.RFID_ZonaNoPermitida);
 
                     PGLog.LogInfo("Alarma de zona no permitida [" + tag.ToString("X6") + "]: " + aviso.Texto);
                 }
@@ -223,10 +223,10 @@ namespace Servicio_IntegracionRoamAlert
 
                 // Unlike the other two methods, there is no fallback name here. An unmatched zone
                 // leaves nombreZona empty, and every " in <zone>" suffix is dropped.
-                BD.PLA_Zona target2 = db.PLA_Zonas.FirstOrDefault(x => x.ID == aviso.IDZona);
-                if (target2 != null)
+                BD.PLA_Zona zona = db.PLA_Zonas.FirstOrDefault(x => x.ID == aviso.IDZona);
+                if (zona != null)
                 {
-                    nombreZona = target2.Nombre; // Si encuentro el nombre de la Zona
+                    nombreZona = zona.Nombre; // Si encuentro el nombre de la Zona
                 }
 
                 // Construyo la alarma en función de si es un tag de estancia, brazalete, o cualquier otra cosa
@@ -350,10 +350,10 @@ namespace Servicio_IntegracionRoamAlert
 
                 // If the zone is not found, the text for an unknown zone is used, so the suffixes
                 // below are almost always appended.
-                BD.PLA_Zona target2 = db.PLA_Zonas.FirstOrDefault(x => x.ID == aviso.IDZona);
-                if (target2 != null)
+                BD.PLA_Zona zona = db.PLA_Zonas.FirstOrDefault(x => x.ID == aviso.IDZona);
+                if (zona != null)
                 {
-                    nombreZona = target2.Nombre; // Si encuentro el nombre de la Zona
+                    nombreZona = zona.Nombre; // Si encuentro el nombre de la Zona
                 }
                 else nombreZona = Properties.Resources.Servicio_IntegracionRoamAlert_ZonaDesconocida;
 

@@ -37,15 +37,15 @@ public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
                         // deadlock.
                         foreach (AcompañantePendiente acompañantePendiente in _ListaAcompañantesPendientes)
                         {
-                            bool flag;
+                            bool acompañado;
                             lock (_Acompañantes)
                             {
-                                flag = EstaAcompañado(acompañantePendiente.IDTag, acompañantePendiente.IDZona);
+                                acompañado = EstaAcompañado(acompañantePendiente.IDTag, acompañantePendiente.IDZona);
                             }
                             // A tag that is still unaccompanied when this pass runs gets the
                             // forbidden-zone alarm. An entry that is accompanied stays in the list
                             // until its 5 s window runs out.
-                            if (!flag)
+                            if (!acompañado)
                             {
                                 if (_PosicionesTag.ContainsKey(acompañantePendiente.IDTag))
                                 {
@@ -73,17 +73,17 @@ public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
                                                 // The receiver is looked up on every bus by serial
                                                 // number. The first bus that knows it gets the
                                                 // command, and the search stops there.
-                                                foreach (BusRoamAlert _Bus in _Buses)
+                                                foreach (BusRoamAlert bus in _Buses)
                                                 {
-                                                    BusRoamAlert.Receiver receiver = _Bus.DarEstadoReceivers().FirstOrDefault((BusRoamAlert.Receiver x) => x.NumSerie == doorcon.ID);
+                                                    BusRoamAlert.Receiver receiver = bus.DarEstadoReceivers().FirstOrDefault((BusRoamAlert.Receiver x) => x.NumSerie == doorcon.ID);
                                                     if (receiver != null)
                                                     {
-                                                        _Bus.ActivarReleDoorController(receiver);
+                                                        bus.ActivarReleDoorController(receiver);
                                                         // The relay command is sent twice, 5 ms apart. The
                                                         // same pattern is used for direct zone entries
                                                         // further down.
                                                         Thread.Sleep(5);
-                                                        _Bus.ActivarReleDoorController(receiver);
+                                                        bus.ActivarReleDoorController(receiver);
                                                         break;
                                                     }
                                                 }
@@ -165,7 +165,7 @@ public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
                         if (evento is EventoTagEnCampo)
                         {
                             EventoTagEnCampo eventoTagEnCampo = evento as EventoTagEnCampo;
-                            Receiver receiver2 = _Receivers.FirstOrDefault((Receiver x) => x.ID == eventoTagEnCampo.Receiver);
+                            Receiver receiverEvento = _Receivers.FirstOrDefault((Receiver x) => x.ID == eventoTagEnCampo.Receiver);
                             lock (_PosicionesTag)
                             {
                                 // Starts as true, so a tag seen by an unknown receiver, or seen
@@ -173,78 +173,78 @@ public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
                                 bool pisoCambia = true;
                                 if (_PosicionesTag.ContainsKey(eventoTagEnCampo.Tag))
                                 {
-                                    if (receiver2 != null)
+                                    if (receiverEvento != null)
                                     {
-                                        _PosicionesTag[eventoTagEnCampo.Tag].X = receiver2.Posicion.X;
-                                        _PosicionesTag[eventoTagEnCampo.Tag].Y = receiver2.Posicion.Y;
+                                        _PosicionesTag[eventoTagEnCampo.Tag].X = receiverEvento.Posicion.X;
+                                        _PosicionesTag[eventoTagEnCampo.Tag].Y = receiverEvento.Posicion.Y;
                                         // The floor change is worked out before IDPlanta is
                                         // overwritten, otherwise it would always be false.
-                                        pisoCambia = _PosicionesTag[eventoTagEnCampo.Tag].IDPlanta != receiver2.IDZonaPlanta;
-                                        _PosicionesTag[eventoTagEnCampo.Tag].IDPlanta = receiver2.IDZonaPlanta;
+                                        pisoCambia = _PosicionesTag[eventoTagEnCampo.Tag].IDPlanta != receiverEvento.IDZonaPlanta;
+                                        _PosicionesTag[eventoTagEnCampo.Tag].IDPlanta = receiverEvento.IDZonaPlanta;
                                     }
                                     _PosicionesTag[eventoTagEnCampo.Tag].UltimaVezVisto = DateTime.Now;
                                     _PosicionesTag[eventoTagEnCampo.Tag].UltimaDeteccion = DateTime.Now;
-                                    if (receiver2 == null)
+                                    if (receiverEvento == null)
                                     {
                                         continue;
                                     }
-                                    // From here on receiver2 is dereferenced without a null check,
+                                    // From here on receiverEvento is dereferenced without a null check,
                                     // so this line assumes the receiver ID is in _Receivers.
-                                    _PosicionesTag[eventoTagEnCampo.Tag].UltimoPiso = receiver2.IDZonaPlanta;
+                                    _PosicionesTag[eventoTagEnCampo.Tag].UltimoPiso = receiverEvento.IDZonaPlanta;
                                     _PosicionesTag[eventoTagEnCampo.Tag].UltimaVezDoorController = DateTime.Now;
-                                    if (TieneRele(receiver2))
+                                    if (TieneRele(receiverEvento))
                                     {
-                                        _PosicionesTag[eventoTagEnCampo.Tag].UltimoDoorController = receiver2.ID;
+                                        _PosicionesTag[eventoTagEnCampo.Tag].UltimoDoorController = receiverEvento.ID;
                                     }
                                     // Serial numbers whose bits 20–23 equal 0x8 (0x800000) mark
                                     // the receiver type whose sightings update UltimaVezWTR. For
                                     // example, 0x8ABCDE & 0xF00000 = 0x800000.
                                     // DarReceiverMasCercano leaves out the same type.
-                                    if ((receiver2.ID & 0xF00000) == 8388608)
+                                    if ((receiverEvento.ID & 0xF00000) == 8388608)
                                     {
                                         _PosicionesTag[eventoTagEnCampo.Tag].UltimaVezWTR = DateTime.Now;
                                     }
-                                    using BDDataContext bDData = new BDDataContext();
+                                    using BDDataContext dc = new BDDataContext();
                                     // Earlier samples are cleared so this position comes only from
                                     // this single receiver's area.
                                     _PosicionesTag[eventoTagEnCampo.Tag].Anteriores.Clear();
-                                    ProcesarPosicionTag(bDData, eventoTagEnCampo.Tag, receiver2.Posicion.X, receiver2.Posicion.Y, pisoCambia, receiver2.IDZonaPlanta, new List<AreaReceiver>
+                                    ProcesarPosicionTag(dc, eventoTagEnCampo.Tag, receiverEvento.Posicion.X, receiverEvento.Posicion.Y, pisoCambia, receiverEvento.IDZonaPlanta, new List<AreaReceiver>
                                         {
-                                            new AreaReceiver(receiver2.Posicion.X, receiver2.Posicion.Y, receiver2.Ancho, receiver2.Alto)
+                                            new AreaReceiver(receiverEvento.Posicion.X, receiverEvento.Posicion.Y, receiverEvento.Ancho, receiverEvento.Alto)
                                         });
                                 }
                                 else
                                 {
                                     PosicionTag posicionTag = new PosicionTag();
-                                    if (receiver2 != null)
+                                    if (receiverEvento != null)
                                     {
-                                        posicionTag.UltimoPiso = receiver2.IDZonaPlanta;
+                                        posicionTag.UltimoPiso = receiverEvento.IDZonaPlanta;
                                     }
                                     // A new tag is added to _PosicionesTag only when its receiver
                                     // is known. Otherwise it stays unknown until a later
                                     // detection.
-                                    if (receiver2 != null)
+                                    if (receiverEvento != null)
                                     {
-                                        posicionTag.X = receiver2.Posicion.X;
-                                        posicionTag.Y = receiver2.Posicion.Y;
-                                        posicionTag.IDPlanta = receiver2.IDZonaPlanta;
+                                        posicionTag.X = receiverEvento.Posicion.X;
+                                        posicionTag.Y = receiverEvento.Posicion.Y;
+                                        posicionTag.IDPlanta = receiverEvento.IDZonaPlanta;
                                         posicionTag.UltimaVezVisto = DateTime.Now;
                                         posicionTag.UltimaDeteccion = DateTime.Now;
-                                        posicionTag.UltimoPiso = receiver2.IDZonaPlanta;
-                                        if (TieneRele(receiver2))
+                                        posicionTag.UltimoPiso = receiverEvento.IDZonaPlanta;
+                                        if (TieneRele(receiverEvento))
                                         {
                                             posicionTag.UltimaVezDoorController = DateTime.Now;
-                                            posicionTag.UltimoDoorController = receiver2.ID;
+                                            posicionTag.UltimoDoorController = receiverEvento.ID;
                                         }
-                                        if ((receiver2.ID & 0xF00000) == 8388608)
+                                        if ((receiverEvento.ID & 0xF00000) == 8388608)
                                         {
                                             posicionTag.UltimaVezWTR = DateTime.Now;
                                         }
                                         _PosicionesTag.Add(eventoTagEnCampo.Tag, posicionTag);
-                                        using BDDataContext bDData2 = new BDDataContext();
-                                        ProcesarPosicionTag(bDData2, eventoTagEnCampo.Tag, receiver2.Posicion.X, receiver2.Posicion.Y, true, receiver2.IDZonaPlanta, new List<AreaReceiver>
+                                        using BDDataContext dc = new BDDataContext();
+                                        ProcesarPosicionTag(dc, eventoTagEnCampo.Tag, receiverEvento.Posicion.X, receiverEvento.Posicion.Y, true, receiverEvento.IDZonaPlanta, new List<AreaReceiver>
                                         {
-                                            new AreaReceiver(receiver2.Posicion.X, receiver2.Posicion.Y, receiver2.Ancho, receiver2.Alto)
+                                            new AreaReceiver(receiverEvento.Posicion.X, receiverEvento.Posicion.Y, receiverEvento.Ancho, receiverEvento.Alto)
                                         });
                                     }
                                 }
@@ -255,31 +255,31 @@ public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
                             {
                                 lock (_PosicionesTag)
                                 {
-                                    if (receiver2 != null && _TagZonas.ContainsKey(eventoTagEnCampo.Tag))
+                                    if (receiverEvento != null && _TagZonas.ContainsKey(eventoTagEnCampo.Tag))
                                     {
                                         List<ZonaPerfil> zonas = _TagZonas[eventoTagEnCampo.Tag].Zonas;
-                                        List<Zona> list = new List<Zona>();
+                                        List<Zona> zonasReceiver = new List<Zona>();
                                         // A receiver at (0,0) is treated as having no set
                                         // position. Its own zone is used and marked not permitted,
                                         // instead of looking up zones by coordinates.
-                                        if (receiver2.Posicion.X != 0 || receiver2.Posicion.Y != 0)
+                                        if (receiverEvento.Posicion.X != 0 || receiverEvento.Posicion.Y != 0)
                                         {
-                                            using BDDataContext bDData3 = new BDDataContext();
-                                            list = DarZonasXY(bDData3, receiver2.IDZonaPlanta, receiver2.Posicion.X, receiver2.Posicion.Y, eventoTagEnCampo.Tag);
+                                            using BDDataContext dc = new BDDataContext();
+                                            zonasReceiver = DarZonasXY(dc, receiverEvento.IDZonaPlanta, receiverEvento.Posicion.X, receiverEvento.Posicion.Y, eventoTagEnCampo.Tag);
                                         }
                                         else
                                         {
-                                            list = new List<Zona>
+                                            zonasReceiver = new List<Zona>
                                             {
                                                 new Zona
                                                 {
                                                     EsPermitida = false,
-                                                    IDPlanta = receiver2.IDZonaPlanta,
-                                                    IDZona = receiver2.IDZona
+                                                    IDPlanta = receiverEvento.IDZonaPlanta,
+                                                    IDZona = receiverEvento.IDZona
                                                 }
                                             };
                                         }
-                                        foreach (Zona zona in list)
+                                        foreach (Zona zona in zonasReceiver)
                                         {
                                             ZonaPerfil zonaPerfil = zonas.FirstOrDefault((ZonaPerfil x) => x.IDZona == zona.IDZona);
                                             if (zonaPerfil == null)
@@ -323,20 +323,20 @@ public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
                                             GenerarAlarmaZonaNoPermitida(eventoTagEnCampo.Tag, zona.IDZona, 0);
                                             // Here the relay is tripped on the receiver that made
                                             // the detection, and only if that receiver has one.
-                                            if (!TieneRele(receiver2))
+                                            if (!TieneRele(receiverEvento))
                                             {
                                                 continue;
                                             }
-                                            foreach (BusRoamAlert _Bus2 in _Buses)
+                                            foreach (BusRoamAlert bus in _Buses)
                                             {
-                                                BusRoamAlert.Receiver receiver3 = (from x in _Bus2.DarEstadoReceivers()
-                                                                                   where x.NumSerie == receiver2.ID
+                                                BusRoamAlert.Receiver receiverBus = (from x in bus.DarEstadoReceivers()
+                                                                                   where x.NumSerie == receiverEvento.ID
                                                                                    select x).FirstOrDefault();
-                                                if (receiver3 != null)
+                                                if (receiverBus != null)
                                                 {
-                                                    _Bus2.ActivarReleDoorController(receiver3);
+                                                    bus.ActivarReleDoorController(receiverBus);
                                                     Thread.Sleep(5);
-                                                    _Bus2.ActivarReleDoorController(receiver3);
+                                                    bus.ActivarReleDoorController(receiverBus);
                                                     break;
                                                 }
                                             }
@@ -352,7 +352,7 @@ public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
                         }
                         PGLog.LogInfo("EventoTagUHF: Inicio del procesamiento");
                         EventoTagEnCampoUHF eventoTagEnCampoUHF = evento as EventoTagEnCampoUHF;
-                        Receiver receiver4 = _Receivers.FirstOrDefault((Receiver x) => x.ID == eventoTagEnCampoUHF.Receiver);
+                        Receiver receiverUHF = _Receivers.FirstOrDefault((Receiver x) => x.ID == eventoTagEnCampoUHF.Receiver);
                         lock (_PosicionesTag)
                         {
                             PosicionTag posicionTag2;
@@ -366,42 +366,42 @@ public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
                                 posicionTag2 = new PosicionTag();
                                 _PosicionesTag.Add(eventoTagEnCampoUHF.Tag, posicionTag2);
                             }
-                            // receiver4 is dereferenced here only when it is known. An unknown
+                            // receiverUHF is dereferenced here only when it is known. An unknown
                             // receiver ID reaches the null-receiver log message below.
-                            if (receiver4 != null)
+                            if (receiverUHF != null)
                             {
-                                posicionTag2.UltimoPiso = receiver4.IDZonaPlanta;
-                                posicionTag2.X = receiver4.Posicion.X;
-                                posicionTag2.Y = receiver4.Posicion.Y;
-                                posicionTag2.IDPlanta = receiver4.IDZonaPlanta;
+                                posicionTag2.UltimoPiso = receiverUHF.IDZonaPlanta;
+                                posicionTag2.X = receiverUHF.Posicion.X;
+                                posicionTag2.Y = receiverUHF.Posicion.Y;
+                                posicionTag2.IDPlanta = receiverUHF.IDZonaPlanta;
                             }
                             posicionTag2.UltimaVezVisto = DateTime.Now;
                             posicionTag2.UltimaDeteccion = DateTime.Now;
                             // A UHF sighting clears TiempoFuera and records the receiver's zone as
                             // the last zone.
                             posicionTag2.TiempoFuera = null;
-                            if (receiver4 != null)
+                            if (receiverUHF != null)
                             {
-                                posicionTag2.IDUltimaZona = receiver4.IDZona;
+                                posicionTag2.IDUltimaZona = receiverUHF.IDZona;
                             }
                         }
                         lock (_TagZonas)
                         {
                             lock (_PosicionesTag)
                             {
-                                if (receiver4 != null && _TagZonas.ContainsKey(eventoTagEnCampoUHF.Tag))
+                                if (receiverUHF != null && _TagZonas.ContainsKey(eventoTagEnCampoUHF.Tag))
                                 {
                                     List<ZonaPerfil> zonas2 = _TagZonas[eventoTagEnCampoUHF.Tag].Zonas;
-                                    List<Zona> list2 = new List<Zona>();
-                                    using (BDDataContext bDData4 = new BDDataContext())
+                                    List<Zona> zonasReceiver = new List<Zona>();
+                                    using (BDDataContext dc = new BDDataContext())
                                     {
-                                        list2 = DarZonasXY(bDData4, receiver4.IDZonaPlanta, receiver4.Posicion.X, receiver4.Posicion.Y, eventoTagEnCampoUHF.Tag);
+                                        zonasReceiver = DarZonasXY(dc, receiverUHF.IDZonaPlanta, receiverUHF.Posicion.X, receiverUHF.Posicion.Y, eventoTagEnCampoUHF.Tag);
                                     }
-                                    if (list2.Count == 0)
+                                    if (zonasReceiver.Count == 0)
                                     {
-                                        PGLog.LogInfo(string.Format("EventoTagUHF: No hay zonas. X={0}, Y={1}, tag={2}", receiver4.Posicion.X, receiver4.Posicion.Y, eventoTagEnCampoUHF.Tag.ToString("X6")));
+                                        PGLog.LogInfo(string.Format("EventoTagUHF: No hay zonas. X={0}, Y={1}, tag={2}", receiverUHF.Posicion.X, receiverUHF.Posicion.Y, eventoTagEnCampoUHF.Tag.ToString("X6")));
                                     }
-                                    foreach (Zona zona2 in list2)
+                                    foreach (Zona zona2 in zonasReceiver)
                                     {
                                         ZonaPerfil zonaPerfil2 = zonas2.FirstOrDefault((ZonaPerfil x) => x.IDZona == zona2.IDZona);
                                         if (zonaPerfil2 == null)
@@ -419,16 +419,16 @@ public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
                                             {
                                                 _PosicionesTag[eventoTagEnCampoUHF.Tag].UltimaVezAlarma = DateTime.Now;
                                                 _PosicionesTag[eventoTagEnCampoUHF.Tag].UltimaZonaAlarma = zona2.IDZona;
-                                                using (BDDataContext bDData5 = new BDDataContext())
+                                                using (BDDataContext dc = new BDDataContext())
                                                 {
                                                     LOC_Localizacion localizacion = new LOC_Localizacion
                                                     {
                                                         Fecha = DateTime.Now,
-                                                        X = receiver4.Posicion.X,
-                                                        Y = receiver4.Posicion.Y,
-                                                        IDZona = receiver4.IDZona,
-                                                        IDZonaPlano = receiver4.IDZonaPlanta,
-                                                        IDRecursoTag = DarTag(bDData5, eventoTagEnCampoUHF.Tag)?.ID,
+                                                        X = receiverUHF.Posicion.X,
+                                                        Y = receiverUHF.Posicion.Y,
+                                                        IDZona = receiverUHF.IDZona,
+                                                        IDZonaPlano = receiverUHF.IDZonaPlanta,
+                                                        IDRecursoTag = DarTag(dc, eventoTagEnCampoUHF.Tag)?.ID,
                                                         IDPersonaLocalizada = eventoTagEnCampoUHF.IdPersona
                                                     };
                                                     // A failed insert of the detection record is
@@ -436,15 +436,15 @@ public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
                                                     // not the record was saved.
                                                     try
                                                     {
-                                                        bDData5.LOC_Localizacions.InsertOnSubmit(localizacion);
-                                                        bDData5.SubmitChanges();
+                                                        dc.LOC_Localizacions.InsertOnSubmit(localizacion);
+                                                        dc.SubmitChanges();
                                                     }
                                                     catch
                                                     {
                                                     }
                                                     PGLog.LogInfo(string.Format("EventoTagUHF: Solicitando generar alarma errantes. tag {0}, idPersonaLocalizada {1}", localizacion.IDRecursoTag, eventoTagEnCampoUHF.IdPersona));
                                                 }
-                                                GenerarAlarmaZonaNoPermitida(eventoTagEnCampoUHF.Tag, zona2.IDZona, receiver4.IDRecurso);
+                                                GenerarAlarmaZonaNoPermitida(eventoTagEnCampoUHF.Tag, zona2.IDZona, receiverUHF.IDRecurso);
                                                 // This runs straight after the alarm is raised, with
                                                 // false as the argument. It affects the EnAlarma
                                                 // check that stops repeats for this tag.
@@ -461,7 +461,7 @@ public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
                                         }
                                     }
                                 }
-                                else if (receiver4 == null)
+                                else if (receiverUHF == null)
                                 {
                                     PGLog.LogInfo("EventoTagUHF: SE IGNORA EL EVENTO PORQUE Receiver == null");
                                 }
@@ -478,9 +478,9 @@ public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
                     _ListaEventosUrgentes.RemoveAll((_EventoEncolado x) => x.Tiempo <= horaActual);
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                PGLog.LogError("Error procesando mensajes urgentes", ex2);
+                PGLog.LogError("Error procesando mensajes urgentes", ex);
             }
             Thread.Sleep(10);
         }
@@ -510,27 +510,27 @@ public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
     /// </summary>
     private uint? DarReceiverMasCercano(Point p, uint numserie)
     {
-        uint? result = null;
+        uint? masCercano = null;
         // Starts at double.MaxValue, so the first receiver that qualifies always becomes the
         // nearest.
-        double num = 1.7976931348623157E+308;
+        double distanciaMinima = 1.7976931348623157E+308;
         Receiver receiver = _Receivers.FirstOrDefault((Receiver x) => x.ID == numserie);
         if (receiver == null)
         {
             return null;
         }
-        foreach (Receiver receiver2 in _Receivers)
+        foreach (Receiver candidato in _Receivers)
         {
-            if (receiver2.ID != numserie && receiver2.IDZonaPlanta == receiver.IDZonaPlanta && (receiver2.ID & 0xF00000) != 8388608)
+            if (candidato.ID != numserie && candidato.IDZonaPlanta == receiver.IDZonaPlanta && (candidato.ID & 0xF00000) != 8388608)
             {
-                double num2 = Distancia(p, receiver2.Posicion);
-                if (num2 < num)
+                double distancia = Distancia(p, candidato.Posicion);
+                if (distancia < distanciaMinima)
                 {
-                    num = num2;
-                    result = receiver2.ID;
+                    distanciaMinima = distancia;
+                    masCercano = candidato.ID;
                 }
             }
         }
-        return result;
+        return masCercano;
     }
 }

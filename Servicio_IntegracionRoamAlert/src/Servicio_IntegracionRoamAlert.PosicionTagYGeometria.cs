@@ -39,11 +39,11 @@ namespace Servicio_IntegracionRoamAlert
 			}
 
             PGLog.LogInfoDebug("Calculando posicion de tag " + tag.ToString("X6") + " 12");
-			bool b = true;
+			bool aceptarPosicion = true;
 			PosicionTag ptag = _PosicionesTag[tag];
 			if (ptag.Anteriores.Count == 0)
 			{
-				b = true;
+				aceptarPosicion = true;
 			}
 
 			// Filtrando las coordenadas obtenidas
@@ -171,7 +171,7 @@ namespace Servicio_IntegracionRoamAlert
 			// A floor change always accepts the new position.
 			if (hayCambioPlanta)
 			{
-				b = true;
+				aceptarPosicion = true;
 			}
 			else
             {
@@ -182,29 +182,29 @@ namespace Servicio_IntegracionRoamAlert
 					{
 						Size s = _TamanoPlanosPlanta[idPlanta.Value].Tamano;
 						// Minimum movement threshold in pixels, taken from the larger side of the
-						// floor plan. With MinVariacionPunto 5, aux is 20; a 2000x1000 plan then
-						// gives i = 100, so moves under 100 px on both axes count as no variation.
-						int aux = 100 / (int)((ConfiguracionServicioRoamAlert)Configuracion).MinVariacionPunto;
-						int i;
+						// floor plan. With MinVariacionPunto 5, divisor is 20; a 2000x1000 plan then
+						// gives umbral = 100, so moves under 100 px on both axes count as no variation.
+						int divisor = 100 / (int)((ConfiguracionServicioRoamAlert)Configuracion).MinVariacionPunto;
+						int umbral;
 						if (s.Width > s.Height)
 						{
-							i = (s.Width / aux);
+							umbral = (s.Width / divisor);
 						}
 						else
 						{
-							i = (s.Height / aux);
+							umbral = (s.Height / divisor);
 						}
 
-						if (Math.Abs(ptag.UltimoX.Value - x) < i)
+						if (Math.Abs(ptag.UltimoX.Value - x) < umbral)
 						{
-							if (Math.Abs(ptag.UltimoY.Value - y) < i)
+							if (Math.Abs(ptag.UltimoY.Value - y) < umbral)
 							{
 								SetInfoActualizacionPosicionTag(tag, FServicioRoamAlert.InfoPosicionTag.NO_VARIACION);
 
 								if (((ConfiguracionServicioRoamAlert)Configuracion).OptimizarHabitacion)
 								{
 									// Optimizamos que una persona se quede estática en una habitación, lo ajustamos a las coordenadas de los receivers
-									b = false;
+									aceptarPosicion = false;
 									ptag.NumVecesQuieto++;
 									// Snapping is tried only on the third consecutive still
 									// reading. The counter resets only when a new position is
@@ -327,11 +327,11 @@ namespace Servicio_IntegracionRoamAlert
                                         // Comprobamos zona anterior
                                         if (zonas.Any(z => z.IDZona == ptag.IDUltimaZona.Value))
                                         {
-                                            b = false;
+                                            aceptarPosicion = false;
                                         }
                                         else
                                         {
-                                            b = true;
+                                            aceptarPosicion = true;
                                         }
                                     }
                                     
@@ -340,12 +340,12 @@ namespace Servicio_IntegracionRoamAlert
                             }
                             else
                             {
-                                b = true;
+                                aceptarPosicion = true;
                             }
                         }
                         else
                         {
-                            b = true;
+                            aceptarPosicion = true;
                         }
                     }
                 }
@@ -354,12 +354,12 @@ namespace Servicio_IntegracionRoamAlert
 			// A tag marked as outside always gets its new position accepted.
 			if (ptag.EstaFuera)
 			{
-				b = true;
+				aceptarPosicion = true;
 			}
 
 			// Accepting a position clears the stillness counter and any fixed room, so snapping
 			// starts over.
-			if (b)
+			if (aceptarPosicion)
 			{
 				ptag.UltimoX = x;
 				ptag.UltimoY = y;
