@@ -513,7 +513,7 @@ public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
         uint? masCercano = null;
         // Starts at double.MaxValue, so the first receiver that qualifies always becomes the
         // nearest.
-        double distanciaMinima = 1.7976931348623157E+308;
+        double distanciaMinima = double.MaxValue;
         Receiver receiver = _Receivers.FirstOrDefault((Receiver x) => x.ID == numserie);
         if (receiver == null)
         {
