@@ -364,17 +364,17 @@ namespace DispositivoSupremaLib
                 SprHorario horario = new SprHorario();
                 _HorariosDispositivo.Add(horario);
                 horario.Identificador = (uint)horarioData.scheduleID;
-                for (int pos1 = 0; pos1 < 9; pos1++)
+                for (int numDia = 0; numDia < 9; numDia++)
                 {
-                    for (int pos2 = 0; pos2 < 5; pos2++)
+                    for (int numPeriodo = 0; numPeriodo < 5; numPeriodo++)
                     {
                         // The loops copy 9 time codes of 5 elements each. The same 9×5 shape is
                         // rebuilt when a schedule is written back in
                         // ActualizarHorariosDispositivo.
-                        horario.SetInicio(pos1, pos2, horarioData.timeCode[pos1].codeElement[pos2].startTime);
-                        horario.SetFin(pos1, pos2, horarioData.timeCode[pos1].codeElement[pos2].endTime);
-                        var inicio = horario.GetInicio(pos1, pos2);
-                        var fin = horario.GetFin(pos1, pos2);
+                        horario.SetInicio(numDia, numPeriodo, horarioData.timeCode[numDia].codeElement[numPeriodo].startTime);
+                        horario.SetFin(numDia, numPeriodo, horarioData.timeCode[numDia].codeElement[numPeriodo].endTime);
+                        var inicio = horario.GetInicio(numDia, numPeriodo);
+                        var fin = horario.GetFin(numDia, numPeriodo);
                     }
                 }
             }
@@ -493,15 +493,15 @@ namespace DispositivoSupremaLib
                     timeSchedule.scheduleID = (int)horario.Identificador;
                     timeSchedule.name = horario.Identificador.ToString();
                     timeSchedule.timeCode = new BSSDK.BSTimeCodeEx[9];
-                    for (int pos1 = 0; pos1 < 9; pos1++)
+                    for (int numDia = 0; numDia < 9; numDia++)
                     {
                         // Nine code elements are allocated, but only five are filled. The rest
                         // stay zero.
-                        timeSchedule.timeCode[pos1].codeElement = new BSSDK.BSTimeCodeElemEx[9];
-                        for (int pos2 = 0; pos2 < 5; pos2++)
+                        timeSchedule.timeCode[numDia].codeElement = new BSSDK.BSTimeCodeElemEx[9];
+                        for (int numPeriodo = 0; numPeriodo < 5; numPeriodo++)
                         {
-                            timeSchedule.timeCode[pos1].codeElement[pos2].startTime = (ushort)horario.GetInicio(pos1, pos2);
-                            timeSchedule.timeCode[pos1].codeElement[pos2].endTime = (ushort)horario.GetFin(pos1, pos2);
+                            timeSchedule.timeCode[numDia].codeElement[numPeriodo].startTime = (ushort)horario.GetInicio(numDia, numPeriodo);
+                            timeSchedule.timeCode[numDia].codeElement[numPeriodo].endTime = (ushort)horario.GetFin(numDia, numPeriodo);
                         }
                     }
                     timeSchedule.holiday = new int[(int)2];

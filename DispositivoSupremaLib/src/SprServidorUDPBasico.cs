@@ -48,7 +48,7 @@ namespace DispositivoSupremaLib
             // This stays true only if every pending device that was found is read and written
             // without error; a pending device that is not found in the search does not set it to
             // false.
-            bool r = true;
+            bool todoCorrecto = true;
             int posicionDispositivo = -1;
 
             // The search results fill at most this many slots, so all three arrays share this
@@ -61,27 +61,27 @@ namespace DispositivoSupremaLib
             uint[] listaDireccionesIP = new uint[maxDispositivos];
             int numeroDispositivos = 0;
             // inicializa el socket de UDP que envía los mensajes a los dispositivos
-            Int32 r1 = BSSDK.BS_InitSDK();
-            if (r1 != (Int32)BSSDKLib.BSSDK.SDKError.BS_SDK_SUCCESS)
+            Int32 resultado = BSSDK.BS_InitSDK();
+            if (resultado != (Int32)BSSDKLib.BSSDK.SDKError.BS_SDK_SUCCESS)
             {
-                Notificar(string.Format("Error {0} Iniciando el SDK", r1));
+                Notificar(string.Format("Error {0} Iniciando el SDK", resultado));
                 return false;
             }
             int sockfd = -1;
             // apertura del socket interno de comunicación
-            r1 = BSSDK.BS_OpenInternalUDP(ref sockfd);
-            if (r1 != (Int32)BSSDKLib.BSSDK.SDKError.BS_SDK_SUCCESS)
+            resultado = BSSDK.BS_OpenInternalUDP(ref sockfd);
+            if (resultado != (Int32)BSSDKLib.BSSDK.SDKError.BS_SDK_SUCCESS)
             {
                 BSSDK.BS_CloseInternalUDP(sockfd);
-                Notificar(string.Format("Error {0} abriendo el Socket UDP para detección", r1));
+                Notificar(string.Format("Error {0} abriendo el Socket UDP para detección", resultado));
                 return false;
             }
             // se buscan los dispositivos de la red local
-            r1 = BSSDK.BS_SearchDeviceInLAN(sockfd, ref numeroDispositivos, listaDispositivos, tiposDispositivos, listaDireccionesIP);
-            if (r1 != (Int32)BSSDKLib.BSSDK.SDKError.BS_SDK_SUCCESS)
+            resultado = BSSDK.BS_SearchDeviceInLAN(sockfd, ref numeroDispositivos, listaDispositivos, tiposDispositivos, listaDireccionesIP);
+            if (resultado != (Int32)BSSDKLib.BSSDK.SDKError.BS_SDK_SUCCESS)
             {
                 BSSDK.BS_CloseInternalUDP(sockfd);
-                Notificar(string.Format("Error {0} buscando dispositivos por UDP", r1));
+                Notificar(string.Format("Error {0} buscando dispositivos por UDP", resultado));
                 return false;
             }
             // estipula cuales son los que se han detectado, para comparar y, posteriormente, interrogarles y sobreescribirles los datos
@@ -111,13 +111,13 @@ namespace DispositivoSupremaLib
 
                         // pDataSize is filled by the read and reused as the length for the write,
                         // so the write sends back the same size it read.
-                        r1 = BSSDK.BS_ReadConfigUDP(sockfd, listaDireccionesIP[posicionDispositivo], (uint) p.Identificador, 80, ref pDataSize, pData);
-                        if (r1 != (Int32)BSSDKLib.BSSDK.SDKError.BS_SDK_SUCCESS)
+                        resultado = BSSDK.BS_ReadConfigUDP(sockfd, listaDireccionesIP[posicionDispositivo], (uint) p.Identificador, 80, ref pDataSize, pData);
+                        if (resultado != (Int32)BSSDKLib.BSSDK.SDKError.BS_SDK_SUCCESS)
                         {
                             // encontrado un error en la lectura
                             System.Runtime.InteropServices.Marshal.FreeHGlobal(pData);
-                            Notificar(string.Format("Error {0} leyendo la configuración del dispositivos {1} por UDP ", r1, listaDireccionesIP[posicionDispositivo]));
-                            r = false;
+                            Notificar(string.Format("Error {0} leyendo la configuración del dispositivos {1} por UDP ", resultado, listaDireccionesIP[posicionDispositivo]));
+                            todoCorrecto = false;
                         } else
                         {
                             // leído sin error hasta aqúi, se prepara para la escritura
@@ -137,7 +137,7 @@ namespace DispositivoSupremaLib
                             {
                                 System.Runtime.InteropServices.Marshal.FreeHGlobal(pData);
                                 Notificar(string.Format("Error en la configuración IP del dispositivo {0}", listaDireccionesIP[posicionDispositivo]));
-                                r = false;
+                                todoCorrecto = false;
                                 continue;
                             }
                             ConfigData.ipAddr = (UInt32)ip.Address;
@@ -148,12 +148,12 @@ namespace DispositivoSupremaLib
                             // Copies the edited struct back into the buffer; passing true frees
                             // any nested unmanaged data before it is overwritten.
                             System.Runtime.InteropServices.Marshal.StructureToPtr(ConfigData, pData, true);
-                            r1 = BSSDK.BS_WriteConfigUDP(sockfd, ipActual, (uint)p.Identificador, 80, pDataSize, pData);
+                            resultado = BSSDK.BS_WriteConfigUDP(sockfd, ipActual, (uint)p.Identificador, 80, pDataSize, pData);
                             System.Runtime.InteropServices.Marshal.FreeHGlobal(pData);
-                            if (r1 != (Int32)BSSDKLib.BSSDK.SDKError.BS_SDK_SUCCESS)
+                            if (resultado != (Int32)BSSDKLib.BSSDK.SDKError.BS_SDK_SUCCESS)
                             {
-                                Notificar(string.Format("Error {0} escribiendo la configuración del dispositivos {1} por UDP ", r1, listaDireccionesIP[posicionDispositivo]));
-                                r = false;
+                                Notificar(string.Format("Error {0} escribiendo la configuración del dispositivos {1} por UDP ", resultado, listaDireccionesIP[posicionDispositivo]));
+                                todoCorrecto = false;
                             }
                             else
                             {
@@ -168,13 +168,13 @@ namespace DispositivoSupremaLib
             // does not stop the loop.
             BSSDK.BS_CloseInternalUDP(sockfd);
             // resumen del proceso para el tratamiento en la interfaz
-            if (!r)
+            if (!todoCorrecto)
                 Notificar(":( Alguno de los dispositivos no se han configurado correctamente");
             else
                 Notificar(":) Todos los dispositivos pendientes se han configurado correctamente");
             // The result is true when nothing failed, including when no device was pending or none
             // was found.
-            return r;
+            return todoCorrecto;
         }
 
     }
