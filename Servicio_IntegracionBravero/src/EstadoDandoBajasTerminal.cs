@@ -28,8 +28,8 @@ namespace Servicio_IntegracionBravero
 		}
 		public override void Activar()
 		{
-			int num=Dispositivo.GetNumPermisosTerminalNoProcesados();
-			Dispositivo.NotificarEvento(String.Format("Pendientes de eliminar {0} permisos",num));
+			int pendientes=Dispositivo.GetNumPermisosTerminalNoProcesados();
+			Dispositivo.NotificarEvento(String.Format("Pendientes de eliminar {0} permisos",pendientes));
 
 			Dispositivo.InitRecorridoPermisosTerminal();
 		}

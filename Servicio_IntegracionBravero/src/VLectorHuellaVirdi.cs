@@ -309,25 +309,25 @@ namespace Servicio_IntegracionBravero
                 //obtiene todos los usuarios que puede acceder por este terminal
                 var perfilPersona = from x in conexionDatos.ACC_Perfil_Recursos where x.IDRecurso == IdEnBaseDatos select x;
 
-                foreach (var item in perfilPersona)
+                foreach (var perfilRecurso in perfilPersona)
                 {
 
-                    foreach (var item2 in item.ACC_Perfil.ACC_Personas)
+                    foreach (var persona in perfilRecurso.ACC_Perfil.ACC_Personas)
                     {
                         //crea el permiso                        
                         VPermiso permisoBD = new VPermiso();
-                        permisoBD.Identificador = item2.IDPersona;
+                        permisoBD.Identificador = persona.IDPersona;
 
                         {
 
                             // People with no VIR_Persona row have no terminal settings and are
                             // never sent.
-                            if (item2.PAC_Persona.VIR_Persona != null)
+                            if (persona.PAC_Persona.VIR_Persona != null)
                             {
-                                permisoBD.UsarHuella = item2.PAC_Persona.VIR_Persona.FichajeConHuella;
-                                permisoBD.UsarPassword = item2.PAC_Persona.VIR_Persona.FichajeConPIN;
-                                permisoBD.UsarTarjeta = item2.PAC_Persona.VIR_Persona.FichajeConTarjeta;
-                                permisoBD.UsarTodosIndicados = item2.PAC_Persona.VIR_Persona.UsarTodosMecanismos ?? false;
+                                permisoBD.UsarHuella = persona.PAC_Persona.VIR_Persona.FichajeConHuella;
+                                permisoBD.UsarPassword = persona.PAC_Persona.VIR_Persona.FichajeConPIN;
+                                permisoBD.UsarTarjeta = persona.PAC_Persona.VIR_Persona.FichajeConTarjeta;
+                                permisoBD.UsarTodosIndicados = persona.PAC_Persona.VIR_Persona.UsarTodosMecanismos ?? false;
 
                                 // With the short card format, fingerprint use is turned off before
                                 // the check below. A person who only had fingerprints enabled is
@@ -346,8 +346,8 @@ namespace Servicio_IntegracionBravero
 
                                     // These fields and the credentials below are filled in after
                                     // SetPermisoBaseDatos has received the permission object.
-                                    permisoBD.EsAdministrador = item2.PAC_Persona.VIR_Persona.EsAdministradorVirdi;
-                                    permisoBD.EsAltaDiferida = item2.PAC_Persona.VIR_Persona.AltaDiferida;
+                                    permisoBD.EsAdministrador = persona.PAC_Persona.VIR_Persona.EsAdministradorVirdi;
+                                    permisoBD.EsAltaDiferida = persona.PAC_Persona.VIR_Persona.AltaDiferida;
                                     
                                     if(FormatoCortoTarjeta)
                                     {
@@ -361,7 +361,7 @@ namespace Servicio_IntegracionBravero
 
                                     if (permisoBD.UsarPassword)
                                     {
-                                        permisoBD.Password = item2.PAC_Persona.PIN;
+                                        permisoBD.Password = persona.PAC_Persona.PIN;
                                         MostrarInterfaz("Usa el password");
                                     }
 

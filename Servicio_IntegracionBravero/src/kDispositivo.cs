@@ -448,9 +448,9 @@ namespace Servicio_IntegracionBravero {
             if(_IndicePermisoBDProcesar>=_PermisoBD.Count) {
                 return null;
             }
-            int aux = _IndicePermisoBDProcesar;
+            int indice = _IndicePermisoBDProcesar;
             _IndicePermisoBDProcesar++;
-            return _PermisoBD.Values.ToList()[aux];
+            return _PermisoBD.Values.ToList()[indice];
         }
         /// <summary>
         /// Returns the item last handed out by GetNextPermisoBD. Before the first GetNext the index
@@ -475,18 +475,18 @@ namespace Servicio_IntegracionBravero {
             if(_IndicePermisoProcesar>=_Permiso.Count) {
                 return null;
             }
-            int aux = _IndicePermisoProcesar;
+            int indice = _IndicePermisoProcesar;
             _IndicePermisoProcesar++;
-            return _Permiso.Values.ToList()[aux];
+            return _Permiso.Values.ToList()[indice];
         }
 
         public kIncidencia GetNextIncidenciaTerminal() {
             if(_IndiceIncidenciaProcesar>=_Incidencia.Count) {
                 return null;
             }
-            int aux = _IndiceIncidenciaProcesar;
+            int indice = _IndiceIncidenciaProcesar;
             _IndiceIncidenciaProcesar++;
-            return _Incidencia.Values.ToList()[aux];
+            return _Incidencia.Values.ToList()[indice];
         }
 
         /// <summary>
@@ -542,13 +542,13 @@ namespace Servicio_IntegracionBravero {
         }
 
         public int GetNumPermisosTerminalNoProcesados() {
-            int num = 0;
+            int noProcesados = 0;
             for(int a = 0;a<_Permiso.Count();a++) {
                 if(!_Permiso.Values.ToList()[a].Procesado) {
-                    num++;
+                    noProcesados++;
                 }
             }
-            return num;
+            return noProcesados;
         }
 
         /// <summary>

@@ -90,13 +90,13 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
         public UInt32 GetDireccionIP()
         {
             UInt32 iIp = 0;
-            string[] aux = DireccionIP.Split('.');
-            if (aux.Count() == 4)
+            string[] octetos = DireccionIP.Split('.');
+            if (octetos.Count() == 4)
             {
-                iIp = UInt32.Parse(aux[0]);
-                iIp |= UInt32.Parse(aux[1]) << 8;
-                iIp |= UInt32.Parse(aux[2]) << 16;
-                iIp |= UInt32.Parse(aux[3]) << 24;
+                iIp = UInt32.Parse(octetos[0]);
+                iIp |= UInt32.Parse(octetos[1]) << 8;
+                iIp |= UInt32.Parse(octetos[2]) << 16;
+                iIp |= UInt32.Parse(octetos[3]) << 24;
             }
             return iIp;
         }
@@ -305,11 +305,11 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
             if (Notificador == null)
                 return;
 
-            var aux1 = estadoAntiguo.ToString().Split('.');
-            var aux2 = estadoNuevo.ToString().Split('.');
+            var partesAntiguo = estadoAntiguo.ToString().Split('.');
+            var partesNuevo = estadoNuevo.ToString().Split('.');
 
-            var antiguoEstado = aux1.Count() == 0 ? estadoAntiguo.ToString() : aux1[aux1.Count() - 1];
-            var nuevoEstado = aux2.Count() == 0 ? estadoNuevo.ToString() : aux2[aux2.Count() - 1];
+            var antiguoEstado = partesAntiguo.Count() == 0 ? estadoAntiguo.ToString() : partesAntiguo[partesAntiguo.Count() - 1];
+            var nuevoEstado = partesNuevo.Count() == 0 ? estadoNuevo.ToString() : partesNuevo[partesNuevo.Count() - 1];
 
             Notificar("Se pasa de " + antiguoEstado + " a " + nuevoEstado);
             Notificador.EnviarEstado(Identificador, DireccionIP, nuevoEstado);
