@@ -47,7 +47,7 @@ namespace LectorHuellaVirdiLib
             PorHuella,
             PorTarjeta,
 			PorPassword,
-            // names part 030 uses; Mixto is new
+            // names Servicio_IntegracionBravero uses; Mixto is new
             Huella = PorHuella,
             Tarjeta = PorTarjeta,
             Mixto = 3
@@ -65,7 +65,7 @@ namespace LectorHuellaVirdiLib
             F3 = 3,
             F4 = 4, 
             ExtTipo1 = 101,
-            // the same values under the names the code and part 030 use
+            // the same values under the names the code and Servicio_IntegracionBravero use
             Ext1 = ExtTipo1,
             Normal = Ninguna,
             ManualTipo1 = F1,
