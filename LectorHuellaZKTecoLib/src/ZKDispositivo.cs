@@ -1437,7 +1437,7 @@ namespace LectorHuellaZKTecoLib
         {
             Presencia,
             Accesos,
-            // names part 030 uses
+            // names Servicio_IntegracionBravero uses
             Dispositivo_Presencia = Presencia,
             Dispositivo_Acceso = Accesos,
             PresenciaKumaldi = Presencia

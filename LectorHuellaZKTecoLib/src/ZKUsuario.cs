@@ -19,7 +19,7 @@ namespace LectorHuellaZKTecoLib
             Enroll = 1,
             Admin = 2,
             SuperAdmin = 3,
-            // names part 030 uses
+            // names Servicio_IntegracionBravero uses
             Usuario = Normal,
             SuperAdministrador = SuperAdmin
         }
