@@ -1,6 +1,6 @@
 namespace Servicio_IntegracionBravero.Dispositivos.XPass2.Estados
 {
-    // The four states the reader cycle names and lacks, after 004's namesakes: connect, read the reader's users,
+    // The four states the reader cycle names and lacks, after DispositivoSupremaLib's namesakes: connect, read the reader's users,
     // read the database's users, compare them; each passes to the next in ActualizarEstado.
     public class PendienteConexion : EstadoDispositivo
     {
