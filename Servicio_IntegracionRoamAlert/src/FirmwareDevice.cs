@@ -77,7 +77,7 @@ namespace Servicio_IntegracionRoamAlert
 			// Subtraction is unsigned, so a stored value below 3072 wraps to a large number and is
 			// rejected here. The header reads up to posicionCabecera + 7, which this check alone does not
 			// bound.
-			if ((long)(ulong)posicionCabecera >= base.FW.Length)
+			if (posicionCabecera >= base.FW.Length)
 			{
 				errorMessage = "La longitud del fichero de firmware no es correcta";
 				return false;

@@ -101,7 +101,7 @@ namespace Servicio_IntegracionRoamAlert
                         }
                         else
                         {
-                            planta.Tamano = new Size((int)zona.PAC_Imagen.TamX.Value, (int)zona.PAC_Imagen.TamY.Value);
+                            planta.Tamano = new Size(zona.PAC_Imagen.TamX.Value, zona.PAC_Imagen.TamY.Value);
                         }
                         planta.Nombre = zona.Nombre;
 

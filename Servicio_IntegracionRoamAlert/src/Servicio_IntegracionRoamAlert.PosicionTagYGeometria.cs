@@ -47,7 +47,7 @@ namespace Servicio_IntegracionRoamAlert
 			}
 
 			// Filtrando las coordenadas obtenidas
-			int filtroCalculado = Math.Min(ptag.Anteriores.Count, (int)((ConfiguracionServicioRoamAlert)Configuracion).NumPuntosFiltro);
+			int filtroCalculado = Math.Min(ptag.Anteriores.Count, ((ConfiguracionServicioRoamAlert)Configuracion).NumPuntosFiltro);
 
 			
 			if (filtroCalculado >= 1)
@@ -64,7 +64,7 @@ namespace Servicio_IntegracionRoamAlert
 				
 				// The history is capped at NumPuntosFiltro, so the oldest point is dropped before
 				// the new one is appended.
-				if (ptag.Anteriores.Count == (long)((ConfiguracionServicioRoamAlert)Configuracion).NumPuntosFiltro)
+				if (ptag.Anteriores.Count == ((ConfiguracionServicioRoamAlert)Configuracion).NumPuntosFiltro)
 				{
 					ptag.Anteriores.RemoveAt(0);
 				}
@@ -85,7 +85,7 @@ namespace Servicio_IntegracionRoamAlert
 				if (((ConfiguracionServicioRoamAlert)Configuracion).NumPuntosFiltro != 0)
 				{
 					//los anteriores si filtro es 0 no tengo porque guardarlo
-					if (ptag.Anteriores.Count == (long)((ConfiguracionServicioRoamAlert)Configuracion).NumPuntosFiltro)
+					if (ptag.Anteriores.Count == ((ConfiguracionServicioRoamAlert)Configuracion).NumPuntosFiltro)
 					{
 						ptag.Anteriores.RemoveAt(0);
 					}
@@ -184,7 +184,7 @@ namespace Servicio_IntegracionRoamAlert
 						// Minimum movement threshold in pixels, taken from the larger side of the
 						// floor plan. With MinVariacionPunto 5, divisor is 20; a 2000x1000 plan then
 						// gives umbral = 100, so moves under 100 px on both axes count as no variation.
-						int divisor = 100 / (int)((ConfiguracionServicioRoamAlert)Configuracion).MinVariacionPunto;
+						int divisor = 100 / ((ConfiguracionServicioRoamAlert)Configuracion).MinVariacionPunto;
 						int umbral;
 						if (s.Width > s.Height)
 						{
