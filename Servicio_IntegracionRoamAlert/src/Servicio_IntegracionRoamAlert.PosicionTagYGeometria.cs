@@ -39,15 +39,15 @@ namespace Servicio_IntegracionRoamAlert
 			}
 
             PGLog.LogInfoDebug("Calculando posicion de tag " + tag.ToString("X6") + " 12");
-			bool b = true;
+			bool aceptarPosicion = true;
 			PosicionTag ptag = _PosicionesTag[tag];
 			if (ptag.Anteriores.Count == 0)
 			{
-				b = true;
+				aceptarPosicion = true;
 			}
 
 			// Filtrando las coordenadas obtenidas
-			int filtroCalculado = Math.Min(ptag.Anteriores.Count, (int)((ConfiguracionServicioRoamAlert)Configuracion).NumPuntosFiltro);
+			int filtroCalculado = Math.Min(ptag.Anteriores.Count, ((ConfiguracionServicioRoamAlert)Configuracion).NumPuntosFiltro);
 
 			
 			if (filtroCalculado >= 1)
@@ -64,7 +64,7 @@ namespace Servicio_IntegracionRoamAlert
 				
 				// The history is capped at NumPuntosFiltro, so the oldest point is dropped before
 				// the new one is appended.
-				if (ptag.Anteriores.Count == (long)((ConfiguracionServicioRoamAlert)Configuracion).NumPuntosFiltro)
+				if (ptag.Anteriores.Count == ((ConfiguracionServicioRoamAlert)Configuracion).NumPuntosFiltro)
 				{
 					ptag.Anteriores.RemoveAt(0);
 				}
@@ -85,7 +85,7 @@ namespace Servicio_IntegracionRoamAlert
 				if (((ConfiguracionServicioRoamAlert)Configuracion).NumPuntosFiltro != 0)
 				{
 					//los anteriores si filtro es 0 no tengo porque guardarlo
-					if (ptag.Anteriores.Count == (long)((ConfiguracionServicioRoamAlert)Configuracion).NumPuntosFiltro)
+					if (ptag.Anteriores.Count == ((ConfiguracionServicioRoamAlert)Configuracion).NumPuntosFiltro)
 					{
 						ptag.Anteriores.RemoveAt(0);
 					}
@@ -171,7 +171,7 @@ namespace Servicio_IntegracionRoamAlert
 			// A floor change always accepts the new position.
 			if (hayCambioPlanta)
 			{
-				b = true;
+				aceptarPosicion = true;
 			}
 			else
             {
@@ -182,29 +182,29 @@ namespace Servicio_IntegracionRoamAlert
 					{
 						Size s = _TamanoPlanosPlanta[idPlanta.Value].Tamano;
 						// Minimum movement threshold in pixels, taken from the larger side of the
-						// floor plan. With MinVariacionPunto 5, aux is 20; a 2000x1000 plan then
-						// gives i = 100, so moves under 100 px on both axes count as no variation.
-						int aux = 100 / (int)((ConfiguracionServicioRoamAlert)Configuracion).MinVariacionPunto;
-						int i;
+						// floor plan. With MinVariacionPunto 5, divisor is 20; a 2000x1000 plan then
+						// gives umbral = 100, so moves under 100 px on both axes count as no variation.
+						int divisor = 100 / ((ConfiguracionServicioRoamAlert)Configuracion).MinVariacionPunto;
+						int umbral;
 						if (s.Width > s.Height)
 						{
-							i = (s.Width / aux);
+							umbral = (s.Width / divisor);
 						}
 						else
 						{
-							i = (s.Height / aux);
+							umbral = (s.Height / divisor);
 						}
 
-						if (Math.Abs(ptag.UltimoX.Value - x) < i)
+						if (Math.Abs(ptag.UltimoX.Value - x) < umbral)
 						{
-							if (Math.Abs(ptag.UltimoY.Value - y) < i)
+							if (Math.Abs(ptag.UltimoY.Value - y) < umbral)
 							{
 								SetInfoActualizacionPosicionTag(tag, FServicioRoamAlert.InfoPosicionTag.NO_VARIACION);
 
 								if (((ConfiguracionServicioRoamAlert)Configuracion).OptimizarHabitacion)
 								{
 									// Optimizamos que una persona se quede estática en una habitación, lo ajustamos a las coordenadas de los receivers
-									b = false;
+									aceptarPosicion = false;
 									ptag.NumVecesQuieto++;
 									// Snapping is tried only on the third consecutive still
 									// reading. The counter resets only when a new position is
@@ -327,11 +327,11 @@ namespace Servicio_IntegracionRoamAlert
                                         // Comprobamos zona anterior
                                         if (zonas.Any(z => z.IDZona == ptag.IDUltimaZona.Value))
                                         {
-                                            b = false;
+                                            aceptarPosicion = false;
                                         }
                                         else
                                         {
-                                            b = true;
+                                            aceptarPosicion = true;
                                         }
                                     }
                                     
@@ -340,12 +340,12 @@ namespace Servicio_IntegracionRoamAlert
                             }
                             else
                             {
-                                b = true;
+                                aceptarPosicion = true;
                             }
                         }
                         else
                         {
-                            b = true;
+                            aceptarPosicion = true;
                         }
                     }
                 }
@@ -354,12 +354,12 @@ namespace Servicio_IntegracionRoamAlert
 			// A tag marked as outside always gets its new position accepted.
 			if (ptag.EstaFuera)
 			{
-				b = true;
+				aceptarPosicion = true;
 			}
 
 			// Accepting a position clears the stillness counter and any fixed room, so snapping
 			// starts over.
-			if (b)
+			if (aceptarPosicion)
 			{
 				ptag.UltimoX = x;
 				ptag.UltimoY = y;
