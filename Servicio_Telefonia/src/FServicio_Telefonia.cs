@@ -37,9 +37,9 @@ namespace Servicio_Telefonia
 			this._GCParamsVelbevel.Objeto = this._TeleprogST;
 			List<ParCombo> terminalesNex = new List<ParCombo>();
 			int n;
-			string[] array = Enum.GetNames(typeof(Protocolo.ParametroTeleprog));
+			string[] nombres = Enum.GetNames(typeof(Protocolo.ParametroTeleprog));
 			Array values = Enum.GetValues(typeof(Protocolo.ParametroTeleprog));
-			for (n = 0; n < array.Length; n++)
+			for (n = 0; n < nombres.Length; n++)
 			{
 				// Enum values 1000 and 1100 are not added themselves. Each one expands into eight
 				// numbered entries instead: 1001–1008 for UCR and 1101–1108 for TIRADOR.
@@ -64,12 +64,12 @@ namespace Servicio_Telefonia
 			}
 			// Text parameters are listed by their raw enum name, while the numeric ones above go
 			// through ExtensionesEnum.ToStringTrans.
-			array = Enum.GetNames(typeof(Protocolo.ParametroTeleprogTexto));
+			nombres = Enum.GetNames(typeof(Protocolo.ParametroTeleprogTexto));
 			values = Enum.GetValues(typeof(Protocolo.ParametroTeleprogTexto));
 			n = 0;
-			for (; n < array.Length; n++)
+			for (; n < nombres.Length; n++)
 			{
-				terminalesNex.Add(new ParCombo(array[n], (int)values.GetValue(n)));
+				terminalesNex.Add(new ParCombo(nombres[n], (int)values.GetValue(n)));
 			}
 			// 9001 is deliberately above 9000. _GCParamsNex_ValorCambiado makes the Valor field
 			// read-only for any parameter at or above 9000.

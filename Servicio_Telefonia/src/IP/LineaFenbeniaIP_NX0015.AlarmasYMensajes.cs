@@ -111,42 +111,42 @@ namespace Servicio_Telefonia.IP
                             // With encryption on, the payload is 4 random bytes followed by the
                             // message, so the same XML never encrypts to the same bytes twice. A
                             // 10-byte message becomes 14 bytes before encryption.
-                            byte[] b1 = new byte[byMsg.Length + 4];
+                            byte[] datosCifrar = new byte[byMsg.Length + 4];
                             byte[] rbuf = new byte[4];
                             using (RandomNumberGenerator RND = RandomNumberGenerator.Create())
                             {
                                 RND.GetBytes(rbuf);
                             }
-                            Array.Copy(byMsg, 0, b1, 4, byMsg.Length);
-                            Array.Copy(rbuf, 0, b1, 0, 4);
+                            Array.Copy(byMsg, 0, datosCifrar, 4, byMsg.Length);
+                            Array.Copy(rbuf, 0, datosCifrar, 0, 4);
 
                             ICryptoTransform encryptor = this._Encriptacion.CreateEncryptor();
                             // The output buffer allows two blocks beyond the whole input blocks,
                             // which leaves room for the padded final block. With 16-byte blocks
-                            // and 14 input bytes, num is 2 and b2 holds 32 bytes.
-                            int num = (b1.Length / encryptor.InputBlockSize) + 2;
-                            byte[] b2 = new byte[encryptor.OutputBlockSize * num];
-                            int inputCount = b1.Length;
-                            int num3 = 0;
+                            // and 14 input bytes, bloques is 2 and cifrado holds 32 bytes.
+                            int bloques = (datosCifrar.Length / encryptor.InputBlockSize) + 2;
+                            byte[] cifrado = new byte[encryptor.OutputBlockSize * bloques];
+                            int inputCount = datosCifrar.Length;
+                            int inputOffset = 0;
                             int outputOffset = 0;
                             // Only whole input blocks go through TransformBlock. The remainder
                             // (inputCount, possibly zero) goes to TransformFinalBlock, which adds
                             // the padding.
-                            for (int i = 0; i < (b1.Length / encryptor.InputBlockSize); i++)
+                            for (int i = 0; i < (datosCifrar.Length / encryptor.InputBlockSize); i++)
                             {
                                 int sal = encryptor.TransformBlock(
-                                    b1, num3, encryptor.InputBlockSize, b2, outputOffset);
-                                num3 += encryptor.InputBlockSize;
+                                    datosCifrar, inputOffset, encryptor.InputBlockSize, cifrado, outputOffset);
+                                inputOffset += encryptor.InputBlockSize;
                                 inputCount -= encryptor.InputBlockSize;
                                 outputOffset += sal;
                             }
-                            byte[] buffer3 = encryptor.TransformFinalBlock(b1, num3, inputCount);
-                            Array.Copy(buffer3, 0, b2, outputOffset, buffer3.Length);
-                            outputOffset += buffer3.Length;
+                            byte[] bloqueFinal = encryptor.TransformFinalBlock(datosCifrar, inputOffset, inputCount);
+                            Array.Copy(bloqueFinal, 0, cifrado, outputOffset, bloqueFinal.Length);
+                            outputOffset += bloqueFinal.Length;
                             // The ciphertext is sent as Base64 text between STX and ETX, so no raw
                             // cipher byte can look like a frame marker.
-                            string str3 = Convert.ToBase64String(b2, 0, outputOffset);
-                            byte[] bytes = System.Text.Encoding.ASCII.GetBytes(str3);
+                            string textoBase64 = Convert.ToBase64String(cifrado, 0, outputOffset);
+                            byte[] bytes = System.Text.Encoding.ASCII.GetBytes(textoBase64);
                             nstm.Write(bytes, 0, bytes.Length);
                         }
                         else

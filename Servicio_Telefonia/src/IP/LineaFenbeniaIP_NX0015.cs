@@ -167,27 +167,27 @@ namespace Servicio_Telefonia.IP
                 if (_Encriptacion != null)
                 {
                     ICryptoTransform transform = _Encriptacion.CreateDecryptor();
-                    var textoEnviar = Convert.FromBase64String(_Buffer.ToString());
+                    var datosCifrados = Convert.FromBase64String(_Buffer.ToString());
                     List<byte> buffer = new List<byte>();
                     byte[] outputBuffer = new byte[transform.OutputBlockSize];
-                    int total = textoEnviar.Length;
+                    int total = datosCifrados.Length;
                     int offset = 0;
-                    for (int i = 0; i < textoEnviar.Length / transform.InputBlockSize; ++i)
+                    for (int i = 0; i < datosCifrados.Length / transform.InputBlockSize; ++i)
                     {
-                        transform.TransformBlock(textoEnviar, offset, transform.InputBlockSize, outputBuffer, 0);
+                        transform.TransformBlock(datosCifrados, offset, transform.InputBlockSize, outputBuffer, 0);
                         buffer.AddRange(outputBuffer);
                         offset += transform.InputBlockSize;
                         total -= transform.InputBlockSize;
                     }
-                    byte[] lastBytes = transform.TransformFinalBlock(textoEnviar, offset, total);
+                    byte[] lastBytes = transform.TransformFinalBlock(datosCifrados, offset, total);
                     if (lastBytes.Count() != 0)
                     {
                         buffer.AddRange(lastBytes);
                     }
                     buffer.RemoveRange(0, 4);
-                    string textoCodificado = Encoding.UTF8.GetString(buffer.ToArray());
+                    string textoDescifrado = Encoding.UTF8.GetString(buffer.ToArray());
                     _Buffer = new StringBuilder();
-                    _Buffer.Append(textoCodificado);
+                    _Buffer.Append(textoDescifrado);
                 }
                 String texto = _Buffer.ToString().TrimEnd('\0');
                 ATControlLineas.IncluirInformacionControlPlaca(String.Format("Se va a procesar un mensaje recibido desde la placa: {0}", texto), null);

@@ -687,14 +687,14 @@ namespace Servicio_Telefonia.IP
                     case Protocolo.Origen.PerdidaDispositivoSerie: //Alarma de Puerto serie
                         using (BDDataContext dci = new BDDataContext())
                         {
-                            int num=0;
+                            int numeroSerie=0;
                             // Bytes 1 to 4 form a little-endian serial number. For example, 01 02
                             // 00 00 gives 0x0201, which is 513.
                             for(int i=0;i<4;i++)
                             {
-                                num |= datos[i+1]<<(i*8);
+                                numeroSerie |= datos[i+1]<<(i*8);
                             }
-                            dci.REC_CrearNuevaIncidencia(fecha, DarIDTerminal(extension, dc), (int)REC_Recurso.EnumTipoRecurso.IncidenciaModulos, Properties.Resources.LineaFenbenia_Extension+" "+extension+" "+Properties.Resources.ATControlLineas_Periferico+" "+datos[0]+" "+Properties.Resources.LineaFenbenia_NSerie+" "+num);
+                            dci.REC_CrearNuevaIncidencia(fecha, DarIDTerminal(extension, dc), (int)REC_Recurso.EnumTipoRecurso.IncidenciaModulos, Properties.Resources.LineaFenbenia_Extension+" "+extension+" "+Properties.Resources.ATControlLineas_Periferico+" "+datos[0]+" "+Properties.Resources.LineaFenbenia_NSerie+" "+numeroSerie);
                             dci.SubmitChanges();
                         }
                         break;
@@ -756,8 +756,8 @@ namespace Servicio_Telefonia.IP
                                 if ((datos[1] & 0xF0) == 0xE0)
                                 {
                                     int tipoRes = 0;
-                                    int num = datos[1] & 0x07;
-                                    at.IDRecursoMedio = LineaFenbenia.DarDispositivoCableado(extension, num + 1, tipoRes, out textoCorto, dc, ref _Motivo).ID;
+                                    int entrada = datos[1] & 0x07;
+                                    at.IDRecursoMedio = LineaFenbenia.DarDispositivoCableado(extension, entrada + 1, tipoRes, out textoCorto, dc, ref _Motivo).ID;
                                 }
                             }
                             else if ((datos[0] & 0xF0) == 0x20)//Modulo entradas auxiliares
@@ -765,8 +765,8 @@ namespace Servicio_Telefonia.IP
                                 try
                                 {
                                     int tipoRes = datos[0] & 0x0F;
-                                    int num = datos[1] & 0x07;
-                                    at.IDRecursoMedio = LineaFenbenia.DarDispositivoCableado(extension, num + 1, tipoRes, out textoCorto, dc, ref _Motivo).ID;
+                                    int entrada = datos[1] & 0x07;
+                                    at.IDRecursoMedio = LineaFenbenia.DarDispositivoCableado(extension, entrada + 1, tipoRes, out textoCorto, dc, ref _Motivo).ID;
                                 }
                                 catch
                                 {

@@ -291,23 +291,23 @@ namespace Servicio_Telefonia.IP
                         tmp.Parametro = (ushort)(teleprogramacion.Parametro % 500);      // La teleprog tiene los primeros 3 digitos para informar que tipo es
                         // Text goes out in ASCII here but in code page 1252 for the 2000 range, so
                         // non-ASCII characters differ between the two.
-                        byte[] arrb1 = System.Text.Encoding.ASCII.GetBytes(teleprogramacion.Valor == null ? "" : teleprogramacion.Valor);
+                        byte[] texto = System.Text.Encoding.ASCII.GetBytes(teleprogramacion.Valor == null ? "" : teleprogramacion.Valor);
                         // Fixed 33-byte field: up to 32 bytes of text, zero-padded, and the last
                         // byte always zero; longer text is cut at 32 bytes.
-                        byte[] b = new byte[33];
+                        byte[] valor = new byte[33];
                         for (int i = 0; i < 32; i++)
                         {
-                            if (i < arrb1.Length)
+                            if (i < texto.Length)
                             {
-                                b[i] = arrb1[i];
+                                valor[i] = texto[i];
                             }
                             else
                             {
-                                b[i] = 0;
+                                valor[i] = 0;
                             }
                         }
-                        b[32] = 0;
-                        tmp.Valor = b;
+                        valor[32] = 0;
+                        tmp.Valor = valor;
                         peticion.Teleprogramaciones.Add(tmp);
                     }
                 }
@@ -326,21 +326,21 @@ namespace Servicio_Telefonia.IP
                     {
                         TeleprogramacionTexto tmp = new TeleprogramacionTexto();
                         tmp.Parametro = (ParametroTeleprogTexto)teleprogramacion.Parametro;
-                        byte[] arrb1 = System.Text.Encoding.GetEncoding(1252).GetBytes(teleprogramacion.Valor == null ? "" : teleprogramacion.Valor);
-                        byte[] b = new byte[33];
+                        byte[] texto = System.Text.Encoding.GetEncoding(1252).GetBytes(teleprogramacion.Valor == null ? "" : teleprogramacion.Valor);
+                        byte[] valor = new byte[33];
                         for (int i = 0; i < 32; i++)
                         {
-                            if (i < arrb1.Length)
+                            if (i < texto.Length)
                             {
-                                b[i] = arrb1[i];
+                                valor[i] = texto[i];
                             }
                             else
                             {
-                                b[i] = 0;
+                                valor[i] = 0;
                             }
                         }
-                        b[32] = 0;
-                        tmp.Valor = b;
+                        valor[32] = 0;
+                        tmp.Valor = valor;
                         peticion.Teleprogramaciones.Add(tmp);
                     }
                 }

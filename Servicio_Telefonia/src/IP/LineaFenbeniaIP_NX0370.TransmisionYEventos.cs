@@ -37,17 +37,17 @@ namespace Servicio_Telefonia.IP
 		/// </summary>
 		private void EnviarMensaje(byte[] datos)
 		{
-			byte[] array = new byte[datos.Length + 2];
-			array[0] = (byte)(datos.Length + 1);
-			array[1] = 98;
-			Array.Copy(datos, 0, array, 2, datos.Length);
+			byte[] trama = new byte[datos.Length + 2];
+			trama[0] = (byte)(datos.Length + 1);
+			trama[1] = 98;
+			Array.Copy(datos, 0, trama, 2, datos.Length);
 			// When there is no live connection, nothing is sent, but _UltimoPing is still updated
 			// below.
 			if (_Conexion != null && _Conexion.Connected)
 			{
 				try
 				{
-					_Conexion.GetStream().Write(array, 0, array.Length);
+					_Conexion.GetStream().Write(trama, 0, trama.Length);
 				}
 				catch
 				{
@@ -76,23 +76,23 @@ namespace Servicio_Telefonia.IP
 			// Block frame: length, marker 98, 224 for a middle block or 225 for the last block,
 			// the start offset, then up to tam data bytes. The offset is cast to a byte, so
 			// offsets above 255 wrap.
-			byte[] array = new byte[tam + 4];
-			array[0] = 0;
-			array[1] = 98;
-			array[2] = (byte)(fin ? 225u : 224u);
-			array[3] = (byte)pos;
+			byte[] trama = new byte[tam + 4];
+			trama[0] = 0;
+			trama[1] = 98;
+			trama[2] = (byte)(fin ? 225u : 224u);
+			trama[3] = (byte)pos;
 			for (int i = 0; i < tam; i++)
 			{
-				array[4 + i] = datos[pos + i];
+				trama[4 + i] = datos[pos + i];
 			}
 			// The length is set last, once the frame size is known: tam + 3, counting marker,
 			// type, offset and data.
-			array[0] = (byte)(array.Length - 1);
+			trama[0] = (byte)(trama.Length - 1);
 			if (_Conexion != null && _Conexion.Connected)
 			{
 				try
 				{
-					_Conexion.GetStream().Write(array, 0, array.Length);
+					_Conexion.GetStream().Write(trama, 0, trama.Length);
 				}
 				catch
 				{
@@ -120,20 +120,20 @@ namespace Servicio_Telefonia.IP
 		/// </summary>
 		public void TransmitirFSK(byte[] datos)
 		{
-			int num = datos.Length;
-			int num2 = 0;
-			// The loop runs only while more than 20 bytes remain, so num is never 0 inside it. The
+			int restantes = datos.Length;
+			int posicion = 0;
+			// The loop runs only while more than 20 bytes remain, so restantes is never 0 inside it. The
 			// block passed here always has fin false, and the remainder (1 to 20 bytes) is always
 			// sent by the if below.
-			while (num > 20)
+			while (restantes > 20)
 			{
-				num -= 20;
-				EnviarBloque(datos, num2, 20, num == 0);
-				num2 += 20;
+				restantes -= 20;
+				EnviarBloque(datos, posicion, 20, restantes == 0);
+				posicion += 20;
 			}
-			if (num != 0)
+			if (restantes != 0)
 			{
-				EnviarBloque(datos, num2, num, fin: true);
+				EnviarBloque(datos, posicion, restantes, fin: true);
 			}
 			// _FinBuffer is set even for an empty buffer, when no block was sent.
 			_FinBuffer = true;
@@ -326,18 +326,18 @@ namespace Servicio_Telefonia.IP
 			{
 				return;
 			}
-			bool flag = true;
+			bool audio = true;
 			if (linea is LineaLlamar)
 			{
 				_LineaAsociada = linea;
 				_IDAvisoAsociado = (linea as LineaLlamar).IDAvisoAsociado;
 				if ((linea as LineaLlamar).SinAudio)
 				{
-					flag = false;
+					audio = false;
 				}
 			}
 			_Motivo = MotivoFinalizacion.Alarma;
-			_Audio = flag;
+			_Audio = audio;
 			_LineaAsociada = linea;
 			CambiarEstado(EstadoDescarga.TXCONECTARAUDIO, 1, EstadoDescarga.TXCONECTARAUDIO);
 		}
@@ -391,10 +391,10 @@ namespace Servicio_Telefonia.IP
 			{
 				// Text is encoded in code page 1252 and prefixed with command 226+1 = 227.
 				byte[] bytes = Encoding.GetEncoding(1252).GetBytes(textollamada);
-				byte[] array = new byte[bytes.Length + 1];
-				Array.Copy(bytes, 0, array, 1, bytes.Length);
-				array[0] = 227;
-				EnviarMensaje(array);
+				byte[] datos = new byte[bytes.Length + 1];
+				Array.Copy(bytes, 0, datos, 1, bytes.Length);
+				datos[0] = 227;
+				EnviarMensaje(datos);
 			}
 		}
 
@@ -458,10 +458,10 @@ namespace Servicio_Telefonia.IP
 					{
 						if (_NodoEsperado.HasValue)
 						{
-							NotificarResultadoCodificacion peticion2 = new NotificarResultadoCodificacion(_NodoEsperado.Value, (byte)respuestaCodificacion.Resultado);
+							NotificarResultadoCodificacion peticion = new NotificarResultadoCodificacion(_NodoEsperado.Value, (byte)respuestaCodificacion.Resultado);
 							_CommTerminal.IniciarTransmision();
 							_CommTerminal.Reset();
-							_CommTerminal.EnviarPeticion(peticion2);
+							_CommTerminal.EnviarPeticion(peticion);
 						}
 						_EjecucionEsperada = null;
 					}
@@ -484,7 +484,7 @@ namespace Servicio_Telefonia.IP
 			}
 			if (_NodoEsperado.HasValue)
 			{
-				using (BDDataContext bDDataContext = new BDDataContext())
+				using (BDDataContext dc = new BDDataContext())
 				{
 					List<AccionPendiente> accionesPendientes = respuestaAccionesPendientes.AccionesPendientes;
 					// The terminal is sent at most 9 pending actions, and the rest are dropped.
@@ -492,49 +492,49 @@ namespace Servicio_Telefonia.IP
 					{
 						accionesPendientes = accionesPendientes.Take(9).ToList();
 					}
-					List<CodificacionPendiente> list = new List<CodificacionPendiente>();
-					foreach (AccionPendiente accionesPendiente in accionesPendientes)
+					List<CodificacionPendiente> codificaciones = new List<CodificacionPendiente>();
+					foreach (AccionPendiente accionPendiente in accionesPendientes)
 					{
 						CodificacionPendiente codificacionPendiente = new CodificacionPendiente();
-						codificacionPendiente.ID = (uint)accionesPendiente.IDAviso;
-						if (accionesPendiente.Tipo == SATipoAviso.PruebaSupervision)
+						codificacionPendiente.ID = (uint)accionPendiente.IDAviso;
+						if (accionPendiente.Tipo == SATipoAviso.PruebaSupervision)
 						{
 							codificacionPendiente.Tipo = 0;
-							if (accionesPendiente.Texto.Length > 18)
+							if (accionPendiente.Texto.Length > 18)
 							{
-								accionesPendiente.Texto = accionesPendiente.Texto.Substring(0, 18);
+								accionPendiente.Texto = accionPendiente.Texto.Substring(0, 18);
 							}
-							codificacionPendiente.Nombre = Encoding.GetEncoding(1251).GetBytes(accionesPendiente.Texto);
+							codificacionPendiente.Nombre = Encoding.GetEncoding(1251).GetBytes(accionPendiente.Texto);
 						}
 						else
 						{
-							string text = "T:";
+							string nombre = "T:";
 							codificacionPendiente.Tipo = 1;
 							// The zone name comes from the database. An unknown zone uses the
 							// resource text instead.
-							PLA_Zona pLA_Zona = bDDataContext.PLA_Zonas.FirstOrDefault((PLA_Zona x) => x.ID == accionesPendiente.IDZona);
-							string text2;
-							if (pLA_Zona != null)
+							PLA_Zona zona = dc.PLA_Zonas.FirstOrDefault((PLA_Zona x) => x.ID == accionPendiente.IDZona);
+							string nombreZona;
+							if (zona != null)
 							{
-								text2 = pLA_Zona.Nombre;
+								nombreZona = zona.Nombre;
 							}
 							else
 							{
-								text2 = global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_PruebaDesconocida;
+								nombreZona = global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_PruebaDesconocida;
 							}
-							text += text2;
-							if (text.Length > 18)
+							nombre += nombreZona;
+							if (nombre.Length > 18)
 							{
-								text = text.Substring(0, 18);
+								nombre = nombre.Substring(0, 18);
 							}
-							codificacionPendiente.Nombre = Encoding.GetEncoding(1251).GetBytes(text);
+							codificacionPendiente.Nombre = Encoding.GetEncoding(1251).GetBytes(nombre);
 						}
-						list.Add(codificacionPendiente);
+						codificaciones.Add(codificacionPendiente);
 					}
-					NotificacionPendientes peticion3 = new NotificacionPendientes(_NodoEsperado.Value, list);
+					NotificacionPendientes peticion = new NotificacionPendientes(_NodoEsperado.Value, codificaciones);
 					_CommTerminal.IniciarTransmision();
 					_CommTerminal.Reset();
-					_CommTerminal.EnviarPeticion(peticion3);
+					_CommTerminal.EnviarPeticion(peticion);
 				}
 			}
 			// The expectation is cleared even when no node is waiting, so a late duplicate is
@@ -549,8 +549,8 @@ namespace Servicio_Telefonia.IP
 				// Bytes 16 to 31 of the UDP frame hold the terminal's current IP as padded ASCII.
 				// A different IP triggers setting the configured one. The next frame after that
 				// triggers a reset.
-				string text = Encoding.ASCII.GetString(b, 16, 16).Trim(' ', '\0');
-				if (text != _IP)
+				string ipTerminal = Encoding.ASCII.GetString(b, 16, 16).Trim(' ', '\0');
+				if (ipTerminal != _IP)
 				{
 					_ControlLineas.SetIPUDP(_Mac, _IP, _Mascara, _Gateway);
 					_EstadoConexion = EstadoConexion.SET_IP_UDP;
@@ -649,55 +649,55 @@ namespace Servicio_Telefonia.IP
 			{
 				if (!_TransmitirSoloDif)
 				{
-					PeticionEscribirElementoAccesos peticionEscribirElementoAccesos = new PeticionEscribirElementoAccesos(new List<ElementoAccesos>());
+					PeticionEscribirElementoAccesos peticion = new PeticionEscribirElementoAccesos(new List<ElementoAccesos>());
 					ConfiguracionTerminalFenbenia.EstadoConfiguracionAccesos.TablaAcceso tablaNueva = TablaDeID(_AccesosNuevo, _TablaActual);
-					int num = MaxElementoTabla(_TablaActual);
+					int maxElemento = MaxElementoTabla(_TablaActual);
 					if (tablaNueva == null)
 					{
 						// A table missing from the new configuration is marked as fully processed.
-						_ElemActual = num;
+						_ElemActual = maxElemento;
 						return null;
 					}
-					while (_ElemActual < tablaNueva.Elementos.Count && _ElemActual != num && peticionEscribirElementoAccesos.Elementos.Count < _MaxElemsTrama)
+					while (_ElemActual < tablaNueva.Elementos.Count && _ElemActual != maxElemento && peticion.Elementos.Count < _MaxElemsTrama)
 					{
-						ElementoAccesos item = new ElementoAccesos
+						ElementoAccesos elem = new ElementoAccesos
 						{
 							Posicion = (ushort)_ElemActual,
 							Datos = tablaNueva.Elementos[_ElemActual]
 						};
-						peticionEscribirElementoAccesos.Elementos.Add(item);
+						peticion.Elementos.Add(elem);
 						_ElemActual++;
 					}
-					if (peticionEscribirElementoAccesos.Elementos.Count > 0)
+					if (peticion.Elementos.Count > 0)
 					{
-						return peticionEscribirElementoAccesos;
+						return peticion;
 					}
 				}
 				else
 				{
-					PeticionEscribirElementoAccesos peticionEscribirElementoAccesos2 = new PeticionEscribirElementoAccesos(new List<ElementoAccesos>());
-					ConfiguracionTerminalFenbenia.EstadoConfiguracionAccesos.TablaAcceso tablaAcceso = TablaDeID(_AccesosNuevo, _TablaActual);
-					ConfiguracionTerminalFenbenia.EstadoConfiguracionAccesos.TablaAcceso tablaAcceso2 = TablaDeID(_AccesosAnt, _TablaActual);
-					int num2 = MaxElementoTabla(_TablaActual);
-					while (_ElemActual < tablaAcceso.Elementos.Count && _ElemActual != num2 && peticionEscribirElementoAccesos2.Elementos.Count < _MaxElemsTrama)
+					PeticionEscribirElementoAccesos peticion = new PeticionEscribirElementoAccesos(new List<ElementoAccesos>());
+					ConfiguracionTerminalFenbenia.EstadoConfiguracionAccesos.TablaAcceso tablaNueva = TablaDeID(_AccesosNuevo, _TablaActual);
+					ConfiguracionTerminalFenbenia.EstadoConfiguracionAccesos.TablaAcceso tablaAnterior = TablaDeID(_AccesosAnt, _TablaActual);
+					int maxElemento = MaxElementoTabla(_TablaActual);
+					while (_ElemActual < tablaNueva.Elementos.Count && _ElemActual != maxElemento && peticion.Elementos.Count < _MaxElemsTrama)
 					{
 						// Elements past the end of the old table, or differing from it, are sent.
 						// Unchanged ones only advance _ElemActual, so a scan can end with nothing
 						// to send.
-						if (_ElemActual >= tablaAcceso2.Elementos.Count || !CompararElemento(tablaAcceso2.Elementos[_ElemActual], tablaAcceso.Elementos[_ElemActual]))
+						if (_ElemActual >= tablaAnterior.Elementos.Count || !CompararElemento(tablaAnterior.Elementos[_ElemActual], tablaNueva.Elementos[_ElemActual]))
 						{
-							ElementoAccesos item2 = new ElementoAccesos
+							ElementoAccesos elem = new ElementoAccesos
 							{
 								Posicion = (ushort)_ElemActual,
-								Datos = tablaAcceso.Elementos[_ElemActual]
+								Datos = tablaNueva.Elementos[_ElemActual]
 							};
-							peticionEscribirElementoAccesos2.Elementos.Add(item2);
+							peticion.Elementos.Add(elem);
 						}
 						_ElemActual++;
 					}
-					if (peticionEscribirElementoAccesos2.Elementos.Count > 0)
+					if (peticion.Elementos.Count > 0)
 					{
-						return peticionEscribirElementoAccesos2;
+						return peticion;
 					}
 				}
 			}
