@@ -406,8 +406,7 @@ namespace Servicio_Telefonia.IP
 			{
 				RespuestaLlamada respuestaLlamada = evento as RespuestaLlamada;
 				Guid? iDLineaOrigen = respuestaLlamada.IDLineaOrigen;
-				Guid gUID = GUID;
-				if ((iDLineaOrigen.HasValue && iDLineaOrigen.GetValueOrDefault() == gUID) && respuestaLlamada.Resultado == RespuestaLlamada.ResultadoLlamada.Error)
+				if ((iDLineaOrigen.HasValue && iDLineaOrigen.GetValueOrDefault() == GUID) && respuestaLlamada.Resultado == RespuestaLlamada.ResultadoLlamada.Error)
 				{
 					_Motivo = MotivoFinalizacion.NoDisponible;
 					CambiarEstado(EstadoDescarga.TXMOTIVOFIN, 5, EstadoDescarga.TXMOTIVOFIN);
@@ -416,8 +415,7 @@ namespace Servicio_Telefonia.IP
 			if (evento is ErrorEjecucionAcciones)
 			{
 				Guid? lineaOrigen = (evento as ErrorEjecucionAcciones).LineaOrigen;
-				Guid gUID2 = GUID;
-				if (lineaOrigen.HasValue && lineaOrigen.GetValueOrDefault() == gUID2)
+				if (lineaOrigen.HasValue && lineaOrigen.GetValueOrDefault() == GUID)
 				{
 					_Motivo = MotivoFinalizacion.NoDisponible;
 					CambiarEstado(EstadoDescarga.TXMOTIVOFIN, 5, EstadoDescarga.TXMOTIVOFIN);
@@ -429,8 +427,7 @@ namespace Servicio_Telefonia.IP
 				if (_ConsultaEsperada.HasValue)
 				{
 					Guid? consultaEsperada = _ConsultaEsperada;
-					Guid gUID3 = respuestaConsultaTarjeta.Referencia;
-					if (consultaEsperada.HasValue && consultaEsperada.GetValueOrDefault() == gUID3)
+					if (consultaEsperada.HasValue && consultaEsperada.GetValueOrDefault() == respuestaConsultaTarjeta.Referencia)
 					{
 						_RespuestaCodificacion = respuestaConsultaTarjeta.Resultado;
 						// The expected reference is cleared before replying, so a repeated
@@ -453,8 +450,7 @@ namespace Servicio_Telefonia.IP
 				if (_EjecucionEsperada.HasValue)
 				{
 					Guid? ejecucionEsperada = _EjecucionEsperada;
-					Guid gUID4 = respuestaCodificacion.Referencia;
-					if (ejecucionEsperada.HasValue && ejecucionEsperada.GetValueOrDefault() == gUID4)
+					if (ejecucionEsperada.HasValue && ejecucionEsperada.GetValueOrDefault() == respuestaCodificacion.Referencia)
 					{
 						if (_NodoEsperado.HasValue)
 						{
@@ -477,8 +473,7 @@ namespace Servicio_Telefonia.IP
 				return;
 			}
 			Guid? ejecucionEsperada2 = _EjecucionEsperada;
-			Guid gUID5 = respuestaAccionesPendientes.Referencia;
-			if (!ejecucionEsperada2.HasValue || ejecucionEsperada2.GetValueOrDefault() != gUID5)
+			if (!ejecucionEsperada2.HasValue || ejecucionEsperada2.GetValueOrDefault() != respuestaAccionesPendientes.Referencia)
 			{
 				return;
 			}
