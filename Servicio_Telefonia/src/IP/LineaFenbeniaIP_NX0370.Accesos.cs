@@ -55,7 +55,7 @@ namespace Servicio_Telefonia.IP
 
                 case EstadoDescarga.TXTRAMAACCESOS:
                     // comprobar el número de reintentos
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         Colgar();
                         break;
@@ -132,7 +132,7 @@ namespace Servicio_Telefonia.IP
 
                 case EstadoDescarga.TXTRAMAATENCION:
                     // comprobar el número de reintentos
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         Colgar();
                         break;

@@ -39,7 +39,7 @@ namespace Servicio_Telefonia.IP
 		{
 			byte[] trama = new byte[datos.Length + 2];
 			trama[0] = (byte)(datos.Length + 1);
-			trama[1] = 98;
+			trama[1] = NX0370_TX_BUS;
 			Array.Copy(datos, 0, trama, 2, datos.Length);
 			// When there is no live connection, nothing is sent, but _UltimoPing is still updated
 			// below.
@@ -78,8 +78,8 @@ namespace Servicio_Telefonia.IP
 			// offsets above 255 wrap.
 			byte[] trama = new byte[tam + 4];
 			trama[0] = 0;
-			trama[1] = 98;
-			trama[2] = (byte)(fin ? 225u : 224u);
+			trama[1] = NX0370_TX_BUS;
+			trama[2] = fin ? COMANDO_FSK_LAST : COMANDO_FSK;
 			trama[3] = (byte)pos;
 			for (int i = 0; i < tam; i++)
 			{
@@ -393,7 +393,7 @@ namespace Servicio_Telefonia.IP
 				byte[] bytes = Encoding.GetEncoding(1252).GetBytes(textollamada);
 				byte[] datos = new byte[bytes.Length + 1];
 				Array.Copy(bytes, 0, datos, 1, bytes.Length);
-				datos[0] = 227;
+				datos[0] = COMANDO_SET_SIGUEME;
 				EnviarMensaje(datos);
 			}
 		}

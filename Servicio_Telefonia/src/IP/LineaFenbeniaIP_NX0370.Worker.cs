@@ -42,10 +42,10 @@ namespace Servicio_Telefonia.IP
             switch (_EstadoDescarga)
             {
                 case EstadoDescarga.TXCAUSA: //Paso 2 - Comprobamos si el terminal no ha colgado por su cuenta
-                    // The pattern "> 5" allows six sends, with counter values 0 to 5, before
+                    // The pattern "> _MaxReintentos" allows six sends, with counter values 0 to 5, before
                     // giving up. Attempt 0 skips the protocol reset, and every retry resets it to
                     // drop any half-received frame.
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         // Hanging up from here sets FINALIZACIONCICLO so that later phases see a
                         // cycle end rather than a requested communication.
@@ -100,7 +100,7 @@ namespace Servicio_Telefonia.IP
                     
                 case EstadoDescarga.TXNUMEVENTOS: //Paso 5 - Preguntamos hasta 5 veces por el número de eventos
                     
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         Colgar();
                         return;
@@ -117,7 +117,7 @@ namespace Servicio_Telefonia.IP
                     break;
 
                 case EstadoDescarga.TXFECHA: //Paso 6 - Preguntamos por la fecha del terminal hasta 5 veces
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         Colgar();
                         return;
@@ -133,7 +133,7 @@ namespace Servicio_Telefonia.IP
                     break;
 
                 case EstadoDescarga.TXPETICIONEVENTOS: //Paso 7 - Pedimos los eventos
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         Colgar();
                         return;
@@ -156,7 +156,7 @@ namespace Servicio_Telefonia.IP
                     break;
 
                 case EstadoDescarga.TXBORRAREVENTOS: //Paso 8 - Borramos 1 evento
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         Colgar();
                         return;
@@ -173,7 +173,7 @@ namespace Servicio_Telefonia.IP
                     break;
 
                 case EstadoDescarga.TXPONERENHORA: //En caso de peticion de puesta en hora
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         Colgar();
                         return;
@@ -190,7 +190,7 @@ namespace Servicio_Telefonia.IP
                     break;
 
                 case EstadoDescarga.TXNUMPRUEBAS: //Paso 6(B) - Preguntamos hasta 5 veces por el número de Pruebas
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         Colgar();
                         return;
@@ -204,7 +204,7 @@ namespace Servicio_Telefonia.IP
                     _NReintentos++;
                     break;
                 case EstadoDescarga.TXPETICIONPRUEBAS: //Paso 7(B) - Descargamos las pruebas
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         Colgar();
                         return;
@@ -224,7 +224,7 @@ namespace Servicio_Telefonia.IP
                     _NReintentos++;
                     break;
                 case EstadoDescarga.TXBORRARPRUEBAS: //paso 8(B) - Borramos una prueba
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         Colgar();
                         return;
@@ -239,7 +239,7 @@ namespace Servicio_Telefonia.IP
                     break;
 
                 case EstadoDescarga.TXMOTIVOFIN: //paso 9 - devolvemos el motivo de finalización
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         Colgar();
                         return;
@@ -256,7 +256,7 @@ namespace Servicio_Telefonia.IP
                     break;
 
                 case EstadoDescarga.TXVERUCR: //(Yo me lo guiso, yo me lo como) Verificación de UCRs
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         Colgar();
                         return;
@@ -271,7 +271,7 @@ namespace Servicio_Telefonia.IP
                     break;
 
                 case EstadoDescarga.TXVERPERIS: //(Yo me lo guiso, yo me lo como) Verificación de Periféricos conectados
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         Colgar();
                         return;
@@ -290,7 +290,7 @@ namespace Servicio_Telefonia.IP
                 // Unlike the other TX states, this one resets the protocol on every attempt, the
                 // first one included.
                 case EstadoDescarga.TXACEPTARYCOLGAR: //En caso de problemas con la linea asociada en la descarga HW
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         Colgar();
                         return;
@@ -314,7 +314,7 @@ namespace Servicio_Telefonia.IP
                 case EstadoDescarga.TXSETALARMA: //En caso de realizar llamadas alarma
                     // This state uses ">= 5", so an alarm is attempted exactly five times. After
                     // that it is reported as ERRORLLAMADA rather than by a plain hang-up.
-                    if (_NReintentos >= 5) //Tras 5 intentos desistimos
+                    if (_NReintentos >= _MaxReintentos) //Tras 5 intentos desistimos
                     {
                         CambiarEstado(EstadoDescarga.ERRORLLAMADA, 1, EstadoDescarga.ERRORLLAMADA);
                         return;
@@ -344,7 +344,7 @@ namespace Servicio_Telefonia.IP
                 case EstadoDescarga.TXTRAMATP:
 
                     //Se reintenta 5 veces o hasta que se hayan terminado las teleprogramaciones pendientes
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         // The list is locked while its items are changed because other code reads
                         // the same list.
@@ -503,7 +503,7 @@ namespace Servicio_Telefonia.IP
                     break;
 
                 case EstadoDescarga.TXTRAMAFW: //Paso central de la descarga del firmware
-                    if (_NReintentos > 5) //Tras 5 intentos dejamos de insistir y paramos la descarga
+                    if (_NReintentos > _MaxReintentos) //Tras 5 intentos dejamos de insistir y paramos la descarga
                     {
                         lock (_TeleprogsActuales)
                         {
@@ -546,7 +546,7 @@ namespace Servicio_Telefonia.IP
                 case EstadoDescarga.TXVALIDARFW: //Paso final de la descarga del firmware - paso 1: Validación
                     // After six failed validations the machine goes to REPOSO without hanging up
                     // or writing an incident.
-                    if (_NReintentos > 5) //Tras 5 intentos dejamos de insistir y paramos la descarga
+                    if (_NReintentos > _MaxReintentos) //Tras 5 intentos dejamos de insistir y paramos la descarga
                     {
                         CambiarEstado(EstadoDescarga.REPOSO,1,EstadoDescarga.REPOSO);
                         return;
@@ -565,7 +565,7 @@ namespace Servicio_Telefonia.IP
 
                 case EstadoDescarga.TXACTUALIZARFW: //Paso final de la descarga del firmware - paso 2: Actualización
 
-                    if (_NReintentos > 5) //Tras 5 intentos dejamos de insistir y paramos la descarga
+                    if (_NReintentos > _MaxReintentos) //Tras 5 intentos dejamos de insistir y paramos la descarga
                     {
                         CambiarEstado(EstadoDescarga.REPOSO, 1, EstadoDescarga.REPOSO);
                         return;
@@ -663,7 +663,7 @@ namespace Servicio_Telefonia.IP
                     break;
 
                 case EstadoDescarga.TXTIPOSPERI:  //Se piden los periféricos asociados al terminal
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         Colgar();
                         return;
@@ -680,7 +680,7 @@ namespace Servicio_Telefonia.IP
                     break;
 
                 case EstadoDescarga.TXTRAMAFWPERI: //Se envían los datos al periférico
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         lock (_TeleprogsActuales)
                         {
@@ -735,7 +735,7 @@ namespace Servicio_Telefonia.IP
                     break;
 
                 case EstadoDescarga.TXVALIDARFWPERI:
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         Colgar();
                         return;
@@ -775,7 +775,7 @@ namespace Servicio_Telefonia.IP
                     break;
 
                 case EstadoDescarga.TXACTUALIZARFWPERI:
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         lock (_TeleprogsActuales)
                         {
@@ -937,7 +937,7 @@ namespace Servicio_Telefonia.IP
                     break;
 
                 case EstadoDescarga.TXTRAMADF: //Paso central de la descarga de Dataflash, se añadió un poco de inteligencia para hacer entradas más cortas, según la página en la que nos encontremos
-                    if (_NReintentos > 5) //Tras 5 intentos dejamos de insistir y paramos la descarga
+                    if (_NReintentos > _MaxReintentos) //Tras 5 intentos dejamos de insistir y paramos la descarga
                     {
                         lock (_TeleprogsActuales)
                         {
@@ -1030,7 +1030,7 @@ namespace Servicio_Telefonia.IP
                     break;
 
                 case EstadoDescarga.TXACCION:
-                    if (_NReintentos > 5)
+                    if (_NReintentos > _MaxReintentos)
                     {
                         Colgar();
                         return;
@@ -1119,7 +1119,7 @@ namespace Servicio_Telefonia.IP
                     break;
 
                 case EstadoDescarga.TXTRAMAOVL: //Paso central de la descarga del overlay
-                    if (_NReintentos > 5) //Tras 5 intentos dejamos de insistir y paramos la descarga
+                    if (_NReintentos > _MaxReintentos) //Tras 5 intentos dejamos de insistir y paramos la descarga
                     {
                         lock (_TeleprogsActuales)
                         {
@@ -1168,7 +1168,7 @@ namespace Servicio_Telefonia.IP
                     break;
 
                 case EstadoDescarga.TXVALIDAROVL: //Paso final de la descarga del overlay - paso 1: Validación
-                    if (_NReintentos > 5) //Tras 5 intentos dejamos de insistir y paramos la descarga
+                    if (_NReintentos > _MaxReintentos) //Tras 5 intentos dejamos de insistir y paramos la descarga
                     {
                         Colgar();
                         return;
@@ -1190,7 +1190,7 @@ namespace Servicio_Telefonia.IP
                     break;
 
                 case EstadoDescarga.TXACTUALIZAROVL:
-                    if (_NReintentos > 5) //Tras 5 intentos dejamos de insistir y paramos la descarga
+                    if (_NReintentos > _MaxReintentos) //Tras 5 intentos dejamos de insistir y paramos la descarga
                     {
                         lock (_TeleprogsActuales)
                         {
@@ -1226,7 +1226,7 @@ namespace Servicio_Telefonia.IP
                     break;
 
                 case EstadoDescarga.TXRESETOVL:
-                    if (_NReintentos > 5) //Tras 5 intentos dejamos de insistir y paramos la descarga
+                    if (_NReintentos > _MaxReintentos) //Tras 5 intentos dejamos de insistir y paramos la descarga
                     {
                         Colgar();
                         return;
