@@ -231,11 +231,11 @@ namespace ElraRix.WFSIP
                         // The copy stops at the first zero byte or after text.Length bytes,
                         // whichever comes first. For example, "204" copies 3 bytes, then the
                         // terminator below is written at nueva[3].
-                        for (i = 0; *((sbyte*)ptr + i) != 0 && i < text.Length; i++)
+                        for (i = 0; *(ptr + i) != 0 && i < text.Length; i++)
                         {
-                            *((sbyte*)nueva + i) = *((sbyte*)ptr + i);
+                            *(nueva + i) = *(ptr + i);
                         }
-                        *((sbyte*)nueva + i) = 0;
+                        *(nueva + i) = 0;
                         // The temporary block is freed only after its bytes are in nueva. Freeing
                         // it earlier would copy from released memory.
                         global::System.Runtime.InteropServices.Marshal.FreeHGlobal((nint)(void*)ptr);
@@ -374,11 +374,11 @@ namespace ElraRix.WFSIP
             global::System.IntPtr val3 = global::System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(text);
             sbyte* ptr = (sbyte*)(void*)val3;
             int i;
-            for (i = 0; *((sbyte*)ptr + i) != 0 && i < text.Length; i++)
+            for (i = 0; *(ptr + i) != 0 && i < text.Length; i++)
             {
-                *((sbyte*)Destino + i) = *((sbyte*)ptr + i);
+                *(Destino + i) = *(ptr + i);
             }
-            *((sbyte*)Destino + i) = 0;
+            *(Destino + i) = 0;
             global::System.Runtime.InteropServices.Marshal.FreeHGlobal((nint)(void*)ptr);
             return flag;
 
