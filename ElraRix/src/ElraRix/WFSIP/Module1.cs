@@ -204,34 +204,34 @@ namespace ElraRix.WFSIP
         internal static unsafe bool SustituirExtensionGlobal(sbyte* @extension, sbyte* host, sbyte* nueva)
         {
             int i;
-            bool temp;
+            bool resultado;
 
-            string text = null;
+            string extensionNueva = null;
             // With no handler installed, nothing is written to nueva and the engine gets false.
             if (VoIP.Proxy.Sustitucion == null)
             {
-                temp = false;
+                resultado = false;
             }
             else
             {
                 // The handler receives an empty string by ref, so a handler that returns true
                 // without assigning still yields an empty, terminated result.
-                text = "";
+                extensionNueva = "";
                 // Any exception thrown by the handler becomes false, so it never unwinds into the
                 // native caller.
                 try
                 {
-                    bool temp2 = VoIP.Proxy.Sustitucion.SustituirExtension(new string(@extension), new string(host), ref text);
-                    if (temp2)
+                    bool sustituida = VoIP.Proxy.Sustitucion.SustituirExtension(new string(@extension), new string(host), ref extensionNueva);
+                    if (sustituida)
                     {
                         // The result is converted to ANSI in a temporary HGlobal block because the
                         // engine reads single-byte chars.
-                        global::System.IntPtr val = global::System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(text);
-                        sbyte* ptr = (sbyte*)(void*)val;
-                        // The copy stops at the first zero byte or after text.Length bytes,
+                        global::System.IntPtr bloque = global::System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(extensionNueva);
+                        sbyte* ptr = (sbyte*)(void*)bloque;
+                        // The copy stops at the first zero byte or after extensionNueva.Length bytes,
                         // whichever comes first. For example, "204" copies 3 bytes, then the
                         // terminator below is written at nueva[3].
-                        for (i = 0; *(ptr + i) != 0 && i < text.Length; i++)
+                        for (i = 0; *(ptr + i) != 0 && i < extensionNueva.Length; i++)
                         {
                             *(nueva + i) = *(ptr + i);
                         }
@@ -240,14 +240,14 @@ namespace ElraRix.WFSIP
                         // it earlier would copy from released memory.
                         global::System.Runtime.InteropServices.Marshal.FreeHGlobal((nint)(void*)ptr);
                     }
-                    temp = temp2;
+                    resultado = sustituida;
                 }
                 catch (global::System.Exception)
                 {
-                    temp = false;
+                    resultado = false;
                 }
             }
-            return temp;
+            return resultado;
 
         }
 
@@ -255,11 +255,11 @@ namespace ElraRix.WFSIP
         /// Hands a callback's exception to its line. When the line is not found either, the
         /// exception is dropped, so it never returns into the native caller.
         /// </summary>
-        private static void Excepcion(uint IDLinea, global::System.Exception val)
+        private static void Excepcion(uint IDLinea, global::System.Exception excepcion)
         {
             try
             {
-                VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnExcepcion(val);
+                VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnExcepcion(excepcion);
             }
             catch (global::System.Exception)
             {
@@ -274,39 +274,34 @@ namespace ElraRix.WFSIP
         {
             // Every callback below follows the same pattern. A managed exception is routed to the
             // line's OnExcepcion instead of returning across the native boundary.
-            global::System.Exception val = null;
             try
             {
                 VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnDTMF((char)tono, duracion);
             }
-            catch (global::System.Exception val2)
+            catch (global::System.Exception excepcion)
             {
-                val = val2;
-                Excepcion(IDLinea, val);
+                Excepcion(IDLinea, excepcion);
             }
 
         }
 
         internal static unsafe void OnDescolgarGlobal(uint IDLinea, sbyte* CallID)
         {
-            global::System.Exception val = null;
             try
             {
                 // CallID is a zero-terminated engine string. new string copies it here, so the
                 // line never holds the native pointer.
                 VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnDescolgar(new string(CallID));
             }
-            catch (global::System.Exception val2)
+            catch (global::System.Exception excepcion)
             {
-                val = val2;
-                Excepcion(IDLinea, val);
+                Excepcion(IDLinea, excepcion);
             }
 
         }
 
         internal static unsafe void OnColgarGlobal(uint IDLinea, sbyte* CallID, int Razon, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool Pendiente, uint q931)
         {
-            global::System.Exception val = null;
             try
             {
                 // Razon is cast unchecked to CallEndReason, so a code without a matching enum
@@ -314,10 +309,9 @@ namespace ElraRix.WFSIP
                 // unchanged.
                 VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnColgar(new string(CallID), (VoIP.LineaVoIP.CallEndReason)Razon, Pendiente, q931);
             }
-            catch (global::System.Exception val2)
+            catch (global::System.Exception excepcion)
             {
-                val = val2;
-                Excepcion(IDLinea, val);
+                Excepcion(IDLinea, excepcion);
             }
 
         }
@@ -327,17 +321,15 @@ namespace ElraRix.WFSIP
         /// </summary>
         internal static unsafe int OnLlamandoGlobal(uint IDLinea, sbyte* CallID, sbyte* Numero, sbyte* URI)
         {
-            global::System.Exception val = null;
             // If OnLlamando throws, the engine receives 0, the default value of result.
             int result = default;
             try
             {
                 result = (int)VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnLlamando(new string(CallID), new string(Numero), new string(URI));
             }
-            catch (global::System.Exception val2)
+            catch (global::System.Exception excepcion)
             {
-                val = val2;
-                Excepcion(IDLinea, val);
+                Excepcion(IDLinea, excepcion);
             }
             return result;
 
@@ -346,24 +338,22 @@ namespace ElraRix.WFSIP
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
         internal static unsafe bool OnSiguienteLineaGlobal(uint IDLinea, sbyte* Destino)
         {
-            string text = null;
-            global::System.Exception val = null;
-            bool flag = false;
+            string textoDestino = null;
+            bool hayDestino = false;
 
             try
             {
-                flag = VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnSiguienteLinea(out text);
-                if (!flag)
+                hayDestino = VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnSiguienteLinea(out textoDestino);
+                if (!hayDestino)
                 {
-                    // Returning here skips the copy below, so text is only converted when the line
+                    // Returning here skips the copy below, so textoDestino is only converted when the line
                     // reported a destination.
-                    return flag;
+                    return hayDestino;
                 }
             }
-            catch (global::System.Exception val2)
+            catch (global::System.Exception excepcion)
             {
-                val = val2;
-                Excepcion(IDLinea, val);
+                Excepcion(IDLinea, excepcion);
                 // An exception is reported to the line and then turned into false, so no partial
                 // destination is written.
                 return false;
@@ -371,16 +361,16 @@ namespace ElraRix.WFSIP
 
             // The copy below uses the same ANSI, length-bounded, zero-terminated scheme as
             // SustituirExtensionGlobal. The temporary block is freed once Destino is filled.
-            global::System.IntPtr val3 = global::System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(text);
-            sbyte* ptr = (sbyte*)(void*)val3;
+            global::System.IntPtr bloque = global::System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(textoDestino);
+            sbyte* ptr = (sbyte*)(void*)bloque;
             int i;
-            for (i = 0; *(ptr + i) != 0 && i < text.Length; i++)
+            for (i = 0; *(ptr + i) != 0 && i < textoDestino.Length; i++)
             {
                 *(Destino + i) = *(ptr + i);
             }
             *(Destino + i) = 0;
             global::System.Runtime.InteropServices.Marshal.FreeHGlobal((nint)(void*)ptr);
-            return flag;
+            return hayDestino;
 
         }
 
@@ -390,15 +380,13 @@ namespace ElraRix.WFSIP
         /// </summary>
         internal static void OnRegistroGlobal(uint IDLinea, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool Correcto)
         {
-            global::System.Exception val = null;
             try
             {
                 VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnRegistro(Correcto);
             }
-            catch (global::System.Exception val2)
+            catch (global::System.Exception excepcion)
             {
-                val = val2;
-                Excepcion(IDLinea, val);
+                Excepcion(IDLinea, excepcion);
             }
 
         }
@@ -409,15 +397,13 @@ namespace ElraRix.WFSIP
         /// </summary>
         internal static void OnFSKGlobal(uint IDLinea, uint TipoDato, byte valor)
         {
-            global::System.Exception val = null;
             try
             {
                 VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnFSK((VoIP.LineaVoIP.DatoFSK)(int)TipoDato, valor);
             }
-            catch (global::System.Exception val2)
+            catch (global::System.Exception excepcion)
             {
-                val = val2;
-                Excepcion(IDLinea, val);
+                Excepcion(IDLinea, excepcion);
             }
 
         }
@@ -428,29 +414,27 @@ namespace ElraRix.WFSIP
         /// </summary>
         internal static void WorkerGlobal(uint IDLinea)
         {
-            VoIP.LineaVoIP val = null;
-            global::System.Exception val2 = null;
+            VoIP.LineaVoIP linea = null;
             try
             {
-                val = null;
+                linea = null;
                 try
                 {
-                    val = VoIP.LineaVoIP.DaLineaPorID(IDLinea);
+                    linea = VoIP.LineaVoIP.DaLineaPorID(IDLinea);
                 }
                 catch (global::System.Exception)
                 {
                 }
                 // Worker runs only when the lookup produced a line, and only exceptions from
                 // Worker itself reach OnExcepcion.
-                if (val != null)
+                if (linea != null)
                 {
-                    val.Worker();
+                    linea.Worker();
                 }
             }
-            catch (global::System.Exception val3)
+            catch (global::System.Exception excepcion)
             {
-                val2 = val3;
-                Excepcion(IDLinea, val2);
+                Excepcion(IDLinea, excepcion);
             }
 
         }
@@ -461,30 +445,26 @@ namespace ElraRix.WFSIP
         /// </summary>
         internal static void OnCambioEstadoGlobal(uint IDLinea)
         {
-            global::System.Exception val = null;
             try
             {
                 VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnCambioEstado();
             }
-            catch (global::System.Exception val2)
+            catch (global::System.Exception excepcion)
             {
-                val = val2;
-                Excepcion(IDLinea, val);
+                Excepcion(IDLinea, excepcion);
             }
 
         }
 
         internal static void OnFinBufferGlobal(uint IDLinea)
         {
-            global::System.Exception val = null;
             try
             {
                 VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnFinBuffer();
             }
-            catch (global::System.Exception val2)
+            catch (global::System.Exception excepcion)
             {
-                val = val2;
-                Excepcion(IDLinea, val);
+                Excepcion(IDLinea, excepcion);
             }
 
         }
@@ -495,15 +475,13 @@ namespace ElraRix.WFSIP
         /// </summary>
         internal static unsafe void OnBufferAudioGlobal(uint IDLinea, int direccion, byte* buffer, int tamano, sbyte* formato)
         {
-            global::System.Exception val = null;
             try
             {
                 VoIP.LineaVoIP.DaLineaPorID(IDLinea).OnBufferAudio(direccion, buffer, tamano, new string(formato));
             }
-            catch (global::System.Exception val2)
+            catch (global::System.Exception excepcion)
             {
-                val = val2;
-                Excepcion(IDLinea, val);
+                Excepcion(IDLinea, excepcion);
             }
 
         }
