@@ -120,7 +120,7 @@ namespace FenlaRio
             cliente.EnableSsl = false;
             cliente.UseDefaultCredentials = false;
 
-            cliente.Credentials = (ICredentialsByHost)new NetworkCredential(GetUsuario(), GetPassword());
+            cliente.Credentials = new NetworkCredential(GetUsuario(), GetPassword());
             Correo = new MailMessage();
             // A malformed destination or origin address throws here, before the try block, so the
             // caller receives the exception rather than false.
