@@ -106,7 +106,7 @@ namespace InstalarWatchdog
                 var services = currentControlSet.OpenSubKey("Services");
                 // The key is opened writable so its subtree can be deleted. A missing key leaves
                 // nothing to delete.
-                var servicesNServiceNameOb = (RegistryKey)services.OpenSubKey(NombreServicio, true);
+                var servicesNServiceNameOb = services.OpenSubKey(NombreServicio, true);
                 if (servicesNServiceNameOb != null)
                     servicesNServiceNameOb.DeleteSubKeyTree("Parameters");
             }
