@@ -106,9 +106,9 @@ namespace InstalarWatchdog
                 var services = currentControlSet.OpenSubKey("Services");
                 // The key is opened writable so its subtree can be deleted. A missing key leaves
                 // nothing to delete.
-                var servicesNServiceNameOb = services.OpenSubKey(NombreServicio, true);
-                if (servicesNServiceNameOb != null)
-                    servicesNServiceNameOb.DeleteSubKeyTree("Parameters");
+                var claveServicio = services.OpenSubKey(NombreServicio, true);
+                if (claveServicio != null)
+                    claveServicio.DeleteSubKeyTree("Parameters");
             }
             catch (Exception)
             {
