@@ -266,8 +266,8 @@ namespace ProcesadorFichajesLib
                 }
                 else
                 {
-                    foreach (FichajeTeorico somoveableTeorico in fichajesTeoricos.Where(x => x.Fecha > copiaTeoricos[contador].Fecha && x.Fecha < copiaTeoricos[contador + 1].Fecha)) {
-                        somoveableTeorico.Optativo = true;
+                    foreach (FichajeTeorico teoricoInterior in fichajesTeoricos.Where(x => x.Fecha > copiaTeoricos[contador].Fecha && x.Fecha < copiaTeoricos[contador + 1].Fecha)) {
+                        teoricoInterior.Optativo = true;
                         resultado = true;
                     }
                 }
@@ -2355,12 +2355,12 @@ namespace ProcesadorFichajesLib
             // Any real clock-in not held by a processed entry, for example one dropped with a
             // losing day, is added back as an unmatched entry dated on its own day. No punch is
             // silently lost this way.
-            List<FichajeReal> procesados2 = _FichajesReales.ToList<FichajeReal>();
+            List<FichajeReal> realesSinProcesado = _FichajesReales.ToList<FichajeReal>();
             foreach (FichajeProcesado fichaje in _FichajesProcesados.Where(x => x.Real != null))
             {
-                procesados2.Remove(fichaje.Real);
+                realesSinProcesado.Remove(fichaje.Real);
             }
-            foreach (FichajeReal pendiente in procesados2)
+            foreach (FichajeReal pendiente in realesSinProcesado)
             {
                 FichajeProcesado procesado = CrearFichajeProcesado(pendiente.Fecha.Date, null, pendiente);
                 _FichajesProcesados.Add(procesado);
