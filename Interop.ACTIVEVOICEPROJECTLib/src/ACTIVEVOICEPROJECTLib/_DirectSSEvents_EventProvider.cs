@@ -39,7 +39,7 @@ namespace ACTIVEVOICEPROJECTLib
 		
 		private void Init()
 		{
-			// FindConnectionPoint always assigns this before the cast below, so the null only
+			// FindConnectionPoint always assigns this before it is stored below, so the null only
 			// satisfies definite assignment.
 			IConnectionPoint connectionPoint = null;
 			// Identifies the outgoing event interface whose connection point is wanted. The bytes
@@ -66,7 +66,7 @@ namespace ACTIVEVOICEPROJECTLib
 			// A failing HRESULT from this lookup surfaces as an exception under interop. The
 			// fields are then left unchanged, so the next add tries again.
 			this.m_ConnectionPointContainer.FindConnectionPoint(ref guid, out connectionPoint);
-			this.m_ConnectionPoint = (IConnectionPoint)connectionPoint;
+			this.m_ConnectionPoint = connectionPoint;
 			// The new list is created together with the connection point, so every add that
 			// follows finds both set.
 			this.m_aEventSinkHelpers = new ArrayList();
