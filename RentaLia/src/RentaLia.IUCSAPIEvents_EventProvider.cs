@@ -35,7 +35,7 @@ namespace RentaLia
           
             // m_ConnectionPoint is set before the list is created. Every add_ method uses both
             // right after Init returns, so Init must leave them non-null together.
-            m_ConnectionPoint = (IConnectionPoint)pCP;
+            m_ConnectionPoint = pCP;
             
             //Create the ArrayList to keep track of event sink(s)
             m_aEventSinkHelpers = new ArrayList();

@@ -57,7 +57,7 @@ namespace RentaLia {
             // A failing HRESULT from FindConnectionPoint surfaces through interop as an exception.
             // The fields are then left null, so the next add simply calls Init again.
             this.m_ConnectionPointContainer.FindConnectionPoint(ref g, out oCP);
-            this.m_ConnectionPoint = ((IConnectionPoint)(oCP));
+            this.m_ConnectionPoint = oCP;
             // When Init is reached from an add, the previous list is already null, so replacing it
             // loses no helpers.
             this.m_aEventSinkHelpers = new ArrayList();
