@@ -70,11 +70,11 @@ namespace BrariVia
         /// </summary>
         private void Init()
         {
-            IConnectionPoint tmp;
-            Guid tmp2 = new Guid(new byte[] {220, 25, 169, 86, 0, 224, 118, 71, 165, 0, 74, 91, 3, 157, 29, 131}
+            IConnectionPoint puntoConexion;
+            Guid idEventos = new Guid(new byte[] {220, 25, 169, 86, 0, 224, 118, 71, 165, 0, 74, 91, 3, 157, 29, 131}
             );
-            m_ConnectionPointContainer.FindConnectionPoint(ref tmp2, out tmp);
-            m_ConnectionPoint = tmp;
+            m_ConnectionPointContainer.FindConnectionPoint(ref idEventos, out puntoConexion);
+            m_ConnectionPoint = puntoConexion;
             m_aEventSinkHelpers = new System.Collections.ArrayList();
             return;
         }
