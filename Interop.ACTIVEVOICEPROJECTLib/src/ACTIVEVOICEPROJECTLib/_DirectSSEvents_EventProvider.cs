@@ -114,9 +114,9 @@ namespace ACTIVEVOICEPROJECTLib
 						// The count is taken before any removal. The loop stops right after
 						// RemoveAt, so the shifted list is never indexed with the old count.
 						int count = this.m_aEventSinkHelpers.Count;
-						for (int num = 0; num != count; num++)
+						for (int indice = 0; indice != count; indice++)
 						{
-							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[num];
+							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[indice];
 							// Only helpers created for this event can match. A helper holding the
 							// same delegate for another event is left connected. Delegate Equals
 							// compares target and method, so a new delegate built from the same
@@ -125,7 +125,7 @@ namespace ACTIVEVOICEPROJECTLib
 							{
 								// The helper leaves the list before Unadvise. If Unadvise throws,
 								// the helper stays out of the list.
-								this.m_aEventSinkHelpers.RemoveAt(num);
+								this.m_aEventSinkHelpers.RemoveAt(indice);
 								this.m_ConnectionPoint.Unadvise(directSSEvents_SinkHelper.m_dwCookie);
 								// Here count is the size before removal, so 1 means the list has
 								// just become empty. With two handlers, count is 2 and the
@@ -181,12 +181,12 @@ namespace ACTIVEVOICEPROJECTLib
 					if (this.m_aEventSinkHelpers != null)
 					{
 						int count = this.m_aEventSinkHelpers.Count;
-						for (int num = 0; num != count; num++)
+						for (int indice = 0; indice != count; indice++)
 						{
-							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[num];
+							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[indice];
 							if (directSSEvents_SinkHelper.m_ClickOutDelegate != null && directSSEvents_SinkHelper.m_ClickOutDelegate.Equals(value))
 							{
-								this.m_aEventSinkHelpers.RemoveAt(num);
+								this.m_aEventSinkHelpers.RemoveAt(indice);
 								this.m_ConnectionPoint.Unadvise(directSSEvents_SinkHelper.m_dwCookie);
 								if (count == 1)
 								{
@@ -230,12 +230,12 @@ namespace ACTIVEVOICEPROJECTLib
 					if (this.m_aEventSinkHelpers != null)
 					{
 						int count = this.m_aEventSinkHelpers.Count;
-						for (int num = 0; num != count; num++)
+						for (int indice = 0; indice != count; indice++)
 						{
-							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[num];
+							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[indice];
 							if (directSSEvents_SinkHelper.m_AudioStartDelegate != null && directSSEvents_SinkHelper.m_AudioStartDelegate.Equals(value))
 							{
-								this.m_aEventSinkHelpers.RemoveAt(num);
+								this.m_aEventSinkHelpers.RemoveAt(indice);
 								this.m_ConnectionPoint.Unadvise(directSSEvents_SinkHelper.m_dwCookie);
 								if (count == 1)
 								{
@@ -279,12 +279,12 @@ namespace ACTIVEVOICEPROJECTLib
 					if (this.m_aEventSinkHelpers != null)
 					{
 						int count = this.m_aEventSinkHelpers.Count;
-						for (int num = 0; num != count; num++)
+						for (int indice = 0; indice != count; indice++)
 						{
-							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[num];
+							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[indice];
 							if (directSSEvents_SinkHelper.m_AudioStopDelegate != null && directSSEvents_SinkHelper.m_AudioStopDelegate.Equals(value))
 							{
-								this.m_aEventSinkHelpers.RemoveAt(num);
+								this.m_aEventSinkHelpers.RemoveAt(indice);
 								this.m_ConnectionPoint.Unadvise(directSSEvents_SinkHelper.m_dwCookie);
 								if (count == 1)
 								{
@@ -328,12 +328,12 @@ namespace ACTIVEVOICEPROJECTLib
 					if (this.m_aEventSinkHelpers != null)
 					{
 						int count = this.m_aEventSinkHelpers.Count;
-						for (int num = 0; num != count; num++)
+						for (int indice = 0; indice != count; indice++)
 						{
-							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[num];
+							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[indice];
 							if (directSSEvents_SinkHelper.m_AttribChangedDelegate != null && directSSEvents_SinkHelper.m_AttribChangedDelegate.Equals(value))
 							{
-								this.m_aEventSinkHelpers.RemoveAt(num);
+								this.m_aEventSinkHelpers.RemoveAt(indice);
 								this.m_ConnectionPoint.Unadvise(directSSEvents_SinkHelper.m_dwCookie);
 								if (count == 1)
 								{
@@ -377,12 +377,12 @@ namespace ACTIVEVOICEPROJECTLib
 					if (this.m_aEventSinkHelpers != null)
 					{
 						int count = this.m_aEventSinkHelpers.Count;
-						for (int num = 0; num != count; num++)
+						for (int indice = 0; indice != count; indice++)
 						{
-							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[num];
+							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[indice];
 							if (directSSEvents_SinkHelper.m_VisualDelegate != null && directSSEvents_SinkHelper.m_VisualDelegate.Equals(value))
 							{
-								this.m_aEventSinkHelpers.RemoveAt(num);
+								this.m_aEventSinkHelpers.RemoveAt(indice);
 								this.m_ConnectionPoint.Unadvise(directSSEvents_SinkHelper.m_dwCookie);
 								if (count == 1)
 								{
@@ -426,12 +426,12 @@ namespace ACTIVEVOICEPROJECTLib
 					if (this.m_aEventSinkHelpers != null)
 					{
 						int count = this.m_aEventSinkHelpers.Count;
-						for (int num = 0; num != count; num++)
+						for (int indice = 0; indice != count; indice++)
 						{
-							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[num];
+							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[indice];
 							if (directSSEvents_SinkHelper.m_WordPositionDelegate != null && directSSEvents_SinkHelper.m_WordPositionDelegate.Equals(value))
 							{
-								this.m_aEventSinkHelpers.RemoveAt(num);
+								this.m_aEventSinkHelpers.RemoveAt(indice);
 								this.m_ConnectionPoint.Unadvise(directSSEvents_SinkHelper.m_dwCookie);
 								if (count == 1)
 								{
@@ -475,12 +475,12 @@ namespace ACTIVEVOICEPROJECTLib
 					if (this.m_aEventSinkHelpers != null)
 					{
 						int count = this.m_aEventSinkHelpers.Count;
-						for (int num = 0; num != count; num++)
+						for (int indice = 0; indice != count; indice++)
 						{
-							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[num];
+							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[indice];
 							if (directSSEvents_SinkHelper.m_BookMarkDelegate != null && directSSEvents_SinkHelper.m_BookMarkDelegate.Equals(value))
 							{
-								this.m_aEventSinkHelpers.RemoveAt(num);
+								this.m_aEventSinkHelpers.RemoveAt(indice);
 								this.m_ConnectionPoint.Unadvise(directSSEvents_SinkHelper.m_dwCookie);
 								if (count == 1)
 								{
@@ -524,12 +524,12 @@ namespace ACTIVEVOICEPROJECTLib
 					if (this.m_aEventSinkHelpers != null)
 					{
 						int count = this.m_aEventSinkHelpers.Count;
-						for (int num = 0; num != count; num++)
+						for (int indice = 0; indice != count; indice++)
 						{
-							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[num];
+							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[indice];
 							if (directSSEvents_SinkHelper.m_TextDataStartedDelegate != null && directSSEvents_SinkHelper.m_TextDataStartedDelegate.Equals(value))
 							{
-								this.m_aEventSinkHelpers.RemoveAt(num);
+								this.m_aEventSinkHelpers.RemoveAt(indice);
 								this.m_ConnectionPoint.Unadvise(directSSEvents_SinkHelper.m_dwCookie);
 								if (count == 1)
 								{
@@ -573,12 +573,12 @@ namespace ACTIVEVOICEPROJECTLib
 					if (this.m_aEventSinkHelpers != null)
 					{
 						int count = this.m_aEventSinkHelpers.Count;
-						for (int num = 0; num != count; num++)
+						for (int indice = 0; indice != count; indice++)
 						{
-							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[num];
+							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[indice];
 							if (directSSEvents_SinkHelper.m_TextDataDoneDelegate != null && directSSEvents_SinkHelper.m_TextDataDoneDelegate.Equals(value))
 							{
-								this.m_aEventSinkHelpers.RemoveAt(num);
+								this.m_aEventSinkHelpers.RemoveAt(indice);
 								this.m_ConnectionPoint.Unadvise(directSSEvents_SinkHelper.m_dwCookie);
 								if (count == 1)
 								{
@@ -622,12 +622,12 @@ namespace ACTIVEVOICEPROJECTLib
 					if (this.m_aEventSinkHelpers != null)
 					{
 						int count = this.m_aEventSinkHelpers.Count;
-						for (int num = 0; num != count; num++)
+						for (int indice = 0; indice != count; indice++)
 						{
-							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[num];
+							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[indice];
 							if (directSSEvents_SinkHelper.m_ActiveVoiceStartupDelegate != null && directSSEvents_SinkHelper.m_ActiveVoiceStartupDelegate.Equals(value))
 							{
-								this.m_aEventSinkHelpers.RemoveAt(num);
+								this.m_aEventSinkHelpers.RemoveAt(indice);
 								this.m_ConnectionPoint.Unadvise(directSSEvents_SinkHelper.m_dwCookie);
 								if (count == 1)
 								{
@@ -671,12 +671,12 @@ namespace ACTIVEVOICEPROJECTLib
 					if (this.m_aEventSinkHelpers != null)
 					{
 						int count = this.m_aEventSinkHelpers.Count;
-						for (int num = 0; num != count; num++)
+						for (int indice = 0; indice != count; indice++)
 						{
-							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[num];
+							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[indice];
 							if (directSSEvents_SinkHelper.m_DebuggingDelegate != null && directSSEvents_SinkHelper.m_DebuggingDelegate.Equals(value))
 							{
-								this.m_aEventSinkHelpers.RemoveAt(num);
+								this.m_aEventSinkHelpers.RemoveAt(indice);
 								this.m_ConnectionPoint.Unadvise(directSSEvents_SinkHelper.m_dwCookie);
 								if (count == 1)
 								{
@@ -720,12 +720,12 @@ namespace ACTIVEVOICEPROJECTLib
 					if (this.m_aEventSinkHelpers != null)
 					{
 						int count = this.m_aEventSinkHelpers.Count;
-						for (int num = 0; num != count; num++)
+						for (int indice = 0; indice != count; indice++)
 						{
-							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[num];
+							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[indice];
 							if (directSSEvents_SinkHelper.m_ErrorDelegate != null && directSSEvents_SinkHelper.m_ErrorDelegate.Equals(value))
 							{
-								this.m_aEventSinkHelpers.RemoveAt(num);
+								this.m_aEventSinkHelpers.RemoveAt(indice);
 								this.m_ConnectionPoint.Unadvise(directSSEvents_SinkHelper.m_dwCookie);
 								if (count == 1)
 								{
@@ -769,12 +769,12 @@ namespace ACTIVEVOICEPROJECTLib
 					if (this.m_aEventSinkHelpers != null)
 					{
 						int count = this.m_aEventSinkHelpers.Count;
-						for (int num = 0; num != count; num++)
+						for (int indice = 0; indice != count; indice++)
 						{
-							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[num];
+							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[indice];
 							if (directSSEvents_SinkHelper.m_warningDelegate != null && directSSEvents_SinkHelper.m_warningDelegate.Equals(value))
 							{
-								this.m_aEventSinkHelpers.RemoveAt(num);
+								this.m_aEventSinkHelpers.RemoveAt(indice);
 								this.m_ConnectionPoint.Unadvise(directSSEvents_SinkHelper.m_dwCookie);
 								if (count == 1)
 								{
@@ -818,12 +818,12 @@ namespace ACTIVEVOICEPROJECTLib
 					if (this.m_aEventSinkHelpers != null)
 					{
 						int count = this.m_aEventSinkHelpers.Count;
-						for (int num = 0; num != count; num++)
+						for (int indice = 0; indice != count; indice++)
 						{
-							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[num];
+							_DirectSSEvents_SinkHelper directSSEvents_SinkHelper = (_DirectSSEvents_SinkHelper)this.m_aEventSinkHelpers[indice];
 							if (directSSEvents_SinkHelper.m_VisualFutureDelegate != null && directSSEvents_SinkHelper.m_VisualFutureDelegate.Equals(value))
 							{
-								this.m_aEventSinkHelpers.RemoveAt(num);
+								this.m_aEventSinkHelpers.RemoveAt(indice);
 								this.m_ConnectionPoint.Unadvise(directSSEvents_SinkHelper.m_dwCookie);
 								if (count == 1)
 								{
