@@ -41,8 +41,7 @@ namespace AxZalraDor
                 // which call came too early.
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetParamW", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetParamW(section, keyName);
-            return ret;
+            return this.ocx.VALLEZAGetParamW(section, keyName);
         }
         
         /// <summary>
@@ -54,8 +53,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZASetParam", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            int ret = this.ocx.VALLEZASetParam(section, keyName, value);
-            return ret;
+            return this.ocx.VALLEZASetParam(section, keyName, value);
         }
         
         /// <summary>
@@ -68,8 +66,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZASetParamW", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            int ret = this.ocx.VALLEZASetParamW(section, keyName, value);
-            return ret;
+            return this.ocx.VALLEZASetParamW(section, keyName, value);
         }
         
         /// <summary>
@@ -82,8 +79,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetError", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetError(codigoError);
-            return ret;
+            return this.ocx.VALLEZAGetError(codigoError);
         }
         
         public virtual string VALLEZAGetErrorW(int codigoError)
@@ -92,8 +88,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetErrorW", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetErrorW(codigoError);
-            return ret;
+            return this.ocx.VALLEZAGetErrorW(codigoError);
         }
         
         /// <summary>
@@ -105,8 +100,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZARegisterProductEx", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            int ret = this.ocx.VALLEZARegisterProductEx(tipoProducto, codigoRegistro);
-            return ret;
+            return this.ocx.VALLEZARegisterProductEx(tipoProducto, codigoRegistro);
         }
         
         public virtual int VALLEZARegisterProductExW(int tipoProducto, string codigoRegistro)
@@ -115,8 +109,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZARegisterProductExW", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            int ret = this.ocx.VALLEZARegisterProductExW(tipoProducto, codigoRegistro);
-            return ret;
+            return this.ocx.VALLEZARegisterProductExW(tipoProducto, codigoRegistro);
         }
         
         /// <summary>
@@ -129,8 +122,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetDocumentSCard", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            int ret = this.ocx.VALLEZAGetDocumentSCard(tipoDocumento);
-            return ret;
+            return this.ocx.VALLEZAGetDocumentSCard(tipoDocumento);
         }
         
         /// <summary>
@@ -142,8 +134,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetSCardError", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetSCardError();
-            return ret;
+            return this.ocx.VALLEZAGetSCardError();
         }
         
         public virtual string VALLEZAGetSCardErrorW()
@@ -152,8 +143,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetSCardErrorW", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetSCardErrorW();
-            return ret;
+            return this.ocx.VALLEZAGetSCardErrorW();
         }
         
         public virtual string VALLEZAGetNumeroDocumento()
@@ -162,8 +152,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetNumeroDocumento", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetNumeroDocumento();
-            return ret;
+            return this.ocx.VALLEZAGetNumeroDocumento();
         }
         
         /// <summary>
@@ -176,8 +165,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetDocument", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            int ret = this.ocx.VALLEZAGetDocument(tipoDocumento, nuevoScaneo);
-            return ret;
+            return this.ocx.VALLEZAGetDocument(tipoDocumento, nuevoScaneo);
         }
         
         public virtual string VALLEZAGetNumeroPassaporte()
@@ -186,8 +174,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetNumeroPassaporte", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetNumeroPassaporte();
-            return ret;
+            return this.ocx.VALLEZAGetNumeroPassaporte();
         }
         
         public virtual string VALLEZAGetTipoDocumento()
@@ -196,8 +183,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetTipoDocumento", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetTipoDocumento();
-            return ret;
+            return this.ocx.VALLEZAGetTipoDocumento();
         }
         
         /// <summary>
@@ -210,8 +196,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetApellido1", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetApellido1();
-            return ret;
+            return this.ocx.VALLEZAGetApellido1();
         }
         
         public virtual string VALLEZAGetApellido2()
@@ -220,8 +205,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetApellido2", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetApellido2();
-            return ret;
+            return this.ocx.VALLEZAGetApellido2();
         }
         
         public virtual string VALLEZAGetNombre()
@@ -230,8 +214,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetNombre", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetNombre();
-            return ret;
+            return this.ocx.VALLEZAGetNombre();
         }
         
         public virtual string VALLEZAGetSexo()
@@ -240,8 +223,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetSexo", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetSexo();
-            return ret;
+            return this.ocx.VALLEZAGetSexo();
         }
         
         public virtual string VALLEZAGetPais()
@@ -250,8 +232,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetPais", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetPais();
-            return ret;
+            return this.ocx.VALLEZAGetPais();
         }
         
         public virtual string VALLEZAGetNacionalidad()
@@ -260,8 +241,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetNacionalidad", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetNacionalidad();
-            return ret;
+            return this.ocx.VALLEZAGetNacionalidad();
         }
         
         public virtual string VALLEZAGetDomicilio1()
@@ -270,8 +250,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetDomicilio1", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetDomicilio1();
-            return ret;
+            return this.ocx.VALLEZAGetDomicilio1();
         }
         
         public virtual string VALLEZAGetDomicilio2()
@@ -280,8 +259,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetDomicilio2", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetDomicilio2();
-            return ret;
+            return this.ocx.VALLEZAGetDomicilio2();
         }
         
         public virtual string VALLEZAGetDomicilio3()
@@ -290,8 +268,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetDomicilio3", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetDomicilio3();
-            return ret;
+            return this.ocx.VALLEZAGetDomicilio3();
         }
         
         public virtual string VALLEZAGetLocalidadNacimiento()
@@ -300,8 +277,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetLocalidadNacimiento", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetLocalidadNacimiento();
-            return ret;
+            return this.ocx.VALLEZAGetLocalidadNacimiento();
         }
         
         public virtual string VALLEZAGetProvinciaNacimiento()
@@ -310,8 +286,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetProvinciaNacimiento", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetProvinciaNacimiento();
-            return ret;
+            return this.ocx.VALLEZAGetProvinciaNacimiento();
         }
         
         public virtual string VALLEZAGetHijoDe()
@@ -320,8 +295,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetHijoDe", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetHijoDe();
-            return ret;
+            return this.ocx.VALLEZAGetHijoDe();
         }
         
         /// <summary>
@@ -334,8 +308,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetFechaNacimiento", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetFechaNacimiento();
-            return ret;
+            return this.ocx.VALLEZAGetFechaNacimiento();
         }
         
         public virtual string VALLEZAGetFechaValidez()
@@ -344,8 +317,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetFechaValidez", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetFechaValidez();
-            return ret;
+            return this.ocx.VALLEZAGetFechaValidez();
         }
         
         public virtual string VALLEZAGetFechaExpedicion()
@@ -354,8 +326,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetFechaExpedicion", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetFechaExpedicion();
-            return ret;
+            return this.ocx.VALLEZAGetFechaExpedicion();
         }
         
         public virtual string VALLEZAGetOCRB()
@@ -364,8 +335,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetOCRB", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetOCRB();
-            return ret;
+            return this.ocx.VALLEZAGetOCRB();
         }
         
         /// <summary>
@@ -378,8 +348,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetFicheroImagen1", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetFicheroImagen1();
-            return ret;
+            return this.ocx.VALLEZAGetFicheroImagen1();
         }
         
         public virtual string VALLEZAGetFicheroImagen2()
@@ -388,8 +357,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetFicheroImagen2", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetFicheroImagen2();
-            return ret;
+            return this.ocx.VALLEZAGetFicheroImagen2();
         }
         
         public virtual string VALLEZAGetFicheroFotografia()
@@ -398,8 +366,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetFicheroFotografia", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetFicheroFotografia();
-            return ret;
+            return this.ocx.VALLEZAGetFicheroFotografia();
         }
         
         /// <summary>
@@ -412,8 +379,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZADoOperation", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            int ret = this.ocx.VALLEZADoOperation(operation, showDialog);
-            return ret;
+            return this.ocx.VALLEZADoOperation(operation, showDialog);
         }
         
         /// <summary>
@@ -466,8 +432,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetNumeroDeSerie", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetNumeroDeSerie();
-            return ret;
+            return this.ocx.VALLEZAGetNumeroDeSerie();
         }
         
         /// <summary>
@@ -480,8 +445,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZARegistrarProducto", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            int ret = this.ocx.VALLEZARegistrarProducto(codigo);
-            return ret;
+            return this.ocx.VALLEZARegistrarProducto(codigo);
         }
         
         public virtual int VALLEZARegistrarProductoW(string codigo)
@@ -490,8 +454,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZARegistrarProductoW", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            int ret = this.ocx.VALLEZARegistrarProductoW(codigo);
-            return ret;
+            return this.ocx.VALLEZARegistrarProductoW(codigo);
         }
         
         /// <summary>
@@ -503,8 +466,7 @@ namespace AxZalraDor
             {
                 throw new System.Windows.Forms.AxHost.InvalidActiveXStateException("VALLEZAGetParam", System.Windows.Forms.AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            string ret = this.ocx.VALLEZAGetParam(section, keyName);
-            return ret;
+            return this.ocx.VALLEZAGetParam(section, keyName);
         }
         
         /// <summary>
