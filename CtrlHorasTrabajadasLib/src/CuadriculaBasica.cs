@@ -173,10 +173,10 @@ namespace CtrlHorasTrabajadasLib
         /// A Periodo covers a range of rows, starting at IniX on its first row and ending at FinX
         /// on its last, so it is painted one row band at a time.
         /// </summary>
-        private void OnPaintElementos(Graphics grafico, List<ElementoCuadricula> _Elementos)
+        private void OnPaintElementos(Graphics grafico, List<ElementoCuadricula> elementos)
         {
             // Pintar los elementos
-            foreach (ElementoCuadricula elem in _Elementos)
+            foreach (ElementoCuadricula elem in elementos)
             {
                 if (elem is Periodo)
                 {
@@ -261,12 +261,12 @@ namespace CtrlHorasTrabajadasLib
             }
         }
 
-        private void OnPainElementosPre(Graphics grafico)
+        private void OnPaintElementosPre(Graphics grafico)
         {
             OnPaintElementos(grafico, _ElementosPre);
         }
         
-        private void OnPainElementosPost(Graphics grafico)
+        private void OnPaintElementosPost(Graphics grafico)
         {
             OnPaintElementos(grafico, _ElementosPost);
         }
@@ -305,9 +305,9 @@ namespace CtrlHorasTrabajadasLib
         /// </summary>
         public void OnPaint(Graphics grafico)
         {
-            OnPainElementosPre(grafico);
+            OnPaintElementosPre(grafico);
             if (_PintarCuadricula) OnPaintCuadricula(grafico);
-            OnPainElementosPost(grafico);
+            OnPaintElementosPost(grafico);
         }
 
         public Rectangle GetRectangulo()
