@@ -716,15 +716,15 @@ namespace CtrlHorasTrabajadasLib
             // at 0.
             if (nuevoIni < 0) nuevoIni = 0;
 
-            bool ret = false;
-            if(nuevoIni != _IniX) ret = true;
+            bool cambiado = false;
+            if(nuevoIni != _IniX) cambiado = true;
             _IniX = nuevoIni;
 
             // Only the whole steps used are consumed. The leftover pixels carry over to the next
             // call, so slow drags still add up.
             _PosIniMoviendoX -= numDesplazamientos * _DesplazamientoMinimoX;
 
-            return ret;
+            return cambiado;
         }
         #endregion
     }
