@@ -143,10 +143,10 @@ public class NXServiceInstaller
 
     internal static void Internal_Uninstall(string serviceName)
     {
-        NXServiceInstaller sm = new NXServiceInstaller();
-        sm.ServiceName = serviceName;
+        NXServiceInstaller instalador = new NXServiceInstaller();
+        instalador.ServiceName = serviceName;
         // Stops before deleting so the service is not left running while marked for deletion.
-        sm.Stop();
+        instalador.Stop();
 
         string command;
         String parametros;
