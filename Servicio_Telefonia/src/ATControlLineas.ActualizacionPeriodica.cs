@@ -57,13 +57,13 @@ namespace Servicio_Telefonia
                 {
                     bool seguardaLog = false;
                     // Teleprogramaciones aún no enviadas
-                    IEnumerable<Teleprogramacion> list = _ListaTeleprogramaciones.
+                    IEnumerable<Teleprogramacion> pendientes = _ListaTeleprogramaciones.
                         Where(x => x.Estado == EstadoTeleprogramacion.NOTELEPROGRAMADO);
                     // When TeleprogSoloAutochk is set, queued jobs are never sent from here.
                     // Timeouts and removal below still run.
                     if (!_Servicio.MiConfiguracion.TeleprogSoloAutochk)
                     {
-                        foreach (Teleprogramacion teleprog in list)
+                        foreach (Teleprogramacion teleprog in pendientes)
                         {
                             // A job waits TiempoEntreReintentos minutes after its last attempt.
                             // With a value of 5, a job tried at 10:00 is not sent again before

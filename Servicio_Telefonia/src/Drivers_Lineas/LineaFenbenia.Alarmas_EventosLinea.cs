@@ -16,9 +16,9 @@ namespace Servicio_Telefonia.Drivers_Lineas
 {
     partial class LineaFenbenia : LineaLogGenerico, IFSK, IProgramacion, IAccion, IAlarmaOnline
     {
-        internal static BD.SBA_TipoAlarma.EnumTipoSistema DarTipoAlarma(int p)
+        internal static BD.SBA_TipoAlarma.EnumTipoSistema DarTipoAlarma(int codigoSistema)
         {
-            switch (p)
+            switch (codigoSistema)
             {
                 case 1: return BD.SBA_TipoAlarma.EnumTipoSistema.INTRUSION;
                 case 2: return BD.SBA_TipoAlarma.EnumTipoSistema.INCENDIO;

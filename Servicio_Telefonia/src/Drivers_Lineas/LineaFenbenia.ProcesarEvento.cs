@@ -32,20 +32,20 @@ namespace Servicio_Telefonia.Drivers_Lineas
 		{
 			SAAviso saaviso = new SAAviso();
 			SAActorAviso_Recurso origen = new SAActorAviso_Recurso();
-			string text = "";
-			string text2 = "";
-			bool flag = false;
+			string texto = "";
+			string textoCorto = "";
+			bool mostrarAlarma = false;
 			PLA_Zona pla_Zona = null;
-			// num is the resource type assigned to the alarm origin when the event is tied to the
+			// idTipoRecursoTerminal is the resource type assigned to the alarm origin when the event is tied to the
 			// terminal itself. Terminal model 2 uses a different type value.
-			int num = -5;
+			int idTipoRecursoTerminal = -5;
 			SBA_TipoAlarma.EnumTipoSistema tipoSistema = SBA_TipoAlarma.EnumTipoSistema.MEDICO;
 			Thread.CurrentThread.CurrentUICulture = this.Idioma;
-			// Model 2 terminals never raise alarms from here, because flag is forced to false
+			// Model 2 terminals never raise alarms from here, because mostrarAlarma is forced to false
 			// after the switch, but they still get their own origin type.
 			if (this._ModeloTerminal == (byte)2)
 			{
-				num = -26;
+				idTipoRecursoTerminal = -26;
 			}
 			// The stopwatch feeds the T1 to T9 timing log lines, so slow steps can be told apart
 			// in the log.
@@ -65,18 +65,18 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					datos[6].ToString("X2"),
 					datos[7].ToString("X2")
 				});
-				// Each case fills text (full alarm text), text2 (short text), origen, pla_Zona and
-				// tipoSistema, and sets flag when an alarm should be raised. Cases that only
-				// record incidents or attendances leave flag false.
+				// Each case fills texto (full alarm text), textoCorto (short text), origen, pla_Zona and
+				// tipoSistema, and sets mostrarAlarma when an alarm should be raised. Cases that only
+				// record incidents or attendances leave mostrarAlarma false.
 				switch (tipoEvento)
 				{
 				case Origen.Evento_Alarma_Boton:
-					origen.IDTipoRecurso = num;
+					origen.IDTipoRecurso = idTipoRecursoTerminal;
 					origen.ID = this.DarIDTerminal(extension, dc);
 					pla_Zona = DarZonaAlarma(extension, null, dc);
-					text = string.Format(global::Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeBotonEn0, pla_Zona.Nombre);
-					text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Boton, AcortarNombre(pla_Zona.Nombre));
-					flag = true;
+					texto = string.Format(global::Servicio_Telefonia.Properties.Resources.ATMonitorCSTA_AlarmaDeBotonEn0, pla_Zona.Nombre);
+					textoCorto = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Boton, AcortarNombre(pla_Zona.Nombre));
+					mostrarAlarma = true;
 					break;
 				case Origen.Evento_Alarma_Dispositivo:
 				{
@@ -122,49 +122,49 @@ namespace Servicio_Telefonia.Drivers_Lineas
 								});
 							}
 						}
-						origen.IDTipoRecurso = num;
+						origen.IDTipoRecurso = idTipoRecursoTerminal;
 						origen.ID = this.DarIDTerminal(extension, dc);
 						pla_Zona = DarZonaAlarma(extension, null, dc);
 					}
 					// The low nibble of byte 7 selects the alarm system type.
 					tipoSistema = DarTipoAlarma((int)(datos[7] & 15));
-					text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, nombreRecurso, pla_Zona.Nombre);
-					text2 = string.Format("{1}.{0}", AcortarNombre(nombreRecurso), AcortarNombre(pla_Zona.Nombre));
-					flag = true;
+					texto = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, nombreRecurso, pla_Zona.Nombre);
+					textoCorto = string.Format("{1}.{0}", AcortarNombre(nombreRecurso), AcortarNombre(pla_Zona.Nombre));
+					mostrarAlarma = true;
 					break;
 				}
 				case Origen.Evento_Alarma_UCR:
 				{
 					OrigenUCR origenUCR = new OrigenUCR(datos);
 					tipoSistema = SBA_TipoAlarma.EnumTipoSistema.CAIDAS;
-					string text3;
-					REC_Recurso rec_Recurso = DarDispositivoInalambrico(extension, origenUCR.Codigo, out text3, dc);
+					string nombreDispositivo;
+					REC_Recurso rec_Recurso = DarDispositivoInalambrico(extension, origenUCR.Codigo, out nombreDispositivo, dc);
 					if (rec_Recurso != null)
 					{
 						pla_Zona = DarZonaAlarma(extension, rec_Recurso, dc);
 						origen.IDTipoRecurso = rec_Recurso.IDTipoRecurso;
-						text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, text3, pla_Zona.Nombre);
-						text2 = string.Format("{1}.{0}", AcortarNombre(text3), AcortarNombre(pla_Zona.Nombre));
+						texto = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, nombreDispositivo, pla_Zona.Nombre);
+						textoCorto = string.Format("{1}.{0}", AcortarNombre(nombreDispositivo), AcortarNombre(pla_Zona.Nombre));
 					}
 					else
 					{
 						// Fallback lookup by position. datos[6] is offset by 8, so position 8 maps
 						// to slot 1.
-						if ((rec_Recurso = DarDispositivoInalambricoPorPosicion(extension, (int)(datos[6] - 8 + 1), out text3, dc)) != null)
+						if ((rec_Recurso = DarDispositivoInalambricoPorPosicion(extension, (int)(datos[6] - 8 + 1), out nombreDispositivo, dc)) != null)
 						{
 							pla_Zona = DarZonaAlarma(extension, rec_Recurso, dc);
 							origen.IDTipoRecurso = rec_Recurso.IDTipoRecurso;
-							text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, text3, pla_Zona.Nombre);
-							text2 = string.Format("{1}.{0}", AcortarNombre(text3), AcortarNombre(pla_Zona.Nombre));
+							texto = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, nombreDispositivo, pla_Zona.Nombre);
+							textoCorto = string.Format("{1}.{0}", AcortarNombre(nombreDispositivo), AcortarNombre(pla_Zona.Nombre));
 						}
 						else
 						{
 							// Unknown wireless device: an incident is filed against the terminal,
 							// and the alarm is raised from the terminal with a generic UCR name.
-							using (BDDataContext bddataContext = new BDDataContext())
+							using (BDDataContext bd = new BDDataContext())
 							{
-								bddataContext.REC_CrearNuevaIncidencia(new DateTime?(DateTime.Now), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_UCR0EnLaHabitacion1, origenUCR.Codigo.ToString(), extension));
-								bddataContext.SubmitChanges();
+								bd.REC_CrearNuevaIncidencia(new DateTime?(DateTime.Now), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_UCR0EnLaHabitacion1, origenUCR.Codigo.ToString(), extension));
+								bd.SubmitChanges();
 								rec_Recurso = null;
 								pla_Zona = DarZonaAlarma(extension, null, dc);
 								// Bed sensors raise an alarm only for absence (Extra bit 2) or the
@@ -174,31 +174,31 @@ namespace Servicio_Telefonia.Drivers_Lineas
 								{
 									if ((origenUCR.Extra & 4) != 0)
 									{
-										text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AusenciaEnCama, pla_Zona.Nombre);
-										text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AusenciaCama, AcortarNombre(DarHabitacion(extension, dc).Nombre));
-										flag = true;
+										texto = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AusenciaEnCama, pla_Zona.Nombre);
+										textoCorto = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AusenciaCama, AcortarNombre(DarHabitacion(extension, dc).Nombre));
+										mostrarAlarma = true;
 									}
 									else if ((origenUCR.Extra & 8) != 0)
 									{
-										text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_BotonCama, pla_Zona.Nombre);
-										text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_BotonCama, AcortarNombre(DarHabitacion(extension, dc).Nombre));
-										flag = true;
+										texto = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_BotonCama, pla_Zona.Nombre);
+										textoCorto = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_BotonCama, AcortarNombre(DarHabitacion(extension, dc).Nombre));
+										mostrarAlarma = true;
 									}
 									else
 									{
-										flag = false;
+										mostrarAlarma = false;
 									}
 								}
 								else
 								{
-									flag = true;
+									mostrarAlarma = true;
 								}
 								// These lines overwrite the bed-specific texts set just above, so
 								// the generic UCR text is what is shown.
-								text3 = global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_PruebaEventoUCR + " " + origenUCR.Codigo.ToString();
-								text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, text3, pla_Zona.Nombre);
-								text2 = string.Format("{1}.{0}", AcortarNombre(text3), AcortarNombre(pla_Zona.Nombre));
-								origen.IDTipoRecurso = num;
+								nombreDispositivo = global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_PruebaEventoUCR + " " + origenUCR.Codigo.ToString();
+								texto = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, nombreDispositivo, pla_Zona.Nombre);
+								textoCorto = string.Format("{1}.{0}", AcortarNombre(nombreDispositivo), AcortarNombre(pla_Zona.Nombre));
+								origen.IDTipoRecurso = idTipoRecursoTerminal;
 								origen.ID = this.DarIDTerminal(extension, dc);
 							}
 						}
@@ -222,24 +222,24 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					{
 						if ((origenUCR.Extra & 4) != 0)
 						{
-							text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AusenciaEnCama, pla_Zona.Nombre);
-							text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AusenciaCama, AcortarNombre(pla_Zona.Nombre));
-							flag = true;
+							texto = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AusenciaEnCama, pla_Zona.Nombre);
+							textoCorto = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AusenciaCama, AcortarNombre(pla_Zona.Nombre));
+							mostrarAlarma = true;
 						}
 						else if ((origenUCR.Extra & 8) != 0)
 						{
-							text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_BotonCama, DarHabitacion(extension, dc).Nombre);
-							text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_BotonCama, AcortarNombre(pla_Zona.Nombre));
-							flag = true;
+							texto = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_BotonCama, DarHabitacion(extension, dc).Nombre);
+							textoCorto = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_BotonCama, AcortarNombre(pla_Zona.Nombre));
+							mostrarAlarma = true;
 						}
 						else
 						{
-							flag = false;
+							mostrarAlarma = false;
 						}
 					}
 					else
 					{
-						flag = true;
+						mostrarAlarma = true;
 					}
 					// Flags bit 0 records an extra incident for the device after the alarm has
 					// been prepared.
@@ -247,9 +247,9 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					{
 						break;
 					}
-					using (BDDataContext bddataContext2 = new BDDataContext())
+					using (BDDataContext bd = new BDDataContext())
 					{
-						bddataContext2.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(rec_Recurso.ID), new int?(-11), string.Concat(new string[]
+						bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(rec_Recurso.ID), new int?(-11), string.Concat(new string[]
 						{
 							global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension,
 							" ",
@@ -259,16 +259,16 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							" ",
 							origenUCR.Codigo.ToString("X4")
 						}));
-						bddataContext2.SubmitChanges();
+						bd.SubmitChanges();
 						break;
 					}
 				}
 				// Parametrization events only log an incident against the terminal.
 				case Origen.Parametrizaciones:
-					using (BDDataContext bddataContext3 = new BDDataContext())
+					using (BDDataContext bd = new BDDataContext())
 					{
-						bddataContext3.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-11), string.Concat(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension, " ", extension));
-						bddataContext3.SubmitChanges();
+						bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-11), string.Concat(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension, " ", extension));
+						bd.SubmitChanges();
 					}
 					break;
 				// A known device gets an incident against itself. Any other device gets an
@@ -277,13 +277,13 @@ namespace Servicio_Telefonia.Drivers_Lineas
 				case Origen.Evento_Paso_UCR:
 				{
 					OrigenUCR origenUCR2 = new OrigenUCR(datos);
-					string text4;
-					REC_Recurso rec_Recurso = DarDispositivoInalambrico(extension, origenUCR2.Codigo, out text4, dc);
+					string nombreDispositivo;
+					REC_Recurso rec_Recurso = DarDispositivoInalambrico(extension, origenUCR2.Codigo, out nombreDispositivo, dc);
 					if (rec_Recurso != null)
 					{
-						using (BDDataContext bddataContext4 = new BDDataContext())
+						using (BDDataContext bd = new BDDataContext())
 						{
-							bddataContext4.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(rec_Recurso.ID), new int?(-11), string.Concat(new string[]
+							bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(rec_Recurso.ID), new int?(-11), string.Concat(new string[]
 							{
 								global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension,
 								" ",
@@ -295,13 +295,13 @@ namespace Servicio_Telefonia.Drivers_Lineas
 								": ",
 								origenUCR2.Codigo.ToString("X6")
 							}));
-							bddataContext4.SubmitChanges();
+							bd.SubmitChanges();
 							break;
 						}
 					}
-					using (BDDataContext bddataContext5 = new BDDataContext())
+					using (BDDataContext bd = new BDDataContext())
 					{
-						bddataContext5.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Concat(new string[]
+						bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Concat(new string[]
 						{
 							global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambrico,
 							". ",
@@ -314,26 +314,26 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							extension,
 							".baja batería"
 						}));
-						bddataContext5.SubmitChanges();
+						bd.SubmitChanges();
 						break;
 					}
 				}
 				// Low charge is recorded as an incident only and never raises an alarm.
 				case Origen.Evento_BajaCarga:
-					using (BDDataContext bddataContext6 = new BDDataContext())
+					using (BDDataContext bd = new BDDataContext())
 					{
-						bddataContext6.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-14), string.Concat(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension, " ", extension));
-						bddataContext6.SubmitChanges();
+						bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-14), string.Concat(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension, " ", extension));
+						bd.SubmitChanges();
 					}
 					break;
 				case Origen.Evento_Problema_UCR:
 				{
 					OrigenUCR origenUCR3 = new OrigenUCR(datos);
-					string text5;
-					REC_Recurso rec_Recurso = DarDispositivoInalambrico(extension, origenUCR3.Codigo, out text5, dc);
+					string nombreDispositivo;
+					REC_Recurso rec_Recurso = DarDispositivoInalambrico(extension, origenUCR3.Codigo, out nombreDispositivo, dc);
 					if (rec_Recurso != null)
 					{
-						using (BDDataContext bddataContext7 = new BDDataContext())
+						using (BDDataContext bd = new BDDataContext())
 						{
 							if (origenUCR3.EsSensorCama)
 							{
@@ -342,24 +342,24 @@ namespace Servicio_Telefonia.Drivers_Lineas
 								// generic incident text.
 								if ((origenUCR3.Extra & 3) == 2)
 								{
-									bddataContext7.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-19), string.Format("{1} {0}. {2} {3}", new object[]
+									bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-19), string.Format("{1} {0}. {2} {3}", new object[]
 									{
 										origenUCR3.Codigo,
 										global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_SensorDeCama,
 										global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension,
 										extension
 									}));
-									bddataContext7.SubmitChanges();
+									bd.SubmitChanges();
 								}
 								else
 								{
-									bddataContext7.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR3.Codigo, extension));
-									bddataContext7.SubmitChanges();
+									bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR3.Codigo, extension));
+									bd.SubmitChanges();
 								}
 							}
 							else
 							{
-								bddataContext7.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(rec_Recurso.ID), new int?(-13), string.Concat(new object[]
+								bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(rec_Recurso.ID), new int?(-13), string.Concat(new object[]
 								{
 									global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension,
 									" ",
@@ -369,41 +369,41 @@ namespace Servicio_Telefonia.Drivers_Lineas
 									" ",
 									origenUCR3.Codigo
 								}));
-								bddataContext7.SubmitChanges();
+								bd.SubmitChanges();
 							}
 							break;
 						}
 					}
 					// Unknown device: every problem report is filed against the terminal with
 					// incident type -5.
-					using (BDDataContext bddataContext8 = new BDDataContext())
+					using (BDDataContext bd = new BDDataContext())
 					{
 						if (origenUCR3.EsSensorCama)
 						{
 							if ((origenUCR3.Extra & 3) == 2)
 							{
-								bddataContext8.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_SensorDeCamaCodigo0EnLaHabitacion1SensorDescon_Etc, origenUCR3.Codigo, extension));
-								bddataContext8.SubmitChanges();
+								bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_SensorDeCamaCodigo0EnLaHabitacion1SensorDescon_Etc, origenUCR3.Codigo, extension));
+								bd.SubmitChanges();
 							}
 							else
 							{
-								bddataContext8.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR3.Codigo, extension));
-								bddataContext8.SubmitChanges();
+								bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR3.Codigo, extension));
+								bd.SubmitChanges();
 							}
 						}
 						else
 						{
-							bddataContext8.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR3.Codigo, extension));
-							bddataContext8.SubmitChanges();
+							bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR3.Codigo, extension));
+							bd.SubmitChanges();
 						}
 						break;
 					}
 				}
 				case Origen.Evento_Alarma_Inactividad:
-					origen.IDTipoRecurso = num;
+					origen.IDTipoRecurso = idTipoRecursoTerminal;
 					origen.ID = this.DarIDTerminal(extension, dc);
-					text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AlarmaDeInactividadEn0, DarHabitacion(extension, dc).Nombre);
-					flag = true;
+					texto = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AlarmaDeInactividadEn0, DarHabitacion(extension, dc).Nombre);
+					mostrarAlarma = true;
 					break;
 				// Model 2 terminals do not report acceptances to the service.
 				case Origen.Evento_Aceptacion_Alarma:
@@ -460,7 +460,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 				case Origen.Evento_Alarma_Ayuda:
 				{
 					OrigenTarjeta origenTarjeta = new OrigenTarjeta(datos);
-					origen.IDTipoRecurso = num;
+					origen.IDTipoRecurso = idTipoRecursoTerminal;
 					origen.ID = this.DarIDTerminal(extension, dc);
 					// A card code of zero means no card. A lookup failure is swallowed so the help
 					// alarm still goes out without a worker reference.
@@ -476,22 +476,22 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						}
 					}
 					tipoSistema = SBA_TipoAlarma.EnumTipoSistema.PERSONACOMENTARIOS;
-					text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AlarmaDeAyudaEn0, DarHabitacion(extension, dc).Nombre);
-					text2 = string.Format("{0}.{1}", AcortarNombre(DarHabitacion(extension, dc).Nombre), global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Ayuda);
-					flag = true;
+					texto = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AlarmaDeAyudaEn0, DarHabitacion(extension, dc).Nombre);
+					textoCorto = string.Format("{0}.{1}", AcortarNombre(DarHabitacion(extension, dc).Nombre), global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Ayuda);
+					mostrarAlarma = true;
 					break;
 				}
 				case Origen.Evento_FalloPeriferico:
-					using (BDDataContext bddataContext9 = new BDDataContext())
+					using (BDDataContext bd = new BDDataContext())
 					{
-						int num2 = 0;
+						int numeroSerie = 0;
 						for (int i = 0; i < 4; i++)
 						{
 							// Bytes 1 to 4 form the little-endian serial number. For example, 01
 							// 02 00 00 gives 0x0201, which is 513.
-							num2 |= datos[i + 1] << i * 8;
+							numeroSerie |= datos[i + 1] << i * 8;
 						}
-						bddataContext9.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-13), string.Concat(new object[]
+						bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-13), string.Concat(new object[]
 						{
 							global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension,
 							" ",
@@ -503,9 +503,9 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							" ",
 							global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_NSerie,
 							" ",
-							num2
+							numeroSerie
 						}));
-						bddataContext9.SubmitChanges();
+						bd.SubmitChanges();
 					}
 					break;
 				case Origen.Evento_Alarma_Presencia:
@@ -563,20 +563,20 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						{
 							if ((datos[1] & 240) == 224)
 							{
-								int num3 = 0;
-								int num4 = (int)(datos[1] & 7);
-								string text6;
-								atencion2.IDRecursoMedio = new int?(DarDispositivoCableado(extension, num4 + 1, num3, out text6, dc, ref this._Motivo).ID);
+								int modulo = 0;
+								int numero = (int)(datos[1] & 7);
+								string nombre;
+								atencion2.IDRecursoMedio = new int?(DarDispositivoCableado(extension, numero + 1, modulo, out nombre, dc, ref this._Motivo).ID);
 							}
 						}
 						else if ((datos[0] & 240) == 32)
 						{
 							try
 							{
-								int num5 = (int)(datos[0] & 15);
-								int num6 = (int)(datos[1] & 7);
-								string text7;
-								atencion2.IDRecursoMedio = new int?(DarDispositivoCableado(extension, num6 + 1, num5, out text7, dc, ref this._Motivo).ID);
+								int modulo = (int)(datos[0] & 15);
+								int numero = (int)(datos[1] & 7);
+								string nombre;
+								atencion2.IDRecursoMedio = new int?(DarDispositivoCableado(extension, numero + 1, modulo, out nombre, dc, ref this._Motivo).ID);
 							}
 							catch
 							{
@@ -585,25 +585,25 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					}
 					else if (datos[0] == 254)
 					{
-						string text8;
-						REC_Recurso rec_Recurso5 = DarDispositivoInalambricoPorPosicion(extension, (int)(datos[1] - 8 + 1), out text8, dc);
+						string nombre;
+						REC_Recurso rec_Recurso5 = DarDispositivoInalambricoPorPosicion(extension, (int)(datos[1] - 8 + 1), out nombre, dc);
 						if (rec_Recurso5 != null)
 						{
 							atencion2.IDRecursoMedio = new int?(rec_Recurso5.ID);
 						}
 						else
 						{
-							using (BDDataContext bddataContext10 = new BDDataContext())
+							using (BDDataContext bd = new BDDataContext())
 							{
-								bddataContext10.REC_CrearNuevaIncidencia(new DateTime?(DateTime.Now), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_UCR0EnLaHabitacion1, datos[2].ToString(), extension));
-								bddataContext10.SubmitChanges();
+								bd.REC_CrearNuevaIncidencia(new DateTime?(DateTime.Now), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_UCR0EnLaHabitacion1, datos[2].ToString(), extension));
+								bd.SubmitChanges();
 							}
 						}
 					}
 					else
 					{
-						string text9;
-						atencion2.IDRecursoMedio = new int?(DarDispositivoCableado(extension, (int)(datos[1] + 1), datos[0], out text9, dc, ref this._Motivo).ID);
+						string nombre;
+						atencion2.IDRecursoMedio = new int?(DarDispositivoCableado(extension, (int)(datos[1] + 1), datos[0], out nombre, dc, ref this._Motivo).ID);
 					}
 					// Whatever source could not be resolved falls back to the terminal as the
 					// attending medium.
@@ -630,11 +630,11 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					break;
 				}
 				case Origen.Evento_Pase_Pasillo_Autonomo:
-					using (BDDataContext bddataContext11 = new BDDataContext())
+					using (BDDataContext bd = new BDDataContext())
 					{
 						// The log text written here says that the extension's log is full.
-						bddataContext11.REC_CrearNuevaIncidencia(new DateTime?(DateTime.Now), null, new int?(-2), "Extensión " + extension + " tiene el log lleno");
-						bddataContext11.SubmitChanges();
+						bd.REC_CrearNuevaIncidencia(new DateTime?(DateTime.Now), null, new int?(-2), "Extensión " + extension + " tiene el log lleno");
+						bd.SubmitChanges();
 					}
 					break;
 				case Origen.Evento_Boton_Husallasde:
@@ -665,13 +665,13 @@ namespace Servicio_Telefonia.Drivers_Lineas
 				}
 				case Origen.Evento_Alarma_Mobile:
 				{
-					origen.IDTipoRecurso = num;
+					origen.IDTipoRecurso = idTipoRecursoTerminal;
 					origen.ID = this.DarIDTerminal(extension, dc);
 					pla_Zona = DarZonaAlarma(extension, null, dc);
-					text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AlarmaDeMedicoEn0, pla_Zona.Nombre);
-					text2 = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Medico, AcortarNombre(pla_Zona.Nombre));
+					texto = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AlarmaDeMedicoEn0, pla_Zona.Nombre);
+					textoCorto = string.Format("{1}.{0}", global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Medico, AcortarNombre(pla_Zona.Nombre));
 					tipoSistema = SBA_TipoAlarma.EnumTipoSistema.ALARMAPERSONAL;
-					flag = true;
+					mostrarAlarma = true;
 					break;
 				}
 				case Origen.FinProgramacion:
@@ -686,10 +686,10 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					}
 					// Bytes 0 to 3 form the little-endian phone code. For example, 10 27 00 00
 					// gives 10000.
-					uint num7 = (uint)datos[0];
-					num7 |= (uint)datos[1] << 8;
-					num7 |= (uint)datos[2] << 16;
-					num7 |= (uint)datos[3] << 24;
+					uint telefono = (uint)datos[0];
+					telefono |= (uint)datos[1] << 8;
+					telefono |= (uint)datos[2] << 16;
+					telefono |= (uint)datos[3] << 24;
 					ACC_Acceso acc_Acceso = new ACC_Acceso();
 					acc_Acceso.Fecha = fecha;
 					if (datos[5] == 0)
@@ -700,22 +700,22 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					{
 						acc_Acceso.IDRecurso = new int?(DarLectorRFIDPorPos(dc, DarTerminal(extension, dc), (int)datos[5]));
 					}
-					PAC_Persona pac_Persona = DarPersonaPorTelef(extension, num7, dc, false, ref this._Motivo);
-					bool flag2 = datos[7] == 1;
+					PAC_Persona pac_Persona = DarPersonaPorTelef(extension, telefono, dc, false, ref this._Motivo);
+					bool accesoPermitido = datos[7] == 1;
 					if (pac_Persona != null)
 					{
 						acc_Acceso.IDPersona = new int?(pac_Persona.ID);
 					}
-					acc_Acceso.Codigo = num7.ToString();
-					acc_Acceso.Permitido = flag2;
+					acc_Acceso.Codigo = telefono.ToString();
+					acc_Acceso.Permitido = accesoPermitido;
 					// Access state: 1 means allowed and known, 5 means allowed but unknown, and 2,
 					// 3 and 4 follow datos[7] values 0, 2 and 3. Any other denied value leaves the
 					// state unset.
-					if (flag2 && pac_Persona != null)
+					if (accesoPermitido && pac_Persona != null)
 					{
 						acc_Acceso.IDTipoEstado = 1;
 					}
-					else if (flag2 && pac_Persona == null)
+					else if (accesoPermitido && pac_Persona == null)
 					{
 						acc_Acceso.IDTipoEstado = 5;
 					}
@@ -732,10 +732,10 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						acc_Acceso.IDTipoEstado = 4;
 					}
 					acc_Acceso.IDTipoIdentificacion = 4;
-					using (BDDataContext bddataContext12 = new BDDataContext())
+					using (BDDataContext bd = new BDDataContext())
 					{
-						bddataContext12.ACC_Accesos.InsertOnSubmit(acc_Acceso);
-						bddataContext12.SubmitChanges();
+						bd.ACC_Accesos.InsertOnSubmit(acc_Acceso);
+						bd.SubmitChanges();
 						break;
 					}
 				}
@@ -800,12 +800,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							if (this._ModoHospital)
 							{
 								int num9 = (int)(datos[7] & 7);
-								bool flag4 = (datos[7] & 128) == 128;
+								bool levantarse = (datos[7] & 128) == 128;
 								if (num9 == 0)
 								{
 									atencion3.PuedeSerActividad = true;
 									atencion3.PuedeSerAtencion = false;
-									if (flag4)
+									if (levantarse)
 									{
 										atencion3.AccionActividad = global::PAComun.ServicioAlarmas.TipoAccionActividad.Levantarse;
 									}
@@ -857,18 +857,18 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						// card still records a denied or unknown access.
 						PAC_Persona pac_Persona3 = DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, false, ref this._Motivo);
 						this.Log("T5 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
-						bool flag5 = datos[7] == 1;
+						bool accesoPermitido = datos[7] == 1;
 						if (pac_Persona3 != null)
 						{
 							acc_Acceso3.IDPersona = new int?(pac_Persona3.ID);
 						}
 						acc_Acceso3.Codigo = origenTarjeta.Codigo.ToString("X10");
-						acc_Acceso3.Permitido = flag5;
-						if (flag5 && pac_Persona3 != null)
+						acc_Acceso3.Permitido = accesoPermitido;
+						if (accesoPermitido && pac_Persona3 != null)
 						{
 							acc_Acceso3.IDTipoEstado = 1;
 						}
-						else if (flag5 && pac_Persona3 == null)
+						else if (accesoPermitido && pac_Persona3 == null)
 						{
 							acc_Acceso3.IDTipoEstado = 5;
 						}
@@ -886,10 +886,10 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						}
 						acc_Acceso3.IDTipoIdentificacion = 1;
 						this.Log("T6 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
-						using (BDDataContext bddataContext14 = new BDDataContext())
+						using (BDDataContext bd = new BDDataContext())
 						{
-							bddataContext14.ACC_Accesos.InsertOnSubmit(acc_Acceso3);
-							bddataContext14.SubmitChanges();
+							bd.ACC_Accesos.InsertOnSubmit(acc_Acceso3);
+							bd.SubmitChanges();
 							this.Log("T7 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
 						}
 					}
@@ -898,7 +898,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					{
 						break;
 					}
-					using (BDDataContext bddataContext15 = new BDDataContext())
+					using (BDDataContext bd = new BDDataContext())
 					{
 						PAC_Persona persona = DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, true, ref this._Motivo);
 						// Only workers with a presence profile get a clock-in. Others produce an
@@ -923,12 +923,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
 										ConfiguracionTerminalFenbenia configuracionTerminalFenbenia = terminal2.ConfiguracionTerminal as ConfiguracionTerminalFenbenia;
 										if (configuracionTerminalFenbenia != null)
 										{
-											int? num10 = configuracionTerminalFenbenia.AccionPresencia;
-											if (num10 != null)
+											int? accionPresencia = configuracionTerminalFenbenia.AccionPresencia;
+											if (accionPresencia != null)
 											{
 												PREA_Fichaje prea_Fichaje = pase;
-												num10 = configuracionTerminalFenbenia.AccionPresencia;
-												prea_Fichaje.IDTipoIncidencia = new int?(num10.Value);
+												accionPresencia = configuracionTerminalFenbenia.AccionPresencia;
+												prea_Fichaje.IDTipoIncidencia = new int?(accionPresencia.Value);
 											}
 										}
 									}
@@ -945,12 +945,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
 										Lector_RFID_Fenbenia lector_RFID_Fenbenia = ExtensionBD.LeerConfiguracion(rec_Recurso7) as Lector_RFID_Fenbenia;
 										if (lector_RFID_Fenbenia != null)
 										{
-											int? num10 = lector_RFID_Fenbenia.AccionPresencia;
-											if (num10 != null)
+											int? accionPresencia = lector_RFID_Fenbenia.AccionPresencia;
+											if (accionPresencia != null)
 											{
 												PREA_Fichaje prea_Fichaje2 = pase;
-												num10 = lector_RFID_Fenbenia.AccionPresencia;
-												prea_Fichaje2.IDTipoIncidencia = new int?(num10.Value);
+												accionPresencia = lector_RFID_Fenbenia.AccionPresencia;
+												prea_Fichaje2.IDTipoIncidencia = new int?(accionPresencia.Value);
 											}
 										}
 									}
@@ -959,12 +959,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
 										Lector_RFID_NX0125 lector_RFID_NX = ExtensionBD.LeerConfiguracion(rec_Recurso7) as Lector_RFID_NX0125;
 										if (lector_RFID_NX != null)
 										{
-											int? num10 = lector_RFID_NX.AccionPresencia;
-											if (num10 != null)
+											int? accionPresencia = lector_RFID_NX.AccionPresencia;
+											if (accionPresencia != null)
 											{
 												PREA_Fichaje prea_Fichaje3 = pase;
-												num10 = lector_RFID_NX.AccionPresencia;
-												prea_Fichaje3.IDTipoIncidencia = new int?(num10.Value);
+												accionPresencia = lector_RFID_NX.AccionPresencia;
+												prea_Fichaje3.IDTipoIncidencia = new int?(accionPresencia.Value);
 											}
 										}
 									}
@@ -977,7 +977,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 								PREA_Fichaje prea_Fichaje4 = pase;
 								prea_Fichaje4.IDTipoIncidencia = null;
 							}
-							bddataContext15.PREA_Fichajes.InsertOnSubmit(pase);
+							bd.PREA_Fichajes.InsertOnSubmit(pase);
 						}
 						else
 						{
@@ -985,7 +985,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							// an action and is located at "PUERTA PRINCIPAL". When none matches,
 							// it is attached to nothing.
 							REC_Recurso rec_Recurso8 = dc.REC_Recursos.Where((REC_Recurso x) => x.IDTipoRecurso == -2 && x.Configuracion != null).ToList<REC_Recurso>().FirstOrDefault((REC_Recurso x) => ((dynamic)ExtensionBD.LeerConfiguracion(x)).Referencia == ((dynamic)ExtensionBD.LeerConfiguracion(x)).Referencia && ((dynamic)ExtensionBD.LeerConfiguracion(x)).AccionPresencia != null && ((dynamic)ExtensionBD.LeerConfiguracion(x)).Localizacion == "PUERTA PRINCIPAL");
-							bddataContext15.REC_CrearNuevaIncidencia(new DateTime?(fecha), (rec_Recurso8 != null) ? new int?(rec_Recurso8.ID) : null, new int?(-18), string.Format("Usuario: {0} {1} {2} Tarjeta {3} no tiene perfil de presencia", new object[]
+							bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), (rec_Recurso8 != null) ? new int?(rec_Recurso8.ID) : null, new int?(-18), string.Format("Usuario: {0} {1} {2} Tarjeta {3} no tiene perfil de presencia", new object[]
 							{
 								persona.Nombre,
 								persona.Apellido1,
@@ -993,16 +993,16 @@ namespace Servicio_Telefonia.Drivers_Lineas
 								origenTarjeta.Codigo.ToString("X10")
 							}));
 						}
-						bddataContext15.SubmitChanges();
+						bd.SubmitChanges();
 						break;
 					}
 				}
 				case Origen.Evento_Alarma_Temperatura:
-					origen.IDTipoRecurso = num;
+					origen.IDTipoRecurso = idTipoRecursoTerminal;
 					origen.ID = this.DarIDTerminal(extension, dc);
-					text = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AlarmaDeTemperaturaEn0, DarHabitacion(extension, dc).Nombre);
-					text2 = string.Format("{0}.{1}", AcortarNombre(DarHabitacion(extension, dc).Nombre), global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Temperatura);
-					flag = true;
+					texto = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_AlarmaDeTemperaturaEn0, DarHabitacion(extension, dc).Nombre);
+					textoCorto = string.Format("{0}.{1}", AcortarNombre(DarHabitacion(extension, dc).Nombre), global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Temperatura);
+					mostrarAlarma = true;
 					break;
 				case Origen.Evento_Alarma_TemperaturaAmbiente:
 				case Origen.Evento_Pase_Presencia:
@@ -1032,27 +1032,27 @@ namespace Servicio_Telefonia.Drivers_Lineas
 			}
 			this.Log("T8 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
 			// Cases that set no short text reuse the full text.
-			if (string.IsNullOrEmpty(text2))
+			if (string.IsNullOrEmpty(textoCorto))
 			{
-				text2 = text;
+				textoCorto = texto;
 			}
 			// Alarms are suppressed by the OmitirAlarmar flag and always for model 2 terminals,
 			// after any records above have been made.
 			if ((flags & FlagsEvento.OmitirAlarmar) != FlagsEvento.Nada)
 			{
-				flag = false;
+				mostrarAlarma = false;
 			}
 			if (this._ModeloTerminal == 2)
 			{
-				flag = false;
+				mostrarAlarma = false;
 			}
-			if (flag)
+			if (mostrarAlarma)
 			{
 				// The three branches build the same notice. They differ only in how it is raised
 				// and whether the line then waits for calls.
 				if ((flags & FlagsEvento.Adicion_Pasillo_Pendiente) != FlagsEvento.Nada)
 				{
-					REC_Recurso rec_Recurso9 = DarTerminal(extension, dc);
+					REC_Recurso terminal = DarTerminal(extension, dc);
 					saaviso.TipoAsignacion = SATipoAsignacionAviso.Todos;
 					saaviso.IDTipoAviso = 3;
 					saaviso.Origen = origen;
@@ -1060,12 +1060,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					{
 						saaviso.IDZona = new int?(pla_Zona.ID);
 					}
-					else if (rec_Recurso9.PLA_Zona != null)
+					else if (terminal.PLA_Zona != null)
 					{
-						saaviso.IDZona = new int?(rec_Recurso9.PLA_Zona.ID);
+						saaviso.IDZona = new int?(terminal.PLA_Zona.ID);
 					}
 					saaviso.FechaCreacion = fecha;
-					saaviso.Texto = text;
+					saaviso.Texto = texto;
 					// With no referenced resident, a client is attached only when exactly one
 					// client belongs to the zone or its child zones. The zone is taken from the
 					// origin resource when the origin is a type 3 actor.
@@ -1075,24 +1075,24 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						int? zona = saaviso.IDZona;
 						if (origen != null && origen.IDTipoActor == 3)
 						{
-							REC_Recurso rec_Recurso10 = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == origen.ID);
-							if (rec_Recurso10 != null)
+							REC_Recurso recursoOrigen = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == origen.ID);
+							if (recursoOrigen != null)
 							{
-								zona = rec_Recurso10.IDZona;
+								zona = recursoOrigen.IDZona;
 							}
 						}
 						if (zona != null)
 						{
-							List<VPLA_ClienteZona> list = dc.VPLA_ClienteZonas.Where((VPLA_ClienteZona x) => x.IDZona == zona || dc.PLA_LeerZonasHijas(zona).Count((PLA_LeerZonasHijasResult w) => w.IDZona == x.IDZona) != 0).ToList<VPLA_ClienteZona>();
-							if (list.Count<VPLA_ClienteZona>() == 1)
+							List<VPLA_ClienteZona> clientesZona = dc.VPLA_ClienteZonas.Where((VPLA_ClienteZona x) => x.IDZona == zona || dc.PLA_LeerZonasHijas(zona).Count((PLA_LeerZonasHijasResult w) => w.IDZona == x.IDZona) != 0).ToList<VPLA_ClienteZona>();
+							if (clientesZona.Count<VPLA_ClienteZona>() == 1)
 							{
 								saaviso.Referencia = new SAActorAviso_Cliente();
-								saaviso.Referencia.ID = list.ElementAt(0).IDCliente;
+								saaviso.Referencia.ID = clientesZona.ElementAt(0).IDCliente;
 							}
 						}
 					}
 					// Notifications get no line and no audio.
-					this._ControlLineas.Servicio.CrearAlarma(esNotificacion ? null : this, saaviso, esOnline, true, esNotificacion ? false : abrirAudio, text2, new int?(rec_Recurso9.ID), extension, tipoSistema, null, text2);
+					this._ControlLineas.Servicio.CrearAlarma(esNotificacion ? null : this, saaviso, esOnline, true, esNotificacion ? false : abrirAudio, textoCorto, new int?(terminal.ID), extension, tipoSistema, null, textoCorto);
 					if (esOnline && !esNotificacion)
 					{
 						this._TiempoEsperandoLlamadas = DateTime.Now;
@@ -1105,7 +1105,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 				}
 				else if ((flags & FlagsEvento.Adicion) != FlagsEvento.Nada || esNotificacion)
 				{
-					REC_Recurso rec_Recurso11 = DarTerminal(extension, dc);
+					REC_Recurso terminal = DarTerminal(extension, dc);
 					saaviso.TipoAsignacion = SATipoAsignacionAviso.Todos;
 					saaviso.IDTipoAviso = 3;
 					saaviso.Origen = origen;
@@ -1113,35 +1113,35 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					{
 						saaviso.IDZona = new int?(pla_Zona.ID);
 					}
-					else if (rec_Recurso11.PLA_Zona != null)
+					else if (terminal.PLA_Zona != null)
 					{
-						saaviso.IDZona = new int?(rec_Recurso11.PLA_Zona.ID);
+						saaviso.IDZona = new int?(terminal.PLA_Zona.ID);
 					}
 					saaviso.FechaCreacion = fecha;
-					saaviso.Texto = text;
+					saaviso.Texto = texto;
 					saaviso.Destinos = DestinosAlarmas(dc);
 					if (saaviso.Referencia == null)
 					{
 						int? zona = saaviso.IDZona;
 						if (origen != null && origen.IDTipoActor == 3)
 						{
-							REC_Recurso rec_Recurso12 = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == origen.ID);
-							if (rec_Recurso12 != null)
+							REC_Recurso recursoOrigen = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == origen.ID);
+							if (recursoOrigen != null)
 							{
-								zona = rec_Recurso12.IDZona;
+								zona = recursoOrigen.IDZona;
 							}
 						}
 						if (zona != null)
 						{
-							List<VPLA_ClienteZona> list2 = dc.VPLA_ClienteZonas.Where((VPLA_ClienteZona x) => x.IDZona == zona || dc.PLA_LeerZonasHijas(zona).Count((PLA_LeerZonasHijasResult w) => w.IDZona == x.IDZona) != 0).ToList<VPLA_ClienteZona>();
-							if (list2.Count<VPLA_ClienteZona>() == 1)
+							List<VPLA_ClienteZona> clientesZona = dc.VPLA_ClienteZonas.Where((VPLA_ClienteZona x) => x.IDZona == zona || dc.PLA_LeerZonasHijas(zona).Count((PLA_LeerZonasHijasResult w) => w.IDZona == x.IDZona) != 0).ToList<VPLA_ClienteZona>();
+							if (clientesZona.Count<VPLA_ClienteZona>() == 1)
 							{
 								saaviso.Referencia = new SAActorAviso_Cliente();
-								saaviso.Referencia.ID = list2.ElementAt(0).IDCliente;
+								saaviso.Referencia.ID = clientesZona.ElementAt(0).IDCliente;
 							}
 						}
 					}
-					this._ControlLineas.Servicio.CrearAlarma(esNotificacion ? null : this, saaviso, esOnline, true, esNotificacion ? false : abrirAudio, text2, new int?(rec_Recurso11.ID), extension, tipoSistema, null, text2);
+					this._ControlLineas.Servicio.CrearAlarma(esNotificacion ? null : this, saaviso, esOnline, true, esNotificacion ? false : abrirAudio, textoCorto, new int?(terminal.ID), extension, tipoSistema, null, textoCorto);
 					if (esOnline && !esNotificacion)
 					{
 						this._TiempoEsperandoLlamadas = DateTime.Now;
@@ -1152,7 +1152,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 				}
 				else if ((flags & FlagsEvento.Adicion_Backup) != FlagsEvento.Nada)
 				{
-					REC_Recurso rec_Recurso13 = DarTerminal(extension, dc);
+					REC_Recurso terminal = DarTerminal(extension, dc);
 					saaviso.TipoAsignacion = SATipoAsignacionAviso.Todos;
 					saaviso.IDTipoAviso = 3;
 					saaviso.Origen = origen;
@@ -1160,31 +1160,31 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					{
 						saaviso.IDZona = new int?(pla_Zona.ID);
 					}
-					else if (rec_Recurso13.PLA_Zona != null)
+					else if (terminal.PLA_Zona != null)
 					{
-						saaviso.IDZona = new int?(rec_Recurso13.PLA_Zona.ID);
+						saaviso.IDZona = new int?(terminal.PLA_Zona.ID);
 					}
 					saaviso.FechaCreacion = fecha;
-					saaviso.Texto = text;
+					saaviso.Texto = texto;
 					saaviso.Destinos = DestinosAlarmas(dc);
 					if (saaviso.Referencia == null)
 					{
 						int? zona = saaviso.IDZona;
 						if (origen != null && origen.IDTipoActor == 3)
 						{
-							REC_Recurso rec_Recurso14 = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == origen.ID);
-							if (rec_Recurso14 != null)
+							REC_Recurso recursoOrigen = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == origen.ID);
+							if (recursoOrigen != null)
 							{
-								zona = rec_Recurso14.IDZona;
+								zona = recursoOrigen.IDZona;
 							}
 						}
 						if (zona != null)
 						{
-							List<VPLA_ClienteZona> list3 = dc.VPLA_ClienteZonas.Where((VPLA_ClienteZona x) => x.IDZona == zona || dc.PLA_LeerZonasHijas(zona).Count((PLA_LeerZonasHijasResult w) => w.IDZona == x.IDZona) != 0).ToList<VPLA_ClienteZona>();
-							if (list3.Count<VPLA_ClienteZona>() == 1)
+							List<VPLA_ClienteZona> clientesZona = dc.VPLA_ClienteZonas.Where((VPLA_ClienteZona x) => x.IDZona == zona || dc.PLA_LeerZonasHijas(zona).Count((PLA_LeerZonasHijasResult w) => w.IDZona == x.IDZona) != 0).ToList<VPLA_ClienteZona>();
+							if (clientesZona.Count<VPLA_ClienteZona>() == 1)
 							{
 								saaviso.Referencia = new SAActorAviso_Cliente();
-								saaviso.Referencia.ID = list3.ElementAt(0).IDCliente;
+								saaviso.Referencia.ID = clientesZona.ElementAt(0).IDCliente;
 							}
 						}
 					}
@@ -1193,7 +1193,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					if ((DateTime.Now - fecha).TotalMinutes < 10.0)
 					{
 						Guid? guid = null;
-						this._ControlLineas.Servicio.CrearAlarmaGuid(guid, saaviso, false, true, false, text2, new int?(rec_Recurso13.ID), extension, tipoSistema, text2);
+						this._ControlLineas.Servicio.CrearAlarmaGuid(guid, saaviso, false, true, false, textoCorto, new int?(terminal.ID), extension, tipoSistema, textoCorto);
 						if (esOnline && !esNotificacion)
 						{
 							this._TiempoEsperandoLlamadas = DateTime.Now;
@@ -1204,12 +1204,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					}
 					else
 					{
-						this._ControlLineas.Servicio.CrearAlarma(null, saaviso, false, true, false, text2, new int?(rec_Recurso13.ID), extension, tipoSistema, null, text2);
+						this._ControlLineas.Servicio.CrearAlarma(null, saaviso, false, true, false, textoCorto, new int?(terminal.ID), extension, tipoSistema, null, textoCorto);
 					}
 				}
 				this.Log("T9" + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
 			}
-			return flag;
+			return mostrarAlarma;
 		}
 	}
 }
