@@ -337,7 +337,7 @@ namespace Servicio_Telefonia
                                 // For types -28 and -35 the configuration must be a
                                 // Dispositivo_IP, and the parent must be a Terminal, because its
                                 // Telefono is read without a null check.
-                                Dispositivo_IP conf = (Dispositivo_IP)(recursoIP.LeerConfiguracion() as Dispositivo_IP);
+                                Dispositivo_IP conf = recursoIP.LeerConfiguracion() as Dispositivo_IP;
                                 if (recursoIP.IDTipoRecurso == -35)
                                 {
                                     NX0390 nx035 = conf as NX0390;

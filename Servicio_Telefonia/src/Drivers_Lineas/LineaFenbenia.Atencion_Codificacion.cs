@@ -228,8 +228,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                         BD.SAT_GrupoTrabajador g = dc.SAT_GrupoTrabajadors.FirstOrDefault(x => x.IDGrupoTrabajador == grupo);
                         if (g != null && g.Configuracion != null)
                         {
-                            PAComun.ServicioAlarmas.ConfiguracionGrupoTrabajador cfg = (PAComun.ServicioAlarmas.ConfiguracionGrupoTrabajador)PAComun.ExtensionBD.LeerConfiguracion(g);
-                            return cfg;
+                            return PAComun.ExtensionBD.LeerConfiguracion(g);
                         }
                     }
                 }

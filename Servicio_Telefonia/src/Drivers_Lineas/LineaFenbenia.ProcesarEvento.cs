@@ -86,7 +86,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					{
 						// datos[0] is a zero-based input index, passed one-based. For example, 0
 						// becomes input 1. datos[1] selects the module.
-						rec_Recurso = DarDispositivoCableado(extension, (int)(datos[0] + 1), datos[1], out nombreRecurso, dc, ref this._Motivo);
+						rec_Recurso = DarDispositivoCableado(extension, datos[0] + 1, datos[1], out nombreRecurso, dc, ref this._Motivo);
 						origen.IDTipoRecurso = rec_Recurso.IDTipoRecurso;
 						origen.ID = rec_Recurso.ID;
 						pla_Zona = DarZonaAlarma(extension, rec_Recurso, dc);
@@ -127,7 +127,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						pla_Zona = DarZonaAlarma(extension, null, dc);
 					}
 					// The low nibble of byte 7 selects the alarm system type.
-					tipoSistema = DarTipoAlarma((int)(datos[7] & 15));
+					tipoSistema = DarTipoAlarma(datos[7] & 15);
 					texto = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, nombreRecurso, pla_Zona.Nombre);
 					textoCorto = string.Format("{1}.{0}", AcortarNombre(nombreRecurso), AcortarNombre(pla_Zona.Nombre));
 					mostrarAlarma = true;
@@ -150,7 +150,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					{
 						// Fallback lookup by position. datos[6] is offset by 8, so position 8 maps
 						// to slot 1.
-						if ((rec_Recurso = DarDispositivoInalambricoPorPosicion(extension, (int)(datos[6] - 8 + 1), out nombreDispositivo, dc)) != null)
+						if ((rec_Recurso = DarDispositivoInalambricoPorPosicion(extension, datos[6] - 8 + 1, out nombreDispositivo, dc)) != null)
 						{
 							pla_Zona = DarZonaAlarma(extension, rec_Recurso, dc);
 							origen.IDTipoRecurso = rec_Recurso.IDTipoRecurso;
@@ -564,7 +564,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							if ((datos[1] & 240) == 224)
 							{
 								int modulo = 0;
-								int numero = (int)(datos[1] & 7);
+								int numero = datos[1] & 7;
 								string nombre;
 								atencion2.IDRecursoMedio = new int?(DarDispositivoCableado(extension, numero + 1, modulo, out nombre, dc, ref this._Motivo).ID);
 							}
@@ -573,8 +573,8 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						{
 							try
 							{
-								int modulo = (int)(datos[0] & 15);
-								int numero = (int)(datos[1] & 7);
+								int modulo = datos[0] & 15;
+								int numero = datos[1] & 7;
 								string nombre;
 								atencion2.IDRecursoMedio = new int?(DarDispositivoCableado(extension, numero + 1, modulo, out nombre, dc, ref this._Motivo).ID);
 							}
@@ -586,7 +586,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					else if (datos[0] == 254)
 					{
 						string nombre;
-						REC_Recurso rec_Recurso5 = DarDispositivoInalambricoPorPosicion(extension, (int)(datos[1] - 8 + 1), out nombre, dc);
+						REC_Recurso rec_Recurso5 = DarDispositivoInalambricoPorPosicion(extension, datos[1] - 8 + 1, out nombre, dc);
 						if (rec_Recurso5 != null)
 						{
 							atencion2.IDRecursoMedio = new int?(rec_Recurso5.ID);
@@ -603,7 +603,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					else
 					{
 						string nombre;
-						atencion2.IDRecursoMedio = new int?(DarDispositivoCableado(extension, (int)(datos[1] + 1), datos[0], out nombre, dc, ref this._Motivo).ID);
+						atencion2.IDRecursoMedio = new int?(DarDispositivoCableado(extension, datos[1] + 1, datos[0], out nombre, dc, ref this._Motivo).ID);
 					}
 					// Whatever source could not be resolved falls back to the terminal as the
 					// attending medium.
@@ -698,7 +698,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					}
 					else
 					{
-						acc_Acceso.IDRecurso = new int?(DarLectorRFIDPorPos(dc, DarTerminal(extension, dc), (int)datos[5]));
+						acc_Acceso.IDRecurso = new int?(DarLectorRFIDPorPos(dc, DarTerminal(extension, dc), datos[5]));
 					}
 					PAC_Persona pac_Persona = DarPersonaPorTelef(extension, telefono, dc, false, ref this._Motivo);
 					bool accesoPermitido = datos[7] == 1;
@@ -799,7 +799,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							// attendance. Outside hospital mode the event may be either.
 							if (this._ModoHospital)
 							{
-								int num9 = (int)(datos[7] & 7);
+								int num9 = datos[7] & 7;
 								bool levantarse = (datos[7] & 128) == 128;
 								if (num9 == 0)
 								{
@@ -850,7 +850,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						}
 						else
 						{
-							acc_Acceso3.IDRecurso = new int?(DarLectorRFIDPorPos(dc, DarTerminal(extension, dc), (int)datos[5]));
+							acc_Acceso3.IDRecurso = new int?(DarLectorRFIDPorPos(dc, DarTerminal(extension, dc), datos[5]));
 						}
 						this.Log("T4 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
 						// This lookup passes false, matching the null check below, so an unknown
@@ -936,7 +936,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							}
 							else
 							{
-								pase.IDRecursoLector = new int?(DarLectorRFIDPorPos(dc, DarTerminal(extension, dc), (int)datos[5]));
+								pase.IDRecursoLector = new int?(DarLectorRFIDPorPos(dc, DarTerminal(extension, dc), datos[5]));
 								REC_Recurso rec_Recurso7 = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == pase.IDRecursoLector);
 								if (rec_Recurso7 != null)
 								{
