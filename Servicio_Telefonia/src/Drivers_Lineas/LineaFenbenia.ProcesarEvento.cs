@@ -43,7 +43,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 			Thread.CurrentThread.CurrentUICulture = this.Idioma;
 			// Model 2 terminals never raise alarms from here, because mostrarAlarma is forced to false
 			// after the switch, but they still get their own origin type.
-			if (this._ModeloTerminal == (byte)2)
+			if (this._ModeloTerminal == ModeloTerminal._NX0507)
 			{
 				idTipoRecursoTerminal = -26;
 			}
@@ -407,7 +407,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					break;
 				// Model 2 terminals do not report acceptances to the service.
 				case Origen.Evento_Aceptacion_Alarma:
-					if (this._ModeloTerminal == (byte)2)
+					if (this._ModeloTerminal == ModeloTerminal._NX0507)
 					{
 						break;
 					}
@@ -1042,7 +1042,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 			{
 				mostrarAlarma = false;
 			}
-			if (this._ModeloTerminal == 2)
+			if (this._ModeloTerminal == ModeloTerminal._NX0507)
 			{
 				mostrarAlarma = false;
 			}
