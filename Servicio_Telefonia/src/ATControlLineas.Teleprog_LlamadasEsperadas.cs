@@ -117,7 +117,7 @@ namespace Servicio_Telefonia
                 {
                     return Properties.Resources.ATControlLineas_ActTareasPendientes;
                 }
-                else if (t.Parametro == 9003)
+                else if (t.Parametro == PROG_ACCESOS_ARTEMIS)
                 {
                     return Properties.Resources.ATControlLineas_ControlDeAccesos;
                 }

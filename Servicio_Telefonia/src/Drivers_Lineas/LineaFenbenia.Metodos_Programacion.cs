@@ -152,7 +152,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                             configSiVa.ConfiguracionAccesos.AccesosAAplicar = null;
                             configSiVa.ConfiguracionAccesos.AccesosAnterior = null;
                             configSiVa.ConfiguracionAccesos.ProgAccesosPendiente = false;
-                            _ControlLineas.Teleprogramar(recTerminalFisico.ID, 9003, "");
+                            _ControlLineas.Teleprogramar(recTerminalFisico.ID, ATControlLineas.PROG_ACCESOS_ARTEMIS, "");
                             bDatosTerminalModificados = true;
                         }
 
@@ -182,8 +182,8 @@ namespace Servicio_Telefonia.Drivers_Lineas
                         _ControlLineas.Teleprogramar(terminal.ID, 71, ((Int32)(configSiVa.TempMax * 256)).ToString());
 
                         // Teleprogramamos el modo nocturno
-                        _ControlLineas.Teleprogramar(terminal.ID, 34, configSiVa.GetHoraInicioNoche().ToString());
-                        _ControlLineas.Teleprogramar(terminal.ID, 35, configSiVa.GetHoraFinNoche().ToString());
+                        _ControlLineas.Teleprogramar(terminal.ID, ATControlLineas.PROG_INICIO_HORA_NOCTURNO, configSiVa.GetHoraInicioNoche().ToString());
+                        _ControlLineas.Teleprogramar(terminal.ID, ATControlLineas.PROG_FIN_HORA_NOCTURNO, configSiVa.GetHoraFinNoche().ToString());
                         _ControlLineas.Teleprogramar(terminal.ID, 90, configSiVa.GetMinutoInicioNoche().ToString());
                         _ControlLineas.Teleprogramar(terminal.ID, 91, configSiVa.GetMinutoFinNoche().ToString());
                     }

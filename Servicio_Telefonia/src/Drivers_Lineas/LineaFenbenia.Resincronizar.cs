@@ -40,7 +40,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                         Config.ConfiguracionAccesos.AccesosAnterior = null;
                         Config.ConfiguracionAccesos.ProgAccesosPendiente = false;
 
-                        _ControlLineas.Teleprogramar(terminal.ID, 9003, "");
+                        _ControlLineas.Teleprogramar(terminal.ID, ATControlLineas.PROG_ACCESOS_ARTEMIS, "");
                     }
 
                 // Card permissions are sent only when service 5 exists and its residential alarm
