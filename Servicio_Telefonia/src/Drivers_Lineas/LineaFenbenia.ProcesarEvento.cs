@@ -926,9 +926,8 @@ namespace Servicio_Telefonia.Drivers_Lineas
 											int? accionPresencia = configuracionTerminalFenbenia.AccionPresencia;
 											if (accionPresencia != null)
 											{
-												PREA_Fichaje prea_Fichaje = pase;
 												accionPresencia = configuracionTerminalFenbenia.AccionPresencia;
-												prea_Fichaje.IDTipoIncidencia = new int?(accionPresencia.Value);
+												pase.IDTipoIncidencia = new int?(accionPresencia.Value);
 											}
 										}
 									}
@@ -948,9 +947,8 @@ namespace Servicio_Telefonia.Drivers_Lineas
 											int? accionPresencia = lector_RFID_Fenbenia.AccionPresencia;
 											if (accionPresencia != null)
 											{
-												PREA_Fichaje prea_Fichaje2 = pase;
 												accionPresencia = lector_RFID_Fenbenia.AccionPresencia;
-												prea_Fichaje2.IDTipoIncidencia = new int?(accionPresencia.Value);
+												pase.IDTipoIncidencia = new int?(accionPresencia.Value);
 											}
 										}
 									}
@@ -962,9 +960,8 @@ namespace Servicio_Telefonia.Drivers_Lineas
 											int? accionPresencia = lector_RFID_NX.AccionPresencia;
 											if (accionPresencia != null)
 											{
-												PREA_Fichaje prea_Fichaje3 = pase;
 												accionPresencia = lector_RFID_NX.AccionPresencia;
-												prea_Fichaje3.IDTipoIncidencia = new int?(accionPresencia.Value);
+												pase.IDTipoIncidencia = new int?(accionPresencia.Value);
 											}
 										}
 									}
@@ -974,8 +971,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							// insert does not point at a missing type.
 							if (!pase.IDTipoIncidencia.HasValue || dc.PREA_TipoIncidencias.FirstOrDefault((PREA_TipoIncidencia x) => x.ID == pase.IDTipoIncidencia.Value) == null)
 							{
-								PREA_Fichaje prea_Fichaje4 = pase;
-								prea_Fichaje4.IDTipoIncidencia = null;
+								pase.IDTipoIncidencia = null;
 							}
 							bd.PREA_Fichajes.InsertOnSubmit(pase);
 						}
