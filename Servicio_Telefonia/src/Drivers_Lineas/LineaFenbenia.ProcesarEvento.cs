@@ -163,7 +163,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							// and the alarm is raised from the terminal with a generic UCR name.
 							using (BDDataContext bd = new BDDataContext())
 							{
-								bd.REC_CrearNuevaIncidencia(new DateTime?(DateTime.Now), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_UCR0EnLaHabitacion1, origenUCR.Codigo.ToString(), extension));
+								bd.REC_CrearNuevaIncidencia(new DateTime?(DateTime.Now), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaPresencia), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_UCR0EnLaHabitacion1, origenUCR.Codigo.ToString(), extension));
 								bd.SubmitChanges();
 								rec_Recurso = null;
 								pla_Zona = DarZonaAlarma(extension, null, dc);
@@ -249,7 +249,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					}
 					using (BDDataContext bd = new BDDataContext())
 					{
-						bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(rec_Recurso.ID), new int?(-11), string.Concat(new string[]
+						bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(rec_Recurso.ID), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaEnvioEvento), string.Concat(new string[]
 						{
 							global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension,
 							" ",
@@ -267,7 +267,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 				case Origen.Parametrizaciones:
 					using (BDDataContext bd = new BDDataContext())
 					{
-						bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-11), string.Concat(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension, " ", extension));
+						bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaEnvioEvento), string.Concat(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension, " ", extension));
 						bd.SubmitChanges();
 					}
 					break;
@@ -283,7 +283,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					{
 						using (BDDataContext bd = new BDDataContext())
 						{
-							bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(rec_Recurso.ID), new int?(-11), string.Concat(new string[]
+							bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(rec_Recurso.ID), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaEnvioEvento), string.Concat(new string[]
 							{
 								global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension,
 								" ",
@@ -301,7 +301,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					}
 					using (BDDataContext bd = new BDDataContext())
 					{
-						bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Concat(new string[]
+						bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaPresencia), string.Concat(new string[]
 						{
 							global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambrico,
 							". ",
@@ -322,7 +322,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 				case Origen.Evento_BajaCarga:
 					using (BDDataContext bd = new BDDataContext())
 					{
-						bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-14), string.Concat(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension, " ", extension));
+						bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaTcpIp), string.Concat(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension, " ", extension));
 						bd.SubmitChanges();
 					}
 					break;
@@ -342,7 +342,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 								// generic incident text.
 								if ((origenUCR3.Extra & 3) == 2)
 								{
-									bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-19), string.Format("{1} {0}. {2} {3}", new object[]
+									bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaSensorCamaRestaurado), string.Format("{1} {0}. {2} {3}", new object[]
 									{
 										origenUCR3.Codigo,
 										global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_SensorDeCama,
@@ -353,13 +353,13 @@ namespace Servicio_Telefonia.Drivers_Lineas
 								}
 								else
 								{
-									bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR3.Codigo, extension));
+									bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaPresencia), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR3.Codigo, extension));
 									bd.SubmitChanges();
 								}
 							}
 							else
 							{
-								bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(rec_Recurso.ID), new int?(-13), string.Concat(new object[]
+								bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(rec_Recurso.ID), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaModulos), string.Concat(new object[]
 								{
 									global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension,
 									" ",
@@ -382,18 +382,18 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						{
 							if ((origenUCR3.Extra & 3) == 2)
 							{
-								bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_SensorDeCamaCodigo0EnLaHabitacion1SensorDescon_Etc, origenUCR3.Codigo, extension));
+								bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaPresencia), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_SensorDeCamaCodigo0EnLaHabitacion1SensorDescon_Etc, origenUCR3.Codigo, extension));
 								bd.SubmitChanges();
 							}
 							else
 							{
-								bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR3.Codigo, extension));
+								bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaPresencia), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR3.Codigo, extension));
 								bd.SubmitChanges();
 							}
 						}
 						else
 						{
-							bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR3.Codigo, extension));
+							bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaPresencia), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR3.Codigo, extension));
 							bd.SubmitChanges();
 						}
 						break;
@@ -491,7 +491,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							// 02 00 00 gives 0x0201, which is 513.
 							numeroSerie |= datos[i + 1] << i * 8;
 						}
-						bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?(-13), string.Concat(new object[]
+						bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaModulos), string.Concat(new object[]
 						{
 							global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension,
 							" ",
@@ -595,7 +595,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						{
 							using (BDDataContext bd = new BDDataContext())
 							{
-								bd.REC_CrearNuevaIncidencia(new DateTime?(DateTime.Now), new int?(this.DarIDTerminal(extension, dc)), new int?(-5), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_UCR0EnLaHabitacion1, datos[2].ToString(), extension));
+								bd.REC_CrearNuevaIncidencia(new DateTime?(DateTime.Now), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaPresencia), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_UCR0EnLaHabitacion1, datos[2].ToString(), extension));
 								bd.SubmitChanges();
 							}
 						}
@@ -633,7 +633,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					using (BDDataContext bd = new BDDataContext())
 					{
 						// The log text written here says that the extension's log is full.
-						bd.REC_CrearNuevaIncidencia(new DateTime?(DateTime.Now), null, new int?(-2), "Extensión " + extension + " tiene el log lleno");
+						bd.REC_CrearNuevaIncidencia(new DateTime?(DateTime.Now), null, new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaAviso), "Extensión " + extension + " tiene el log lleno");
 						bd.SubmitChanges();
 					}
 					break;
@@ -915,7 +915,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							{
 								pase.IDRecursoLector = new int?(this.DarIDTerminal(extension, dc));
 								REC_Recurso rec_Recurso6 = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == pase.IDRecursoLector);
-								if (rec_Recurso6 != null && rec_Recurso6.IDTipoRecurso == -5)
+								if (rec_Recurso6 != null && rec_Recurso6.IDTipoRecurso == (int)REC_Recurso.EnumTipoRecurso.TerminalPuestoCentral)
 								{
 									Terminal terminal2 = ExtensionBD.LeerConfiguracion(rec_Recurso6) as Terminal;
 									if (terminal2 != null)
@@ -939,7 +939,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 								REC_Recurso rec_Recurso7 = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == pase.IDRecursoLector);
 								if (rec_Recurso7 != null)
 								{
-									if (rec_Recurso7.IDTipoRecurso == -11)
+									if (rec_Recurso7.IDTipoRecurso == (int)REC_Recurso.EnumTipoRecurso.LectorPresenciaFenbenia)
 									{
 										Lector_RFID_Fenbenia lector_RFID_Fenbenia = ExtensionBD.LeerConfiguracion(rec_Recurso7) as Lector_RFID_Fenbenia;
 										if (lector_RFID_Fenbenia != null)
@@ -952,7 +952,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 											}
 										}
 									}
-									else if (rec_Recurso7.IDTipoRecurso == -17 || rec_Recurso7.IDTipoRecurso == -23)
+									else if (rec_Recurso7.IDTipoRecurso == (int)REC_Recurso.EnumTipoRecurso.LectorPresenciaNex0125 || rec_Recurso7.IDTipoRecurso == (int)REC_Recurso.EnumTipoRecurso.LectorPresenciaEmbebidoNex0505)
 									{
 										Lector_RFID_NX0125 lector_RFID_NX = ExtensionBD.LeerConfiguracion(rec_Recurso7) as Lector_RFID_NX0125;
 										if (lector_RFID_NX != null)
@@ -980,8 +980,8 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							// The incident is attached to the first resource of type -2 that has
 							// an action and is located at "PUERTA PRINCIPAL". When none matches,
 							// it is attached to nothing.
-							REC_Recurso rec_Recurso8 = dc.REC_Recursos.Where((REC_Recurso x) => x.IDTipoRecurso == -2 && x.Configuracion != null).ToList<REC_Recurso>().FirstOrDefault((REC_Recurso x) => ((dynamic)ExtensionBD.LeerConfiguracion(x)).Referencia == ((dynamic)ExtensionBD.LeerConfiguracion(x)).Referencia && ((dynamic)ExtensionBD.LeerConfiguracion(x)).AccionPresencia != null && ((dynamic)ExtensionBD.LeerConfiguracion(x)).Localizacion == "PUERTA PRINCIPAL");
-							bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), (rec_Recurso8 != null) ? new int?(rec_Recurso8.ID) : null, new int?(-18), string.Format("Usuario: {0} {1} {2} Tarjeta {3} no tiene perfil de presencia", new object[]
+							REC_Recurso rec_Recurso8 = dc.REC_Recursos.Where((REC_Recurso x) => x.IDTipoRecurso == (int)REC_Recurso.EnumTipoRecurso.ServidorPresenciaFichaje && x.Configuracion != null).ToList<REC_Recurso>().FirstOrDefault((REC_Recurso x) => ((dynamic)ExtensionBD.LeerConfiguracion(x)).Referencia == ((dynamic)ExtensionBD.LeerConfiguracion(x)).Referencia && ((dynamic)ExtensionBD.LeerConfiguracion(x)).AccionPresencia != null && ((dynamic)ExtensionBD.LeerConfiguracion(x)).Localizacion == "PUERTA PRINCIPAL");
+							bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), (rec_Recurso8 != null) ? new int?(rec_Recurso8.ID) : null, new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaFichaje), string.Format("Usuario: {0} {1} {2} Tarjeta {3} no tiene perfil de presencia", new object[]
 							{
 								persona.Nombre,
 								persona.Apellido1,
