@@ -197,10 +197,10 @@ namespace Servicio_Websockets
             if (e.IsText)
             {
                 string msg = e.Data;
-                // Buscar si es un texto con el phitem del registro a borrar
-                if (long.TryParse(msg, out long phitem))
+                // Buscar si es un texto con el stamp del registro a borrar
+                if (long.TryParse(msg, out long stamp))
                 {
-                    string sql = $"delete from lav_cambioscliente where stamp<={phitem}";
+                    string sql = $"delete from lav_cambioscliente where stamp<={stamp}";
                     using (BDDataContext bd = new BDDataContext())
                     {
                         try

@@ -52,39 +52,39 @@ namespace Servicio_Websockets
 
         public static UtilsDB.CUD LeeDatosIni(Action<string> Log, byte[] bytes, TipoServicio tipoServicio, bool tieneLicencia)
         {
-            UtilsDB.CUD cUD;
-            cUD = new UtilsDB.CUD();
+            UtilsDB.CUD total;
+            total = new UtilsDB.CUD();
             BDDataContext bDD = new BDDataContext();
             using (StreamReader streamReader = new StreamReader(new MemoryStream(bytes)))
             {
-                long num = (long)0;
+                long stampMaximo = 0;
                 while (!streamReader.EndOfStream)
                 {
-                    UtilsDB.CUD empresa;
-                    empresa = new UtilsDB.CUD();
+                    UtilsDB.CUD recuentoTabla;
+                    recuentoTabla = new UtilsDB.CUD();
                     string str = streamReader.ReadLine();
-                    string str1 = streamReader.ReadLine();
-                    if (string.IsNullOrEmpty(str1))
+                    string textoRegistros = streamReader.ReadLine();
+                    if (string.IsNullOrEmpty(textoRegistros))
                     {
-                        str1 = "0";
+                        textoRegistros = "0";
                     }
-                    int num1 = int.Parse(str1);
+                    int numRegistros = int.Parse(textoRegistros);
                     if (str == "ID")
                     {
-                        _IdEmpresa = num1;
-                        string str2 = string.Concat(new object[] { "select count(*) from ", tipoServicio._TablaEmpresa, " where id=", _IdEmpresa });
-                        DataTable dataTables = bDD.EjecutarConsultaSQL(str2);
-                        bool flag = dataTables.Rows.Count != 1;
-                        if (!flag && (int)dataTables.Rows[0].ItemArray[0] == 0)
+                        _IdEmpresa = numRegistros;
+                        string consulta = string.Concat(new object[] { "select count(*) from ", tipoServicio._TablaEmpresa, " where id=", _IdEmpresa });
+                        DataTable resultado = bDD.EjecutarConsultaSQL(consulta);
+                        bool crearEmpresa = resultado.Rows.Count != 1;
+                        if (!crearEmpresa && (int)resultado.Rows[0].ItemArray[0] == 0)
                         {
-                            flag = true;
+                            crearEmpresa = true;
                         }
-                        if (flag)
+                        if (crearEmpresa)
                         {
                             try
                             {
-                                str2 = string.Concat(new object[] { "SET IDENTITY_INSERT ", tipoServicio._TablaEmpresa, " ON;insert into ", tipoServicio._TablaEmpresa, " (ID,Usuario,Nombre,Pass) values(", _IdEmpresa, ",'','',''); SET IDENTITY_INSERT ", tipoServicio._TablaEmpresa, " OFF;" });
-                                bDD.EjecutarConsultaSQL(str2);
+                                consulta = string.Concat(new object[] { "SET IDENTITY_INSERT ", tipoServicio._TablaEmpresa, " ON;insert into ", tipoServicio._TablaEmpresa, " (ID,Usuario,Nombre,Pass) values(", _IdEmpresa, ",'','',''); SET IDENTITY_INSERT ", tipoServicio._TablaEmpresa, " OFF;" });
+                                bDD.EjecutarConsultaSQL(consulta);
                             }
                             catch
                             {
@@ -99,99 +99,98 @@ namespace Servicio_Websockets
                     {
                         if (Log != null)
                         {
-                            Log(string.Concat(str.Substring(4), ", Registros: ", num1));
+                            Log(string.Concat(str.Substring(4), ", Registros: ", numRegistros));
                         }
                         if (!UtilsDB.ExisteTabla(bDD, str))
                         {
                             throw new InvalidDataException(string.Concat("Tabla desconocida: ", str));
                         }
-                        DataTable dataTables1 = UtilsDB.LeeTabla(UtilsDB.PreparaTabla(str, tipoServicio), bDD, null, false, false);
-                        int count = dataTables1.Columns.Count;
-                        List<object> objs1 = new List<object>();
-                        object obj = null;
-                        List<string[]> strArrays = new List<string[]>();
-                        for (int i = 0; i < num1; i++)
+                        DataTable tablaLocal = UtilsDB.LeeTabla(UtilsDB.PreparaTabla(str, tipoServicio), bDD, null, false, false);
+                        int count = tablaLocal.Columns.Count;
+                        List<object> idsLocales = new List<object>();
+                        object idBorrado = null;
+                        List<string[]> filas = new List<string[]>();
+                        for (int i = 0; i < numRegistros; i++)
                         {
-                            string[] strArrays1 = new string[count];
+                            string[] fila = new string[count];
                             for (int j = 0; j < count; j++)
                             {
-                                strArrays1[j] = streamReader.ReadLine();
+                                fila[j] = streamReader.ReadLine();
                             }
-                            strArrays.Add(strArrays1);
+                            filas.Add(fila);
                         }
-                        bool flag1 = UtilsDB.IsMainTable(str, tipoServicio);
-                        if (flag1)
+                        if (UtilsDB.IsMainTable(str, tipoServicio))
                         {
-                            if (num1 > 0)
+                            if (numRegistros > 0)
                             {
-                                for (int k = 0; k <= (num1 - 1) / 1000; k++)
+                                for (int k = 0; k <= (numRegistros - 1) / 1000; k++)
                                 {
-                                    string columnName = dataTables1.Columns[0].ColumnName;
-                                    string str3 = "SELECT " + columnName + " FROM " + str + " WHERE " + columnName + " IN (";
-                                    for (int l = k * 1000; l < (k + 1) * 1000 && l < num1; l++)
+                                    string columnName = tablaLocal.Columns[0].ColumnName;
+                                    string consultaIds = "SELECT " + columnName + " FROM " + str + " WHERE " + columnName + " IN (";
+                                    for (int l = k * 1000; l < (k + 1) * 1000 && l < numRegistros; l++)
                                     {
-                                        str3 = str3 + "'" + UtilsDB.Escapa(strArrays.ElementAt<string[]>(l)[0]) + "',";
+                                        consultaIds = consultaIds + "'" + UtilsDB.Escapa(filas.ElementAt<string[]>(l)[0]) + "',";
                                     }
-                                    str3 = str3.Substring(0, str3.Length - 1) + ")";
-                                    foreach (DataRow row in bDD.EjecutarConsultaSQL(str3).Rows)
+                                    consultaIds = consultaIds.Substring(0, consultaIds.Length - 1) + ")";
+                                    foreach (DataRow row in bDD.EjecutarConsultaSQL(consultaIds).Rows)
                                     {
-                                        objs1.Add(row.ItemArray[0]);
+                                        idsLocales.Add(row.ItemArray[0]);
                                     }
                                 }
                             }
                         }
                         else
                         {
-                            foreach (DataRow dataRow in dataTables1.Rows)
+                            foreach (DataRow dataRow in tablaLocal.Rows)
                             {
-                                objs1.Add(dataRow.ItemArray[0]);
+                                idsLocales.Add(dataRow.ItemArray[0]);
                             }
                         }
-                        for (int m = 0; m < num1; m++)
+                        for (int m = 0; m < numRegistros; m++)
                         {
-                            int num2 = 0;
-                            int num3 = 0;
-                            string str4 = "";
-                            DataRow item = null;
-                            bool flag2 = true;
-                            bool flag3 = false;
-                            string[] strArrays2 = strArrays.ElementAt<string[]>(m);
+                            int idNumerico = 0;
+                            int indiceLocal = 0;
+                            string idTexto = "";
+                            DataRow filaLocal = null;
+                            bool sinCambios = true;
+                            bool existe = false;
+                            string[] datos = filas.ElementAt<string[]>(m);
                             for (int n = 0; n < count; n++)
                             {
-                                if (dataTables1.Columns[n].ColumnName.ToLower() == tipoServicio._IdLogBorrar.ToLower())
+                                if (tablaLocal.Columns[n].ColumnName.ToLower() == tipoServicio._IdLogBorrar.ToLower())
                                 {
-                                    obj = strArrays2[n].ToString();
+                                    idBorrado = datos[n].ToString();
                                 }
                                 if (n == 0)
                                 {
-                                    if (!int.TryParse(strArrays2[0], out num2))
+                                    if (!int.TryParse(datos[0], out idNumerico))
                                     {
-                                        str4 = strArrays2[0];
-                                        num3 = objs1.IndexOf(str4);
+                                        idTexto = datos[0];
+                                        indiceLocal = idsLocales.IndexOf(idTexto);
                                     }
                                     else
                                     {
-                                        num3 = objs1.IndexOf(num2);
+                                        indiceLocal = idsLocales.IndexOf(idNumerico);
                                     }
-                                    flag2 = (flag3 = num3 >= 0);
-                                    flag2 &= dataTables1.Rows.Count > num3;
-                                    item = (flag2 ? dataTables1.Rows[num3] : null);
+                                    sinCambios = (existe = indiceLocal >= 0);
+                                    sinCambios &= tablaLocal.Rows.Count > indiceLocal;
+                                    filaLocal = (sinCambios ? tablaLocal.Rows[indiceLocal] : null);
                                 }
-                                object obj1 = (item != null ? item.ItemArray[n] ?? "" : "");
-                                if (dataTables1.Columns[n].ColumnName == "stamp")
+                                object valorLocal = (filaLocal != null ? filaLocal.ItemArray[n] ?? "" : "");
+                                if (tablaLocal.Columns[n].ColumnName == "stamp")
                                 {
-                                    long num4 = long.Parse(strArrays2[n]);
-                                    if (num4 > num)
+                                    long stampFila = long.Parse(datos[n]);
+                                    if (stampFila > stampMaximo)
                                     {
-                                        num = num4;
+                                        stampMaximo = stampFila;
                                     }
                                 }
-                                else if (flag2 && obj1.ToString() != strArrays2[n])
+                                else if (sinCambios && valorLocal.ToString() != datos[n])
                                 {
-                                    flag2 = false;
+                                    sinCambios = false;
                                 }
                             }
-                            if (!flag2 && str != tipoServicio._TablaLogBorrar)
+                            if (!sinCambios && str != tipoServicio._TablaLogBorrar)
                             {
                                 if (!tieneLicencia && str == tipoServicio._TablaDatosCliente)
                                 {
@@ -207,162 +206,162 @@ namespace Servicio_Websockets
                                     {
                                     }
                                 }
-                                if (!flag3)
+                                if (!existe)
                                 {
-                                    string str5 = UtilsDB.CreaDatosInsert(str, dataTables1.Columns, strArrays2, bDD, tipoServicio);
-                                    if (!string.IsNullOrEmpty(str5))
+                                    string errorInsercion = UtilsDB.CreaDatosInsert(str, tablaLocal.Columns, datos, bDD, tipoServicio);
+                                    if (!string.IsNullOrEmpty(errorInsercion))
                                     {
                                         if (Log != null)
                                         {
-                                            Log(str5);
+                                            Log(errorInsercion);
                                         }
                                     }
                                     else
                                     {
-                                        empresa.create++;
+                                        recuentoTabla.create++;
                                     }
                                 }
                                 else
                                 {
-                                    string str6 = UtilsDB.CreaDatosUpdate(str, dataTables1.Columns, strArrays2, bDD, tipoServicio);
-                                    if (!string.IsNullOrEmpty(str6))
+                                    string errorActualizacion = UtilsDB.CreaDatosUpdate(str, tablaLocal.Columns, datos, bDD, tipoServicio);
+                                    if (!string.IsNullOrEmpty(errorActualizacion))
                                     {
                                         if (Log != null)
                                         {
-                                            Log(str6);
+                                            Log(errorActualizacion);
                                         }
                                     }
                                     else
                                     {
-                                        empresa.update++;
+                                        recuentoTabla.update++;
                                     }
                                 }
                             }
-                            if (str == tipoServicio._TablaLogBorrar && obj != null)
+                            if (str == tipoServicio._TablaLogBorrar && idBorrado != null)
                             {
                                 try
                                 {
-                                    string str7 = UtilsDB.CreaDelete(tipoServicio._TablaDatosCliente, obj, tipoServicio._IdLogBorrar);
-                                    bDD.EjecutarConsultaSQL(str7);
-                                    empresa.delete++;
+                                    string consultaBorrado = UtilsDB.CreaDelete(tipoServicio._TablaDatosCliente, idBorrado, tipoServicio._IdLogBorrar);
+                                    bDD.EjecutarConsultaSQL(consultaBorrado);
+                                    recuentoTabla.delete++;
                                 }
                                 catch
                                 {
                                 }
                             }
-                            if (num3 > -1 && dataTables1.Rows.Count > num3)
+                            if (indiceLocal > -1 && tablaLocal.Rows.Count > indiceLocal)
                             {
-                                dataTables1.Rows.RemoveAt(num3);
-                                objs1.RemoveAt(num3);
+                                tablaLocal.Rows.RemoveAt(indiceLocal);
+                                idsLocales.RemoveAt(indiceLocal);
                             }
                         }
                         if (str != tipoServicio._TablaLogBorrar && str != tipoServicio._TablaDatosCliente)
                         {
-                            empresa.delete = objs1.Count;
+                            recuentoTabla.delete = idsLocales.Count;
                             StringBuilder stringBuilder = new StringBuilder();
-                            if (objs1.Count > 0)
+                            if (idsLocales.Count > 0)
                             {
-                                foreach (object obj2 in objs1)
+                                foreach (object id in idsLocales)
                                 {
-                                    stringBuilder.AppendLine(UtilsDB.CreaDelete(str, (int)obj2, "ID"));
+                                    stringBuilder.AppendLine(UtilsDB.CreaDelete(str, (int)id, "ID"));
                                 }
                                 bDD.EjecutarConsultaSQL(stringBuilder.ToString());
                             }
                         }
-                        cUD += empresa;
+                        total += recuentoTabla;
                         if (Log != null)
                         {
-                            Log(string.Format("Creados {0}, actualizados {1}, borrados {2}", empresa.create, empresa.update, empresa.delete));
+                            Log(string.Format("Creados {0}, actualizados {1}, borrados {2}", recuentoTabla.create, recuentoTabla.update, recuentoTabla.delete));
                         }
                     }
                 }
-                cUD.rowcolumn = num;
-                return cUD;
+                total.rowcolumn = stampMaximo;
+                return total;
             }
         }
 
         public static byte[] SendStamp(long stamp)
         {
-            byte[] numArray = new byte[9];
-            BitConverter.GetBytes(stamp).CopyTo(numArray, 1);
-            return numArray;
+            byte[] mensaje = new byte[9];
+            BitConverter.GetBytes(stamp).CopyTo(mensaje, 1);
+            return mensaje;
         }
         public static DataTable LeeTabla(UtilsDB.Tabla t, BDDataContext dc, string tipo, bool soloCliente = false, bool esBorrado = false)
         {
-            string empresa = string.Empty;
-            string empresa1 = string.Empty;
+            string nombreTabla = string.Empty;
+            string tipoLectura = string.Empty;
             int minValue;
-            empresa = t.Nombre;
-            empresa1 = tipo;
+            nombreTabla = t.Nombre;
+            tipoLectura = tipo;
             string[] campos = t.Campos;
             long? stamp = t.stamp;
-            int? nullable = t.IDEmpresa;
+            int? idEmpresa = t.IDEmpresa;
             if (dc == null)
             {
                 dc = new BDDataContext();
             }
-            string str = ((empresa1 == "GUN" ? true : false) ? "id, nombre" : "*");
+            string columnas = ((tipoLectura == "GUN" ? true : false) ? "id, nombre" : "*");
             if (campos != null)
             {
                 StringBuilder stringBuilder = new StringBuilder();
-                string[] strArrays = campos;
-                for (int i = 0; i < strArrays.Length; i++)
+                string[] listaCampos = campos;
+                for (int i = 0; i < listaCampos.Length; i++)
                 {
-                    string str1 = strArrays[i];
-                    stringBuilder.Append(str1).Append(",");
+                    string campo = listaCampos[i];
+                    stringBuilder.Append(campo).Append(",");
                 }
                 stringBuilder.Remove(stringBuilder.Length - 1, 1);
-                str = stringBuilder.ToString();
+                columnas = stringBuilder.ToString();
             }
-            if (empresa == "LAV_Color" && !str.Contains("Color") && !str.Contains("*"))
+            if (nombreTabla == "LAV_Color" && !columnas.Contains("Color") && !columnas.Contains("*"))
             {
-                str = str + ",Color";
+                columnas = columnas + ",Color";
             }
-            if (empresa == "LAV_TipoAntenaLog" && !str.Contains("TablaAsociada") && !str.Contains("*"))
+            if (nombreTabla == "LAV_TipoAntenaLog" && !columnas.Contains("TablaAsociada") && !columnas.Contains("*"))
             {
-                str = str + ",TablaAsociada,Error";
+                columnas = columnas + ",TablaAsociada,Error";
             }
-            string str2 = string.Format("select {0} from {1}", str, empresa);
-            string str3 = "";
+            string consulta = string.Format("select {0} from {1}", columnas, nombreTabla);
+            string condicion = "";
             if (stamp.HasValue)
             {
-                string str4 = " stamp";
-                long? nullable1 = stamp;
+                string columnaStamp = " stamp";
+                long? stampPedido = stamp;
                 long num = (long)0;
-                str3 = string.Concat(str4, (nullable1.GetValueOrDefault() < num ? true : !nullable1.HasValue) ? "<" : ">", stamp);
+                condicion = string.Concat(columnaStamp, (stampPedido.GetValueOrDefault() < num ? true : !stampPedido.HasValue) ? "<" : ">", stamp);
             }
             if (soloCliente)
             {
-                str2 = str2 + " t JOIN LAV_CambiosCliente cc on cc.IDTag = t.IDTag";
-                if (str3.Length > 0)
+                consulta = consulta + " t JOIN LAV_CambiosCliente cc on cc.IDTag = t.IDTag";
+                if (condicion.Length > 0)
                 {
-                    str3 = str3 + " and ";
+                    condicion = condicion + " and ";
                 }
-                str3 = str3 + "cc.EsBorrado = " + (esBorrado ? "1" : "0");
+                condicion = condicion + "cc.EsBorrado = " + (esBorrado ? "1" : "0");
             }
-            else if (empresa == "LAV_Prenda")
+            else if (nombreTabla == "LAV_Prenda")
             {
-                if (str3.Length > 0)
+                if (condicion.Length > 0)
                 {
-                    str3 = str3 + " and ";
+                    condicion = condicion + " and ";
                 }
-                str3 = str3 + "AltaEnCliente <> 1";
+                condicion = condicion + "AltaEnCliente <> 1";
             }
-            int? nullable2 = nullable;
+            int? idEmpresaFiltro = idEmpresa;
             minValue = 0;
-            if (nullable2.HasValue && nullable2.GetValueOrDefault() > minValue)
+            if (idEmpresaFiltro.HasValue && idEmpresaFiltro.GetValueOrDefault() > minValue)
             {
-                if (str3.Length > 0)
+                if (condicion.Length > 0)
                 {
-                    str3 = str3 + " and ";
+                    condicion = condicion + " and ";
                 }
-                str3 = str3 + "IDEmpresa = " + nullable;
+                condicion = condicion + "IDEmpresa = " + idEmpresa;
             }
-            if (!string.IsNullOrEmpty(str3))
+            if (!string.IsNullOrEmpty(condicion))
             {
-                str2 = str2 + " where " + str3;
+                consulta = consulta + " where " + condicion;
             }
-            return dc.EjecutarConsultaSQL(str2);
+            return dc.EjecutarConsultaSQL(consulta);
         }
 
         public static StringBuilder TextoTabla(UtilsDB.Tabla t, BDDataContext dc, string tipo, bool soloCliente = false, bool esBorrado = false, bool demo = false)
@@ -370,12 +369,12 @@ namespace Servicio_Websockets
             StringBuilder stringBuilder = new StringBuilder();
             if (t.Nombre == "ID")
             {
-                int? nullable = tipo == "GUN" ? (int?)_IdEmpresa : t.IDEmpresa;
-                UtilsDB.AppendUnixLine(UtilsDB.AppendUnixLine(stringBuilder, t.Nombre), nullable.ToString());
+                int? idEmpresa = tipo == "GUN" ? (int?)_IdEmpresa : t.IDEmpresa;
+                UtilsDB.AppendUnixLine(UtilsDB.AppendUnixLine(stringBuilder, t.Nombre), idEmpresa.ToString());
                 return stringBuilder;
             }
-            DataTable dataTables = UtilsDB.LeeTabla(t, dc, tipo, soloCliente, esBorrado);
-            int count = dataTables.Rows.Count;
+            DataTable datos = UtilsDB.LeeTabla(t, dc, tipo, soloCliente, esBorrado);
+            int count = datos.Rows.Count;
 
             if (count > DEMO_TAG_LIMIT && demo && t.Nombre == "VLAV_Prenda")
                 count = DEMO_TAG_LIMIT;
@@ -383,18 +382,18 @@ namespace Servicio_Websockets
             UtilsDB.AppendUnixLine(UtilsDB.AppendUnixLine(stringBuilder, t.Nombre), count.ToString());
             for (int i = 0; i < count; i++)
             {
-                object[] itemArray = dataTables.Rows[i].ItemArray;
+                object[] itemArray = datos.Rows[i].ItemArray;
                 for (int j = 0; j < itemArray.Length; j++)
                 {
-                    object obj = itemArray[j];
-                    if (!(obj is byte[]))
+                    object valor = itemArray[j];
+                    if (!(valor is byte[]))
                     {
-                        UtilsDB.AppendUnixLine(stringBuilder, obj.ToString());
+                        UtilsDB.AppendUnixLine(stringBuilder, valor.ToString());
                     }
                     else
                     {
-                        long num = UtilsDB.ReverseByteArray(obj);
-                        UtilsDB.AppendUnixLine(stringBuilder, num.ToString());
+                        long valorStamp = UtilsDB.ReverseByteArray(valor);
+                        UtilsDB.AppendUnixLine(stringBuilder, valorStamp.ToString());
                     }
                 }
             }
@@ -405,8 +404,8 @@ namespace Servicio_Websockets
 
         public static StringBuilder TextoTablas(string[] tablas, int idEmp, string _tipo, bool soloCliente = false, bool esBorrado = false)
         {
-            UtilsDB.Tabla[] tablaArray = new UtilsDB.Tabla[(int)tablas.Length];
-            for (int i = 0; i < (int)tablas.Length; i++)
+            UtilsDB.Tabla[] tablaArray = new UtilsDB.Tabla[tablas.Length];
+            for (int i = 0; i < tablas.Length; i++)
             {
                 tablaArray[i] = new UtilsDB.Tabla(tablas[i]);
                 if (tablaArray[i].Nombre == "ID")
@@ -436,13 +435,13 @@ namespace Servicio_Websockets
         private static string CreaDatosInsert(string tabla, DataColumnCollection cols, string[] datos, BDDataContext dc, TipoServicio ts)
         {
             StringBuilder stringBuilder = new StringBuilder();
-            bool flag = !UtilsDB.IsMainTable(tabla, ts);
-            if (flag)
+            bool conIdentidad = !UtilsDB.IsMainTable(tabla, ts);
+            if (conIdentidad)
             {
                 stringBuilder.Append("SET IDENTITY_INSERT ").Append(tabla).Append(" ON; ");
             }
-            stringBuilder.Append(UtilsDB.CreaInsert(cols, datos, tabla, ts, !flag));
-            if (flag)
+            stringBuilder.Append(UtilsDB.CreaInsert(cols, datos, tabla, ts, !conIdentidad));
+            if (conIdentidad)
             {
                 stringBuilder.Append("SET IDENTITY_INSERT ").Append(tabla).Append(" OFF");
             }
@@ -459,14 +458,14 @@ namespace Servicio_Websockets
 
         private static string CreaDatosUpdate(string tabla, DataColumnCollection cols, string[] datos, BDDataContext dc, TipoServicio ts)
         {
-            string str = UtilsDB.CreaUpdate(tabla, cols, datos, ts).ToString();
+            string consulta = UtilsDB.CreaUpdate(tabla, cols, datos, ts).ToString();
             try
             {
-                dc.EjecutarConsultaSQL(str);
+                dc.EjecutarConsultaSQL(consulta);
             }
             catch (Exception)
             {
-                return str;
+                return consulta;
             }
             return null;
         }
@@ -497,8 +496,8 @@ namespace Servicio_Websockets
         {
             StringBuilder stringBuilder = new StringBuilder("INSERT ");
             stringBuilder.Append(tabla).Append(" (");
-            int num = -1;
-            int num1 = 0;
+            int indiceId = -1;
+            int numColumnas = 0;
             foreach (DataColumn col in cols)
             {
                 if (UtilsDB.IsMainIdOrStamp(col, tabla, ts))
@@ -508,36 +507,36 @@ namespace Servicio_Websockets
                 if (!noId || col.ColumnName.ToUpper() != "ID")
                 {
                     stringBuilder.Append(col.ColumnName).Append(",");
-                    num1++;
+                    numColumnas++;
                 }
                 else
                 {
-                    num = num1;
+                    indiceId = numColumnas;
                 }
             }
             stringBuilder.Remove(stringBuilder.Length - 1, 1).Append(") VALUES(");
-            for (int i = 0; i < (int)datos.Length; i++)
+            for (int i = 0; i < datos.Length; i++)
             {
-                if (!UtilsDB.IsMainIdOrStamp(cols[i], tabla, ts) && i != num)
+                if (!UtilsDB.IsMainIdOrStamp(cols[i], tabla, ts) && i != indiceId)
                 {
-                    string str = null;
+                    string valor = null;
                     if (!cols[i].ColumnName.ToLower().StartsWith("fecha"))
                     {
-                        str = (string.IsNullOrEmpty(datos[i]) ? "NULL" : string.Concat("'", UtilsDB.Escapa(datos[i]), "'"));
+                        valor = (string.IsNullOrEmpty(datos[i]) ? "NULL" : string.Concat("'", UtilsDB.Escapa(datos[i]), "'"));
                     }
                     else
                     {
                         if (DateTime.TryParse(datos[i], out DateTime dateTime))
                         {
                             datos[i] = dateTime.ToString("yyyy-MM-dd");
-                            str = "'" + datos[i] + "'";
+                            valor = "'" + datos[i] + "'";
                         }
                         else
                         {
-                            str = (string.IsNullOrEmpty(datos[i]) ? "NULL" : string.Concat("'", UtilsDB.Escapa(datos[i]), "'"));
+                            valor = (string.IsNullOrEmpty(datos[i]) ? "NULL" : string.Concat("'", UtilsDB.Escapa(datos[i]), "'"));
                         }
                     }
-                    stringBuilder.Append(str).Append(",");
+                    stringBuilder.Append(valor).Append(",");
                 }
             }
             stringBuilder.Remove(stringBuilder.Length - 1, 1).Append(");");
@@ -547,7 +546,7 @@ namespace Servicio_Websockets
         {
             StringBuilder stringBuilder = new StringBuilder("UPDATE ");
             stringBuilder.Append(tabla).Append(" SET ");
-            int num = 0;
+            int indiceIdTag = 0;
             for (int i = 1; i < cols.Count; i++)
             {
                 if (!UtilsDB.IsMainIdOrStamp(cols[i], tabla, ts))
@@ -555,32 +554,32 @@ namespace Servicio_Websockets
                     string columnName = cols[i].ColumnName;
                     if (columnName.ToLower() == "idtag")
                     {
-                        num = i;
+                        indiceIdTag = i;
                     }
                     else
                     {
-                        string empty = null;
+                        string valor = null;
                         if (!columnName.ToLower().StartsWith("fecha"))
                         {
-                            empty = (string.IsNullOrEmpty(datos[i]) ? "NULL" : string.Concat("'", UtilsDB.Escapa(datos[i]), "'"));
+                            valor = (string.IsNullOrEmpty(datos[i]) ? "NULL" : string.Concat("'", UtilsDB.Escapa(datos[i]), "'"));
                         }
                         else
                         {
                             if (DateTime.TryParse(datos[i], out DateTime dateTime))
                             {
                                 datos[i] = dateTime.ToString("yyyy-MM-dd");
-                                empty = "'" + datos[i] + "'";
+                                valor = "'" + datos[i] + "'";
                             }
                             else
                             {
-                                empty = (string.IsNullOrEmpty(datos[i]) ? "NULL" : string.Concat("'", UtilsDB.Escapa(datos[i]), "'"));
+                                valor = (string.IsNullOrEmpty(datos[i]) ? "NULL" : string.Concat("'", UtilsDB.Escapa(datos[i]), "'"));
                             }
                         }
-                        stringBuilder.Append(columnName).Append("=").Append(empty).Append(",");
+                        stringBuilder.Append(columnName).Append("=").Append(valor).Append(",");
                     }
                 }
             }
-            stringBuilder.Remove(stringBuilder.Length - 1, 1).Append(" WHERE ").Append(cols[num].ColumnName).Append("='").Append(UtilsDB.Escapa(datos[num])).Append("'");
+            stringBuilder.Remove(stringBuilder.Length - 1, 1).Append(" WHERE ").Append(cols[indiceIdTag].ColumnName).Append("='").Append(UtilsDB.Escapa(datos[indiceIdTag])).Append("'");
             return stringBuilder;
         }
 
@@ -621,13 +620,13 @@ namespace Servicio_Websockets
 
         private static long ReverseByteArray(object item)
         {
-            byte[] numArray = item as byte[];
-            if (numArray == null)
+            byte[] bytes = item as byte[];
+            if (bytes == null)
             {
-                return (long)0;
+                return 0;
             }
-            Array.Reverse(numArray, 0, 8);
-            return BitConverter.ToInt64(numArray, 0);
+            Array.Reverse(bytes, 0, 8);
+            return BitConverter.ToInt64(bytes, 0);
         }
         public struct Tabla
         {

@@ -77,9 +77,9 @@ namespace Servicio_Websockets
                             var idx = ApkFile();
                             if (!string.IsNullOrEmpty(idx))
                             {
-                                var s1 = idx.IndexOf("TagNex") + 7;
-                                var s2 = idx.IndexOf(".apk");
-                                idx = idx.Substring(s1, s2 - s1);
+                                var inicio = idx.IndexOf("TagNex") + 7;
+                                var fin = idx.IndexOf(".apk");
+                                idx = idx.Substring(inicio, fin - inicio);
                             }
                             else
                                 idx = "0.0.0";
@@ -114,26 +114,26 @@ namespace Servicio_Websockets
                 }
                 var arr = l.ToArray();
                 var sr = new StreamReader(new MemoryStream(arr), Encoding.Default);
-                var c = sr.Read();
-                switch (c)
+                var codigo = sr.Read();
+                switch (codigo)
                 {
                     case 0:
                         var stamp = BitConverter.ToInt64(arr, 1);
-                        var l1 = new List<Tabla>();
+                        var tablas = new List<Tabla>();
                         var isG = _tipo == "GUN";
                         var idEmpresa = isG ? UtilsDB._IdEmpresa : this.idEmpresa;
                         var tabladatos = isG ? MiTipoServicio._TablaDatosPistola : MiTipoServicio._TablaDatosCliente;
                         var campos = isG ? MiTipoServicio._CamposPistola : MiTipoServicio._CamposCliente;
                         if (stamp > 0)
-                            l1.Add(new Tabla(MiTipoServicio._TablaLogBorrar, null, stamp, idEmpresa));
-                        l1.Add(new Tabla(tabladatos, campos, stamp, idEmpresa));
+                            tablas.Add(new Tabla(MiTipoServicio._TablaLogBorrar, null, stamp, idEmpresa));
+                        tablas.Add(new Tabla(tabladatos, campos, stamp, idEmpresa));
                         if (idEmpresa == 0)
                         {
-                            l1.Add(new Tabla(MiTipoServicio._TablaPermisosPistola, MiTipoServicio._CamposPermisosPistola, idEmpresa: idEmpresa));
-                            l1.Add(new Tabla(MiTipoServicio._TablaUsuariosPistola, MiTipoServicio._CamposUsuariosPistola, idEmpresa: idEmpresa));
+                            tablas.Add(new Tabla(MiTipoServicio._TablaPermisosPistola, MiTipoServicio._CamposPermisosPistola, idEmpresa: idEmpresa));
+                            tablas.Add(new Tabla(MiTipoServicio._TablaUsuariosPistola, MiTipoServicio._CamposUsuariosPistola, idEmpresa: idEmpresa));
                         }
                         var data = GetIniData();
-                        var data2 = UtilsDB.TextoTablas(l1.ToArray(), null, demo: mode == 1);
+                        var data2 = UtilsDB.TextoTablas(tablas.ToArray(), null, demo: mode == 1);
                         data.Append(data2);
                         SendBuffer(data.ToString());
                         break;
@@ -147,23 +147,23 @@ namespace Servicio_Websockets
                             var i = 0;
                             while (!sr.EndOfStream)
                             {
-                                var obj = new LAV_Log();
+                                var cambioEstado = new LAV_Log();
                                 var idtag = sr.ReadLine();
                                 var idestado = sr.ReadLine();
                                 var fecha = sr.ReadLine();
-                                var iZ = 0;
-                                int.TryParse(sr.ReadLine(), out iZ);
-                                var iU = 0;
-                                int.TryParse(sr.ReadLine(), out iU);
+                                var idPlazaReposo = 0;
+                                int.TryParse(sr.ReadLine(), out idPlazaReposo);
+                                var idUsuario = 0;
+                                int.TryParse(sr.ReadLine(), out idUsuario);
                                 var p = dc.LAV_Prendas.FirstOrDefault(x => x.IDTag == idtag);
                                 if (p != null)
                                 {
-                                    obj.IDPrenda = p.ID;
-                                    obj.IDEstado = int.Parse(idestado);
-                                    obj.Fecha = DateTime.Parse(fecha);
-                                    obj.IDUsuario = iU;
-                                    obj.IDPlazaReposo = iZ;
-                                    dc.LAV_Logs.InsertOnSubmit(obj);
+                                    cambioEstado.IDPrenda = p.ID;
+                                    cambioEstado.IDEstado = int.Parse(idestado);
+                                    cambioEstado.Fecha = DateTime.Parse(fecha);
+                                    cambioEstado.IDUsuario = idUsuario;
+                                    cambioEstado.IDPlazaReposo = idPlazaReposo;
+                                    dc.LAV_Logs.InsertOnSubmit(cambioEstado);
                                     i++;
                                 }
                             }
@@ -189,7 +189,7 @@ namespace Servicio_Websockets
                                     return;
                                 if(mode == 0 && dc.LAV_Prendas.Count() >= UtilsDB.LICENSE_TAG_LIMIT)
                                     return;
-                                var obj = new LAV_Prenda()
+                                var prenda = new LAV_Prenda()
                                 {
                                     IDTag = ReadLine(sr),
                                     IDEmpresa  = IntParse(sr),
@@ -219,14 +219,14 @@ namespace Servicio_Websockets
                                 var log = "";
                                 try
                                 {
-                                    AsociarPlazaYPropietario(dc, ref obj, out log);
+                                    AsociarPlazaYPropietario(dc, ref prenda, out log);
                                 }
                                 catch
                                 {
                                     LogIncoming("Error al asociar plaza y propietario: " + log);
                                 }
 
-                                dc.LAV_Prendas.InsertOnSubmit(obj);
+                                dc.LAV_Prendas.InsertOnSubmit(prenda);
                                 try
                                 {
                                     dc.SubmitChanges();
@@ -234,7 +234,7 @@ namespace Servicio_Websockets
                                 }
                                 catch (Exception e2)
                                 {
-                                    dc.LAV_Prendas.DeleteOnSubmit(obj);
+                                    dc.LAV_Prendas.DeleteOnSubmit(prenda);
                                     LogIncoming("Error al registrar prenda: " + e2.Message);
                                 }
                             }
@@ -288,29 +288,29 @@ namespace Servicio_Websockets
                                 UpdateStamp(ref maxstamp, datos[28]);
                                 if (IntParse(datos[1]) != empresaCliente)
                                     continue;
-                                var obj = dc2.LAV_Prendas.FirstOrDefault(x => x.IDTag == datos[14]);
-                                if (obj != null && obj.IDEmpresa != empresaCliente)
+                                var prenda = dc2.LAV_Prendas.FirstOrDefault(x => x.IDTag == datos[14]);
+                                if (prenda != null && prenda.IDEmpresa != empresaCliente)
                                     continue;
-                                var nuevo = obj == null;
-                                if (obj == null)
+                                var nuevo = prenda == null;
+                                if (prenda == null)
                                 {
-                                    obj = new LAV_Prenda();
-                                    dc2.LAV_Prendas.InsertOnSubmit(obj);
+                                    prenda = new LAV_Prenda();
+                                    dc2.LAV_Prendas.InsertOnSubmit(prenda);
                                 }
 
-                                obj.IDEmpresa = IntParse(datos[1]);
-                                obj.IDColor = IntParse(datos[2]);
-                                obj.IDTemporada = IntParse(datos[3]);
-                                obj.IDTipoLavado = IntParse(datos[4]);
-                                obj.IDTipoPlanchado = IntParse(datos[5]);
-                                obj.IDTipoPrenda = IntParse(datos[6]).Value;
-                                obj.IDTipoSecado = IntParse(datos[7]);
-                                obj.NumLavados = IntParse(datos[9]);
-                                obj.IDTalla = IntParse(datos[15]);
-                                obj.IDTag = datos[14];
-                                obj.FechaCompra = DateParse(datos[22]);
-                                obj.FechaRegistro = DateParse(datos[23]);
-                                obj.AltaEnCliente = true;
+                                prenda.IDEmpresa = IntParse(datos[1]);
+                                prenda.IDColor = IntParse(datos[2]);
+                                prenda.IDTemporada = IntParse(datos[3]);
+                                prenda.IDTipoLavado = IntParse(datos[4]);
+                                prenda.IDTipoPlanchado = IntParse(datos[5]);
+                                prenda.IDTipoPrenda = IntParse(datos[6]).Value;
+                                prenda.IDTipoSecado = IntParse(datos[7]);
+                                prenda.NumLavados = IntParse(datos[9]);
+                                prenda.IDTalla = IntParse(datos[15]);
+                                prenda.IDTag = datos[14];
+                                prenda.FechaCompra = DateParse(datos[22]);
+                                prenda.FechaRegistro = DateParse(datos[23]);
+                                prenda.AltaEnCliente = true;
                                 try
                                 {
                                     dc2.SubmitChanges();
@@ -318,9 +318,9 @@ namespace Servicio_Websockets
                                 catch (Exception e2)
                                 {
                                     if (nuevo)
-                                        dc2.LAV_Prendas.DeleteOnSubmit(obj);
+                                        dc2.LAV_Prendas.DeleteOnSubmit(prenda);
                                     else
-                                        dc2.Refresh(System.Data.Linq.RefreshMode.OverwriteCurrentValues, obj);
+                                        dc2.Refresh(System.Data.Linq.RefreshMode.OverwriteCurrentValues, prenda);
                                     fallos = true;
                                     LogIncoming("Error al guardar prenda de cliente: " + e2.Message);
                                 }
@@ -348,15 +348,15 @@ namespace Servicio_Websockets
                             var i = 0;
                             while (!sr.EndOfStream)
                             {
-                                var str = ReadLine(sr).Split('|');
-                                var obj = new LAV_Busqueda()
+                                var partes = ReadLine(sr).Split('|');
+                                var busqueda = new LAV_Busqueda()
                                 {
-                                    Titulo = str[0],
-                                    Fecha = DateTime.Parse(str[1]),
-                                    Version = int.Parse(str[2]),
-                                    Csv = str[3]
+                                    Titulo = partes[0],
+                                    Fecha = DateTime.Parse(partes[1]),
+                                    Version = int.Parse(partes[2]),
+                                    Csv = partes[3]
                                 };
-                                dc.LAV_Busquedas.InsertOnSubmit(obj);
+                                dc.LAV_Busquedas.InsertOnSubmit(busqueda);
                                 i++;
                             }
                             try
@@ -378,26 +378,26 @@ namespace Servicio_Websockets
             }
         }
 
-        private static void AsociarPlazaYPropietario(BDDataContext dc, ref LAV_Prenda obj, out string log)
+        private static void AsociarPlazaYPropietario(BDDataContext dc, ref LAV_Prenda prenda, out string log)
         {
             log = "";
-            if (obj.IDPlaza != null)
-                if (obj.IDPropietario != null)
+            if (prenda.IDPlaza != null)
+                if (prenda.IDPropietario != null)
                     return;
-            if (obj.IDPlaza == null)
-                if (obj.IDPropietario != null)
+            if (prenda.IDPlaza == null)
+                if (prenda.IDPropietario != null)
                 {
-                    log += $"GetIDPlaza\nIDPlaza=null IDPropietario ={obj.IDPropietario}\n";
-                    obj.IDPlaza = GetIdPlaza(dc, obj.IDPropietario);
+                    log += $"GetIDPlaza\nIDPlaza=null IDPropietario ={prenda.IDPropietario}\n";
+                    prenda.IDPlaza = GetIdPlaza(dc, prenda.IDPropietario);
                     log += $"GetIDPlazaOK";
                     return;
                 }
 
-            if (obj.IDPropietario == null)
-                if (obj.IDPlaza != null)
+            if (prenda.IDPropietario == null)
+                if (prenda.IDPlaza != null)
                 {
-                    log += $"GetIDPropietario\nIDPropietario=null IDPlaza ={obj.IDPlaza}";
-                    obj.IDPropietario = GetIdPropietario(dc, obj.IDPlaza);
+                    log += $"GetIDPropietario\nIDPropietario=null IDPlaza ={prenda.IDPlaza}";
+                    prenda.IDPropietario = GetIdPropietario(dc, prenda.IDPlaza);
                     log = "GetIdPropietarioOK";
                     return;
                 }
@@ -407,20 +407,20 @@ namespace Servicio_Websockets
         {
             if (idCliente == null)
                 return null;
-            var z = dc.VPLA_ClienteZonas.FirstOrDefault(x => x.IDCliente == idCliente);
-            if (z == null)
+            var clienteZona = dc.VPLA_ClienteZonas.FirstOrDefault(x => x.IDCliente == idCliente);
+            if (clienteZona == null)
                 return null;
-            return z.IDPlaza;
+            return clienteZona.IDPlaza;
         }
 
         private static int? GetIdPropietario(BDDataContext dc, int? idPlaza)
         {
             if (idPlaza == null)
                 return null;
-            var z = dc.VPLA_ClienteZonas.FirstOrDefault(x => x.IDPlaza == idPlaza);
-            if (z == null)
+            var clienteZona = dc.VPLA_ClienteZonas.FirstOrDefault(x => x.IDPlaza == idPlaza);
+            if (clienteZona == null)
                 return null;
-            return z.IDCliente;
+            return clienteZona.IDCliente;
         }
 
         private void SendDeleteStamp(long stamp)
@@ -435,10 +435,10 @@ namespace Servicio_Websockets
             stamp = Math.Max(stamp, current);
         }
 
-        private static string[] ReadData(StreamReader reader, int j)
+        private static string[] ReadData(StreamReader reader, int numCampos)
         {
-            var data = new string[j];
-            for (var i = 0; i < j; i++)
+            var data = new string[numCampos];
+            for (var i = 0; i < numCampos; i++)
                 data[i] = ReadLine(reader);
             return data;
         }
