@@ -67,12 +67,11 @@ namespace Servicio_IntegracionNorlador
 		{
 			get
 			{
-				Type[] array = new Type[]
+				return new List<Type>(new Type[]
 				{
 					typeof(Eventos.PGEvento_Timer1m),
 					typeof(Eventos.PGEvento_Timer1s)
-				};
-				return new List<Type>(array);
+				});
 			}
 		}
 
@@ -114,11 +113,11 @@ namespace Servicio_IntegracionNorlador
 		/// </summary>
 		internal string AcortarNombre(string texto)
 		{
-			string[] array = global::Servicio_IntegracionNorlador.Properties.Resources.Abreviaturas.Split(new char[] { ';' });
-			foreach (string text in array)
+			string[] abreviaturas = global::Servicio_IntegracionNorlador.Properties.Resources.Abreviaturas.Split(new char[] { ';' });
+			foreach (string par in abreviaturas)
 			{
-				string[] array2 = text.Split(new char[] { '=' });
-				texto = texto.Replace(array2[0], array2[1]);
+				string[] partes = par.Split(new char[] { '=' });
+				texto = texto.Replace(partes[0], partes[1]);
 			}
 			return texto;
 		}
@@ -143,29 +142,29 @@ namespace Servicio_IntegracionNorlador
 				evAlarma.Solo1Disparo = true;
 				evAlarma.SinAudio = false;
 				evAlarma.IDTerminalOrigen = recursoTerminal.ID;
-				int? num = (int?)evAlarma.Aviso.IDZona;
+				int? idZona = evAlarma.Aviso.IDZona;
 				// When the origin actor type is 3, the zone is taken from the resource with the
 				// origin's ID, overriding the alarm resource's zone.
 				if (evAlarma.Aviso.Origen != null && evAlarma.Aviso.Origen.IDTipoActor == 3)
 				{
-					REC_Recurso rEC_Recurso = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == evAlarma.Aviso.Origen.ID);
-					if (rEC_Recurso != null)
+					REC_Recurso recursoOrigen = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == evAlarma.Aviso.Origen.ID);
+					if (recursoOrigen != null)
 					{
-						num = rEC_Recurso.IDZona;
+						idZona = recursoOrigen.IDZona;
 					}
 				}
-				if (num.HasValue)
+				if (idZona.HasValue)
 				{
 					// The client reference is set only when exactly one client maps to the zone or
 					// one of its child zones. With zero or several clients, Referencia stays
 					// unset.
-					List<VPLA_ClienteZona> list = (from x in dc.VPLA_ClienteZonas
-						where x.IDZona == num || dc.PLA_LeerZonasHijas(num).Where((PLA_LeerZonasHijasResult w) => w.IDZona == x.IDZona).Count() != 0
+					List<VPLA_ClienteZona> clientes = (from x in dc.VPLA_ClienteZonas
+						where x.IDZona == idZona || dc.PLA_LeerZonasHijas(idZona).Where((PLA_LeerZonasHijasResult w) => w.IDZona == x.IDZona).Count() != 0
 						select x).ToList();
-					if (list.Count() == 1)
+					if (clientes.Count() == 1)
 					{
 						evAlarma.Aviso.Referencia = new PAComun.SistemaAvisos.SAActorAviso_Cliente();
-						evAlarma.Aviso.Referencia.ID = list.ElementAt(0).IDCliente;
+						evAlarma.Aviso.Referencia.ID = clientes.ElementAt(0).IDCliente;
 					}
 				}
 				// The alarm is addressed only to the terminal resource.
@@ -196,24 +195,24 @@ namespace Servicio_IntegracionNorlador
 				evAlarma.Solo1Disparo = true;
 				evAlarma.SinAudio = false;
 				evAlarma.IDTerminalOrigen = recursoTerminal.ID;
-				int? num = (int?)evAlarma.Aviso.IDZona;
+				int? idZona = evAlarma.Aviso.IDZona;
 				if (evAlarma.Aviso.Origen != null && evAlarma.Aviso.Origen.IDTipoActor == 3)
 				{
-					REC_Recurso rEC_Recurso = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == evAlarma.Aviso.Origen.ID);
-					if (rEC_Recurso != null)
+					REC_Recurso recursoOrigen = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == evAlarma.Aviso.Origen.ID);
+					if (recursoOrigen != null)
 					{
-						num = rEC_Recurso.IDZona;
+						idZona = recursoOrigen.IDZona;
 					}
 				}
-				if (num.HasValue)
+				if (idZona.HasValue)
 				{
-					List<VPLA_ClienteZona> list = (from x in dc.VPLA_ClienteZonas
-						where x.IDZona == num || dc.PLA_LeerZonasHijas(num).Where((PLA_LeerZonasHijasResult w) => w.IDZona == x.IDZona).Count() != 0
+					List<VPLA_ClienteZona> clientes = (from x in dc.VPLA_ClienteZonas
+						where x.IDZona == idZona || dc.PLA_LeerZonasHijas(idZona).Where((PLA_LeerZonasHijasResult w) => w.IDZona == x.IDZona).Count() != 0
 						select x).ToList();
-					if (list.Count() == 1)
+					if (clientes.Count() == 1)
 					{
 						evAlarma.Aviso.Referencia = new PAComun.SistemaAvisos.SAActorAviso_Cliente();
-						evAlarma.Aviso.Referencia.ID = list.ElementAt(0).IDCliente;
+						evAlarma.Aviso.Referencia.ID = clientes.ElementAt(0).IDCliente;
 					}
 				}
 				evAlarma.IDRecursosDestino = new List<int>();
@@ -499,8 +498,8 @@ namespace Servicio_IntegracionNorlador
 					// detects a dead peer without a read error. It closes the client, which
 					// triggers a reconnect, and records incidence type -16.
 					NetworkStream stream = terminal.Conexion.GetStream();
-					byte[] array = new byte[1];
-					stream.Write(array, 0, 1);
+					byte[] ping = new byte[1];
+					stream.Write(ping, 0, 1);
 				}
 				catch (Exception ex)
 				{
@@ -514,8 +513,8 @@ namespace Servicio_IntegracionNorlador
 					OnCambioEstado(terminal);
 					using (BDDataContext dc = new BDDataContext())
 					{
-						REC_Recurso rEC_Recurso = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == terminal.ID);
-						dc.REC_CrearNuevaIncidencia(DateTime.Now, terminal.ID, -16, string.Format("Error al enviar PING al terminal: {0}", rEC_Recurso.Nombre));
+						REC_Recurso recursoTerminal = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == terminal.ID);
+						dc.REC_CrearNuevaIncidencia(DateTime.Now, terminal.ID, -16, string.Format("Error al enviar PING al terminal: {0}", recursoTerminal.Nombre));
 						dc.SubmitChanges();
 					}
 				}
