@@ -167,15 +167,15 @@ namespace Servicio_Lavanderia
         {
             ConfiguracionLavanderias conf = Configuracion as ConfiguracionLavanderias;
 
-            int num;
+            int diasBorrar;
 
             try
             {
-                num = conf.DiasBorrarHistorial;
+                diasBorrar = conf.DiasBorrarHistorial;
 
                 // Zero days disables the purge. A missing or wrongly typed configuration makes
                 // conf null, and the catch also ends the purge.
-                if (num == 0) return;
+                if (diasBorrar == 0) return;
             }
             catch
             {
@@ -184,7 +184,7 @@ namespace Servicio_Lavanderia
 
             using (BDDataContext db = new BDDataContext())
             {
-                DateTime fecha = DateTime.Now.AddDays(-num);
+                DateTime fecha = DateTime.Now.AddDays(-diasBorrar);
 
                 // Only garments whose last antenna reading is flagged as an error and is older
                 // than the configured number of days are removed; a null flag counts as no error.
@@ -210,18 +210,18 @@ namespace Servicio_Lavanderia
 
         private void SetFechaNuevaMigracion()
         {
-            int tunidad = 1;
+            int segundosPorUnidad = 1;
 
             switch (MiConfiguracion.UnidadesMigracion)
             {
-                case TipoUnidadTiempoMigracion.segundos: tunidad = 1; break;
-                case TipoUnidadTiempoMigracion.minutos: tunidad = 60; break;
-                default: tunidad = 60 * 60; break;
+                case TipoUnidadTiempoMigracion.segundos: segundosPorUnidad = 1; break;
+                case TipoUnidadTiempoMigracion.minutos: segundosPorUnidad = 60; break;
+                default: segundosPorUnidad = 60 * 60; break;
             }
 
             // The result is in seconds: segundos gives 1, minutos 60, anything else 3600. For
             // example, minutos with TiempoMigracion 2 schedules the next run 120 seconds ahead.
-            _FechaSiguienteMigracion = DateTime.Now.AddSeconds(tunidad * MiConfiguracion.TiempoMigracion);
+            _FechaSiguienteMigracion = DateTime.Now.AddSeconds(segundosPorUnidad * MiConfiguracion.TiempoMigracion);
         }
 
         private bool CheckEmpresas()
