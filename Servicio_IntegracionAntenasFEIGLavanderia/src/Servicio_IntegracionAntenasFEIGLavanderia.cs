@@ -262,10 +262,10 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
 
                         // The open reader of the old entry is carried over to the new one, so a
                         // configuration change does not reopen the connection.
-                        var obj = ListaRecursosHardware.Where(x => x.IDRecurso == erm.IDRecurso).FirstOrDefault();
-                        if (obj != null)
+                        var anterior = ListaRecursosHardware.Where(x => x.IDRecurso == erm.IDRecurso).FirstOrDefault();
+                        if (anterior != null)
                         {
-                            rh.Reader = obj.Reader;
+                            rh.Reader = anterior.Reader;
                         }
 
                         ActualizarRecursoEnMemoria(rh);
@@ -320,11 +320,11 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
                 // calling back for it.
                 if (erm.AccionRealizada == PAEvento_RecursoModificado.TipoAccion.Baja)
                 {
-                    var obj = ListaRecursosHardware.Where(r => r.IDRecurso == erm.IDRecurso).FirstOrDefault();
-                    if (obj != null)
+                    var recursoBaja = ListaRecursosHardware.Where(r => r.IDRecurso == erm.IDRecurso).FirstOrDefault();
+                    if (recursoBaja != null)
                     {
-                        obj.StopReader();
-                        ListaRecursosHardware.Remove(obj);
+                        recursoBaja.StopReader();
+                        ListaRecursosHardware.Remove(recursoBaja);
                     }
                 }
             }
