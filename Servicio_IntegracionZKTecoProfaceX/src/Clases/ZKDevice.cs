@@ -1018,21 +1018,21 @@ namespace Servicio_IntegracionZKTecoProfaceX.Clases
                 value = int.Parse(hexStrValue);
             }
             string binaryStr = "";
-            double b = 0;
+            double mascara = 0;
             // This builds a mask of bitConvert ones. For 8 bits it is 1+2+…+128 = 255.
             for (int i = 0; i < bitConvert; i++)
             {
-                b += Math.Pow(2, i);
+                mascara += Math.Pow(2, i);
             }
             for (int i = 0; i < lockCount; i++)
             {
                 if (string.IsNullOrEmpty(binaryStr))
                 {
-                    binaryStr += (value & (int)b);
+                    binaryStr += (value & (int)mascara);
                 }
                 else
                 {
-                    binaryStr += "," + ((value >> (bitConvert * i)) & (int)b);
+                    binaryStr += "," + ((value >> (bitConvert * i)) & (int)mascara);
                 }
             }
             return binaryStr;

@@ -59,8 +59,8 @@ namespace Servicio_IntegracionZKTecoProfaceX.Clases
             {
                 new ZKMessageToSend(new ZKBioDataFace().DeleteMessage(dev.GetMessageID(), this.Pin))
             };
-            var list = BioData.Where(x => x is ZKBioDataPalm);
-            foreach (ZKBioData bd in list)
+            var palmas = BioData.Where(x => x is ZKBioDataPalm);
+            foreach (ZKBioData bd in palmas)
             {
                 retVal.Add(new ZKMessageToSend(bd.UpdateMessage(dev.GetMessageID())));
             }
@@ -74,8 +74,8 @@ namespace Servicio_IntegracionZKTecoProfaceX.Clases
                 new ZKMessageToSend(new ZKBioDataPalm().DeleteMessage(dev.GetMessageID(), this.Pin))
             };
 
-            var list = BioData.Where(x => x is ZKBioDataFace);
-            foreach (ZKBioData bd in list)
+            var caras = BioData.Where(x => x is ZKBioDataFace);
+            foreach (ZKBioData bd in caras)
             {
                 retVal.Add(new ZKMessageToSend(bd.UpdateMessage(dev.GetMessageID())));
             }
@@ -95,8 +95,8 @@ namespace Servicio_IntegracionZKTecoProfaceX.Clases
             {
                 retVal.Add(new ZKMessageToSend(BioPhoto.UpdateMessage(dev.GetMessageID())));
 
-                var list = BioData.Where(x => x is ZKBioDataFace);
-                foreach (ZKBioData bd in list)
+                var caras = BioData.Where(x => x is ZKBioDataFace);
+                foreach (ZKBioData bd in caras)
                 {
                     retVal.Add(new ZKMessageToSend(bd.UpdateMessage(dev.GetMessageID())));
                 }
