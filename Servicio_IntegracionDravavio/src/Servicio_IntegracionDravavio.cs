@@ -493,7 +493,7 @@ namespace Servicio_IntegracionDravavio
 
 		private ulong _Tics;
 
-		/// <summary>Timers, and the bus events that the terminals show (job 6).</summary>
+		/// <summary>Timers, and the bus events that the terminals show.</summary>
 		protected override void OnProcesarEvento(PGEvento evento)
 		{
 			if (evento is Eventos.PGEvento_Timer1m)
