@@ -289,10 +289,7 @@ namespace Servicio_Websockets
         public static DataTable LeeTabla(UtilsDB.Tabla t, BDDataContext dc, string tipo, bool soloCliente = false, bool esBorrado = false)
         {
             string nombreTabla = string.Empty;
-            string tipoLectura = string.Empty;
-            int minValue;
             nombreTabla = t.Nombre;
-            tipoLectura = tipo;
             string[] campos = t.Campos;
             long? stamp = t.stamp;
             int? idEmpresa = t.IDEmpresa;
@@ -300,14 +297,13 @@ namespace Servicio_Websockets
             {
                 dc = new BDDataContext();
             }
-            string columnas = ((tipoLectura == "GUN" ? true : false) ? "id, nombre" : "*");
+            string columnas = ((tipo == "GUN" ? true : false) ? "id, nombre" : "*");
             if (campos != null)
             {
                 StringBuilder stringBuilder = new StringBuilder();
-                string[] listaCampos = campos;
-                for (int i = 0; i < listaCampos.Length; i++)
+                for (int i = 0; i < campos.Length; i++)
                 {
-                    string campo = listaCampos[i];
+                    string campo = campos[i];
                     stringBuilder.Append(campo).Append(",");
                 }
                 stringBuilder.Remove(stringBuilder.Length - 1, 1);
@@ -326,9 +322,7 @@ namespace Servicio_Websockets
             if (stamp.HasValue)
             {
                 string columnaStamp = " stamp";
-                long? stampPedido = stamp;
-                long num = (long)0;
-                condicion = string.Concat(columnaStamp, (stampPedido.GetValueOrDefault() < num ? true : !stampPedido.HasValue) ? "<" : ">", stamp);
+                condicion = string.Concat(columnaStamp, (stamp.GetValueOrDefault() < 0 ? true : !stamp.HasValue) ? "<" : ">", stamp);
             }
             if (soloCliente)
             {
@@ -347,9 +341,7 @@ namespace Servicio_Websockets
                 }
                 condicion = condicion + "AltaEnCliente <> 1";
             }
-            int? idEmpresaFiltro = idEmpresa;
-            minValue = 0;
-            if (idEmpresaFiltro.HasValue && idEmpresaFiltro.GetValueOrDefault() > minValue)
+            if (idEmpresa.HasValue && idEmpresa.GetValueOrDefault() > 0)
             {
                 if (condicion.Length > 0)
                 {
