@@ -302,21 +302,21 @@ namespace Servicio_IntegracionZKTecoProfaceX.Clases
         }
         private string GetServiceParameters()
         {
-            StringBuilder str = new StringBuilder();
+            StringBuilder parametros = new StringBuilder();
 
-            str.Append("ServerVersion=" + ServerVersion + "\n");
-            str.Append("ServerName=qualeto\n");
-            str.Append("PushVersion=" + ServerPushVersion + "\n");
-            str.Append("ErrorDelay=30\n");
-            str.Append("RequestDelay=5\n");
-            str.Append("TransTimes=00:30\t13:00\n");
-            str.Append("TransInterval=1\n");
-            str.Append("TransTables=User\tTransaction\n");
+            parametros.Append("ServerVersion=" + ServerVersion + "\n");
+            parametros.Append("ServerName=qualeto\n");
+            parametros.Append("PushVersion=" + ServerPushVersion + "\n");
+            parametros.Append("ErrorDelay=30\n");
+            parametros.Append("RequestDelay=5\n");
+            parametros.Append("TransTimes=00:30\t13:00\n");
+            parametros.Append("TransInterval=1\n");
+            parametros.Append("TransTables=User\tTransaction\n");
 
-            str.Append("Realtime=1\n");
+            parametros.Append("Realtime=1\n");
 
 
-            return str.ToString();
+            return parametros.ToString();
         }
 
         #endregion
