@@ -254,7 +254,7 @@ namespace Servicio_TarificacionTelefonica
                     return true;
                 }
 
-                int idp;
+                int idPlazaCama;
                 try
                 {
                     // With several residents assigned and no bed given, the resident cannot be
@@ -273,7 +273,7 @@ namespace Servicio_TarificacionTelefonica
                         int pos = listaPlazas.Keys.ElementAt((int)cama-1);
                         PLA_Plaza plazaCama = listaPlazas[pos];
 
-                        if (plazaCama != null) idp = plazaCama.ID;
+                        if (plazaCama != null) idPlazaCama = plazaCama.ID;
                         else throw new Exception();
                     }
                 }
@@ -283,7 +283,7 @@ namespace Servicio_TarificacionTelefonica
                     return true;
                 }
                 
-                PLA_AsignacionPlaza ap = listaAp.FirstOrDefault(x => x.IDPlaza == idp && x.FechaInicio <= fecha && 
+                PLA_AsignacionPlaza ap = listaAp.FirstOrDefault(x => x.IDPlaza == idPlazaCama && x.FechaInicio <= fecha && 
                                                 (x.FechaFin == null || x.FechaFin >= fecha));
 
                 if (ap != null)
@@ -533,48 +533,48 @@ namespace Servicio_TarificacionTelefonica
         {
             string resultado = "";
             string ext = "";
-            string cl = "";
-            string pl = "";
-            string cam = "";
-            string es = "";
-            string hr = "";
-            string dr = "";
-            string pas = "";
+            string cliente = "";
+            string plaza = "";
+            string cama = "";
+            string destino = "";
+            string hora = "";
+            string duracion = "";
+            string pasos = "";
 
-            cl = Properties.Resources.Servicio_TarificacionTelefonica_Cliente + ":";
-            pl = Properties.Resources.Servicio_TarificacionTelefonica_Plaza + ":";
+            cliente = Properties.Resources.Servicio_TarificacionTelefonica_Cliente + ":";
+            plaza = Properties.Resources.Servicio_TarificacionTelefonica_Plaza + ":";
 
             if (!error)
             {
                 if (ll.IDHabitacionOrigen != null)
                 {
-                    cl += ll.IDCliente;
+                    cliente += ll.IDCliente;
                     resultado = Properties.Resources.Servicio_TarificacionTelefonica_LlamadaHabitacion;
                 }
                 else
                     resultado = Properties.Resources.Servicio_TarificacionTelefonica_LlamadaExtAdministrativa;
                 if (ll.IDPlaza != null)
-                    pl += ll.IDPlaza;
+                    plaza += ll.IDPlaza;
                 ext = ll.ExtensionOrigen;
-                cam = Properties.Resources.Servicio_TarificacionTelefonica_Cama + ":" + ll.Cama;
-                es = Properties.Resources.Servicio_TarificacionTelefonica_Destino + ":" + ll.TelefonoDestino;
-                hr = Properties.Resources.Servicio_TarificacionTelefonica_Hora + ":" + ll.HoraInicio;
-                dr = Properties.Resources.Servicio_TarificacionTelefonica_Duracion + ":" + ll.Duracion;
-                pas = Properties.Resources.Servicio_TarificacionTelefonica_Pasos + ":" + ll.Pasos;
+                cama = Properties.Resources.Servicio_TarificacionTelefonica_Cama + ":" + ll.Cama;
+                destino = Properties.Resources.Servicio_TarificacionTelefonica_Destino + ":" + ll.TelefonoDestino;
+                hora = Properties.Resources.Servicio_TarificacionTelefonica_Hora + ":" + ll.HoraInicio;
+                duracion = Properties.Resources.Servicio_TarificacionTelefonica_Duracion + ":" + ll.Duracion;
+                pasos = Properties.Resources.Servicio_TarificacionTelefonica_Pasos + ":" + ll.Pasos;
             }
             else
             {
                 resultado = Properties.Resources.Servicio_TarificacionTelefonica_ERRORGuardandoEnBD;
                 ext = "";
-                cam = Properties.Resources.Servicio_TarificacionTelefonica_Cama + ":";
-                es = Properties.Resources.Servicio_TarificacionTelefonica_Destino + ":";
-                hr = Properties.Resources.Servicio_TarificacionTelefonica_Hora + ":";
-                dr = Properties.Resources.Servicio_TarificacionTelefonica_Duracion + ":";
-                pas = Properties.Resources.Servicio_TarificacionTelefonica_Pasos + ":";
+                cama = Properties.Resources.Servicio_TarificacionTelefonica_Cama + ":";
+                destino = Properties.Resources.Servicio_TarificacionTelefonica_Destino + ":";
+                hora = Properties.Resources.Servicio_TarificacionTelefonica_Hora + ":";
+                duracion = Properties.Resources.Servicio_TarificacionTelefonica_Duracion + ":";
+                pasos = Properties.Resources.Servicio_TarificacionTelefonica_Pasos + ":";
             }
 
             cadena = resultado + ". " + ext +
-            ", " + cam + ", " + cl + ", " + pl + ", " + es + ", " + hr + ", " + dr + ", " + pas;
+            ", " + cama + ", " + cliente + ", " + plaza + ", " + destino + ", " + hora + ", " + duracion + ", " + pasos;
         }
 
         /// <summary>
@@ -585,44 +585,44 @@ namespace Servicio_TarificacionTelefonica
         {
             string resultado = "";
             string ext = "";
-            string cl = "";
-            string pl = "";
-            string cam = "";
-            string es = "";
-            string hr = "";
-            string dr = "";
-            string pas = "";
+            string cliente = "";
+            string plaza = "";
+            string cama = "";
+            string destino = "";
+            string hora = "";
+            string duracion = "";
+            string pasos = "";
  
-            cl = Properties.Resources.Servicio_TarificacionTelefonica_Cliente + ":";
-            pl = Properties.Resources.Servicio_TarificacionTelefonica_Plaza + ":";
+            cliente = Properties.Resources.Servicio_TarificacionTelefonica_Cliente + ":";
+            plaza = Properties.Resources.Servicio_TarificacionTelefonica_Plaza + ":";
             resultado = Properties.Resources.Centralitas_LlamadaTransferida;
             if (ll.IDCliente != null)
-                cl += ll.IDCliente;
+                cliente += ll.IDCliente;
             if (ll.IDPlaza != null)
-                pl += ll.IDPlaza;
+                plaza += ll.IDPlaza;
 
             TAR_LlamadaActividad ar = ll.TAR_LlamadaActividads.OrderByDescending(x => x.Orden).FirstOrDefault();
             if (ar != null)
             {
                 ext = ar.Origen;
-                cam = "";
-                es = Properties.Resources.Servicio_TarificacionTelefonica_Destino + ":" + ar.Destino;
-                hr = Properties.Resources.Servicio_TarificacionTelefonica_Hora + ":" + (ll.HoraInicio);
-                dr = Properties.Resources.Servicio_TarificacionTelefonica_Duracion + ":" + ar.Duracion;
-                pas = Properties.Resources.Servicio_TarificacionTelefonica_Pasos + ":" + ar.Pasos;
+                cama = "";
+                destino = Properties.Resources.Servicio_TarificacionTelefonica_Destino + ":" + ar.Destino;
+                hora = Properties.Resources.Servicio_TarificacionTelefonica_Hora + ":" + (ll.HoraInicio);
+                duracion = Properties.Resources.Servicio_TarificacionTelefonica_Duracion + ":" + ar.Duracion;
+                pasos = Properties.Resources.Servicio_TarificacionTelefonica_Pasos + ":" + ar.Pasos;
             }
             else
             {               
                 ext = "";
-                cam = Properties.Resources.Servicio_TarificacionTelefonica_Cama + ":";
-                es = Properties.Resources.Servicio_TarificacionTelefonica_Destino + ":";
-                hr = Properties.Resources.Servicio_TarificacionTelefonica_Hora + ":";
-                dr = Properties.Resources.Servicio_TarificacionTelefonica_Duracion + ":";
-                pas = Properties.Resources.Servicio_TarificacionTelefonica_Pasos + ":";
+                cama = Properties.Resources.Servicio_TarificacionTelefonica_Cama + ":";
+                destino = Properties.Resources.Servicio_TarificacionTelefonica_Destino + ":";
+                hora = Properties.Resources.Servicio_TarificacionTelefonica_Hora + ":";
+                duracion = Properties.Resources.Servicio_TarificacionTelefonica_Duracion + ":";
+                pasos = Properties.Resources.Servicio_TarificacionTelefonica_Pasos + ":";
             }
 
             cadena = resultado + ". " + ext +
-                ", " + cam + ", " + cl + ", " + pl + ", " + es + ", " + hr + ", " + dr + ", " + pas;
+                ", " + cama + ", " + cliente + ", " + plaza + ", " + destino + ", " + hora + ", " + duracion + ", " + pasos;
         }
 
         /// <summary>
