@@ -145,25 +145,25 @@ namespace Servicio_IntegracionAntenasFEIG
 				{
 					using (BDDataContext db = new BDDataContext())
 					{
-						RecursoHardware aux;
+						RecursoHardware nuevo;
 						REC_Recurso rec;
 						#region Concentradores
 						if (erm.IDTipoRecurso == IDTIPORECURSO_CONCENTRADOR_UHF)
 						{
-							aux = new RecursoHardware();
+							nuevo = new RecursoHardware();
 							rec = db.REC_Recursos.FirstOrDefault(x => x.ID == erm.IDRecurso);
-							aux.Recurso = rec;
-							aux.ConfigRecurso = (Concentrador_ID_ISC_LRU1002_EU)(rec != null ? rec.LeerConfiguracion() : null);
+							nuevo.Recurso = rec;
+							nuevo.ConfigRecurso = (Concentrador_ID_ISC_LRU1002_EU)(rec != null ? rec.LeerConfiguracion() : null);
 							Log(TipoMensajeLog.ATENCION, Resources.RecursoModificado_Concentrador);
 						}
 						#endregion Concentradores
 						#region Antenas
 						else if (erm.IDTipoRecurso == IDTIPORECURSO_ANTENA_UHF)
 						{
-							aux = new RecursoHardware();
+							nuevo = new RecursoHardware();
 							rec = db.REC_Recursos.FirstOrDefault(x => x.ID == erm.IDRecurso);
-							aux.Recurso = rec;
-							aux.ConfigRecurso = (Antena_RenneRix)(rec != null ? rec.LeerConfiguracion() : null);
+							nuevo.Recurso = rec;
+							nuevo.ConfigRecurso = (Antena_RenneRix)(rec != null ? rec.LeerConfiguracion() : null);
 							Log(TipoMensajeLog.INFO, Resources.RecursoModificado_Antena);
 						}
 						#endregion
@@ -174,19 +174,19 @@ namespace Servicio_IntegracionAntenasFEIG
 						}
 						// rec is null if the resource no longer exists in the database. The casts
 						// above let that through, but these accesses then throw.
-						aux.IDRecurso = rec.ID;
-						aux.IDTipoRecurso = rec.IDTipoRecurso;
-						aux.IDRecursoPadre = rec.IDRecursoPadre;
-						aux.IDZona = rec.IDZona;
+						nuevo.IDRecurso = rec.ID;
+						nuevo.IDTipoRecurso = rec.IDTipoRecurso;
+						nuevo.IDRecursoPadre = rec.IDRecursoPadre;
+						nuevo.IDZona = rec.IDZona;
 
-						var old = ListaRecursosHardware.FirstOrDefault(x => x.IDRecurso == erm.IDRecurso);
+						var anterior = ListaRecursosHardware.FirstOrDefault(x => x.IDRecurso == erm.IDRecurso);
 						// The running reader is carried over to the new instance, so a
 						// configuration change does not restart the listener. This expects the
-						// resource to already be in the cache, otherwise old is null.
-						aux.Reader = old.Reader;
-						ListaRecursosHardware.Remove(old);
+						// resource to already be in the cache, otherwise anterior is null.
+						nuevo.Reader = anterior.Reader;
+						ListaRecursosHardware.Remove(anterior);
 
-						ListaRecursosHardware.Add(aux);
+						ListaRecursosHardware.Add(nuevo);
 						Log(TipoMensajeLog.ATENCION, Resources.RecursoModificado_ModificacionesCargadasEnCache);
 						Log(TipoMensajeLog.ATENCION, Resources.RecursoModificado_ModificacionesAplicadas);
 					}
@@ -197,25 +197,25 @@ namespace Servicio_IntegracionAntenasFEIG
 				{
 					using (BDDataContext db = new BDDataContext())
 					{
-						RecursoHardware aux;
+						RecursoHardware nuevo;
 						REC_Recurso rec;
 						#region Concentradores
 						if (erm.IDTipoRecurso == IDTIPORECURSO_CONCENTRADOR_UHF)
 						{
-							aux = new RecursoHardware();
+							nuevo = new RecursoHardware();
 							rec = db.REC_Recursos.FirstOrDefault(x => x.ID == erm.IDRecurso);
-							aux.Recurso = rec;
-							aux.ConfigRecurso = (Concentrador_ID_ISC_LRU1002_EU)(rec != null ? rec.LeerConfiguracion() : null);
+							nuevo.Recurso = rec;
+							nuevo.ConfigRecurso = (Concentrador_ID_ISC_LRU1002_EU)(rec != null ? rec.LeerConfiguracion() : null);
 							Log(TipoMensajeLog.ATENCION, Resources.RecursoModificado_Concentrador);
 						}
 						#endregion Concentradores
 						#region Antenas
 						else if (erm.IDTipoRecurso == IDTIPORECURSO_ANTENA_UHF)
 						{
-							aux = new RecursoHardware();
+							nuevo = new RecursoHardware();
 							rec = db.REC_Recursos.FirstOrDefault(x => x.ID == erm.IDRecurso);
-							aux.Recurso = rec;
-							aux.ConfigRecurso = (Antena_RenneRix)(rec != null ? rec.LeerConfiguracion() : null);
+							nuevo.Recurso = rec;
+							nuevo.ConfigRecurso = (Antena_RenneRix)(rec != null ? rec.LeerConfiguracion() : null);
 							Log(TipoMensajeLog.INFO, Resources.RecursoModificado_Antena);
 						}
 						#endregion
@@ -224,16 +224,16 @@ namespace Servicio_IntegracionAntenasFEIG
 							return;
 							//Seleccionar entre los demás tipos de recurso
 						}
-						aux.IDRecurso = rec.ID;
-						aux.IDTipoRecurso = rec.IDTipoRecurso;
-						aux.IDRecursoPadre = rec.IDRecursoPadre;
-						aux.IDZona = rec.IDZona;
+						nuevo.IDRecurso = rec.ID;
+						nuevo.IDTipoRecurso = rec.IDTipoRecurso;
+						nuevo.IDRecursoPadre = rec.IDRecursoPadre;
+						nuevo.IDZona = rec.IDZona;
 
 						// An added concentrator gets its own reader started. A modified resource
 						// reuses the one it already had.
-						if (aux.IDTipoRecurso == IDTIPORECURSO_CONCENTRADOR_UHF)
-							aux.IniciarReader(BufferSize, this, Ack);
-						ListaRecursosHardware.Add(aux);
+						if (nuevo.IDTipoRecurso == IDTIPORECURSO_CONCENTRADOR_UHF)
+							nuevo.IniciarReader(BufferSize, this, Ack);
+						ListaRecursosHardware.Add(nuevo);
 						Log(TipoMensajeLog.ATENCION, Resources.RecursoModificado_ModificacionesCargadasEnCache);
 						Log(TipoMensajeLog.ATENCION, Resources.RecursoModificado_ModificacionesAplicadas);
 					}
@@ -294,7 +294,7 @@ namespace Servicio_IntegracionAntenasFEIG
 			else
 			{
 				// Se han detectado Tags UHF
-				var temp = new BrmTableItem[BufferSize]; //por si acaso viene más de un tag a la vez
+				var tablaTags = new BrmTableItem[BufferSize]; //por si acaso viene más de un tag a la vez
 
 				#region recuperación de la colección de Tags
 				try
@@ -311,10 +311,10 @@ namespace Servicio_IntegracionAntenasFEIG
 					if (reader.IBrmTable.GetLength() > 0)
 					{
 						// GetLength is evaluated on every iteration. A table longer than
-						// BufferSize would overflow temp.
+						// BufferSize would overflow tablaTags.
 						for (uint j = 0; j < reader.IBrmTable.GetLength(); j++)
 						{
-							temp[j] = reader.IBrmTable.GetItemByIndex(j);
+							tablaTags[j] = reader.IBrmTable.GetItemByIndex(j);
 						}
 					}
 				}
@@ -328,20 +328,20 @@ namespace Servicio_IntegracionAntenasFEIG
 
 				List<TagCapturado> messages = new List<TagCapturado>();
 
-				string strTemp = "";
-				foreach (BrmTableItem tagLeido in temp.Where(t => t != null))
+				string idd = "";
+				foreach (BrmTableItem tagLeido in tablaTags.Where(t => t != null))
 				{
 					TagCapturado tc = new TagCapturado();
 
 					try
 					{
 						//Obtenemos el Concentrador en base a la IP en el mensaje
-						var auxIdRecursoConcentrador = ListaRecursosHardware_Concentradores.FirstOrDefault(c => ((Concentrador_ID_ISC_LRU1002_EU)c.ConfigRecurso).IPConcentrador == remoteIP)?.IDRecurso;
+						var idConcentrador = ListaRecursosHardware_Concentradores.FirstOrDefault(c => ((Concentrador_ID_ISC_LRU1002_EU)c.ConfigRecurso).IPConcentrador == remoteIP)?.IDRecurso;
 
-						if (auxIdRecursoConcentrador != null)
+						if (idConcentrador != null)
 						{
 							// Obtenemos la antena
-							var antena = ListaRecursosHardware_Antenas.Where(a => a.IDRecursoPadre == auxIdRecursoConcentrador)
+							var antena = ListaRecursosHardware_Antenas.Where(a => a.IDRecursoPadre == idConcentrador)
 								.FirstOrDefault(a => ((Antena_RenneRix)a.ConfigRecurso).ConexionConcentrador == GetNumAntena(tagLeido.sectorAnt.antNo));
 							if (antena != null)
 							{
@@ -357,9 +357,9 @@ namespace Servicio_IntegracionAntenasFEIG
 									// An incidence is written for every tag read on an antenna
 									// that is not in the cache. A burst of reads therefore
 									// produces many incidences until the cache is reloaded.
-									db.REC_CrearNuevaIncidencia(DateTime.Now, auxIdRecursoConcentrador, IDTIPOINCIDENCIA_ERROR, string.Format(Resources.OnNewNotification_IncidenciaNoInstaladoRecursoAntena, GetNumAntena(tagLeido.sectorAnt.antNo), auxIdRecursoConcentrador));
+									db.REC_CrearNuevaIncidencia(DateTime.Now, idConcentrador, IDTIPOINCIDENCIA_ERROR, string.Format(Resources.OnNewNotification_IncidenciaNoInstaladoRecursoAntena, GetNumAntena(tagLeido.sectorAnt.antNo), idConcentrador));
 									db.SubmitChanges();
-									PGLog.LogError(string.Format(Resources.OnNewNotification_IncidenciaNoInstaladoRecursoAntena, GetNumAntena(tagLeido.sectorAnt.antNo), auxIdRecursoConcentrador));
+									PGLog.LogError(string.Format(Resources.OnNewNotification_IncidenciaNoInstaladoRecursoAntena, GetNumAntena(tagLeido.sectorAnt.antNo), idConcentrador));
 								}
 								continue;
 							}
@@ -370,11 +370,11 @@ namespace Servicio_IntegracionAntenasFEIG
 							Log(TipoMensajeLog.ERROR, string.Format(Resources.OnNewNotification_ErrorNoInstaladoRecursoConcentrador, remoteIP));
 							using (BDDataContext db = new BDDataContext())
 							{
-								// auxIdRecursoConcentrador is always null on this branch, so the
+								// idConcentrador is always null on this branch, so the
 								// incidence is not tied to any resource.
-								db.REC_CrearNuevaIncidencia(DateTime.Now, auxIdRecursoConcentrador, IDTIPOINCIDENCIA_ERROR, string.Format(Resources.OnNewNotification_IncidenciaNoInstaladoRecursoConcentrador, auxIdRecursoConcentrador, GetNumAntena(tagLeido.sectorAnt.antNo)));
+								db.REC_CrearNuevaIncidencia(DateTime.Now, idConcentrador, IDTIPOINCIDENCIA_ERROR, string.Format(Resources.OnNewNotification_IncidenciaNoInstaladoRecursoConcentrador, idConcentrador, GetNumAntena(tagLeido.sectorAnt.antNo)));
 								db.SubmitChanges();
-								PGLog.LogError(string.Format(Resources.OnNewNotification_IncidenciaNoInstaladoRecursoConcentrador, auxIdRecursoConcentrador, GetNumAntena(tagLeido.sectorAnt.antNo)));
+								PGLog.LogError(string.Format(Resources.OnNewNotification_IncidenciaNoInstaladoRecursoConcentrador, idConcentrador, GetNumAntena(tagLeido.sectorAnt.antNo)));
 							}
 							continue;
 						}
@@ -385,12 +385,12 @@ namespace Servicio_IntegracionAntenasFEIG
 						Log(TipoMensajeLog.ERROR, string.Format(Resources.Msj_ErrorExcepcion, ex.ToString()));
 					}
 
-					strTemp = tagLeido.sectorIDD.GetIDD();
+					idd = tagLeido.sectorIDD.GetIDD();
 					// Only the last 8 characters of the IDD are kept, followed by "TT". This must
 					// match how tags are stored in VREC_Persona_TAGUHF_Errantes, or PersonasTags
 					// will never find the person. An IDD shorter than 8 characters makes Substring
 					// throw.
-					tc.TagID = strTemp.Substring(strTemp.Length - 8) + "TT"; // Convertir tag
+					tc.TagID = idd.Substring(idd.Length - 8) + "TT"; // Convertir tag
 
 					tc.TimestampUTC = dtTimestampDeteccion;
 
@@ -444,10 +444,10 @@ namespace Servicio_IntegracionAntenasFEIG
 
 				// Actualizar "última detección" en Antenas en la UI
 				// Lo hacemos al final porque el evento de detección no debe estar en el mismo lugar que el de latidos
-				var auxMsgTest = messages.GroupBy(x => x.AntenaID).Select(x => new { AntenaID = x.Key, Timestamp = x.OrderByDescending(t => t.TimestampUTC).First().TimestampUTC });
-				foreach (var auxMsg in auxMsgTest)
+				var ultimasDetecciones = messages.GroupBy(x => x.AntenaID).Select(x => new { AntenaID = x.Key, Timestamp = x.OrderByDescending(t => t.TimestampUTC).First().TimestampUTC });
+				foreach (var deteccion in ultimasDetecciones)
 				{
-					UIAntenasActualizarUltimoMensaje(auxMsg.AntenaID, auxMsg.Timestamp);
+					UIAntenasActualizarUltimoMensaje(deteccion.AntenaID, deteccion.Timestamp);
 				}
 			}
 		}
@@ -635,8 +635,7 @@ namespace Servicio_IntegracionAntenasFEIG
 		{
 			// The reader is matched only by notification port, so every concentrator needs a
 			// distinct PuertoReader. The IP is not used here.
-			var aux = ListaRecursosHardware_Concentradores.FirstOrDefault(rh => rh.PuertoReader == portNr)?.Reader;
-			return aux;
+			return ListaRecursosHardware_Concentradores.FirstOrDefault(rh => rh.PuertoReader == portNr)?.Reader;
 		}
 
 		private void IniciarReaderNuevaInstalacion(RecursoHardware rh)
@@ -663,8 +662,7 @@ namespace Servicio_IntegracionAntenasFEIG
 			// + 1 = 3, and mask 8 gives antenna 4. If several bits are set, the highest one wins,
 			// and a mask of 0 gives a log of negative infinity, so the cast result is not a valid
 			// antenna.
-			int ret = (int)Math.Log(maskedNum, 2) + 1;
-			return ret;
+			return (int)Math.Log(maskedNum, 2) + 1;
 		}
 
 		#endregion VB_Funciones_Propias
@@ -730,17 +728,17 @@ namespace Servicio_IntegracionAntenasFEIG
 
 		private void ActualizarEstadoAntenas(string remoteIP, bool[] estadoAntenas)
 		{
-			var auxIdRecursoConcentrador = ListaRecursosHardware_Concentradores.FirstOrDefault(c => ((Concentrador_ID_ISC_LRU1002_EU)c.ConfigRecurso).IPConcentrador == remoteIP)?.IDRecurso;
-			if (auxIdRecursoConcentrador != null)
+			var idConcentrador = ListaRecursosHardware_Concentradores.FirstOrDefault(c => ((Concentrador_ID_ISC_LRU1002_EU)c.ConfigRecurso).IPConcentrador == remoteIP)?.IDRecurso;
+			if (idConcentrador != null)
 			{
 				foreach (RecursoHardware antena in ListaRecursosHardware_Antenas
-					.Where(a => a.IDRecursoPadre == auxIdRecursoConcentrador))
+					.Where(a => a.IDRecursoPadre == idConcentrador))
 				{
-					var auxAntena = (Antena_RenneRix)antena.ConfigRecurso;
-					var auxConAnt = auxAntena.ConexionConcentrador;
+					var configAntena = (Antena_RenneRix)antena.ConfigRecurso;
+					var conexionAntena = configAntena.ConexionConcentrador;
 					// ConexionConcentrador is 1-based and must be between 1 and 4. Any other value
 					// is outside the four-element estadoAntenas array.
-					UIAntenasActualizarEstado(antena.IDRecurso, estadoAntenas[auxConAnt - 1] ? EstadosDispositivo.Conectado : EstadosDispositivo.Desconectado);
+					UIAntenasActualizarEstado(antena.IDRecurso, estadoAntenas[conexionAntena - 1] ? EstadosDispositivo.Conectado : EstadosDispositivo.Desconectado);
 				}
 			}
 		}
