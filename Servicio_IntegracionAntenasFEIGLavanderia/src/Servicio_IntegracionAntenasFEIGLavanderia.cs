@@ -391,21 +391,21 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
         private IList<TagCapturado> PrepararTagsAProcesar(IBrmTableGroup.BrmTableItem[] tagsLeidos, string remoteIP)
         {
             var tagsAProcesar = new List<TagCapturado>();
-            var auxIdRecursoConcentrador = ListaRecursosHardware_Concentradores.Where(c => ((Concentrador_ID_ISC_LRU1002_EU)c.ConfigRecurso).IPConcentrador == remoteIP).FirstOrDefault()?.IDRecurso;
+            var idConcentrador = ListaRecursosHardware_Concentradores.Where(c => ((Concentrador_ID_ISC_LRU1002_EU)c.ConfigRecurso).IPConcentrador == remoteIP).FirstOrDefault()?.IDRecurso;
             // All reads in one notification share this single timestamp.
             var timestampUTC = DateTime.Now.ToUniversalTime();
             String idd = "";
 
-            if (!auxIdRecursoConcentrador.HasValue)
+            if (!idConcentrador.HasValue)
             {
                 Log(TipoMensajeLog.ERROR, string.Format(Properties.Resources.OnNewNotification_ErrorNoInstaladoRecursoConcentrador, remoteIP));
                 using (var bd = new BDDataContext())
                 {
                     // The incident is recorded with a null resource ID because no concentrator
                     // matched. First() assumes the table held at least one read.
-                    bd.REC_CrearNuevaIncidencia(DateTime.Now, auxIdRecursoConcentrador, -5, string.Format(Properties.Resources.OnNewNotification_IncidenciaNoInstaladoRecursoConcentrador, auxIdRecursoConcentrador, GetNumAntena(tagsLeidos.First().sectorAnt.antNo)));
+                    bd.REC_CrearNuevaIncidencia(DateTime.Now, idConcentrador, -5, string.Format(Properties.Resources.OnNewNotification_IncidenciaNoInstaladoRecursoConcentrador, idConcentrador, GetNumAntena(tagsLeidos.First().sectorAnt.antNo)));
                     bd.SubmitChanges();
-                    PGLog.LogError(string.Format(Properties.Resources.OnNewNotification_IncidenciaNoInstaladoRecursoConcentrador, auxIdRecursoConcentrador, GetNumAntena(tagsLeidos.First().sectorAnt.antNo)));
+                    PGLog.LogError(string.Format(Properties.Resources.OnNewNotification_IncidenciaNoInstaladoRecursoConcentrador, idConcentrador, GetNumAntena(tagsLeidos.First().sectorAnt.antNo)));
                 }
                 return null;
             }
@@ -425,7 +425,7 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
                     // The antenna is found by parent concentrator plus its connector number.
                     // ConexionConcentrador is 1-based, matching the value that GetNumAntena
                     // returns.
-                    var recursoAntena = ListaRecursosHardware_Antenas.Where(a => a.IDRecursoPadre == auxIdRecursoConcentrador)
+                    var recursoAntena = ListaRecursosHardware_Antenas.Where(a => a.IDRecursoPadre == idConcentrador)
                                                                     .Where(a => ((Antena_ABGSystems)a.ConfigRecurso).ConexionConcentrador == GetNumAntena(tagLeido.sectorAnt.antNo)).FirstOrDefault();
                     if (recursoAntena != null)
                     {
@@ -438,9 +438,9 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
                         Log(TipoMensajeLog.ERROR, string.Format(Properties.Resources.OnNewNotification_ErrorNoInstaladoRecursoAntena, remoteIP, GetNumAntena(tagLeido.sectorAnt.antNo)));
                         using (var bd = new BDDataContext())
                         {
-                            bd.REC_CrearNuevaIncidencia(DateTime.Now, auxIdRecursoConcentrador, -5, string.Format(Properties.Resources.OnNewNotification_IncidenciaNoInstaladoRecursoAntena, GetNumAntena(tagLeido.sectorAnt.antNo), auxIdRecursoConcentrador));
+                            bd.REC_CrearNuevaIncidencia(DateTime.Now, idConcentrador, -5, string.Format(Properties.Resources.OnNewNotification_IncidenciaNoInstaladoRecursoAntena, GetNumAntena(tagLeido.sectorAnt.antNo), idConcentrador));
                             bd.SubmitChanges();
-                            PGLog.LogError(string.Format(Properties.Resources.OnNewNotification_IncidenciaNoInstaladoRecursoAntena, GetNumAntena(tagLeido.sectorAnt.antNo), auxIdRecursoConcentrador));
+                            PGLog.LogError(string.Format(Properties.Resources.OnNewNotification_IncidenciaNoInstaladoRecursoAntena, GetNumAntena(tagLeido.sectorAnt.antNo), idConcentrador));
                         }
                         // A read from an antenna that is not configured is dropped after the
                         // incident is recorded, so it never reaches deduplication.
@@ -764,8 +764,7 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
         /// </summary>
         private ReaderModule BuscarReaderOrigen(string remoteIP, uint portNr)
         {
-            var auxReader = ListaRecursosHardware_Concentradores.FirstOrDefault(rh => rh.PuertoReader == portNr)?.Reader;
-            return auxReader;
+            return ListaRecursosHardware_Concentradores.FirstOrDefault(rh => rh.PuertoReader == portNr)?.Reader;
         }
 
         private void IniciarReaderNuevaInstalacion(RecursoHardware rh)
@@ -794,9 +793,7 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
         {
             // Desenmascarar el número de antena.
             // Cada antena se mapea en un número de bit (del 0 al 3). Al bit sólo está activo los bits de las antenas que leen.
-            int auxAnt = (int)Math.Log(maskedNum, 2) + 1;
-
-            return auxAnt;
+            return (int)Math.Log(maskedNum, 2) + 1;
         }
         #endregion
 
@@ -933,10 +930,10 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
         /// </summary>
         private void ActualizarEstadoAntenas(string remoteIP, bool[] estadoAntenas)
         {
-            var auxIdRecursoConcentrador = ListaRecursosHardware_Concentradores.Where(c => ((Concentrador_ID_ISC_LRU1002_EU)c.ConfigRecurso).IPConcentrador == remoteIP).FirstOrDefault()?.IDRecurso;
-            if (auxIdRecursoConcentrador.HasValue)
+            var idConcentrador = ListaRecursosHardware_Concentradores.Where(c => ((Concentrador_ID_ISC_LRU1002_EU)c.ConfigRecurso).IPConcentrador == remoteIP).FirstOrDefault()?.IDRecurso;
+            if (idConcentrador.HasValue)
             {
-                foreach (var recursoAntena in ListaRecursosHardware_Antenas.Where(a => a.IDRecursoPadre == auxIdRecursoConcentrador))
+                foreach (var recursoAntena in ListaRecursosHardware_Antenas.Where(a => a.IDRecursoPadre == idConcentrador))
                 {
                     int numAntena = ((Antena_ABGSystems)recursoAntena.ConfigRecurso).ConexionConcentrador;
                     UIAntenasActualizarEstado(recursoAntena.IDRecurso, estadoAntenas[numAntena - 1] ? EstadosDispositivo.Funcionando : EstadosDispositivo.Error); ;
@@ -950,11 +947,11 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
         /// </summary>
         private void ActualizarEstadoConcentrador(string remoteIP, bool[] estadoAntenas, System.DateTime timestamp)
         {
-            var auxIdRecursoConcentrador = ListaRecursosHardware_Concentradores.Where(c => ((Concentrador_ID_ISC_LRU1002_EU)c.ConfigRecurso).IPConcentrador == remoteIP).FirstOrDefault()?.IDRecurso;
-            if (auxIdRecursoConcentrador.HasValue)
+            var idConcentrador = ListaRecursosHardware_Concentradores.Where(c => ((Concentrador_ID_ISC_LRU1002_EU)c.ConfigRecurso).IPConcentrador == remoteIP).FirstOrDefault()?.IDRecurso;
+            if (idConcentrador.HasValue)
             {
-                UIConcentradorActualizarEstado(auxIdRecursoConcentrador.Value, estadoAntenas);
-                UIConcentradorActualizarUltimaComunicacion(auxIdRecursoConcentrador.Value, timestamp);
+                UIConcentradorActualizarEstado(idConcentrador.Value, estadoAntenas);
+                UIConcentradorActualizarUltimaComunicacion(idConcentrador.Value, timestamp);
             }
         }
     }
