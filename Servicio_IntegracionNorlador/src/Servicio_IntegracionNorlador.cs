@@ -657,29 +657,29 @@ namespace Servicio_IntegracionNorlador
 		/// </summary>
 		internal REC_Recurso DarDispositivoCableado(REC_Recurso terminal, int numero, int modulo, out string nombre, BDDataContext dc)
 		{
-			foreach (REC_Recurso item in from x in dc.REC_Recursos
+			foreach (REC_Recurso recurso in from x in dc.REC_Recursos
 				where x.IDRecursoPadre == terminal.ID
 				select x)
 			{
-				if ((PAComun.ExtensionBD.LeerConfiguracion(item) is PAComun.ConfiguracionRecursosXML.Dispositivo_Cableado dispositivo) && dispositivo.Posicion == numero && (int)dispositivo.Modulo == modulo)
+				if ((PAComun.ExtensionBD.LeerConfiguracion(recurso) is PAComun.ConfiguracionRecursosXML.Dispositivo_Cableado dispositivo) && dispositivo.Posicion == numero && (int)dispositivo.Modulo == modulo)
 				{
 					nombre = null;
-					if (item.IDTipoRecurso == -12 && dispositivo is PAComun.ConfiguracionRecursosXML.Dispositivo_CableadoGenerico dispositivoGenerico)
+					if (recurso.IDTipoRecurso == PAComun.Enumerados.EnumRecursos.REC_CABLEADO && dispositivo is PAComun.ConfiguracionRecursosXML.Dispositivo_CableadoGenerico dispositivoGenerico)
 					{
 						nombre = dispositivoGenerico.NombreAMostrar;
-						return item;
+						return recurso;
 					}
-					nombre = item.REC_TipoRecurso.Nombre;
-					return item;
+					nombre = recurso.REC_TipoRecurso.Nombre;
+					return recurso;
 				}
 			}
 			// With no matching child, an incidence of type -5 is recorded and the terminal itself
 			// is returned. The alarm then still fires against the terminal, labelled with the
 			// module and input numbers.
-			using (BDDataContext bDDataContext = new BDDataContext())
+			using (BDDataContext bdIncidencia = new BDDataContext())
 			{
-				bDDataContext.REC_CrearNuevaIncidencia(DateTime.Now, terminal.ID, -5, string.Format("No se ha encontrado el recurso cableado en la entrada {0} del módulo {1} en el automata {2}", numero, modulo, terminal.ID));
-				bDDataContext.SubmitChanges();
+				bdIncidencia.REC_CrearNuevaIncidencia(DateTime.Now, terminal.ID, -5, string.Format("No se ha encontrado el recurso cableado en la entrada {0} del módulo {1} en el automata {2}", numero, modulo, terminal.ID));
+				bdIncidencia.SubmitChanges();
 				nombre = string.Format(global::Servicio_IntegracionNorlador.Properties.Resources.Mod0Ent1, modulo, numero);
 				return terminal;
 			}
@@ -691,17 +691,17 @@ namespace Servicio_IntegracionNorlador
 			_Terminales.Clear();
 			using (BDDataContext dc = new BDDataContext())
 			{
-				foreach (REC_Recurso item in from x in dc.REC_Recursos
+				foreach (REC_Recurso recurso in from x in dc.REC_Recursos
 					where x.IDTipoRecurso == -50
 					select x)
 				{
 					// Every type -50 resource must carry a Terminal_Norlador configuration that
 					// is also a Dispositivo_Telefonico, or the cast throws and startup stops.
-					PAComun.ConfiguracionRecursosXML.Terminal_Norlador configuracion = (PAComun.ConfiguracionRecursosXML.Terminal_Norlador)PAComun.ExtensionBD.LeerConfiguracion(item);
+					PAComun.ConfiguracionRecursosXML.Terminal_Norlador configuracion = (PAComun.ConfiguracionRecursosXML.Terminal_Norlador)PAComun.ExtensionBD.LeerConfiguracion(recurso);
 					TerminalNorlador terminalNorlador = new TerminalNorlador();
 					terminalNorlador.IP = configuracion.IP;
 					terminalNorlador.Extension = ((PAComun.ConfiguracionRecursosXML.Dispositivo_Telefonico)configuracion).Telefono;
-					terminalNorlador.ID = item.ID;
+					terminalNorlador.ID = recurso.ID;
 					terminalNorlador.Estado = TerminalNorlador._Estado.DESCONECTADO;
 					terminalNorlador.Buffer = new StringBuilder();
 					_Terminales.Add(terminalNorlador);
