@@ -44,8 +44,8 @@ namespace Servicio_IntegracionASCOM.Clases
         {
             foreach(var par in global::Servicio_IntegracionASCOM.Properties.Resources.Abreviaturas.Split(';'))
             {
-                var _pa = par.Split('=');
-                texto = texto.Replace(_pa[0], _pa[1]);
+                var partes = par.Split('=');
+                texto = texto.Replace(partes[0], partes[1]);
             }
             return texto;
         }
