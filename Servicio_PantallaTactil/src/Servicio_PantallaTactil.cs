@@ -528,11 +528,11 @@ namespace Servicio_PantallaTactil
                             while (_ColaEnviar.Count > 0)
                             {
                                 MensajesPantallaTactil env = _ColaEnviar.Dequeue();
-                                string seri = Token_InicioMensaje + env.Serializar() + Token_FinMensaje;
-                                byte[] enviarBuffer = Encoding.Unicode.GetBytes(seri);
+                                string mensajeXml = Token_InicioMensaje + env.Serializar() + Token_FinMensaje;
+                                byte[] enviarBuffer = Encoding.Unicode.GetBytes(mensajeXml);
                                 try
                                 {
-                                    Console.WriteLine("Enviado: " + seri);
+                                    Console.WriteLine("Enviado: " + mensajeXml);
                                     n.Write(enviarBuffer, 0, enviarBuffer.Length);
                                     n.Flush();
                                 }
@@ -628,14 +628,14 @@ namespace Servicio_PantallaTactil
                                     break;
                                 }
                                 //Se guarda el mensaje serializado en str y se procesa
-                                string seri = buffer.Substring(inicio + Token_InicioMensaje.Length, fin - inicio - Token_InicioMensaje.Length);
+                                string mensajeXml = buffer.Substring(inicio + Token_InicioMensaje.Length, fin - inicio - Token_InicioMensaje.Length);
                                 buffer = buffer.Remove(0, fin + Token_FinMensaje.Length);
-                                seri = ProcesarBufferRecibido(seri);
+                                mensajeXml = ProcesarBufferRecibido(mensajeXml);
 
                                 try
                                 {
-                                    Console.WriteLine("Recibido: " + seri);
-                                    MensajesPantallaTactil msg = (MensajesPantallaTactil)PGObjetoSerializableXML.Deserializar(seri);
+                                    Console.WriteLine("Recibido: " + mensajeXml);
+                                    MensajesPantallaTactil msg = (MensajesPantallaTactil)PGObjetoSerializableXML.Deserializar(mensajeXml);
                                     if (msg is PingPTactil ping)
                                     {
                                         continue;
@@ -651,7 +651,7 @@ namespace Servicio_PantallaTactil
                                         }
                                         catch (Exception e)
                                         {
-                                            PGNucleo.PGLog.LogError("Error procesando mensaje: " + seri, e);
+                                            PGNucleo.PGLog.LogError("Error procesando mensaje: " + mensajeXml, e);
                                             ErrorPTactil msger_e = new ErrorPTactil();
                                             msger_e.Error = 3;
                                             msger_e.IDTerminal = msg.IDTerminal;
