@@ -351,10 +351,10 @@ namespace Servicio_IntegracionMovil
                                 // so those cases also end in the catch and return "ERROR".
                                 using (System.Net.HttpWebResponse tResponse = (System.Net.HttpWebResponse)tRequest.GetResponse())
                                 {
-                                        var httpStatucCode = tResponse.StatusCode;
+                                        var httpStatusCode = tResponse.StatusCode;
                                         // On success this returns the status name, for example
                                         // "OK" for 200.
-                                        return httpStatucCode.ToString();
+                                        return httpStatusCode.ToString();
                                 }
                         }
                         catch (Exception ex)
