@@ -121,14 +121,14 @@ namespace Servicio_EnvioSMS
                     for (int i = 0; i < tamNumero / 2; i++)
                     {
                         byte da = this.GetByte();
-                        int tmp = da & 0x0F;
-                        if (tmp == 0x0F)
+                        int digito = da & 0x0F;
+                        if (digito == 0x0F)
                             break;
-                        num.Append((char)(tmp + '0'));
-                        tmp = da >> 4;
-                        if (tmp == 0x0F)
+                        num.Append((char)(digito + '0'));
+                        digito = da >> 4;
+                        if (digito == 0x0F)
                             break;
-                        num.Append((char)(tmp + '0'));
+                        num.Append((char)(digito + '0'));
                     }
                     break;
                 case 0x05: //Alfanumerico
@@ -154,8 +154,7 @@ namespace Servicio_EnvioSMS
             this._Datos = new byte[total];
             for (int i = 0; i < total; i++)
             {
-                byte aux = byte.Parse(PDUHex.Substring(i * 2, 2), System.Globalization.NumberStyles.HexNumber);
-                this._Datos[i] = aux;
+                this._Datos[i] = byte.Parse(PDUHex.Substring(i * 2, 2), System.Globalization.NumberStyles.HexNumber);
             }
             b = this.GetByte();
             this.Saltar(b); //SMSC
@@ -190,9 +189,9 @@ namespace Servicio_EnvioSMS
                     byte tamSMS = (byte)(this.GetByte() + 1);
                     this._Posicion--;
                     int bitOcupados = (tamSMS * 8) / 7;
-                    int tmp = (tamSMS * 8) % 7;
+                    int bitsSobrantes = (tamSMS * 8) % 7;
                     ignorar = (byte)bitOcupados;
-                    if (tmp != 0)
+                    if (bitsSobrantes != 0)
                         ignorar++;
                 }
                 this.Texto = this.DecGSM7(b, ignorar);

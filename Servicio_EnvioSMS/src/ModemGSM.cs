@@ -499,10 +499,10 @@ namespace Servicio_EnvioSMS
 							lock (_Bloqueo)
 							while (_Puerto.BytesToRead > 0)
 							{
-								Int32 b = _Puerto.ReadChar();
+								Int32 caracter = _Puerto.ReadChar();
 								// The '>' prompt only counts when nothing is buffered, so a '>'
 								// inside a normal response line is not taken as the prompt.
-								if (Estado == EstadoModem.ESPERANDOINICIOSMS && b == '>' && _Buffer.Length == 0)
+								if (Estado == EstadoModem.ESPERANDOINICIOSMS && caracter == '>' && _Buffer.Length == 0)
 								{
 									if (_PDUAEnviar != null)
 									{
@@ -529,7 +529,7 @@ namespace Servicio_EnvioSMS
 										Estado = EstadoModem.LISTO;
 									}
 								}
-								else if (b == '\n')
+								else if (caracter == '\n')
 								{
 									string lin = _Buffer.ToString();
 									lin = lin.TrimEnd(new char[] { '\n', '\r' });
@@ -538,8 +538,8 @@ namespace Servicio_EnvioSMS
 								}
 								else
 								{
-									_Buffer.Append((char)b);
-									Console.Write((char)b);
+									_Buffer.Append((char)caracter);
+									Console.Write((char)caracter);
 								}
 							}
 
