@@ -540,9 +540,9 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
             // For each antenna in the batch, the antenna row shows the newest timestamp among its
             // reads.
             var mensajesPorAntenas = tagsAProcesar.GroupBy(x => x.AntenaID).Select(x => new { IdAnt = x.Key, timestamp = x.OrderByDescending(t => t.TimestampUTC).First().TimestampUTC });
-            foreach (var auxIdAntena in mensajesPorAntenas)
+            foreach (var ultimoMensaje in mensajesPorAntenas)
             {
-                UIAntenasActualizarUltimoMensaje(auxIdAntena.IdAnt, auxIdAntena.timestamp);
+                UIAntenasActualizarUltimoMensaje(ultimoMensaje.IdAnt, ultimoMensaje.timestamp);
             }
 
             // Persistence runs last, on a separate thread, so the SDK callback is not held up by
@@ -600,7 +600,7 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
         {
             // The array holds 4 entries, one per antenna connector, with index i standing for
             // connector i + 1.
-            string tmpLinea;
+            string linea;
             bool[] estadoAntenas = new bool[4];
             string xml = diagnosticData.GetReport();
             // The antenna lines begin at the first "\t0:" in the report. If that marker is absent,
@@ -614,8 +614,8 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
             // null line, and EndsWith then throws.
             for (int i = 0; i < 4; i++)
             {
-                tmpLinea = sr.ReadLine();
-                if (tmpLinea.EndsWith("No"))
+                linea = sr.ReadLine();
+                if (linea.EndsWith("No"))
                 {
                     estadoAntenas[i] = true;
                 }
