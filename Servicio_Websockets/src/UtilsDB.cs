@@ -365,8 +365,8 @@ namespace Servicio_Websockets
                 UtilsDB.AppendUnixLine(UtilsDB.AppendUnixLine(stringBuilder, t.Nombre), idEmpresa.ToString());
                 return stringBuilder;
             }
-            DataTable datos = UtilsDB.LeeTabla(t, dc, tipo, soloCliente, esBorrado);
-            int count = datos.Rows.Count;
+            DataTable dataTables = UtilsDB.LeeTabla(t, dc, tipo, soloCliente, esBorrado);
+            int count = dataTables.Rows.Count;
 
             if (count > DEMO_TAG_LIMIT && demo && t.Nombre == "VLAV_Prenda")
                 count = DEMO_TAG_LIMIT;
@@ -374,7 +374,7 @@ namespace Servicio_Websockets
             UtilsDB.AppendUnixLine(UtilsDB.AppendUnixLine(stringBuilder, t.Nombre), count.ToString());
             for (int i = 0; i < count; i++)
             {
-                object[] itemArray = datos.Rows[i].ItemArray;
+                object[] itemArray = dataTables.Rows[i].ItemArray;
                 for (int j = 0; j < itemArray.Length; j++)
                 {
                     object valor = itemArray[j];

@@ -119,21 +119,21 @@ namespace Servicio_Websockets
                 {
                     case 0:
                         var stamp = BitConverter.ToInt64(arr, 1);
-                        var tablas = new List<Tabla>();
+                        var l1 = new List<Tabla>();
                         var isG = _tipo == "GUN";
                         var idEmpresa = isG ? UtilsDB._IdEmpresa : this.idEmpresa;
                         var tabladatos = isG ? MiTipoServicio._TablaDatosPistola : MiTipoServicio._TablaDatosCliente;
                         var campos = isG ? MiTipoServicio._CamposPistola : MiTipoServicio._CamposCliente;
                         if (stamp > 0)
-                            tablas.Add(new Tabla(MiTipoServicio._TablaLogBorrar, null, stamp, idEmpresa));
-                        tablas.Add(new Tabla(tabladatos, campos, stamp, idEmpresa));
+                            l1.Add(new Tabla(MiTipoServicio._TablaLogBorrar, null, stamp, idEmpresa));
+                        l1.Add(new Tabla(tabladatos, campos, stamp, idEmpresa));
                         if (idEmpresa == 0)
                         {
-                            tablas.Add(new Tabla(MiTipoServicio._TablaPermisosPistola, MiTipoServicio._CamposPermisosPistola, idEmpresa: idEmpresa));
-                            tablas.Add(new Tabla(MiTipoServicio._TablaUsuariosPistola, MiTipoServicio._CamposUsuariosPistola, idEmpresa: idEmpresa));
+                            l1.Add(new Tabla(MiTipoServicio._TablaPermisosPistola, MiTipoServicio._CamposPermisosPistola, idEmpresa: idEmpresa));
+                            l1.Add(new Tabla(MiTipoServicio._TablaUsuariosPistola, MiTipoServicio._CamposUsuariosPistola, idEmpresa: idEmpresa));
                         }
                         var data = GetIniData();
-                        var data2 = UtilsDB.TextoTablas(tablas.ToArray(), null, demo: mode == 1);
+                        var data2 = UtilsDB.TextoTablas(l1.ToArray(), null, demo: mode == 1);
                         data.Append(data2);
                         SendBuffer(data.ToString());
                         break;
@@ -507,14 +507,14 @@ namespace Servicio_Websockets
 
         public StringBuilder GetIniData()
         {
-            var lis = new List<string>(MiTipoServicio._TablasIni);
+            var tablas = new List<string>(MiTipoServicio._TablasIni);
             if (_tipo == "GUN")
             {
-                lis.Add(MiTipoServicio._TablaEmpresa);
-                lis.Add(MiTipoServicio._TablaEstado);
+                tablas.Add(MiTipoServicio._TablaEmpresa);
+                tablas.Add(MiTipoServicio._TablaEstado);
             }
 
-            return UtilsDB.TextoTablas(lis.ToArray(), idEmpresa, _tipo);
+            return UtilsDB.TextoTablas(tablas.ToArray(), idEmpresa, _tipo);
         }
 
         private void SendBuffer(string data)
