@@ -120,10 +120,10 @@ namespace Servicio_Websockets
                     case 0:
                         var stamp = BitConverter.ToInt64(arr, 1);
                         var l1 = new List<Tabla>();
-                        var isG = _tipo == "GUN";
-                        var idEmpresa = isG ? UtilsDB._IdEmpresa : this.idEmpresa;
-                        var tabladatos = isG ? MiTipoServicio._TablaDatosPistola : MiTipoServicio._TablaDatosCliente;
-                        var campos = isG ? MiTipoServicio._CamposPistola : MiTipoServicio._CamposCliente;
+                        var esPistola = _tipo == "GUN";
+                        var idEmpresa = esPistola ? UtilsDB._IdEmpresa : this.idEmpresa;
+                        var tabladatos = esPistola ? MiTipoServicio._TablaDatosPistola : MiTipoServicio._TablaDatosCliente;
+                        var campos = esPistola ? MiTipoServicio._CamposPistola : MiTipoServicio._CamposCliente;
                         if (stamp > 0)
                             l1.Add(new Tabla(MiTipoServicio._TablaLogBorrar, null, stamp, idEmpresa));
                         l1.Add(new Tabla(tabladatos, campos, stamp, idEmpresa));
