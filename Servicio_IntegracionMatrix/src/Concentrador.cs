@@ -1020,8 +1020,8 @@ namespace Servicio_IntegracionMatrix
         /// </summary>
         public ObjetoHX GetTelefonoByCodigo(string telefono)
         {
-            int num = _TarjetasAcc.GetNumElementos();
-            for (int i = 0; i < num; i++)
+            int numElementos = _TarjetasAcc.GetNumElementos();
+            for (int i = 0; i < numElementos; i++)
             {
                 ObjetoHX o = _TarjetasAcc.GetByComponente(i);
                 if (o is TarjetaAccHX)
@@ -1037,8 +1037,8 @@ namespace Servicio_IntegracionMatrix
         }
         public TarjetaAccHX GetTarjetaByCodigo(string codigo)
         {
-            int num = _TarjetasAcc.GetNumElementos();
-            for (int i = 0; i < num; i++)
+            int numElementos = _TarjetasAcc.GetNumElementos();
+            for (int i = 0; i < numElementos; i++)
             {
                 ObjetoHX o = _TarjetasAcc.GetByComponente(i);
                 if (o is TarjetaAccHX)
@@ -1054,8 +1054,8 @@ namespace Servicio_IntegracionMatrix
         }
         public PinAccHX GetPinByIdTarjeta(int idTarjeta)
         {
-            int num = _PinesAcc.GetNumElementos();
-            for (int i = 0; i < num; i++)
+            int numElementos = _PinesAcc.GetNumElementos();
+            for (int i = 0; i < numElementos; i++)
             {
                 ObjetoHX o = _PinesAcc.GetByComponente(i);
                 // This assumes every entry in _PinesAcc is a PinAccHX. Any other type leaves p
@@ -1070,8 +1070,8 @@ namespace Servicio_IntegracionMatrix
         }
         public PinAccHX GetPinByCodigo(string codigo)
         {
-            int num = _PinesAcc.GetNumElementos();
-            for (int i = 0; i < num; i++)
+            int numElementos = _PinesAcc.GetNumElementos();
+            for (int i = 0; i < numElementos; i++)
             {
                 ObjetoHX o = _PinesAcc.GetByComponente(i);
                 PinAccHX p = o as PinAccHX;

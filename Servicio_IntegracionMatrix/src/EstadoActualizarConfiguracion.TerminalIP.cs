@@ -260,29 +260,29 @@ namespace Servicio_IntegracionMatrix
                     // ActivarCerrojo is never changed from 0, so this block always runs.
                     if (ActivarCerrojo == 0)
                     {
-                        Elemento setAlarm1;
-                        Elemento setAlarm2;
-                        Concentrador.GetSalidaConectadaTarjeteroAccesoPrincipal(NSerieLector, NSerieSalida, salidaPadre, out setAlarm1, out setAlarm2);
-                        // setAlarm1 is the reader element and setAlarm2 is the output module
+                        Elemento elementoLector;
+                        Elemento elementoModulo;
+                        Concentrador.GetSalidaConectadaTarjeteroAccesoPrincipal(NSerieLector, NSerieSalida, salidaPadre, out elementoLector, out elementoModulo);
+                        // elementoLector is the reader element and elementoModulo is the output module
                         // element. Either one missing forces a rebuild.
-                        if (setAlarm1 == null || setAlarm2 == null)
+                        if (elementoLector == null || elementoModulo == null)
                         {
-                            if (setAlarm1 == null)
+                            if (elementoLector == null)
                             {
                                 Notificador.Evento(this.Concentrador.DireccionMAC, this.Concentrador.DireccionIP, string.Format("Se rehace la configuracion porque no se ha encontrado tarjetero <{0}>", NSerieLector));
                             }
-                            if (setAlarm2 == null)
+                            if (elementoModulo == null)
                             {
                                 Notificador.Evento(this.Concentrador.DireccionMAC, this.Concentrador.DireccionIP, string.Format("Se rehace la configuracion porque no se ha encontrado el modulo de E/S  <{0}> conectado  a un tarjetero  ", NSerieSalida));
                             }
                             error = true;
                             break;
                         }
-                        setAlarm1.procesado = true;
-                        setAlarm2.procesado = true;
+                        elementoLector.procesado = true;
+                        elementoModulo.procesado = true;
                         if (!error)
                         {
-                            ConexionElementos conexion = Concentrador.GetConexionByElementos(setAlarm1.Identificador, 1, setAlarm2.Identificador, 1);
+                            ConexionElementos conexion = Concentrador.GetConexionByElementos(elementoLector.Identificador, 1, elementoModulo.Identificador, 1);
                             if (conexion == null)
                             {
                                 Notificador.Evento(this.Concentrador.DireccionMAC, this.Concentrador.DireccionIP, string.Format("Se rehace la configuracion porque no se ha encontrado una conexion en concentrador"));
@@ -291,7 +291,7 @@ namespace Servicio_IntegracionMatrix
                             }
                             conexion.procesado = true;
                             // Comprobamos si esta conectada a prosec
-                            conexion = Concentrador.GetConexionByElementos(setAlarm1.Identificador, 4, setAlarm2.Identificador, 2);
+                            conexion = Concentrador.GetConexionByElementos(elementoLector.Identificador, 4, elementoModulo.Identificador, 2);
                             if (conexion != null)
                             {
                                 conexion.procesado = true;
@@ -299,7 +299,7 @@ namespace Servicio_IntegracionMatrix
                         }
                         if (!error)
                         {
-                            if (!Concentrador.ComprobarParametrosAcceso(setAlarm2.Identificador, BordesPulso, DuracionPulso, DuracionOFFPulso))
+                            if (!Concentrador.ComprobarParametrosAcceso(elementoModulo.Identificador, BordesPulso, DuracionPulso, DuracionOFFPulso))
                             {
                                 Notificador.Evento(this.Concentrador.DireccionMAC, this.Concentrador.DireccionIP, string.Format("Se rehace la configuracion porque han cambiado los parametros de apertura de un acceso de concentrador"));
                                 error = true;
@@ -311,10 +311,10 @@ namespace Servicio_IntegracionMatrix
                             // CalendarioAccesoLibre_1 returns true when the opening calendar
                             // differs. After this result the loop continues to the next reader
                             // instead of breaking.
-                            error = Concentrador.CalendarioAccesoLibre_1(setAlarm1.Identificador, calendarioCerrojo);
+                            error = Concentrador.CalendarioAccesoLibre_1(elementoLector.Identificador, calendarioCerrojo);
                             if (error)
                             {
-                                Notificador.Evento(this.Concentrador.DireccionMAC, this.Concentrador.DireccionIP, string.Format("Se rehace la configuracion porque hay cambio en calendario de acceso libre en el dispositivo {0}", setAlarm1.NumeroSerie));
+                                Notificador.Evento(this.Concentrador.DireccionMAC, this.Concentrador.DireccionIP, string.Format("Se rehace la configuracion porque hay cambio en calendario de acceso libre en el dispositivo {0}", elementoLector.NumeroSerie));
                             }
                         }
                     }

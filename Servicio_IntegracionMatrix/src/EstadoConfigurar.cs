@@ -34,9 +34,9 @@ namespace Servicio_IntegracionMatrix
                 while (reader.Read())
                 {
 
-                    int vvalor;
-                    if (Int32.TryParse(reader.GetString(0), out vvalor))
-                        this.Concentrador.NumeroVersion = vvalor;
+                    int numeroVersion;
+                    if (Int32.TryParse(reader.GetString(0), out numeroVersion))
+                        this.Concentrador.NumeroVersion = numeroVersion;
 
                 }
 

@@ -330,8 +330,8 @@ namespace Servicio_IntegracionMatrix
                                 // The first 8 characters are hex and are stored as decimal text,
                                 // e.g. "000000FF" becomes "255". A value above 7FFFFFFF overflows
                                 // int.Parse and ends the whole download through the outer catch.
-                                int temp = int.Parse(codigoTarjeta, System.Globalization.NumberStyles.HexNumber);
-                                codigoTarjeta = temp.ToString();
+                                int valorCodigo = int.Parse(codigoTarjeta, System.Globalization.NumberStyles.HexNumber);
+                                codigoTarjeta = valorCodigo.ToString();
                                 //Mando 2 digitos a cero, UC es un valor que siempre se manda para identificar que es un UC, es info sobrante
                                 VREC_Persona_UCR UCRecurso = dc.VREC_Persona_UCRs.FirstOrDefault(r => r.Codigo.ToUpper() == codigoTarjeta);
                                 if (UCRecurso != null)
@@ -369,8 +369,8 @@ namespace Servicio_IntegracionMatrix
                                 // each enabled phone of each person, reduced to digits and to its
                                 // last 9 digits, e.g. "+34 912 345 678" becomes 912345678. The
                                 // first match wins.
-                                int temp = int.Parse(codigoTarjeta, System.Globalization.NumberStyles.HexNumber);//Convertimos de hexadecimal a decimal, previo quitar el RR del final
-                                codigoTarjeta = temp.ToString();
+                                int telefonoRecibido = int.Parse(codigoTarjeta, System.Globalization.NumberStyles.HexNumber);//Convertimos de hexadecimal a decimal, previo quitar el RR del final
+                                codigoTarjeta = telefonoRecibido.ToString();
 
                                 //Buscamos el teléfono entre los de las personas
                                 foreach (PAC_Persona p in dc.PAC_Personas)
@@ -385,7 +385,7 @@ namespace Servicio_IntegracionMatrix
                                         {
                                             if (Int32.TryParse(TransformarTelefono(p.TelefonoFijo), out telefono))
                                             {
-                                                if (temp == telefono)
+                                                if (telefonoRecibido == telefono)
                                                 {
                                                     idPersonaLocal = p.ID;
                                                     break;
@@ -396,7 +396,7 @@ namespace Servicio_IntegracionMatrix
                                         {
                                             if (Int32.TryParse(TransformarTelefono(p.TelefonoMovil), out telefono))
                                             {
-                                                if (temp == telefono)
+                                                if (telefonoRecibido == telefono)
                                                 {
                                                     idPersonaLocal = p.ID;
                                                     break;
@@ -407,7 +407,7 @@ namespace Servicio_IntegracionMatrix
                                         {
                                             if (Int32.TryParse(TransformarTelefono(p.TelefonoAdicional), out telefono))
                                             {
-                                                if (temp == telefono)
+                                                if (telefonoRecibido == telefono)
                                                 {
                                                     idPersonaLocal = p.ID;
                                                     break;
@@ -418,7 +418,7 @@ namespace Servicio_IntegracionMatrix
                                         {
                                             if (Int32.TryParse(TransformarTelefono(p.TelefonoTrabajo), out telefono))
                                             {
-                                                if (temp == telefono)
+                                                if (telefonoRecibido == telefono)
                                                 {
                                                     idPersonaLocal = p.ID;
                                                     break;

@@ -54,9 +54,9 @@ namespace Servicio_IntegracionMatrix
 		{
 			lock(this)
 			{
-				DateTime M = DateTime.Now;
+				DateTime ahora = DateTime.Now;
 				// The 24-hour "HH" keeps 13:05 and 01:05 apart.
-				String Fecha = M.ToString("HH:mm:ss dd.MM.yyyy");
+				String Fecha = ahora.ToString("HH:mm:ss dd.MM.yyyy");
 					
 				foreach (DataGridViewRow item in listaDispositivos.Rows)
 				{
@@ -94,8 +94,8 @@ namespace Servicio_IntegracionMatrix
 		{
 			lock(this)
 			{
-				DateTime M = DateTime.Now;
-				String Fecha = M.ToString("HH:mm dd.MM.yyyy");
+				DateTime ahora = DateTime.Now;
+				String Fecha = ahora.ToString("HH:mm dd.MM.yyyy");
 			
 				// Drops the oldest rows until one slot is free, so after the add the log holds at
 				// most _NumMaximoSucesos rows (100 gives rows 0..99).
