@@ -318,41 +318,41 @@ namespace Servicio_IntegracionConsola
             else if (mRecibido is Mensajes.MensajeRecibidoAtenderAlarma)
             {
                 Alarma alarma = _ListaAlarmas.Contenido.FirstOrDefault(x=>x.Identificador == (mRecibido as Mensajes.MensajeRecibidoAtenderAlarma).IDAlarma);
-                ConsolaEnfermera consola2 = _ListaConsolas.BuscaConsolaPorIP(direccionIP);
+                ConsolaEnfermera consolaEmisora = _ListaConsolas.BuscaConsolaPorIP(direccionIP);
                 if (alarma == null)
                 {
-                    GetAlarmas(consola2);
+                    GetAlarmas(consolaEmisora);
                     return;
                 }
                 if (alarma.IdEstado == 1)
                 {
-                    SolicitarRealizarAccionAlarma(alarma, consola2.IdRecurso, SBA_TipoAccion.EnumTipoSistema.ATENDIDA, consola2.IdTrabajador, alarma.IDCliente, 0, "");
+                    SolicitarRealizarAccionAlarma(alarma, consolaEmisora.IdRecurso, SBA_TipoAccion.EnumTipoSistema.ATENDIDA, consolaEmisora.IdTrabajador, alarma.IDCliente, 0, "");
                 }
                 else
                 {
-                    SolicitarRealizarAccionAlarma(alarma, consola2.IdRecurso, SBA_TipoAccion.EnumTipoSistema.PARADA, consola2.IdTrabajador, alarma.IDCliente, 0, "");
+                    SolicitarRealizarAccionAlarma(alarma, consolaEmisora.IdRecurso, SBA_TipoAccion.EnumTipoSistema.PARADA, consolaEmisora.IdTrabajador, alarma.IDCliente, 0, "");
                 }
                 
             }
             else if (mRecibido is Mensajes.MensajeRecibidoCodificarAlarma)
             {
-                ConsolaEnfermera consola2 = _ListaConsolas.BuscaConsolaPorIP(direccionIP);
+                ConsolaEnfermera consolaEmisora = _ListaConsolas.BuscaConsolaPorIP(direccionIP);
                 try
                 {
                     Alarma alarma = _ListaAlarmas.Contenido.FirstOrDefault(x=>x.Identificador == (mRecibido as Mensajes.MensajeRecibidoCodificarAlarma).IDAlarma);
                     if (alarma == null)
                     {
-                        GetAlarmas(consola2);
+                        GetAlarmas(consolaEmisora);
                     }
 
-                    SolicitarRealizarAccionAlarma(alarma, consola2.IdRecurso, SBA_TipoAccion.EnumTipoSistema.FINALIZADA, consola2.IdTrabajador,
+                    SolicitarRealizarAccionAlarma(alarma, consolaEmisora.IdRecurso, SBA_TipoAccion.EnumTipoSistema.FINALIZADA, consolaEmisora.IdTrabajador,
                         (mRecibido as Mensajes.MensajeRecibidoCodificarAlarma).IDCliente,
                         (mRecibido as Mensajes.MensajeRecibidoCodificarAlarma).IDMotivo,
                         (mRecibido as Mensajes.MensajeRecibidoCodificarAlarma).Observaciones);
                 }
                 catch
                 {
-                    GetAlarmas(consola2);
+                    GetAlarmas(consolaEmisora);
                 }
             }
             else if (mRecibido is Mensajes.MensajeRecibidoInfoCodificacion)
@@ -621,14 +621,14 @@ namespace Servicio_IntegracionConsola
             {
                 return new List<CLI_Cliente>();
             }
-            List<VPLA_ClienteZona> l = bd.VPLA_ClienteZonas.Where(x => (x.IDZona == bdZonaHabitacion.ID) || (bd.PLA_LeerZonasHijas(bdZonaHabitacion.ID).Where(w=>w.IDZona == x.IDZona).Count() != 0)).ToList();
-            return bd.CLI_Clientes.Where(x => l.Select(c => c.IDCliente).Contains(x.IDPersona)).ToList();
+            List<VPLA_ClienteZona> clientesZona = bd.VPLA_ClienteZonas.Where(x => (x.IDZona == bdZonaHabitacion.ID) || (bd.PLA_LeerZonasHijas(bdZonaHabitacion.ID).Where(w=>w.IDZona == x.IDZona).Count() != 0)).ToList();
+            return bd.CLI_Clientes.Where(x => clientesZona.Select(c => c.IDCliente).Contains(x.IDPersona)).ToList();
         }
 
         private List<CLI_Cliente> ListaClientes(BDDataContext bd)
         {
-            List<VPLA_ClienteZona> l = bd.VPLA_ClienteZonas.ToList();
-            return bd.CLI_Clientes.Where(x => l.Select(c => c.IDCliente).Contains(x.IDPersona)).ToList();
+            List<VPLA_ClienteZona> clientesZona = bd.VPLA_ClienteZonas.ToList();
+            return bd.CLI_Clientes.Where(x => clientesZona.Select(c => c.IDCliente).Contains(x.IDPersona)).ToList();
         }
 
         public void EmisionMensaje(string direccionIP, string mensaje)
