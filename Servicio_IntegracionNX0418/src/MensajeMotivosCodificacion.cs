@@ -29,11 +29,11 @@ namespace Servicio_IntegracionNX0418
                         motivosAlarma = new MotivosAlarma();
                     }
 
-                    MotivosAlarma.Motivo motivo1 = new MotivosAlarma.Motivo();
-                    motivo1.ID = motivo;
-                    motivo1.Texto = _MotivosAlarmas[motivo];
-                    motivo1.Tipo = 1;
-                    motivosAlarma.ListaMotivos.Add(motivo1);
+                    MotivosAlarma.Motivo entradaMotivo = new MotivosAlarma.Motivo();
+                    entradaMotivo.ID = motivo;
+                    entradaMotivo.Texto = _MotivosAlarmas[motivo];
+                    entradaMotivo.Tipo = 1;
+                    motivosAlarma.ListaMotivos.Add(entradaMotivo);
                 }
                 // The part being filled is carried over from the alarm loop, so one part may hold
                 // both kinds; 15 alarm and 10 task reasons give a part of 20 and a part of 5.
@@ -45,11 +45,11 @@ namespace Servicio_IntegracionNX0418
                         lista.Add(motivosAlarma);
                         motivosAlarma = new MotivosAlarma();
                     }
-                    MotivosAlarma.Motivo motivo1 = new MotivosAlarma.Motivo();
-                    motivo1.ID = motivo;
-                    motivo1.Texto = _MotivosTareas[motivo];
-                    motivo1.Tipo = 2;
-                    motivosAlarma.ListaMotivos.Add(motivo1);
+                    MotivosAlarma.Motivo entradaMotivo = new MotivosAlarma.Motivo();
+                    entradaMotivo.ID = motivo;
+                    entradaMotivo.Texto = _MotivosTareas[motivo];
+                    entradaMotivo.Tipo = 2;
+                    motivosAlarma.ListaMotivos.Add(entradaMotivo);
                 }
                 // Only the last part has FinTransmision = 1, and one part is sent even when both
                 // dictionaries are empty.
