@@ -192,31 +192,31 @@ namespace Servicio_IntegracionNX1071
             }
             else if (evento is PAComun.Clases.PAEvento_RecursoModificado)
             {
-                PAComun.Clases.PAEvento_RecursoModificado tmp = evento as PAComun.Clases.PAEvento_RecursoModificado;
+                PAComun.Clases.PAEvento_RecursoModificado evt = evento as PAComun.Clases.PAEvento_RecursoModificado;
 
-                if (tmp.AccionRealizada != PAComun.Clases.PAEvento_RecursoModificado.TipoAccion.Actualizado)
+                if (evt.AccionRealizada != PAComun.Clases.PAEvento_RecursoModificado.TipoAccion.Actualizado)
                     return;
 
-                if (Enum.IsDefined(typeof(Consolas.Dominio.Enum.TipoConsolasPermitidas), (int)tmp.IDTipoRecurso))
+                if (Enum.IsDefined(typeof(Consolas.Dominio.Enum.TipoConsolasPermitidas), (int)evt.IDTipoRecurso))
                 {
                     LogEventos.MensajeInformacion("", "", "Recibida notificación de cambios en la configuración de una consola", "0x000969");
 
                     Consolas.Aplicacion.UseCases.UseCaseConsolesModified uc = new Consolas.Aplicacion.UseCases.UseCaseConsolesModified(this);
                     uc.DoAction();
                 }
-                else if (Enum.IsDefined(typeof(Terminales.Dominio.Enum.TiposTerminalPermitidos), (int)tmp.IDTipoRecurso))
+                else if (Enum.IsDefined(typeof(Terminales.Dominio.Enum.TiposTerminalPermitidos), (int)evt.IDTipoRecurso))
                 {
-                    if (tmp.ConfiguracionModificada)
+                    if (evt.ConfiguracionModificada)
                     {
                         LogEventos.MensajeInformacion("", "", "Recibida notificación de cambios en la configuración de un terminal", "0x020969");
 
                         Terminales.Aplicacion.UseCases.UseCaseTerminalConfigModified uc = new Terminales.Aplicacion.UseCases.UseCaseTerminalConfigModified(this._RepoTerminales, this._RepoConsolas, _LogEventos);
-                        uc.DoAction(tmp.IDRecurso);
+                        uc.DoAction(evt.IDRecurso);
                     }
                 }
-                else if (Enum.IsDefined(typeof(Empleados.Aplicacion.Enum.TiposTarjeta), (int)tmp.IDTipoRecurso))
+                else if (Enum.IsDefined(typeof(Empleados.Aplicacion.Enum.TiposTarjeta), (int)evt.IDTipoRecurso))
                 {
-                    if (tmp.ConfiguracionModificada)
+                    if (evt.ConfiguracionModificada)
                     {
                         LogEventos.MensajeInformacion("", "", "Recibida notificación de cambios en las tarjetas de los trabajadores", "0x0F0969");
 
@@ -234,11 +234,11 @@ namespace Servicio_IntegracionNX1071
             }
             else if (evento is PAComun.Clases.Areas.NewSistemaCodificaciones.Eventos.PAEvento_CambioInformacionCliente)
             {
-                PAComun.Clases.Areas.NewSistemaCodificaciones.Eventos.PAEvento_CambioInformacionCliente tmp = evento as PAComun.Clases.Areas.NewSistemaCodificaciones.Eventos.PAEvento_CambioInformacionCliente;
-                LogEventos.MensajeInformacion("", "", String.Format("Recibida notificación de cambio en la información del paciente con ID {0} ", tmp.IDCliente), "0x0009AA");
+                PAComun.Clases.Areas.NewSistemaCodificaciones.Eventos.PAEvento_CambioInformacionCliente evt = evento as PAComun.Clases.Areas.NewSistemaCodificaciones.Eventos.PAEvento_CambioInformacionCliente;
+                LogEventos.MensajeInformacion("", "", String.Format("Recibida notificación de cambio en la información del paciente con ID {0} ", evt.IDCliente), "0x0009AA");
 
                 Pacientes.Aplicacion.UseCases.UseCasePacienteInfoModified uc = new Pacientes.Aplicacion.UseCases.UseCasePacienteInfoModified(this);
-                uc.DoAction(tmp.IDCliente);
+                uc.DoAction(evt.IDCliente);
             }
             else if (evento is PAComun.Clases.Areas.NewSistemaCodificaciones.Eventos.PAEvento_TrabajadoresModificados)
             {
@@ -249,19 +249,19 @@ namespace Servicio_IntegracionNX1071
             }
             else if (evento is PAComun.Clases.Areas.NewSistemaCodificaciones.Eventos.PAEvento_CambioInformacionTrabajador)
             {
-                PAComun.Clases.Areas.NewSistemaCodificaciones.Eventos.PAEvento_CambioInformacionTrabajador tmp = evento as PAComun.Clases.Areas.NewSistemaCodificaciones.Eventos.PAEvento_CambioInformacionTrabajador;
-                LogEventos.MensajeInformacion("", "", "Recibida notificación de cambios en la información del trabajador " + tmp.Nombre, "0x0D0969");
+                PAComun.Clases.Areas.NewSistemaCodificaciones.Eventos.PAEvento_CambioInformacionTrabajador evt = evento as PAComun.Clases.Areas.NewSistemaCodificaciones.Eventos.PAEvento_CambioInformacionTrabajador;
+                LogEventos.MensajeInformacion("", "", "Recibida notificación de cambios en la información del trabajador " + evt.Nombre, "0x0D0969");
 
                 Empleados.Aplicacion.UseCases.UseCaseAllEmpleadosModified uc = new Empleados.Aplicacion.UseCases.UseCaseAllEmpleadosModified(this);
                 uc.DoAction();
             }
             else if (evento is PAComun.Clases.PAEvento_RecursoAsignado)
             {
-                PAComun.Clases.PAEvento_RecursoAsignado tmp = evento as PAComun.Clases.PAEvento_RecursoAsignado;
-                if (Enum.IsDefined(typeof(Empleados.Aplicacion.Enum.TiposTarjeta), tmp.IDTipoRecurso))
+                PAComun.Clases.PAEvento_RecursoAsignado evt = evento as PAComun.Clases.PAEvento_RecursoAsignado;
+                if (Enum.IsDefined(typeof(Empleados.Aplicacion.Enum.TiposTarjeta), evt.IDTipoRecurso))
                 {
-                    int? idEmpleado = tmp.IDPersonaActual;
-                    if (!idEmpleado.HasValue) idEmpleado = tmp.IDPersonaAnterior;
+                    int? idEmpleado = evt.IDPersonaActual;
+                    if (!idEmpleado.HasValue) idEmpleado = evt.IDPersonaAnterior;
 
                     LogEventos.MensajeInformacion("", "", "Recibida notificación de cambios en la asignación de las tarjetas de los trabajadores", "0x0F0969");
 
@@ -271,18 +271,18 @@ namespace Servicio_IntegracionNX1071
             }
             else if (evento is PAComun.Clases.PGEvento_PinModificado)
             {
-                PAComun.Clases.PGEvento_PinModificado tmp = evento as PAComun.Clases.PGEvento_PinModificado;
+                PAComun.Clases.PGEvento_PinModificado evt = evento as PAComun.Clases.PGEvento_PinModificado;
 
                 LogEventos.MensajeInformacion("", "", "Recibida notificación de cambios en el PIN de un trabajador", "0x040969");
 
-                Empleados.Aplicacion.UseCases.UseCaseEmpleadoAccessInfoModified uc = new Empleados.Aplicacion.UseCases.UseCaseEmpleadoAccessInfoModified(this, tmp.IDTrabajador);
+                Empleados.Aplicacion.UseCases.UseCaseEmpleadoAccessInfoModified uc = new Empleados.Aplicacion.UseCases.UseCaseEmpleadoAccessInfoModified(this, evt.IDTrabajador);
                 uc.DoAction();
             }
             else if (evento is PAComun.Clases.PAEvento_NotificacionCambio)
             {
-                PAComun.Clases.PAEvento_NotificacionCambio tmp = evento as PAComun.Clases.PAEvento_NotificacionCambio;
+                PAComun.Clases.PAEvento_NotificacionCambio evt = evento as PAComun.Clases.PAEvento_NotificacionCambio;
 
-                if (tmp.Tipo == PAComun.Clases.PAEvento_NotificacionCambio.TipoNotificacion.RestriccionesSoloLectura)
+                if (evt.Tipo == PAComun.Clases.PAEvento_NotificacionCambio.TipoNotificacion.RestriccionesSoloLectura)
                 {
                     LogEventos.MensajeInformacion("", "", "Recibida notificación de cambios en los permisos de acceso a la consola", "0x000968");
 
@@ -294,39 +294,39 @@ namespace Servicio_IntegracionNX1071
                         LogEventos.MensajeError("", "", "Error actualizando la lista de permisos de los tipos de trabajador", "0x000670");
                     }
                 }
-                else if (tmp.Tipo == PAComun.Clases.PAEvento_NotificacionCambio.TipoNotificacion.ConfigModificadaTipoMotivo)
+                else if (evt.Tipo == PAComun.Clases.PAEvento_NotificacionCambio.TipoNotificacion.ConfigModificadaTipoMotivo)
                 {
                     LogEventos.MensajeInformacion("", "", "Recibida notificación de cambios en la lista de motivos", "0x000967");
 
                     MotivosCodificacion.Aplicacion.UseCases.UseCaseMotivosModified uc = new MotivosCodificacion.Aplicacion.UseCases.UseCaseMotivosModified(this);
                     uc.DoAction();
                 }
-                else if (tmp.Tipo == PAComun.Clases.PAEvento_NotificacionCambio.TipoNotificacion.Imagenes)
+                else if (evt.Tipo == PAComun.Clases.PAEvento_NotificacionCambio.TipoNotificacion.Imagenes)
                 {
                     LogEventos.MensajeInformacion("", "", "Recibida notificación de cambios en las imágenes del sistema", "0x000AA7");
 
                     global::Servicio_IntegracionNX1071.Imagenes.Aplicacion.UseCases.UseCaseSystemImagesModified uc = new global::Servicio_IntegracionNX1071.Imagenes.Aplicacion.UseCases.UseCaseSystemImagesModified(this);
                     uc.DoAction();
                 }
-                else if (tmp.Tipo == PAComun.Clases.PAEvento_NotificacionCambio.TipoNotificacion.ConfigModificadaReglasAlarma)
+                else if (evt.Tipo == PAComun.Clases.PAEvento_NotificacionCambio.TipoNotificacion.ConfigModificadaReglasAlarma)
                 {
                     LogEventos.MensajeInformacion("", "", "Recibida notificación de cambios en las reglas de alarma", "0x000AB1");
 
                     Consolas.Aplicacion.UseCases.UseCaseAlarmRulesModified uc = new Consolas.Aplicacion.UseCases.UseCaseAlarmRulesModified(this);
                     uc.DoAction();
                 }
-                else if (tmp.Tipo == PAComun.Clases.PAEvento_NotificacionCambio.TipoNotificacion.ConfigModificadaZonas)
+                else if (evt.Tipo == PAComun.Clases.PAEvento_NotificacionCambio.TipoNotificacion.ConfigModificadaZonas)
                 {
                     LogEventos.MensajeInformacion("", "", "Recibida notificación de cambios en el árbol de zonas", "0x000AB2");
 
-                    if (tmp.RecursosModificados.Any(x => Enum.IsDefined(typeof(Consolas.Dominio.Enum.TipoConsolasPermitidas), x.IDTipoRecurso)))
+                    if (evt.RecursosModificados.Any(x => Enum.IsDefined(typeof(Consolas.Dominio.Enum.TipoConsolasPermitidas), x.IDTipoRecurso)))
                     {
                         LogEventos.MensajeDebug("", "", "Detectadas modificaciones en alguna consola. Recargando toda la configuración", "0x000AB2");
 
                         Consolas.Aplicacion.UseCases.UseCaseConsolesModified uc = new Consolas.Aplicacion.UseCases.UseCaseConsolesModified(this);
                         uc.DoAction();
                     }
-                    else if (tmp.RecursosModificados.Any(x => Enum.IsDefined(typeof(Terminales.Dominio.Enum.TiposTerminalPermitidos), x.IDTipoRecurso)))
+                    else if (evt.RecursosModificados.Any(x => Enum.IsDefined(typeof(Terminales.Dominio.Enum.TiposTerminalPermitidos), x.IDTipoRecurso)))
                     {
                         LogEventos.MensajeDebug("", "", "Detectadas modificaciones en terminales. Recargando la configuración de los terminales", "0x000AB2");
 
@@ -344,19 +344,19 @@ namespace Servicio_IntegracionNX1071
             {
                 try
                 {
-                    PAComun.Clases.Areas.SistemaAvisos.Eventos.SAEvento_DisparoAvisoFinalizado tmp = evento as PAComun.Clases.Areas.SistemaAvisos.Eventos.SAEvento_DisparoAvisoFinalizado;
-                    if (tmp.Aviso.IDTipoAviso == 3)
+                    PAComun.Clases.Areas.SistemaAvisos.Eventos.SAEvento_DisparoAvisoFinalizado evt = evento as PAComun.Clases.Areas.SistemaAvisos.Eventos.SAEvento_DisparoAvisoFinalizado;
+                    if (evt.Aviso.IDTipoAviso == 3)
                     {
                         LogEventos.MensajeDebug("", "", "Recibida notificación alarma finalizada", "0x000977");
 
-                        Avisos.Aplicacion.UseCases.UseCaseAlarmCodified uc = new Avisos.Aplicacion.UseCases.UseCaseAlarmCodified(this, tmp.DisparoAviso.IDDisparoAviso);
+                        Avisos.Aplicacion.UseCases.UseCaseAlarmCodified uc = new Avisos.Aplicacion.UseCases.UseCaseAlarmCodified(this, evt.DisparoAviso.IDDisparoAviso);
                         uc.DoAction();
                     }
-                    else if (tmp.Aviso.IDTipoAviso == 2)
+                    else if (evt.Aviso.IDTipoAviso == 2)
                     {
                         LogEventos.MensajeDebug("", "", "Recibida notificación de tarea finalizada", "0x001977");
 
-                        Avisos.Aplicacion.UseCases.UseCaseTaskCodified uc = new Avisos.Aplicacion.UseCases.UseCaseTaskCodified(this, tmp.DisparoAviso.IDDisparoAviso);
+                        Avisos.Aplicacion.UseCases.UseCaseTaskCodified uc = new Avisos.Aplicacion.UseCases.UseCaseTaskCodified(this, evt.DisparoAviso.IDDisparoAviso);
                         uc.DoAction();
                     }
                 }
@@ -367,13 +367,13 @@ namespace Servicio_IntegracionNX1071
             }
             else if (evento is PAComun.SistemaAvisos.SAEvento_NuevaAccionPendiente)
             {
-                PAComun.SistemaAvisos.SAEvento_NuevaAccionPendiente tmp = (PAComun.SistemaAvisos.SAEvento_NuevaAccionPendiente)evento;
-                this.ProcesarEvento_NuevaAccionPendiente(tmp);
+                PAComun.SistemaAvisos.SAEvento_NuevaAccionPendiente evt = (PAComun.SistemaAvisos.SAEvento_NuevaAccionPendiente)evento;
+                this.ProcesarEvento_NuevaAccionPendiente(evt);
             }
             else if (evento is PAComun.SistemaAvisos.SAEvento_InformacionAccionesPendientes)
             {
-                PAComun.SistemaAvisos.SAEvento_InformacionAccionesPendientes tmp = evento as PAComun.SistemaAvisos.SAEvento_InformacionAccionesPendientes;
-                foreach (PAComun.SistemaAvisos.SAEvento_NuevaAccionPendiente evt in tmp.ListaEventosAccionPendientes)
+                PAComun.SistemaAvisos.SAEvento_InformacionAccionesPendientes informacionAcciones = evento as PAComun.SistemaAvisos.SAEvento_InformacionAccionesPendientes;
+                foreach (PAComun.SistemaAvisos.SAEvento_NuevaAccionPendiente evt in informacionAcciones.ListaEventosAccionPendientes)
                 {
                     this.ProcesarEvento_NuevaAccionPendiente(evt);
                 }

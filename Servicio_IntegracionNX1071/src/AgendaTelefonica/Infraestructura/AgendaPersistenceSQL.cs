@@ -38,11 +38,11 @@ namespace Servicio_IntegracionNX1071.AgendaTelefonica.Infraestructura
                     // must match the enum values.
                     var mascaraPermisos = CrearMascaraPermisosPorTipoTrabajador((EnumTipoSistema)tipo.ID);
 
-                    var agendaSpecit = PAAgendaTipoTrabajador.DeBD(ctx, tipo);
+                    var agendaTipoTrabajador = PAAgendaTipoTrabajador.DeBD(ctx, tipo);
 
                     // Only visible numbers of each staff-type agenda are included; a number shared
                     // by several types appears once per type.
-                    foreach (var tel in agendaSpecit.ListaTelefonos.Where(x => x.Visible))
+                    foreach (var tel in agendaTipoTrabajador.ListaTelefonos.Where(x => x.Visible))
                     {
                         var telefonoBD = CrearTelefono(tel);
                         telefonoBD.MascaraTiposPersonal = mascaraPermisos;
