@@ -197,14 +197,14 @@ namespace Servicio_IntegracionNX1071
                 if (evt.AccionRealizada != PAComun.Clases.PAEvento_RecursoModificado.TipoAccion.Actualizado)
                     return;
 
-                if (Enum.IsDefined(typeof(Consolas.Dominio.Enum.TipoConsolasPermitidas), (int)evt.IDTipoRecurso))
+                if (Enum.IsDefined(typeof(Consolas.Dominio.Enum.TipoConsolasPermitidas), evt.IDTipoRecurso))
                 {
                     LogEventos.MensajeInformacion("", "", "Recibida notificación de cambios en la configuración de una consola", "0x000969");
 
                     Consolas.Aplicacion.UseCases.UseCaseConsolesModified uc = new Consolas.Aplicacion.UseCases.UseCaseConsolesModified(this);
                     uc.DoAction();
                 }
-                else if (Enum.IsDefined(typeof(Terminales.Dominio.Enum.TiposTerminalPermitidos), (int)evt.IDTipoRecurso))
+                else if (Enum.IsDefined(typeof(Terminales.Dominio.Enum.TiposTerminalPermitidos), evt.IDTipoRecurso))
                 {
                     if (evt.ConfiguracionModificada)
                     {
@@ -214,7 +214,7 @@ namespace Servicio_IntegracionNX1071
                         uc.DoAction(evt.IDRecurso);
                     }
                 }
-                else if (Enum.IsDefined(typeof(Empleados.Aplicacion.Enum.TiposTarjeta), (int)evt.IDTipoRecurso))
+                else if (Enum.IsDefined(typeof(Empleados.Aplicacion.Enum.TiposTarjeta), evt.IDTipoRecurso))
                 {
                     if (evt.ConfiguracionModificada)
                     {

@@ -26,8 +26,7 @@ namespace Servicio_IntegracionNX1071.Imagenes.Dominio
         {
             if (Buffer == null)
                 return "";
-            byte[] array = hash.GetHash(Buffer);
-            return array.ByteArrayToString();
+            return hash.GetHash(Buffer).ByteArrayToString();
         }
 
         /// <summary>
