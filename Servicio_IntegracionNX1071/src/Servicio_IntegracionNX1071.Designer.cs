@@ -345,14 +345,14 @@ namespace Servicio_IntegracionNX1071
                 try
                 {
                     PAComun.Clases.Areas.SistemaAvisos.Eventos.SAEvento_DisparoAvisoFinalizado evt = evento as PAComun.Clases.Areas.SistemaAvisos.Eventos.SAEvento_DisparoAvisoFinalizado;
-                    if (evt.Aviso.IDTipoAviso == 3)
+                    if (evt.Aviso.IDTipoAviso == (int)PAComun.SistemaAvisos.SAEnumTipoAviso.SAABuscar)
                     {
                         LogEventos.MensajeDebug("", "", "Recibida notificación alarma finalizada", "0x000977");
 
                         Avisos.Aplicacion.UseCases.UseCaseAlarmCodified uc = new Avisos.Aplicacion.UseCases.UseCaseAlarmCodified(this, evt.DisparoAviso.IDDisparoAviso);
                         uc.DoAction();
                     }
-                    else if (evt.Aviso.IDTipoAviso == 2)
+                    else if (evt.Aviso.IDTipoAviso == (int)PAComun.SistemaAvisos.SAEnumTipoAviso.SAATareasPersonal)
                     {
                         LogEventos.MensajeDebug("", "", "Recibida notificación de tarea finalizada", "0x001977");
 
@@ -572,9 +572,9 @@ namespace Servicio_IntegracionNX1071
             if (ev.Aviso.IDZona.HasValue == false)
                 return;
 
-            if (ev.Aviso.IDTipoAviso == 3)
+            if (ev.Aviso.IDTipoAviso == (int)PAComun.SistemaAvisos.SAEnumTipoAviso.SAABuscar)
             {
-                if (ev.AccionPendiente.IDTipoAccion != 5)
+                if (ev.AccionPendiente.IDTipoAccion != (int)PAComun.SistemaAvisos.SAEnumTipoAccionAviso.SAADestinoPaciente)
                 {
                     return;
                 }
@@ -598,9 +598,9 @@ namespace Servicio_IntegracionNX1071
                 }
             }
 
-            if (ev.Aviso.IDTipoAviso == 2)
+            if (ev.Aviso.IDTipoAviso == (int)PAComun.SistemaAvisos.SAEnumTipoAviso.SAATareasPersonal)
             {
-                if (ev.AccionPendiente.IDTipoAccion != 2)
+                if (ev.AccionPendiente.IDTipoAccion != (int)PAComun.SistemaAvisos.SAEnumTipoAccionAviso.SAATareaPersonal)
                 {
                     return;
                 }
