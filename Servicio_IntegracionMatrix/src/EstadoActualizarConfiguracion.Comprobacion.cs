@@ -171,8 +171,8 @@ namespace Servicio_IntegracionMatrix
                                         // second ON and 0 seconds OFF. These are the same defaults
                                         // used everywhere an access point feeds the pulse check.
                                         NumeroPulsos = pa.NumeroCiclos ?? 1;
-                                        DuracionPulsoOFF = (double)(pa.DuracionPulsoOFF ?? 0);
-                                        DuracionPulsoON = (double)(pa.DuracionPulsoON ?? 1);
+                                        DuracionPulsoOFF = pa.DuracionPulsoOFF ?? 0;
+                                        DuracionPulsoON = pa.DuracionPulsoON ?? 1;
                                         CalendarioApertura = pa.CalendarioApertura ?? 0;
                                     }
                                 }
@@ -226,8 +226,8 @@ namespace Servicio_IntegracionMatrix
                                         NumSerieModuloESLectorCodigoSecundario = pa2.NSerieModuloES;
                                         numSalidaModuloCASecundario = Convert.ToInt32(pa2.SalidaModuloES.Value) + 1;
                                         NumeroPulsosSecundario = pa2.NumeroCiclos ?? 1;
-                                        DuracionPulsoOFFSecundario = (double)(pa2.DuracionPulsoOFF ?? 0);
-                                        DuracionPulsoONSecundario = (double)(pa2.DuracionPulsoON ?? 1);
+                                        DuracionPulsoOFFSecundario = pa2.DuracionPulsoOFF ?? 0;
+                                        DuracionPulsoONSecundario = pa2.DuracionPulsoON ?? 1;
                                         CalendarioAperturaSecundario = pa2.CalendarioApertura ?? 0;  // de momento para ese punto de acceso no cal. de liobre
                                     }
                                 }
@@ -307,8 +307,8 @@ namespace Servicio_IntegracionMatrix
                                     telefono = pa2.NSerieModuloES;
                                     numSalidaModuloCA = Convert.ToInt32(pa2.SalidaModuloES.Value) + 1;
                                     NumeroPulsos = pa2.NumeroCiclos ?? 1;
-                                    DuracionPulsoOFF = (double)(pa2.DuracionPulsoOFF ?? 0);
-                                    DuracionPulsoON = (double)(pa2.DuracionPulsoON ?? 1);
+                                    DuracionPulsoOFF = pa2.DuracionPulsoOFF ?? 0;
+                                    DuracionPulsoON = pa2.DuracionPulsoON ?? 1;
                                     CalendarioApertura = pa2.CalendarioApertura ?? 0;
                                     pa = pa2;
                                 }
@@ -368,8 +368,8 @@ namespace Servicio_IntegracionMatrix
                                     telefono = pa2.NSerieModuloES;
                                     numSalidaModuloCA = Convert.ToInt32(pa2.SalidaModuloES.Value) + 1;
                                     NumeroPulsos = pa2.NumeroCiclos ?? 1;
-                                    DuracionPulsoOFF = (double)(pa2.DuracionPulsoOFF ?? 0);
-                                    DuracionPulsoON = (double)(pa2.DuracionPulsoON ?? 1);
+                                    DuracionPulsoOFF = pa2.DuracionPulsoOFF ?? 0;
+                                    DuracionPulsoON = pa2.DuracionPulsoON ?? 1;
                                     CalendarioApertura = pa2.CalendarioApertura ?? 0;
                                     pa = pa2;
                                 }
@@ -392,8 +392,8 @@ namespace Servicio_IntegracionMatrix
                                         telefono = pa.NSerieModuloES;
                                         numSalidaModuloCA = Convert.ToInt32(pa.SalidaModuloES.Value) + 1;
                                         NumeroPulsos = pa.NumeroCiclos ?? 1;
-                                        DuracionPulsoOFF = (double)(pa.DuracionPulsoOFF ?? 0);
-                                        DuracionPulsoON = (double)(pa.DuracionPulsoON ?? 1);
+                                        DuracionPulsoOFF = pa.DuracionPulsoOFF ?? 0;
+                                        DuracionPulsoON = pa.DuracionPulsoON ?? 1;
                                         CalendarioApertura = pa.CalendarioApertura ?? 0;
                                     }
                                 }
@@ -474,8 +474,8 @@ namespace Servicio_IntegracionMatrix
                                         telefono = pa.NSerieModuloES;
                                         numSalidaModuloCA = Convert.ToInt32(pa.SalidaModuloES.Value) + 1;
                                         NumeroPulsos = pa.NumeroCiclos ?? 1;
-                                        DuracionPulsoOFF = (double)(pa.DuracionPulsoOFF ?? 0);
-                                        DuracionPulsoON = (double)(pa.DuracionPulsoON ?? 1);
+                                        DuracionPulsoOFF = pa.DuracionPulsoOFF ?? 0;
+                                        DuracionPulsoON = pa.DuracionPulsoON ?? 1;
                                         CalendarioApertura = pa.CalendarioApertura ?? 0;
                                     }
                                 }
@@ -566,8 +566,8 @@ namespace Servicio_IntegracionMatrix
                                         telefono = pa.NSerieModuloES;
                                         numSalidaModuloCA = Convert.ToInt32(pa.SalidaModuloES.Value) + 1;
                                         NumeroPulsos = pa.NumeroCiclos ?? 1;
-                                        DuracionPulsoOFF = (double)(pa.DuracionPulsoOFF ?? 0);
-                                        DuracionPulsoON = (double)(pa.DuracionPulsoON ?? 1);
+                                        DuracionPulsoOFF = pa.DuracionPulsoOFF ?? 0;
+                                        DuracionPulsoON = pa.DuracionPulsoON ?? 1;
                                         CalendarioApertura = pa.CalendarioApertura ?? 0;
                                     }
                                 }
@@ -632,8 +632,8 @@ namespace Servicio_IntegracionMatrix
                                         telefono = pa.NSerieModuloES;
                                         numSalidaModuloCA = Convert.ToInt32(pa.SalidaModuloES.Value) + 1;
                                         NumeroPulsos = pa.NumeroCiclos ?? 1;
-                                        DuracionPulsoOFF = (double)(pa.DuracionPulsoOFF ?? 0);
-                                        DuracionPulsoON = (double)(pa.DuracionPulsoON ?? 1);
+                                        DuracionPulsoOFF = pa.DuracionPulsoOFF ?? 0;
+                                        DuracionPulsoON = pa.DuracionPulsoON ?? 1;
                                         CalendarioApertura = pa.CalendarioApertura ?? 0;
                                     }
                                 }
@@ -689,8 +689,8 @@ namespace Servicio_IntegracionMatrix
                                     telefono = pa.NSerieModuloES;
                                     numSalidaModuloCA = Convert.ToInt32(pa.SalidaModuloES.Value) + 1;
                                     NumeroPulsos = pa.NumeroCiclos ?? 1;
-                                    DuracionPulsoOFF = (double)(pa.DuracionPulsoOFF ?? 0);
-                                    DuracionPulsoON = (double)(pa.DuracionPulsoON ?? 1);
+                                    DuracionPulsoOFF = pa.DuracionPulsoOFF ?? 0;
+                                    DuracionPulsoON = pa.DuracionPulsoON ?? 1;
                                     CalendarioApertura = pa.CalendarioApertura ?? 0;
                                 }
                             }
@@ -745,8 +745,8 @@ namespace Servicio_IntegracionMatrix
                                     NumSerieModuloESLectorCodigoSecundario = pa2.NSerieModuloES;
                                     numSalidaModuloCASecundario = Convert.ToInt32(pa2.SalidaModuloES.Value) + 1;
                                     NumeroPulsosSecundario = pa2.NumeroCiclos ?? 1;
-                                    DuracionPulsoOFFSecundario = (double)(pa2.DuracionPulsoOFF ?? 0);
-                                    DuracionPulsoONSecundario = (double)(pa2.DuracionPulsoON ?? 1);
+                                    DuracionPulsoOFFSecundario = pa2.DuracionPulsoOFF ?? 0;
+                                    DuracionPulsoONSecundario = pa2.DuracionPulsoON ?? 1;
                                     CalendarioAperturaSecundario = pa2.CalendarioApertura ?? 0;  // de momento para ese punto de acceso no cal. de liobre
                                 }
                             }
@@ -996,8 +996,8 @@ namespace Servicio_IntegracionMatrix
                                             telefono = pa.NSerieModuloES;
                                             numSalidaModuloCA = Convert.ToInt32(pa.SalidaModuloES.Value) + 1;
                                             NumeroPulsos = pa.NumeroCiclos ?? 1;
-                                            DuracionPulsoOFF = (double)(pa.DuracionPulsoOFF ?? 0);
-                                            DuracionPulsoON = (double)(pa.DuracionPulsoON ?? 1);
+                                            DuracionPulsoOFF = pa.DuracionPulsoOFF ?? 0;
+                                            DuracionPulsoON = pa.DuracionPulsoON ?? 1;
                                             CalendarioApertura = pa.CalendarioApertura ?? 0;
                                         }
                                     }

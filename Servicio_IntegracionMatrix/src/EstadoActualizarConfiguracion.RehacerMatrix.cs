@@ -902,7 +902,7 @@ namespace Servicio_IntegracionMatrix
                                     // The stored output enum is zero-based and the element numbers
                                     // outputs from 1. For example, an enum value of 0 becomes
                                     // output 1. .Value throws if no output is set.
-                                    int SalidaModuloES = ((int)punac.SalidaModuloES.Value + 1);
+                                    int SalidaModuloES = (punac.SalidaModuloES.Value + 1);
                                     int NumeroCiclos = punac.NumeroCiclos == null ? 1 : punac.NumeroCiclos.Value;
                                     double DuracionPulsoON = punac.DuracionPulsoON == null ? 1 : punac.DuracionPulsoON.Value;
                                     double DuracionPulsoOFF = punac.DuracionPulsoOFF == null ? 0 : punac.DuracionPulsoOFF.Value;
@@ -954,7 +954,7 @@ namespace Servicio_IntegracionMatrix
                                     {
                                         PAComun.ConfiguracionRecursosXML.PuntoAcceso punac = (PAComun.ConfiguracionRecursosXML.PuntoAcceso)ExtensionBD.LeerConfiguracion(PuntoAccesoSecundarioRecurso);
                                         string NSerieModuloES = punac.NSerieModuloES;
-                                        int SalidaModuloES = ((int)punac.SalidaModuloES.Value + 1);
+                                        int SalidaModuloES = (punac.SalidaModuloES.Value + 1);
                                         int NumeroCiclos = punac.NumeroCiclos == null ? 1 : punac.NumeroCiclos.Value;
                                         double DuracionPulsoON = punac.DuracionPulsoON == null ? 1 : punac.DuracionPulsoON.Value;
                                         double DuracionPulsoOFF = punac.DuracionPulsoOFF == null ? 0 : punac.DuracionPulsoOFF.Value;
@@ -1263,7 +1263,7 @@ namespace Servicio_IntegracionMatrix
                                         {
                                             PAComun.ConfiguracionRecursosXML.PuntoAcceso punac = punacConfigUCR;
                                             string NSerieModuloES = punac.NSerieModuloES;
-                                            int SalidaModuloES = ((int)punac.SalidaModuloES.Value + 1);
+                                            int SalidaModuloES = (punac.SalidaModuloES.Value + 1);
                                             // Unlike the main reader path, these .Value reads have
                                             // no defaults. A null cycle count or duration throws
                                             // here.
@@ -1387,7 +1387,7 @@ namespace Servicio_IntegracionMatrix
                                             {
                                                 PAComun.ConfiguracionRecursosXML.PuntoAcceso punac = punACNX0380;
                                                 string NSerieModuloES = punac.NSerieModuloES;
-                                                int SalidaModuloES = ((int)punac.SalidaModuloES.Value + 1);
+                                                int SalidaModuloES = (punac.SalidaModuloES.Value + 1);
                                                 int NumeroCiclos = punac.NumeroCiclos.Value;
                                                 double DuracionPulsoON = punac.DuracionPulsoON.Value;
                                                 double DuracionPulsoOFF = punac.DuracionPulsoOFF.Value;
@@ -1460,7 +1460,7 @@ namespace Servicio_IntegracionMatrix
                                         {
                                             PAComun.ConfiguracionRecursosXML.PuntoAcceso punac = punacConfigCodigoPrincipal;
                                             string NSerieModuloES = punac.NSerieModuloES;
-                                            int SalidaModuloES = (int)punac.SalidaModuloES.Value + 1;
+                                            int SalidaModuloES = punac.SalidaModuloES.Value + 1;
                                             int NumeroCiclos = punac.NumeroCiclos.Value;
                                             double DuracionPulsoON = punac.DuracionPulsoON.Value;
                                             double DuracionPulsoOFF = punac.DuracionPulsoOFF.Value;
@@ -1532,7 +1532,7 @@ namespace Servicio_IntegracionMatrix
                                         {
                                             PAComun.ConfiguracionRecursosXML.PuntoAcceso punac = punacConfigCodigoSecundario;
                                             string NSerieModuloES = punac.NSerieModuloES;
-                                            int SalidaModuloES = ((int)punac.SalidaModuloES.Value + 1);
+                                            int SalidaModuloES = (punac.SalidaModuloES.Value + 1);
                                             int NumeroCiclos = punac.NumeroCiclos.Value;
                                             double DuracionPulsoON = punac.DuracionPulsoON.Value;
                                             double DuracionPulsoOFF = punac.DuracionPulsoOFF.Value;
@@ -1656,7 +1656,7 @@ namespace Servicio_IntegracionMatrix
                                             {
                                                 PAComun.ConfiguracionRecursosXML.PuntoAcceso punac = punAC;
                                                 string NSerieModuloES = punac.NSerieModuloES;
-                                                int SalidaModuloES = ((int)punac.SalidaModuloES.Value + 1);
+                                                int SalidaModuloES = (punac.SalidaModuloES.Value + 1);
                                                 int NumeroCiclos = punac.NumeroCiclos.Value;
                                                 double DuracionPulsoON = punac.DuracionPulsoON.Value;
                                                 double DuracionPulsoOFF = punac.DuracionPulsoOFF.Value;
@@ -1741,7 +1741,7 @@ namespace Servicio_IntegracionMatrix
                                         {
                                             PAComun.ConfiguracionRecursosXML.PuntoAcceso punac = punacConfigCodigoPrincipal;
                                             string NSerieModuloES = punac.NSerieModuloES;
-                                            int SalidaModuloES = (int)punac.SalidaModuloES.Value + 1;
+                                            int SalidaModuloES = punac.SalidaModuloES.Value + 1;
                                             int NumeroCiclos = punac.NumeroCiclos.Value;
                                             double DuracionPulsoON = punac.DuracionPulsoON.Value;
                                             double DuracionPulsoOFF = punac.DuracionPulsoOFF.Value;
@@ -1821,7 +1821,7 @@ namespace Servicio_IntegracionMatrix
                                         {
                                             PAComun.ConfiguracionRecursosXML.PuntoAcceso punac = punacConfigCodigoSecundario;
                                             string NSerieModuloES = punac.NSerieModuloES;
-                                            int SalidaModuloES = ((int)punac.SalidaModuloES.Value + 1);
+                                            int SalidaModuloES = (punac.SalidaModuloES.Value + 1);
                                             int NumeroCiclos = punac.NumeroCiclos.Value;
                                             double DuracionPulsoON = punac.DuracionPulsoON.Value;
                                             double DuracionPulsoOFF = punac.DuracionPulsoOFF.Value;
@@ -2072,7 +2072,7 @@ namespace Servicio_IntegracionMatrix
                                             PAComun.ConfiguracionRecursosXML.PuntoAcceso punac = GetPuntoAcceso(idPuntoAccesoAux);
 
                                             string NSerieModuloES = punac.NSerieModuloES;
-                                            int SalidaModuloES = ((int)punac.SalidaModuloES.Value + 1);
+                                            int SalidaModuloES = (punac.SalidaModuloES.Value + 1);
                                             int NumeroCiclos = (int)punac.NumeroCiclos;
                                             double DuracionPulsoON = (double)punac.DuracionPulsoON;
                                             double DuracionPulsoOFF = (double)punac.DuracionPulsoOFF;

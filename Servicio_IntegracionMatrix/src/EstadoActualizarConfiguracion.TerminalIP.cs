@@ -28,7 +28,7 @@ namespace Servicio_IntegracionMatrix
                 return false;
             }
             // Comprobar alarmas de apertura
-            Elemento termArmado = Concentrador.GetAlarmaAccesos(punto.NSerieSensor, ((int?)punto.EntradaSensor ?? 0) + 1);
+            Elemento termArmado = Concentrador.GetAlarmaAccesos(punto.NSerieSensor, (punto.EntradaSensor ?? 0) + 1);
             if (termArmado == null)
             {
                 return true;
@@ -46,7 +46,7 @@ namespace Servicio_IntegracionMatrix
                     // Parameter 1 holds the same 1-based input number that was used in the lookup
                     // above. A mismatch returns straight away.
                     case 1:
-                        error = !SonIguales(((int?)punto.EntradaSensor ?? 0) + 1, parametro.valor);
+                        error = !SonIguales((punto.EntradaSensor ?? 0) + 1, parametro.valor);
                         if (error)
                         {
                             // Parameter 32 is not compared. Parameters not listed here are not
@@ -110,7 +110,7 @@ namespace Servicio_IntegracionMatrix
                         case 28:
                             // MensajePuertaAbierta must have a value whenever the door open call
                             // is enabled. Otherwise .Value throws.
-                            error = !SonIguales((int)punto.MensajePuertaAbierta.Value + offsetmensajePuertaAbierta, parametro.valor);
+                            error = !SonIguales(punto.MensajePuertaAbierta.Value + offsetmensajePuertaAbierta, parametro.valor);
                             break;
                     }
                     if (error)
@@ -144,7 +144,7 @@ namespace Servicio_IntegracionMatrix
                     switch (idParametro)
                     {
                         case 28:
-                            error = !SonIguales((int)punto.MensajeAperturaForzada.Value + offsetmensajeAperturaForzada, parametro.valor);
+                            error = !SonIguales(punto.MensajeAperturaForzada.Value + offsetmensajeAperturaForzada, parametro.valor);
                             break;
                     }
                 }

@@ -499,13 +499,13 @@ namespace Servicio_IntegracionMatrix
             // The sensor input is stored one-based, so a zero-based EntradaSensor of 2 is written
             // as 3, and a missing input is written as 1. The sensor type is stored as true only
             // when the rest state is ACTIVADO_POR_APERTURA.
-            idElementoAlarma = InsertarAlarmaAcceso((string)punto.NSerieSensor, idRecurso,
-                                                     (int)punto.EntradaSensor.GetValueOrDefault() + 1,
+            idElementoAlarma = InsertarAlarmaAcceso(punto.NSerieSensor, idRecurso,
+                                                     punto.EntradaSensor.GetValueOrDefault() + 1,
                                                      generarAccesoPuertaAbierta,
                                                      punto.NumeroSegundosPuertaAbierta ?? 0,
                                                      generarAlarmaAPerturaForzada,
                                                      punto.NumeroSegundosAperturaForzada ?? 0,
-                                                     (int)punto.EstadoReposoSensor == (int)PuntoAcceso.TEstadoEntrada.ACTIVADO_POR_APERTURA,
+                                                     punto.EstadoReposoSensor == PuntoAcceso.TEstadoEntrada.ACTIVADO_POR_APERTURA,
                                                      ref nextIdentificador);
 
             // Forced-entry messages are shifted by 100, so forced-entry message 5 is sent as 105.
@@ -518,13 +518,13 @@ namespace Servicio_IntegracionMatrix
             // .Value throws on null.
             if (generarLlamadaPuertaAbierta)
             {
-                idControlLlamadaAlarmaPuertaAbierta = InsertarControlLlamada((int)punto.MensajePuertaAbierta.Value + deltaMensaje, ref nextIdentificador);
+                idControlLlamadaAlarmaPuertaAbierta = InsertarControlLlamada(punto.MensajePuertaAbierta.Value + deltaMensaje, ref nextIdentificador);
                 InsertarConexion(idElementoAlarma, idControlLlamadaAlarmaPuertaAbierta, 1, 1, ref nextIdentificador);
             }
 
             if (generarLlamadaAPerturaForzada)
             {
-                idControlLlamadaAlarmas = InsertarControlLlamada((int)punto.MensajeAperturaForzada.Value + deltaMensajeAPerturaForzada, ref nextIdentificador);
+                idControlLlamadaAlarmas = InsertarControlLlamada(punto.MensajeAperturaForzada.Value + deltaMensajeAPerturaForzada, ref nextIdentificador);
                 InsertarConexion(idElementoAlarma, idControlLlamadaAlarmas, 2, 1, ref nextIdentificador);
             }
 
@@ -714,7 +714,7 @@ namespace Servicio_IntegracionMatrix
                     // is written as 1. Missing values default to 1 cycle, 1 for the ON pulse, 0
                     // for the OFF pulse and calendar 0. SalidaModuloES.Value throws when the
                     // output is unset.
-                    int idelementoSalida = InsertarPuntoAcceso(puntoAcceso.NSerieModuloES, (int)puntoAcceso.SalidaModuloES.Value + 1, puntoAcceso.NumeroCiclos ?? 1, puntoAcceso.DuracionPulsoON ?? 1d, puntoAcceso.DuracionPulsoOFF ?? 0d, puntoAcceso.CalendarioApertura ?? 0, ref nextIdentificador);
+                    int idelementoSalida = InsertarPuntoAcceso(puntoAcceso.NSerieModuloES, puntoAcceso.SalidaModuloES.Value + 1, puntoAcceso.NumeroCiclos ?? 1, puntoAcceso.DuracionPulsoON ?? 1d, puntoAcceso.DuracionPulsoOFF ?? 0d, puntoAcceso.CalendarioApertura ?? 0, ref nextIdentificador);
                     // The door output is always connected to the alarm element at position 1.
                     InsertarElementosSeguridad(idPuntoAcceso, idelementoSalida, 1, puntoAcceso, ref nextIdentificador);
 
