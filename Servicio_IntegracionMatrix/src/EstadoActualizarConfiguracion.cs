@@ -482,18 +482,18 @@ namespace Servicio_IntegracionMatrix
         {
             int IdponerParamAlarmas = 0;
             int idControlLlamadaAlarmaPuertaAbierta = 0;
-            int idControlLlamadaAlarmas = 0;
+            int idControlLlamadaAperturaForzada = 0;
 
             //Insertar elemento que comprueba las entradas digitales
             int idElementoAlarma = 0;
 
-            bool generarAccesoPuertaAbierta = punto.GenerarAlarmaPuertaAbierta == true;
+            bool generarAlarmaPuertaAbierta = punto.GenerarAlarmaPuertaAbierta == true;
             bool generarAlarmaAPerturaForzada = punto.GenerarAlarmaAperturaForzada == true;
 
             bool generarLlamadaPuertaAbierta = punto.GenerarLlamadaPuertaAbierta == true;
             bool generarLlamadaAPerturaForzada = punto.GenerarLlamadaAperturaForzada == true;
 
-            if (generarAccesoPuertaAbierta == false && generarAlarmaAPerturaForzada == false && generarLlamadaPuertaAbierta == false && generarLlamadaAPerturaForzada == false)
+            if (generarAlarmaPuertaAbierta == false && generarAlarmaAPerturaForzada == false && generarLlamadaPuertaAbierta == false && generarLlamadaAPerturaForzada == false)
                 return idElementoAlarma;
 
             // The sensor input is stored one-based, so a zero-based EntradaSensor of 2 is written
@@ -501,7 +501,7 @@ namespace Servicio_IntegracionMatrix
             // when the rest state is ACTIVADO_POR_APERTURA.
             idElementoAlarma = InsertarAlarmaAcceso(punto.NSerieSensor, idRecurso,
                                                      punto.EntradaSensor.GetValueOrDefault() + 1,
-                                                     generarAccesoPuertaAbierta,
+                                                     generarAlarmaPuertaAbierta,
                                                      punto.NumeroSegundosPuertaAbierta ?? 0,
                                                      generarAlarmaAPerturaForzada,
                                                      punto.NumeroSegundosAperturaForzada ?? 0,
@@ -524,8 +524,8 @@ namespace Servicio_IntegracionMatrix
 
             if (generarLlamadaAPerturaForzada)
             {
-                idControlLlamadaAlarmas = InsertarControlLlamada(punto.MensajeAperturaForzada.Value + deltaMensajeAPerturaForzada, ref nextIdentificador);
-                InsertarConexion(idElementoAlarma, idControlLlamadaAlarmas, 2, 1, ref nextIdentificador);
+                idControlLlamadaAperturaForzada = InsertarControlLlamada(punto.MensajeAperturaForzada.Value + deltaMensajeAPerturaForzada, ref nextIdentificador);
+                InsertarConexion(idElementoAlarma, idControlLlamadaAperturaForzada, 2, 1, ref nextIdentificador);
             }
 
             // This is the link from the door output into the sensor. idElementoAlarma is never 0
