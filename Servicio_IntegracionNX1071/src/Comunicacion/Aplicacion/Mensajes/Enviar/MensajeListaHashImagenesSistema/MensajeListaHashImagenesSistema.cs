@@ -103,8 +103,8 @@ namespace Servicio_IntegracionNX1071.Comunicacion.Aplicacion.Mensajes.Enviar.Men
                     try
                     {
                         string hash = _RepoImagenes.GetHash(id, TipoElementoImagen.Imagen_Sistema);
-                        ImagenSistema is1 = ImagenSistema.GetImagenSalvaPantallas(id, hash);
-                        listaSalvapantallas.ListaImagenes.Add(is1);
+                        ImagenSistema imagenSistema = ImagenSistema.GetImagenSalvaPantallas(id, hash);
+                        listaSalvapantallas.ListaImagenes.Add(imagenSistema);
                     }
                     catch(Exception ex)
                     {
@@ -120,8 +120,8 @@ namespace Servicio_IntegracionNX1071.Comunicacion.Aplicacion.Mensajes.Enviar.Men
                     try
                     {
                         string hash = _RepoImagenes.GetHash(id, TipoElementoImagen.Imagen_Sistema);
-                        ImagenSistema is1 = ImagenSistema.GetImagenPantallaPaciente(id, hash);
-                        listaSalvapantallas.ListaImagenes.Add(is1);
+                        ImagenSistema imagenSistema = ImagenSistema.GetImagenPantallaPaciente(id, hash);
+                        listaSalvapantallas.ListaImagenes.Add(imagenSistema);
                     }
                     catch (Exception ex)
                     {
