@@ -1268,26 +1268,26 @@ namespace Servicio_IntegracionMatrix
                     // Both intervals are measured from their last run. With the constructor's
                     // values, download is due more than 10 s after the last download and update
                     // more than 60 s after the last update.
-                    bool esh_la_hora_de_descargar = (ahora - FechaUltimaDescarga).TotalSeconds > _NumSegundosDescarga;
-                    bool esh_la_hora_de_actualizar = (ahora - FechaUltimaActualizacion).TotalSeconds > _NumSegundosActualizacion;
+                    bool esHoraDeDescargar = (ahora - FechaUltimaDescarga).TotalSeconds > _NumSegundosDescarga;
+                    bool esHoraDeActualizar = (ahora - FechaUltimaActualizacion).TotalSeconds > _NumSegundosActualizacion;
                     // When both are due, only one runs. If the download window ended before the
                     // last update, the update is skipped, otherwise the download is skipped. For
                     // example, last download at 12:00:00 and last update at 12:00:05 gives
                     // finDescarga 12:00:10, which is later than the update, so the download is
                     // skipped.
-                    if ((esh_la_hora_de_descargar) && (esh_la_hora_de_actualizar))
+                    if ((esHoraDeDescargar) && (esHoraDeActualizar))
                     {
                         if (finDescarga < FechaUltimaActualizacion)
-                            esh_la_hora_de_actualizar = false;
+                            esHoraDeActualizar = false;
                         else
-                            esh_la_hora_de_descargar = false;
+                            esHoraDeDescargar = false;
                     }
 
                     // If neither is due, _Estado stays the same object, the type check below finds
                     // no change, and the controller remains in Reposo without being reactivated.
-                    if (esh_la_hora_de_descargar)
+                    if (esHoraDeDescargar)
                         _Estado = new EstadoDescargarInformacion(this);
-                    else if (esh_la_hora_de_actualizar)
+                    else if (esHoraDeActualizar)
                         _Estado = new EstadoActualizarConfiguracion(this);
 
                     //Se ponen en hora cada x minutos
