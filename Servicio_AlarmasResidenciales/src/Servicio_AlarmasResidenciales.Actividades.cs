@@ -427,7 +427,7 @@ namespace Servicio_AlarmasResidenciales
             SetEventoLog(TipoNivelLog.DEBUG_0, "CrearActividadTarjeta(). Fin de CrearNuevoAviso()");
 
             //Obtenemos el disparo de aviso de nueva tarea...
-            var disparosLsit = new List<SADisparoAviso>();
+            var listaDisparos = new List<SADisparoAviso>();
             // The notice may be gone from the live list already; then the activity is not linked
             // to any presence record.
             AvisoVivo avisoVivo = AvisoVivoDeIDAviso(idAviso);
@@ -436,7 +436,7 @@ namespace Servicio_AlarmasResidenciales
             {
                 // Only the first trigger is linked. If the notice has none, a null entry goes into
                 // the list.
-                disparosLsit.Add(avisoVivo.Disparos.FirstOrDefault()?.Disparo);
+                listaDisparos.Add(avisoVivo.Disparos.FirstOrDefault()?.Disparo);
                 SAPresencia presencia = null;
                 // A known worker on a terminal is matched to their own open presence there;
                 // anything else uses the anonymous presence of the room, where the blue-button
@@ -453,7 +453,7 @@ namespace Servicio_AlarmasResidenciales
 
                 if (presencia != null)
                 {
-                    _GestorActividades.AsignarDisparosAActividad(dc, presencia.ID, disparosLsit);
+                    _GestorActividades.AsignarDisparosAActividad(dc, presencia.ID, listaDisparos);
                     // Changes are submitted only when a presence was linked; otherwise nothing is
                     // written through this context here.
                     dc.SubmitChanges();

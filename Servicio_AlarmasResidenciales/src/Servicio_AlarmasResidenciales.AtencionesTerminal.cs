@@ -466,8 +466,8 @@ namespace Servicio_AlarmasResidenciales
 
         static bool EsCodigoEquivalente(string codigo1, string codigo2)
         {
-            string str1 = "";
-            string str2 = "";
+            string codigoNormalizado1 = "";
+            string codigoNormalizado2 = "";
 
             // Codes are compared without regard to case. A, B and C count as 2, and D, E and F
             // count as 3. For example, "1a3" and "D2F" both give "323" and are equivalent. Neither
@@ -478,24 +478,24 @@ namespace Servicio_AlarmasResidenciales
             for (int i = 0; i < codigo1.Length; i++)
             {
                 if (codigo1[i] == 'A' || codigo1[i] == 'B' || codigo1[i] == 'C')
-                    str1 += "2";
+                    codigoNormalizado1 += "2";
                 else if (codigo1[i] == 'D' || codigo1[i] == 'E' || codigo1[i] == 'F')
-                    str1 += "3";
+                    codigoNormalizado1 += "3";
                 else
-                    str1 += codigo1[i].ToString();
+                    codigoNormalizado1 += codigo1[i].ToString();
             }
 
             for (int i = 0; i < codigo2.Length; i++)
             {
                 if (codigo2[i] == 'A' || codigo2[i] == 'B' || codigo2[i] == 'C')
-                    str2 += "2";
+                    codigoNormalizado2 += "2";
                 else if (codigo2[i] == 'D' || codigo2[i] == 'E' || codigo2[i] == 'F')
-                    str2 += "3";
+                    codigoNormalizado2 += "3";
                 else
-                    str2 += codigo2[i].ToString();
+                    codigoNormalizado2 += codigo2[i].ToString();
             }
 
-            return str1.Equals(str2);
+            return codigoNormalizado1.Equals(codigoNormalizado2);
         }
         static bool EsDeLocalizacion(Clases.AlarmaPendiente alarma, BDDataContext dc)
         {

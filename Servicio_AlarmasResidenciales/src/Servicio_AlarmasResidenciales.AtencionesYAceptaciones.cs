@@ -150,8 +150,8 @@ namespace Servicio_AlarmasResidenciales
                 // difference is signed, so any queued attendance dated after the new one also
                 // counts. When the new attendance names an alert, the queued one must name the
                 // same alert.
-                var atenciondupl = _AtencionesPendientes.FirstOrDefault(x => (x.IDHabitacion == atencion.IDHabitacion && (x.IDPersona == atencion.IDPersona) && ((atencion.IDTerminal == null) || (x.IDTerminal == atencion.IDTerminal)) && ((atencion.FechaAtencion - x.FechaAtencion).TotalSeconds < 10) && ((atencion.IDAviso != null && x.IDAviso == atencion.IDAviso) || atencion.IDAviso == null)));
-                if (alarma != null || atenciondupl != null)
+                var atencionDuplicada = _AtencionesPendientes.FirstOrDefault(x => (x.IDHabitacion == atencion.IDHabitacion && (x.IDPersona == atencion.IDPersona) && ((atencion.IDTerminal == null) || (x.IDTerminal == atencion.IDTerminal)) && ((atencion.FechaAtencion - x.FechaAtencion).TotalSeconds < 10) && ((atencion.IDAviso != null && x.IDAviso == atencion.IDAviso) || atencion.IDAviso == null)));
+                if (alarma != null || atencionDuplicada != null)
                     return;
                 // The queue is persisted after every addition so queued attendances are kept
                 // across restarts; both checks and the add run under the lock on

@@ -368,10 +368,10 @@ namespace Servicio_AlarmasResidenciales
                 //Eliminar la acción de la vista del servicio
                 disparo.AccionesPendientes.RemoveAll(ap => ap.IDAccionPendiente == accionPendiente.IDAccionPendiente);
                 //Eliminar la acción pendiente de la BD
-                var ap2 = db.SBA_AccionPendientes.FirstOrDefault(ap => ap.ID == evRealizarAccion.AccionRealizada.IDAccionPendiente);
-                if (ap2 != null)
+                var accionPendienteBD = db.SBA_AccionPendientes.FirstOrDefault(ap => ap.ID == evRealizarAccion.AccionRealizada.IDAccionPendiente);
+                if (accionPendienteBD != null)
                 {
-                    db.SBA_AccionPendientes.DeleteOnSubmit(ap2);
+                    db.SBA_AccionPendientes.DeleteOnSubmit(accionPendienteBD);
                 }
                 try
                 {
@@ -440,10 +440,10 @@ namespace Servicio_AlarmasResidenciales
                     EnviarEvento(evAvisoFinalizado);
 
                     //Marcar el Aviso como no vivo en BD
-                    var disprarioBD = db.SBA_DisparoAvisos.FirstOrDefault(d => d.ID == disparo.Disparo.IDDisparoAviso);
-                    if (disprarioBD != null)
+                    var disparoAvisoBD = db.SBA_DisparoAvisos.FirstOrDefault(d => d.ID == disparo.Disparo.IDDisparoAviso);
+                    if (disparoAvisoBD != null)
                     {
-                        disprarioBD.Vivo = false;
+                        disparoAvisoBD.Vivo = false;
                         try
                         {
                             db.SubmitChanges();

@@ -122,13 +122,13 @@ namespace Servicio_AlarmasResidenciales
         internal void EliminarAlarma(SAAviso aviso)
         {
             // Eliminar por el lado del servidor
-            var evento1 = new PAComun.SistemaAvisos.SAEvento_EliminarAviso
+            var eventoEliminar = new PAComun.SistemaAvisos.SAEvento_EliminarAviso
             {
                 IDAviso = aviso.IDAviso.Value
             };
             // The delete event goes to the server first and is then run locally.
-            EnviarEventoAServidor(this, evento1);
-            EjecutarEvento_EliminarAviso(evento1);
+            EnviarEventoAServidor(this, eventoEliminar);
+            EjecutarEvento_EliminarAviso(eventoEliminar);
         }
 
         internal bool HayCodificacionPendiente(int IDZona, int? idPersona, DateTime fecha)

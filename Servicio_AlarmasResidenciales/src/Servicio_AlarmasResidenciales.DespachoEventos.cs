@@ -780,17 +780,17 @@ namespace Servicio_AlarmasResidenciales
                                     var item = _AvisosVivos.FirstOrDefault(x => x.Aviso.IDAviso == id && x.AccionesPendientes.Count == 0);
                                     if (item != null && item.Aviso.IDAviso != null)
                                     {
-                                        int idd = -1;
+                                        int idDisparoAviso = -1;
                                         try
                                         {
                                             // Getting the first trigger throws when the notice has
-                                            // none. In that case idd stays at -1, the notice is
+                                            // none. In that case idDisparoAviso stays at -1, the notice is
                                             // still removed, and no log entry is deleted.
-                                            idd = item.Disparos.First().Disparo.IDDisparoAviso;
+                                            idDisparoAviso = item.Disparos.First().Disparo.IDDisparoAviso;
                                         }
                                         catch (Exception) { PGLog.LogInfo("EjecutarEvento_EliminarAviso: No se ha podido encontrar el IDDisparoAviso"); }
                                         _AvisosVivos.Remove(item);
-                                        if (idd != -1)
+                                        if (idDisparoAviso != -1)
                                         {
                                             EliminarAvisoLog(item.Disparos.First().Disparo.IDDisparoAviso);
                                         }
@@ -1209,17 +1209,17 @@ namespace Servicio_AlarmasResidenciales
                         // The first alarm in the zone that is waiting for acceptance is accepted
                         // on behalf of the system. An alarm whose pending action is null makes
                         // this lookup throw.
-                        var alarmaspens = _AlarmasPendientes.FirstOrDefault(x => x.Aviso.IDZona == ev.IdZona && x.AccionPendiente.IDTipoAccion == SAAccion_Pendiente.INT_TipoAccion_Aceptacion);
-                        if (alarmaspens == null)
+                        var alarmaBelrimexPendiente = _AlarmasPendientes.FirstOrDefault(x => x.Aviso.IDZona == ev.IdZona && x.AccionPendiente.IDTipoAccion == SAAccion_Pendiente.INT_TipoAccion_Aceptacion);
+                        if (alarmaBelrimexPendiente == null)
                         {
                             SetEventoLog(TipoNivelLog.DEBUG_2, string.Format("No se ha encontrado ninguna alarma de Belrimex pendiente de aceptar en la zona {0}", ev.IdZona));
                             return;
                         }
                         SAEvento_RealizarAccion eventoRealizar = new SAEvento_RealizarAccion();
                         eventoRealizar.AccionRealizada = new SAAccion_Realizada();
-                        eventoRealizar.AccionRealizada.DisparoAviso = alarmaspens.DisparoAviso;
+                        eventoRealizar.AccionRealizada.DisparoAviso = alarmaBelrimexPendiente.DisparoAviso;
                         eventoRealizar.AccionRealizada.Fecha = ev.Fecha;
-                        eventoRealizar.AccionRealizada.IDAccionPendiente = alarmaspens.AccionPendiente.IDAccionPendiente;
+                        eventoRealizar.AccionRealizada.IDAccionPendiente = alarmaBelrimexPendiente.AccionPendiente.IDAccionPendiente;
                         eventoRealizar.AccionRealizada.IDTipoAccion = SAAccion_Pendiente.INT_TipoAccion_Aceptacion;
                         eventoRealizar.AccionRealizada.Realizador = new SAActorAviso_Sistema();
                         eventoRealizar.AccionRealizada.IDRecursoMedio = null;

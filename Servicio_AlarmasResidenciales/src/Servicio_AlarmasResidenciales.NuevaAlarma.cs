@@ -64,7 +64,7 @@ namespace Servicio_AlarmasResidenciales
                             try {
                                 cfg = (ConfiguracionAccionesAlarma)PGObjetoSerializableXML.Deserializar(accion.Configuracion.ToString());
                             } catch (Exception ex) {
-                                string necho = ex.Message;
+                                string mensajeError = ex.Message;
                                 continue;
                             }
 

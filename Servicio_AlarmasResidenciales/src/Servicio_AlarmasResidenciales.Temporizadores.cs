@@ -172,18 +172,18 @@ namespace Servicio_AlarmasResidenciales
             //comprobar elementos eliminados
             for (int i = 0; i < tablaElementos.Count; i++)
             {
-                var vr = tablaElementos[i];
-                var tagVR = ConvierteATag(vr);
+                var elemento = tablaElementos[i];
+                var tagElemento = ConvierteATag(elemento);
                 bool encontrado = false;
                 // Zeroed slots are already free and are only recorded for reuse, not searched for.
-                if (tagVR==0|| tagVR== 0xfffffffff)
+                if (tagElemento==0|| tagElemento== 0xfffffffff)
                 {
                     nullIndices.Add(i);
                     continue;
                 }
                 for (int j = 0; j < tags.Count; j++)
                 {
-                    if (ConvierteATag(tags[j]) == tagVR)
+                    if (ConvierteATag(tags[j]) == tagElemento)
                     {
                         encontrado = true;
                         break;
@@ -200,11 +200,11 @@ namespace Servicio_AlarmasResidenciales
             //comprobar elementos añadidos
             for (int i = 0; i < tags.Count; i++)
             {
-                var vr = tags[i];
-                var trVR = ConvierteATag(vr);
+                var elemento = tags[i];
+                var tagElemento = ConvierteATag(elemento);
                 // A terminator is skipped here so it is not added as a card. ConstruirTablaTags
                 // does not emit one.
-                if (trVR == 0xffffffffff)//Es el indicador de final de lista
+                if (tagElemento == 0xffffffffff)//Es el indicador de final de lista
                 {
                     continue;
                 }
@@ -212,7 +212,7 @@ namespace Servicio_AlarmasResidenciales
                 int posElem = 0;
                 for (; posElem < tablaElementos.Count; posElem++)
                 {
-                    if (ConvierteATag(tablaElementos[posElem]) == trVR)
+                    if (ConvierteATag(tablaElementos[posElem]) == tagElemento)
                     {
                         encontrado = true;
                         break;
@@ -224,9 +224,9 @@ namespace Servicio_AlarmasResidenciales
                     // ascending scan. The first new card goes into the lowest free position.
                     if (nullIndices.Count != 0)//Se reutiliza una posición libre si hay. Si no, se alarga la lista
                     {
-                        var vi = nullIndices[0];
+                        var indiceLibre = nullIndices[0];
                         nullIndices.RemoveAt(0);
-                        tablaElementos[vi] = tags[i];
+                        tablaElementos[indiceLibre] = tags[i];
                     }
                     else
                     {

@@ -267,11 +267,11 @@ namespace Servicio_AlarmasResidenciales
                 // FECHA CODIFICACION Y DATOS
                 SBA_AccionRealizada codificacionAux = disparoAviso.SBA_AccionRealizadas.FirstOrDefault(x => x.IDTipoAccion == 5);
 
-                string fechaCodifiacion;
+                string fechaCodificacion;
                 if (codificacionAux != null)
-                    fechaCodifiacion = codificacionAux.Fecha.ToString("yyyy.MM.dd HH:mm:ss");
+                    fechaCodificacion = codificacionAux.Fecha.ToString("yyyy.MM.dd HH:mm:ss");
                 else
-                    fechaCodifiacion = "";
+                    fechaCodificacion = "";
 
                 // TRABAJADOR
                 int idTrabajador = 42;
@@ -332,7 +332,7 @@ namespace Servicio_AlarmasResidenciales
                 datos.Add("FechaDisparo", fechaDisparo);
                 datos.Add("FechaAceptacion", fechaAceptacion);
                 datos.Add("FechaAtencion", fechaAtencion);
-                datos.Add("FechaCodificacion", fechaCodifiacion);
+                datos.Add("FechaCodificacion", fechaCodificacion);
 
                 var form = new MultipartFormDataContent();
                 foreach (var i in datos)
