@@ -150,8 +150,8 @@ namespace NewServicioConfiguracionIPLib
             }
 
             // Obtenemos el familar a buscar
-            string loc_familia = string.Format("<{0}>", campo);
-            string loc_familia2 = string.Format("</{0}>", campo);
+            string etiquetaApertura = string.Format("<{0}>", campo);
+            string etiquetaCierre = string.Format("</{0}>", campo);
 
             // If the closing tag is missing, Substring gets a negative length and throws; the
             // catch turns that into null.
@@ -159,8 +159,8 @@ namespace NewServicioConfiguracionIPLib
             {
                 // obtenemos el campo
                 string resultado = recurso.Configuracion.ToString();
-                int indexIni = resultado.IndexOf(loc_familia) + loc_familia.Length;
-                return resultado.Substring(indexIni, resultado.IndexOf(loc_familia2) - indexIni);
+                int indexIni = resultado.IndexOf(etiquetaApertura) + etiquetaApertura.Length;
+                return resultado.Substring(indexIni, resultado.IndexOf(etiquetaCierre) - indexIni);
             }
             catch
             {
@@ -2892,9 +2892,9 @@ namespace NewServicioConfiguracionIPLib
             // "00:1A:2B:3C:4D:5E" is sent as "001A2B3C4D5E".
             direccionMAC = NormalizarDireccionMAC(direccionMAC);
 
-            byte[] D = Encoding.ASCII.GetBytes(direccionMAC);
+            byte[] dir_mac = Encoding.ASCII.GetBytes(direccionMAC);
 
-            Array.Copy(D, 0, envio, 2, D.Length);
+            Array.Copy(dir_mac, 0, envio, 2, dir_mac.Length);
 
             try
             {
@@ -2942,7 +2942,7 @@ namespace NewServicioConfiguracionIPLib
             byte[] dir_mac = Encoding.ASCII.GetBytes(direccionMAC);
             byte[] dir_ip = Encoding.ASCII.GetBytes(direccionIP);
             byte[] mascara = Encoding.ASCII.GetBytes(mascaraRed);
-            byte[] nat = Encoding.ASCII.GetBytes(gateway);
+            byte[] dir_gateway = Encoding.ASCII.GetBytes(gateway);
 
             // Offsets grow by the actual byte lengths, so the later fields only land at the fixed
             // positions when the MAC is exactly 12 characters.
@@ -2957,7 +2957,7 @@ namespace NewServicioConfiguracionIPLib
             Array.Copy(mascara, 0, envio, offset, mascara.Length);
             offset += mascara.Length;
 
-            Array.Copy(nat, 0, envio, offset, nat.Length);
+            Array.Copy(dir_gateway, 0, envio, offset, dir_gateway.Length);
 
             try
             {
@@ -2995,12 +2995,12 @@ namespace NewServicioConfiguracionIPLib
 
             direccionMAC = NormalizarDireccionMAC(direccionMAC);
 
-            byte[] D = Encoding.ASCII.GetBytes(direccionMAC);
+            byte[] dir_mac = Encoding.ASCII.GetBytes(direccionMAC);
 
             int offset = 2;
 
-            Array.Copy(D, 0, envio, offset, D.Length);
-            offset += D.Length;
+            Array.Copy(dir_mac, 0, envio, offset, dir_mac.Length);
+            offset += dir_mac.Length;
 
             try
             {
@@ -3039,12 +3039,12 @@ namespace NewServicioConfiguracionIPLib
 
             direccionMAC = NormalizarDireccionMAC(direccionMAC);
 
-            byte[] D = Encoding.ASCII.GetBytes(direccionMAC);
+            byte[] dir_mac = Encoding.ASCII.GetBytes(direccionMAC);
 
             int offset = 2;
 
-            Array.Copy(D, 0, envio, offset, D.Length);
-            offset += D.Length;
+            Array.Copy(dir_mac, 0, envio, offset, dir_mac.Length);
+            offset += dir_mac.Length;
 
             try
             {
@@ -3081,11 +3081,11 @@ namespace NewServicioConfiguracionIPLib
             // caller must pass it without separators to keep the 12-byte width.
             envio[1] = (byte)'4';
 
-            byte[] D = Encoding.ASCII.GetBytes(direccionMAC);
+            byte[] dir_mac = Encoding.ASCII.GetBytes(direccionMAC);
             int offset = 2;
 
-            Array.Copy(D, 0, envio, offset, D.Length);
-            offset += D.Length;
+            Array.Copy(dir_mac, 0, envio, offset, dir_mac.Length);
+            offset += dir_mac.Length;
 
             try
             {

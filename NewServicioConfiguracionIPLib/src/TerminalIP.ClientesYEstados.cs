@@ -490,7 +490,7 @@ namespace NewServicioConfiguracionIPLib
         private string GetNextComprobacion()
         {
 
-            DateTime? auxmenor = null;
+            DateTime? fechaMasProxima = null;
             string txt = "";
 
             foreach (var item in Estados.Where(x => x != EstadoActivo))
@@ -498,29 +498,29 @@ namespace NewServicioConfiguracionIPLib
                 DateTime? auxItem = item.NextComprobacionPeriodica;
                 if (auxItem != null)
                 {
-                    if (auxmenor == null)
+                    if (fechaMasProxima == null)
                     {
                         txt = item.DescripcionAccion;
-                        auxmenor = auxItem;
+                        fechaMasProxima = auxItem;
                     }
                     else
                     {
-                        if (auxItem < auxmenor)
+                        if (auxItem < fechaMasProxima)
                         {
                             txt = item.DescripcionAccion;
-                            auxmenor = auxItem;
+                            fechaMasProxima = auxItem;
                         }
                     }
                 }
             }
-            if (auxmenor != null)
+            if (fechaMasProxima != null)
             {
                 // The difference is taken against local time, so NextComprobacionPeriodica is read
                 // as a local time here.
-                if ((auxmenor.Value - DateTime.Now).TotalHours < 24)
-                    return string.Format("A las {0} siguiente {1}", auxmenor.Value.ToString("HH:mm"), txt);
+                if ((fechaMasProxima.Value - DateTime.Now).TotalHours < 24)
+                    return string.Format("A las {0} siguiente {1}", fechaMasProxima.Value.ToString("HH:mm"), txt);
 
-                return string.Format("A las {0} siguiente {1}", auxmenor.Value.ToString("yyyy.MM.dd HH:mm"), txt);
+                return string.Format("A las {0} siguiente {1}", fechaMasProxima.Value.ToString("yyyy.MM.dd HH:mm"), txt);
             }
 
             return "No hay pendiente ninguna acción";

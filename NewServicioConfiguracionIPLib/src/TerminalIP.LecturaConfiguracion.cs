@@ -439,9 +439,9 @@ namespace NewServicioConfiguracionIPLib
                                         // Serials whose top byte is 0x42, 0x43, 0x44 or 0x45 are
                                         // accepted; any other value is logged and the device is
                                         // left out.
-                                        long grupo1 = numSerie & 0xFF000000L;
+                                        long prefijoSerie = numSerie & 0xFF000000L;
 
-                                        if ((grupo1 == 0x42000000L) || (grupo1 == 0x43000000L) || (grupo1 == 0x44000000L) || (grupo1 == 0x45000000L))
+                                        if ((prefijoSerie == 0x42000000L) || (prefijoSerie == 0x43000000L) || (prefijoSerie == 0x44000000L) || (prefijoSerie == 0x45000000L))
                                         {
                                             perifericoHW.NumeroSerie = strSerie;
                                             _PerifericosInalambricosHW.Add(perifericoHW);

@@ -107,7 +107,7 @@ namespace NewServicioConfiguracionIPLib
 					int lErroresModificara = 0;
 					int lErroresEliminar = 0;
 					int lModificadas = 0;
-					int lInsertadas2 = 0;
+					int lInsertadas = 0;
 					int lEliminadas = 0;
 
 					foreach (InfoTarjeta tarjetaSW in tarjetasSW)
@@ -125,7 +125,7 @@ namespace NewServicioConfiguracionIPLib
 									comando2.Parameters.AddWithValue("@Tag", tarjetaSW.Codigo ?? "");
 									comando2.Parameters.AddWithValue("@Tipo", tarjetaSW.IdFuncion);
 									comando2.ExecuteNonQuery();
-									lInsertadas2++;
+									lInsertadas++;
 								}
 								lErroresModificara = 0;
 							}
@@ -180,7 +180,7 @@ namespace NewServicioConfiguracionIPLib
 						}
 					}
 
-					this.InterfazMensajeTexto(FServicioConfiguracionIP.TipoMensaje.Informacion, 0x2C0889A1, String.Format("{0} Errores actualizando - {1} Errores eliminando - {2} modificadas - {3} insertadas - {4} eliminadas tarjetas de la BD interna del terminal", lErroresModificara, lErroresEliminar, lModificadas, lInsertadas2, lEliminadas));
+					this.InterfazMensajeTexto(FServicioConfiguracionIP.TipoMensaje.Informacion, 0x2C0889A1, String.Format("{0} Errores actualizando - {1} Errores eliminando - {2} modificadas - {3} insertadas - {4} eliminadas tarjetas de la BD interna del terminal", lErroresModificara, lErroresEliminar, lModificadas, lInsertadas, lEliminadas));
 					if ((lErroresModificara != 0) || (lErroresEliminar != 0))
 					{
 						this.InterfazMensajeTexto(FServicioConfiguracionIP.TipoMensaje.Error, 0xFF080A98, "Finaliza con errores la actualización de las tarjetas en la BD interna del terminal");
@@ -191,7 +191,7 @@ namespace NewServicioConfiguracionIPLib
 					}
 
 					// Marks the terminal for a configuration reload after the access-card pass.
-					if (lEliminadas >= 0 || lInsertadas2 > 0 || lModificadas > 0) { lSeHaModificado |= true; }
+					if (lEliminadas >= 0 || lInsertadas > 0 || lModificadas > 0) { lSeHaModificado |= true; }
 
 				} // Fin de if (tarjetasEnHW != null)
 

@@ -105,9 +105,9 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
         /// </summary>
         public static string GetVersionFirmwareNormalizada(UInt16 uVersion)
         {
-            int piVer = ((uVersion & 0xFF00) >> 8);
-            int iAuxver = (uVersion & 0x00FF);
-            string sVersion = String.Format("{0:D2}.{1:D2}", piVer, iAuxver);
+            int versionPrincipal = ((uVersion & 0xFF00) >> 8);
+            int versionAuxiliar = (uVersion & 0x00FF);
+            string sVersion = String.Format("{0:D2}.{1:D2}", versionPrincipal, versionAuxiliar);
             return sVersion;
         }
 
@@ -189,7 +189,7 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
             if (sCabecera == "06" && bRecepcion.Length >= 27)
             {
                 string sModelo = UTF8Encoding.ASCII.GetString(bRecepcion, 16, 6).Trim();
-                string ssVersion = UTF8Encoding.ASCII.GetString(bRecepcion, 22, 5).Trim();
+                string sVersionHW = UTF8Encoding.ASCII.GetString(bRecepcion, 22, 5).Trim();
                 string sVersionDB = _Terminal.GetVersionFirmwareBD();
                 _Terminal.Modelo = sModelo;
                 // When the database has no firmware for the model, the state ends without
@@ -203,13 +203,13 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
                 {
                     // Both versions are compared as numbers, so different spellings of the same
                     // version count as equal. A malformed version string throws here.
-                    UInt16 uiVersion = NormalizarVersionFirmware(ssVersion);
+                    UInt16 uiVersion = NormalizarVersionFirmware(sVersionHW);
                     UInt16 uiBDVersion = NormalizarVersionFirmware(sVersionDB);
                     sVersionDB = VersionToString(uiBDVersion);
-                    ssVersion = VersionToString(uiVersion);
+                    sVersionHW = VersionToString(uiVersion);
 
                     _Terminal.VersionFirmwareHW = VersionToString(uiVersion);
-                    _Terminal.InterfazMensajeTexto(FServicioConfiguracionIP.TipoMensaje.Informacion, 915875496u, String.Format("Versión del FW en el terminal {0} / En la base de datos {1}", ssVersion, sVersionDB));
+                    _Terminal.InterfazMensajeTexto(FServicioConfiguracionIP.TipoMensaje.Informacion, 915875496u, String.Format("Versión del FW en el terminal {0} / En la base de datos {1}", sVersionHW, sVersionDB));
 
                     // Only the first check can start a send. After the restart the state always
                     // ends, even if the versions still differ.
@@ -230,7 +230,7 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
                     {
                         if (uiVersion != uiBDVersion)
                         {
-                            this._Terminal.InterfazMensajeTexto(FServicioConfiguracionIP.TipoMensaje.Error, 2552510264u, String.Format("El terminal Se ha reiniciado. RARO: La versión del FW en el HW es {0} y en la BD es {1}", ssVersion, sVersionDB));
+                            this._Terminal.InterfazMensajeTexto(FServicioConfiguracionIP.TipoMensaje.Error, 2552510264u, String.Format("El terminal Se ha reiniciado. RARO: La versión del FW en el HW es {0} y en la BD es {1}", sVersionHW, sVersionDB));
 
                             this._Terminal.InterfazMensajeTexto(FServicioConfiguracionIP.TipoMensaje.Atencion, 2552510264u, "El terminal Se ha reiniciado. Fin de la actualización del FW");
                         }

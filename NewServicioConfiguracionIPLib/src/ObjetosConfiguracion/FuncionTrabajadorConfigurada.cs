@@ -31,16 +31,16 @@ namespace NewServicioConfiguracionIPLib.ObjetosConfiguracion
         /// </summary>
         public string PIN
         {
-            get { return _PING; }
+            get { return _PIN; }
             set
             {
                 if (String.IsNullOrEmpty(value))
                 {
-                    _PING = "";
+                    _PIN = "";
                 }
                 else
                 {
-                    _PING = value;
+                    _PIN = value;
                 }
             }
         }
@@ -48,7 +48,7 @@ namespace NewServicioConfiguracionIPLib.ObjetosConfiguracion
         public static int DimImagenX = 150;
         public static int DimImagenY = 200;
         public static int FormatoImagen = 4;
-        private string _PING = "";
+        private string _PIN = "";
 
         /// <summary>
         /// Every touch-screen slot starts as SinConfigurar; trailing unconfigured slots are dropped
@@ -56,9 +56,9 @@ namespace NewServicioConfiguracionIPLib.ObjetosConfiguracion
         /// </summary>
         public FuncionTrabajadorConfigurada()
         {
-            _NumOpocioneszMenuPantallaTactil = 10;
-            _OpcionesMenuPantallaTactil = new TipoOpcionMenu[_NumOpocioneszMenuPantallaTactil];
-            for (int i = 0; i < _NumOpocioneszMenuPantallaTactil; i++)
+            _NumOpcionesMenuPantallaTactil = 10;
+            _OpcionesMenuPantallaTactil = new TipoOpcionMenu[_NumOpcionesMenuPantallaTactil];
+            for (int i = 0; i < _NumOpcionesMenuPantallaTactil; i++)
             {
                 _OpcionesMenuPantallaTactil[i] = TipoOpcionMenu.SinConfigurar;
             }
@@ -198,7 +198,7 @@ namespace NewServicioConfiguracionIPLib.ObjetosConfiguracion
             }
         }
 
-        private int _NumOpocioneszMenuPantallaTactil;
+        private int _NumOpcionesMenuPantallaTactil;
         enum TipoOpcionMenu
         {
             MenuConfiguracion = 7,
@@ -234,7 +234,7 @@ namespace NewServicioConfiguracionIPLib.ObjetosConfiguracion
         public void SeOpcionMenuEnPosicion(int opcionMenu, int posicion)
         {
             posicion--;
-            if (posicion < 0 || posicion >= _NumOpocioneszMenuPantallaTactil) return;
+            if (posicion < 0 || posicion >= _NumOpcionesMenuPantallaTactil) return;
             TipoOpcionMenu tipoOpcionMenu = TransformarOpcionesMenu(opcionMenu);
             _OpcionesMenuPantallaTactil[posicion] = tipoOpcionMenu;
         }
@@ -248,7 +248,7 @@ namespace NewServicioConfiguracionIPLib.ObjetosConfiguracion
         {
             string resul = "";
             int j = -1;
-            for (int i = 0; i < _NumOpocioneszMenuPantallaTactil; i++)
+            for (int i = 0; i < _NumOpcionesMenuPantallaTactil; i++)
             {
                 if (_OpcionesMenuPantallaTactil[i] == TipoOpcionMenu.SinConfigurar)
                 {
@@ -266,22 +266,22 @@ namespace NewServicioConfiguracionIPLib.ObjetosConfiguracion
             // included.
             if(j == -1)
             {
-                j = _NumOpocioneszMenuPantallaTactil;
+                j = _NumOpcionesMenuPantallaTactil;
             }
             for (int i = 0; i < j; i++)
             {
-                int num = (int)_OpcionesMenuPantallaTactil[i];
-                if (num == 0)
+                int opcion = (int)_OpcionesMenuPantallaTactil[i];
+                if (opcion == 0)
                 {
-                    num = 255;
+                    opcion = 255;
                 }
                 if (i != 0)
                 {
-                    resul += ("," + num.ToString());
+                    resul += ("," + opcion.ToString());
                 }
                 else
                 {
-                    resul = num.ToString();
+                    resul = opcion.ToString();
                 }
             }
             return resul;
