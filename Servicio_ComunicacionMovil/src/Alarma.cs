@@ -175,14 +175,14 @@ namespace Servicio_ComunicacionMovil
             FechaInicio = aviso.FechaCreacion.ToString(FormatoFecha);
             TextoAlarma = aviso.Texto;
 
-            var prio = dc.SBA_TipoAlarmas.FirstOrDefault(x => x.Prioridad == aviso.Prioridad);
-            if (prio == null)
+            var tipoAlarmaPrioridad = dc.SBA_TipoAlarmas.FirstOrDefault(x => x.Prioridad == aviso.Prioridad);
+            if (tipoAlarmaPrioridad == null)
             {
                 TipoAlarma = 1;
             }
             else
             {
-                TipoAlarma = prio.ID;
+                TipoAlarma = tipoAlarmaPrioridad.ID;
             }
 
             FechaFin = "";
@@ -223,19 +223,19 @@ namespace Servicio_ComunicacionMovil
                 Persona persPrincipal = null;
                 if (aviso.Referencia != null)
                 {
-                    string nom = "";
+                    string nombreReferencia = "";
                     try
                     {
-                        nom = dc.PAC_Personas.FirstOrDefault(x => x.ID == aviso.Referencia.ID).NombreCompleto;
+                        nombreReferencia = dc.PAC_Personas.FirstOrDefault(x => x.ID == aviso.Referencia.ID).NombreCompleto;
                     }
                     catch { }
                     if (aviso.Referencia is SAActorAviso_Cliente)
                     {
-                        persPrincipal = new Persona(aviso.Referencia.ID, nom, 1);
+                        persPrincipal = new Persona(aviso.Referencia.ID, nombreReferencia, 1);
                     }
                     else if(aviso.Referencia is SAActorAviso_Trabajador)
                     {
-                        persPrincipal = new Persona(aviso.Referencia.ID, nom, 2);
+                        persPrincipal = new Persona(aviso.Referencia.ID, nombreReferencia, 2);
                     }
                 }
                 Habitacion = Habitacion.GetCopiaZona(hab, persPrincipal);
@@ -277,14 +277,14 @@ namespace Servicio_ComunicacionMovil
                 IDTrabajadorAsignado = acc.Realizador.ID;
             }
             AccionPendiente = accionPendiente;
-            int r = Estado.EstadoCoincide(acc.IDTipoAccion);
+            int coincidencia = Estado.EstadoCoincide(acc.IDTipoAccion);
             //No hay que cambiar el estado de la alarma
-            if (r == 0)
+            if (coincidencia == 0)
             {
                 //No se actualiza
                 return false;
             }
-            if (r == -1)
+            if (coincidencia == -1)
             {
                 //No se actualiza
                 return false;

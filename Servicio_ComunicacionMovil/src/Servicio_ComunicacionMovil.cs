@@ -709,18 +709,18 @@ namespace Servicio_ComunicacionMovil
 
 		private string TransformarTexto(string textoOriginal)
 		{
-			string s = "áàäéèëíìïóòöúùuñÁÀÄÉÈËÍÌÏÓÒÖÚÙÜÑçÇ";
-			string r = "aaaeeeiiiooouuunAAAEEEIIIOOOUUUNcC";
+			string conAcentos = "áàäéèëíìïóòöúùuñÁÀÄÉÈËÍÌÏÓÒÖÚÙÜÑçÇ";
+			string sinAcentos = "aaaeeeiiiooouuunAAAEEEIIIOOOUUUNcC";
 
 			System.Text.StringBuilder texto = new System.Text.StringBuilder(textoOriginal.Length);
 
 			int pos;
 			foreach (char c in textoOriginal)
 			{
-				pos = s.IndexOf(c);
+				pos = conAcentos.IndexOf(c);
 				if (pos > -1)
 				{
-					texto.Append(r.Substring(pos, 1));
+					texto.Append(sinAcentos.Substring(pos, 1));
 				}
 				else
 				{
@@ -741,8 +741,8 @@ namespace Servicio_ComunicacionMovil
 			//Carga de la BD los recursos de tipo movil que todavía no han estado conectados
 			foreach (var bd in dc.REC_Recursos.Where(x => (x.IDTipoRecurso == -77)))
 			{
-				var cr = (PAComun.ConfiguracionRecursosXML.DispositivoMovil)bd.LeerConfiguracion();
-				if (cr == null)
+				var configuracionMovil = (PAComun.ConfiguracionRecursosXML.DispositivoMovil)bd.LeerConfiguracion();
+				if (configuracionMovil == null)
 				{
 					InterfazMensajeTexto(FServicio_ComunicacionMovil.TipoEntradaLog.ERROR, bd.ID.ToString(), "", bd.Nombre, "", Resources.ElRecursoDeLaBDNoTieneConfiguraciónAsociada);
 				}
@@ -751,9 +751,9 @@ namespace Servicio_ComunicacionMovil
 					//Añade el dispositivo sin ninguna referencia IP
 					Dispositivo d = new Dispositivo();
 					d.IDRecurso = bd.ID;
-					d.Identificador = cr.Identificador;
+					d.Identificador = configuracionMovil.Identificador;
 					d.Nombre = bd.Nombre;
-					d.Extension = cr.Telefono;
+					d.Extension = configuracionMovil.Telefono;
 					ListaDispositivos.Add(d);
 					InterfazNuevoDispositivo(d.IDRecurso.ToString(), d.Identificador, d.Nombre);
 				}

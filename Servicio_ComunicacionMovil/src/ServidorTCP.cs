@@ -23,7 +23,7 @@ namespace Servicio_ComunicacionMovil
 
         private int _PuertoEscucha = 59999;
         private TcpListener _ServidorTCP = null;
-        private Thread _TheadEscucha = null;
+        private Thread _ThreadEscucha = null;
         private const int MSG_BUFFER_SIZE = 10000;
         private EnviadorMensajesTCP _EnviadorMensajes = new EnviadorMensajesTCP();
         private const int CLIENTS_TIMEOUT = 30; // Segundos sin mensajes -> desconexión del cliente
@@ -99,9 +99,9 @@ namespace Servicio_ComunicacionMovil
             _ServidorTCP = new TcpListener(IPAddress.Any, _PuertoEscucha);
             _ServidorTCP.Start();
 
-            _TheadEscucha = new Thread(EscucharClientes_Thread);
-            _TheadEscucha.Name = "Servidor_Escucha_Conexiones";
-            _TheadEscucha.Start();
+            _ThreadEscucha = new Thread(EscucharClientes_Thread);
+            _ThreadEscucha.Name = "Servidor_Escucha_Conexiones";
+            _ThreadEscucha.Start();
 
             _Iniciado = true;
         }
@@ -111,13 +111,13 @@ namespace Servicio_ComunicacionMovil
             if (!_Iniciado) return;
             _Finalizar = true;
 
-            _TheadEscucha.Join(50);
+            _ThreadEscucha.Join(50);
 
-            if (_TheadEscucha.IsAlive)
+            if (_ThreadEscucha.IsAlive)
             {
-                _TheadEscucha.Abort();
+                _ThreadEscucha.Abort();
             }
-            _TheadEscucha = null;
+            _ThreadEscucha = null;
 
             // Desconectamos a los clientes
             while (Servicio_ComunicacionMovil.ClientesConectados.Count > 0)
@@ -366,9 +366,9 @@ namespace Servicio_ComunicacionMovil
                             Envelope response = new Envelope("login-response");
 
                             Dispositivo dispositivo = Servicio.GetDispositivo(d => d.IDRecurso == cliente.DispositivoIDRecurso);
-                            var ps = (dispositivo != null) ? Servicio.Login(dispositivo, creds.Pass) : null;
-                            User user = (ps == null) ? null : Servicio.ObtenerModeloRespuestaUsuario(ps?.ID ?? 0, ps?.Nombre ?? "", ps.IdTipoPersonal, ps.PuedeCodificarAlarmas, ps.PuedeAtenderAlarmasMedico, ps.PuedeCodificarTareas, ps.PuedeSeleccionarPacientes, ps.PuedeVerHabitacionEnSeleccionPacientes);
-                            if (ps != null)
+                            var personal = (dispositivo != null) ? Servicio.Login(dispositivo, creds.Pass) : null;
+                            User user = (personal == null) ? null : Servicio.ObtenerModeloRespuestaUsuario(personal?.ID ?? 0, personal?.Nombre ?? "", personal.IdTipoPersonal, personal.PuedeCodificarAlarmas, personal.PuedeAtenderAlarmasMedico, personal.PuedeCodificarTareas, personal.PuedeSeleccionarPacientes, personal.PuedeVerHabitacionEnSeleccionPacientes);
+                            if (personal != null)
                             {
                                 Servicio.InterfazMensajeTexto(FServicio_ComunicacionMovil.TipoEntradaLog.INFO, dispositivo.IDRecurso + "", dispositivo.Identificador, dispositivo.Nombre, dispositivo.DireccionTCP.IP, "Enviando " + user.ActionReasons.Where(x => x.AsignadoParaAlarmas).Count() + " motivos de codificación de alarmas");
                                 Servicio.InterfazMensajeTexto(FServicio_ComunicacionMovil.TipoEntradaLog.INFO, dispositivo.IDRecurso + "", dispositivo.Identificador, dispositivo.Nombre, dispositivo.DireccionTCP.IP, "Enviando " + user.ActionReasons.Where(x => x.AsignadoParaTareas).Count() + " motivos de codificación de tareas");
