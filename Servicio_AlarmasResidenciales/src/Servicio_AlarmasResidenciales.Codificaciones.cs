@@ -71,8 +71,7 @@ namespace Servicio_AlarmasResidenciales
             _AlarmasPendientes.Add(alarmaPendienteRedis);
 
             // Volver a disparar la alarma
-            var disparoAvisoRediparado = eAvisoFinalizado.DisparoAviso;
-            DispararAviso(disparoAvisoRediparado, dc);
+            DispararAviso(eAvisoFinalizado.DisparoAviso, dc);
 
             // All inserts and deletes queued on dc are saved in this one SubmitChanges, after the
             // trigger has been fired again.

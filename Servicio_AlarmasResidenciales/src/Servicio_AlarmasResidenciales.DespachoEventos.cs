@@ -1068,8 +1068,7 @@ namespace Servicio_AlarmasResidenciales
                                             // its first trigger is then coded.
                                             var idAd = CrearNuevoAviso(eventoAviso, false);
                                             var av = AvisoVivoDeIDAviso(idAd);
-                                            var secDispA = av.Disparos;
-                                            DisparoLocal = secDispA.FirstOrDefault();
+                                            DisparoLocal = av.Disparos.FirstOrDefault();
                                             if (DisparoLocal == null)
                                             {
                                                 continue;
