@@ -581,7 +581,7 @@ namespace NewServicioConfiguracionIPLib
 							using (MySqlCommand comando = new MySqlCommand(String.Format(plantillaInsertarImagen
 															, motivoCodificacionHW.Identificador
 															, motivoCodificacionHW.GetImagenToString()
-															, ((int)motivoCodificacionHW.Imagen.FormatoImagen == FormatoImagenJpeg ? '1' : '0')), sqlConexion))
+															, (motivoCodificacionHW.Imagen.FormatoImagen == FormatoImagenJpeg ? '1' : '0')), sqlConexion))
 							{
 								comando.ExecuteNonQuery();
 							}
@@ -612,7 +612,7 @@ namespace NewServicioConfiguracionIPLib
 							using (MySqlCommand comando = new MySqlCommand(String.Format(plantillaInsertarImagen
 															, motivoCodificacionHW.Identificador
 															, motivoCodificacionHW.GetImagenToString()
-															, ((int)motivoCodificacionHW.Imagen.FormatoImagen == FormatoImagenJpeg ? '1' : '0')), sqlConexion))
+															, (motivoCodificacionHW.Imagen.FormatoImagen == FormatoImagenJpeg ? '1' : '0')), sqlConexion))
 							{
 								comando.ExecuteNonQuery();
 							}

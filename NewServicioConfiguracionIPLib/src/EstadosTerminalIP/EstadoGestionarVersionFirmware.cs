@@ -96,8 +96,7 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
             byte v1 = Convert.ToByte(sVerPri, 16);
             byte v2 = Convert.ToByte(sVerAux, 16);
 
-            UInt16 utemp32 = (UInt16)((UInt16)((UInt16)v1 << (8)) + (UInt16)v2);
-            return utemp32;
+            return (UInt16)((v1 << 8) + v2);
         }
         /// <summary>
         /// Prints each byte in decimal, so 0x011A gives "01.26". VersionToString prints the same
@@ -107,8 +106,7 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
         {
             int versionPrincipal = ((uVersion & 0xFF00) >> 8);
             int versionAuxiliar = (uVersion & 0x00FF);
-            string sVersion = String.Format("{0:D2}.{1:D2}", versionPrincipal, versionAuxiliar);
-            return sVersion;
+            return String.Format("{0:D2}.{1:D2}", versionPrincipal, versionAuxiliar);
         }
 
         /// <summary>
@@ -118,8 +116,7 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
         {
             byte verpri = (byte)((version & 0xFF00) >> 8);
             byte veraux = (byte)((version & 0x00FF));
-            string sVersion = string.Format("{0:X2}.{1:X2}", verpri, veraux);
-            return sVersion;
+            return string.Format("{0:X2}.{1:X2}", verpri, veraux);
         }
         #endregion
         /// <summary>
