@@ -35,7 +35,7 @@ namespace Servicio_AlarmasResidenciales
         // What the OnProcesarEvento timer and start branches call: OnProcesarEvento_Async takes those events (cards with
         // ComprobacionTarjetasAtender, pending actions on PGEvento_InformacionServicios), so these only report.
         private void ComprobarCoherenciaTareasTerminalYTramos(bool todasCorrectas, string resumen) { SetEventoLog(FServicio_AlarmasResidenciales.TipoNivelLog.DEBUG_2, "Tarjetas de atención " + (todasCorrectas ? "descargadas" : "pendientes de descarga") + ": " + resumen); }
-        private void EviarEvento_InformacionServicio() { SetEventoLog(FServicio_AlarmasResidenciales.TipoNivelLog.DEBUG_2, "Información de servicios recibida"); }
+        private void ProcesarEvento_InformacionServicios() { SetEventoLog(FServicio_AlarmasResidenciales.TipoNivelLog.DEBUG_2, "Información de servicios recibida"); }
         private void InicializarSistemaRemoto() { SetEventoLog(FServicio_AlarmasResidenciales.TipoNivelLog.DEBUG_2, "Código de inicialización del sistema recibido"); }
     }
 }

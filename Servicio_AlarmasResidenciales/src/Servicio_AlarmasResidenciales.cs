@@ -189,7 +189,7 @@ namespace Servicio_AlarmasResidenciales
         /// added to the process-wide ServicePointManager, so it applies to every HTTPS connection
         /// in this process.
         /// </summary>
-        private static bool Certificate2NValidationBypass(
+        private static bool ValidarCertificadoServidor(
            object sender,
            System.Security.Cryptography.X509Certificates.X509Certificate certificate,
            System.Security.Cryptography.X509Certificates.X509Chain chain,
@@ -228,7 +228,7 @@ namespace Servicio_AlarmasResidenciales
                     // The base address ends in "/", so the relative "alarma/{key}" path is
                     // appended after "rest/" instead of replacing that last segment.
                     _Cliente.BaseAddress = new Uri(string.IsNullOrEmpty(MiConfiguracion.UrlExportacionAlarmas) ? GALTEVIA_URL_DEV : MiConfiguracion.UrlExportacionAlarmas);
-                    ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(Certificate2NValidationBypass);
+                    ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(ValidarCertificadoServidor);
                 }
 
                 // The caller has already confirmed that this alarm exists. The first trigger is
@@ -539,7 +539,7 @@ namespace Servicio_AlarmasResidenciales
                 #endregion
                 else if (evento is PGEvento_InformacionServicios)
                 {
-                    EviarEvento_InformacionServicio();
+                    ProcesarEvento_InformacionServicios();
                 }
 
                 else if (evento is GenerarAceptacion)
