@@ -416,7 +416,7 @@ namespace Servicio_AlarmasResidenciales
                 // further down still uses idAccSig.
                 int idAccionSiguiente = idAccSig ?? 0;
 
-                if (evRealizarAccion.AccionRealizada.IDTipoAccion == 3)
+                if (evRealizarAccion.AccionRealizada.IDTipoAccion == SAAccion_Pendiente.INT_TipoAccion_Aceptacion)
                 {
                     if (idAccionSiguiente == 0 || idAccionSiguiente == 5)
                     {

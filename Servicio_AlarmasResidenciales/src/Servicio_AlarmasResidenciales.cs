@@ -245,7 +245,7 @@ namespace Servicio_AlarmasResidenciales
                 marca = "3";
 
                 // FECHA ACEPTACION
-                SBA_AccionRealizada aceptacion = disparoAviso.SBA_AccionRealizadas.FirstOrDefault(x => x.IDTipoAccion == 3);
+                SBA_AccionRealizada aceptacion = disparoAviso.SBA_AccionRealizadas.FirstOrDefault(x => x.IDTipoAccion == SAAccion_Pendiente.INT_TipoAccion_Aceptacion);
                 string fechaAceptacion;
                 if (aceptacion != null)
                     fechaAceptacion = aceptacion.Fecha.ToString("yyyy.MM.dd HH:mm:ss");
