@@ -569,7 +569,7 @@ namespace Servicio_ComunicacionMovil
 					}
 					else
 					{
-						if (ev.AccionPendiente.IDTipoAccion != 3)
+						if (ev.AccionPendiente.IDTipoAccion != SAAccion_Pendiente.INT_TipoAccion_Aceptacion)
 						{
 							InterfazMensajeTexto(FServicio_ComunicacionMovil.TipoEntradaLog.ERROR, "", "", "", "", global::Servicio_ComunicacionMovil.Properties.Resources.NoExisteUnaAlarmaConID + ev.AccionPendiente.DisparoAviso.IDDisparoAviso);
 							return;
@@ -1116,12 +1116,12 @@ namespace Servicio_ComunicacionMovil
 					tipoPersonal = "1";
 				}
 			}
-			else if ((int)presencia.TipoTrabajador == -1)
+			else if (presencia.TipoTrabajador == SBA_TipoTrabajador.EnumTipoSistema.Enfermeria)
 			{
 				idPersonal = -2;
 				nombre = "Enfermera sin identificar";
 			}
-			else if ((int)presencia.TipoTrabajador == -2)
+			else if (presencia.TipoTrabajador == SBA_TipoTrabajador.EnumTipoSistema.Medico)
 			{
 				idPersonal = -3;
 				nombre = "Médico sin identificar";
@@ -1154,9 +1154,9 @@ namespace Servicio_ComunicacionMovil
 				int? idPersonal = presencia.IdTrabajador == 0 ? (int?)null : presencia.IdTrabajador;
 				if (idPersonal == null)
 				{
-					if ((int)presencia.TipoTrabajador == -1)
+					if (presencia.TipoTrabajador == SBA_TipoTrabajador.EnumTipoSistema.Enfermeria)
 						idPersonal = -2;
-					else if ((int)presencia.TipoTrabajador == -2)
+					else if (presencia.TipoTrabajador == SBA_TipoTrabajador.EnumTipoSistema.Medico)
 						idPersonal = -3;
 				}
 
