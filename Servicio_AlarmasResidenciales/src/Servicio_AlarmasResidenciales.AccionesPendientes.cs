@@ -48,7 +48,7 @@ namespace Servicio_AlarmasResidenciales
             }
             lock (_AlarmasPendientes)
             {
-                bool trasabilidadAtencionRealizada = false;
+                bool trazabilidadAtencionRealizada = false;
                 List<AlarmaPendiente> pendientes = new List<AlarmaPendiente>();
 
                 SetEventoLog(FServicio_AlarmasResidenciales.TipoNivelLog.DEBUG_0, "EjecutarAtenderTodo(). Buscando relaciones asociadas a la atencion");
@@ -88,7 +88,7 @@ namespace Servicio_AlarmasResidenciales
                         SetEventoLog(FServicio_AlarmasResidenciales.TipoNivelLog.DEBUG_0, "EjecutarAtenderTodo(). Entrando en EjecutarAccionAtencion() para atención");
                         EjecutarAccionAtencion(dc, nuevaAtencion, ar.AccionPendiente, ar);//Envía el evento que atiende la alarma
                         SetEventoLog(FServicio_AlarmasResidenciales.TipoNivelLog.DEBUG_0, "EjecutarAtenderTodo(). Fin de EjecutarAccionAtencion() para atención");
-                        trasabilidadAtencionRealizada = true;
+                        trazabilidadAtencionRealizada = true;
                     }
                     else if (ar.AccionPendiente.IDTipoAccion == (int)SATipoAccionAlarma.Atender)
                     {
@@ -100,11 +100,11 @@ namespace Servicio_AlarmasResidenciales
                         // Only alarms that were already in Atender are tied to the presence's
                         // activity here.
                         _GestorActividades.AsignarDisparosAActividad(dc, idPresencia, new List<SADisparoAviso> { ar.DisparoAviso });
-                        trasabilidadAtencionRealizada = true;
+                        trazabilidadAtencionRealizada = true;
                     }
                 }
                 // True when at least one alarm was accepted or attended.
-                return trasabilidadAtencionRealizada;
+                return trazabilidadAtencionRealizada;
             }
         }
 

@@ -34,7 +34,7 @@ namespace Servicio_AlarmasResidenciales
         /// type 2 one person, type 5 a profile ID held by the worker, and type 3 any of the alarm
         /// groups. An empty target list returns false.
         /// </summary>
-        private static bool EsDestino(List<SAActorAviso> listaDestinos, PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Codificacion atencion, List<int> listaGruposAlarmas)
+        private static bool EsDestino(List<SAActorAviso> listaDestinos, PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Codificacion codificacion, List<int> listaGruposAlarmas)
         {
             int idPersona;
             foreach (SAActorAviso destino in listaDestinos)
@@ -51,7 +51,7 @@ namespace Servicio_AlarmasResidenciales
                         {
                             using (BDDataContext dc = new BDDataContext())
                             {
-                                TRA_Trabajador trabajadorBD = dc.TRA_Trabajadors.FirstOrDefault(x => x.IDPersona == atencion.IDPersona);
+                                TRA_Trabajador trabajadorBD = dc.TRA_Trabajadors.FirstOrDefault(x => x.IDPersona == codificacion.IDPersona);
                                 if (trabajadorBD != null)
                                 {
                                     List<int> gruposTrabajador = trabajadorBD.PGT_Usuario.PGT_Usuario_Perfils.Select(z => z.IDPerfil).ToList();
@@ -67,7 +67,7 @@ namespace Servicio_AlarmasResidenciales
                     case 2:
                         {
                             idPersona = destino.ID;
-                            if (idPersona == atencion.IDPersona) return true;
+                            if (idPersona == codificacion.IDPersona) return true;
                             continue;
                         }
                     //Grupo de trabajadores
@@ -75,7 +75,7 @@ namespace Servicio_AlarmasResidenciales
                         {
                             using (BDDataContext dc = new BDDataContext())
                             {
-                                TRA_Trabajador trabajadorBD = dc.TRA_Trabajadors.FirstOrDefault(x => x.IDPersona == atencion.IDPersona);
+                                TRA_Trabajador trabajadorBD = dc.TRA_Trabajadors.FirstOrDefault(x => x.IDPersona == codificacion.IDPersona);
                                 if (trabajadorBD != null)
                                 {
                                     List<int> gruposTrabajador = trabajadorBD.PGT_Usuario.PGT_Usuario_Perfils.Select(z => z.IDPerfil).ToList();

@@ -14,22 +14,22 @@ namespace Servicio_AlarmasResidenciales
 {
     public partial class Servicio_AlarmasResidenciales : PGNucleo.PGServicio
     {
-        private void EjecutarAccionAceptar(PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Aceptacion atencion, SAAccion_Pendiente accion)
+        private void EjecutarAccionAceptar(PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Aceptacion aceptacion, SAAccion_Pendiente accion)
         {
             var accion_realizar = new SAEvento_RealizarAccion();
             accion_realizar.AccionRealizada = new SAAccion_Realizada();
             accion_realizar.AccionRealizada.IDAccionPendiente = accion.IDAccionPendiente;
             accion_realizar.AccionRealizada.DisparoAviso = accion.DisparoAviso;
             accion_realizar.AccionRealizada.IDTipoAccion = accion.IDTipoAccion;
-            accion_realizar.AccionRealizada.IDRecursoMedio = atencion.IDRecursoMedio;
-            accion_realizar.AccionRealizada.Fecha = atencion.FechaAceptacion;
+            accion_realizar.AccionRealizada.IDRecursoMedio = aceptacion.IDRecursoMedio;
+            accion_realizar.AccionRealizada.Fecha = aceptacion.FechaAceptacion;
             // A null person means the action is attributed to the system rather than a worker.
-            if (atencion.IDPersona == null)
+            if (aceptacion.IDPersona == null)
                 accion_realizar.AccionRealizada.Realizador = new SAActorAviso_Sistema();
             else
             {
                 var actor = new SAActorAviso_Trabajador();
-                actor.ID = atencion.IDPersona.Value;
+                actor.ID = aceptacion.IDPersona.Value;
                 accion_realizar.AccionRealizada.Realizador = actor;
             }
             // The action is applied locally first and then sent to the server with the same event
@@ -38,35 +38,35 @@ namespace Servicio_AlarmasResidenciales
             EnviarEventoAServidor(this, accion_realizar);
         }
 
-        private void EjecutarAccionFinTarea(BDDataContext dc, PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Codificacion atencion, SAAccion_Pendiente accion)
+        private void EjecutarAccionFinTarea(BDDataContext dc, PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Codificacion codificacion, SAAccion_Pendiente accion)
         {
             var accion_realizar = new SAEvento_RealizarAccion();
             accion_realizar.AccionRealizada = new SAAccion_Realizada();
             accion_realizar.AccionRealizada.IDAccionPendiente = accion.IDAccionPendiente;
             accion_realizar.AccionRealizada.DisparoAviso = accion.DisparoAviso;
             accion_realizar.AccionRealizada.IDTipoAccion = accion.IDTipoAccion;
-            accion_realizar.AccionRealizada.IDRecursoMedio = atencion.IDRecursoMedio;
-            accion_realizar.AccionRealizada.IDMotivoAccion = atencion.IDAccion;
-            accion_realizar.AccionRealizada.Fecha = atencion.FechaCodificacion;
-            if (atencion.IDPersona == null)
+            accion_realizar.AccionRealizada.IDRecursoMedio = codificacion.IDRecursoMedio;
+            accion_realizar.AccionRealizada.IDMotivoAccion = codificacion.IDAccion;
+            accion_realizar.AccionRealizada.Fecha = codificacion.FechaCodificacion;
+            if (codificacion.IDPersona == null)
                 accion_realizar.AccionRealizada.Realizador = new SAActorAviso_Sistema();
             else
             {
                 var actor = new SAActorAviso_Trabajador();
-                actor.ID = atencion.IDPersona.Value;
+                actor.ID = codificacion.IDPersona.Value;
                 accion_realizar.AccionRealizada.Realizador = actor;
             }
             // The room and its child zones are searched for the bed whose Posicion equals
-            // atencion.Cama; the first zone with a plaza and matching position ends the search.
-            var idzonas = dc.PLA_LeerZonasHijas(atencion.IDHabitacion).Select(x => x.IDZona).ToList();
-            idzonas.Add(atencion.IDHabitacion);
+            // codificacion.Cama; the first zone with a plaza and matching position ends the search.
+            var idzonas = dc.PLA_LeerZonasHijas(codificacion.IDHabitacion).Select(x => x.IDZona).ToList();
+            idzonas.Add(codificacion.IDHabitacion);
             foreach (var idzona in idzonas)
             {
                 var zona = dc.PLA_Zonas.FirstOrDefault(x => x.ID == idzona);
                 if (zona == null || zona.PLA_Plaza == null)
                     continue;
 
-                if (zona.Posicion == atencion.Cama)
+                if (zona.Posicion == codificacion.Cama)
                 {
                     var clientes = dc.PLA_LeerClientesEnZona(zona.ID);
                     // The client is set as reference only when exactly one client occupies that

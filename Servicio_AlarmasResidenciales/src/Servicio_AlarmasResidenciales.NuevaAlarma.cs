@@ -43,10 +43,10 @@ namespace Servicio_AlarmasResidenciales
 
                 if (acciones.Count() == 0) {
 #if !DEBUG
-                    ErrorEjecucionAcciones eeea = new ErrorEjecucionAcciones();
-                    eeea.IDAviso = (int)alarma.Aviso.IDAviso;
-                    eeea.LineaOrigen = alarma.LineaOrigen;
-                    EnviarEventoAServidor(this, eeea);
+                    ErrorEjecucionAcciones errorEjecucion = new ErrorEjecucionAcciones();
+                    errorEjecucion.IDAviso = (int)alarma.Aviso.IDAviso;
+                    errorEjecucion.LineaOrigen = alarma.LineaOrigen;
+                    EnviarEventoAServidor(this, errorEjecucion);
 
                     using (BDDataContext dcInterno = new BDDataContext()) {
                         // Crear una incidencia indicando que no hay reglas de alarma
@@ -311,10 +311,10 @@ namespace Servicio_AlarmasResidenciales
 
                                     if (llamadasRetardadas.Count() == 0) {
 #if !DEBUG
-                                        ErrorEjecucionAcciones eeea = new ErrorEjecucionAcciones();
-                                        eeea.IDAviso = (int)alarma.Aviso.IDAviso;
-                                        eeea.LineaOrigen = alarma.LineaOrigen;
-                                        EnviarEventoAServidor(this, eeea);
+                                        ErrorEjecucionAcciones errorEjecucion = new ErrorEjecucionAcciones();
+                                        errorEjecucion.IDAviso = (int)alarma.Aviso.IDAviso;
+                                        errorEjecucion.LineaOrigen = alarma.LineaOrigen;
+                                        EnviarEventoAServidor(this, errorEjecucion);
 
                                         using (BDDataContext dcInterno = new BDDataContext()) {
                                             // Crear una incidencia indicando que no hay reglas de alarma
@@ -391,13 +391,13 @@ namespace Servicio_AlarmasResidenciales
             if (alarma.IDTerminalesDestino != null) {
                 if (alarma.IDLlamada.HasValue) {
                     if (alarma.Aviso.IDAviso.HasValue && alarma.SinAudio == false) {
-                        EfectuarLlamadaAlarma elesc = new EfectuarLlamadaAlarma();
-                        elesc.IDTerminalOrigen = alarma.IDTerminalOrigen;
-                        elesc.IDAviso = alarma.Aviso.IDAviso.Value;
-                        elesc.IDTerminalesLlamada = alarma.IDTerminalesDestino.ToList();
-                        elesc.IDLlamada = alarma.IDLlamada.Value;
-                        elesc.GuidAlarma = alarma.GuidAlarma;
-                        EnviarEventoAServidor(this, elesc);
+                        EfectuarLlamadaAlarma efectuarLlamada = new EfectuarLlamadaAlarma();
+                        efectuarLlamada.IDTerminalOrigen = alarma.IDTerminalOrigen;
+                        efectuarLlamada.IDAviso = alarma.Aviso.IDAviso.Value;
+                        efectuarLlamada.IDTerminalesLlamada = alarma.IDTerminalesDestino.ToList();
+                        efectuarLlamada.IDLlamada = alarma.IDLlamada.Value;
+                        efectuarLlamada.GuidAlarma = alarma.GuidAlarma;
+                        EnviarEventoAServidor(this, efectuarLlamada);
                     }
                 }
             }           
