@@ -491,7 +491,7 @@ namespace NewServicioConfiguracionIPLib
         {
 
             DateTime? fechaMasProxima = null;
-            string txt = "";
+            string descripcionAccion = "";
 
             foreach (var item in Estados.Where(x => x != EstadoActivo))
             {
@@ -500,14 +500,14 @@ namespace NewServicioConfiguracionIPLib
                 {
                     if (fechaMasProxima == null)
                     {
-                        txt = item.DescripcionAccion;
+                        descripcionAccion = item.DescripcionAccion;
                         fechaMasProxima = auxItem;
                     }
                     else
                     {
                         if (auxItem < fechaMasProxima)
                         {
-                            txt = item.DescripcionAccion;
+                            descripcionAccion = item.DescripcionAccion;
                             fechaMasProxima = auxItem;
                         }
                     }
@@ -518,9 +518,9 @@ namespace NewServicioConfiguracionIPLib
                 // The difference is taken against local time, so NextComprobacionPeriodica is read
                 // as a local time here.
                 if ((fechaMasProxima.Value - DateTime.Now).TotalHours < 24)
-                    return string.Format("A las {0} siguiente {1}", fechaMasProxima.Value.ToString("HH:mm"), txt);
+                    return string.Format("A las {0} siguiente {1}", fechaMasProxima.Value.ToString("HH:mm"), descripcionAccion);
 
-                return string.Format("A las {0} siguiente {1}", fechaMasProxima.Value.ToString("yyyy.MM.dd HH:mm"), txt);
+                return string.Format("A las {0} siguiente {1}", fechaMasProxima.Value.ToString("yyyy.MM.dd HH:mm"), descripcionAccion);
             }
 
             return "No hay pendiente ninguna acción";

@@ -111,10 +111,10 @@ namespace NewServicioConfiguracionIPLib
                             // configuration elements. For slot 4 these are 1304, 1354, 1404, 1454,
                             // 1504 and 1554.
                             datoADevolver.IDParametro = posicionAsignada + 1300;
-                            var val = _ConfiguracionDefectoHW.FirstOrDefault(x => x.IDParametro == datoADevolver.IDParametro);
+                            var valorDefecto = _ConfiguracionDefectoHW.FirstOrDefault(x => x.IDParametro == datoADevolver.IDParametro);
                             // A value stored in the terminal's default hardware setup wins over
                             // the serial number carried by the peripheral.
-                            if (val != null) datoADevolver.Valor = val.Valor;
+                            if (valorDefecto != null) datoADevolver.Valor = valorDefecto.Valor;
                             else datoADevolver.Valor = periferico.NumeroSerie;
                             // A default peripheral that stays on its own slot is written through
                             // the factory-restore list, not the new software list.
@@ -127,8 +127,8 @@ namespace NewServicioConfiguracionIPLib
                                 datoADevolver.IDParametro = posicionAsignada + parametrosElementos[contador];
 
 
-                                val = _ConfiguracionDefectoHW.FirstOrDefault(x => x.IDParametro == datoADevolver.IDParametro);
-                                if (val != null) datoADevolver.Valor = val.Valor;
+                                valorDefecto = _ConfiguracionDefectoHW.FirstOrDefault(x => x.IDParametro == datoADevolver.IDParametro);
+                                if (valorDefecto != null) datoADevolver.Valor = valorDefecto.Valor;
                                 else datoADevolver.Valor = datoADevolver.Valor = periferico.Configuracion[contador];
 
                                 this._VolverConfiguracionFabrica.Add(datoADevolver);
@@ -152,8 +152,8 @@ namespace NewServicioConfiguracionIPLib
                     // Defaults are looked up at the peripheral's original slot but written at the
                     // new one. A peripheral defined at slot 3 and placed at slot 5 reads 1303 and
                     // writes 1305.
-                    var val = _ConfiguracionDefectoHW.FirstOrDefault(x => x.IDParametro == periferico.Posicion + 1300);
-                    if (val != null) datoLocal.Valor = val.Valor;
+                    var valorDefecto = _ConfiguracionDefectoHW.FirstOrDefault(x => x.IDParametro == periferico.Posicion + 1300);
+                    if (valorDefecto != null) datoLocal.Valor = valorDefecto.Valor;
                     else datoLocal.Valor = periferico.NumeroSerie;
                     this._NewConfiguracionSW.Add(datoLocal);
 
@@ -165,8 +165,8 @@ namespace NewServicioConfiguracionIPLib
                         datoLocal.IDParametro = posicion + parametrosElementos[contador];
 
 
-                        val = _ConfiguracionDefectoHW.FirstOrDefault(x => x.IDParametro == periferico.Posicion + parametrosElementos[contador]);
-                        if (val != null) datoLocal.Valor = val.Valor;
+                        valorDefecto = _ConfiguracionDefectoHW.FirstOrDefault(x => x.IDParametro == periferico.Posicion + parametrosElementos[contador]);
+                        if (valorDefecto != null) datoLocal.Valor = valorDefecto.Valor;
                         else datoLocal.Valor = datoLocal.Valor = periferico.Configuracion[contador];
 
                         this._NewConfiguracionSW.Add(datoLocal);
@@ -194,13 +194,13 @@ namespace NewServicioConfiguracionIPLib
                     for (int contador = 0; contador < 6; contador++)
                     {
                         ParConfig datoLocal = new ParConfig();
-                        var val = _ConfiguracionDefectoHW.FirstOrDefault(x => x.IDParametro == valorConfigurar[contador] + posicionUsadaParaBorrar);
+                        var valorDefecto = _ConfiguracionDefectoHW.FirstOrDefault(x => x.IDParametro == valorConfigurar[contador] + posicionUsadaParaBorrar);
 
                         ParametroConfiguracionHW valorHW = _ConfiguracionHW.FirstOrDefault(x => x.Contenido.IDParametro == valorConfigurar[contador] + posicion);
                         if (valorHW != null)
                         {
                             string ValorLim = valorHW.Contenido.Valor;
-                            string ValorPer = val != null ? val.Valor : "";
+                            string ValorPer = valorDefecto != null ? valorDefecto.Valor : "";
 
                            if (string.IsNullOrEmpty(ValorPer)) { ValorPer = ""; }
                            if (string.IsNullOrEmpty(ValorLim)) { ValorLim = ""; }
@@ -213,7 +213,7 @@ namespace NewServicioConfiguracionIPLib
                         }
 
                         datoLocal.IDParametro = valorConfigurar[contador] + posicion;
-                        datoLocal.Valor = val != null ? val.Valor : "";
+                        datoLocal.Valor = valorDefecto != null ? valorDefecto.Valor : "";
                         valoresAConfigurar.Add(datoLocal);
 
                     }

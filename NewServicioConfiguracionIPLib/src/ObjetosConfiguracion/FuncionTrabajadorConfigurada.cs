@@ -247,28 +247,28 @@ namespace NewServicioConfiguracionIPLib.ObjetosConfiguracion
         private string OpcionesMenuToString()
         {
             string resul = "";
-            int j = -1;
+            int finOpciones = -1;
             for (int i = 0; i < _NumOpcionesMenuPantallaTactil; i++)
             {
                 if (_OpcionesMenuPantallaTactil[i] == TipoOpcionMenu.SinConfigurar)
                 {
-                    if (j == -1)
+                    if (finOpciones == -1)
                     {
-                        j = i;
+                        finOpciones = i;
                     }
                 }
                 else
                 {
-                    j = -1;
+                    finOpciones = -1;
                 }
             }
             // No trailing unconfigured run means the last slot is set, so all 10 slots are
             // included.
-            if(j == -1)
+            if(finOpciones == -1)
             {
-                j = _NumOpcionesMenuPantallaTactil;
+                finOpciones = _NumOpcionesMenuPantallaTactil;
             }
-            for (int i = 0; i < j; i++)
+            for (int i = 0; i < finOpciones; i++)
             {
                 int opcion = (int)_OpcionesMenuPantallaTactil[i];
                 if (opcion == 0)
