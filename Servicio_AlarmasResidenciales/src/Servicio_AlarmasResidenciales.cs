@@ -189,7 +189,7 @@ namespace Servicio_AlarmasResidenciales
         /// added to the process-wide ServicePointManager, so it applies to every HTTPS connection
         /// in this process.
         /// </summary>
-        private static bool Certificate2NValidationBypass(
+        private static bool ValidarCertificadoServidor(
            object sender,
            System.Security.Cryptography.X509Certificates.X509Certificate certificate,
            System.Security.Cryptography.X509Certificates.X509Chain chain,
@@ -228,7 +228,7 @@ namespace Servicio_AlarmasResidenciales
                     // The base address ends in "/", so the relative "alarma/{key}" path is
                     // appended after "rest/" instead of replacing that last segment.
                     _Cliente.BaseAddress = new Uri(string.IsNullOrEmpty(MiConfiguracion.UrlExportacionAlarmas) ? GALTEVIA_URL_DEV : MiConfiguracion.UrlExportacionAlarmas);
-                    ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(Certificate2NValidationBypass);
+                    ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(ValidarCertificadoServidor);
                 }
 
                 // The caller has already confirmed that this alarm exists. The first trigger is
@@ -245,7 +245,7 @@ namespace Servicio_AlarmasResidenciales
                 marca = "3";
 
                 // FECHA ACEPTACION
-                SBA_AccionRealizada aceptacion = disparoAviso.SBA_AccionRealizadas.FirstOrDefault(x => x.IDTipoAccion == 3);
+                SBA_AccionRealizada aceptacion = disparoAviso.SBA_AccionRealizadas.FirstOrDefault(x => x.IDTipoAccion == SAAccion_Pendiente.INT_TipoAccion_Aceptacion);
                 string fechaAceptacion;
                 if (aceptacion != null)
                     fechaAceptacion = aceptacion.Fecha.ToString("yyyy.MM.dd HH:mm:ss");
@@ -267,11 +267,11 @@ namespace Servicio_AlarmasResidenciales
                 // FECHA CODIFICACION Y DATOS
                 SBA_AccionRealizada codificacionAux = disparoAviso.SBA_AccionRealizadas.FirstOrDefault(x => x.IDTipoAccion == 5);
 
-                string fechaCodifiacion;
+                string fechaCodificacion;
                 if (codificacionAux != null)
-                    fechaCodifiacion = codificacionAux.Fecha.ToString("yyyy.MM.dd HH:mm:ss");
+                    fechaCodificacion = codificacionAux.Fecha.ToString("yyyy.MM.dd HH:mm:ss");
                 else
-                    fechaCodifiacion = "";
+                    fechaCodificacion = "";
 
                 // TRABAJADOR
                 int idTrabajador = 42;
@@ -332,7 +332,7 @@ namespace Servicio_AlarmasResidenciales
                 datos.Add("FechaDisparo", fechaDisparo);
                 datos.Add("FechaAceptacion", fechaAceptacion);
                 datos.Add("FechaAtencion", fechaAtencion);
-                datos.Add("FechaCodificacion", fechaCodifiacion);
+                datos.Add("FechaCodificacion", fechaCodificacion);
 
                 var form = new MultipartFormDataContent();
                 foreach (var i in datos)
@@ -539,7 +539,7 @@ namespace Servicio_AlarmasResidenciales
                 #endregion
                 else if (evento is PGEvento_InformacionServicios)
                 {
-                    EviarEvento_InformacionServicio();
+                    ProcesarEvento_InformacionServicios();
                 }
 
                 else if (evento is GenerarAceptacion)

@@ -569,7 +569,7 @@ namespace Servicio_ComunicacionMovil
 					}
 					else
 					{
-						if (ev.AccionPendiente.IDTipoAccion != 3)
+						if (ev.AccionPendiente.IDTipoAccion != SAAccion_Pendiente.INT_TipoAccion_Aceptacion)
 						{
 							InterfazMensajeTexto(FServicio_ComunicacionMovil.TipoEntradaLog.ERROR, "", "", "", "", global::Servicio_ComunicacionMovil.Properties.Resources.NoExisteUnaAlarmaConID + ev.AccionPendiente.DisparoAviso.IDDisparoAviso);
 							return;
@@ -709,18 +709,18 @@ namespace Servicio_ComunicacionMovil
 
 		private string TransformarTexto(string textoOriginal)
 		{
-			string s = "áàäéèëíìïóòöúùuñÁÀÄÉÈËÍÌÏÓÒÖÚÙÜÑçÇ";
-			string r = "aaaeeeiiiooouuunAAAEEEIIIOOOUUUNcC";
+			string conAcentos = "áàäéèëíìïóòöúùuñÁÀÄÉÈËÍÌÏÓÒÖÚÙÜÑçÇ";
+			string sinAcentos = "aaaeeeiiiooouuunAAAEEEIIIOOOUUUNcC";
 
 			System.Text.StringBuilder texto = new System.Text.StringBuilder(textoOriginal.Length);
 
 			int pos;
 			foreach (char c in textoOriginal)
 			{
-				pos = s.IndexOf(c);
+				pos = conAcentos.IndexOf(c);
 				if (pos > -1)
 				{
-					texto.Append(r.Substring(pos, 1));
+					texto.Append(sinAcentos.Substring(pos, 1));
 				}
 				else
 				{
@@ -741,8 +741,8 @@ namespace Servicio_ComunicacionMovil
 			//Carga de la BD los recursos de tipo movil que todavía no han estado conectados
 			foreach (var bd in dc.REC_Recursos.Where(x => (x.IDTipoRecurso == -77)))
 			{
-				var cr = (PAComun.ConfiguracionRecursosXML.DispositivoMovil)bd.LeerConfiguracion();
-				if (cr == null)
+				var configuracionMovil = (PAComun.ConfiguracionRecursosXML.DispositivoMovil)bd.LeerConfiguracion();
+				if (configuracionMovil == null)
 				{
 					InterfazMensajeTexto(FServicio_ComunicacionMovil.TipoEntradaLog.ERROR, bd.ID.ToString(), "", bd.Nombre, "", Resources.ElRecursoDeLaBDNoTieneConfiguraciónAsociada);
 				}
@@ -751,9 +751,9 @@ namespace Servicio_ComunicacionMovil
 					//Añade el dispositivo sin ninguna referencia IP
 					Dispositivo d = new Dispositivo();
 					d.IDRecurso = bd.ID;
-					d.Identificador = cr.Identificador;
+					d.Identificador = configuracionMovil.Identificador;
 					d.Nombre = bd.Nombre;
-					d.Extension = cr.Telefono;
+					d.Extension = configuracionMovil.Telefono;
 					ListaDispositivos.Add(d);
 					InterfazNuevoDispositivo(d.IDRecurso.ToString(), d.Identificador, d.Nombre);
 				}
@@ -1116,12 +1116,12 @@ namespace Servicio_ComunicacionMovil
 					tipoPersonal = "1";
 				}
 			}
-			else if ((int)presencia.TipoTrabajador == -1)
+			else if (presencia.TipoTrabajador == SBA_TipoTrabajador.EnumTipoSistema.Enfermeria)
 			{
 				idPersonal = -2;
 				nombre = "Enfermera sin identificar";
 			}
-			else if ((int)presencia.TipoTrabajador == -2)
+			else if (presencia.TipoTrabajador == SBA_TipoTrabajador.EnumTipoSistema.Medico)
 			{
 				idPersonal = -3;
 				nombre = "Médico sin identificar";
@@ -1154,9 +1154,9 @@ namespace Servicio_ComunicacionMovil
 				int? idPersonal = presencia.IdTrabajador == 0 ? (int?)null : presencia.IdTrabajador;
 				if (idPersonal == null)
 				{
-					if ((int)presencia.TipoTrabajador == -1)
+					if (presencia.TipoTrabajador == SBA_TipoTrabajador.EnumTipoSistema.Enfermeria)
 						idPersonal = -2;
-					else if ((int)presencia.TipoTrabajador == -2)
+					else if (presencia.TipoTrabajador == SBA_TipoTrabajador.EnumTipoSistema.Medico)
 						idPersonal = -3;
 				}
 

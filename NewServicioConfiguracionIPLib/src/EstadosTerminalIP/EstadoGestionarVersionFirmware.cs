@@ -96,8 +96,7 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
             byte v1 = Convert.ToByte(sVerPri, 16);
             byte v2 = Convert.ToByte(sVerAux, 16);
 
-            UInt16 utemp32 = (UInt16)((UInt16)((UInt16)v1 << (8)) + (UInt16)v2);
-            return utemp32;
+            return (UInt16)((v1 << 8) + v2);
         }
         /// <summary>
         /// Prints each byte in decimal, so 0x011A gives "01.26". VersionToString prints the same
@@ -105,10 +104,9 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
         /// </summary>
         public static string GetVersionFirmwareNormalizada(UInt16 uVersion)
         {
-            int piVer = ((uVersion & 0xFF00) >> 8);
-            int iAuxver = (uVersion & 0x00FF);
-            string sVersion = String.Format("{0:D2}.{1:D2}", piVer, iAuxver);
-            return sVersion;
+            int versionPrincipal = ((uVersion & 0xFF00) >> 8);
+            int versionAuxiliar = (uVersion & 0x00FF);
+            return String.Format("{0:D2}.{1:D2}", versionPrincipal, versionAuxiliar);
         }
 
         /// <summary>
@@ -118,8 +116,7 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
         {
             byte verpri = (byte)((version & 0xFF00) >> 8);
             byte veraux = (byte)((version & 0x00FF));
-            string sVersion = string.Format("{0:X2}.{1:X2}", verpri, veraux);
-            return sVersion;
+            return string.Format("{0:X2}.{1:X2}", verpri, veraux);
         }
         #endregion
         /// <summary>
@@ -189,7 +186,7 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
             if (sCabecera == "06" && bRecepcion.Length >= 27)
             {
                 string sModelo = UTF8Encoding.ASCII.GetString(bRecepcion, 16, 6).Trim();
-                string ssVersion = UTF8Encoding.ASCII.GetString(bRecepcion, 22, 5).Trim();
+                string sVersionHW = UTF8Encoding.ASCII.GetString(bRecepcion, 22, 5).Trim();
                 string sVersionDB = _Terminal.GetVersionFirmwareBD();
                 _Terminal.Modelo = sModelo;
                 // When the database has no firmware for the model, the state ends without
@@ -203,13 +200,13 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
                 {
                     // Both versions are compared as numbers, so different spellings of the same
                     // version count as equal. A malformed version string throws here.
-                    UInt16 uiVersion = NormalizarVersionFirmware(ssVersion);
+                    UInt16 uiVersion = NormalizarVersionFirmware(sVersionHW);
                     UInt16 uiBDVersion = NormalizarVersionFirmware(sVersionDB);
                     sVersionDB = VersionToString(uiBDVersion);
-                    ssVersion = VersionToString(uiVersion);
+                    sVersionHW = VersionToString(uiVersion);
 
                     _Terminal.VersionFirmwareHW = VersionToString(uiVersion);
-                    _Terminal.InterfazMensajeTexto(FServicioConfiguracionIP.TipoMensaje.Informacion, 915875496u, String.Format("Versión del FW en el terminal {0} / En la base de datos {1}", ssVersion, sVersionDB));
+                    _Terminal.InterfazMensajeTexto(FServicioConfiguracionIP.TipoMensaje.Informacion, 915875496u, String.Format("Versión del FW en el terminal {0} / En la base de datos {1}", sVersionHW, sVersionDB));
 
                     // Only the first check can start a send. After the restart the state always
                     // ends, even if the versions still differ.
@@ -230,7 +227,7 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
                     {
                         if (uiVersion != uiBDVersion)
                         {
-                            this._Terminal.InterfazMensajeTexto(FServicioConfiguracionIP.TipoMensaje.Error, 2552510264u, String.Format("El terminal Se ha reiniciado. RARO: La versión del FW en el HW es {0} y en la BD es {1}", ssVersion, sVersionDB));
+                            this._Terminal.InterfazMensajeTexto(FServicioConfiguracionIP.TipoMensaje.Error, 2552510264u, String.Format("El terminal Se ha reiniciado. RARO: La versión del FW en el HW es {0} y en la BD es {1}", sVersionHW, sVersionDB));
 
                             this._Terminal.InterfazMensajeTexto(FServicioConfiguracionIP.TipoMensaje.Atencion, 2552510264u, "El terminal Se ha reiniciado. Fin de la actualización del FW");
                         }

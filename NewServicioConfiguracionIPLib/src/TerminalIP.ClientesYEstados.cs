@@ -490,37 +490,37 @@ namespace NewServicioConfiguracionIPLib
         private string GetNextComprobacion()
         {
 
-            DateTime? auxmenor = null;
-            string txt = "";
+            DateTime? fechaMasProxima = null;
+            string descripcionAccion = "";
 
             foreach (var item in Estados.Where(x => x != EstadoActivo))
             {
                 DateTime? auxItem = item.NextComprobacionPeriodica;
                 if (auxItem != null)
                 {
-                    if (auxmenor == null)
+                    if (fechaMasProxima == null)
                     {
-                        txt = item.DescripcionAccion;
-                        auxmenor = auxItem;
+                        descripcionAccion = item.DescripcionAccion;
+                        fechaMasProxima = auxItem;
                     }
                     else
                     {
-                        if (auxItem < auxmenor)
+                        if (auxItem < fechaMasProxima)
                         {
-                            txt = item.DescripcionAccion;
-                            auxmenor = auxItem;
+                            descripcionAccion = item.DescripcionAccion;
+                            fechaMasProxima = auxItem;
                         }
                     }
                 }
             }
-            if (auxmenor != null)
+            if (fechaMasProxima != null)
             {
                 // The difference is taken against local time, so NextComprobacionPeriodica is read
                 // as a local time here.
-                if ((auxmenor.Value - DateTime.Now).TotalHours < 24)
-                    return string.Format("A las {0} siguiente {1}", auxmenor.Value.ToString("HH:mm"), txt);
+                if ((fechaMasProxima.Value - DateTime.Now).TotalHours < 24)
+                    return string.Format("A las {0} siguiente {1}", fechaMasProxima.Value.ToString("HH:mm"), descripcionAccion);
 
-                return string.Format("A las {0} siguiente {1}", auxmenor.Value.ToString("yyyy.MM.dd HH:mm"), txt);
+                return string.Format("A las {0} siguiente {1}", fechaMasProxima.Value.ToString("yyyy.MM.dd HH:mm"), descripcionAccion);
             }
 
             return "No hay pendiente ninguna acción";

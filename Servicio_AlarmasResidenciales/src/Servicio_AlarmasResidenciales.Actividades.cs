@@ -34,7 +34,7 @@ namespace Servicio_AlarmasResidenciales
         /// type 2 one person, type 5 a profile ID held by the worker, and type 3 any of the alarm
         /// groups. An empty target list returns false.
         /// </summary>
-        private static bool EsDestino(List<SAActorAviso> listaDestinos, PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Codificacion atencion, List<int> listaGruposAlarmas)
+        private static bool EsDestino(List<SAActorAviso> listaDestinos, PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Codificacion codificacion, List<int> listaGruposAlarmas)
         {
             int idPersona;
             foreach (SAActorAviso destino in listaDestinos)
@@ -51,7 +51,7 @@ namespace Servicio_AlarmasResidenciales
                         {
                             using (BDDataContext dc = new BDDataContext())
                             {
-                                TRA_Trabajador trabajadorBD = dc.TRA_Trabajadors.FirstOrDefault(x => x.IDPersona == atencion.IDPersona);
+                                TRA_Trabajador trabajadorBD = dc.TRA_Trabajadors.FirstOrDefault(x => x.IDPersona == codificacion.IDPersona);
                                 if (trabajadorBD != null)
                                 {
                                     List<int> gruposTrabajador = trabajadorBD.PGT_Usuario.PGT_Usuario_Perfils.Select(z => z.IDPerfil).ToList();
@@ -67,7 +67,7 @@ namespace Servicio_AlarmasResidenciales
                     case 2:
                         {
                             idPersona = destino.ID;
-                            if (idPersona == atencion.IDPersona) return true;
+                            if (idPersona == codificacion.IDPersona) return true;
                             continue;
                         }
                     //Grupo de trabajadores
@@ -75,7 +75,7 @@ namespace Servicio_AlarmasResidenciales
                         {
                             using (BDDataContext dc = new BDDataContext())
                             {
-                                TRA_Trabajador trabajadorBD = dc.TRA_Trabajadors.FirstOrDefault(x => x.IDPersona == atencion.IDPersona);
+                                TRA_Trabajador trabajadorBD = dc.TRA_Trabajadors.FirstOrDefault(x => x.IDPersona == codificacion.IDPersona);
                                 if (trabajadorBD != null)
                                 {
                                     List<int> gruposTrabajador = trabajadorBD.PGT_Usuario.PGT_Usuario_Perfils.Select(z => z.IDPerfil).ToList();
@@ -427,7 +427,7 @@ namespace Servicio_AlarmasResidenciales
             SetEventoLog(TipoNivelLog.DEBUG_0, "CrearActividadTarjeta(). Fin de CrearNuevoAviso()");
 
             //Obtenemos el disparo de aviso de nueva tarea...
-            var disparosLsit = new List<SADisparoAviso>();
+            var listaDisparos = new List<SADisparoAviso>();
             // The notice may be gone from the live list already; then the activity is not linked
             // to any presence record.
             AvisoVivo avisoVivo = AvisoVivoDeIDAviso(idAviso);
@@ -436,7 +436,7 @@ namespace Servicio_AlarmasResidenciales
             {
                 // Only the first trigger is linked. If the notice has none, a null entry goes into
                 // the list.
-                disparosLsit.Add(avisoVivo.Disparos.FirstOrDefault()?.Disparo);
+                listaDisparos.Add(avisoVivo.Disparos.FirstOrDefault()?.Disparo);
                 SAPresencia presencia = null;
                 // A known worker on a terminal is matched to their own open presence there;
                 // anything else uses the anonymous presence of the room, where the blue-button
@@ -453,7 +453,7 @@ namespace Servicio_AlarmasResidenciales
 
                 if (presencia != null)
                 {
-                    _GestorActividades.AsignarDisparosAActividad(dc, presencia.ID, disparosLsit);
+                    _GestorActividades.AsignarDisparosAActividad(dc, presencia.ID, listaDisparos);
                     // Changes are submitted only when a presence was linked; otherwise nothing is
                     // written through this context here.
                     dc.SubmitChanges();

@@ -71,8 +71,7 @@ namespace Servicio_AlarmasResidenciales
             _AlarmasPendientes.Add(alarmaPendienteRedis);
 
             // Volver a disparar la alarma
-            var disparoAvisoRediparado = eAvisoFinalizado.DisparoAviso;
-            DispararAviso(disparoAvisoRediparado, dc);
+            DispararAviso(eAvisoFinalizado.DisparoAviso, dc);
 
             // All inserts and deletes queued on dc are saved in this one SubmitChanges, after the
             // trigger has been fired again.
@@ -122,13 +121,13 @@ namespace Servicio_AlarmasResidenciales
         internal void EliminarAlarma(SAAviso aviso)
         {
             // Eliminar por el lado del servidor
-            var evento1 = new PAComun.SistemaAvisos.SAEvento_EliminarAviso
+            var eventoEliminar = new PAComun.SistemaAvisos.SAEvento_EliminarAviso
             {
                 IDAviso = aviso.IDAviso.Value
             };
             // The delete event goes to the server first and is then run locally.
-            EnviarEventoAServidor(this, evento1);
-            EjecutarEvento_EliminarAviso(evento1);
+            EnviarEventoAServidor(this, eventoEliminar);
+            EjecutarEvento_EliminarAviso(eventoEliminar);
         }
 
         internal bool HayCodificacionPendiente(int IDZona, int? idPersona, DateTime fecha)
