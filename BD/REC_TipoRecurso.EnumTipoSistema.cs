@@ -3,7 +3,7 @@ namespace BD
     public partial class REC_TipoRecurso
     {
         /// <summary>Resource types (REC_TipoRecursos.ID) that the telephony service's CSTA monitor looks for; the
-        /// values are this build's choice (the first commit names the members only).</summary>
+        /// values are this build's choice (the code names the members only).</summary>
         public enum EnumTipoSistema
         {
             DECT = -1,

@@ -5,7 +5,7 @@ using PAComun.ServicioTelefonia;
 
 namespace Servicio_Telefonia.IP
 {
-    /// <summary>The members of LineaFenbeniaIP and IProgramacion that the NX0015 board's files call but do not hold.</summary>
+    /// <summary>The NX0015 board's answers to LineaFenbeniaIP's queries and its IProgramacion reads and writes.</summary>
     internal partial class LineaFenbeniaIP_NX0015
     {
         /// <summary>The board's XML protocol has no "follow me" message: nothing is sent.</summary>

@@ -1,6 +1,6 @@
 namespace Servicio_Telefonia.IP
 {
-    /// <summary>The names under which the line controller looks an IP terminal up, that LineaFenbeniaIP.cs does not hold.</summary>
+    /// <summary>The names under which the line controller looks an IP terminal up.</summary>
     public abstract partial class LineaFenbeniaIP
     {
         /// <summary>The terminal's number: its resource ID (what history requests and events carry as IdTerminal).</summary>

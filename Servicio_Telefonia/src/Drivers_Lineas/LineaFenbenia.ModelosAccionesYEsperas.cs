@@ -1,6 +1,6 @@
 namespace Servicio_Telefonia.Drivers_Lineas
 {
-    /// <summary>The names LineaFenbenia's files use and do not declare. The waits are those its IP twin
+    /// <summary>Terminal models, ATX actions and waits of LineaFenbenia. The waits are those its IP twin
     /// (LineaFenbeniaIP_NX0370) writes as numbers; the actions are the codes that twin queues for the same ATX actions.</summary>
     internal partial class LineaFenbenia
     {

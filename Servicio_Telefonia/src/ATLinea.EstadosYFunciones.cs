@@ -3,7 +3,7 @@ using VoIP;
 
 namespace Servicio_Telefonia
 {
-    /// <summary>The states and roles of a line that the line controller asks for by name but ATLinea.cs does not hold.</summary>
+    /// <summary>The states and roles of a line that the line controller asks for by name.</summary>
     public abstract partial class ATLinea
     {
         /// <summary>Idle: registered and with no call.</summary>
