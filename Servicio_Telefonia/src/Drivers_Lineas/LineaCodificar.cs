@@ -304,13 +304,13 @@ namespace Servicio_Telefonia.Drivers_Lineas
 
 
         //Valida que la cama exista
-        private bool ValidarCama(string extension, string num)
+        private bool ValidarCama(string extension, string cama)
         {
             int numCama;
 
             try
             {
-                numCama = int.Parse(num);
+                numCama = int.Parse(cama);
                 // Beds 0 and 1 are always valid. Any other number must match the Posicion of a
                 // child zone of the caller's room.
                 if (numCama == 1 || numCama == 0)

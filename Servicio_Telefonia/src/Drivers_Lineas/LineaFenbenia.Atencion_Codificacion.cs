@@ -415,12 +415,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
             return null;
         }
 
-        private bool ValidarCama(string extension, string num)
+        private bool ValidarCama(string extension, string cama)
         {
             int numero = 0;
             try
             {
-                numero = int.Parse(num);
+                numero = int.Parse(cama);
                 // Bed 0 or 1 is accepted without a lookup. Any other number must equal the
                 // Posicion of one of the room's child zones. Input that is not numeric is logged
                 // and rejected.

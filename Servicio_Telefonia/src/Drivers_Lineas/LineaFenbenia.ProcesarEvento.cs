@@ -80,16 +80,16 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					break;
 				case Origen.Evento_Alarma_Dispositivo:
 				{
-					REC_Recurso rec_Recurso;
+					REC_Recurso dispositivo;
 					string nombreRecurso;
 					try
 					{
 						// datos[0] is a zero-based input index, passed one-based. For example, 0
 						// becomes input 1. datos[1] selects the module.
-						rec_Recurso = DarDispositivoCableado(extension, datos[0] + 1, datos[1], out nombreRecurso, dc, ref this._Motivo);
-						origen.IDTipoRecurso = rec_Recurso.IDTipoRecurso;
-						origen.ID = rec_Recurso.ID;
-						pla_Zona = DarZonaAlarma(extension, rec_Recurso, dc);
+						dispositivo = DarDispositivoCableado(extension, datos[0] + 1, datos[1], out nombreRecurso, dc, ref this._Motivo);
+						origen.IDTipoRecurso = dispositivo.IDTipoRecurso;
+						origen.ID = dispositivo.ID;
+						pla_Zona = DarZonaAlarma(extension, dispositivo, dc);
 					}
 					catch
 					{
@@ -138,11 +138,11 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					OrigenUCR origenUCR = new OrigenUCR(datos);
 					tipoSistema = SBA_TipoAlarma.EnumTipoSistema.CAIDAS;
 					string nombreDispositivo;
-					REC_Recurso rec_Recurso = DarDispositivoInalambrico(extension, origenUCR.Codigo, out nombreDispositivo, dc);
-					if (rec_Recurso != null)
+					REC_Recurso dispositivo = DarDispositivoInalambrico(extension, origenUCR.Codigo, out nombreDispositivo, dc);
+					if (dispositivo != null)
 					{
-						pla_Zona = DarZonaAlarma(extension, rec_Recurso, dc);
-						origen.IDTipoRecurso = rec_Recurso.IDTipoRecurso;
+						pla_Zona = DarZonaAlarma(extension, dispositivo, dc);
+						origen.IDTipoRecurso = dispositivo.IDTipoRecurso;
 						texto = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, nombreDispositivo, pla_Zona.Nombre);
 						textoCorto = string.Format("{1}.{0}", AcortarNombre(nombreDispositivo), AcortarNombre(pla_Zona.Nombre));
 					}
@@ -150,10 +150,10 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					{
 						// Fallback lookup by position. datos[6] is offset by 8, so position 8 maps
 						// to slot 1.
-						if ((rec_Recurso = DarDispositivoInalambricoPorPosicion(extension, datos[6] - 8 + 1, out nombreDispositivo, dc)) != null)
+						if ((dispositivo = DarDispositivoInalambricoPorPosicion(extension, datos[6] - 8 + 1, out nombreDispositivo, dc)) != null)
 						{
-							pla_Zona = DarZonaAlarma(extension, rec_Recurso, dc);
-							origen.IDTipoRecurso = rec_Recurso.IDTipoRecurso;
+							pla_Zona = DarZonaAlarma(extension, dispositivo, dc);
+							origen.IDTipoRecurso = dispositivo.IDTipoRecurso;
 							texto = string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_AlarmaDe0En1, nombreDispositivo, pla_Zona.Nombre);
 							textoCorto = string.Format("{1}.{0}", AcortarNombre(nombreDispositivo), AcortarNombre(pla_Zona.Nombre));
 						}
@@ -165,7 +165,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							{
 								bd.REC_CrearNuevaIncidencia(new DateTime?(DateTime.Now), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaPresencia), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaVelbevel_UCR0EnLaHabitacion1, origenUCR.Codigo.ToString(), extension));
 								bd.SubmitChanges();
-								rec_Recurso = null;
+								dispositivo = null;
 								pla_Zona = DarZonaAlarma(extension, null, dc);
 								// Bed sensors raise an alarm only for absence (Extra bit 2) or the
 								// bed button (Extra bit 3). Other bed sensor reports give no
@@ -204,20 +204,20 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						}
 					}
 					// Only a known device goes on to attach its resident and the origin ID.
-					// rec_Recurso is null here only when the terminal fallback was used.
-					if (rec_Recurso == null)
+					// dispositivo is null here only when the terminal fallback was used.
+					if (dispositivo == null)
 					{
 						break;
 					}
-					origen.ID = rec_Recurso.ID;
+					origen.ID = dispositivo.ID;
 					// When the device belongs to a resident, the alarm references that resident
 					// and skips the zone-based lookup of a client below.
-					if (rec_Recurso.PAC_Persona != null)
+					if (dispositivo.PAC_Persona != null)
 					{
 						saaviso.Referencia = new SAActorAviso_Cliente();
-						saaviso.Referencia.ID = rec_Recurso.PAC_Persona.ID;
+						saaviso.Referencia.ID = dispositivo.PAC_Persona.ID;
 					}
-					pla_Zona = DarZonaAlarma(extension, rec_Recurso, dc);
+					pla_Zona = DarZonaAlarma(extension, dispositivo, dc);
 					if (origenUCR.EsSensorCama)
 					{
 						if ((origenUCR.Extra & 4) != 0)
@@ -243,13 +243,13 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					}
 					// Flags bit 0 records an extra incident for the device after the alarm has
 					// been prepared.
-					if (((int)origenUCR.Flags & 1) == 0 || rec_Recurso == null)
+					if (((int)origenUCR.Flags & 1) == 0 || dispositivo == null)
 					{
 						break;
 					}
 					using (BDDataContext bd = new BDDataContext())
 					{
-						bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(rec_Recurso.ID), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaEnvioEvento), string.Concat(new string[]
+						bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(dispositivo.ID), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaEnvioEvento), string.Concat(new string[]
 						{
 							global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension,
 							" ",
@@ -276,14 +276,14 @@ namespace Servicio_Telefonia.Drivers_Lineas
 				// leaves the switch.
 				case Origen.Evento_Paso_UCR:
 				{
-					OrigenUCR origenUCR2 = new OrigenUCR(datos);
+					OrigenUCR origenUCR = new OrigenUCR(datos);
 					string nombreDispositivo;
-					REC_Recurso rec_Recurso = DarDispositivoInalambrico(extension, origenUCR2.Codigo, out nombreDispositivo, dc);
-					if (rec_Recurso != null)
+					REC_Recurso dispositivo = DarDispositivoInalambrico(extension, origenUCR.Codigo, out nombreDispositivo, dc);
+					if (dispositivo != null)
 					{
 						using (BDDataContext bd = new BDDataContext())
 						{
-							bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(rec_Recurso.ID), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaEnvioEvento), string.Concat(new string[]
+							bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(dispositivo.ID), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaEnvioEvento), string.Concat(new string[]
 							{
 								global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension,
 								" ",
@@ -293,7 +293,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 								". ",
 								global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Codigo,
 								": ",
-								origenUCR2.Codigo.ToString("X6")
+								origenUCR.Codigo.ToString("X6")
 							}));
 							bd.SubmitChanges();
 							break;
@@ -307,7 +307,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							". ",
 							global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Codigo,
 							": ",
-							origenUCR2.Codigo.ToString("X6"),
+							origenUCR.Codigo.ToString("X6"),
 							".",
 							global::Servicio_Telefonia.Properties.Resources.FServicio_Telefonia_Habitacion,
 							" ",
@@ -328,23 +328,23 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					break;
 				case Origen.Evento_Problema_UCR:
 				{
-					OrigenUCR origenUCR3 = new OrigenUCR(datos);
+					OrigenUCR origenUCR = new OrigenUCR(datos);
 					string nombreDispositivo;
-					REC_Recurso rec_Recurso = DarDispositivoInalambrico(extension, origenUCR3.Codigo, out nombreDispositivo, dc);
-					if (rec_Recurso != null)
+					REC_Recurso dispositivo = DarDispositivoInalambrico(extension, origenUCR.Codigo, out nombreDispositivo, dc);
+					if (dispositivo != null)
 					{
 						using (BDDataContext bd = new BDDataContext())
 						{
-							if (origenUCR3.EsSensorCama)
+							if (origenUCR.EsSensorCama)
 							{
 								// For bed sensors, the value 2 in the low two bits of Extra is
 								// recorded under its own incident type. Other values use the
 								// generic incident text.
-								if ((origenUCR3.Extra & 3) == 2)
+								if ((origenUCR.Extra & 3) == 2)
 								{
 									bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaSensorCamaRestaurado), string.Format("{1} {0}. {2} {3}", new object[]
 									{
-										origenUCR3.Codigo,
+										origenUCR.Codigo,
 										global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_SensorDeCama,
 										global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension,
 										extension
@@ -353,13 +353,13 @@ namespace Servicio_Telefonia.Drivers_Lineas
 								}
 								else
 								{
-									bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaPresencia), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR3.Codigo, extension));
+									bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaPresencia), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR.Codigo, extension));
 									bd.SubmitChanges();
 								}
 							}
 							else
 							{
-								bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(rec_Recurso.ID), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaModulos), string.Concat(new object[]
+								bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(dispositivo.ID), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaModulos), string.Concat(new object[]
 								{
 									global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_Extension,
 									" ",
@@ -367,7 +367,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 									" ",
 									global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambrico,
 									" ",
-									origenUCR3.Codigo
+									origenUCR.Codigo
 								}));
 								bd.SubmitChanges();
 							}
@@ -378,22 +378,22 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					// incident type -5.
 					using (BDDataContext bd = new BDDataContext())
 					{
-						if (origenUCR3.EsSensorCama)
+						if (origenUCR.EsSensorCama)
 						{
-							if ((origenUCR3.Extra & 3) == 2)
+							if ((origenUCR.Extra & 3) == 2)
 							{
-								bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaPresencia), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_SensorDeCamaCodigo0EnLaHabitacion1SensorDescon_Etc, origenUCR3.Codigo, extension));
+								bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaPresencia), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_SensorDeCamaCodigo0EnLaHabitacion1SensorDescon_Etc, origenUCR.Codigo, extension));
 								bd.SubmitChanges();
 							}
 							else
 							{
-								bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaPresencia), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR3.Codigo, extension));
+								bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaPresencia), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR.Codigo, extension));
 								bd.SubmitChanges();
 							}
 						}
 						else
 						{
-							bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaPresencia), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR3.Codigo, extension));
+							bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), new int?(this.DarIDTerminal(extension, dc)), new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaPresencia), string.Format(global::Servicio_Telefonia.Properties.Resources.LineaFenbenia_DispositivoInalambricoCodigo0EnLaHabitacion1Re_Etc, origenUCR.Codigo, extension));
 							bd.SubmitChanges();
 						}
 						break;
@@ -517,12 +517,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					{
 						if ((datos[7] >> 4 & 3) == 1)
 						{
-							REC_Recurso rec_Recurso3 = DarTerminal(extension, dc);
+							REC_Recurso terminal = DarTerminal(extension, dc);
 							this._ControlLineas.Servicio.Servidor.EnviarEvento(this._ControlLineas.Servicio, new global::PAComun.ServicioAlarmas.NotificarPresencia
 							{
 								IDTrabajador = null,
-								IDTerminal = rec_Recurso3.ID,
-								IDTipoTerminal = rec_Recurso3.IDTipoRecurso,
+								IDTerminal = terminal.ID,
+								IDTipoTerminal = terminal.IDTipoRecurso,
 								Extension = extension,
 								Presencia = false,
 								Tarjeta = ""
@@ -530,12 +530,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						}
 						else
 						{
-							REC_Recurso rec_Recurso4 = DarTerminal(extension, dc);
+							REC_Recurso terminal = DarTerminal(extension, dc);
 							this._ControlLineas.Servicio.Servidor.EnviarEvento(this._ControlLineas.Servicio, new global::PAComun.ServicioAlarmas.NotificarPresencia
 							{
 								IDTrabajador = null,
-								IDTerminal = rec_Recurso4.ID,
-								IDTipoTerminal = rec_Recurso4.IDTipoRecurso,
+								IDTerminal = terminal.ID,
+								IDTipoTerminal = terminal.IDTipoRecurso,
 								Extension = extension,
 								Presencia = true,
 								Tarjeta = ""
@@ -546,13 +546,13 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							break;
 						}
 					}
-					global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion atencion2 = new global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion();
-					atencion2.FechaAtencion = fecha;
-					atencion2.IDHabitacion = DarHabitacion(extension, dc).ID;
-					atencion2.IDTerminal = new int?(DarTerminal(extension, dc).ID);
-					atencion2.IDPersona = null;
-					atencion2.PuedeSerAtencion = true;
-					atencion2.IDRecursoMedio = null;
+					global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion atencion = new global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion();
+					atencion.FechaAtencion = fecha;
+					atencion.IDHabitacion = DarHabitacion(extension, dc).ID;
+					atencion.IDTerminal = new int?(DarTerminal(extension, dc).ID);
+					atencion.IDPersona = null;
+					atencion.PuedeSerAtencion = true;
+					atencion.IDRecursoMedio = null;
 					// datos[2] == 1 marks a wired source. The high nibble of datos[0] selects the
 					// source family, and the low three bits of datos[1] give the zero-based input.
 					if (datos[2] == 1)
@@ -566,7 +566,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 								int modulo = 0;
 								int numero = datos[1] & 7;
 								string nombre;
-								atencion2.IDRecursoMedio = new int?(DarDispositivoCableado(extension, numero + 1, modulo, out nombre, dc, ref this._Motivo).ID);
+								atencion.IDRecursoMedio = new int?(DarDispositivoCableado(extension, numero + 1, modulo, out nombre, dc, ref this._Motivo).ID);
 							}
 						}
 						else if ((datos[0] & 240) == 32)
@@ -576,7 +576,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
 								int modulo = datos[0] & 15;
 								int numero = datos[1] & 7;
 								string nombre;
-								atencion2.IDRecursoMedio = new int?(DarDispositivoCableado(extension, numero + 1, modulo, out nombre, dc, ref this._Motivo).ID);
+								atencion.IDRecursoMedio = new int?(DarDispositivoCableado(extension, numero + 1, modulo, out nombre, dc, ref this._Motivo).ID);
 							}
 							catch
 							{
@@ -586,10 +586,10 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					else if (datos[0] == 254)
 					{
 						string nombre;
-						REC_Recurso rec_Recurso5 = DarDispositivoInalambricoPorPosicion(extension, datos[1] - 8 + 1, out nombre, dc);
-						if (rec_Recurso5 != null)
+						REC_Recurso dispositivo = DarDispositivoInalambricoPorPosicion(extension, datos[1] - 8 + 1, out nombre, dc);
+						if (dispositivo != null)
 						{
-							atencion2.IDRecursoMedio = new int?(rec_Recurso5.ID);
+							atencion.IDRecursoMedio = new int?(dispositivo.ID);
 						}
 						else
 						{
@@ -603,23 +603,23 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					else
 					{
 						string nombre;
-						atencion2.IDRecursoMedio = new int?(DarDispositivoCableado(extension, datos[1] + 1, datos[0], out nombre, dc, ref this._Motivo).ID);
+						atencion.IDRecursoMedio = new int?(DarDispositivoCableado(extension, datos[1] + 1, datos[0], out nombre, dc, ref this._Motivo).ID);
 					}
 					// Whatever source could not be resolved falls back to the terminal as the
 					// attending medium.
-					if (atencion2.IDRecursoMedio == null)
+					if (atencion.IDRecursoMedio == null)
 					{
-						atencion2.IDRecursoMedio = atencion2.IDTerminal;
+						atencion.IDRecursoMedio = atencion.IDTerminal;
 					}
-					atencion2.AtenderTodo = true;
-					atencion2.FechaRecepcion = DateTime.Now;
-					atencion2.EncolarSiNoPendientes = false;
-					atencion2.PuedeSerActividad = false;
-					atencion2.IDAviso = this._IDAvisoAsociado;
-					atencion2.NoIdentifica = true;
-					atencion2.SinRango = !esOnline;
-					atencion2.EsPulsacionBotonVerde = true;
-					this._ControlLineas.Servicio.EjecutarAtencion(atencion2);
+					atencion.AtenderTodo = true;
+					atencion.FechaRecepcion = DateTime.Now;
+					atencion.EncolarSiNoPendientes = false;
+					atencion.PuedeSerActividad = false;
+					atencion.IDAviso = this._IDAvisoAsociado;
+					atencion.NoIdentifica = true;
+					atencion.SinRango = !esOnline;
+					atencion.EsPulsacionBotonVerde = true;
+					this._ControlLineas.Servicio.EjecutarAtencion(atencion);
 					// If a notification says the terminal hung up, the line finishes and hangs up
 					// instead of waiting.
 					if (esNotificacion && (this._FlagsCausa & FlagsMotivoFinalizacion.Colgada_desde_terminal) != (FlagsMotivoFinalizacion)0)
@@ -690,51 +690,51 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					telefono |= (uint)datos[1] << 8;
 					telefono |= (uint)datos[2] << 16;
 					telefono |= (uint)datos[3] << 24;
-					ACC_Acceso acc_Acceso = new ACC_Acceso();
-					acc_Acceso.Fecha = fecha;
+					ACC_Acceso acceso = new ACC_Acceso();
+					acceso.Fecha = fecha;
 					if (datos[5] == 0)
 					{
-						acc_Acceso.IDRecurso = new int?(this.DarIDTerminal(extension, dc));
+						acceso.IDRecurso = new int?(this.DarIDTerminal(extension, dc));
 					}
 					else
 					{
-						acc_Acceso.IDRecurso = new int?(DarLectorRFIDPorPos(dc, DarTerminal(extension, dc), datos[5]));
+						acceso.IDRecurso = new int?(DarLectorRFIDPorPos(dc, DarTerminal(extension, dc), datos[5]));
 					}
-					PAC_Persona pac_Persona = DarPersonaPorTelef(extension, telefono, dc, false, ref this._Motivo);
+					PAC_Persona persona = DarPersonaPorTelef(extension, telefono, dc, false, ref this._Motivo);
 					bool accesoPermitido = datos[7] == 1;
-					if (pac_Persona != null)
+					if (persona != null)
 					{
-						acc_Acceso.IDPersona = new int?(pac_Persona.ID);
+						acceso.IDPersona = new int?(persona.ID);
 					}
-					acc_Acceso.Codigo = telefono.ToString();
-					acc_Acceso.Permitido = accesoPermitido;
+					acceso.Codigo = telefono.ToString();
+					acceso.Permitido = accesoPermitido;
 					// Access state: 1 means allowed and known, 5 means allowed but unknown, and 2,
 					// 3 and 4 follow datos[7] values 0, 2 and 3. Any other denied value leaves the
 					// state unset.
-					if (accesoPermitido && pac_Persona != null)
+					if (accesoPermitido && persona != null)
 					{
-						acc_Acceso.IDTipoEstado = 1;
+						acceso.IDTipoEstado = 1;
 					}
-					else if (accesoPermitido && pac_Persona == null)
+					else if (accesoPermitido && persona == null)
 					{
-						acc_Acceso.IDTipoEstado = 5;
+						acceso.IDTipoEstado = 5;
 					}
 					else if (datos[7] == 0)
 					{
-						acc_Acceso.IDTipoEstado = 2;
+						acceso.IDTipoEstado = 2;
 					}
 					else if (datos[7] == 2)
 					{
-						acc_Acceso.IDTipoEstado = 3;
+						acceso.IDTipoEstado = 3;
 					}
 					else if (datos[7] == 3)
 					{
-						acc_Acceso.IDTipoEstado = 4;
+						acceso.IDTipoEstado = 4;
 					}
-					acc_Acceso.IDTipoIdentificacion = 4;
+					acceso.IDTipoIdentificacion = 4;
 					using (BDDataContext bd = new BDDataContext())
 					{
-						bd.ACC_Accesos.InsertOnSubmit(acc_Acceso);
+						bd.ACC_Accesos.InsertOnSubmit(acceso);
 						bd.SubmitChanges();
 						break;
 					}
@@ -770,65 +770,65 @@ namespace Servicio_Telefonia.Drivers_Lineas
 						}
 						try
 						{
-							global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion atencion3 = new global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion();
-							atencion3.FechaAtencion = fecha;
-							atencion3.IDHabitacion = DarHabitacion(extension, dc).ID;
-							atencion3.IDTerminal = new int?(DarTerminal(extension, dc).ID);
+							global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion atencion = new global::PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion();
+							atencion.FechaAtencion = fecha;
+							atencion.IDHabitacion = DarHabitacion(extension, dc).ID;
+							atencion.IDTerminal = new int?(DarTerminal(extension, dc).ID);
 							// Reserved card codes: all 40 bits set (0xFFFFFFFFFF) is the green
 							// button, and one less is the blue button. Neither identifies a
 							// person.
 							if (origenTarjeta.Codigo == 1099511627775UL)
 							{
-								atencion3.IDPersona = null;
-								atencion3.EsPulsacionBotonVerde = true;
+								atencion.IDPersona = null;
+								atencion.EsPulsacionBotonVerde = true;
 							}
 							else if (origenTarjeta.Codigo == 1099511627774UL)
 							{
-								atencion3.IDPersona = null;
-								atencion3.EsPulsacionBotonAzul = true;
+								atencion.IDPersona = null;
+								atencion.EsPulsacionBotonAzul = true;
 							}
 							else
 							{
-								atencion3.IDPersona = new int?(DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, true, ref this._Motivo).ID);
+								atencion.IDPersona = new int?(DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, true, ref this._Motivo).ID);
 							}
-							atencion3.IDRecursoMedio = atencion3.IDTerminal;
-							atencion3.FechaRecepcion = DateTime.Now;
-							atencion3.EncolarSiNoPendientes = false;
+							atencion.IDRecursoMedio = atencion.IDTerminal;
+							atencion.FechaRecepcion = DateTime.Now;
+							atencion.EncolarSiNoPendientes = false;
 							// In hospital mode, a zero low three bits in byte 7 reports activity,
 							// with bit 7 telling getting up from lying down. Any other value is an
 							// attendance. Outside hospital mode the event may be either.
 							if (this._ModoHospital)
 							{
-								int num9 = datos[7] & 7;
+								int codigoAtencion = datos[7] & 7;
 								bool levantarse = (datos[7] & 128) == 128;
-								if (num9 == 0)
+								if (codigoAtencion == 0)
 								{
-									atencion3.PuedeSerActividad = true;
-									atencion3.PuedeSerAtencion = false;
+									atencion.PuedeSerActividad = true;
+									atencion.PuedeSerAtencion = false;
 									if (levantarse)
 									{
-										atencion3.AccionActividad = global::PAComun.ServicioAlarmas.TipoAccionActividad.Levantarse;
+										atencion.AccionActividad = global::PAComun.ServicioAlarmas.TipoAccionActividad.Levantarse;
 									}
 									else
 									{
-										atencion3.AccionActividad = global::PAComun.ServicioAlarmas.TipoAccionActividad.Acostarse;
+										atencion.AccionActividad = global::PAComun.ServicioAlarmas.TipoAccionActividad.Acostarse;
 									}
 								}
 								else
 								{
-									atencion3.PuedeSerActividad = false;
-									atencion3.PuedeSerAtencion = true;
+									atencion.PuedeSerActividad = false;
+									atencion.PuedeSerAtencion = true;
 								}
 							}
 							else
 							{
-								atencion3.PuedeSerActividad = true;
-								atencion3.PuedeSerAtencion = true;
+								atencion.PuedeSerActividad = true;
+								atencion.PuedeSerAtencion = true;
 							}
-							atencion3.AtenderTodo = true;
-							atencion3.IDAviso = this._IDAvisoAsociado;
-							atencion3.SinRango = !esOnline;
-							this._ControlLineas.Servicio.EjecutarAtencion(atencion3);
+							atencion.AtenderTodo = true;
+							atencion.IDAviso = this._IDAvisoAsociado;
+							atencion.SinRango = !esOnline;
+							this._ControlLineas.Servicio.EjecutarAtencion(atencion);
 							if (esNotificacion && (this._FlagsCausa & FlagsMotivoFinalizacion.Colgada_desde_terminal) != (FlagsMotivoFinalizacion)0)
 							{
 								this._Motivo = MotivoFinalizacion.ColgadoDesdeTerminal;
@@ -842,53 +842,53 @@ namespace Servicio_Telefonia.Drivers_Lineas
 					if ((datos[6] & 2) != 0)
 					{
 						this.Log("T3 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
-						ACC_Acceso acc_Acceso3 = new ACC_Acceso();
-						acc_Acceso3.Fecha = fecha;
+						ACC_Acceso acceso = new ACC_Acceso();
+						acceso.Fecha = fecha;
 						if (datos[5] == 0)
 						{
-							acc_Acceso3.IDRecurso = new int?(this.DarIDTerminal(extension, dc));
+							acceso.IDRecurso = new int?(this.DarIDTerminal(extension, dc));
 						}
 						else
 						{
-							acc_Acceso3.IDRecurso = new int?(DarLectorRFIDPorPos(dc, DarTerminal(extension, dc), datos[5]));
+							acceso.IDRecurso = new int?(DarLectorRFIDPorPos(dc, DarTerminal(extension, dc), datos[5]));
 						}
 						this.Log("T4 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
 						// This lookup passes false, matching the null check below, so an unknown
 						// card still records a denied or unknown access.
-						PAC_Persona pac_Persona3 = DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, false, ref this._Motivo);
+						PAC_Persona persona = DarPersonaPorTag(extension, origenTarjeta.Codigo, dc, false, ref this._Motivo);
 						this.Log("T5 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
 						bool accesoPermitido = datos[7] == 1;
-						if (pac_Persona3 != null)
+						if (persona != null)
 						{
-							acc_Acceso3.IDPersona = new int?(pac_Persona3.ID);
+							acceso.IDPersona = new int?(persona.ID);
 						}
-						acc_Acceso3.Codigo = origenTarjeta.Codigo.ToString("X10");
-						acc_Acceso3.Permitido = accesoPermitido;
-						if (accesoPermitido && pac_Persona3 != null)
+						acceso.Codigo = origenTarjeta.Codigo.ToString("X10");
+						acceso.Permitido = accesoPermitido;
+						if (accesoPermitido && persona != null)
 						{
-							acc_Acceso3.IDTipoEstado = 1;
+							acceso.IDTipoEstado = 1;
 						}
-						else if (accesoPermitido && pac_Persona3 == null)
+						else if (accesoPermitido && persona == null)
 						{
-							acc_Acceso3.IDTipoEstado = 5;
+							acceso.IDTipoEstado = 5;
 						}
 						else if (datos[7] == 0)
 						{
-							acc_Acceso3.IDTipoEstado = 2;
+							acceso.IDTipoEstado = 2;
 						}
 						else if (datos[7] == 2)
 						{
-							acc_Acceso3.IDTipoEstado = 3;
+							acceso.IDTipoEstado = 3;
 						}
 						else if (datos[7] == 3)
 						{
-							acc_Acceso3.IDTipoEstado = 4;
+							acceso.IDTipoEstado = 4;
 						}
-						acc_Acceso3.IDTipoIdentificacion = 1;
+						acceso.IDTipoIdentificacion = 1;
 						this.Log("T6 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
 						using (BDDataContext bd = new BDDataContext())
 						{
-							bd.ACC_Accesos.InsertOnSubmit(acc_Acceso3);
+							bd.ACC_Accesos.InsertOnSubmit(acceso);
 							bd.SubmitChanges();
 							this.Log("T7 " + stopwatch.ElapsedMilliseconds, Array.Empty<object>());
 						}
@@ -914,13 +914,13 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							if (datos[5] == 0)
 							{
 								pase.IDRecursoLector = new int?(this.DarIDTerminal(extension, dc));
-								REC_Recurso rec_Recurso6 = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == pase.IDRecursoLector);
-								if (rec_Recurso6 != null && rec_Recurso6.IDTipoRecurso == (int)REC_Recurso.EnumTipoRecurso.TerminalPuestoCentral)
+								REC_Recurso recursoLector = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == pase.IDRecursoLector);
+								if (recursoLector != null && recursoLector.IDTipoRecurso == (int)REC_Recurso.EnumTipoRecurso.TerminalPuestoCentral)
 								{
-									Terminal terminal2 = ExtensionBD.LeerConfiguracion(rec_Recurso6) as Terminal;
-									if (terminal2 != null)
+									Terminal terminalLector = ExtensionBD.LeerConfiguracion(recursoLector) as Terminal;
+									if (terminalLector != null)
 									{
-										ConfiguracionTerminalFenbenia configuracionTerminalFenbenia = terminal2.ConfiguracionTerminal as ConfiguracionTerminalFenbenia;
+										ConfiguracionTerminalFenbenia configuracionTerminalFenbenia = terminalLector.ConfiguracionTerminal as ConfiguracionTerminalFenbenia;
 										if (configuracionTerminalFenbenia != null)
 										{
 											int? accionPresencia = configuracionTerminalFenbenia.AccionPresencia;
@@ -936,12 +936,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							else
 							{
 								pase.IDRecursoLector = new int?(DarLectorRFIDPorPos(dc, DarTerminal(extension, dc), datos[5]));
-								REC_Recurso rec_Recurso7 = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == pase.IDRecursoLector);
-								if (rec_Recurso7 != null)
+								REC_Recurso recursoLector = dc.REC_Recursos.FirstOrDefault((REC_Recurso x) => x.ID == pase.IDRecursoLector);
+								if (recursoLector != null)
 								{
-									if (rec_Recurso7.IDTipoRecurso == (int)REC_Recurso.EnumTipoRecurso.LectorPresenciaFenbenia)
+									if (recursoLector.IDTipoRecurso == (int)REC_Recurso.EnumTipoRecurso.LectorPresenciaFenbenia)
 									{
-										Lector_RFID_Fenbenia lector_RFID_Fenbenia = ExtensionBD.LeerConfiguracion(rec_Recurso7) as Lector_RFID_Fenbenia;
+										Lector_RFID_Fenbenia lector_RFID_Fenbenia = ExtensionBD.LeerConfiguracion(recursoLector) as Lector_RFID_Fenbenia;
 										if (lector_RFID_Fenbenia != null)
 										{
 											int? accionPresencia = lector_RFID_Fenbenia.AccionPresencia;
@@ -952,9 +952,9 @@ namespace Servicio_Telefonia.Drivers_Lineas
 											}
 										}
 									}
-									else if (rec_Recurso7.IDTipoRecurso == (int)REC_Recurso.EnumTipoRecurso.LectorPresenciaNex0125 || rec_Recurso7.IDTipoRecurso == (int)REC_Recurso.EnumTipoRecurso.LectorPresenciaEmbebidoNex0505)
+									else if (recursoLector.IDTipoRecurso == (int)REC_Recurso.EnumTipoRecurso.LectorPresenciaNex0125 || recursoLector.IDTipoRecurso == (int)REC_Recurso.EnumTipoRecurso.LectorPresenciaEmbebidoNex0505)
 									{
-										Lector_RFID_NX0125 lector_RFID_NX = ExtensionBD.LeerConfiguracion(rec_Recurso7) as Lector_RFID_NX0125;
+										Lector_RFID_NX0125 lector_RFID_NX = ExtensionBD.LeerConfiguracion(recursoLector) as Lector_RFID_NX0125;
 										if (lector_RFID_NX != null)
 										{
 											int? accionPresencia = lector_RFID_NX.AccionPresencia;
@@ -980,8 +980,8 @@ namespace Servicio_Telefonia.Drivers_Lineas
 							// The incident is attached to the first resource of type -2 that has
 							// an action and is located at "PUERTA PRINCIPAL". When none matches,
 							// it is attached to nothing.
-							REC_Recurso rec_Recurso8 = dc.REC_Recursos.Where((REC_Recurso x) => x.IDTipoRecurso == (int)REC_Recurso.EnumTipoRecurso.ServidorPresenciaFichaje && x.Configuracion != null).ToList<REC_Recurso>().FirstOrDefault((REC_Recurso x) => ((dynamic)ExtensionBD.LeerConfiguracion(x)).Referencia == ((dynamic)ExtensionBD.LeerConfiguracion(x)).Referencia && ((dynamic)ExtensionBD.LeerConfiguracion(x)).AccionPresencia != null && ((dynamic)ExtensionBD.LeerConfiguracion(x)).Localizacion == "PUERTA PRINCIPAL");
-							bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), (rec_Recurso8 != null) ? new int?(rec_Recurso8.ID) : null, new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaFichaje), string.Format("Usuario: {0} {1} {2} Tarjeta {3} no tiene perfil de presencia", new object[]
+							REC_Recurso servidorFichaje = dc.REC_Recursos.Where((REC_Recurso x) => x.IDTipoRecurso == (int)REC_Recurso.EnumTipoRecurso.ServidorPresenciaFichaje && x.Configuracion != null).ToList<REC_Recurso>().FirstOrDefault((REC_Recurso x) => ((dynamic)ExtensionBD.LeerConfiguracion(x)).Referencia == ((dynamic)ExtensionBD.LeerConfiguracion(x)).Referencia && ((dynamic)ExtensionBD.LeerConfiguracion(x)).AccionPresencia != null && ((dynamic)ExtensionBD.LeerConfiguracion(x)).Localizacion == "PUERTA PRINCIPAL");
+							bd.REC_CrearNuevaIncidencia(new DateTime?(fecha), (servidorFichaje != null) ? new int?(servidorFichaje.ID) : null, new int?((int)REC_Recurso.EnumTipoRecurso.IncidenciaFichaje), string.Format("Usuario: {0} {1} {2} Tarjeta {3} no tiene perfil de presencia", new object[]
 							{
 								persona.Nombre,
 								persona.Apellido1,

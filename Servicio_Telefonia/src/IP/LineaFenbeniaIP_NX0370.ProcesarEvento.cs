@@ -636,24 +636,24 @@ namespace Servicio_Telefonia.IP
 
                     case Protocolo.Origen.AusenciaPeriferico:
                         Protocolo.OrigenActividad actividad = new Protocolo.OrigenActividad(datos);
-                        PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion atencion2 = new PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion();
-                        atencion2.FechaAtencion = fecha;
-                        atencion2.IDHabitacion = LineaFenbenia.DarHabitacion(extension, dc).ID;
-                        atencion2.IDTerminal = LineaFenbenia.DarTerminal(extension, dc).ID;
+                        PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion atencionActividad = new PAComun.Clases.Areas.Servicios.Servicio_AlarmasResidenciales.Clases.Atencion();
+                        atencionActividad.FechaAtencion = fecha;
+                        atencionActividad.IDHabitacion = LineaFenbenia.DarHabitacion(extension, dc).ID;
+                        atencionActividad.IDTerminal = LineaFenbenia.DarTerminal(extension, dc).ID;
                         // The worker is found by the tag code in the activity payload. An unknown
                         // tag throws, so no attention is sent.
-                        atencion2.IDPersona = LineaFenbenia.DarPersonaPorTag(extension, actividad.Codigo, dc, true, ref _Motivo).ID;
-                        atencion2.IDRecursoMedio = atencion2.IDTerminal;
-                        atencion2.FechaRecepcion = DateTime.Now;
-                        atencion2.EncolarSiNoPendientes = false;
-                        atencion2.PuedeSerActividad = true;
-                        atencion2.PuedeSerAtencion = false;
+                        atencionActividad.IDPersona = LineaFenbenia.DarPersonaPorTag(extension, actividad.Codigo, dc, true, ref _Motivo).ID;
+                        atencionActividad.IDRecursoMedio = atencionActividad.IDTerminal;
+                        atencionActividad.FechaRecepcion = DateTime.Now;
+                        atencionActividad.EncolarSiNoPendientes = false;
+                        atencionActividad.PuedeSerActividad = true;
+                        atencionActividad.PuedeSerAtencion = false;
                         if (actividad.Actividad == Protocolo.TipoActividad.Entrada)
-                            atencion2.AccionActividad = PAComun.ServicioAlarmas.TipoAccionActividad.Entrada;
+                            atencionActividad.AccionActividad = PAComun.ServicioAlarmas.TipoAccionActividad.Entrada;
                         else if (actividad.Actividad == Protocolo.TipoActividad.Salida)
-                            atencion2.AccionActividad = PAComun.ServicioAlarmas.TipoAccionActividad.Salida;
-                        atencion2.IDAviso = _IDAvisoAsociado;
-                        _ControlLineas.Servicio.EjecutarAtencion(atencion2);
+                            atencionActividad.AccionActividad = PAComun.ServicioAlarmas.TipoAccionActividad.Salida;
+                        atencionActividad.IDAviso = _IDAvisoAsociado;
+                        _ControlLineas.Servicio.EjecutarAtencion(atencionActividad);
 
                         break;
                     #endregion
