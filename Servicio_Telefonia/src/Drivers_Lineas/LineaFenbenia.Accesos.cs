@@ -308,7 +308,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                 }
                 else // Transmisión sólo de elementos diferentes
                 {
-                    PeticionEscribirElementoAccesos devolver2 = new PeticionEscribirElementoAccesos(new List<ElementoAccesos>());
+                    PeticionEscribirElementoAccesos peticionDiferencias = new PeticionEscribirElementoAccesos(new List<ElementoAccesos>());
                     TablaAcceso tabla = TablaDeID(_AccesosNuevo, _TablaActual);
                     TablaAcceso tablaVieja = TablaDeID(_AccesosAnt, _TablaActual);
                     int maximaTabla = MaxElementoTabla(_TablaActual);
@@ -318,7 +318,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                     // carrying only the changed ones.
                     for (; _ElemActual < tabla.Elementos.Count; _ElemActual++)
                     {
-                        if (_ElemActual == maximaTabla || devolver2.Elementos.Count >= _MaxElemsTrama)
+                        if (_ElemActual == maximaTabla || peticionDiferencias.Elementos.Count >= _MaxElemsTrama)
                             break;
                         // Positions beyond the end of the old table are always treated as changed.
                         if (_ElemActual >= tablaVieja.Elementos.Count || !CompararElemento(tablaVieja.Elementos[_ElemActual], tabla.Elementos[_ElemActual]))
@@ -326,12 +326,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
                             ElementoAccesos eleAcc = new ElementoAccesos();
                             eleAcc.Posicion = (ushort)_ElemActual;
                             eleAcc.Datos = tabla.Elementos[_ElemActual];
-                            devolver2.Elementos.Add(eleAcc);
+                            peticionDiferencias.Elementos.Add(eleAcc);
                             continue;
                         }
                     }
-                    if (devolver2.Elementos.Count > 0)
-                        return devolver2;
+                    if (peticionDiferencias.Elementos.Count > 0)
+                        return peticionDiferencias;
                 }
             }
             catch (Exception ex) { }

@@ -386,18 +386,18 @@ namespace Servicio_Telefonia
                                 // always receives a terminated string even when the text is 32
                                 // characters or longer.
                                 byte[] datosValor = Encoding.GetEncoding(1252).GetBytes(tp.Valor == null ? "" : tp.Valor);
-                                byte[] datosValor2 = new byte[33];
+                                byte[] valorRelleno = new byte[33];
 
                                 for(int i = 0; i < 32; i++) {
                                     if(i < datosValor.Length) {
-                                        datosValor2[i] = datosValor[i];
+                                        valorRelleno[i] = datosValor[i];
                                     } else {
-                                        datosValor2[i] = 0;
+                                        valorRelleno[i] = 0;
                                     }
                                 }
-                                datosValor2[32] = 0;
+                                valorRelleno[32] = 0;
 
-                                p.Valor = datosValor2;
+                                p.Valor = valorRelleno;
 
                                 peticion.Teleprogramaciones.Add(p);
                             }
@@ -415,18 +415,18 @@ namespace Servicio_Telefonia
                                 teleprogramacion.Parametro = (ParametroTeleprogTexto)tp.Parametro;
 
                                 byte[] datosValor = Encoding.GetEncoding(1252).GetBytes(tp.Valor == null ? "" : tp.Valor);
-                                byte[] datosValor2 = new byte[33];
+                                byte[] valorRelleno = new byte[33];
 
                                 for(int i = 0; i < 32; i++) {
                                     if(i < datosValor.Length) {
-                                        datosValor2[i] = datosValor[i];
+                                        valorRelleno[i] = datosValor[i];
                                     } else {
-                                        datosValor2[i] = 0;
+                                        valorRelleno[i] = 0;
                                     }
                                 }
-                                datosValor2[32] = 0;
+                                valorRelleno[32] = 0;
 
-                                teleprogramacion.Valor = datosValor2;
+                                teleprogramacion.Valor = valorRelleno;
 
                                 envelopatramado.Teleprogramaciones.Add(teleprogramacion);
                             }

@@ -115,14 +115,14 @@ namespace Servicio_Telefonia.IP
             // The boundary is derived from the current tick count in hex. The file bytes are not
             // scanned for it.
             string boundary = "----------------------------" +  DateTime.Now.Ticks.ToString("x");
-            HttpWebRequest httpWebRequest2 = (HttpWebRequest)WebRequest.Create(url);
-            httpWebRequest2.ContentType = "multipart/form-data; boundary=" + boundary;
-            httpWebRequest2.Method = "POST";
-            httpWebRequest2.KeepAlive = true;
+            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
+            httpWebRequest.ContentType = "multipart/form-data; boundary=" + boundary;
+            httpWebRequest.Method = "POST";
+            httpWebRequest.KeepAlive = true;
             NetworkCredential my_Credential = new NetworkCredential("update", "<password>");
-            httpWebRequest2.Credentials = my_Credential;
-            httpWebRequest2.PreAuthenticate = true;
-            httpWebRequest2.AllowAutoRedirect = false;
+            httpWebRequest.Credentials = my_Credential;
+            httpWebRequest.PreAuthenticate = true;
+            httpWebRequest.AllowAutoRedirect = false;
 
             // The whole body is built in memory first, because ContentLength must be set before
             // the request stream is opened.
@@ -161,8 +161,8 @@ namespace Servicio_Telefonia.IP
                 byte[] test = System.Text.Encoding.UTF8.GetBytes("\r\n");
                 memStream.Write(test, 0, test.Length);
 
-                httpWebRequest2.ContentLength = memStream.Length;
-                Stream requestStream = httpWebRequest2.GetRequestStream();
+                httpWebRequest.ContentLength = memStream.Length;
+                Stream requestStream = httpWebRequest.GetRequestStream();
 
                 memStream.Position = 0;
                 byte[] tempBuffer = new byte[memStream.Length];
@@ -173,13 +173,13 @@ namespace Servicio_Telefonia.IP
 
                 // The response is fetched only so the server completes the exchange. Its body is
                 // never read.
-                WebResponse webResponse2 = httpWebRequest2.GetResponse();
-                using (StreamReader responseReader = new StreamReader(webResponse2.GetResponseStream()))
+                WebResponse webResponse = httpWebRequest.GetResponse();
+                using (StreamReader responseReader = new StreamReader(webResponse.GetResponseStream()))
                 {
-                    webResponse2.Close();
+                    webResponse.Close();
 
-                    httpWebRequest2 = null;
-                    webResponse2 = null;
+                    httpWebRequest = null;
+                    webResponse = null;
                 }
             }
 
