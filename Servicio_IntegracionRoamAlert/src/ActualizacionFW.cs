@@ -245,11 +245,11 @@ namespace Servicio_IntegracionRoamAlert
 			try
 			{
 				byte[] firmware;
-				using (BDDataContext bDDataContext = new BDDataContext())
+				using (BDDataContext dc = new BDDataContext())
 				{
 					// Device type 48 selects the NX0950 firmware row; the first matching row is
 					// used if several exist.
-					firmware = bDDataContext.LOC_Firmwares.FirstOrDefault((LOC_Firmware x) => x.IDTipoDispositivo == 48)?.Firmware.ToArray();
+					firmware = dc.LOC_Firmwares.FirstOrDefault((LOC_Firmware x) => x.IDTipoDispositivo == 48)?.Firmware.ToArray();
 					if (firmware == null)
 					{
 						MensajeVisorEventos("No hay registrado un fw para ese dispositivo ", FServicioRoamAlert.TipoMensajeLog.DEBUG);
@@ -257,10 +257,10 @@ namespace Servicio_IntegracionRoamAlert
 					}
 					MensajeVisorEventos("Cargando fw de dispositivo", FServicioRoamAlert.TipoMensajeLog.DEBUG);
 				}
-				NX0950_Comm nX0950_Comm = new NX0950_Comm();
+				NX0950_Comm comunicacionNX0950 = new NX0950_Comm();
 				// The data context is disposed before the slow serial transfer, so no database
 				// connection stays open during programming.
-				return nX0950_Comm.ActualizarFWNX0950(puerto, direccion, nSerie, firmware);
+				return comunicacionNX0950.ActualizarFWNX0950(puerto, direccion, nSerie, firmware);
 			}
 			catch (Exception ex)
 			{
@@ -275,19 +275,19 @@ namespace Servicio_IntegracionRoamAlert
 			try
 			{
 				byte[] firmware;
-				using (BDDataContext bDDataContext = new BDDataContext())
+				using (BDDataContext dc = new BDDataContext())
 				{
 					// Device type 32 is the NX0360 firmware row, the same id FirmwareFenbenia
 					// assigns for image type 3.
-					firmware = bDDataContext.LOC_Firmwares.FirstOrDefault((LOC_Firmware x) => x.IDTipoDispositivo == 32)?.Firmware.ToArray();
+					firmware = dc.LOC_Firmwares.FirstOrDefault((LOC_Firmware x) => x.IDTipoDispositivo == 32)?.Firmware.ToArray();
 					if (firmware == null)
 					{
 						MensajeVisorEventos("No hay registrado un fw para ese dispositivo ", FServicioRoamAlert.TipoMensajeLog.ERROR);
 						return false;
 					}
 				}
-				NX0360_Comm nX0360_Comm = new NX0360_Comm();
-				return nX0360_Comm.ActualizarFWNX036x(puerto, direccion, firmware);
+				NX0360_Comm comunicacionNX0360 = new NX0360_Comm();
+				return comunicacionNX0360.ActualizarFWNX036x(puerto, direccion, firmware);
 			}
 			catch (Exception ex)
 			{
@@ -302,19 +302,19 @@ namespace Servicio_IntegracionRoamAlert
 			try
 			{
 				byte[] firmware;
-				using (BDDataContext bDDataContext = new BDDataContext())
+				using (BDDataContext dc = new BDDataContext())
 				{
 					// Device type 34 is the NX0362 firmware row, matching FirmwareFenbenia image
 					// type 9.
-					firmware = bDDataContext.LOC_Firmwares.FirstOrDefault((LOC_Firmware x) => x.IDTipoDispositivo == 34)?.Firmware.ToArray();
+					firmware = dc.LOC_Firmwares.FirstOrDefault((LOC_Firmware x) => x.IDTipoDispositivo == 34)?.Firmware.ToArray();
 					if (firmware == null)
 					{
 						MensajeVisorEventos("No hay registrado un fw para ese dispositivo ", FServicioRoamAlert.TipoMensajeLog.ERROR);
 						return false;
 					}
 				}
-				NX0360_Comm nX0360_Comm = new NX0360_Comm();
-				return nX0360_Comm.ActualizarFWNX036x(puerto, direccion, firmware);
+				NX0360_Comm comunicacionNX0360 = new NX0360_Comm();
+				return comunicacionNX0360.ActualizarFWNX036x(puerto, direccion, firmware);
 			}
 			catch (Exception ex)
 			{
@@ -328,10 +328,10 @@ namespace Servicio_IntegracionRoamAlert
 		{
 			try
 			{
-				NX0950_Comm nX0950_Comm = new NX0950_Comm();
+				NX0950_Comm comunicacionNX0950 = new NX0950_Comm();
 				// The "as" cast yields null when _Config is not an NX0950, and that null is passed on
 				// as is.
-				return nX0950_Comm.ActualizarConfigNX0950(puerto, nSerie, _Config as NX0950);
+				return comunicacionNX0950.ActualizarConfigNX0950(puerto, nSerie, _Config as NX0950);
 			}
 			catch (Exception ex)
 			{

@@ -149,7 +149,7 @@ namespace Servicio_IntegracionRoamAlert
             byte[] bufferIn = new byte[512];
             int nFinal = 0;
             int n = 0;
-            bool b = false;
+            bool escapePendiente = false;
             DateTime t0 = DateTime.UtcNow;
             int i;
 
@@ -168,12 +168,12 @@ namespace Servicio_IntegracionRoamAlert
                         if (i == 0x01)
                         {
                             nFinal = 0;
-                            b = false;
+                            escapePendiente = false;
                             continue;
                         }
 
                         // After 0x1B, a 0x31 decodes to 0x01. Any other byte is kept as it is.
-                        if (b)
+                        if (escapePendiente)
                         {
                             if (i == 0x31)
                             {
@@ -183,11 +183,11 @@ namespace Servicio_IntegracionRoamAlert
                             {
                                 i = 0x1b;
                             }
-                            b = false;
+                            escapePendiente = false;
                         }
                         else if (i == 0x1b)
                         {
-                            b = true;
+                            escapePendiente = true;
                             continue;
                         }
 

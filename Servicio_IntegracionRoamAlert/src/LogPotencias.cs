@@ -74,18 +74,18 @@ namespace Servicio_IntegracionRoamAlert
 				int r = (int)idAntena;
 				exportarACSV.NuevoCampo(r.ToString("X6"));
 			}
-			foreach (KeyValuePair<DateTime, List<FilaLogPotencia>> listaPotencia2 in ListaPotencias.OrderBy((KeyValuePair<DateTime, List<FilaLogPotencia>> x) => x.Key))
+			foreach (KeyValuePair<DateTime, List<FilaLogPotencia>> listaPotenciaOrdenada in ListaPotencias.OrderBy((KeyValuePair<DateTime, List<FilaLogPotencia>> x) => x.Key))
 			{
 				exportarACSV.NuevaFila();
 				exportarACSV.NuevoCampo(Tag.ToString("X6"));
-				exportarACSV.NuevoCampo(listaPotencia2.Key.ToString("HH:mm:ss"));
-				List<FilaLogPotencia> value = listaPotencia2.Value;
+				exportarACSV.NuevoCampo(listaPotenciaOrdenada.Key.ToString("HH:mm:ss"));
+				List<FilaLogPotencia> filas = listaPotenciaOrdenada.Value;
 				foreach (uint idAntena in antenas)
 				{
 					int antena = (int)idAntena;
 					// An antenna missing from a row is written as 0; if one appears twice in a row
 					// only the first reading is used.
-					FilaLogPotencia filaLogPotencia = value.FirstOrDefault((FilaLogPotencia x) => x.Antena == antena);
+					FilaLogPotencia filaLogPotencia = filas.FirstOrDefault((FilaLogPotencia x) => x.Antena == antena);
 					if (filaLogPotencia == null)
 					{
 						exportarACSV.NuevoCampo("0");

@@ -9,11 +9,11 @@ namespace Servicio_IntegracionRoamAlert
 		internal static byte[] MensajeTestNode(uint nSerie, int contador)
 		{
 			// Only the low two bits of contador survive the byte cast after the shift.
-			byte b = (byte)((contador << 6) | 3);
+			byte contadorYComando = (byte)((contador << 6) | 3);
 			return new byte[6]
 			{
 				6,
-				b,
+				contadorYComando,
 				0,
 				(byte)((nSerie >> 16) & 0xFF),
 				(byte)((nSerie >> 8) & 0xFF),
@@ -23,11 +23,11 @@ namespace Servicio_IntegracionRoamAlert
 
 		internal static byte[] MensajeAsignarDireccion(uint nSerie, int contador, byte direccion)
 		{
-			byte b = (byte)((contador << 6) | 2);
+			byte contadorYComando = (byte)((contador << 6) | 2);
 			return new byte[6]
 			{
 				6,
-				b,
+				contadorYComando,
 				direccion,
 				(byte)((nSerie >> 16) & 0xFF),
 				(byte)((nSerie >> 8) & 0xFF),
@@ -37,29 +37,29 @@ namespace Servicio_IntegracionRoamAlert
 
 		internal static byte[] MensajeACK(int contador, byte direccion)
 		{
-			byte b = (byte)((contador << 6) | 7);
-			return new byte[3] { 3, b, direccion };
+			byte contadorYComando = (byte)((contador << 6) | 7);
+			return new byte[3] { 3, contadorYComando, direccion };
 		}
 
 		internal static byte[] MensajeDataReqReceiver(int contador, byte direccion)
 		{
-			byte b = (byte)((contador << 6) | 46);
-			return new byte[5] { 5, b, direccion, 194, 128 };
+			byte contadorYComando = (byte)((contador << 6) | 46);
+			return new byte[5] { 5, contadorYComando, direccion, 194, 128 };
 		}
 
 		internal static byte[] MensajeDataReqDoorCon(int contador, byte direccion)
 		{
-			byte b = (byte)((contador << 6) | 0xA);
-			return new byte[6] { 6, b, direccion, 129, 128, 0 };
+			byte contadorYComando = (byte)((contador << 6) | 0xA);
+			return new byte[6] { 6, contadorYComando, direccion, 129, 128, 0 };
 		}
 
 		internal static byte[] MensajeActivarReleDoorController(int contador, byte direccion)
 		{
-			byte b = (byte)((contador << 6) | 0xA);
+			byte contadorYComando = (byte)((contador << 6) | 0xA);
 			return new byte[13]
 			{
 				13,
-				b,
+				contadorYComando,
 				direccion,
 				131,
 				128,
@@ -76,11 +76,11 @@ namespace Servicio_IntegracionRoamAlert
 
 		internal static byte[] MensajeActivarReleNX0360(int contador, byte direccion, int nSalida)
 		{
-			byte b = (byte)((contador << 6) | 0xA);
+			byte contadorYComando = (byte)((contador << 6) | 0xA);
 			return new byte[13]
 			{
 				13,
-				b,
+				contadorYComando,
 				direccion,
 				128,
 				128,
@@ -97,11 +97,11 @@ namespace Servicio_IntegracionRoamAlert
 
 		internal static byte[] MensajeDesactivarReleNX0360(int contador, byte direccion, int nSalida)
 		{
-			byte b = (byte)((contador << 6) | 0xA);
+			byte contadorYComando = (byte)((contador << 6) | 0xA);
 			return new byte[13]
 			{
 				13,
-				b,
+				contadorYComando,
 				direccion,
 				128,
 				128,
@@ -178,8 +178,8 @@ namespace Servicio_IntegracionRoamAlert
 
 		internal static byte[] MensajeLeerConfigNX0950(int contador, byte direccion)
 		{
-			byte b = (byte)((contador << 6) | 0x1F);
-			return new byte[7] { 7, b, direccion, 0, 0, 0, 0 };
+			byte contadorYComando = (byte)((contador << 6) | 0x1F);
+			return new byte[7] { 7, contadorYComando, direccion, 0, 0, 0, 0 };
 		}
 
 		internal static byte[] MensajeEscribirConfigNX0950(uint nSerie, bool led, bool respuestaRS485, byte filtroRSSI, byte tRespuesta, byte timeout, byte protocolo)

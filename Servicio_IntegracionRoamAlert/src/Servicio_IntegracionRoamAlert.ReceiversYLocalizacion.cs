@@ -542,25 +542,25 @@ namespace Servicio_IntegracionRoamAlert
                     // Each receiver is added to every open bus, because the bus it is wired to is
                     // not known beforehand.
                     BusRoamAlert.Receiver.TipoReceiver tipo = bus.AnadirReceiver(recep.IDRecurso, recep.ID, (recep.IDTipoRecurso == (int)eTipoRecurso.NX0050));
-                    // b is always found, because every entry in _Receivers was built from an item
+                    // receptorBD is always found, because every entry in _Receivers was built from an item
                     // in listaAux with the same resource ID.
-                    var b = listaAux.FirstOrDefault(x => x.Recurso.ID == recep.IDRecurso);
+                    var receptorBD = listaAux.FirstOrDefault(x => x.Recurso.ID == recep.IDRecurso);
                     if (recep.IDTipoRecurso == (int)eTipoRecurso.NX0360)
                     {
-                        if (b.Config is NX0360)
+                        if (receptorBD.Config is NX0360)
                         {
-                            bus.SetParamsNX0360(recep.ID, (b.Config as NX0360).UtilizarSensorPuerta, (b.Config as NX0360).EntradaSensorPuerta, (b.Config as NX0360).ActivarLuzAuxiliar, (b.Config as NX0360).SalidaLuzAuxiliar, (b.Config as NX0360).UtilizarBypass, (b.Config as NX0360).EntradaBypass, (b.Config as NX0360).SegundosBypass);
+                            bus.SetParamsNX0360(recep.ID, (receptorBD.Config as NX0360).UtilizarSensorPuerta, (receptorBD.Config as NX0360).EntradaSensorPuerta, (receptorBD.Config as NX0360).ActivarLuzAuxiliar, (receptorBD.Config as NX0360).SalidaLuzAuxiliar, (receptorBD.Config as NX0360).UtilizarBypass, (receptorBD.Config as NX0360).EntradaBypass, (receptorBD.Config as NX0360).SegundosBypass);
                         }
                     }
                     else if (recep.IDTipoRecurso==(int) eTipoRecurso.WTR_RoamAlert)
                     {
-                        if(b.Config is WTRRoamAlert)
+                        if(receptorBD.Config is WTRRoamAlert)
                         {
                             Size tam;
-                            Point p = DarPuntoDeZonaReceiver(dc, b.Recurso, out tam);
+                            Point p = DarPuntoDeZonaReceiver(dc, receptorBD.Recurso, out tam);
                             // The WTR is tied to the receiver nearest its zone point, with its own
                             // code passed as the one to exclude.
-                            bus.SetDireccionWTR(b.Config.Codigo_UInt, (byte)(b.Config as WTRRoamAlert).Direccion, DarReceiverMasCercano(p, b.Config.Codigo_UInt));
+                            bus.SetDireccionWTR(receptorBD.Config.Codigo_UInt, (byte)(receptorBD.Config as WTRRoamAlert).Direccion, DarReceiverMasCercano(p, receptorBD.Config.Codigo_UInt));
                         }
                         
                     }
@@ -569,7 +569,7 @@ namespace Servicio_IntegracionRoamAlert
                     // The receiver type is shown only once, using the result from the first bus,
                     // so that every bus does not repeat it.
                     if (bus == this._Buses.First())
-                        CargarTipoReceiver(b.Config.Codigo_UInt, tipo);
+                        CargarTipoReceiver(receptorBD.Config.Codigo_UInt, tipo);
                 }
             }
             MensajeLog("", "Leída configuración de receivers", FServicioRoamAlert.TipoMensajeLog.INFO);
