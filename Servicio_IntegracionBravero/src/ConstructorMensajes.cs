@@ -23,10 +23,10 @@ namespace Servicio_IntegracionBravero
         /// survives intact. The loop runs from inicio up to longitud rather than inicio+longitud,
         /// which matters only when inicio is non-zero; every caller shown passes 0.
         /// </summary>
-        private static byte[] GetBuffer(string str, int inicio, int longitud)
+        private static byte[] GetBuffer(string texto, int inicio, int longitud)
         {
             byte[] resultado = new byte[longitud];
-            char[] chars = str.ToCharArray();
+            char[] chars = texto.ToCharArray();
 
             for (int oLid = inicio; oLid < longitud; oLid++)
             {
@@ -35,9 +35,9 @@ namespace Servicio_IntegracionBravero
             return resultado;
         }
 
-        private static byte[] GetBuffer(string str)
+        private static byte[] GetBuffer(string texto)
         {
-            return GetBuffer(str, 0, str.Length);
+            return GetBuffer(texto, 0, texto.Length);
         }
 
         /// <summary>

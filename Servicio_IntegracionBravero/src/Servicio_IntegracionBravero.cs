@@ -122,9 +122,9 @@ namespace Servicio_IntegracionBravero
                 return;
             }
 
-            VNotificadorInterfaz vNotificadorInterfaz = new VNotificadorInterfaz();
-            _vServidor.vNotificadorInterfaz = vNotificadorInterfaz;
-            vNotificadorInterfaz.Ventana = Ventana as FServicioBravero;
+            VNotificadorInterfaz notificadorInterfaz = new VNotificadorInterfaz();
+            _vServidor.vNotificadorInterfaz = notificadorInterfaz;
+            notificadorInterfaz.Ventana = Ventana as FServicioBravero;
 
             // Devices are registered before the server starts, so it begins with the full list.
             OnComprobarVDispositivos();
@@ -145,9 +145,9 @@ namespace Servicio_IntegracionBravero
             }
 
             // This runs only when the constructor above succeeded.
-            ZKTeco.ZKNotificadorInterfaz zKNotificadorInterfaz = new ZKTeco.ZKNotificadorInterfaz();
-            _zkServidor.NotificadorInterfaz = zKNotificadorInterfaz;
-            zKNotificadorInterfaz.Ventana = Ventana as FServicioBravero;
+            ZKTeco.ZKNotificadorInterfaz notificadorInterfaz = new ZKTeco.ZKNotificadorInterfaz();
+            _zkServidor.NotificadorInterfaz = notificadorInterfaz;
+            notificadorInterfaz.Ventana = Ventana as FServicioBravero;
 
             OnComprobarZKDispositivos();
 
