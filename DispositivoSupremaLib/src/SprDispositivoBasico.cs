@@ -976,10 +976,10 @@ namespace DispositivoSupremaLib
                     hdr.opMode = 0;
                     // The card string is read as two hex characters for the custom id followed by
                     // the hex card number. A string shorter than two characters throws here.
-                    var str = usuario.Tarjeta.Substring(2);
-                    hdr.cardID = UInt32.Parse(str, System.Globalization.NumberStyles.HexNumber);
-                    str = usuario.Tarjeta.Substring(0, 2);
-                    hdr.cardCustomID = (byte)UInt32.Parse(str, System.Globalization.NumberStyles.HexNumber);
+                    var parteTarjeta = usuario.Tarjeta.Substring(2);
+                    hdr.cardID = UInt32.Parse(parteTarjeta, System.Globalization.NumberStyles.HexNumber);
+                    parteTarjeta = usuario.Tarjeta.Substring(0, 2);
+                    hdr.cardCustomID = (byte)UInt32.Parse(parteTarjeta, System.Globalization.NumberStyles.HexNumber);
                     hdr.cardVersion = 19;
                     hdr.disabled = 0;
                     hdr.dualMode = 0;
