@@ -108,7 +108,7 @@ namespace Servicio_EnvioSMS
         }
         private string GetNumero(byte tipoNumero, byte tamNumero)
         {
-            StringBuilder num = new StringBuilder();
+            StringBuilder numero = new StringBuilder();
             switch ((tipoNumero >> 4) & 0x7)
             {
                 case 0x00: //Unknown
@@ -117,22 +117,22 @@ namespace Servicio_EnvioSMS
                 case 0x03: //Special
                 case 0x04: //Subscriber
                     if (((tipoNumero >> 4) & 0x7) == 1) //Internal
-                        num.Append("+");
+                        numero.Append("+");
                     for (int i = 0; i < tamNumero / 2; i++)
                     {
                         byte da = this.GetByte();
                         int digito = da & 0x0F;
                         if (digito == 0x0F)
                             break;
-                        num.Append((char)(digito + '0'));
+                        numero.Append((char)(digito + '0'));
                         digito = da >> 4;
                         if (digito == 0x0F)
                             break;
-                        num.Append((char)(digito + '0'));
+                        numero.Append((char)(digito + '0'));
                     }
                     break;
                 case 0x05: //Alfanumerico
-                    num.Append(this.DecGSM7((byte)(tamNumero * 4 / 7), 0));
+                    numero.Append(this.DecGSM7((byte)(tamNumero * 4 / 7), 0));
                     break;
                 case 0x06: //Reservado
                     break;
@@ -141,7 +141,7 @@ namespace Servicio_EnvioSMS
                 default:
                     break;
             }
-            return num.ToString();
+            return numero.ToString();
         }
         #endregion
 
