@@ -481,10 +481,10 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
                     {
                         if (HabilitaLogs)
                         {
-                            String str = string.Format(Properties.Resources.OnNewNotification_TagLeidoEnTiempoConfigurado, tc.TagID, tc.TimestampUTC);
-                            Log(TipoMensajeLog.INFO, str);
+                            String mensaje = string.Format(Properties.Resources.OnNewNotification_TagLeidoEnTiempoConfigurado, tc.TagID, tc.TimestampUTC);
+                            Log(TipoMensajeLog.INFO, mensaje);
                             PGLog.LogInfo(DateTime.Now.ToString() + " - NOTIFICANDO: " +
-                                 Environment.NewLine + str);
+                                 Environment.NewLine + mensaje);
 
                         }
                     }
