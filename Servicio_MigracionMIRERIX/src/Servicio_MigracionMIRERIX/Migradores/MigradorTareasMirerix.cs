@@ -357,9 +357,9 @@ namespace Servicio_MigracionMIRERIX.Migradores
             return new { Id = idTipoMotivoCast, Nombre = nombreTipoMotivoCast };
         }
 
-        private T Cast<T>(object obj, T type)
+        private T Cast<T>(object valor, T type)
         {
-            return (T)obj;
+            return (T)valor;
         }
 
         /// <summary>
