@@ -300,10 +300,10 @@ namespace Servicio_IntegracionTronic
 
             // An incidence is stored in its own context and submitted at once, so the caller's
             // context is not affected.
-            using (BDDataContext dc2 = new BDDataContext())
+            using (BDDataContext dcIncidencia = new BDDataContext())
             {
-                dc2.REC_CrearNuevaIncidencia(DateTime.Now, automata.ID, (int)TipoRecurso.Fijo.ORIGEN_SERVICIO, string.Format("No se ha encontrado el recurso cableado en la entrada {0} del módulo {1} en el automata {2}",numero,modulo,automata.ID));
-                dc2.SubmitChanges();
+                dcIncidencia.REC_CrearNuevaIncidencia(DateTime.Now, automata.ID, (int)TipoRecurso.Fijo.ORIGEN_SERVICIO, string.Format("No se ha encontrado el recurso cableado en la entrada {0} del módulo {1} en el automata {2}",numero,modulo,automata.ID));
+                dcIncidencia.SubmitChanges();
                 // The fallback name gives module and input, e.g. "Mod 1 Ent 6".
                 nombre = string.Format("Mod {0} Ent {1}", modulo, numero);
                 return automata;
