@@ -134,7 +134,7 @@ namespace Servicio_TarificacionTelefonica
 		/// </summary>
 		void CargarInformes()
 		{
-			using (BDDataContext bd1 = new BDDataContext())
+			using (BDDataContext bd = new BDDataContext())
 			{
 				// Informes
 				List<int> listaInformesPerfil = new List<int> { -8, -7, -5, -4 };
@@ -146,7 +146,7 @@ namespace Servicio_TarificacionTelefonica
 				listaInformes.AddRange(listaInformesPerfil);
 
 				// Data
-				List<int> listaPerfilesData = bd1.PGT_Permiso_Perfil_Informes.Where(x => listaInformes.Contains(x.IDInforme)).Select(x => x.IDPerfil).Distinct().ToList();
+				List<int> listaPerfilesData = bd.PGT_Permiso_Perfil_Informes.Where(x => listaInformes.Contains(x.IDInforme)).Select(x => x.IDPerfil).Distinct().ToList();
 				
 				// In this mode the management pair (-9, -3) is the set that must be present and
 				// the four profile reports are removed; the other mode does the reverse.
@@ -159,17 +159,17 @@ namespace Servicio_TarificacionTelefonica
 						{
 							// Each lookup is its own query, so a profile costs six round trips
 							// before the single submit.
-							PGT_Permiso_Perfil_Informe per = bd1.PGT_Permiso_Perfil_Informes.FirstOrDefault(x => x.IDInforme == idInf && x.IDPerfil == idG);
+							PGT_Permiso_Perfil_Informe per = bd.PGT_Permiso_Perfil_Informes.FirstOrDefault(x => x.IDInforme == idInf && x.IDPerfil == idG);
 
 							if (per != null)
 							{
-								bd1.PGT_Permiso_Perfil_Informes.DeleteOnSubmit(per);
+								bd.PGT_Permiso_Perfil_Informes.DeleteOnSubmit(per);
 							}
 						}
 
 						foreach (int idInf in listaInformesPerfilGestion)
 						{
-							PGT_Permiso_Perfil_Informe per = bd1.PGT_Permiso_Perfil_Informes.FirstOrDefault(x => x.IDInforme == idInf && x.IDPerfil == idG);
+							PGT_Permiso_Perfil_Informe per = bd.PGT_Permiso_Perfil_Informes.FirstOrDefault(x => x.IDInforme == idInf && x.IDPerfil == idG);
 
 							// Si no hay nada los crea
 							if (per == null)
@@ -178,7 +178,7 @@ namespace Servicio_TarificacionTelefonica
 								per.IDInforme = idInf;
 								per.IDPerfil = idG;
 
-								bd1.PGT_Permiso_Perfil_Informes.InsertOnSubmit(per);
+								bd.PGT_Permiso_Perfil_Informes.InsertOnSubmit(per);
 							}
 						}
 					}
@@ -190,17 +190,17 @@ namespace Servicio_TarificacionTelefonica
 					{
 						foreach (int idInf in listaInformesPerfilGestion)
 						{
-							PGT_Permiso_Perfil_Informe per = bd1.PGT_Permiso_Perfil_Informes.FirstOrDefault(x => x.IDInforme == idInf && x.IDPerfil == idG);
+							PGT_Permiso_Perfil_Informe per = bd.PGT_Permiso_Perfil_Informes.FirstOrDefault(x => x.IDInforme == idInf && x.IDPerfil == idG);
 
 							if (per != null)
 							{
-								bd1.PGT_Permiso_Perfil_Informes.DeleteOnSubmit(per);
+								bd.PGT_Permiso_Perfil_Informes.DeleteOnSubmit(per);
 							}
 						}
 
 						foreach (int idInf in listaInformesPerfil)
 						{
-							PGT_Permiso_Perfil_Informe per = bd1.PGT_Permiso_Perfil_Informes.FirstOrDefault(x => x.IDInforme == idInf && x.IDPerfil == idG);
+							PGT_Permiso_Perfil_Informe per = bd.PGT_Permiso_Perfil_Informes.FirstOrDefault(x => x.IDInforme == idInf && x.IDPerfil == idG);
 
 							if (per == null)
 							{
@@ -208,7 +208,7 @@ namespace Servicio_TarificacionTelefonica
 								per.IDInforme = idInf;
 								per.IDPerfil = idG;
 
-								bd1.PGT_Permiso_Perfil_Informes.InsertOnSubmit(per);
+								bd.PGT_Permiso_Perfil_Informes.InsertOnSubmit(per);
 							}
 						}
 					}
@@ -216,7 +216,7 @@ namespace Servicio_TarificacionTelefonica
 
 				// All deletions and insertions are saved in one submit; a failure here leaves
 				// every profile as it was.
-				bd1.SubmitChanges();
+				bd.SubmitChanges();
 			}
 		}
 
