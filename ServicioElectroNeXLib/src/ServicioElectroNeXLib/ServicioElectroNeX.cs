@@ -355,7 +355,7 @@ namespace ServicioElectroNeXLib
 
                     // The zone is re-read from the database for the origin resource, falling back
                     // to the resource zone already set on the alert.
-                    int? zona2 = eventoAlarma.Aviso.IDZona;
+                    int? idZonaAviso = eventoAlarma.Aviso.IDZona;
 
                     if (eventoAlarma.Aviso.Origen != null)
                     {
@@ -363,16 +363,16 @@ namespace ServicioElectroNeXLib
                         {
                             REC_Recurso rec = conexionDatos.REC_Recursos.FirstOrDefault(x => x.ID == eventoAlarma.Aviso.Origen.ID);
                             if (rec != null)
-                                zona2 = rec.IDZona;
+                                idZonaAviso = rec.IDZona;
                         }
                     }
 
-                    if (zona2.HasValue)
+                    if (idZonaAviso.HasValue)
                     {
                         // Collects clients of the zone or of any of its child zones; the client is
                         // attached as the alert reference only when exactly one matches, so zero
                         // or several leave it unset.
-                        List<VPLA_ClienteZona> clientes = conexionDatos.VPLA_ClienteZonas.Where(x => x.IDZona == zona2 || conexionDatos.PLA_LeerZonasHijas(zona2).Count(w => w.IDZona == x.IDZona) != 0).ToList();
+                        List<VPLA_ClienteZona> clientes = conexionDatos.VPLA_ClienteZonas.Where(x => x.IDZona == idZonaAviso || conexionDatos.PLA_LeerZonasHijas(idZonaAviso).Count(w => w.IDZona == x.IDZona) != 0).ToList();
                         if (clientes.Count() == 1)
                         {
                             eventoAlarma.Aviso.Referencia = new PAComun.SistemaAvisos.SAActorAviso_Cliente();
