@@ -234,9 +234,9 @@ namespace Servicio_Nornerex
         {
             // A value that is not a valid long throws instead of being ignored. The stamp only
             // ever moves forward: with stamp 50 and "40" it stays 50, and with "70" it becomes 70.
-            if (!long.TryParse(v, out long v2))
+            if (!long.TryParse(v, out long valorLeido))
                 throw new ArgumentException();
-            stamp = Math.Max(stamp, v2);
+            stamp = Math.Max(stamp, valorLeido);
         }
 
         protected static string[] ReadData(StreamReader reader, int j)
