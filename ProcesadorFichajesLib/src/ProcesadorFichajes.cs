@@ -2246,13 +2246,13 @@ namespace ProcesadorFichajesLib
                             // day gives way to the other list's version of that day. The check on
                             // the current total comes first, so it wins when both sides hold a
                             // claimed clock-in.
-                            Boolean index = ContieneFichajeReal(jornadaActual, realesMarcados);
-                            Boolean index2 = ContieneFichajeReal(jornadaProceso, realesMarcados);
-                            if (index)
+                            Boolean actualConFichajeReal = ContieneFichajeReal(jornadaActual, realesMarcados);
+                            Boolean procesoConFichajeReal = ContieneFichajeReal(jornadaProceso, realesMarcados);
+                            if (actualConFichajeReal)
                             {
                                 jornadaElegida = jornadaProceso;
                             }
-                            else if (index2)
+                            else if (procesoConFichajeReal)
                             {
                                 jornadaElegida = jornadaActual;
                             }
