@@ -120,11 +120,11 @@ namespace NewServicioConfiguracionIPLib
 							InfoTarjeta tarjetaEnHW = tarjetasEnHW.FirstOrDefault(x => x.Codigo == tarjetaSW.Codigo);
 							if (tarjetaEnHW == null)
 							{   // La tarjeta no esta definida en la base de datos. Hay que dar de alta
-								using (MySqlCommand comando2 = new MySqlCommand("INSERT INTO TER_TarjetasAtencion " + " ( Tag , Tipo )" + " VALUES ( @Tag , @Tipo )", sqlConexion))
+								using (MySqlCommand comandoInsertar = new MySqlCommand("INSERT INTO TER_TarjetasAtencion " + " ( Tag , Tipo )" + " VALUES ( @Tag , @Tipo )", sqlConexion))
 								{
-									comando2.Parameters.AddWithValue("@Tag", tarjetaSW.Codigo ?? "");
-									comando2.Parameters.AddWithValue("@Tipo", tarjetaSW.IdFuncion);
-									comando2.ExecuteNonQuery();
+									comandoInsertar.Parameters.AddWithValue("@Tag", tarjetaSW.Codigo ?? "");
+									comandoInsertar.Parameters.AddWithValue("@Tipo", tarjetaSW.IdFuncion);
+									comandoInsertar.ExecuteNonQuery();
 									lInsertadas++;
 								}
 								lErroresModificara = 0;
@@ -135,11 +135,11 @@ namespace NewServicioConfiguracionIPLib
 								tarjetaEnHW.Procesado = true;
 								if (tarjetaSW.IdFuncion != tarjetaEnHW.IdFuncion)
 								{   // Hay cambios en la configuración con lo que hay que modificar
-									using (MySqlCommand comando2 = new MySqlCommand("UPDATE TER_TarjetasAtencion " + "SET Tipo = @Tipo " + "WHERE Tag = @Tag ", sqlConexion))
+									using (MySqlCommand comandoActualizar = new MySqlCommand("UPDATE TER_TarjetasAtencion " + "SET Tipo = @Tipo " + "WHERE Tag = @Tag ", sqlConexion))
 									{
-										comando2.Parameters.AddWithValue("@Tipo", tarjetaSW.IdFuncion);
-										comando2.Parameters.AddWithValue("@Tag", tarjetaSW.Codigo ?? "");
-										comando2.ExecuteNonQuery();
+										comandoActualizar.Parameters.AddWithValue("@Tipo", tarjetaSW.IdFuncion);
+										comandoActualizar.Parameters.AddWithValue("@Tag", tarjetaSW.Codigo ?? "");
+										comandoActualizar.ExecuteNonQuery();
 										lModificadas++;
 									}
 									lErroresModificara = 0;
@@ -261,15 +261,15 @@ namespace NewServicioConfiguracionIPLib
 							InfoTarjeta tarjetaEnHW = personasConTarjetas.FirstOrDefault(x => x.Codigo == tarjetaSW.Codigo);
 							if (tarjetaEnHW == null)
 							{   // La tarjeta no esta definida en la base de datos. Hay que dar de alta
-								using (MySqlCommand comando2 = new MySqlCommand("INSERT INTO TER_TarjetasNombre " + " ( Tag , Nombre , PIN , Permisos , Tipo , ID )" + " VALUES ( @Tag , @Nombre , @PIN , @Permisos , @Tipo , @ID )", sqlConexion))
+								using (MySqlCommand comandoInsertar = new MySqlCommand("INSERT INTO TER_TarjetasNombre " + " ( Tag , Nombre , PIN , Permisos , Tipo , ID )" + " VALUES ( @Tag , @Nombre , @PIN , @Permisos , @Tipo , @ID )", sqlConexion))
 								{
-									comando2.Parameters.AddWithValue("@Tag", tarjetaSW.Codigo ?? "");
-									comando2.Parameters.AddWithValue("@Nombre", tarjetaSW.Trabajador ?? "");
-									comando2.Parameters.AddWithValue("@PIN", tarjetaSW.PIN ?? "");
-									comando2.Parameters.AddWithValue("@Permisos", tarjetaSW.IdPermisos);
-									comando2.Parameters.AddWithValue("@Tipo", tarjetaSW.IdFuncion);
-									comando2.Parameters.AddWithValue("@ID", tarjetaSW.IdTrabajador);
-									comando2.ExecuteNonQuery();
+									comandoInsertar.Parameters.AddWithValue("@Tag", tarjetaSW.Codigo ?? "");
+									comandoInsertar.Parameters.AddWithValue("@Nombre", tarjetaSW.Trabajador ?? "");
+									comandoInsertar.Parameters.AddWithValue("@PIN", tarjetaSW.PIN ?? "");
+									comandoInsertar.Parameters.AddWithValue("@Permisos", tarjetaSW.IdPermisos);
+									comandoInsertar.Parameters.AddWithValue("@Tipo", tarjetaSW.IdFuncion);
+									comandoInsertar.Parameters.AddWithValue("@ID", tarjetaSW.IdTrabajador);
+									comandoInsertar.ExecuteNonQuery();
 									lInsertadas++;
 								}
 								lErroresModificara = 0;
@@ -282,15 +282,15 @@ namespace NewServicioConfiguracionIPLib
 								// The Tag itself is the lookup key and is never changed here.
 								if ((tarjetaSW.Trabajador != tarjetaEnHW.Trabajador) || (tarjetaSW.PIN != tarjetaEnHW.PIN) || (tarjetaSW.IdFuncion != tarjetaEnHW.IdFuncion) || (tarjetaSW.IdPermisos != tarjetaEnHW.IdPermisos) || (tarjetaSW.IdTrabajador != tarjetaEnHW.IdTrabajador))
 								{   // Hay cambios en la configuración con lo que hay que modificar
-									using (MySqlCommand comando2 = new MySqlCommand("UPDATE TER_TarjetasNombre " + "SET Nombre = @Nombre , PIN = @PIN , Permisos = @Permisos , Tipo = @Tipo , ID = @ID " + "WHERE Tag = @Tag ", sqlConexion))
+									using (MySqlCommand comandoActualizar = new MySqlCommand("UPDATE TER_TarjetasNombre " + "SET Nombre = @Nombre , PIN = @PIN , Permisos = @Permisos , Tipo = @Tipo , ID = @ID " + "WHERE Tag = @Tag ", sqlConexion))
 									{
-										comando2.Parameters.AddWithValue("@Tag", tarjetaSW.Codigo ?? "");
-										comando2.Parameters.AddWithValue("@Nombre", tarjetaSW.Trabajador ?? "");
-										comando2.Parameters.AddWithValue("@PIN", tarjetaSW.PIN ?? "");
-										comando2.Parameters.AddWithValue("@Permisos", tarjetaSW.IdPermisos);
-										comando2.Parameters.AddWithValue("@Tipo", tarjetaSW.IdFuncion);
-										comando2.Parameters.AddWithValue("@ID", tarjetaSW.IdTrabajador);
-										comando2.ExecuteNonQuery();
+										comandoActualizar.Parameters.AddWithValue("@Tag", tarjetaSW.Codigo ?? "");
+										comandoActualizar.Parameters.AddWithValue("@Nombre", tarjetaSW.Trabajador ?? "");
+										comandoActualizar.Parameters.AddWithValue("@PIN", tarjetaSW.PIN ?? "");
+										comandoActualizar.Parameters.AddWithValue("@Permisos", tarjetaSW.IdPermisos);
+										comandoActualizar.Parameters.AddWithValue("@Tipo", tarjetaSW.IdFuncion);
+										comandoActualizar.Parameters.AddWithValue("@ID", tarjetaSW.IdTrabajador);
+										comandoActualizar.ExecuteNonQuery();
 										lModificadas++;
 									}
 									lErroresModificara = 0;
@@ -317,17 +317,17 @@ namespace NewServicioConfiguracionIPLib
 							InfoTarjeta tarjetaEnHW = personasConTarjetas.FirstOrDefault(x => x.PIN == pinSW.PIN);
 							if (tarjetaEnHW == null)
 							{   // La tarjeta no esta definida en la base de datos. Hay que dar de alta
-								using (MySqlCommand comando2 = new MySqlCommand("INSERT INTO TER_TarjetasNombre " + " ( Tag , Nombre , PIN , Permisos , Tipo , ID )" + " VALUES ( @Tag , @Nombre , @PIN , @Permisos , @Tipo , @ID )", sqlConexion))
+								using (MySqlCommand comandoInsertar = new MySqlCommand("INSERT INTO TER_TarjetasNombre " + " ( Tag , Nombre , PIN , Permisos , Tipo , ID )" + " VALUES ( @Tag , @Nombre , @PIN , @Permisos , @Tipo , @ID )", sqlConexion))
 								{
 									// Rows that come only from a PIN are written with the fixed
 									// Tag "0000000000" instead of a card code.
-									comando2.Parameters.AddWithValue("@Tag", "0000000000");
-									comando2.Parameters.AddWithValue("@Nombre", pinSW.Trabajador ?? "");
-									comando2.Parameters.AddWithValue("@PIN", pinSW.PIN ?? "");
-									comando2.Parameters.AddWithValue("@Permisos", pinSW.IdPermisos);
-									comando2.Parameters.AddWithValue("@Tipo", pinSW.IdFuncion);
-									comando2.Parameters.AddWithValue("@ID", pinSW.Identificador);
-									comando2.ExecuteNonQuery();
+									comandoInsertar.Parameters.AddWithValue("@Tag", "0000000000");
+									comandoInsertar.Parameters.AddWithValue("@Nombre", pinSW.Trabajador ?? "");
+									comandoInsertar.Parameters.AddWithValue("@PIN", pinSW.PIN ?? "");
+									comandoInsertar.Parameters.AddWithValue("@Permisos", pinSW.IdPermisos);
+									comandoInsertar.Parameters.AddWithValue("@Tipo", pinSW.IdFuncion);
+									comandoInsertar.Parameters.AddWithValue("@ID", pinSW.Identificador);
+									comandoInsertar.ExecuteNonQuery();
 									lInsertadas++;
 								}
 								lErroresModificara = 0;
@@ -342,14 +342,14 @@ namespace NewServicioConfiguracionIPLib
 								{   // Hay cambios en la configuración con lo que hay que modificar
 									// This statement matches rows by PIN and also overwrites their
 									// Tag with "0000000000".
-									using (MySqlCommand comando2 = new MySqlCommand("UPDATE TER_TarjetasNombre " + "SET Nombre = @Nombre , Permisos = @Permisos , Tipo = @Tipo , ID = @ID , Tag = '0000000000' " + "WHERE PIN = @PIN ", sqlConexion))
+									using (MySqlCommand comandoActualizar = new MySqlCommand("UPDATE TER_TarjetasNombre " + "SET Nombre = @Nombre , Permisos = @Permisos , Tipo = @Tipo , ID = @ID , Tag = '0000000000' " + "WHERE PIN = @PIN ", sqlConexion))
 									{
-										comando2.Parameters.AddWithValue("@PIN", pinSW.PIN ?? "");
-										comando2.Parameters.AddWithValue("@Nombre", pinSW.Trabajador ?? "");
-										comando2.Parameters.AddWithValue("@Permisos", pinSW.IdPermisos);
-										comando2.Parameters.AddWithValue("@Tipo", pinSW.IdFuncion);
-										comando2.Parameters.AddWithValue("@ID", pinSW.Identificador);
-										comando2.ExecuteNonQuery();
+										comandoActualizar.Parameters.AddWithValue("@PIN", pinSW.PIN ?? "");
+										comandoActualizar.Parameters.AddWithValue("@Nombre", pinSW.Trabajador ?? "");
+										comandoActualizar.Parameters.AddWithValue("@Permisos", pinSW.IdPermisos);
+										comandoActualizar.Parameters.AddWithValue("@Tipo", pinSW.IdFuncion);
+										comandoActualizar.Parameters.AddWithValue("@ID", pinSW.Identificador);
+										comandoActualizar.ExecuteNonQuery();
 										lModificadas++;
 									}
 									lErroresModificara = 0;
@@ -674,10 +674,10 @@ namespace NewServicioConfiguracionIPLib
 			try
 			{
 				int lIdMotivo;
-				using (MySqlCommand comando2 = new MySqlCommand(String.Format("SELECT Id, IdPadre, Texto, Tipo, MascaraTiposPer, Prioridad, PermitirVacio, Parametros " +
+				using (MySqlCommand comandoLeer = new MySqlCommand(String.Format("SELECT Id, IdPadre, Texto, Tipo, MascaraTiposPer, Prioridad, PermitirVacio, Parametros " +
 																", IconoNX0389 FROM TER_MotivosCodificacionEx"), sqlConexion))
 				{
-					MySqlDataReader dataReader = comando2.ExecuteReader();
+					MySqlDataReader dataReader = comandoLeer.ExecuteReader();
 					while (dataReader.Read())
 					{
 						MotivoCodificacion motivoCodificacionHW = new MotivoCodificacion();
@@ -696,9 +696,9 @@ namespace NewServicioConfiguracionIPLib
 					}
 					dataReader.Close();
 				}
-				using (MySqlCommand comando2 = new MySqlCommand("SELECT IDMotivo , Img  FROM TER_ImagenMotivos ", sqlConexion))
+				using (MySqlCommand comandoLeer = new MySqlCommand("SELECT IDMotivo , Img  FROM TER_ImagenMotivos ", sqlConexion))
 				{
-					MySqlDataReader dataReader = comando2.ExecuteReader();
+					MySqlDataReader dataReader = comandoLeer.ExecuteReader();
 					while (dataReader.Read())
 					{
 						lIdMotivo = dataReader.GetInt32(0);

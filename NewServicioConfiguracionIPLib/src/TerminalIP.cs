@@ -529,20 +529,20 @@ namespace NewServicioConfiguracionIPLib
         /// posicion must be even for the replacement to take effect, and both strings must hold at
         /// least the characters read.
         /// </summary>
-        private string Sustituir(string texto1, string texto2, int posicion)
+        private string Sustituir(string texto, string pareja, int posicion)
         {
             string resultado = "";
             for (int indice = 0; indice < 20; indice += 2)
             {
                 if (indice == posicion)
                 {
-                    resultado = resultado + texto2[0].ToString();
-                    resultado = resultado + texto2[1].ToString();
+                    resultado = resultado + pareja[0].ToString();
+                    resultado = resultado + pareja[1].ToString();
                 }
                 else
                 {
-                    resultado = resultado + texto1[indice].ToString();
-                    resultado = resultado + texto1[indice + 1].ToString();
+                    resultado = resultado + texto[indice].ToString();
+                    resultado = resultado + texto[indice + 1].ToString();
                 }
             }
 
@@ -553,7 +553,7 @@ namespace NewServicioConfiguracionIPLib
         /// Replaces the single character at posicion (0 to 19) of a 20-character string. Positions
         /// outside that range leave the string unchanged.
         /// </summary>
-        private string Sustituir(string texto1, char caracter, int posicion)
+        private string Sustituir(string texto, char caracter, int posicion)
         {
             string resultado = "";
             for (int indice = 0; indice < 20; indice++)
@@ -564,7 +564,7 @@ namespace NewServicioConfiguracionIPLib
                 }
                 else
                 {
-                    resultado = resultado + texto1[indice].ToString();
+                    resultado = resultado + texto[indice].ToString();
                 }
             }
 

@@ -122,11 +122,11 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
                         if (tarjetaTER == null)
                         {
                             //Es una tarjeta nueva, habría que insertarla en la BD terminal
-                            using (MySqlCommand mySqlCommand1 = new MySqlCommand(string.Format("INSERT INTO TER_TarjetasAtencion ( Tag , Tipo ) VALUES ( @Tag , {0})", tarjetaSW.IdFuncion), con))
+                            using (MySqlCommand comandoInsertar = new MySqlCommand(string.Format("INSERT INTO TER_TarjetasAtencion ( Tag , Tipo ) VALUES ( @Tag , {0})", tarjetaSW.IdFuncion), con))
                             {
-                                mySqlCommand1.Parameters.AddWithValue("@Tag", tarjetaSW.Codigo ?? "");
+                                comandoInsertar.Parameters.AddWithValue("@Tag", tarjetaSW.Codigo ?? "");
 
-                                mySqlCommand1.ExecuteNonQuery();
+                                comandoInsertar.ExecuteNonQuery();
                                 numInserts++;
                             }
                             continue;
@@ -144,10 +144,10 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
                         }
 
                         // el dato es diferente por lo que habría que actualizar el dato
-                        using (MySqlCommand mySqlCommand1 = new MySqlCommand(string.Format("UPDATE TER_TarjetasAtencion SET Tipo = {0} WHERE Tag = @Tag ", tarjetaSW.IdFuncion), con))
+                        using (MySqlCommand comandoActualizar = new MySqlCommand(string.Format("UPDATE TER_TarjetasAtencion SET Tipo = {0} WHERE Tag = @Tag ", tarjetaSW.IdFuncion), con))
                         {
-                            mySqlCommand1.Parameters.AddWithValue("@Tag", tarjetaSW.Codigo ?? "");
-                            mySqlCommand1.ExecuteNonQuery();
+                            comandoActualizar.Parameters.AddWithValue("@Tag", tarjetaSW.Codigo ?? "");
+                            comandoActualizar.ExecuteNonQuery();
                             numUpdate++;
                         }
 
@@ -176,11 +176,11 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
                 {
                     try
                     {
-                        using (MySqlCommand mySqlCommand1 = new MySqlCommand("DELETE FROM TER_TarjetasAtencion WHERE Tag = @Tag ", con))
+                        using (MySqlCommand comandoBorrar = new MySqlCommand("DELETE FROM TER_TarjetasAtencion WHERE Tag = @Tag ", con))
                         {
-                            mySqlCommand1.Parameters.AddWithValue("@Tag", tarjetaNOK.Codigo ?? "");
+                            comandoBorrar.Parameters.AddWithValue("@Tag", tarjetaNOK.Codigo ?? "");
 
-                            mySqlCommand1.ExecuteNonQuery();
+                            comandoBorrar.ExecuteNonQuery();
                             numDelete++;
                         }
 
@@ -288,15 +288,15 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
                         if (tarjetaTER == null)
                         {
                             //Es una tarjeta nueva, habría que insertarla en la BD terminal
-                            using (MySqlCommand mySqlCommand1 = new
+                            using (MySqlCommand comandoInsertar = new
                                 MySqlCommand(string.Format("INSERT INTO TER_TarjetasNombre ( Tag , Nombre , PIN , Permisos , Tipo , ID ) VALUES ( @Tag , @Nombre , @PIN , {0} , {1} , {2})",
                                 tarjetaSW.IdPermisos, tarjetaSW.IdFuncion, tarjetaSW.IdTrabajador), con))
                             {
-                                mySqlCommand1.Parameters.AddWithValue("@Tag", tarjetaSW.Codigo ?? "");
-                                mySqlCommand1.Parameters.AddWithValue("@Nombre", tarjetaSW.Trabajador ?? "");
-                                mySqlCommand1.Parameters.AddWithValue("@PIN", tarjetaSW.PIN ?? "");
+                                comandoInsertar.Parameters.AddWithValue("@Tag", tarjetaSW.Codigo ?? "");
+                                comandoInsertar.Parameters.AddWithValue("@Nombre", tarjetaSW.Trabajador ?? "");
+                                comandoInsertar.Parameters.AddWithValue("@PIN", tarjetaSW.PIN ?? "");
 
-                                mySqlCommand1.ExecuteNonQuery();
+                                comandoInsertar.ExecuteNonQuery();
                                 numInserts++;
                             }
                             continue;
@@ -318,14 +318,14 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
                         }
 
                         // el dato es diferente por lo que habría que actualizar el dato
-                        using (MySqlCommand mySqlCommand1 = new MySqlCommand(
+                        using (MySqlCommand comandoActualizar = new MySqlCommand(
                             string.Format("UPDATE TER_TarjetasNombre SET Nombre = @Nombre , PIN = @PIN , Permisos = {0} , Tipo = {1} , ID = {2} WHERE Tag = @Tag ",
                             tarjetaSW.IdPermisos, tarjetaSW.IdFuncion, tarjetaSW.IdTrabajador), con))
                         {
-                            mySqlCommand1.Parameters.AddWithValue("@Tag", tarjetaSW.Codigo ?? "");
-                            mySqlCommand1.Parameters.AddWithValue("@Nombre", tarjetaSW.Trabajador ?? "");
-                            mySqlCommand1.Parameters.AddWithValue("@PIN", tarjetaSW.PIN ?? "");
-                            mySqlCommand1.ExecuteNonQuery();
+                            comandoActualizar.Parameters.AddWithValue("@Tag", tarjetaSW.Codigo ?? "");
+                            comandoActualizar.Parameters.AddWithValue("@Nombre", tarjetaSW.Trabajador ?? "");
+                            comandoActualizar.Parameters.AddWithValue("@PIN", tarjetaSW.PIN ?? "");
+                            comandoActualizar.ExecuteNonQuery();
                             numUpdate++;
                         }
 
@@ -352,11 +352,11 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
                 {
                     try
                     {
-                        using (MySqlCommand mySqlCommand1 = new MySqlCommand("DELETE FROM TER_TarjetasNombre WHERE Tag = @Tag ", con))
+                        using (MySqlCommand comandoBorrar = new MySqlCommand("DELETE FROM TER_TarjetasNombre WHERE Tag = @Tag ", con))
                         {
-                            mySqlCommand1.Parameters.AddWithValue("@Tag", tarjetaNOK.Codigo ?? "");
+                            comandoBorrar.Parameters.AddWithValue("@Tag", tarjetaNOK.Codigo ?? "");
 
-                            mySqlCommand1.ExecuteNonQuery();
+                            comandoBorrar.ExecuteNonQuery();
                             numDelete++;
                         }
 
@@ -433,15 +433,15 @@ namespace NewServicioConfiguracionIPLib.EstadosTerminalIP
 
                     // TER_TarjetasAtencion is emptied first; if that fails, TER_TarjetasNombre is
                     // left untouched.
-                    using (MySqlCommand mySqlCommand1 = new
+                    using (MySqlCommand comandoBorrar = new
                         MySqlCommand("DELETE FROM TER_TarjetasAtencion", con))
                     {
-                        mySqlCommand1.ExecuteNonQuery();
+                        comandoBorrar.ExecuteNonQuery();
                     }
-                    using (MySqlCommand mySqlCommand1 = new
+                    using (MySqlCommand comandoBorrar = new
 MySqlCommand("DELETE FROM TER_TarjetasNombre ", con))
                     {
-                        mySqlCommand1.ExecuteNonQuery();
+                        comandoBorrar.ExecuteNonQuery();
                     }
                 }
                 catch (Exception ex)
