@@ -343,32 +343,32 @@ namespace Servicio_IntegracionMatrix
                 // which refer to elements, and only then the elements themselves. Deleting
                 // _Elemento first could leave connections or parameters pointing at elements that
                 // no longer exist.
-                using (MySql.Data.MySqlClient.MySqlCommand sqlCommandTabla1 = new MySql.Data.MySqlClient.MySqlCommand("DELETE FROM _EstadoDispositivo", sqlConexion))
+                using (MySql.Data.MySqlClient.MySqlCommand comandoBorrar = new MySql.Data.MySqlClient.MySqlCommand("DELETE FROM _EstadoDispositivo", sqlConexion))
                 {
-                    sqlCommandTabla1.ExecuteNonQuery();
+                    comandoBorrar.ExecuteNonQuery();
                 }
-                using (MySql.Data.MySqlClient.MySqlCommand sqlCommandTabla1 = new MySql.Data.MySqlClient.MySqlCommand("DELETE FROM _ConexionElementos", sqlConexion))
+                using (MySql.Data.MySqlClient.MySqlCommand comandoBorrar = new MySql.Data.MySqlClient.MySqlCommand("DELETE FROM _ConexionElementos", sqlConexion))
                 {
-                    sqlCommandTabla1.ExecuteNonQuery();
+                    comandoBorrar.ExecuteNonQuery();
                 }
-                using (MySql.Data.MySqlClient.MySqlCommand sqlCommandTabla1 = new MySql.Data.MySqlClient.MySqlCommand("DELETE FROM _ParametroElemento", sqlConexion))
+                using (MySql.Data.MySqlClient.MySqlCommand comandoBorrar = new MySql.Data.MySqlClient.MySqlCommand("DELETE FROM _ParametroElemento", sqlConexion))
                 {
-                    sqlCommandTabla1.ExecuteNonQuery();
+                    comandoBorrar.ExecuteNonQuery();
                 }
-                using (MySql.Data.MySqlClient.MySqlCommand sqlCommandTabla1 = new MySql.Data.MySqlClient.MySqlCommand("DELETE FROM _Elemento", sqlConexion))
+                using (MySql.Data.MySqlClient.MySqlCommand comandoBorrar = new MySql.Data.MySqlClient.MySqlCommand("DELETE FROM _Elemento", sqlConexion))
                 {
-                    sqlCommandTabla1.ExecuteNonQuery();
+                    comandoBorrar.ExecuteNonQuery();
                 }
                 // Only the _Configuration parameters in the ranges 2001–2004 and 7000–7005, plus
                 // parameter 0, are removed. Every other controller setting outside these ranges
                 // survives the rebuild.
-                using (MySql.Data.MySqlClient.MySqlCommand sqlCommandTabla1 = new MySql.Data.MySqlClient.MySqlCommand(
+                using (MySql.Data.MySqlClient.MySqlCommand comandoBorrar = new MySql.Data.MySqlClient.MySqlCommand(
                     "DELETE FROM _Configuracion WHERE " +
                     " (IdParametro >= 2001 AND IdParametro <= 2004) OR " +
                     " ( IdParametro >= 7000 AND IdParametro <= 7005) OR " +
                     " ( IdParametro = 0) ", sqlConexion))
                 {
-                    sqlCommandTabla1.ExecuteNonQuery();
+                    comandoBorrar.ExecuteNonQuery();
                 }
                 //-----------
                 Concentrador.InicialializarElementos();
