@@ -126,7 +126,7 @@ namespace Servicio_AlarmasResidenciales
             lock (_AlarmasPendientes)
             {
                 AlarmaPendiente pendiente;
-                AlarmaPendiente pendien2 = null;
+                AlarmaPendiente pendienteAlternativa = null;
 
                 if (atencion.GuidAlarma != null)
                 {
@@ -142,10 +142,10 @@ namespace Servicio_AlarmasResidenciales
                 {
                     if (!atencion.IDAviso.HasValue)
                     {
-                        // With no IDAviso, the relation is searched; pendien2 is an alternate
+                        // With no IDAviso, the relation is searched; pendienteAlternativa is an alternate
                         // match that is used only for linking to an activity and is never
                         // attended.
-                        pendiente = BuscarRelacion(atencion, dc, diferida, out pendien2);
+                        pendiente = BuscarRelacion(atencion, dc, diferida, out pendienteAlternativa);
                     }
                     else
                     {
@@ -161,13 +161,13 @@ namespace Servicio_AlarmasResidenciales
                         }
                         _GestorActividades.AsignarDisparosAActividad(dc, pendiente.IDPresencia, new List<SADisparoAviso> { pendiente.DisparoAviso });
                     }
-                    else if (pendien2 != null)
+                    else if (pendienteAlternativa != null)
                     {
-                        if (!pendien2.IDPresencia.HasValue)
+                        if (!pendienteAlternativa.IDPresencia.HasValue)
                         {
-                            pendien2.IDPresencia = AsociarPresenciaAAtencion(dc, atencion);
+                            pendienteAlternativa.IDPresencia = AsociarPresenciaAAtencion(dc, atencion);
                         }
-                        _GestorActividades.AsignarDisparosAActividad(dc, pendien2.IDPresencia, new List<SADisparoAviso> { pendien2.DisparoAviso });
+                        _GestorActividades.AsignarDisparosAActividad(dc, pendienteAlternativa.IDPresencia, new List<SADisparoAviso> { pendienteAlternativa.DisparoAviso });
                     }
                 }
 

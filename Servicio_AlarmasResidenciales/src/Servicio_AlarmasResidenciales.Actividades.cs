@@ -242,7 +242,7 @@ namespace Servicio_AlarmasResidenciales
                                 // Priority -1 tasks are searched apart from the first match; the
                                 // newest one by creation date wins, and the activity found above
                                 // is then attached to it as a child.
-                                TareaPendiente tarea2 = _TareasPendientes
+                                TareaPendiente tareaProgramada = _TareasPendientes
                                     .Where(x =>
                                     {
                                         if (x.AccionPendiente != null && x.Aviso.Prioridad == -1)
@@ -269,17 +269,17 @@ namespace Servicio_AlarmasResidenciales
                                     .OrderByDescending(x => x.Aviso.FechaCreacion)
                                     .FirstOrDefault();
 
-                                if (tarea2 != null)
+                                if (tareaProgramada != null)
                                 {
                                     SADisparoAviso dispatcher = null;
                                     int? parentIdDispatcher = null;
                                     // The dispatcher and parent references are required by the
                                     // signature; the values they come back with are not used here.
-                                    AsignarActividadATareaProgramada(tarea.AccionPendiente.DisparoAviso, tarea2.AccionPendiente.DisparoAviso.IDDisparoAviso, tarea.AccionPendiente, ref dispatcher, ref parentIdDispatcher);
+                                    AsignarActividadATareaProgramada(tarea.AccionPendiente.DisparoAviso, tareaProgramada.AccionPendiente.DisparoAviso.IDDisparoAviso, tarea.AccionPendiente, ref dispatcher, ref parentIdDispatcher);
                                     // From here on the code works on the scheduled task, so the
                                     // codification and the end action both apply to it and not to
                                     // the task found first.
-                                    tarea = tarea2;
+                                    tarea = tareaProgramada;
                                 }
                             }
 
