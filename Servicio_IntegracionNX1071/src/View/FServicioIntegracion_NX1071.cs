@@ -295,16 +295,16 @@ namespace Servicio_IntegracionNX1071.View
                 // Clicks on the header (RowIndex -1) do not open the menu.
                 if (e.RowIndex < 0) return;
 
-                KryptonContextMenuItems items1 = new KryptonContextMenuItems();
+                KryptonContextMenuItems grupoItems = new KryptonContextMenuItems();
 
                 // The menu is rebuilt on every click so the debug option shows the current state.
                 _Menu.Items.Clear();
-                _Menu.Items.Add(items1);
+                _Menu.Items.Add(grupoItems);
 
                 KryptonContextMenuItem item = PGUtilidades.CrearMenuItem("Limpiar ventana de Log", "Elimina todas las entradas de la ventana de log", Resources.BotonEliminar, null, ItemLimpiarLog);
-                items1.Items.Add(item);
+                grupoItems.Items.Add(item);
 
-                items1.Items.Add(new KryptonContextMenuSeparator());
+                grupoItems.Items.Add(new KryptonContextMenuSeparator());
 
                 string textoMensajeDebug = "Ignorar mensajes de Debug";
                 string descMensajeDebug = "No muestra en la ventana los mensajes de debug generados por el servicio";
@@ -316,7 +316,7 @@ namespace Servicio_IntegracionNX1071.View
                     descMensajeDebug = "Muestra en la ventana los mensajes de debug generados por el servicio";
                 }
                 item = PGUtilidades.CrearMenuItem(textoMensajeDebug, descMensajeDebug, Resources.Editar, null, ItemMostrarMensajeDebug);
-                items1.Items.Add(item);
+                grupoItems.Items.Add(item);
 
                 // Hacemos visible el menú
                 _Menu.Show(this);

@@ -253,14 +253,14 @@ namespace Servicio_IntegracionNX1071.Comunicacion.Infraestructura
                 }
             }
         }
-        private void OnByteEth(byte b)
+        private void OnByteEth(byte dato)
         {
            
-            if (b == 2)
+            if (dato == 2)
             {
                 _Buffer = new StringBuilder();
             }
-            else if (b == 3)
+            else if (dato == 3)
             {
                 string mensaje;
                 if (_Encriptador.EstaInicializado)
@@ -289,7 +289,7 @@ namespace Servicio_IntegracionNX1071.Comunicacion.Infraestructura
                 OnMensajeRecibido?.Invoke(mensajeRecibido);
             }
             else
-                _Buffer.Append((char)b);
+                _Buffer.Append((char)dato);
         }
 
         private bool MostrarMensajePingEnLog(bool mostrarMensajesPing, bool esMensajePing)
