@@ -14,14 +14,14 @@ namespace Servicio_ComunicacionMovil.Utils
         /// <summary>A copy with each colour inverted (alpha kept).</summary>
         public static Bitmap InvertImageColors(this Image imagen)
         {
-            Bitmap b = new Bitmap(imagen);
-            for (int x = 0; x < b.Width; x++)
-                for (int y = 0; y < b.Height; y++)
+            Bitmap copia = new Bitmap(imagen);
+            for (int x = 0; x < copia.Width; x++)
+                for (int y = 0; y < copia.Height; y++)
                 {
-                    Color c = b.GetPixel(x, y);
-                    b.SetPixel(x, y, Color.FromArgb(c.A, 255 - c.R, 255 - c.G, 255 - c.B));
+                    Color color = copia.GetPixel(x, y);
+                    copia.SetPixel(x, y, Color.FromArgb(color.A, 255 - color.R, 255 - color.G, 255 - color.B));
                 }
-            return b;
+            return copia;
         }
 
         /// <summary>The same bitmap with its white pixels made transparent.</summary>
