@@ -402,13 +402,13 @@ namespace Servicio_IntegracionNX0418
             OnCambioEstado();
         }
 
-        private void OnByteEth(byte b)
+        private void OnByteEth(byte dato)
         {
-            if (b == 0x02)
+            if (dato == 0x02)
             {
                 _Buffer = new StringBuilder();
             }
-            else if (b == 0x03)
+            else if (dato == 0x03)
             {
                 if (_Encriptacion != null)
                 {
@@ -447,7 +447,7 @@ namespace Servicio_IntegracionNX0418
             }
             else
             {
-                _Buffer.Append((char)b);
+                _Buffer.Append((char)dato);
             }
         }
 
@@ -474,10 +474,10 @@ namespace Servicio_IntegracionNX0418
                         {
                             while (stream.DataAvailable)
                             {
-                                int b = stream.ReadByte();
-                                if (b != -1)
+                                int leido = stream.ReadByte();
+                                if (leido != -1)
                                 {
-                                    OnByteEth((byte)b);
+                                    OnByteEth((byte)leido);
                                 }
                                 else
                                 {
@@ -995,11 +995,11 @@ namespace Servicio_IntegracionNX0418
         }
 
         #region Descubrimiento de consola y cambio de IP
-        public void OnTramaUDP(byte[] b)
+        public void OnTramaUDP(byte[] trama)
         {
             if (_Estado == EstadoConexion.BUSCAR_UDP)
             {
-                String ipRecibida = Encoding.ASCII.GetString(b, 16, 16).Trim(' ', '\0');
+                String ipRecibida = Encoding.ASCII.GetString(trama, 16, 16).Trim(' ', '\0');
 
                 if (ipRecibida != this.IP)
                 {

@@ -284,7 +284,7 @@ namespace Servicio_IntegracionNX0418
             }
         }
 
-        internal void DiscoverUDP(string mac1)
+        internal void DiscoverUDP(string mac)
         {
             // Every outgoing frame is 108 bytes: two ASCII command characters at 0 and 1, then the
             // separator-free MAC at 2 to 13, the rest zero unless filled below.
@@ -292,7 +292,7 @@ namespace Servicio_IntegracionNX0418
             l_Buff[0] = (byte)'0';
             l_Buff[1] = (byte)'3';
 
-            byte[] l_Aux = Encoding.ASCII.GetBytes(QuitarSeparacionMAC(mac1));
+            byte[] l_Aux = Encoding.ASCII.GetBytes(QuitarSeparacionMAC(mac));
             Array.Copy(l_Aux, 0, l_Buff, 2, l_Aux.Length);
             try
             {
@@ -305,7 +305,7 @@ namespace Servicio_IntegracionNX0418
             }
         }
 
-        internal void SetIPUDP(string mac1, string ip1, string mask, string gateway)
+        internal void SetIPUDP(string mac, string ip, string mask, string gateway)
         {
             byte[] l_Buff = new byte[108];
             l_Buff[0] = (byte)'0';
@@ -315,7 +315,7 @@ namespace Servicio_IntegracionNX0418
             // at 14, mask at 30, gateway at 46; a dotted quad of up to 15 characters fits.
             int l_Pos = 14;
 
-            byte[] l_IP = Encoding.ASCII.GetBytes(ip1);
+            byte[] l_IP = Encoding.ASCII.GetBytes(ip);
             byte[] l_Mask = Encoding.ASCII.GetBytes(mask);
             byte[] l_GW = Encoding.ASCII.GetBytes(gateway);
 
@@ -323,20 +323,20 @@ namespace Servicio_IntegracionNX0418
             Array.Copy(l_Mask, 0, l_Buff, l_Pos + 16, l_Mask.Length);
             Array.Copy(l_GW, 0, l_Buff, l_Pos + 16 + 16, l_GW.Length);
 
-            byte[] l_Mac = Encoding.ASCII.GetBytes(QuitarSeparacionMAC(mac1));
+            byte[] l_Mac = Encoding.ASCII.GetBytes(QuitarSeparacionMAC(mac));
             Array.Copy(l_Mac, 0, l_Buff, 2, l_Mac.Length);
 
             // Unlike DiscoverUDP, a send failure or a null socket here throws to the caller.
             this._SockUDP.SendTo(l_Buff, new IPEndPoint(IPAddress.Parse(MiConfiguracion.DireccionBroadcast), this._PuertoDestinoUDP));
         }
 
-        internal void ResetUDP(string mac1)
+        internal void ResetUDP(string mac)
         {
             byte[] l_Buff = new byte[108];
             l_Buff[0] = (byte)'0';
             l_Buff[1] = (byte)'0';
 
-            byte[] l_Aux = Encoding.ASCII.GetBytes(QuitarSeparacionMAC(mac1));
+            byte[] l_Aux = Encoding.ASCII.GetBytes(QuitarSeparacionMAC(mac));
             Array.Copy(l_Aux, 0, l_Buff, 2, l_Aux.Length);
             // As in SetIPUDP, failures here are not caught.
             this._SockUDP.SendTo(l_Buff, new IPEndPoint(IPAddress.Parse(MiConfiguracion.DireccionBroadcast), this._PuertoDestinoUDP));
