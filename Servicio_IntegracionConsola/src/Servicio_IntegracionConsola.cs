@@ -235,10 +235,9 @@ namespace Servicio_IntegracionConsola
             {
                 consola.PrimeraComunicacion = false;
                 consola.Conectado = true;
+                GetAlarmas(consola);
+                _Notificador.ActualizarEstadoConsola(consola.IdRecurso, "CONECTADO");
             }
-
-            GetAlarmas(consola);
-            _Notificador.ActualizarEstadoConsola(consola.IdRecurso, "CONECTADO");
         }
 
         public void Desconexion(string direccion)

@@ -367,6 +367,18 @@ namespace PAServidor.Tests.Part028
             }
         }
 
+        // A connection from an address that no console has is kept, and sends no alarm list to the consoles.
+        [Fact]
+        public void Conexion_DeDireccionSinConsola_NoEnviaListasALasConsolas()
+        {
+            using (System.Net.Sockets.TcpClient otra = new System.Net.Sockets.TcpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Parse("127.0.0.2"), 0)))
+            {
+                otra.Connect(System.Net.IPAddress.Loopback, 54321);
+                Assert.Null(_F.Tableta.Esperar(t => t == "ILIS", 2000));
+                Assert.Equal("CONECTADO", _F.Fila()[3]);
+            }
+        }
+
         [Fact]
         public void Parar_CierraLasConsolasYAlIniciarVuelvenAConectarse()
         {
