@@ -155,9 +155,10 @@ namespace Servicio_TarificacionTelefonica
 
 			try
 			{
-				// Each accepted client gets one non-blocking read of whatever has already arrived,
-				// and is then closed.
+				// Each accepted client gets one non-blocking read, once its data has arrived (or
+				// after 2 s without any), and is then closed.
 				conexion = _ServidorTCP.EndAcceptTcpClient(ar);
+				conexion.Client.Poll(2000000, SelectMode.SelectRead);
 
 				lock (Buffer)
 				{

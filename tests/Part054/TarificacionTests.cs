@@ -237,6 +237,42 @@ namespace PAServidor.Tests.Part054
             }
         }
 
+        [Fact]
+        public void Siemens_RegistroEnviadoUnMomentoDespuesDeConectar_SeGuarda()
+        {
+            const int puerto = 5455;
+            Iniciar(new ConfiguracionServicioTarificacion
+            {
+                Centralita = TipoCentralita.Siemens_Picafax_eTelWin, PuertoIP = puerto,
+                Tarificacion = TipoTarificacion.SoloInterna, CodigoNegocio = TipoCodigoNegocio.Automatico
+            });
+            char[] l = new string(' ', 90).ToCharArray();
+            void Poner(int i, string v) => v.CopyTo(0, l, i, v.Length);
+            DateTime hora = DateTime.Today.AddHours(13).AddMinutes(10);
+            Poner(0, hora.ToString("dd/MM/yyHH:mm:ss"));
+            Poner(19, "101");
+            Poner(30, "00:01:05");
+            Poner(38, "915550002");
+            Poner(63, "3");
+            Poner(75, "2");
+            TcpClient pbx = null;
+            Assert.True(Programa.Esperar(() => { try { pbx = new TcpClient("127.0.0.1", puerto); return true; } catch (SocketException) { return false; } }, 10000));
+            using (pbx)
+            {
+                System.Threading.Thread.Sleep(300);
+                byte[] registro = Encoding.ASCII.GetBytes(new string(l) + "\r\n");
+                pbx.GetStream().Write(registro, 0, registro.Length);
+                TAR_Llamada llamada = null;
+                Assert.True(Programa.Esperar(() =>
+                {
+                    using (BDDataContext dc = new BDDataContext())
+                        return (llamada = dc.TAR_Llamadas.FirstOrDefault(x => x.TelefonoDestino == "915550002")) != null;
+                }, 10000));
+                Assert.Equal(hora, llamada.HoraInicio);
+                Assert.Equal(65, llamada.Duracion);
+            }
+        }
+
         private static string Leer(NetworkStream flujo, int n)
         {
             byte[] datos = new byte[n];
