@@ -242,6 +242,49 @@ namespace PAServidor.Tests.Part055
             }
         }
 
+        // A worker's DECT calls LineaConsulta and is served the worked-hours query (3, behind the licence: started here
+        // as the line starts it): today's hours (1 minute) are said as today's, not the year's (4 h more, on 1 January).
+        [Fact]
+        public void LineaConsulta_HorasTrabajadasDiceLasDeHoyComoDeHoy()
+        {
+            int persona = TerminalesIPTests.Crear(new PAC_Persona { NombreCompleto = "Auxiliar 2974" });
+            DateTime n = DateTime.Now, ahora = new DateTime(n.Year, n.Month, n.Day, n.Hour, n.Minute, n.Second);
+            using (BDDataContext dc = new BDDataContext())
+            {
+                dc.TRA_Trabajadors.InsertOnSubmit(new TRA_Trabajador { IDPersona = persona, NombreCompleto = "Auxiliar 2974" });
+                foreach (DateTime fecha in new[] { new DateTime(n.Year, 1, 1, 8, 0, 0), new DateTime(n.Year, 1, 1, 12, 0, 0), ahora.AddMinutes(-2), ahora.AddMinutes(-1) })
+                    dc.PREA_Fichajes.InsertOnSubmit(new PREA_Fichaje { IDTrabajador = persona, Fecha = fecha, Deshabilitado = false });
+                dc.SubmitChanges();
+            }
+            int dect = TerminalesIPTests.Crear(new REC_Recurso { Nombre = "DECT 2974", IDTipoRecurso = -1, NSerie = "2974", IDPersona = persona });
+            try
+            {
+                List<ATLinea> lineas = IniciarCon(null, Linea("LineaConsulta", "1666"));
+                Sonda voz = Sonda.Escuchar(typeof(SVPeticionMensajeVoz));
+                Marcar(PuertoBase);
+
+                Remoto.Remoto_Llamar(PuertoBase, "2974", "sip:1666@127.0.0.1");
+                Assert.NotNull(voz.Esperar<SVPeticionMensajeVoz>(e => e.Mensaje.Contains("temperatura")));
+                Type consultor = lineas[0].GetType().GetNestedType("ConsultorHorasTrabajadas", System.Reflection.BindingFlags.NonPublic);
+                consultor.GetMethod("OnIniciar").Invoke(Activator.CreateInstance(consultor), new object[] { lineas[0] });
+                SVPeticionMensajeVoz dicho = voz.Esperar<SVPeticionMensajeVoz>(e => e.Mensaje.StartsWith("Trabajador Auxiliar 2974"));
+                Assert.NotNull(dicho);
+                Assert.True(dicho.Mensaje.Contains("hoy 0 horas y 1 minutos"), dicho.Mensaje);
+                Responder(dicho, 320);
+                Assert.True(HaEnviado(PuertoBase, "BYE"));
+            }
+            finally
+            {
+                using (BDDataContext dc = new BDDataContext())
+                {
+                    dc.ExecuteCommand("DELETE FROM REC_Recursos WHERE ID = {0}", dect);
+                    dc.ExecuteCommand("DELETE FROM PREA_Fichaje WHERE IDTrabajador = {0}", persona);
+                    dc.ExecuteCommand("DELETE FROM TRA_Trabajador WHERE IDPersona = {0}", persona);
+                    dc.ExecuteCommand("DELETE FROM PAC_Personas WHERE ID = {0}", persona);
+                }
+            }
+        }
+
         // A worker's DECT calls LineaAtencionLocalizacion and keys a 6-digit tag: the tag's pending alarms are asked
         // for (ConsultarAlarmasPendientesLocalizacion) and said; the worker (known by the DECT's PIN) keys an action code
         // and the alarm is coded (GenerarCodificacion); the answer is said.

@@ -652,18 +652,18 @@ namespace Servicio_Telefonia.Drivers_Lineas
                     List<PAComun.Buscadores.BuscadoresPresencia.DatosPresencia> horasAnio = PAComun.Buscadores.BuscadoresPresencia.LeerPresencia(dc, null, PAComun.Buscadores.BuscadoresPresencia.TipoInforme.Anual, persona.TRA_Trabajador, DateTime.Now, DateTime.Now, true);
 
                     string horasDia, horasMensuales, horasAnuales;
-                    if (horasAnio.Count == 0)
+                    if (horasHoy.Count == 0)
                         horasDia = HorasTrabajadas(null);
                     else
-                        horasDia = HorasTrabajadas(horasAnio.First());
+                        horasDia = HorasTrabajadas(horasHoy.First());
                     if (horasMes.Count == 0)
                         horasMensuales = HorasTrabajadas(null);
                     else
                         horasMensuales = HorasTrabajadas(horasMes.First());
-                    if (horasHoy.Count == 0)
+                    if (horasAnio.Count == 0)
                         horasAnuales = HorasTrabajadas(null);
                     else
-                        horasAnuales = HorasTrabajadas(horasHoy.First());
+                        horasAnuales = HorasTrabajadas(horasAnio.First());
 
                     string texto = string.Format(Properties.Resources.LineaConsulta_Trabajador0HorasTrabajadasHoy1HorasTrabajadasE_Etc,
                             new object[] {
