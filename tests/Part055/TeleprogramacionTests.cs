@@ -134,6 +134,21 @@ namespace PAServidor.Tests.Part055
             Assert.False(escrito.EsManual);
         }
 
+        // A resource is programmed on a terminal whose stored configuration is not a Terminal (a Norlador's): the
+        // door-entry check doesn't fail on it, and with no Terminal to address it by nothing is queued.
+        [Fact]
+        public void ProgramarRecurso_TerminalSinConfiguracionTerminalNoFalla()
+        {
+            Servicio_Telefonia.Servicio_Telefonia servicio = ServicioTelefoniaTests.Iniciar(c => { c.AutoTeleprogramacion = true; c.Lineas.Add(LineaFenbenia()); });
+            int terminal = Crear(-50, new Terminal_Norlador { Telefono = "2965" }, false);
+            int boton = Crear(-12, new Boton_Atencion { Modulo = Dispositivo_Cableado.ModuloCableado.Base, Posicion = 1 }, false, terminal);
+            Servicio_Telefonia.ATLinea linea = ServicioTelefoniaTests.Lineas(servicio).Single();
+            using (BDDataContext dc = new BDDataContext())
+                linea.GetType().GetMethod("ProgramarRecurso").Invoke(linea, new object[] { dc.REC_Recursos.Single(x => x.ID == boton), dc.REC_Recursos.Single(x => x.ID == terminal) });
+
+            Assert.Empty(Cola(terminal));
+        }
+
         // The window's .xcfg button sends one TeleprogramarParametros object to each listed terminal, changing
         // only its IDTerminal between the sends: the file's parameter is queued for each of them.
         [Fact]

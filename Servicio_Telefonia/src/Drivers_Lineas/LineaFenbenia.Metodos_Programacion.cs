@@ -30,7 +30,7 @@ namespace Servicio_Telefonia.Drivers_Lineas
                 Terminal terminalFisico = recTerminalFisico.LeerConfiguracion() as Terminal;
 
                 //Si el terminal es un portero (que no está interconectado!) llamamos a un programa específico y terminamos.
-                if (terminalFisico.TipoTerminal == Terminal.TipoModeloTerminal.Portero)
+                if (terminalFisico != null && terminalFisico.TipoTerminal == Terminal.TipoModeloTerminal.Portero)
                 {
                     // The door-entry terminal returns before the save section, so nothing added to
                     // its list is written to the database.
