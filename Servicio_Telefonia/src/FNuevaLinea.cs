@@ -53,9 +53,9 @@ namespace Servicio_Telefonia {
                 return;
             }
         
-            // Skipped when editing so a line keeps its own extension; the match is exact and
+            // The line being edited (same GUID) keeps its own extension; the match is exact and
             // case-sensitive.
-            if (_Control.Lineas.Count(x => x.Extension == _EExtension.Text) != 0 && !Editando) {
+            if (_Control.Lineas.Count(x => x.Extension == _EExtension.Text && x.GUID != _GUID) != 0) {
                 PGMessageBox.Error(Resources.FNuevaLinea_NoSePuedenCrearDosLineasConLaMismaExtension, Resources.FServicio_Telefonia_Error);
                 return;
             }

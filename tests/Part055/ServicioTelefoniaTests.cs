@@ -358,6 +358,40 @@ namespace PAServidor.Tests.Part055
             Programa.EnVentana(() => { log.Close(); return true; });
         }
 
+        // Edit refuses the extension of another line as New does: the error is shown, the dialog stays open and,
+        // cancelled, the line keeps its extension.
+        [Fact]
+        public void VentanaLineas_EditarConLaExtensionDeOtraLineaSeRechaza()
+        {
+            Servicio servicio = Iniciar(c => { c.Lineas.Add(Linea("LineaLlamar", "1111")); c.Lineas.Add(Linea("LineaLlamar", "1112")); });
+            DataGridView tabla = Control<DataGridView>(servicio, "_DGListaLineas");
+            Assert.True(Programa.Esperar(() => Programa.EnVentana(() => tabla.Rows.Count == 2)));
+            Guid guid = Lineas(servicio)[1].GUID;
+            Programa.EnVentana(() => { tabla.ClearSelection(); tabla.Rows.Cast<DataGridViewRow>().Single(f => ((Servicio_Telefonia.ATLinea)f.Tag).GUID == guid).Selected = true; return true; });
+            MethodInfo editar = servicio.Ventana.GetType().GetMethod("_PGLineas_BotonEditarPulsado", Privado);
+            Programa.Ventana.BeginInvoke(new Action(() => editar.Invoke(servicio.Ventana, new object[] { null })));
+            Form dialogo = null;
+            Assert.True(Programa.Esperar(() => (dialogo = Programa.EnVentana(() => Application.OpenForms.OfType<Servicio_Telefonia.FNuevaLinea>().FirstOrDefault(x => x.Visible))) != null));
+            Programa.EnVentana(() =>
+            {
+                ComboBox tipo = (ComboBox)Campo(dialogo, "_CBTipoLinea");
+                tipo.SelectedItem = tipo.Items.Cast<ParCombo>().Single(p => p.Valor.GetType().Name == "LineaLlamar");
+                ((Control)Campo(dialogo, "_EExtension")).Text = "1111";
+                // The click's error box is modal: it is closed from the test.
+                return Programa.Ventana.BeginInvoke(new Action(() => ((Button)Campo(dialogo, "_BCrearLinea")).PerformClick()));
+            });
+
+            Form error = null;
+            Assert.True(Programa.Esperar(() => (error = Programa.EnVentana(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox")))) != null));
+            Programa.EnVentana(() => { error.Close(); return true; });
+            Assert.True(Programa.Esperar(() => Programa.EnVentana(() => Application.OpenForms.Cast<Form>().All(f => !f.GetType().Name.Contains("MessageBox")))));
+            Assert.True(Programa.EnVentana(() => dialogo.Visible));
+            Programa.EnVentana(() => { ((Button)Campo(dialogo, "_BCancelar")).PerformClick(); return true; });
+            Assert.True(Programa.Esperar(() => Programa.EnVentana(() => !dialogo.Visible)));
+            Assert.Equal(new[] { "1111", "1112" }, Lineas(servicio).Select(l => l.Extension));
+            Assert.Equal(guid, Lineas(servicio)[1].GUID);
+        }
+
         // A change of workers' groups clears the cached supervisors of alarms and tasks.
         [Fact]
         public void NotificacionCambio_OlvidaLosSupervisores()
