@@ -949,8 +949,8 @@ namespace DispositivoSupremaLib
                 case TipoDispositivo.BIOLITE:
                 case TipoDispositivo.XPASS:
                 case TipoDispositivo.XPASS_SLIM:
-                    // The template buffer is zeroed and numOfFinger is 0, so only card data is
-                    // enrolled.
+                    // The template buffer is zeroed, numOfFinger is 0 and no PIN is set, so only
+                    // card data is enrolled.
                     int sizeBuffer = 384;
                     byte[] buffer
                         = new byte[sizeBuffer * 2 * 2];
@@ -961,8 +961,8 @@ namespace DispositivoSupremaLib
                     hdr.fingerChecksum[0] = 0;
                     hdr.fingerChecksum[1] = 0;
                     hdr.password = new byte[17];
-                    byte[] Password = System.Text.Encoding.Default.GetBytes("1234");
-                    System.Buffer.BlockCopy(Password, 0, hdr.password, 0, 4);
+                    byte[] Password = System.Text.Encoding.Default.GetBytes("");
+                    System.Buffer.BlockCopy(Password, 0, hdr.password, 0, Password.Length);
                     hdr.userID = usuario.Identificador;
                     hdr.adminLevel = 0;
                     hdr.securityLevel = 0;

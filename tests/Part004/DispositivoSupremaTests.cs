@@ -154,5 +154,28 @@ namespace PAServidor.Tests.Part004
             }
         }
 
+        // A user is enrolled with the card only: the reader keeps no PIN for it.
+        [Fact]
+        public void Usuarios_SeDanDeAltaSinPIN()
+        {
+            Terminal t = Iniciado();
+            BSSDK.Lector lector = Lector();
+            try
+            {
+                Assert.True(t.Conectar());
+                SprUsuario usuario = Usuario(5, "1A000000FF");
+                usuario.Identificador = 1;
+                Assert.True(t.InsertarUsuarioDispositivo(usuario, true));
+                BSSDK.BEUserHdr guardado = lector.Usuarios.Single();
+                Assert.Equal(0xFFu, guardado.cardID);
+                Assert.All(guardado.password, b => Assert.Equal(0, b));
+            }
+            finally
+            {
+                t.Desconectar();
+                BSSDK.Lectores.Remove(lector);
+            }
+        }
+
     }
 }
