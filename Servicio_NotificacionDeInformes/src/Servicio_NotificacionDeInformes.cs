@@ -607,15 +607,16 @@ namespace Servicio_NotificacionDeInformes
                 correo.Body = correo.Body + Properties.ResourcesHTML.HTML_LineaEnBlanco;
                 correo.Body = correo.Body + strPie;
 
-                // This path always sends without SSL and uses the SMTP user name, whatever the
-                // host. An exception here goes up to ProcesarEnvioInformes, which logs it, and any
-                // later period in that pass is skipped.
+                // As in the other sends, a host whose name contains "GMAIL" takes SSL and the
+                // sender address as login; any other host no SSL and the SMTP user name. An
+                // exception here goes up to ProcesarEnvioInformes, which logs it, and any later
+                // period in that pass is skipped.
                 using (SmtpClient oSmtpClient = new SmtpClient(cfgNucleo.ServidorSMTP, cfgNucleo.PuertoServidorSMTP))
                 {
                     oSmtpClient.UseDefaultCredentials = false;
-                    oSmtpClient.EnableSsl = false;
+                    oSmtpClient.EnableSsl = cfgNucleo.ServidorSMTP.ToUpper().Contains("GMAIL");
                     oSmtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
-                    oSmtpClient.Credentials = new System.Net.NetworkCredential(cfgNucleo.UsuarioServidorSMTP, cfgNucleo.PasswordEmailOrigen);
+                    oSmtpClient.Credentials = new System.Net.NetworkCredential(oSmtpClient.EnableSsl ? cfgNucleo.UsuarioEmailOrigen : cfgNucleo.UsuarioServidorSMTP, cfgNucleo.PasswordEmailOrigen);
 
                     oSmtpClient.Send(correo);
                 }
