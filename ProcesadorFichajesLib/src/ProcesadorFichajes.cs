@@ -492,7 +492,7 @@ namespace ProcesadorFichajesLib
                         ultimoFichajeTeorico = teoricosPorFechaRef.FirstOrDefault(x => x.Fecha > primerFichajeTeorico.Fecha && x.TipoAccion == TipoIncidencia.TipoAccion.FinPeriodo);
                         if (ultimoFichajeTeorico == null)
                         {
-                            new Exception(String.Format("El último fichaje el {0} no es un fin de periodo laboral", fecha.ToString("yyyy.MM.dd")));
+                            throw new Exception(String.Format("El último fichaje el {0} no es un fin de periodo laboral", fecha.ToString("yyyy.MM.dd")));
                         }
                         if (teoricosPorFechaRef.Where(x => x.Fecha > primerFichajeTeorico.Fecha && x.Fecha < ultimoFichajeTeorico.Fecha && x.TipoAccion == TipoIncidencia.TipoAccion.InicioPeriodo).Count() != 0)
                         {

@@ -199,6 +199,19 @@ namespace PAServidor.Tests.Part015
         }
 
         [Fact]
+        public void Run_UnDiaSinFinDePeriodoLaboralLanzaSuExcepcion()
+        {
+            ProcesadorFichajes procesador = new ProcesadorFichajes();
+            procesador.TipoHoraError = _Error;
+            procesador.Set(1, Teorico(1, 8, 0, _Inicio));
+            procesador.Set(1, Teorico(2, 12, 0, _Salida));
+            procesador.Set(Real(10, 8, 0));
+
+            Exception excepcion = Assert.Throws<Exception>(() => procesador.Run(Hora(23, 0)));
+            Assert.Equal("El último fichaje el 2024.03.04 no es un fin de periodo laboral", excepcion.Message);
+        }
+
+        [Fact]
         public void Run_CadaDiaSeQuedaConLaListaTeoricaQueEncajaConLosFichajes()
         {
             ProcesadorFichajes procesador = Jornada(Real(10, 15, 2), Real(11, 22, 1));
