@@ -116,6 +116,7 @@ namespace CSTA
                 this._Lock.WaitOne();
                 invokeId = (int)Module1.SendMonitorStop(
                     _Link, 
+                    strptr, // extension
                     0,
                     0,
                     0

@@ -1,6 +1,7 @@
 // Stand-in for the PBX behind the native CSTA client library, played by a test or a try. It
 // listens at an address (no network) for Module1.OpenLink, answers monitor start and stop on
-// each link opened to it unless RetenerRespuestas is set, and posts call events for an extension.
+// each link opened to it unless RetenerRespuestas is set, keeps the extensions each link monitors,
+// and posts call events for an extension.
 
 using System;
 using System.Collections.Generic;
@@ -26,6 +27,12 @@ public class CentralitaCSTA : IDisposable
     }
 
     public int EnlacesAbiertos { get { return Module1.EnlacesAbiertos(this); } }
+
+    // Whether a link to this PBX has a monitor started on the extension and not stopped.
+    public bool Monitorizada(string extension)
+    {
+        return Module1.Monitorizada(this, extension);
+    }
 
     public void Llamando(string extension, string llamante, string marcado)
     {

@@ -14,6 +14,7 @@ public static unsafe class Module1
         public CentralitaCSTA Centralita;
         public Queue<IntPtr> Mensajes = new Queue<IntPtr>();
         public int UltimoInvokeId;
+        public HashSet<string> Monitorizadas = new HashSet<string>();
     }
 
     private static readonly Dictionary<int, Enlace> _Enlaces = new Dictionary<int, Enlace>();
@@ -33,12 +34,12 @@ public static unsafe class Module1
 
     public static int SendMonitorStart(int link, sbyte* device, int a, int b, int c, int d)
     {
-        return Enviar(link);
+        return Enviar(link, device, true);
     }
 
-    public static int SendMonitorStop(int link, int a, int b, int c)
+    public static int SendMonitorStop(int link, sbyte* device, int a, int b, int c)
     {
-        return Enviar(link);
+        return Enviar(link, device, false);
     }
 
     public static void SendQuit(int link)
@@ -79,12 +80,17 @@ public static unsafe class Module1
         Marshal.FreeHGlobal((IntPtr)msg);
     }
 
-    private static int Enviar(int link)
+    // A monitor start lists the device on the link and a stop takes it off, whether or not the
+    // reply is withheld.
+    private static int Enviar(int link, sbyte* device, bool monitorizar)
     {
         lock (_Enlaces)
         {
             Enlace enlace;
             if (!_Enlaces.TryGetValue(link, out enlace)) return -1;
+            string extension = device == null ? null : new string(device);
+            if (monitorizar) enlace.Monitorizadas.Add(extension);
+            else enlace.Monitorizadas.Remove(extension);
             int invokeId = ++enlace.UltimoInvokeId;
             if (!enlace.Centralita.RetenerRespuestas)
                 Poner(enlace, ExtCstaMsg.Reply, invokeId, 0, null, null, null);
@@ -98,6 +104,16 @@ public static unsafe class Module1
         {
             foreach (Enlace enlace in _Enlaces.Values)
                 if (enlace.Centralita == centralita) Poner(enlace, ExtCstaMsg.Event, 0, evento, device, calling, called);
+        }
+    }
+
+    internal static bool Monitorizada(CentralitaCSTA centralita, string extension)
+    {
+        lock (_Enlaces)
+        {
+            foreach (Enlace enlace in _Enlaces.Values)
+                if (enlace.Centralita == centralita && enlace.Monitorizadas.Contains(extension)) return true;
+            return false;
         }
     }
 

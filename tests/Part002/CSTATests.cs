@@ -70,6 +70,22 @@ namespace PAServidor.Tests.Part002
         }
 
         [Fact]
+        public void FinMonitorizar_LaCentralitaDejaDeMonitorizarEsaExtension()
+        {
+            using (CentralitaCSTA centralita = new CentralitaCSTA(IP))
+            {
+                CSTA.CSTA csta = new CSTA.CSTA();
+                Assert.True(csta.Conectar(IP, new Notificaciones()));
+                Assert.True(csta.Monitorizar("100"));
+                Assert.True(csta.Monitorizar("101"));
+                csta.FinMonitorizar("100");
+                Assert.False(centralita.Monitorizada("100"));
+                Assert.True(centralita.Monitorizada("101"));
+                csta.Desconectar();
+            }
+        }
+
+        [Fact]
         public void Eventos_DeUnaExtensionMonitorizadaLleganAlInterface()
         {
             using (CentralitaCSTA centralita = new CentralitaCSTA(IP))
