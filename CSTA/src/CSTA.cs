@@ -37,6 +37,8 @@ namespace CSTA
 
         public void Desconectar()
         {
+            // Without a link ever opened there is no event thread to stop.
+            if (!this._Inicializado) return;
             this._Lock.WaitOne();
             // The exit flag is set before the join so the event thread can see it and end on its
             // own. The thread gets up to 2000 ms before it is aborted.

@@ -106,6 +106,14 @@ namespace PAServidor.Tests.Part002
         }
 
         [Fact]
+        public void Desconectar_SinEnlaceAbiertoNoFalla()
+        {
+            CSTA.CSTA csta = new CSTA.CSTA();
+            Assert.False(csta.Conectar(IP, new Notificaciones()));
+            csta.Desconectar();
+        }
+
+        [Fact]
         public void Desconectar_CierraElEnlace()
         {
             using (CentralitaCSTA centralita = new CentralitaCSTA(IP))
