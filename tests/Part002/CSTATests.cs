@@ -70,6 +70,22 @@ namespace PAServidor.Tests.Part002
         }
 
         [Fact]
+        public void FinMonitorizar_LaCentralitaDejaDeMonitorizarEsaExtension()
+        {
+            using (CentralitaCSTA centralita = new CentralitaCSTA(IP))
+            {
+                CSTA.CSTA csta = new CSTA.CSTA();
+                Assert.True(csta.Conectar(IP, new Notificaciones()));
+                Assert.True(csta.Monitorizar("100"));
+                Assert.True(csta.Monitorizar("101"));
+                csta.FinMonitorizar("100");
+                Assert.False(centralita.Monitorizada("100"));
+                Assert.True(centralita.Monitorizada("101"));
+                csta.Desconectar();
+            }
+        }
+
+        [Fact]
         public void Eventos_DeUnaExtensionMonitorizadaLleganAlInterface()
         {
             using (CentralitaCSTA centralita = new CentralitaCSTA(IP))
@@ -87,6 +103,14 @@ namespace PAServidor.Tests.Part002
                 Assert.Equal("Reposo 100", notificaciones.Siguiente());
                 csta.Desconectar();
             }
+        }
+
+        [Fact]
+        public void Desconectar_SinEnlaceAbiertoNoFalla()
+        {
+            CSTA.CSTA csta = new CSTA.CSTA();
+            Assert.False(csta.Conectar(IP, new Notificaciones()));
+            csta.Desconectar();
         }
 
         [Fact]
