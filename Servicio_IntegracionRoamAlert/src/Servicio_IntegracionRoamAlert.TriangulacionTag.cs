@@ -101,6 +101,10 @@ namespace Servicio_IntegracionRoamAlert
 								if (antenasEnPlanta < 3)
 								{
 									this.SetInfoActualizacionPosicionTag(tag.Tag, FServicioRoamAlert.InfoPosicionTag.POCAS_ANTENAS);
+									if (alarmaDiferida)
+									{
+										this.GenerarAlarmaBoton(tag.Tag);
+									}
 									return;
 								}
 							}
@@ -113,10 +117,15 @@ namespace Servicio_IntegracionRoamAlert
 					idPlanta = this.EstimarPlantaPotencias(tag.PotenciasRecibidas);
 				}
 				paso = 9;
-				// A floor id of 0 means no floor could be chosen, so nothing is positioned.
+				// A floor id of 0 means no floor could be chosen, so nothing is positioned;
+				// a postponed button alarm is raised at the last known position.
 				if (idPlanta == 0)
 				{
 					this.SetInfoActualizacionPosicionTag(tag.Tag, FServicioRoamAlert.InfoPosicionTag.NO_PLANTA);
+					if (alarmaDiferida)
+					{
+						this.GenerarAlarmaBoton(tag.Tag);
+					}
 				}
 				else
 				{
@@ -342,7 +351,7 @@ namespace Servicio_IntegracionRoamAlert
 						}
 					}
 					paso = 42;
-					// The postponed button alarm is raised only after a floor is found, even if
+					// The postponed button alarm is raised after a floor is found, even if
 					// the position itself was rejected.
 					if (alarmaDiferida)
 					{

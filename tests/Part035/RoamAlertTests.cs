@@ -301,6 +301,29 @@ namespace PAServidor.Tests.Part035
             Assert.Null(sonda.Esperar<CrearAlarma>(a => a.TipoAlarma == (int)SBA_TipoAlarma.EnumTipoSistema.PulsadorEmergencia, 2000));
         }
 
+        // With triangulation on a press, the button alarm waits for the tag's next fix; a fix that has too few antennas
+        // on the floor (fewer than three, PosicionarMenos3 off) still raises it.
+        [Fact]
+        public void Boton_TriangulacionAlPulsar_PocasAntenasLanzaLaAlarma()
+        {
+            ConfiguracionServicioRoamAlert config = (ConfiguracionServicioRoamAlert)_Bus.Servicio.Configuracion;
+            _Bus.Tag("A30088", TagRoamAlertPersonal.TipoAccionBotonTag.Alarma);
+            Assert.True(_Bus.Enrolada(BusRoamAlertSimulado.Receiver));
+            config.TriangulacionAlPulsar = true;
+            config.PosicionarMenos3 = false;
+            try
+            {
+                Sonda sonda = Sonda.Escuchar(typeof(CrearAlarma));
+                _Bus.Informar(BusRoamAlertSimulado.Receiver, 28, 0xA3, 0x00, 0x88, 52, 0, 0, 100);
+                Assert.NotNull(sonda.Esperar<CrearAlarma>(a => a.TipoAlarma == (int)SBA_TipoAlarma.EnumTipoSistema.PulsadorEmergencia, 15000));
+            }
+            finally
+            {
+                config.TriangulacionAlPulsar = false;
+                config.PosicionarMenos3 = true;
+            }
+        }
+
         // The powers a receiver heard place the tag (the one-second timer): a LOC_Localizacion in its zone.
         [Fact]
         public void Triangulacion_EscribeLocalizacion()
