@@ -30,7 +30,7 @@ namespace Servicio_ComunicacionMovil
                     case TEstado.TAREA_INICIADA:
                         return Properties.Resources.EnCurso;
                     case TEstado.TAREA_FINALIZADA:
-                        return Properties.Resources.Descripcion;
+                        return Properties.Resources.Finalizada;
                     default:
                         return Properties.Resources.Codificada;
                 }

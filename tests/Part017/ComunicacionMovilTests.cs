@@ -359,6 +359,14 @@ namespace PAServidor.Tests.Part017
             }
         }
 
+        // A finished task's state is sent to the app with the finished label.
+        [Fact]
+        public void EstadoTareaFinalizada_SeDescribeFinalizada()
+        {
+            var estado = new Servicio_ComunicacionMovil.EstadoTarea(Servicio_ComunicacionMovil.EstadoTarea.TEstado.TAREA_FINALIZADA, DateTime.Now);
+            Assert.Equal("Finalizada", (string)JObject.Parse(JsonConvert.SerializeObject(estado))["desc"]);
+        }
+
         // History, a patient's card and the patients.
         [Fact]
         public void Historial_Paciente_YPacientes()

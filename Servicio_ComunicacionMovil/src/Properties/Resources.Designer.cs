@@ -345,6 +345,15 @@ namespace Servicio_ComunicacionMovil.Properties {
         }
         
         /// <summary>
+        ///   Searches for a localized string similar to Finalizada.
+        /// </summary>
+        internal static string Finalizada {
+            get {
+                return ResourceManager.GetString("Finalizada", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Searches for a localized string similar to Finalizando el servicio de Comunicación con Alarmas Móviles.
         /// </summary>
         internal static string FinalizandoElServicioDeComunicaciónMóvil {
