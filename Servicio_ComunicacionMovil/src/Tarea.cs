@@ -230,7 +230,7 @@ namespace Servicio_ComunicacionMovil
 
         public Tarea(BDDataContext dc, PAComun.SistemaAvisos.SAAviso aviso, PAComun.SistemaAvisos.SAAccion_Pendiente accionPendiente, List<Habitacion> habitaciones):this(dc,aviso.Referencia, aviso.IDZona, habitaciones)
         {
-            ID = accionPendiente.DisparoAviso.IDDisparoAviso;
+            ID = accionPendiente?.DisparoAviso.IDDisparoAviso ?? 0;
             if (accionPendiente != null)
             {
                 FechaInicio = accionPendiente.DisparoAviso.Fecha.ToString(Alarma.FormatoFecha);
@@ -246,7 +246,7 @@ namespace Servicio_ComunicacionMovil
             // This runs before Accion is assigned below, so the "Observaciones" part is never
             // added from this constructor and the text is only the reason.
             AjustarTextoTarea(dc, aviso);
-            SBA_Presencia presencia = dc.SBA_DisparoAvisos.FirstOrDefault(x => x.ID == accionPendiente.DisparoAviso.IDDisparoAviso).SBA_Presencia_Atencions.FirstOrDefault()?.SBA_Presencia;
+            SBA_Presencia presencia = dc.SBA_DisparoAvisos.FirstOrDefault(x => x.ID == ID)?.SBA_Presencia_Atencions.FirstOrDefault()?.SBA_Presencia;
             
             int? idAccion = accionPendiente?.IDAccionPendiente;
             // Priority -1 starts as scheduled and becomes started once a presence exists. Any
@@ -307,7 +307,7 @@ namespace Servicio_ComunicacionMovil
 
         public Tarea(BDDataContext dc, PAComun.SistemaAvisos.SAAviso aviso, PAComun.SistemaAvisos.SAAccion_Realizada accionRealizada, List<Habitacion> habitaciones) : this(dc,aviso.Referencia, aviso.IDZona, habitaciones)
         {
-            ID = accionRealizada.DisparoAviso.IDDisparoAviso;
+            ID = accionRealizada?.DisparoAviso.IDDisparoAviso ?? 0;
             if (accionRealizada != null)
             {
                 FechaInicio = accionRealizada.DisparoAviso.Fecha.ToString(Alarma.FormatoFecha);

@@ -182,6 +182,34 @@ namespace PAServidor.Tests.Part017
             }
         }
 
+        // A live task whose firing has no pending action is still loaded at the start, dated at its creation.
+        [Fact]
+        public void Inicio_TareaSinAccionPendiente_SeCarga()
+        {
+            Iniciar();
+            DateTime creada = DateTime.Today.AddDays(-2);
+            int aviso;
+            using (BDDataContext dc = new BDDataContext())
+            {
+                SBA_Aviso a = new SBA_Aviso { IDTipoAviso = 2, FechaCreacion = creada, Texto = "Tarea sin acción 1701", IDZona = _Habitacion, Prioridad = 1713, Vivo = true, Destinos = TodosLosTrabajadores };
+                dc.SBA_Avisos.InsertOnSubmit(a);
+                dc.SubmitChanges();
+                dc.SBA_DisparoAvisos.InsertOnSubmit(new SBA_DisparoAviso { IDAviso = a.ID, Fecha = DateTime.Now, Vivo = true });
+                dc.SubmitChanges();
+                aviso = a.ID;
+            }
+            try
+            {
+                Servicio servicio = Iniciar(true);
+                Assert.Contains(Campo<Servicio_ComunicacionMovil.SocketObject>(servicio, "ListaAvisos").Tareas, t => t.Prioridad == 1713 && t.FechaInicio == creada.ToString("dd/MM/yyyy"));
+            }
+            finally
+            {
+                using (BDDataContext dc = new BDDataContext())
+                    dc.ExecuteCommand("UPDATE SBA_Avisos SET Vivo = 0 WHERE ID = {0}", aviso);
+            }
+        }
+
         // Envelopes may come in pieces; over the licence cap a link is refused; a silent one is dropped.
         [Fact]
         public void Enlace_TrozosLimiteYSilencio()
