@@ -88,6 +88,46 @@ namespace PAServidor.Tests.Part030
             }
         }
 
+        // An access reader (-97) added while the service runs that already holds its one person's card under its own
+        // ID: the reader's users are read with their cards, so that user stays, neither written anew nor removed.
+        [Fact]
+        public void ElUsuarioQueYaTieneLaTarjetaSeQuedaEnElLector()
+        {
+            var lector = new Suprema.SupremaAPI.Lector { Id = 9702, Puerto = 51213, Hora = 1 };
+            byte[] dato = new byte[Suprema.BS2Environment.BS2_CARD_DATA_SIZE];
+            new byte[] { 0x1A, 0, 0, 0, 0xC3 }.CopyTo(dato, dato.Length - 5);
+            lector.Usuarios["7"] = new Suprema.SupremaAPI.UsuarioLector { Id = "7", AuthMode = (byte)Suprema.BS2CardAuthMode.CARD_ONLY, Tarjetas = { dato } };
+            lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.Add(lector);
+            int luis = EntornoBravero.Crear(new PAC_Persona { NombreCompleto = "Luis Gil" });
+            int tarjeta = EntornoBravero.Crear(new REC_Recurso { Nombre = "Tarjeta", IDTipoRecurso = -2, NSerie = "1A000000C3", IDPersona = luis,
+                Configuracion = new Dispositivo_RFID { CodigoRFID = "1A000000C3" }.Serializar() });
+            int recurso = EntornoBravero.Crear(new REC_Recurso { Nombre = "XPass2 puerta", IDTipoRecurso = -97, Configuracion = new RFIDXpass2 { Identificador = 9702,
+                DireccionIP = "127.0.0.1", Puerto = 51213, TipoDispositivo = TarjeteroXPass.TipoTarjeteroXPass.Accesos }.Serializar() });
+            int perfil = EntornoBravero.Crear(new ACC_Perfil { Nombre = "Puerta" });
+            EntornoBravero.Crear(new ACC_Perfil_Recurso { IDPerfil = perfil, IDRecurso = recurso });
+            EntornoBravero.Crear(new ACC_Persona { IDPersona = luis, IDPerfil = perfil, Vigente = 1 });
+            try
+            {
+                Comprobar();
+                Assert.True(EntornoBravero.Esperar(() => lector.Hora > 1, 30000));
+                lock (lector) Assert.Equal(new[] { "7" }, lector.Usuarios.Keys.ToArray());
+                Assert.True(lector.Usuarios["7"].Tarjetas.Single().SequenceEqual(dato));
+            }
+            finally
+            {
+                using (BDDataContext dc = new BDDataContext())
+                {
+                    dc.REC_Recursos.DeleteAllOnSubmit(dc.REC_Recursos.Where(r => r.ID == recurso || r.ID == tarjeta));
+                    dc.ACC_Perfil_Recursos.DeleteAllOnSubmit(dc.ACC_Perfil_Recursos.Where(r => r.IDPerfil == perfil));
+                    dc.ACC_Personas.DeleteAllOnSubmit(dc.ACC_Personas.Where(p => p.IDPerfil == perfil));
+                    dc.ACC_Perfils.DeleteAllOnSubmit(dc.ACC_Perfils.Where(p => p.ID == perfil));
+                    dc.SubmitChanges();
+                }
+                Comprobar();
+                lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.Remove(lector);
+            }
+        }
+
         // The service's next tick checks its lists against the database (it would within 60 s).
         private void Comprobar() => typeof(Servicio_IntegracionBravero.Servicio_IntegracionBravero).GetField("_SegundosDesdeComprobacion",
             System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(_E.Servicio, 1000000);

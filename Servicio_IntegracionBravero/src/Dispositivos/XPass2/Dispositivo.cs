@@ -488,7 +488,9 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
                     Usuario usuario = new Usuario()
                     {
                         Identificador = (uint)Char.GetNumericValue(BitConverter.ToChar(userBlob.user.userID,0)),
-                        Tarjeta = (userBlob.cardObjs).ToString()
+                        // The first card as GenerateCardData wrote it: its data in hex, without the leading zero bytes.
+                        Tarjeta = userBlob.cardObjs == IntPtr.Zero ? string.Empty : BitConverter.ToString(((BS2CSNCard)Marshal.PtrToStructure(
+                            userBlob.cardObjs, typeof(BS2CSNCard))).data.SkipWhile(b => b == 0).ToArray()).Replace("-", "")
                     };
                     _UsuariosDispositivo.Add(usuario);
                 }
