@@ -89,14 +89,15 @@ namespace PAServidor.Tests.Part030
         }
 
         // An access reader (-97) added while the service runs that already holds its one person's card under its own
-        // ID: the reader's users are read with their cards, so that user stays, neither written anew nor removed.
+        // two-digit ID: the reader's users are read with their IDs and cards, so that user stays, neither written anew
+        // nor removed.
         [Fact]
         public void ElUsuarioQueYaTieneLaTarjetaSeQuedaEnElLector()
         {
             var lector = new Suprema.SupremaAPI.Lector { Id = 9702, Puerto = 51213, Hora = 1 };
             byte[] dato = new byte[Suprema.BS2Environment.BS2_CARD_DATA_SIZE];
             new byte[] { 0x1A, 0, 0, 0, 0xC3 }.CopyTo(dato, dato.Length - 5);
-            lector.Usuarios["7"] = new Suprema.SupremaAPI.UsuarioLector { Id = "7", AuthMode = (byte)Suprema.BS2CardAuthMode.CARD_ONLY, Tarjetas = { dato } };
+            lector.Usuarios["12"] = new Suprema.SupremaAPI.UsuarioLector { Id = "12", AuthMode = (byte)Suprema.BS2CardAuthMode.CARD_ONLY, Tarjetas = { dato } };
             lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.Add(lector);
             int luis = EntornoBravero.Crear(new PAC_Persona { NombreCompleto = "Luis Gil" });
             int tarjeta = EntornoBravero.Crear(new REC_Recurso { Nombre = "Tarjeta", IDTipoRecurso = -2, NSerie = "1A000000C3", IDPersona = luis,
@@ -110,8 +111,8 @@ namespace PAServidor.Tests.Part030
             {
                 Comprobar();
                 Assert.True(EntornoBravero.Esperar(() => lector.Hora > 1, 30000));
-                lock (lector) Assert.Equal(new[] { "7" }, lector.Usuarios.Keys.ToArray());
-                Assert.True(lector.Usuarios["7"].Tarjetas.Single().SequenceEqual(dato));
+                lock (lector) Assert.Equal(new[] { "12" }, lector.Usuarios.Keys.ToArray());
+                Assert.True(lector.Usuarios["12"].Tarjetas.Single().SequenceEqual(dato));
             }
             finally
             {

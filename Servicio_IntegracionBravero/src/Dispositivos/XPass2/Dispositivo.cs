@@ -487,7 +487,7 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
                 {
                     Usuario usuario = new Usuario()
                     {
-                        Identificador = (uint)Char.GetNumericValue(BitConverter.ToChar(userBlob.user.userID,0)),
+                        Identificador = uint.Parse(Encoding.UTF8.GetString(userBlob.user.userID).TrimEnd('\0')),
                         // The first card as GenerateCardData wrote it: its data in hex, without the leading zero bytes.
                         Tarjeta = userBlob.cardObjs == IntPtr.Zero ? string.Empty : BitConverter.ToString(((BS2CSNCard)Marshal.PtrToStructure(
                             userBlob.cardObjs, typeof(BS2CSNCard))).data.SkipWhile(b => b == 0).ToArray()).Replace("-", "")
@@ -1014,9 +1014,8 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
                         pollingID = (int)eventInfo.id;                            
                         if (LogTypeEvent.EsAccesoPermitio(eventInfo.code))
                         {
-                            // Decoded the same way as in LeerUsuariosDispositivo, from the first
-                            // character only.
-                            uint userId = (uint)Char.GetNumericValue(BitConverter.ToChar(eventInfo.userID, 0));
+                            // Decoded the same way as in LeerUsuariosDispositivo, as decimal text.
+                            uint userId = uint.Parse(Encoding.UTF8.GetString(eventInfo.userID).TrimEnd('\0'));
                             Usuario usuario = _UsuariosDispositivo.FirstOrDefault(x => x.Identificador == userId );
                             if (usuario != null)
                             {
@@ -1029,9 +1028,8 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
                         }
                         else if (LogTypeEvent.EsAccesoNoPermitido(eventInfo.code))
                         {
-                            // Unlike the granted branch, the ID here is read as a binary
-                            // little-endian number.
-                            Usuario usuario = _UsuariosDispositivo.FirstOrDefault(x => x.Identificador == BitConverter.ToUInt32(eventInfo.userID, 0));
+                            // The ID is compared as text: a denied pass may carry no user.
+                            Usuario usuario = _UsuariosDispositivo.FirstOrDefault(x => x.Identificador.ToString() == Encoding.UTF8.GetString(eventInfo.userID).TrimEnd('\0'));
                             if  (usuario != null)
                             {
                                 evento.IdUsuario = usuario.IdBaseDatos;
