@@ -438,6 +438,42 @@ namespace PAServidor.Tests.Part045
         }
 
         [Fact]
+        public void Fichajes_SiMirerixFallaAlRecibirlos_SeEnvianEnLaSiguiente()
+        {
+            Assert.NotNull(_Inicio.Value);
+            var configuracion = Configuracion();
+            long ultimo;
+            var fichajes = new List<int>();
+            using (BDDataContext dc = new BDDataContext())
+            {
+                ultimo = configuracion.IDUltimoFichajeMigrado = dc.PREA_Fichajes.Select(f => (long?)f.ID).Max() ?? 0;
+                dc.ExecuteCommand("INSERT INTO PREA_TipoIncidencia (Descripcion, IDTipoAccion) VALUES ({0}, {1})", "Entrada", 1);
+                int incidencia = dc.ExecuteQuery<int>("SELECT MAX(ID) FROM PREA_TipoIncidencia").Single();
+                foreach (int hora in new[] { 8, 15 })
+                {
+                    var f = new PREA_Fichaje { IDTrabajador = ID(500, "Trabajador").Value, Fecha = new DateTime(2024, 3, 6, hora, 0, 0), IDTipoIncidencia = incidencia, IDTipoIdentificacion = 1 };
+                    dc.PREA_Fichajes.InsertOnSubmit(f);
+                    dc.SubmitChanges();
+                    fichajes.Add(f.ID);
+                }
+            }
+            Peer.Fallar = "/employee/fichaje/insert";
+            try
+            {
+                new MigradorFichajesMirerix(configuracion, Cliente()).MigrarObjetos();
+            }
+            finally
+            {
+                Peer.Fallar = null;
+            }
+            Assert.Equal(ultimo, configuracion.IDUltimoFichajeMigrado);
+            new MigradorFichajesMirerix(configuracion, Cliente()).MigrarObjetos();
+            Peer.Esperar("/employee/fichaje/insert", r => (string)r["date"] == "2024-03-06" && (string)r["time"] == "08:00");
+            Peer.Esperar("/employee/fichaje/insert", r => (string)r["date"] == "2024-03-06" && (string)r["time"] == "15:00");
+            Assert.Equal(fichajes.Last(), configuracion.IDUltimoFichajeMigrado);
+        }
+
+        [Fact]
         public void Configuracion_Validar_MinimoCincoMinutosYHoraDelDia()
         {
             var c = Configuracion();

@@ -97,16 +97,11 @@ namespace Servicio_MigracionMIRERIX.Migradores
 
                     lista.AddRange(objMigrableFichajes);
 
-                    // The query is ordered by ID, so the last item holds the highest ID. That ID
-                    // is saved before any record is sent. If the send then fails, those records
-                    // are not picked up on the next run.
-                    if (lista.Count() > 0)
-                    {
-                        EmployeeFichaje fichaje = (EmployeeFichaje)lista.Last().ObjetoAMigrar;
-                        ConfiguracionServicioMirerix.IDUltimoFichajeMigrado = fichaje.Id;
-                        ConfiguracionServicioMirerix.EscribirEnBD(PGConfiguracion.TipoConfiguracion.Host, 89);
-                        
-                    }
+                    // The query is ordered by ID. Each record is sent only after the one before it
+                    // (the last exported for the first) and then saves its own ID as the last
+                    // exported, so a failed send or a stop leaves the rest for the next run.
+                    for (int i = 0; i < lista.Count; i++)
+                        ((ObjetoMigrableFichajes)lista[i]).IDAnterior = i == 0 ? ConfiguracionServicioMirerix.IDUltimoFichajeMigrado : ((EmployeeFichaje)lista[i - 1].ObjetoAMigrar).Id;
                 
                 } catch(Exception ex) { 
 

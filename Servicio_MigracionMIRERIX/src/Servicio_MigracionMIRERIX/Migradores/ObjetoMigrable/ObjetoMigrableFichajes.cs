@@ -27,6 +27,9 @@ namespace Servicio_MigracionMIRERIX.Migradores.ObjetoMigrable
 
 		public int CenterId { get; set; }
 
+		/// <summary>The ID of the clock-in listed before this one (the last one exported, for the first).</summary>
+		public long IDAnterior { get; set; }
+
 		public override int? ModificarObjetoEnDestino(int id)
 		{
 			return int.Parse(IDObjetoAMigrar.ToString());
@@ -37,8 +40,14 @@ namespace Servicio_MigracionMIRERIX.Migradores.ObjetoMigrable
 			if (ObjetoDestino == null)
 				GuardarComoObjetoDestino();
 
+			// One whose predecessor was not sent waits for the next run.
+			if (ConfiguracionServicio.IDUltimoFichajeMigrado != IDAnterior)
+				return -1;
+
 			EmployeeFichajeInsertResponse respuesta = null;
 			Task.Run(async () => { respuesta = await ClienteMirerix.PostAsync<EmployeeFichaje, EmployeeFichajeInsertResponse>(Resources.UriEmployeeFichajeInsert, (EmployeeFichaje)ObjetoDestino); }).Wait();
+			ConfiguracionServicio.IDUltimoFichajeMigrado = ((EmployeeFichaje)ObjetoAMigrar).Id;
+			ConfiguracionServicio.EscribirEnBD(PGNucleo.PGConfiguracion.TipoConfiguracion.Host, 89);
 
 			// A null response from MIRERIX is reported as -1 rather than as an error.
 			if (respuesta == null)
