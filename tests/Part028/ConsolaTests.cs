@@ -371,6 +371,7 @@ namespace PAServidor.Tests.Part028
         [Fact]
         public void Conexion_DeDireccionSinConsola_NoEnviaListasALasConsolas()
         {
+            _F.Tableta.Vaciar();
             using (System.Net.Sockets.TcpClient otra = new System.Net.Sockets.TcpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Parse("127.0.0.2"), 0)))
             {
                 otra.Connect(System.Net.IPAddress.Loopback, 54321);
