@@ -243,16 +243,17 @@ namespace PAServidor.Tests.Part055
         }
 
         // A worker's DECT calls LineaConsulta and is served the worked-hours query (3, behind the licence: started here
-        // as the line starts it): today's hours (1 minute) are said as today's, not the year's (4 h more, on 1 January).
+        // as the line starts it): today's hours (1 minute) are said as today's, not the year's (4 h more).
         [Fact]
         public void LineaConsulta_HorasTrabajadasDiceLasDeHoyComoDeHoy()
         {
             int persona = TerminalesIPTests.Crear(new PAC_Persona { NombreCompleto = "Auxiliar 2974" });
-            DateTime n = DateTime.Now, ahora = new DateTime(n.Year, n.Month, n.Day, n.Hour, n.Minute, n.Second);
+            // Today's punches from midnight; the year's others on 1 January (next year's, counted nowhere, on that day).
+            DateTime n = DateTime.Now, enero = new DateTime(n.Year + (n.DayOfYear == 1 ? 1 : 0), 1, 1);
             using (BDDataContext dc = new BDDataContext())
             {
                 dc.TRA_Trabajadors.InsertOnSubmit(new TRA_Trabajador { IDPersona = persona, NombreCompleto = "Auxiliar 2974" });
-                foreach (DateTime fecha in new[] { new DateTime(n.Year, 1, 1, 8, 0, 0), new DateTime(n.Year, 1, 1, 12, 0, 0), ahora.AddMinutes(-2), ahora.AddMinutes(-1) })
+                foreach (DateTime fecha in new[] { enero.AddHours(8), enero.AddHours(12), n.Date, n.Date.AddMinutes(1) })
                     dc.PREA_Fichajes.InsertOnSubmit(new PREA_Fichaje { IDTrabajador = persona, Fecha = fecha, Deshabilitado = false });
                 dc.SubmitChanges();
             }
