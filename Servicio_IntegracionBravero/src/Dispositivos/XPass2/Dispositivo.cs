@@ -487,7 +487,7 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
                 {
                     Usuario usuario = new Usuario()
                     {
-                        Identificador = uint.Parse(Encoding.UTF8.GetString(userBlob.user.userID).TrimEnd('\0')),
+                        Identificador = uint.Parse(LeerUserID(userBlob.user.userID)),
                         // The first card as GenerateCardData wrote it: its data in hex, without the leading zero bytes.
                         Tarjeta = userBlob.cardObjs == IntPtr.Zero ? string.Empty : BitConverter.ToString(((BS2CSNCard)Marshal.PtrToStructure(
                             userBlob.cardObjs, typeof(BS2CSNCard))).data.SkipWhile(b => b == 0).ToArray()).Replace("-", "")
@@ -759,6 +759,14 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
             return userBlobs;
         }
 
+        /// <summary>
+        /// The text of a NUL-padded user ID field, as GenerateUserBlobs writes it: the decimal Identificador.
+        /// </summary>
+        private static string LeerUserID(byte[] userID)
+        {
+            return Encoding.UTF8.GetString(userID).TrimEnd('\0');
+        }
+
         private void ReleasePointersUserBlob(BS2UserBlob userBlob)
         {
             Marshal.FreeHGlobal(userBlob.cardObjs);
@@ -1015,7 +1023,7 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
                         if (LogTypeEvent.EsAccesoPermitio(eventInfo.code))
                         {
                             // Decoded the same way as in LeerUsuariosDispositivo, as decimal text.
-                            uint userId = uint.Parse(Encoding.UTF8.GetString(eventInfo.userID).TrimEnd('\0'));
+                            uint userId = uint.Parse(LeerUserID(eventInfo.userID));
                             Usuario usuario = _UsuariosDispositivo.FirstOrDefault(x => x.Identificador == userId );
                             if (usuario != null)
                             {
@@ -1029,7 +1037,7 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
                         else if (LogTypeEvent.EsAccesoNoPermitido(eventInfo.code))
                         {
                             // The ID is compared as text: a denied pass may carry no user.
-                            Usuario usuario = _UsuariosDispositivo.FirstOrDefault(x => x.Identificador.ToString() == Encoding.UTF8.GetString(eventInfo.userID).TrimEnd('\0'));
+                            Usuario usuario = _UsuariosDispositivo.FirstOrDefault(x => x.Identificador.ToString() == LeerUserID(eventInfo.userID));
                             if  (usuario != null)
                             {
                                 evento.IdUsuario = usuario.IdBaseDatos;
