@@ -74,17 +74,7 @@ namespace PAServidor.Tests.Part030
             }
             finally
             {
-                using (BDDataContext dc = new BDDataContext())
-                {
-                    dc.REC_Recursos.DeleteAllOnSubmit(dc.REC_Recursos.Where(r => r.ID == recurso || r.ID == tarjeta));
-                    dc.ACC_Perfil_Recursos.DeleteAllOnSubmit(dc.ACC_Perfil_Recursos.Where(r => r.IDPerfil == perfil));
-                    dc.ACC_Personas.DeleteAllOnSubmit(dc.ACC_Personas.Where(p => p.IDPerfil == perfil));
-                    dc.ACC_Perfils.DeleteAllOnSubmit(dc.ACC_Perfils.Where(p => p.ID == perfil));
-                    dc.SUP_Personas.DeleteAllOnSubmit(dc.SUP_Personas.Where(p => p.IDPersona == eva));
-                    dc.SubmitChanges();
-                }
-                Comprobar();
-                lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.Remove(teclado);
+                Quitar(teclado, eva, recurso, tarjeta, perfil);
             }
         }
 
@@ -116,17 +106,25 @@ namespace PAServidor.Tests.Part030
             }
             finally
             {
-                using (BDDataContext dc = new BDDataContext())
-                {
-                    dc.REC_Recursos.DeleteAllOnSubmit(dc.REC_Recursos.Where(r => r.ID == recurso || r.ID == tarjeta));
-                    dc.ACC_Perfil_Recursos.DeleteAllOnSubmit(dc.ACC_Perfil_Recursos.Where(r => r.IDPerfil == perfil));
-                    dc.ACC_Personas.DeleteAllOnSubmit(dc.ACC_Personas.Where(p => p.IDPerfil == perfil));
-                    dc.ACC_Perfils.DeleteAllOnSubmit(dc.ACC_Perfils.Where(p => p.ID == perfil));
-                    dc.SubmitChanges();
-                }
-                Comprobar();
-                lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.Remove(lector);
+                Quitar(lector, luis, recurso, tarjeta, perfil);
             }
+        }
+
+        // Removes a case's reader, with its resource, the person's card and access rows and the profile; the service
+        // then drops the reader.
+        private void Quitar(Suprema.SupremaAPI.Lector lector, int persona, int recurso, int tarjeta, int perfil)
+        {
+            using (BDDataContext dc = new BDDataContext())
+            {
+                dc.REC_Recursos.DeleteAllOnSubmit(dc.REC_Recursos.Where(r => r.ID == recurso || r.ID == tarjeta));
+                dc.ACC_Perfil_Recursos.DeleteAllOnSubmit(dc.ACC_Perfil_Recursos.Where(r => r.IDPerfil == perfil));
+                dc.ACC_Personas.DeleteAllOnSubmit(dc.ACC_Personas.Where(p => p.IDPerfil == perfil));
+                dc.ACC_Perfils.DeleteAllOnSubmit(dc.ACC_Perfils.Where(p => p.ID == perfil));
+                dc.SUP_Personas.DeleteAllOnSubmit(dc.SUP_Personas.Where(p => p.IDPersona == persona));
+                dc.SubmitChanges();
+            }
+            Comprobar();
+            lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.Remove(lector);
         }
 
         // The service's next tick checks its lists against the database (it would within 60 s).
