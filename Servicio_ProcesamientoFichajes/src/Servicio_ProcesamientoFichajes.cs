@@ -98,13 +98,13 @@ namespace Servicio_ProcesamientoFichajes
 
         protected override void OnProcesarEvento(PGEvento eventoPeriodico)
         {
-            // Every exception is swallowed, so a failing worker does not stop the timer. Because
-            // _IdTrabajador is then not advanced, the same worker is retried on every tick.
+            // An exception is logged, so a failing worker does not stop the timer. _IdTrabajador is
+            // already past that worker, so the next tick goes on with the next one.
             try
             {
                 ProcesarFichajes();
             }
-            catch { }
+            catch (Exception e) { PGLog.LogError(e); }
         }
 
         private DateTime GetFechaUltimaDescarga()
@@ -163,6 +163,9 @@ namespace Servicio_ProcesamientoFichajes
                 return;
             }
 
+            // The cursor advances before processing, so a worker whose processing throws does not
+            // hold back the others.
+            _IdTrabajador = trabajador.IDPersona;
             DateTime fechaActual = DateTime.Now;
             DateTime fechaAnterior = fechaActual.AddDays(-1 * _NumDiasCargarFichajes);
             List<TipoHora> listaTiposHoras = CargarListaTiposHora();
@@ -308,8 +311,6 @@ namespace Servicio_ProcesamientoFichajes
                     }
                 }
             }
-            // The cursor advances only when processing finishes without an exception.
-            _IdTrabajador = trabajador.IDPersona;
         }
     }
 }

@@ -150,6 +150,25 @@ namespace PAServidor.Tests.Part051
         }
 
         [Fact]
+        public void Timer10s_UnTrabajadorQueNoSePuedeProcesarNoDetieneALosSiguientes()
+        {
+            PREA_TipoIncidencia inicio = Incidencia(Accion.InicioPeriodo), fin = Incidencia(Accion.FinPeriodo);
+            // A day with a start and no period end: the engine throws for this worker.
+            TRA_Trabajador sinFin = Trabajador(51501, "SinFin Uno", Perfil(false));
+            Teorico(sinFin, -45, inicio);
+            TRA_Trabajador siguiente = Trabajador(51502, "Siguiente Dos", Perfil(false));
+            PREA_FichajeTeorico entrada = Teorico(siguiente, -45, inicio);
+            Teorico(siguiente, 120, fin);
+            Real(siguiente, -44);
+            Regla(1, Email("aviso@qualeto.test"), entrada.ID);
+
+            Sonda sonda = Sonda.Escuchar(typeof(Evento_EnviarEmail));
+            DarUnaVuelta();
+
+            Assert.Equal("Siguiente Dos ficha el " + Hora(Ahora.AddMinutes(-45)) + ". Estaba configurada su notificación", sonda.Recibidos.OfType<Evento_EnviarEmail>().Single(e => e.Cuerpo.StartsWith("Siguiente Dos")).Cuerpo);
+        }
+
+        [Fact]
         public void Incidencias_DanElTipoDeNotificacionDeSuEstado()
         {
             PREA_TipoIncidencia inicio = Incidencia(Accion.InicioPeriodo), fin = Incidencia(Accion.FinPeriodo), entrada = Incidencia(Accion.Entrada);
