@@ -1514,7 +1514,7 @@ namespace ProcesadorFichajesLib
                                 if (diaEspecial.HoraRealesValidas)
                                 {
                                     numMinutosRealesFactor += diaEspecial.MinutosRealesFactor;
-                                    numMinutosReales = numMinutosRealesFactor;
+                                    numMinutosReales += diaEspecial.MinutosReales;
                                 }
                                 numIncidencias += 1;
                             }
@@ -1527,7 +1527,7 @@ namespace ProcesadorFichajesLib
                         if (diaEspecial.HoraRealesValidas)
                         {
                             numMinutosRealesFactor += diaEspecial.MinutosRealesFactor;
-                            numMinutosReales = numMinutosRealesFactor;
+                            numMinutosReales += diaEspecial.MinutosReales;
                         }
                         numIncidencias += 1;                        
                     }

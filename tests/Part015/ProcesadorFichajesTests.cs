@@ -132,6 +132,25 @@ namespace PAServidor.Tests.Part015
         }
 
         [Fact]
+        public void GetInfoEntreFechasByTipoHora_SumaLosMinutosRealesDeLosDiasEspecialesDeEseTipo()
+        {
+            ProcesadorFichajes procesador = Jornada(Real(10, 8, 0), Real(11, 15, 0));
+            DiaEspecial especial = new DiaEspecial();
+            especial.Fecha = Dia.AddDays(1);
+            especial.TipoHora = _Normal;
+            especial.MinutosReales = 240;
+            especial.MinutosRealesFactor = 360;
+            especial.HoraRealesValidas = true;
+            procesador.DiasEspeciales.Add(especial);
+            procesador.Run(Hora(23, 0));
+
+            int reales, realesFactor, teoricos, teoricosFactor, incidencias;
+            procesador.GetInfoEntreFechasByTipoHora(Dia, Dia.AddDays(1), _Normal.Identificador, out reales, out realesFactor, out teoricos, out teoricosFactor, out incidencias);
+            Assert.Equal(420 + 240, reales);
+            Assert.Equal(420 + 360, realesFactor);
+        }
+
+        [Fact]
         public void Retrasos_CuentanLosMinutosYLaJornadaCortaDentroDeLaFlexibilidad()
         {
             ProcesadorFichajes procesador = Jornada(Real(10, 8, 10), Real(11, 15, 0));
