@@ -178,6 +178,7 @@ namespace ProcesadorFichajesLib
                         if (tipoIncidencia.Identificador == TipoIncidenciaEntradaDef.Identificador)
                         {
                             if ((TipoAccion == TipoIncidencia.TipoAccion.AccionPorDefecto)
+                                    || (TipoAccion == TipoIncidencia.TipoAccion.InicioPeriodo)
                                     || (TipoAccion == TipoIncidencia.TipoAccion.Entrada))
                                 return 0;
                         }

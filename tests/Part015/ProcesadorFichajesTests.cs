@@ -201,6 +201,24 @@ namespace PAServidor.Tests.Part015
         }
 
         [Fact]
+        public void Run_ElInicioDePeriodoSeEmparejaConUnFichajeDelTipoDeEntradaPorDefecto()
+        {
+            TipoIncidencia entradaDef = NuevaIncidencia(7, Accion.Entrada, null);
+            FichajeTeorico.TipoIncidenciaEntradaDef = entradaDef;
+            try
+            {
+                ProcesadorFichajes procesador = Jornada(Real(10, 8, 5, entradaDef), Real(11, 15, 0));
+                procesador.Run(Hora(23, 0));
+
+                Assert.Equal(10, DeTeorico(procesador, 1).Real?.Identificador);
+            }
+            finally
+            {
+                FichajeTeorico.TipoIncidenciaEntradaDef = null;
+            }
+        }
+
+        [Fact]
         public void Run_LaRelacionManualPrevaleceHastaQueSeElimina()
         {
             ProcesadorFichajes procesador = Jornada(Real(10, 8, 5), Real(11, 10, 0), Real(12, 15, 0));
