@@ -949,6 +949,7 @@ namespace Servicio_AlarmasResidenciales
                                 {
                                     sbaaviso.Destinos = XElement.Parse(PGObjetoSerializableXML.Serializar(aviso.Destinos));
                                 }
+                                dc.SBA_Avisos.InsertOnSubmit(sbaaviso);
                             }
 
                             // The zone entity is loaded only when the zone changes. A zone of null

@@ -224,6 +224,25 @@ namespace PAServidor.Tests.Part016
             }));
         }
 
+        // An edited notice that has no row yet is saved as a new one.
+        [Fact]
+        public void EditarAviso_SinFila_LoGuarda()
+        {
+            Iniciar();
+
+            Programa.Servidor.EnviarEvento(null, new SAEvento_EditarAviso { Aviso = new SAAviso
+            {
+                IDTipoAviso = 1, Texto = "Aviso editado sin fila", TipoAsignacion = SATipoAsignacionAviso.CualquierRecurso, Origen = new SAActorAviso_Sistema(),
+                Programacion = new SAProgramacionAviso_Periodico { FechaInicio = DateTime.Now.AddHours(1) }
+            } });
+
+            Assert.True(Programa.Esperar(() =>
+            {
+                using (BDDataContext dc = new BDDataContext())
+                    return dc.SBA_Avisos.Any(x => x.Texto == "Aviso editado sin fila" && x.Vivo);
+            }));
+        }
+
         // Ending a live notice ends its schedule and tells it.
         [Fact]
         public void FinalizarAviso_TerminaLaProgramacion()
