@@ -1207,9 +1207,8 @@ namespace Servicio_AlarmasResidenciales
                         EventoAlarmaBelrimexAceptada ev = evento as EventoAlarmaBelrimexAceptada;
                         
                         // The first alarm in the zone that is waiting for acceptance is accepted
-                        // on behalf of the system. An alarm whose pending action is null makes
-                        // this lookup throw.
-                        var alarmaBelrimexPendiente = _AlarmasPendientes.FirstOrDefault(x => x.Aviso.IDZona == ev.IdZona && x.AccionPendiente.IDTipoAccion == SAAccion_Pendiente.INT_TipoAccion_Aceptacion);
+                        // on behalf of the system. An alarm with no pending action is skipped.
+                        var alarmaBelrimexPendiente = _AlarmasPendientes.FirstOrDefault(x => x.Aviso.IDZona == ev.IdZona && x.AccionPendiente != null && x.AccionPendiente.IDTipoAccion == SAAccion_Pendiente.INT_TipoAccion_Aceptacion);
                         if (alarmaBelrimexPendiente == null)
                         {
                             SetEventoLog(TipoNivelLog.DEBUG_2, string.Format("No se ha encontrado ninguna alarma de Belrimex pendiente de aceptar en la zona {0}", ev.IdZona));

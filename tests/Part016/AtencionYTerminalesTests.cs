@@ -149,6 +149,22 @@ namespace PAServidor.Tests.Part016
             Assert.True(Realizada(id, SATipoAccionAlarma.Aceptar));
         }
 
+        // A Belrimex acceptance passes over an alarm of the zone that has no pending action yet (scheduled later).
+        [Fact]
+        public void AlarmaBelrimexAceptada_TrasUnaAlarmaSinAccionPendiente_AceptaLaAlarma()
+        {
+            Iniciar();
+            int zona = Zona("Hab Belrimex programada");
+            CrearAlarma programada = Alarma(Recurso(-95).ID, "Alarma Belrimex programada", zona);
+            programada.Aviso.Programacion = new PAComun.Clases.Areas.SistemaAvisos.Clases.SAProgramacionAviso.SAProgramacionAviso_Periodico { FechaInicio = DateTime.Now.AddHours(1) };
+            Programa.Servidor.EnviarEvento(null, programada);
+            int id = Crear(Alarma(Recurso(-95).ID, "Alarma Belrimex tras la programada", zona));
+
+            Programa.Servidor.EnviarEvento(null, new EventoAlarmaBelrimexAceptada { IdZona = zona, Fecha = DateTime.Now });
+
+            Assert.True(Realizada(id, SATipoAccionAlarma.Aceptar));
+        }
+
         // A Belrimex presence opens a presence on the Belrimex terminal (-95) and attends the zone's alarm.
         [Fact]
         public void PresenciaBelrimex_AbrePresenciaYAtiendeLaAlarmaDeLaZona()
