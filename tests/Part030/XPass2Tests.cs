@@ -110,6 +110,26 @@ namespace PAServidor.Tests.Part030
             }
         }
 
+        // An access reader (-97) added while the service runs whose configured address no longer reaches it, but that the
+        // SDK reaches by its identifier: it is connected by that identifier, and its configuration sets its clock.
+        [Fact]
+        public void ElLectorConectadoPorIdentificadorSePoneEnHora()
+        {
+            var lector = new Suprema.SupremaAPI.Lector { Id = 9703, Puerto = 51214, Hora = 1 };
+            lock (Suprema.SupremaAPI.Lectores) Suprema.SupremaAPI.Lectores.Add(lector);
+            int recurso = EntornoBravero.Crear(new REC_Recurso { Nombre = "XPass2 patio", IDTipoRecurso = -97, Configuracion = new RFIDXpass2 { Identificador = 9703,
+                DireccionIP = "127.0.0.3", Puerto = 51214, PendienteConfigurar = true, TipoDispositivo = TarjeteroXPass.TipoTarjeteroXPass.Accesos }.Serializar() });
+            try
+            {
+                Comprobar();
+                Assert.True(EntornoBravero.Esperar(() => lector.Hora > 1, 30000));
+            }
+            finally
+            {
+                Quitar(lector, 0, recurso, 0, 0);
+            }
+        }
+
         // Removes a case's reader, with its resource, the person's card and access rows and the profile; the service
         // then drops the reader.
         private void Quitar(Suprema.SupremaAPI.Lector lector, int persona, int recurso, int tarjeta, int perfil)

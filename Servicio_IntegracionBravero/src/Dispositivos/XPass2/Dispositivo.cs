@@ -195,8 +195,8 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
 
         /// <summary>
         /// Drops an earlier connection first, then tries a direct IP connection and, if that fails,
-        /// a connection by device identifier. In the fallback path iDeviceId is whatever the failed
-        /// IP call left in it, and that value is stored as IdConexion.
+        /// a connection by device identifier. In the fallback path the device identifier is stored
+        /// as IdConexion.
         /// </summary>
         public virtual bool Conectar()
         {
@@ -214,6 +214,7 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
                     Notificar($"No se puede establecer la conexión con el dispositivo {Identificador}");
                     return false;
                 }                    
+                iDeviceId = (uint)Identificador;
             }
             IdConexion = (int)iDeviceId;
             return true;
