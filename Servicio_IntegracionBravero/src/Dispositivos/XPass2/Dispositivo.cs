@@ -995,9 +995,8 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
             int limit = 8192;
             int eventSize = Marshal.SizeOf(typeof(BS2Event));
             int pollingID = this.NextEventoDescargar;
-            // This buffer is replaced by the out pointer of the SDK call, so the memory allocated
-            // here is never used afterwards.
-            IntPtr recvEvents = Marshal.AllocHGlobal(limit * eventSize);
+            // The SDK call hands back its own buffer of events, which BS2_ReleaseObject frees.
+            IntPtr recvEvents = IntPtr.Zero;
             List<Evento> eventos = new List<Evento>();
         
             continuar = true;
