@@ -195,8 +195,8 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
 
         /// <summary>
         /// Drops an earlier connection first, then tries a direct IP connection and, if that fails,
-        /// a connection by device identifier. In the fallback path iDeviceId is whatever the failed
-        /// IP call left in it, and that value is stored as IdConexion.
+        /// a connection by device identifier. In the fallback path the device identifier is stored
+        /// as IdConexion.
         /// </summary>
         public virtual bool Conectar()
         {
@@ -214,6 +214,7 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
                     Notificar($"No se puede establecer la conexión con el dispositivo {Identificador}");
                     return false;
                 }                    
+                iDeviceId = (uint)Identificador;
             }
             IdConexion = (int)iDeviceId;
             return true;
@@ -994,9 +995,8 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
             int limit = 8192;
             int eventSize = Marshal.SizeOf(typeof(BS2Event));
             int pollingID = this.NextEventoDescargar;
-            // This buffer is replaced by the out pointer of the SDK call, so the memory allocated
-            // here is never used afterwards.
-            IntPtr recvEvents = Marshal.AllocHGlobal(limit * eventSize);
+            // The SDK call hands back its own buffer of events, which BS2_ReleaseObject frees.
+            IntPtr recvEvents = IntPtr.Zero;
             List<Evento> eventos = new List<Evento>();
         
             continuar = true;
