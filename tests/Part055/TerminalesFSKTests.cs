@@ -159,5 +159,43 @@ namespace PAServidor.Tests.Part055
                         dc.ExecuteCommand("DELETE FROM SAT_Firmwares WHERE IDTipoTerminal = {0}", tipo);
             }
         }
+
+        // The terminal acknowledges the image's last frame again while the line already asks it to validate the image:
+        // the repeat is not taken for one more frame, and the validated image is then programmed (Grabar).
+        [Fact]
+        public void ActualizarFirmware_AcuseRepetidoTrasLaUltimaTramaNoLaDesborda()
+        {
+            int tipo = (int)Terminal.TipoModeloTerminal.Fenbenia;
+            bool propia = false;
+            using (BDDataContext dc = new BDDataContext())
+                if (!dc.SAT_Firmwares.Any(x => x.IDTipoTerminal == tipo))
+                {
+                    dc.SAT_Firmwares.InsertOnSubmit(new SAT_Firmware { IDTipoTerminal = tipo, Firmware = new byte[128] });
+                    dc.SubmitChanges();
+                    propia = true;
+                }
+            try
+            {
+                Servicio_Telefonia.ATLinea linea = ServicioTelefoniaTests.Lineas(Programa.Servicio<Servicio_Telefonia.Servicio_Telefonia>()).Single();
+                int visto = Remoto.Enviado(Puerto).Length;
+                Programa.Servidor.EnviarEvento(null, new ActualizarFirmware { IDTerminales = { _Terminal } });
+                Assert.True(Programa.Esperar(() => Remoto.Enviado(Puerto).Substring(visto).Contains("INVITE sip:2970@127.0.0.1"), 25000), Remoto.Enviado(Puerto));
+                Remoto.Remoto_Descolgar(Puerto);
+                Protocolo.RespuestaEscribirFirmware acuse = new Protocolo.RespuestaEscribirFirmware { Correcto = 1 };
+                Assert.True(Contestar(() => linea.TextoEstado == "RXVALIDARFW", acuse), Remoto.Enviado(Puerto));
+
+                Protocolo.RespuestaOperacionFirmware validado = new Protocolo.RespuestaOperacionFirmware { Correcto = 1 };
+                foreach (byte[] trama in new[] { Protocolo.Trama.Codificar(acuse, true), Protocolo.Trama.Codificar(validado, true) })
+                    Remoto.Remoto_FSK(Puerto, trama, trama.Length);
+                Assert.True(Contestar(() => TeleprogramacionTests.Tramas(Remoto.Enviado(Puerto).Substring(visto)).OfType<Protocolo.PeticionOperacionFirmware>()
+                    .Any(p => p.Operacion == Protocolo.OperacionFirmware.Grabar), validado), Remoto.Enviado(Puerto));
+            }
+            finally
+            {
+                if (propia)
+                    using (BDDataContext dc = new BDDataContext())
+                        dc.ExecuteCommand("DELETE FROM SAT_Firmwares WHERE IDTipoTerminal = {0}", tipo);
+            }
+        }
     }
 }

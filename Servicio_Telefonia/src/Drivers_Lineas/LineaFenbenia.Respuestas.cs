@@ -1366,29 +1366,32 @@ namespace Servicio_Telefonia.Drivers_Lineas
                 }
                 else if (respuesta is Protocolo.RespuestaEscribirFirmware)
                 {
-                    if ((respuesta as Protocolo.RespuestaEscribirFirmware).Correcto == 1)
+                    if (_EstadoDescarga == EstadoDescarga.RXTRAMAFW)
                     {
-                        // Firmware advances in 128-byte frames. Completion is detected only when
-                        // the position equals the image length exactly.
-                        _PosicionFW += 128;
-                        _NReintentos = 0;
-                        // Integer percentage. Example: 384 of 1000 bytes gives 38.
-                        _TeleprogsActuales[0].PorcentajeFirmware = ((_PosicionFW * 100) / _Firmware.Length);
-
-                        if (_PosicionFW == _Firmware.Length)
+                        if ((respuesta as Protocolo.RespuestaEscribirFirmware).Correcto == 1)
                         {
-                            CambiarEstado(EstadoDescarga.TXVALIDARFW, 5, EstadoDescarga.TXVALIDARFW);
+                            // Firmware advances in 128-byte frames. Completion is detected only when
+                            // the position equals the image length exactly.
+                            _PosicionFW += 128;
+                            _NReintentos = 0;
+                            // Integer percentage. Example: 384 of 1000 bytes gives 38.
+                            _TeleprogsActuales[0].PorcentajeFirmware = ((_PosicionFW * 100) / _Firmware.Length);
+
+                            if (_PosicionFW == _Firmware.Length)
+                            {
+                                CambiarEstado(EstadoDescarga.TXVALIDARFW, 5, EstadoDescarga.TXVALIDARFW);
+                            }
+                            else
+                            {
+                                CambiarEstado(EstadoDescarga.TXTRAMAFW, 5, EstadoDescarga.TXTRAMAFW);
+                            }
                         }
                         else
                         {
+                            // A rejected frame is resent from the same position, since the position is
+                            // only advanced on success.
                             CambiarEstado(EstadoDescarga.TXTRAMAFW, 5, EstadoDescarga.TXTRAMAFW);
                         }
-                    }
-                    else
-                    {
-                        // A rejected frame is resent from the same position, since the position is
-                        // only advanced on success.
-                        CambiarEstado(EstadoDescarga.TXTRAMAFW, 5, EstadoDescarga.TXTRAMAFW);
                     }
                 }
 
@@ -1526,43 +1529,46 @@ namespace Servicio_Telefonia.Drivers_Lineas
 
                 else if (respuesta is Protocolo.RespuestaEscribirFirmwarePeriferico)
                 {
-                    if ((respuesta as Protocolo.RespuestaEscribirFirmwarePeriferico).Correcto == 1)
+                    if (_EstadoDescarga == EstadoDescarga.RXTRAMAFWPERI)
                     {
-                        int tam = 0;
-
-                        // The peripheral update sends the updater image first and then the
-                        // firmware. The percentage is shown only for the firmware.
-                        if (_EnUpdaterPeri)
+                        if ((respuesta as Protocolo.RespuestaEscribirFirmwarePeriferico).Correcto == 1)
                         {
-                            tam = _S19Updater.Datos.Length;
-                        }
-                        else
-                        {
-                            tam = _S19Firmware.Datos.Length;
-                        }
+                            int tam = 0;
 
-                        _PosicionFW += 128;
-                        _NReintentos = 0;
+                            // The peripheral update sends the updater image first and then the
+                            // firmware. The percentage is shown only for the firmware.
+                            if (_EnUpdaterPeri)
+                            {
+                                tam = _S19Updater.Datos.Length;
+                            }
+                            else
+                            {
+                                tam = _S19Firmware.Datos.Length;
+                            }
 
-                        if (!_EnUpdaterPeri)
-                        {
-                            _TeleprogsActuales[0].PorcentajeFirmware = ((_PosicionFW * 100) / tam);
-                        }
+                            _PosicionFW += 128;
+                            _NReintentos = 0;
 
-                        // Uses >= because the last 128-byte frame can pass the end of the S19
-                        // data.
-                        if (_PosicionFW >= tam)
-                        {
-                            CambiarEstado(EstadoDescarga.TXVALIDARFWPERI, 5, EstadoDescarga.TXVALIDARFWPERI);
+                            if (!_EnUpdaterPeri)
+                            {
+                                _TeleprogsActuales[0].PorcentajeFirmware = ((_PosicionFW * 100) / tam);
+                            }
+
+                            // Uses >= because the last 128-byte frame can pass the end of the S19
+                            // data.
+                            if (_PosicionFW >= tam)
+                            {
+                                CambiarEstado(EstadoDescarga.TXVALIDARFWPERI, 5, EstadoDescarga.TXVALIDARFWPERI);
+                            }
+                            else
+                            {
+                                CambiarEstado(EstadoDescarga.TXTRAMAFWPERI, 5, EstadoDescarga.TXTRAMAFWPERI);
+                            }
                         }
                         else
                         {
                             CambiarEstado(EstadoDescarga.TXTRAMAFWPERI, 5, EstadoDescarga.TXTRAMAFWPERI);
                         }
-                    }
-                    else
-                    {
-                        CambiarEstado(EstadoDescarga.TXTRAMAFWPERI, 5, EstadoDescarga.TXTRAMAFWPERI);
                     }
                 }
 
