@@ -149,6 +149,30 @@ namespace PAServidor.Tests.Part055
             Assert.Empty(Cola(terminal));
         }
 
+        // A bed sensor (-16) given no position yet is programmed on its Fenbenia terminal: nothing is sent for a
+        // position, and the terminal keeps it among its programmed resources.
+        [Fact]
+        public void ProgramarRecurso_SensorDeCamaSinPosicionQuedaProgramadoEnElTerminal()
+        {
+            Servicio_Telefonia.Servicio_Telefonia servicio = ServicioTelefoniaTests.Iniciar(c => { c.AutoTeleprogramacion = true; c.Lineas.Add(LineaFenbenia()); });
+            int terminal = Crear(-5, new Terminal { TipoTerminal = Terminal.TipoModeloTerminal.Fenbenia, Telefono = "2976",
+                ConfiguracionTerminal = new ConfiguracionTerminalFenbenia() }, false);
+            int sensor = Crear(-16, new Sensor_Cama_NX0320 { MinutosFuera = 15 }, false, terminal);
+            Servicio_Telefonia.ATLinea linea = ServicioTelefoniaTests.Lineas(servicio).Single();
+            using (BDDataContext dc = new BDDataContext())
+            {
+                dc.ExecuteCommand("INSERT INTO REC_EstadoConfiguracionRecursos (IDRecurso, CambioConfiguracion) VALUES ({0}, 0)", terminal);
+                linea.GetType().GetMethod("ProgramarRecurso").Invoke(linea, new object[] { dc.REC_Recursos.Single(x => x.ID == sensor), dc.REC_Recursos.Single(x => x.ID == terminal) });
+            }
+
+            using (BDDataContext dc = new BDDataContext())
+            {
+                Terminal guardado = (Terminal)PAComun.ExtensionBD.LeerConfiguracion(dc.REC_Recursos.Single(x => x.ID == terminal));
+                Assert.Contains(((ConfiguracionTerminalFenbenia)guardado.ConfiguracionTerminal).RecursosProgramados, r => r.IDRecurso == sensor);
+            }
+            Assert.Empty(Cola(terminal));
+        }
+
         // The window's .xcfg button sends one TeleprogramarParametros object to each listed terminal, changing
         // only its IDTerminal between the sends: the file's parameter is queued for each of them.
         [Fact]

@@ -259,9 +259,12 @@ namespace Servicio_Telefonia.Drivers_Lineas
                         rango = (Int32)(beginTime1 | (beginTime2 << 16));
 
                         //Enviamos los comandos al telefonillo.
-                        _ControlLineas.Teleprogramar(terminal.ID, 1220 + (int)sensorCama.Posicion, rango.ToString(), default(Int32?));
-                        _ControlLineas.Teleprogramar(terminal.ID, 1240 + (int)sensorCama.Posicion, configurarTemporizacion.ToString(), default(Int32?));
-                        _ControlLineas.Teleprogramar(terminal.ID, 1200 + (int)sensorCama.Posicion, modoGeneracion.ToString(), default(Int32?));
+                        if (sensorCama.Posicion != null)
+                        {
+                            _ControlLineas.Teleprogramar(terminal.ID, 1220 + (int)sensorCama.Posicion, rango.ToString(), default(Int32?));
+                            _ControlLineas.Teleprogramar(terminal.ID, 1240 + (int)sensorCama.Posicion, configurarTemporizacion.ToString(), default(Int32?));
+                            _ControlLineas.Teleprogramar(terminal.ID, 1200 + (int)sensorCama.Posicion, modoGeneracion.ToString(), default(Int32?));
+                        }
 
                         //Si tenemos su número de serie, lo teleprogramamos.
                         if (String.IsNullOrEmpty(sensorCama.CodigoRF))
