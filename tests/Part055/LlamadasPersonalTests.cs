@@ -286,6 +286,54 @@ namespace PAServidor.Tests.Part055
             }
         }
 
+        // A worker calls LineaConsulta to clock in (5, behind the licence: started here as the line starts it), keys
+        // their code and an incidence's, and confirms with '*': one clock-in is recorded; a '*' again while the
+        // confirmation is said records no other.
+        [Fact]
+        public void LineaConsulta_FichajeConfirmadoSeGuardaUnaVez()
+        {
+            int persona = TerminalesIPTests.Crear(new PAC_Persona { NombreCompleto = "Auxiliar 2975", PIN = "5975" });
+            int incidencia = TerminalesIPTests.Crear(new PREA_TipoIncidencia { Descripcion = "Entrada 2975", Nombre = "Entrada 2975", Codigo = "75", IDTipoAccion = 1 });
+            int Fichajes() { using (BDDataContext dc = new BDDataContext()) return dc.PREA_Fichajes.Count(x => x.IDTrabajador == persona && x.IDTipoIncidencia == incidencia); }
+            try
+            {
+                ATLinea linea = IniciarCon(null, Linea("LineaConsulta", "1666"))[0];
+                Sonda voz = Sonda.Escuchar(typeof(SVPeticionMensajeVoz));
+
+                Remoto.Remoto_Llamar(PuertoBase, "2975", "sip:1666@127.0.0.1");
+                Assert.NotNull(voz.Esperar<SVPeticionMensajeVoz>(e => e.Mensaje.Contains("temperatura")));
+                const System.Reflection.BindingFlags privado = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+                object consultor = Activator.CreateInstance(linea.GetType().GetNestedType("ConsultorFichaje", System.Reflection.BindingFlags.NonPublic));
+                System.Reflection.FieldInfo general = linea.GetType().GetField("_EstadoGeneral", privado);
+                general.SetValue(linea, Enum.Parse(general.FieldType, "CONSULTANDO"));
+                linea.GetType().GetField("_Consultor", privado).SetValue(linea, consultor);
+                consultor.GetType().GetMethod("OnIniciar").Invoke(consultor, new object[] { linea });
+                Assert.NotNull(voz.Esperar<SVPeticionMensajeVoz>(e => e.Mensaje == "Teclee el codigo de personal"));
+                foreach (char c in "5975")
+                    Remoto.Remoto_DTMF(PuertoBase, (byte)c, 80);
+                Assert.NotNull(voz.Esperar<SVPeticionMensajeVoz>(e => e.Mensaje == "Teclee el codigo de incidencia"));
+                foreach (char c in "75")
+                    Remoto.Remoto_DTMF(PuertoBase, (byte)c, 80);
+                Assert.NotNull(voz.Esperar<SVPeticionMensajeVoz>(e => e.Mensaje.StartsWith("Se va a introducir un fichaje de tipo Entrada 2975")));
+
+                Remoto.Remoto_DTMF(PuertoBase, (byte)'*', 80);
+                Assert.NotNull(voz.Esperar<SVPeticionMensajeVoz>(e => e.Mensaje == "El fichaje se ha introducido correctamente"));
+                Remoto.Remoto_DTMF(PuertoBase, (byte)'*', 80);
+                Assert.False(Programa.Esperar(() => Fichajes() > 1, 3000));
+                Assert.Equal(1, Fichajes());
+                Remoto.Remoto_Colgar(PuertoBase, (int)LineaVoIP.CallEndReason.EndedByRemoteUser, 0);
+            }
+            finally
+            {
+                using (BDDataContext dc = new BDDataContext())
+                {
+                    dc.ExecuteCommand("DELETE FROM PREA_Fichaje WHERE IDTrabajador = {0}", persona);
+                    dc.ExecuteCommand("DELETE FROM PREA_TipoIncidencia WHERE ID = {0}", incidencia);
+                    dc.ExecuteCommand("DELETE FROM PAC_Personas WHERE ID = {0}", persona);
+                }
+            }
+        }
+
         // A worker's DECT calls LineaAtencionLocalizacion and keys a 6-digit tag: the tag's pending alarms are asked
         // for (ConsultarAlarmasPendientesLocalizacion) and said; the worker (known by the DECT's PIN) keys an action code
         // and the alarm is coded (GenerarCodificacion); the answer is said.

@@ -1217,6 +1217,8 @@ namespace Servicio_Telefonia.Drivers_Lineas
                                 fichaje.IDTipoIncidencia = _IDTipoIncidencia;
                                 dc.PREA_Fichajes.InsertOnSubmit(fichaje);
                                 dc.SubmitChanges();
+                                _EstadoConsulta = EstadoConsulta.FICHANDO;
+                                _LineaPadre.OnCambioEstado();
                                 _LineaPadre.DecirFrase(Properties.Resources.LineaConsulta_ElFichajeSeHaIntroducidoCorrectamente);
                                 _LineaPadre.SolicitarColgarAlAcabar = true;
                             }
