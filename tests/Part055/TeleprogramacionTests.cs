@@ -47,7 +47,7 @@ namespace PAServidor.Tests.Part055
         }
 
         /// <summary>The queue's jobs of those terminals, as the service reports them.</summary>
-        private static List<Estado> Cola(params int[] terminales)
+        internal static List<Estado> Cola(params int[] terminales)
         {
             ConsultarEstadoTeleprogramacion consulta = new ConsultarEstadoTeleprogramacion { Terminales = terminales.ToList() };
             Sonda sonda = _Sonda.Value;

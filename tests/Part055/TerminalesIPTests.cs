@@ -309,6 +309,26 @@ namespace PAServidor.Tests.Part055
             }
         }
 
+        // A job for the connected board whose own database (MySQL at its address) can't be opened, as here, ends failed.
+        [Fact]
+        public void Teleprogramming_WithoutTheBoardsDatabase_Fails()
+        {
+            using (PlacaNX0015 placa = Conectar())
+            {
+                Assert.NotNull(placa.Recibir("PONER_HORA"));
+                try
+                {
+                    Programa.Servidor.EnviarEvento(null, new TeleprogramarParametros { IDTerminal = _IDPlaca,
+                        ListaParametros = { new TeleprogramarParametros.ParametroTeleprogramacion { IDParametro = 30, Valor = "1" } } });
+                    Assert.True(Programa.Esperar(() => TeleprogramacionTests.Cola(_IDPlaca).Any(e => e.IDParametro == 30 && e.Estado == EstadoTeleprogramacion.FALLO), 25000));
+                }
+                finally
+                {
+                    Programa.Servidor.EnviarEvento(null, new EliminarActualizacionFirmware { IDTerminales = { _IDPlaca } });
+                }
+            }
+        }
+
         [Fact]
         public void HistoryQuestion_IsAnsweredFromTheAlarmHistory()
         {

@@ -188,9 +188,9 @@ namespace Servicio_Telefonia.IP
 
         /// <summary>
         /// Runs every pending remote-programming job for this terminal, with the new job appended
-        /// last, over a single MySQL connection to the terminal's database. Returns false only when
-        /// the terminal is disconnected at the start. Any later exception is swallowed and true is
-        /// still returned, so callers must check each job's Estado.
+        /// last, over a single MySQL connection to the terminal's database. Returns false, with the
+        /// new job set to FALLO, when the terminal is disconnected at the start or the connection
+        /// cannot be opened; otherwise true, and callers must check each job's Estado.
         /// </summary>
         public override bool Teleprogramar(ATControlLineas.Teleprogramacion teleprogramacion)
         {
@@ -526,8 +526,11 @@ namespace Servicio_Telefonia.IP
                     EnviarMensaje(doc);
                 }
             }
-            catch
-            {                
+            catch (Exception ex)
+            {
+                teleprogramacion.Estado = EstadoTeleprogramacion.FALLO;
+                PGNucleo.PGLog.LogError("Error teleprogramando", ex);
+                return false;
             }
 
             return true;        
