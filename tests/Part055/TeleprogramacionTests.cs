@@ -245,6 +245,26 @@ namespace PAServidor.Tests.Part055
             }, 15000));
         }
 
+        // A multi-function button (-25) on an NX0015 board (-44) is programmed with the board's actions (here on the
+        // reprogramming pass, for a changed NX0181 beside it): its first input, on base input 2, is sent as that input,
+        // 0x70 + 2 - 1 as a pull cord's, in the first of its three action slots (1662).
+        [Fact]
+        public void NX0015_PulsadorMultifuncionEnLaBase_ProgramaSuEntrada()
+        {
+            int placa = Crear(-44, new NX0015 { IP = "127.0.0.4", Mac = "00-1A-2B-3C-4D-81", Telefono = "2970" });
+            Crear(-25, new Pulsador_Multifuncion { ConfigE1 = { Posicion = 2, Accion = Pulsador_Multifuncion.AccionEntrada.Directa,
+                ModuloDestino = Pulsador_Multifuncion.ModuloCableado.Base } }, padre: placa);
+            int vecino = Crear(-41, new Dispositivo_CableadoGenerico(), padre: placa);
+            Servicio_Telefonia.Servicio_Telefonia servicio = ServicioTelefoniaTests.Iniciar(c => c.AutoTeleprogramacion = true);
+            using (BDDataContext dc = new BDDataContext())
+                dc.ExecuteCommand("INSERT INTO REC_EstadoConfiguracionRecursos (IDRecurso, CambioConfiguracion) VALUES ({0}, 1)", vecino);
+            System.Timers.Timer minuto = (System.Timers.Timer)ServicioTelefoniaTests.Campo(servicio, "_TimerConfiguracion");
+            minuto.Interval = 1000;
+
+            Assert.True(EnCola(placa, 1662, e => e.Valor == 0x10710000.ToString()), string.Join(";", Cola(placa).Select(e => e.IDParametro + "=" + e.Valor)));
+            minuto.Interval = 60000;
+        }
+
         // An NX0370 board (-28, under its terminal) is reached on TCP 10380; once its hub reports it on the bus, a
         // ConsultarDatoTerminal to the terminal goes out as a PeticionConsultarDato in COMANDO_FSK frames, and the reply
         // in COMANDO_FSK_LAST frames comes back as RespuestaDatoTerminal.

@@ -558,9 +558,8 @@ namespace Servicio_Telefonia.IP
                 if (moduloOrigen == 0)
                 {
                     prioridad = 0x10000000;
-                    // The base board encodes as 0x70 + position here, without the - 1 that the
-                    // pull cord uses.
-                    prioridad |= (uint)(0x70 + configEntrada.Posicion.Value) << 8 * 2;
+                    // The base board encodes as 0x70 + position - 1, as the pull cord does.
+                    prioridad |= (uint)(0x70 + configEntrada.Posicion.Value - 1) << 8 * 2;
                 }
                 else if ((uint)moduloOrigen < 128)
                 {
