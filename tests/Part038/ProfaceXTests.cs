@@ -139,7 +139,7 @@ namespace PAServidor.Tests.Part038
             using (BDDataContext dc = new BDDataContext())
             {
                 ACC_Acceso a = dc.ACC_Accesos.Single(x => x.IDRecurso == _F.IDLector && x.IDPersona == _F.IDEva);
-                Assert.Equal((true, 1, (byte)15, true, 36.05), (a.Permitido, a.IDTipoEstado, a.IDTipoIdentificacion, a.UsaMascara.Value, a.Temperatura.Value));
+                Assert.Equal((true, 1, (byte)15, true, 36.5), (a.Permitido, a.IDTipoEstado, a.IDTipoIdentificacion, a.UsaMascara.Value, a.Temperatura.Value));
                 Assert.False(dc.ACC_Accesos.Single(x => x.IDRecurso == _F.IDLector && x.IDPersona == null).Permitido);
                 Assert.Equal(new DateTime(2026, 12, 13, 10, 38, 0), dc.PREA_Fichajes.Single(f => f.IDRecursoLector == _F.IDLector).Fecha);
             }

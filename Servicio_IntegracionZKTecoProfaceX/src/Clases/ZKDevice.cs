@@ -1149,15 +1149,15 @@ namespace Servicio_IntegracionZKTecoProfaceX.Clases
         }
 
         /// <summary>
-        /// The temperature text must be in "whole.fraction" form. "36.5" gives 36 + 5/100 = 36.05,
-        /// because the fraction is always divided by 100. Any other shape gives null, and
-        /// non-numeric parts throw.
+        /// The temperature text must be in "whole.fraction" form. The fraction is scaled by its
+        /// number of digits, so "36.5" gives 36.5 and "36.05" gives 36.05. Any other shape gives
+        /// null, and non-numeric parts throw.
         /// </summary>
         private double? ParseTemperature(string temp)
         {
             string[] strs = temp.Split(new char[] { '.' });
             if (strs.Length == 2)
-                return int.Parse(strs[0]) + int.Parse(strs[1]) / 100.0d;
+                return int.Parse(strs[0]) + int.Parse(strs[1]) / Math.Pow(10, strs[1].Length);
             else
                 return null;
         }
