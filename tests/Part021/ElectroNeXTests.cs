@@ -142,6 +142,30 @@ namespace PAServidor.Tests.Part021
             Assert.True(atencion.Atencion.AtenderTodo);
         }
 
+        // A device stored with a code shorter than five characters does not stop the cancel of the devices after it.
+        [Fact]
+        public void TramaDeCancelar_ConUnCodigoCortoGuardado_AtiendeLosDemas()
+        {
+            int corto = ElectroNeXFixture.Crear(new REC_Recurso { Nombre = "Corto", IDTipoRecurso = PAComun.TipoRecurso.Codigo_ElectroNeX_Mando, IDZona = _F.IDZona,
+                Configuracion = new DispositivoElectroNeX { Codigo = "7D", TipoAlarma = 0 }.Serializar() });
+            int mando = ElectroNeXFixture.Crear(new REC_Recurso { Nombre = "Mando 2", IDTipoRecurso = PAComun.TipoRecurso.Codigo_ElectroNeX_Mando, IDZona = _F.IDZona,
+                Configuracion = new DispositivoElectroNeX { Codigo = "7D6E5F", TipoAlarma = 0 }.Serializar() });
+            try
+            {
+                Sonda sonda = Sonda.Escuchar(typeof(GenerarAtencion));
+                _F.EnviarTrama(0x0A, new byte[] { 0x7D, 0x6E, 0x5F });
+                Assert.NotNull(sonda.Esperar<GenerarAtencion>(a => a.Atencion.IDTerminal == mando));
+            }
+            finally
+            {
+                using (BDDataContext dc = new BDDataContext())
+                {
+                    dc.REC_Recursos.DeleteOnSubmit(dc.REC_Recursos.Single(r => r.ID == corto));
+                    dc.SubmitChanges();
+                }
+            }
+        }
+
         [Fact]
         public void Ventana_MuestraElConcentradorConectado()
         {

@@ -389,8 +389,8 @@ namespace ServicioElectroNeXLib
 
         /// <summary>
         /// Sends an acknowledgement for every zoned device whose code shares its first five
-        /// characters with the received code, ignoring case. Substring throws when either code is
-        /// shorter than five characters, and that exception reaches the worker loop's handler.
+        /// characters with the received code, ignoring case; a code shorter than five characters
+        /// matches only the same code.
         /// </summary>
         private void AtenderAlarma(string codigo)
         {
@@ -400,7 +400,7 @@ namespace ServicioElectroNeXLib
                 foreach (REC_Recurso recurso in dispositivoElectroNeX)
                 {
                     DispositivoElectroNeX dispositivo = (DispositivoElectroNeX)recurso.LeerConfiguracion();
-                    if (dispositivo.Codigo.Substring(0, 5).ToUpper() != codigo.Substring(0, 5).ToUpper())
+                    if (String.Compare(dispositivo.Codigo, 0, codigo, 0, 5, StringComparison.OrdinalIgnoreCase) != 0)
                         continue;
 
                     Atencion atencion = new Atencion();
