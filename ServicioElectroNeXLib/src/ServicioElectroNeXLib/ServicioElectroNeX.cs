@@ -92,10 +92,10 @@ namespace ServicioElectroNeXLib
         private DateTime _NextComprobacionConcentradores;
 
         /// <summary>
-        /// Built and mutated only on the worker thread, inside ComprobarConcentradores; it stays
-        /// null until the first pass runs.
+        /// Filled and mutated only on the worker thread, inside ComprobarConcentradores; it is empty
+        /// until the first pass runs.
         /// </summary>
-        private List<AdaptadorEthernet> _Adaptadores = null;
+        private List<AdaptadorEthernet> _Adaptadores = new List<AdaptadorEthernet>();
 
         /// <summary>
         /// The first loop pass always rebuilds the hub list because _ComprobarConcentradores starts
@@ -189,8 +189,7 @@ namespace ServicioElectroNeXLib
                         ComprobarConcentradores();
                     }
 
-                    // Needs _Adaptadores to be non-null, which holds because the flag starts true
-                    // and the check creates the list on the first pass.
+                    // The flag starts true, so the check fills the list on the first pass.
                     foreach (AdaptadorEthernet adaptador in _Adaptadores)
                     {
                         if (adaptador.EstaConectado)
