@@ -92,10 +92,10 @@ namespace ServicioElectroNeXLib
         private DateTime _NextComprobacionConcentradores;
 
         /// <summary>
-        /// Built and mutated only on the worker thread, inside ComprobarConcentradores; it stays
-        /// null until the first pass runs.
+        /// Filled and mutated only on the worker thread, inside ComprobarConcentradores; it is empty
+        /// until the first pass runs.
         /// </summary>
-        private List<AdaptadorEthernet> _Adaptadores = null;
+        private List<AdaptadorEthernet> _Adaptadores = new List<AdaptadorEthernet>();
 
         /// <summary>
         /// The first loop pass always rebuilds the hub list because _ComprobarConcentradores starts
@@ -189,8 +189,7 @@ namespace ServicioElectroNeXLib
                         ComprobarConcentradores();
                     }
 
-                    // Needs _Adaptadores to be non-null, which holds because the flag starts true
-                    // and the check creates the list on the first pass.
+                    // The flag starts true, so the check fills the list on the first pass.
                     foreach (AdaptadorEthernet adaptador in _Adaptadores)
                     {
                         if (adaptador.EstaConectado)
@@ -389,8 +388,8 @@ namespace ServicioElectroNeXLib
 
         /// <summary>
         /// Sends an acknowledgement for every zoned device whose code shares its first five
-        /// characters with the received code, ignoring case. Substring throws when either code is
-        /// shorter than five characters, and that exception reaches the worker loop's handler.
+        /// characters with the received code, ignoring case; a code shorter than five characters
+        /// matches only the same code.
         /// </summary>
         private void AtenderAlarma(string codigo)
         {
@@ -400,7 +399,7 @@ namespace ServicioElectroNeXLib
                 foreach (REC_Recurso recurso in dispositivoElectroNeX)
                 {
                     DispositivoElectroNeX dispositivo = (DispositivoElectroNeX)recurso.LeerConfiguracion();
-                    if (dispositivo.Codigo.Substring(0, 5).ToUpper() != codigo.Substring(0, 5).ToUpper())
+                    if (String.Compare(dispositivo.Codigo, 0, codigo, 0, 5, StringComparison.OrdinalIgnoreCase) != 0)
                         continue;
 
                     Atencion atencion = new Atencion();
