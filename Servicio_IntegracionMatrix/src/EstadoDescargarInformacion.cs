@@ -588,7 +588,6 @@ namespace Servicio_IntegracionMatrix
                                             if (!esLectorEspecial)
                                             {
                                                 dc.PREA_Fichajes.InsertOnSubmit(fichaje);
-                                                dc.SubmitChanges();
                                             }
                                             else if (existeTrabajadorPersona)
                                             {
@@ -599,7 +598,6 @@ namespace Servicio_IntegracionMatrix
                                                 mar.InformacionAdicional = infoAdicional;
                                                 mar.Correcto = true;
                                                 dc.MAR_MarcaEspecials.InsertOnSubmit(mar);
-                                                dc.SubmitChanges();
                                             }
 
                                             resultadoMarca += 1;
@@ -649,7 +647,6 @@ namespace Servicio_IntegracionMatrix
                                             if (!esLectorEspecial)
                                             {
                                                 dc.ACC_Accesos.InsertOnSubmit(acceso);
-                                                dc.SubmitChanges();
                                             }
                                             else if (existeTrabajadorPersona)
                                             {
@@ -662,7 +659,6 @@ namespace Servicio_IntegracionMatrix
                                                 mar.InformacionAdicional = infoAdicional;
                                                 mar.Correcto = false;
                                                 dc.MAR_MarcaEspecials.InsertOnSubmit(mar);
-                                                dc.SubmitChanges();
                                             }
 
                                             Notificador.Evento(Concentrador.DireccionMAC, Concentrador.DireccionIP, "Paso de tarjeta desconocida por un tarjetero de accesos en concentrador");
@@ -724,7 +720,6 @@ namespace Servicio_IntegracionMatrix
                                         if (!esLectorEspecialAccesoAcceso)
                                         {
                                             dc.ACC_Accesos.InsertOnSubmit(accs);
-                                            dc.SubmitChanges();
                                         }
                                         else if (existeTrabajadorPersona)
                                         {
@@ -737,7 +732,6 @@ namespace Servicio_IntegracionMatrix
                                             // was allowed.
                                             mar.Correcto = accs.Permitido;
                                             dc.MAR_MarcaEspecials.InsertOnSubmit(mar);
-                                            dc.SubmitChanges();
                                         }
                                         accesosDescargados += 1;
                                         // Ends the switch. Only results 5 and 6 reach the access
@@ -748,6 +742,10 @@ namespace Servicio_IntegracionMatrix
 
                         }
                         Concentrador.CerrarDataReader();
+                        // The block's punches, accesses and marks are stored together, just before the
+                        // block is deleted from the controller, so a row that throws leaves none of them
+                        // stored to be inserted again on the next pass.
+                        dc.SubmitChanges();
 
                         if (marcasDescargadas != 0)
                         {

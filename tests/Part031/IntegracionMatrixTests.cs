@@ -89,6 +89,26 @@ namespace PAServidor.Tests.Part031
         }
 
         [Fact]
+        public void Descarga_UnPasoQueFallaEnSuBloque_NoDejaGuardadosLosAnteriores_QueSeGuardanUnaVez()
+        {
+            Assert.True(Programa.Esperar(() => (Leer(dc => dc.REC_Recursos.Single(r => r.ID == _E.IDHub)).LeerConfiguracion() as NX0410).Configurado == true, 30000));
+            DateTime fecha = new DateTime(2026, 3, 4, 8, 0, 0);
+            using (UdpClient depuracion = new UdpClient(new IPEndPoint(IPAddress.Loopback, 27876)))
+            {
+                depuracion.Client.ReceiveTimeout = 120000;
+                // a presence swipe, then a vehicle tag whose number after 0111 is not decimal: the pass throws on it
+                _E.Hub.Sql($"INSERT INTO _PasoTarjeta (CodigoTarjeta, IdTarjetero, Fecha, Resultado) VALUES ('{EntornoMatrix.TARJETA}', {_E.IDLector}, '2026-03-04 08:00:00', 2), ('0111ABCDTT', {_E.IDLector}, '2026-03-04 08:01:00', 2)");
+                IPEndPoint origen = null;
+                while (!Encoding.ASCII.GetString(depuracion.Receive(ref origen)).Contains("desde el dispositivo 127.0.0.1")) { }
+            }
+            Assert.Equal(0, Leer(dc => dc.PREA_Fichajes.Count(f => f.IDTrabajador == _E.IDTrabajador && f.Fecha == fecha)));
+
+            _E.Hub.Sql("DELETE FROM _PasoTarjeta WHERE CodigoTarjeta = '0111ABCDTT'");
+            Assert.True(Programa.Esperar(() => _E.Hub.Contar("_PasoTarjeta") == 0, 120000));
+            Assert.Equal(1, Leer(dc => dc.PREA_Fichajes.Count(f => f.IDTrabajador == _E.IDTrabajador && f.Fecha == fecha)));
+        }
+
+        [Fact]
         public void Reposo_PoneEnHoraElConcentradorPorUdp()
         {
             byte[] trama = _E.RecibirUdp('2', 120000, out IPEndPoint origen);
