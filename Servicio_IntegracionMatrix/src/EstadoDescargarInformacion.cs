@@ -222,13 +222,13 @@ namespace Servicio_IntegracionMatrix
                                 localizacion.IDRecursoAntena = idLector;
 
                                 db.ACT_Historicos.InsertOnSubmit(localizacion);
-                                // Each row is submitted on its own, so rows already stored remain
-                                // if a later row throws.
-                                db.SubmitChanges();
                             }
                         }                     
                     }
                     reader.Close();
+                    // The rows are stored together, before the table is deleted, so a row that
+                    // throws leaves none stored to be inserted again on the next pass.
+                    db.SubmitChanges();
 
                     // Deletes up to the last identifier read, which is the highest one because of
                     // the ascending order.
