@@ -469,9 +469,9 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
                 else
                 {
                     // A repeat read is notified only once the window has passed since the last
-                    // notification, and only if it is not already in this batch. The window here
-                    // is added as seconds, while the timers treat the same setting as minutes.
-                    if (tc.TimestampUTC > UltimaDeteccionNotificadaTag[tc.TagID].AddSeconds(MiConfiguracion.TiempoEntreNotificaciones) &&
+                    // notification, and only if it is not already in this batch. The window is in
+                    // minutes, as the timer that clears the dictionary takes the same setting.
+                    if (tc.TimestampUTC > UltimaDeteccionNotificadaTag[tc.TagID].AddMinutes(MiConfiguracion.TiempoEntreNotificaciones) &&
                         !tagsAProcesar.Any(x => x.TagID == tc.TagID))
                     {
                         UltimaDeteccionNotificadaTag[tc.TagID] = DateTime.Now.ToUniversalTime();

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using BD;
 using PAComun.Clases;
@@ -89,13 +90,36 @@ namespace PAServidor.Tests.Part025
         }
 
         [Fact]
+        public void Lectura_UnTagLeidoDeNuevoDentroDeSusMinutosEntreNotificaciones_NoSeRegistraOtraVez()
+        {
+            // the setting's default, 1 minute (the list of notified tags is then cleared every minute)
+            Programa.Servidor.FinalizarServicio(_F.Servicio);
+            _F.Servicio.MiConfiguracion.TiempoEntreNotificaciones = 1;
+            Programa.Servidor.IniciarServicio(_F.Servicio);
+            try
+            {
+                int antes = Logs(_F.IDPrenda).Length;
+                using (LectorFEIG lector = new LectorFEIG(_F.Puerto))
+                    lector.Leer("1;E280689411223344");
+                Assert.True(Programa.Esperar(() => Logs(_F.IDPrenda).Length == antes + 1));
+                Thread.Sleep(2000);
+                using (LectorFEIG lector = new LectorFEIG(_F.Puerto))
+                    lector.Leer("1;E280689411223344");
+                Assert.False(Programa.Esperar(() => Logs(_F.IDPrenda).Length > antes + 1, 3000));
+            }
+            finally
+            {
+                Programa.Servidor.FinalizarServicio(_F.Servicio);
+                _F.Servicio.MiConfiguracion.TiempoEntreNotificaciones = 0.05;
+                Programa.Servidor.IniciarServicio(_F.Servicio);
+            }
+        }
+
+        [Fact]
         public void Temporizadores_RecarganLasAntenas_YVacianLosTagsNotificados()
         {
             int idAntena2 = _F.Antena(2, 5);
             Assert.True(Programa.Esperar(() => Fila("_DGVAntenas", idAntena2) != null));
-            using (LectorFEIG lector = new LectorFEIG(_F.Puerto))
-                lector.Leer("2;E280689411223344");
-            Assert.True(Programa.Esperar(() => Logs(_F.IDPrenda).LastOrDefault() == 5 * 100000 + idAntena2));
             _F.Servicio.HabilitaLogs = true;
             try
             {
@@ -106,6 +130,10 @@ namespace PAServidor.Tests.Part025
             {
                 _F.Servicio.HabilitaLogs = false;
             }
+            // the tag read by the other cases is notified again once the list is cleared
+            using (LectorFEIG lector = new LectorFEIG(_F.Puerto))
+                lector.Leer("2;E280689411223344");
+            Assert.True(Programa.Esperar(() => Logs(_F.IDPrenda).LastOrDefault() == 5 * 100000 + idAntena2));
         }
 
         [Fact]
