@@ -100,7 +100,8 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
 
             // A restart begins with no suppressed tags, so the first read of every tag after start
             // is always notified.
-            UltimaDeteccionNotificadaTag.Clear();
+            lock (UltimaDeteccionNotificadaTag)
+                UltimaDeteccionNotificadaTag.Clear();
 
             // Stop any timer left from a previous start before replacing it, so that two timers do
             // not both fire.
@@ -459,33 +460,36 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
                 idd = tagLeido.sectorIDD.GetIDD();
                 tc.TagID = idd.Substring(idd.Length - 8) + "TT";
                 tc.TimestampUTC = timestampUTC;
-                // The first sighting of a tag is recorded with the current UTC time and is always
-                // notified.
-                if (!UltimaDeteccionNotificadaTag.ContainsKey(tc.TagID))
+                lock (UltimaDeteccionNotificadaTag)
                 {
-                    UltimaDeteccionNotificadaTag.Add(tc.TagID, DateTime.Now.ToUniversalTime());
-                    tagsAProcesar.Add(tc);
-                }
-                else
-                {
-                    // A repeat read is notified only once the window has passed since the last
-                    // notification, and only if it is not already in this batch. The window is in
-                    // minutes, as the timer that clears the dictionary takes the same setting.
-                    if (tc.TimestampUTC > UltimaDeteccionNotificadaTag[tc.TagID].AddMinutes(MiConfiguracion.TiempoEntreNotificaciones) &&
-                        !tagsAProcesar.Any(x => x.TagID == tc.TagID))
+                    // The first sighting of a tag is recorded with the current UTC time and is always
+                    // notified.
+                    if (!UltimaDeteccionNotificadaTag.ContainsKey(tc.TagID))
                     {
-                        UltimaDeteccionNotificadaTag[tc.TagID] = DateTime.Now.ToUniversalTime();
+                        UltimaDeteccionNotificadaTag.Add(tc.TagID, DateTime.Now.ToUniversalTime());
                         tagsAProcesar.Add(tc);
                     }
                     else
                     {
-                        if (HabilitaLogs)
+                        // A repeat read is notified only once the window has passed since the last
+                        // notification, and only if it is not already in this batch. The window is in
+                        // minutes, as the timer that clears the dictionary takes the same setting.
+                        if (tc.TimestampUTC > UltimaDeteccionNotificadaTag[tc.TagID].AddMinutes(MiConfiguracion.TiempoEntreNotificaciones) &&
+                            !tagsAProcesar.Any(x => x.TagID == tc.TagID))
                         {
-                            String mensaje = string.Format(Properties.Resources.OnNewNotification_TagLeidoEnTiempoConfigurado, tc.TagID, tc.TimestampUTC);
-                            Log(TipoMensajeLog.INFO, mensaje);
-                            PGLog.LogInfo(DateTime.Now.ToString() + " - NOTIFICANDO: " +
-                                 Environment.NewLine + mensaje);
+                            UltimaDeteccionNotificadaTag[tc.TagID] = DateTime.Now.ToUniversalTime();
+                            tagsAProcesar.Add(tc);
+                        }
+                        else
+                        {
+                            if (HabilitaLogs)
+                            {
+                                String mensaje = string.Format(Properties.Resources.OnNewNotification_TagLeidoEnTiempoConfigurado, tc.TagID, tc.TimestampUTC);
+                                Log(TipoMensajeLog.INFO, mensaje);
+                                PGLog.LogInfo(DateTime.Now.ToString() + " - NOTIFICANDO: " +
+                                     Environment.NewLine + mensaje);
 
+                            }
                         }
                     }
                 }
@@ -655,7 +659,8 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
         private void OnTimerUltimasNotificaciones(object sender, ElapsedEventArgs e)
         {
             TimerCleanUltimaDeteccion.Stop();
-            UltimaDeteccionNotificadaTag.Clear();
+            lock (UltimaDeteccionNotificadaTag)
+                UltimaDeteccionNotificadaTag.Clear();
             if (HabilitaLogs)
             {
                 Log(TipoMensajeLog.INFO, Properties.Resources.OnCleanLastNotifications);
@@ -803,6 +808,7 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
 
         /// <summary>
         /// Diccionario donde se guarda la última vez que se notificó un tag para evitar duplicidades de tags.
+        /// Reader notifications and the clearing timer reach it on their own threads, under a lock on it.
         /// </summary>
         private Dictionary<String, DateTime> UltimaDeteccionNotificadaTag = new Dictionary<string, DateTime>();
 
