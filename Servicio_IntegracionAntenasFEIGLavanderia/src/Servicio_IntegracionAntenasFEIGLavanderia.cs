@@ -37,9 +37,12 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
         internal bool Ack = false;
         /// <summary>
         /// In-memory cache of concentrators (type -86) and antennas (type -87).
-        /// CargarRecursosHardware swaps the whole list, while resource events edit it in place.
+        /// It is never changed in place: CargarRecursosHardware and the resource events build a new
+        /// list and swap it in, under _BloqueoRecursos, so a notification or the window can go
+        /// through the list it read while another thread changes the cache.
         /// </summary>
         internal List<RecursoHardware> ListaRecursosHardware = new List<RecursoHardware>();
+        private readonly object _BloqueoRecursos = new object();
 
         private System.Timers.Timer TimerUpdateBD;
         private System.Timers.Timer TimerCleanUltimaDeteccion;
@@ -177,13 +180,16 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
         /// </summary>
         private void RemoverRecursoConCambioDeServicio(int idRecurso)
         {
-            var recursoRemover = ListaRecursosHardware.Where(r => r.IDRecurso == idRecurso).FirstOrDefault();
-            if (recursoRemover != null)
+            lock (_BloqueoRecursos)
             {
-                recursoRemover.StopReader();
-                ListaRecursosHardware.Remove(recursoRemover);
-                UIConcentradoresCargarLista();
-                UIAntenasCargarLista();
+                var recursoRemover = ListaRecursosHardware.Where(r => r.IDRecurso == idRecurso).FirstOrDefault();
+                if (recursoRemover != null)
+                {
+                    recursoRemover.StopReader();
+                    ListaRecursosHardware = ListaRecursosHardware.Where(r => r != recursoRemover).ToList();
+                    UIConcentradoresCargarLista();
+                    UIAntenasCargarLista();
+                }
             }
         }
 
@@ -193,11 +199,13 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
         /// </summary>
         private void ActualizarRecursoEnMemoria(RecursoHardware recursoActualizado)
         {
-            if (ListaRecursosHardware.Any(x => x.IDRecurso == recursoActualizado.IDRecurso))
+            lock (_BloqueoRecursos)
             {
-                RecursoHardware recursoRemover = ListaRecursosHardware.Where(x => x.IDRecurso == recursoActualizado.IDRecurso).First();
-                ListaRecursosHardware.Remove(recursoRemover);
-                ListaRecursosHardware.Add(recursoActualizado);
+                if (ListaRecursosHardware.Any(x => x.IDRecurso == recursoActualizado.IDRecurso))
+                {
+                    RecursoHardware recursoRemover = ListaRecursosHardware.Where(x => x.IDRecurso == recursoActualizado.IDRecurso).First();
+                    ListaRecursosHardware = ListaRecursosHardware.Where(x => x != recursoRemover).Concat(new[] { recursoActualizado }).ToList();
+                }
             }
         }
 
@@ -309,9 +317,12 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
                         rh.IDZona = recurso.IDZona;
 
                         // New concentrators get a reader started before they are added.
-                        if (rh.IDTipoRecurso == -86)
-                            rh.IniciarReader(BufferSize, this, Ack);
-                        ListaRecursosHardware.Add(rh);
+                        lock (_BloqueoRecursos)
+                        {
+                            if (rh.IDTipoRecurso == -86)
+                                rh.IniciarReader(BufferSize, this, Ack);
+                            ListaRecursosHardware = new List<RecursoHardware>(ListaRecursosHardware) { rh };
+                        }
 
                         Log(TipoMensajeLog.ATENCION, Properties.Resources.RecursoModificado_ModificacionesCargadasEnCache);
                         Log(TipoMensajeLog.ATENCION, Properties.Resources.RecursoModificado_ModificacionesAplicadas);
@@ -321,11 +332,14 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
                 // calling back for it.
                 if (erm.AccionRealizada == PAEvento_RecursoModificado.TipoAccion.Baja)
                 {
-                    var recursoBaja = ListaRecursosHardware.Where(r => r.IDRecurso == erm.IDRecurso).FirstOrDefault();
-                    if (recursoBaja != null)
+                    lock (_BloqueoRecursos)
                     {
-                        recursoBaja.StopReader();
-                        ListaRecursosHardware.Remove(recursoBaja);
+                        var recursoBaja = ListaRecursosHardware.Where(r => r.IDRecurso == erm.IDRecurso).FirstOrDefault();
+                        if (recursoBaja != null)
+                        {
+                            recursoBaja.StopReader();
+                            ListaRecursosHardware = ListaRecursosHardware.Where(r => r != recursoBaja).ToList();
+                        }
                     }
                 }
             }
@@ -346,7 +360,7 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
                 concentrador.StopReader();
             }
 
-            ListaRecursosHardware.Clear();
+            ListaRecursosHardware = new List<RecursoHardware>();
             Log(TipoMensajeLog.ATENCION, Properties.Resources.Servicio_Finalizado);
         }
 
@@ -678,7 +692,8 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
             Log(TipoMensajeLog.INFO, Properties.Resources.BDCache_Cargando);
             try
             {
-                CargarRecursosHardware();
+                lock (_BloqueoRecursos)
+                    CargarRecursosHardware();
                 UIConcentradoresCargarLista();
                 UIAntenasCargarLista();
             }
