@@ -37,9 +37,12 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
         internal bool Ack = false;
         /// <summary>
         /// In-memory cache of concentrators (type -86) and antennas (type -87).
-        /// CargarRecursosHardware swaps the whole list, while resource events edit it in place.
+        /// It is never changed in place: CargarRecursosHardware and the resource events build a new
+        /// list and swap it in, under _BloqueoRecursos, so a notification or the window can go
+        /// through the list it read while another thread changes the cache.
         /// </summary>
         internal List<RecursoHardware> ListaRecursosHardware = new List<RecursoHardware>();
+        private readonly object _BloqueoRecursos = new object();
 
         private System.Timers.Timer TimerUpdateBD;
         private System.Timers.Timer TimerCleanUltimaDeteccion;
@@ -100,7 +103,8 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
 
             // A restart begins with no suppressed tags, so the first read of every tag after start
             // is always notified.
-            UltimaDeteccionNotificadaTag.Clear();
+            lock (UltimaDeteccionNotificadaTag)
+                UltimaDeteccionNotificadaTag.Clear();
 
             // Stop any timer left from a previous start before replacing it, so that two timers do
             // not both fire.
@@ -176,13 +180,16 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
         /// </summary>
         private void RemoverRecursoConCambioDeServicio(int idRecurso)
         {
-            var recursoRemover = ListaRecursosHardware.Where(r => r.IDRecurso == idRecurso).FirstOrDefault();
-            if (recursoRemover != null)
+            lock (_BloqueoRecursos)
             {
-                recursoRemover.StopReader();
-                ListaRecursosHardware.Remove(recursoRemover);
-                UIConcentradoresCargarLista();
-                UIAntenasCargarLista();
+                var recursoRemover = ListaRecursosHardware.Where(r => r.IDRecurso == idRecurso).FirstOrDefault();
+                if (recursoRemover != null)
+                {
+                    recursoRemover.StopReader();
+                    ListaRecursosHardware = ListaRecursosHardware.Where(r => r != recursoRemover).ToList();
+                    UIConcentradoresCargarLista();
+                    UIAntenasCargarLista();
+                }
             }
         }
 
@@ -192,11 +199,13 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
         /// </summary>
         private void ActualizarRecursoEnMemoria(RecursoHardware recursoActualizado)
         {
-            if (ListaRecursosHardware.Any(x => x.IDRecurso == recursoActualizado.IDRecurso))
+            lock (_BloqueoRecursos)
             {
-                RecursoHardware recursoRemover = ListaRecursosHardware.Where(x => x.IDRecurso == recursoActualizado.IDRecurso).First();
-                ListaRecursosHardware.Remove(recursoRemover);
-                ListaRecursosHardware.Add(recursoActualizado);
+                if (ListaRecursosHardware.Any(x => x.IDRecurso == recursoActualizado.IDRecurso))
+                {
+                    RecursoHardware recursoRemover = ListaRecursosHardware.Where(x => x.IDRecurso == recursoActualizado.IDRecurso).First();
+                    ListaRecursosHardware = ListaRecursosHardware.Where(x => x != recursoRemover).Concat(new[] { recursoActualizado }).ToList();
+                }
             }
         }
 
@@ -308,9 +317,12 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
                         rh.IDZona = recurso.IDZona;
 
                         // New concentrators get a reader started before they are added.
-                        if (rh.IDTipoRecurso == -86)
-                            rh.IniciarReader(BufferSize, this, Ack);
-                        ListaRecursosHardware.Add(rh);
+                        lock (_BloqueoRecursos)
+                        {
+                            if (rh.IDTipoRecurso == -86)
+                                rh.IniciarReader(BufferSize, this, Ack);
+                            ListaRecursosHardware = new List<RecursoHardware>(ListaRecursosHardware) { rh };
+                        }
 
                         Log(TipoMensajeLog.ATENCION, Properties.Resources.RecursoModificado_ModificacionesCargadasEnCache);
                         Log(TipoMensajeLog.ATENCION, Properties.Resources.RecursoModificado_ModificacionesAplicadas);
@@ -320,11 +332,14 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
                 // calling back for it.
                 if (erm.AccionRealizada == PAEvento_RecursoModificado.TipoAccion.Baja)
                 {
-                    var recursoBaja = ListaRecursosHardware.Where(r => r.IDRecurso == erm.IDRecurso).FirstOrDefault();
-                    if (recursoBaja != null)
+                    lock (_BloqueoRecursos)
                     {
-                        recursoBaja.StopReader();
-                        ListaRecursosHardware.Remove(recursoBaja);
+                        var recursoBaja = ListaRecursosHardware.Where(r => r.IDRecurso == erm.IDRecurso).FirstOrDefault();
+                        if (recursoBaja != null)
+                        {
+                            recursoBaja.StopReader();
+                            ListaRecursosHardware = ListaRecursosHardware.Where(r => r != recursoBaja).ToList();
+                        }
                     }
                 }
             }
@@ -345,7 +360,7 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
                 concentrador.StopReader();
             }
 
-            ListaRecursosHardware.Clear();
+            ListaRecursosHardware = new List<RecursoHardware>();
             Log(TipoMensajeLog.ATENCION, Properties.Resources.Servicio_Finalizado);
         }
 
@@ -459,33 +474,36 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
                 idd = tagLeido.sectorIDD.GetIDD();
                 tc.TagID = idd.Substring(idd.Length - 8) + "TT";
                 tc.TimestampUTC = timestampUTC;
-                // The first sighting of a tag is recorded with the current UTC time and is always
-                // notified.
-                if (!UltimaDeteccionNotificadaTag.ContainsKey(tc.TagID))
+                lock (UltimaDeteccionNotificadaTag)
                 {
-                    UltimaDeteccionNotificadaTag.Add(tc.TagID, DateTime.Now.ToUniversalTime());
-                    tagsAProcesar.Add(tc);
-                }
-                else
-                {
-                    // A repeat read is notified only once the window has passed since the last
-                    // notification, and only if it is not already in this batch. The window here
-                    // is added as seconds, while the timers treat the same setting as minutes.
-                    if (tc.TimestampUTC > UltimaDeteccionNotificadaTag[tc.TagID].AddSeconds(MiConfiguracion.TiempoEntreNotificaciones) &&
-                        !tagsAProcesar.Any(x => x.TagID == tc.TagID))
+                    // The first sighting of a tag is recorded with the current UTC time and is always
+                    // notified.
+                    if (!UltimaDeteccionNotificadaTag.ContainsKey(tc.TagID))
                     {
-                        UltimaDeteccionNotificadaTag[tc.TagID] = DateTime.Now.ToUniversalTime();
+                        UltimaDeteccionNotificadaTag.Add(tc.TagID, DateTime.Now.ToUniversalTime());
                         tagsAProcesar.Add(tc);
                     }
                     else
                     {
-                        if (HabilitaLogs)
+                        // A repeat read is notified only once the window has passed since the last
+                        // notification, and only if it is not already in this batch. The window is in
+                        // minutes, as the timer that clears the dictionary takes the same setting.
+                        if (tc.TimestampUTC > UltimaDeteccionNotificadaTag[tc.TagID].AddMinutes(MiConfiguracion.TiempoEntreNotificaciones) &&
+                            !tagsAProcesar.Any(x => x.TagID == tc.TagID))
                         {
-                            String mensaje = string.Format(Properties.Resources.OnNewNotification_TagLeidoEnTiempoConfigurado, tc.TagID, tc.TimestampUTC);
-                            Log(TipoMensajeLog.INFO, mensaje);
-                            PGLog.LogInfo(DateTime.Now.ToString() + " - NOTIFICANDO: " +
-                                 Environment.NewLine + mensaje);
+                            UltimaDeteccionNotificadaTag[tc.TagID] = DateTime.Now.ToUniversalTime();
+                            tagsAProcesar.Add(tc);
+                        }
+                        else
+                        {
+                            if (HabilitaLogs)
+                            {
+                                String mensaje = string.Format(Properties.Resources.OnNewNotification_TagLeidoEnTiempoConfigurado, tc.TagID, tc.TimestampUTC);
+                                Log(TipoMensajeLog.INFO, mensaje);
+                                PGLog.LogInfo(DateTime.Now.ToString() + " - NOTIFICANDO: " +
+                                     Environment.NewLine + mensaje);
 
+                            }
                         }
                     }
                 }
@@ -655,7 +673,8 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
         private void OnTimerUltimasNotificaciones(object sender, ElapsedEventArgs e)
         {
             TimerCleanUltimaDeteccion.Stop();
-            UltimaDeteccionNotificadaTag.Clear();
+            lock (UltimaDeteccionNotificadaTag)
+                UltimaDeteccionNotificadaTag.Clear();
             if (HabilitaLogs)
             {
                 Log(TipoMensajeLog.INFO, Properties.Resources.OnCleanLastNotifications);
@@ -673,7 +692,8 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
             Log(TipoMensajeLog.INFO, Properties.Resources.BDCache_Cargando);
             try
             {
-                CargarRecursosHardware();
+                lock (_BloqueoRecursos)
+                    CargarRecursosHardware();
                 UIConcentradoresCargarLista();
                 UIAntenasCargarLista();
             }
@@ -803,6 +823,7 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
 
         /// <summary>
         /// Diccionario donde se guarda la última vez que se notificó un tag para evitar duplicidades de tags.
+        /// Reader notifications and the clearing timer reach it on their own threads, under a lock on it.
         /// </summary>
         private Dictionary<String, DateTime> UltimaDeteccionNotificadaTag = new Dictionary<string, DateTime>();
 
