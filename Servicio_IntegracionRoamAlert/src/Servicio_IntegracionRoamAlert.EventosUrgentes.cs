@@ -132,10 +132,17 @@ public partial class Servicio_IntegracionRoamAlert : PGServicio, INotificacion
                                 // With triangulation on a press, the button alarm is not raised
                                 // here. The tag's earlier samples are cleared and the alarm is
                                 // flagged as deferred, so a fresh position fix can raise it later.
-                                // A pressed tag with no position entry gets no alarm at all on
-                                // this path.
+                                // A pressed tag with no position entry gets one, as a first press
+                                // on the bus does, so its deferred alarm is kept.
                                 if ((base.Configuracion as ConfiguracionServicioRoamAlert).TriangulacionAlPulsar)
                                 {
+                                    lock (_PosicionesTag)
+                                    {
+                                        if (!_PosicionesTag.ContainsKey(eventoTagPulsado.Tag))
+                                        {
+                                            _PosicionesTag.Add(eventoTagPulsado.Tag, new PosicionTag());
+                                        }
+                                    }
                                     // The key is checked outside the lock on _PosicionesTag. The
                                     // dictionary is then read again under the lock.
                                     if (_PosicionesTag.Keys.Contains(eventoTagPulsado.Tag))

@@ -324,6 +324,29 @@ namespace PAServidor.Tests.Part035
             }
         }
 
+        // With triangulation on a press, a press that reaches the service from elsewhere for a tag it holds no position
+        // of is kept too: the tag's next fix raises the button alarm.
+        [Fact]
+        public void Boton_TriangulacionAlPulsar_TagSinPosicionLanzaLaAlarma()
+        {
+            ConfiguracionServicioRoamAlert config = (ConfiguracionServicioRoamAlert)_Bus.Servicio.Configuracion;
+            _Bus.Tag("A30099", TagRoamAlertPersonal.TipoAccionBotonTag.Alarma);
+            Assert.True(_Bus.Enrolada(BusRoamAlertSimulado.Receiver));
+            config.TriangulacionAlPulsar = true;
+            try
+            {
+                Sonda sonda = Sonda.Escuchar(typeof(CrearAlarma));
+                Programa.Servidor.EnviarEvento(null, new EventoTagPulsado { Tag = 0xA30099 });
+                Assert.True(Programa.EsperarEventos());
+                _Bus.Informar(BusRoamAlertSimulado.Receiver, 28, 0xA3 | 0x08, 0x00, 0x99, 52, 0, 0, 100);
+                Assert.NotNull(sonda.Esperar<CrearAlarma>(a => a.TipoAlarma == (int)SBA_TipoAlarma.EnumTipoSistema.PulsadorEmergencia, 15000));
+            }
+            finally
+            {
+                config.TriangulacionAlPulsar = false;
+            }
+        }
+
         // The powers a receiver heard place the tag (the one-second timer): a LOC_Localizacion in its zone.
         [Fact]
         public void Triangulacion_EscribeLocalizacion()
