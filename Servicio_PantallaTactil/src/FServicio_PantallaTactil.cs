@@ -64,18 +64,24 @@ namespace Servicio_PantallaTactil
             DataColumn column3 = new DataColumn("IP");
             DataColumn column4 = new DataColumn("Zona");
             DataColumn column5 = new DataColumn("Estado");
+            DataColumn column6 = new DataColumn("Version");
+            DataColumn column7 = new DataColumn("Login");
 
             column1.Caption = "IDRecurso";
             column2.Caption = "Identificador";
             column3.Caption = "Dirección IP";
             column4.Caption = "Zona";
             column5.Caption = "Estado";
+            column6.Caption = "Versión";
+            column7.Caption = "Login";
 
             dataTable.Columns.Add(column1);
             dataTable.Columns.Add(column2);
             dataTable.Columns.Add(column3);
             dataTable.Columns.Add(column4);
             dataTable.Columns.Add(column5);
+            dataTable.Columns.Add(column6);
+            dataTable.Columns.Add(column7);
 
             foreach (var t in this._Servicio.TerminalesConectados)
             {
@@ -93,14 +99,14 @@ namespace Servicio_PantallaTactil
         }
 
         /// <summary>
-        /// Linear scan comparing the cell text with ID.ToString(). Returns null when there is no
-        /// match.
+        /// Linear scan comparing the IDRecurso cell text of the table bound on refresh with
+        /// ID.ToString(). Returns null when there is no match.
         /// </summary>
         DataGridViewRow GetRowByID(int ID)
         {
             foreach (DataGridViewRow row in this._GridClientes.Rows)
             {
-                if ((string)row.Cells["IDConsola"].Value == ID.ToString())
+                if ((string)row.Cells["IDRecurso"].Value == ID.ToString())
                     return row;
             }
             return null;
@@ -115,9 +121,8 @@ namespace Servicio_PantallaTactil
 
             if (row == null)
             {
-                int index = this._GridClientes.Rows.Add(1);
-                row = this._GridClientes.Rows[index];
-                row.Cells["IDConsola"].Value = ID.ToString();
+                ((DataTable)this._GridClientes.DataSource).Rows.Add(ID.ToString());
+                row = this.GetRowByID(ID);
                 row.Cells["Estado"].Value = "DESCONECTADO";
             }
             row.Cells["IP"].Value = IP;
@@ -132,9 +137,8 @@ namespace Servicio_PantallaTactil
 
             if (row == null)
             {
-                int index = this._GridClientes.Rows.Add(1);
-                row = this._GridClientes.Rows[index];
-                row.Cells["IDConsola"].Value = ID.ToString();
+                ((DataTable)this._GridClientes.DataSource).Rows.Add(ID.ToString());
+                row = this.GetRowByID(ID);
             }
             row.Cells["Estado"].Value = estado;
         }
@@ -144,9 +148,8 @@ namespace Servicio_PantallaTactil
 
             if (row == null)
             {
-                int index = this._GridClientes.Rows.Add(1);
-                row = this._GridClientes.Rows[index];
-                row.Cells["IDConsola"].Value = ID.ToString();
+                ((DataTable)this._GridClientes.DataSource).Rows.Add(ID.ToString());
+                row = this.GetRowByID(ID);
             }
             row.Cells["Version"].Value = version;
         }
@@ -156,9 +159,8 @@ namespace Servicio_PantallaTactil
 
             if (row == null)
             {
-                int index = this._GridClientes.Rows.Add(1);
-                row = this._GridClientes.Rows[index];
-                row.Cells["IDConsola"].Value = ID.ToString();
+                ((DataTable)this._GridClientes.DataSource).Rows.Add(ID.ToString());
+                row = this.GetRowByID(ID);
             }
             row.Cells["Login"].Value = login;
         }

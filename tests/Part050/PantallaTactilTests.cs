@@ -295,6 +295,28 @@ namespace PAServidor.Tests.Part050
             Assert.True(Programa.Esperar(() => fila()?[2] == "127.0.0.1"));
         }
 
+        // The console methods work on the grid as bound on refresh: a console's row is added, given its state, version
+        // and login, and removed.
+        [Fact]
+        public void Ventana_ConsolaSeAnadeActualizaYQuita()
+        {
+            FServicio_PantallaTactil ventana = (FServicio_PantallaTactil)_F.Servicio.Ventana;
+            DataGridView grid = Programa.EnVentana(() => (DataGridView)ventana.Controls.Find("_GridClientes", true).Single());
+            Assert.True(Programa.Esperar(() => Programa.EnVentana(() => grid.DataSource != null)));
+            string[] vista = Programa.EnVentana(() =>
+            {
+                ventana.InsertarConsola(9050, "127.0.0.9");
+                ventana.ActualizarEstadoConsola(9050, "CONECTADO");
+                ventana.ActualizarVersionConsola(9050, "1.2");
+                ventana.ActualizarLoginConsola(9050, "ngil");
+                DataGridViewRow r = grid.Rows.Cast<DataGridViewRow>().Single(f => (string)f.Cells["IDRecurso"].Value == "9050");
+                string[] celdas = { (string)r.Cells["IP"].Value, (string)r.Cells["Estado"].Value, (string)r.Cells["Version"].Value, (string)r.Cells["Login"].Value };
+                ventana.EliminarConsola(9050);
+                return celdas.Append(grid.Rows.Cast<DataGridViewRow>().Count(f => (string)f.Cells["IDRecurso"].Value == "9050").ToString()).ToArray();
+            });
+            Assert.Equal(new[] { "127.0.0.9", "CONECTADO", "1.2", "ngil", "0" }, vista);
+        }
+
         [Fact]
         public void Ventana_LasEtiquetasNoTapanLaRejilla()
         {
