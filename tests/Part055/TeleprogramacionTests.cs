@@ -348,6 +348,85 @@ namespace PAServidor.Tests.Part055
             }
         }
 
+        // An NX0370 board takes a firmware update over TCP 10380; its acknowledgement of the image's last frame comes again
+        // while the line already asks it to validate the image: the repeat is not taken for one more frame, and the
+        // validated image is then updated (Grabar).
+        [Fact]
+        public void NX0370_ActualizarFirmware_AcuseRepetidoTrasLaUltimaTramaNoLaDesborda()
+        {
+            int tipo = (int)Terminal.TipoModeloTerminal.Fenbenia;
+            bool propia = false;
+            using (BDDataContext dc = new BDDataContext())
+                if (!dc.SAT_Firmwares.Any(x => x.IDTipoTerminal == tipo))
+                {
+                    dc.SAT_Firmwares.InsertOnSubmit(new SAT_Firmware { IDTipoTerminal = tipo, Firmware = new byte[128] });
+                    dc.SubmitChanges();
+                    propia = true;
+                }
+            TcpListener hub = new TcpListener(IPAddress.Loopback, 10380);
+            hub.Start();
+            try
+            {
+                int terminal = Crear(-5, new Terminal { TipoTerminal = Terminal.TipoModeloTerminal.Fenbenia, Telefono = "2967" }, false);
+                Crear(-28, new Dispositivo_IP { IP = "127.0.0.1", Mac = "00-1A-2B-3C-4D-91" }, false, terminal);
+                ServicioTelefoniaTests.Iniciar();
+                Assert.True(Programa.Esperar(() => hub.Pending(), 15000));
+                using (TcpClient placa = hub.AcceptTcpClient())
+                {
+                    NetworkStream red = placa.GetStream();
+                    placa.ReceiveTimeout = 20000;
+                    byte[] Leer()
+                    {
+                        byte[] m = new byte[red.ReadByte()];
+                        for (int i = 0; i < m.Length; i++)
+                            m[i] = (byte)red.ReadByte();
+                        return m;
+                    }
+                    void Enviar(object respuesta)
+                    {
+                        byte[] r = Protocolo.Trama.Codificar(respuesta, false);
+                        red.Write(new byte[] { (byte)(r.Length + 3), 100, 0xE1, 0 }.Concat(r).ToArray(), 0, r.Length + 4);
+                    }
+                    red.Write(new byte[] { 5, 116, 0xC0, 0, 0, 0 }, 0, 6);
+                    Programa.Servidor.EnviarEvento(null, new ActualizarFirmware { IDTerminales = { terminal } });
+
+                    Protocolo.RespuestaEscribirFirmware acuse = new Protocolo.RespuestaEscribirFirmware { Correcto = 1 };
+                    List<byte> trama = new List<byte>();
+                    bool grabar = false;
+                    for (DateTime fin = DateTime.Now.AddSeconds(30); !grabar && DateTime.Now < fin;)
+                    {
+                        byte[] m = Leer();
+                        if (m[0] != 98 || (m[1] != 0xE0 && m[1] != 0xE1))
+                            continue;
+                        trama.AddRange(m.Skip(3));
+                        if (m[1] == 0xE0)
+                            continue;
+                        object peticion = Protocolo.Trama.Decodificar(trama.Skip(1).Take(trama.Count - 2).ToArray());
+                        trama.Clear();
+                        if (peticion is Protocolo.PeticionEscribirFirmware)
+                            Enviar(acuse);
+                        else if (peticion is Protocolo.PeticionOperacionFirmware operacion)
+                        {
+                            grabar = operacion.Operacion == Protocolo.OperacionFirmware.Grabar;
+                            if (!grabar)
+                            {
+                                Enviar(acuse);
+                                Enviar(new Protocolo.RespuestaOperacionFirmware { Correcto = 1 });
+                            }
+                        }
+                    }
+                    Assert.True(grabar);
+                }
+            }
+            finally
+            {
+                hub.Stop();
+                if (propia)
+                    using (BDDataContext dc = new BDDataContext())
+                        dc.ExecuteCommand("DELETE FROM SAT_Firmwares WHERE IDTipoTerminal = {0}", tipo);
+            }
+        }
+
         internal static ConfiguracionServicioTelefonia.ConfigLinea LineaFenbenia() => new ConfiguracionServicioTelefonia.ConfigLinea
             { GUID = Guid.NewGuid(), Extension = "1200", TipoLinea = "Servicio_Telefonia.Drivers_Lineas.LineaFenbenia" };
 

@@ -1297,34 +1297,38 @@ namespace Servicio_Telefonia.IP
                                                                             }
                                                                             else if (respuesta is RespuestaEscribirFirmware)
                                                                             {
-                                                                                // This reply does not check the state, unlike the
-                                                                                // overlay reply.
-                                                                                if ((respuesta as RespuestaEscribirFirmware).Correcto == 1)
+                                                                                // Only taken while a frame's acknowledgement is
+                                                                                // awaited, as for the overlay reply. A repeated one
+                                                                                // would move the position past the image.
+                                                                                if (_EstadoDescarga == EstadoDescarga.RXTRAMAFW)
                                                                                 {
-                                                                                    // Every acknowledged firmware frame moves the
-                                                                                    // position by 128 bytes. A frame that is not
-                                                                                    // acknowledged is sent again from the same position.
-                                                                                    _PosicionFW += 128;
-                                                                                    _NReintentos = 0;
-                                                                                    // The progress percentage uses integer division. For
-                                                                                    // example, 384 bytes of a 1024-byte image gives 37,
-                                                                                    // not 37.5.
-                                                                                    _TeleprogsActuales[0].PorcentajeFirmware = (int)_PosicionFW * 100 / _Firmware.Length;
-                                                                                    // Completion is tested with ==. The load only
-                                                                                    // finishes when the image length is an exact
-                                                                                    // multiple of the 128-byte step.
-                                                                                    if (_PosicionFW == _Firmware.Length)
+                                                                                    if ((respuesta as RespuestaEscribirFirmware).Correcto == 1)
                                                                                     {
-                                                                                        CambiarEstado(EstadoDescarga.TXVALIDARFW, 5, EstadoDescarga.TXVALIDARFW);
+                                                                                        // Every acknowledged firmware frame moves the
+                                                                                        // position by 128 bytes. A frame that is not
+                                                                                        // acknowledged is sent again from the same position.
+                                                                                        _PosicionFW += 128;
+                                                                                        _NReintentos = 0;
+                                                                                        // The progress percentage uses integer division. For
+                                                                                        // example, 384 bytes of a 1024-byte image gives 37,
+                                                                                        // not 37.5.
+                                                                                        _TeleprogsActuales[0].PorcentajeFirmware = (int)_PosicionFW * 100 / _Firmware.Length;
+                                                                                        // Completion is tested with ==. The load only
+                                                                                        // finishes when the image length is an exact
+                                                                                        // multiple of the 128-byte step.
+                                                                                        if (_PosicionFW == _Firmware.Length)
+                                                                                        {
+                                                                                            CambiarEstado(EstadoDescarga.TXVALIDARFW, 5, EstadoDescarga.TXVALIDARFW);
+                                                                                        }
+                                                                                        else
+                                                                                        {
+                                                                                            CambiarEstado(EstadoDescarga.TXTRAMAFW, 5, EstadoDescarga.TXTRAMAFW);
+                                                                                        }
                                                                                     }
                                                                                     else
                                                                                     {
                                                                                         CambiarEstado(EstadoDescarga.TXTRAMAFW, 5, EstadoDescarga.TXTRAMAFW);
                                                                                     }
-                                                                                }
-                                                                                else
-                                                                                {
-                                                                                    CambiarEstado(EstadoDescarga.TXTRAMAFW, 5, EstadoDescarga.TXTRAMAFW);
                                                                                 }
                                                                             }
                                                                             else
@@ -1471,38 +1475,43 @@ namespace Servicio_Telefonia.IP
                                                                                 }
                                                                                 else if (respuesta is RespuestaEscribirFirmwarePeriferico)
                                                                                 {
-                                                                                    if ((respuesta as RespuestaEscribirFirmwarePeriferico).Correcto == 1)
+                                                                                    // As for the firmware, only taken while a frame's
+                                                                                    // acknowledgement is awaited.
+                                                                                    if (_EstadoDescarga == EstadoDescarga.RXTRAMAFWPERI)
                                                                                     {
-                                                                                        int longFW = 0;
-                                                                                        // A peripheral load runs in two passes: first the
-                                                                                        // updater image, then the firmware image. The length
-                                                                                        // chosen here depends on which pass is active.
-                                                                                        if (_EnUpdaterPeri)
-                                                                                            longFW = _S19Updater.Datos.Length;
-                                                                                        else
-                                                                                            longFW = _S19Firmware.Datos.Length;
-                                                                                        _PosicionFW += 128;
-                                                                                        _NReintentos = 0;
-                                                                                        // Progress is reported only for the firmware pass.
-                                                                                        // The updater pass does not move the percentage
-                                                                                        // shown.
-                                                                                        if (!_EnUpdaterPeri)
-                                                                                            _TeleprogsActuales[0].PorcentajeFirmware = (int)_PosicionFW * 100 / longFW;
-                                                                                        // >= is used here rather than ==, so a last frame
-                                                                                        // that overshoots the image length still ends the
-                                                                                        // pass.
-                                                                                        if (_PosicionFW >= longFW)
+                                                                                        if ((respuesta as RespuestaEscribirFirmwarePeriferico).Correcto == 1)
                                                                                         {
-                                                                                            CambiarEstado(EstadoDescarga.TXVALIDARFWPERI, 5, EstadoDescarga.TXVALIDARFWPERI);
+                                                                                            int longFW = 0;
+                                                                                            // A peripheral load runs in two passes: first the
+                                                                                            // updater image, then the firmware image. The length
+                                                                                            // chosen here depends on which pass is active.
+                                                                                            if (_EnUpdaterPeri)
+                                                                                                longFW = _S19Updater.Datos.Length;
+                                                                                            else
+                                                                                                longFW = _S19Firmware.Datos.Length;
+                                                                                            _PosicionFW += 128;
+                                                                                            _NReintentos = 0;
+                                                                                            // Progress is reported only for the firmware pass.
+                                                                                            // The updater pass does not move the percentage
+                                                                                            // shown.
+                                                                                            if (!_EnUpdaterPeri)
+                                                                                                _TeleprogsActuales[0].PorcentajeFirmware = (int)_PosicionFW * 100 / longFW;
+                                                                                            // >= is used here rather than ==, so a last frame
+                                                                                            // that overshoots the image length still ends the
+                                                                                            // pass.
+                                                                                            if (_PosicionFW >= longFW)
+                                                                                            {
+                                                                                                CambiarEstado(EstadoDescarga.TXVALIDARFWPERI, 5, EstadoDescarga.TXVALIDARFWPERI);
+                                                                                            }
+                                                                                            else
+                                                                                            {
+                                                                                                CambiarEstado(EstadoDescarga.TXTRAMAFWPERI, 5, EstadoDescarga.TXTRAMAFWPERI);
+                                                                                            }
                                                                                         }
                                                                                         else
                                                                                         {
                                                                                             CambiarEstado(EstadoDescarga.TXTRAMAFWPERI, 5, EstadoDescarga.TXTRAMAFWPERI);
                                                                                         }
-                                                                                    }
-                                                                                    else
-                                                                                    {
-                                                                                        CambiarEstado(EstadoDescarga.TXTRAMAFWPERI, 5, EstadoDescarga.TXTRAMAFWPERI);
                                                                                     }
                                                                                 }
                                                                                 else if (respuesta is RespuestaOperacionFirmwarePeriferico)
