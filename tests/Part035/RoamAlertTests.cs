@@ -337,7 +337,9 @@ namespace PAServidor.Tests.Part035
             {
                 Sonda sonda = Sonda.Escuchar(typeof(CrearAlarma));
                 Programa.Servidor.EnviarEvento(null, new EventoTagPulsado { Tag = 0xA30099 });
-                Assert.True(Programa.EsperarEventos());
+                // the press is handled on the service's own threads: the fix is sent once its alarm waits for it
+                var posiciones = (System.Collections.IDictionary)_Bus.Servicio.GetType().GetField("_PosicionesTag", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_Bus.Servicio);
+                Assert.True(Programa.Esperar(() => { lock (posiciones) return posiciones.Contains(0xA30099u) && (bool)posiciones[0xA30099u].GetType().GetProperty("AlarmaDiferida").GetValue(posiciones[0xA30099u]); }));
                 _Bus.Informar(BusRoamAlertSimulado.Receiver, 28, 0xA3 | 0x08, 0x00, 0x99, 52, 0, 0, 100);
                 Assert.NotNull(sonda.Esperar<CrearAlarma>(a => a.TipoAlarma == (int)SBA_TipoAlarma.EnumTipoSistema.PulsadorEmergencia, 15000));
             }
