@@ -295,12 +295,47 @@ namespace PAServidor.Tests.Part055
         [Fact]
         public void NX0370_ConsultaDatoEnTramasCOMANDO_FSKPorTCP10380()
         {
+            ConPlacaNX0370("2966", "00-1A-2B-3C-4D-90", (terminal, red, Leer) =>
+            {
+                byte[] hora;
+                while ((hora = Leer()).Length < 13 || hora[1] != 0xE5) { }
+                Assert.Equal(DateTime.Now.Year, hora[11] | hora[12] << 8);
+
+                ConsultarDatoTerminal consulta = new ConsultarDatoTerminal { IDTerminal = terminal, Consulta = ConsultarDatoTerminal.TipoConsulta.ALIVE };
+                Sonda sonda = Sonda.Escuchar(typeof(RespuestaDatoTerminal));
+                Programa.Servidor.EnviarEvento(null, consulta);
+                List<byte> trama = new List<byte>();
+                for (byte[] m = Leer(); ; m = Leer())
+                {
+                    if (m[0] != 98 || (m[1] != 0xE0 && m[1] != 0xE1))
+                        continue;
+                    Assert.Equal(trama.Count, m[2]);
+                    trama.AddRange(m.Skip(3));
+                    if (m[1] == 0xE1)
+                        break;
+                }
+                Assert.IsType<Protocolo.PeticionConsultarDato>(Protocolo.Trama.Decodificar(trama.Skip(1).Take(trama.Count - 2).ToArray()));
+
+                byte[] respuesta = Protocolo.Trama.Codificar(new Protocolo.RespuestaConsultarDato { Correcto = 1, Resultado = 21 }, false);
+                red.Write(new byte[] { (byte)(respuesta.Length + 3), 100, 0xE1, 0 }.Concat(respuesta).ToArray(), 0, respuesta.Length + 4);
+                RespuestaDatoTerminal dato = sonda.Esperar<RespuestaDatoTerminal>(r => r.Referencia == consulta.GUID, 10000);
+                Assert.NotNull(dato);
+                Assert.Equal(RespuestaDatoTerminal.TipoRespuesta.Acked, dato.Respuesta);
+                Assert.Equal(21, dato.Valor);
+            });
+        }
+
+        /// <summary>Plays the hub of a new terminal's NX0370 board (-28) on TCP 10380: the service is started, its
+        /// connection accepted and the board reported on the bus; the case gets the terminal, the stream and a reader of
+        /// its messages.</summary>
+        private void ConPlacaNX0370(string telefono, string mac, Action<int, NetworkStream, Func<byte[]>> caso)
+        {
             TcpListener hub = new TcpListener(IPAddress.Loopback, 10380);
             hub.Start();
             try
             {
-                int terminal = Crear(-5, new Terminal { TipoTerminal = Terminal.TipoModeloTerminal.Fenbenia, Telefono = "2966" }, false);
-                Crear(-28, new Dispositivo_IP { IP = "127.0.0.1", Mac = "00-1A-2B-3C-4D-90" }, false, terminal);
+                int terminal = Crear(-5, new Terminal { TipoTerminal = Terminal.TipoModeloTerminal.Fenbenia, Telefono = telefono }, false);
+                Crear(-28, new Dispositivo_IP { IP = "127.0.0.1", Mac = mac }, false, terminal);
                 ServicioTelefoniaTests.Iniciar();
                 Assert.True(Programa.Esperar(() => hub.Pending(), 15000));
                 using (TcpClient placa = hub.AcceptTcpClient())
@@ -315,31 +350,7 @@ namespace PAServidor.Tests.Part055
                         return m;
                     }
                     red.Write(new byte[] { 5, 116, 0xC0, 0, 0, 0 }, 0, 6);
-                    byte[] hora;
-                    while ((hora = Leer()).Length < 13 || hora[1] != 0xE5) { }
-                    Assert.Equal(DateTime.Now.Year, hora[11] | hora[12] << 8);
-
-                    ConsultarDatoTerminal consulta = new ConsultarDatoTerminal { IDTerminal = terminal, Consulta = ConsultarDatoTerminal.TipoConsulta.ALIVE };
-                    Sonda sonda = Sonda.Escuchar(typeof(RespuestaDatoTerminal));
-                    Programa.Servidor.EnviarEvento(null, consulta);
-                    List<byte> trama = new List<byte>();
-                    for (byte[] m = Leer(); ; m = Leer())
-                    {
-                        if (m[0] != 98 || (m[1] != 0xE0 && m[1] != 0xE1))
-                            continue;
-                        Assert.Equal(trama.Count, m[2]);
-                        trama.AddRange(m.Skip(3));
-                        if (m[1] == 0xE1)
-                            break;
-                    }
-                    Assert.IsType<Protocolo.PeticionConsultarDato>(Protocolo.Trama.Decodificar(trama.Skip(1).Take(trama.Count - 2).ToArray()));
-
-                    byte[] respuesta = Protocolo.Trama.Codificar(new Protocolo.RespuestaConsultarDato { Correcto = 1, Resultado = 21 }, false);
-                    red.Write(new byte[] { (byte)(respuesta.Length + 3), 100, 0xE1, 0 }.Concat(respuesta).ToArray(), 0, respuesta.Length + 4);
-                    RespuestaDatoTerminal dato = sonda.Esperar<RespuestaDatoTerminal>(r => r.Referencia == consulta.GUID, 10000);
-                    Assert.NotNull(dato);
-                    Assert.Equal(RespuestaDatoTerminal.TipoRespuesta.Acked, dato.Respuesta);
-                    Assert.Equal(21, dato.Valor);
+                    caso(terminal, red, Leer);
                 }
             }
             finally
@@ -354,77 +365,43 @@ namespace PAServidor.Tests.Part055
         [Fact]
         public void NX0370_ActualizarFirmware_AcuseRepetidoTrasLaUltimaTramaNoLaDesborda()
         {
-            int tipo = (int)Terminal.TipoModeloTerminal.Fenbenia;
-            bool propia = false;
-            using (BDDataContext dc = new BDDataContext())
-                if (!dc.SAT_Firmwares.Any(x => x.IDTipoTerminal == tipo))
-                {
-                    dc.SAT_Firmwares.InsertOnSubmit(new SAT_Firmware { IDTipoTerminal = tipo, Firmware = new byte[128] });
-                    dc.SubmitChanges();
-                    propia = true;
-                }
-            TcpListener hub = new TcpListener(IPAddress.Loopback, 10380);
-            hub.Start();
-            try
+            TerminalesFSKTests.ConImagen(() => ConPlacaNX0370("2967", "00-1A-2B-3C-4D-91", (terminal, red, Leer) =>
             {
-                int terminal = Crear(-5, new Terminal { TipoTerminal = Terminal.TipoModeloTerminal.Fenbenia, Telefono = "2967" }, false);
-                Crear(-28, new Dispositivo_IP { IP = "127.0.0.1", Mac = "00-1A-2B-3C-4D-91" }, false, terminal);
-                ServicioTelefoniaTests.Iniciar();
-                Assert.True(Programa.Esperar(() => hub.Pending(), 15000));
-                using (TcpClient placa = hub.AcceptTcpClient())
+                red.ReadTimeout = 20000;
+                void Enviar(object respuesta)
                 {
-                    NetworkStream red = placa.GetStream();
-                    placa.ReceiveTimeout = 20000;
-                    byte[] Leer()
-                    {
-                        byte[] m = new byte[red.ReadByte()];
-                        for (int i = 0; i < m.Length; i++)
-                            m[i] = (byte)red.ReadByte();
-                        return m;
-                    }
-                    void Enviar(object respuesta)
-                    {
-                        byte[] r = Protocolo.Trama.Codificar(respuesta, false);
-                        red.Write(new byte[] { (byte)(r.Length + 3), 100, 0xE1, 0 }.Concat(r).ToArray(), 0, r.Length + 4);
-                    }
-                    red.Write(new byte[] { 5, 116, 0xC0, 0, 0, 0 }, 0, 6);
-                    Programa.Servidor.EnviarEvento(null, new ActualizarFirmware { IDTerminales = { terminal } });
+                    byte[] r = Protocolo.Trama.Codificar(respuesta, false);
+                    red.Write(new byte[] { (byte)(r.Length + 3), 100, 0xE1, 0 }.Concat(r).ToArray(), 0, r.Length + 4);
+                }
+                Programa.Servidor.EnviarEvento(null, new ActualizarFirmware { IDTerminales = { terminal } });
 
-                    Protocolo.RespuestaEscribirFirmware acuse = new Protocolo.RespuestaEscribirFirmware { Correcto = 1 };
-                    List<byte> trama = new List<byte>();
-                    bool grabar = false;
-                    for (DateTime fin = DateTime.Now.AddSeconds(30); !grabar && DateTime.Now < fin;)
+                Protocolo.RespuestaEscribirFirmware acuse = new Protocolo.RespuestaEscribirFirmware { Correcto = 1 };
+                List<byte> trama = new List<byte>();
+                bool grabar = false;
+                for (DateTime fin = DateTime.Now.AddSeconds(30); !grabar && DateTime.Now < fin;)
+                {
+                    byte[] m = Leer();
+                    if (m[0] != 98 || (m[1] != 0xE0 && m[1] != 0xE1))
+                        continue;
+                    trama.AddRange(m.Skip(3));
+                    if (m[1] == 0xE0)
+                        continue;
+                    object peticion = Protocolo.Trama.Decodificar(trama.Skip(1).Take(trama.Count - 2).ToArray());
+                    trama.Clear();
+                    if (peticion is Protocolo.PeticionEscribirFirmware)
+                        Enviar(acuse);
+                    else if (peticion is Protocolo.PeticionOperacionFirmware operacion)
                     {
-                        byte[] m = Leer();
-                        if (m[0] != 98 || (m[1] != 0xE0 && m[1] != 0xE1))
-                            continue;
-                        trama.AddRange(m.Skip(3));
-                        if (m[1] == 0xE0)
-                            continue;
-                        object peticion = Protocolo.Trama.Decodificar(trama.Skip(1).Take(trama.Count - 2).ToArray());
-                        trama.Clear();
-                        if (peticion is Protocolo.PeticionEscribirFirmware)
-                            Enviar(acuse);
-                        else if (peticion is Protocolo.PeticionOperacionFirmware operacion)
+                        grabar = operacion.Operacion == Protocolo.OperacionFirmware.Grabar;
+                        if (!grabar)
                         {
-                            grabar = operacion.Operacion == Protocolo.OperacionFirmware.Grabar;
-                            if (!grabar)
-                            {
-                                Enviar(acuse);
-                                Enviar(new Protocolo.RespuestaOperacionFirmware { Correcto = 1 });
-                            }
+                            Enviar(acuse);
+                            Enviar(new Protocolo.RespuestaOperacionFirmware { Correcto = 1 });
                         }
                     }
-                    Assert.True(grabar);
                 }
-            }
-            finally
-            {
-                hub.Stop();
-                if (propia)
-                    using (BDDataContext dc = new BDDataContext())
-                        dc.ExecuteCommand("DELETE FROM SAT_Firmwares WHERE IDTipoTerminal = {0}", tipo);
-            }
+                Assert.True(grabar);
+            }));
         }
 
         internal static ConfiguracionServicioTelefonia.ConfigLinea LineaFenbenia() => new ConfiguracionServicioTelefonia.ConfigLinea

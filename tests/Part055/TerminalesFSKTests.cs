@@ -165,16 +165,7 @@ namespace PAServidor.Tests.Part055
         [Fact]
         public void ActualizarFirmware_AcuseRepetidoTrasLaUltimaTramaNoLaDesborda()
         {
-            int tipo = (int)Terminal.TipoModeloTerminal.Fenbenia;
-            bool propia = false;
-            using (BDDataContext dc = new BDDataContext())
-                if (!dc.SAT_Firmwares.Any(x => x.IDTipoTerminal == tipo))
-                {
-                    dc.SAT_Firmwares.InsertOnSubmit(new SAT_Firmware { IDTipoTerminal = tipo, Firmware = new byte[128] });
-                    dc.SubmitChanges();
-                    propia = true;
-                }
-            try
+            ConImagen(() =>
             {
                 Servicio_Telefonia.ATLinea linea = ServicioTelefoniaTests.Lineas(Programa.Servicio<Servicio_Telefonia.Servicio_Telefonia>()).Single();
                 int visto = Remoto.Enviado(Puerto).Length;
@@ -189,6 +180,25 @@ namespace PAServidor.Tests.Part055
                     Remoto.Remoto_FSK(Puerto, trama, trama.Length);
                 Assert.True(Contestar(() => TeleprogramacionTests.Tramas(Remoto.Enviado(Puerto).Substring(visto)).OfType<Protocolo.PeticionOperacionFirmware>()
                     .Any(p => p.Operacion == Protocolo.OperacionFirmware.Grabar), validado), Remoto.Enviado(Puerto));
+            });
+        }
+
+        /// <summary>Runs the case with a 128-byte image of the Fenbenia model stored, put there for it (and then removed)
+        /// when the model has none.</summary>
+        internal static void ConImagen(Action caso)
+        {
+            int tipo = (int)Terminal.TipoModeloTerminal.Fenbenia;
+            bool propia = false;
+            using (BDDataContext dc = new BDDataContext())
+                if (!dc.SAT_Firmwares.Any(x => x.IDTipoTerminal == tipo))
+                {
+                    dc.SAT_Firmwares.InsertOnSubmit(new SAT_Firmware { IDTipoTerminal = tipo, Firmware = new byte[128] });
+                    dc.SubmitChanges();
+                    propia = true;
+                }
+            try
+            {
+                caso();
             }
             finally
             {
