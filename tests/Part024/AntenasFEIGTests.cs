@@ -245,7 +245,12 @@ namespace PAServidor.Tests.Part024
             int id = LectorFEIG.Crear(new REC_Recurso { Nombre = "Antena pasillo", IDTipoRecurso = -87, IDRecursoPadre = _F.IDConcentrador, IDZona = _F.IDZonaLibre, Configuracion = config(3) });
             Func<int, int> incidencias = n => LectorFEIG.Incidencias(_F.IDConcentrador, -5, "antena " + n);
             int antes3 = incidencias(3), antes4 = incidencias(4);
+            // the service handles each event on its own thread: the case reads once its cache holds the change
+            Func<Antena_RenneRix> enCache = () => (((System.Collections.Generic.List<Servicio_IntegracionAntenasFEIG.Models.RecursoHardware>)_F.Servicio.GetType()
+                .GetField("ListaRecursosHardware", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_F.Servicio))
+                .Find(r => r.IDRecurso == id)?.ConfigRecurso) as Antena_RenneRix;
             Procesar(new PAEvento_RecursoModificado { IDRecurso = id, IDTipoRecurso = -87, AccionRealizada = PAEvento_RecursoModificado.TipoAccion.Añadida });
+            Assert.True(Programa.Esperar(() => enCache()?.ConexionConcentrador == 3));
             using (LectorFEIG lector = new LectorFEIG(_F.Puerto))
             {
                 lector.Leer("4;E2003412FFFFFFFF", "8;E2003412FFFFFFFF");
@@ -256,6 +261,7 @@ namespace PAServidor.Tests.Part024
                     dc.SubmitChanges();
                 }
                 Procesar(new PAEvento_RecursoModificado { IDRecurso = id, IDTipoRecurso = -87, ConfiguracionModificada = true });
+                Assert.True(Programa.Esperar(() => enCache()?.ConexionConcentrador == 4));
                 lector.Leer("8;E2003412FFFFFFFF", "4;E2003412FFFFFFFF");
                 Assert.True(Programa.Esperar(() => incidencias(3) == antes3 + 1));
                 // The row goes before the event, as when it is deleted: the fixture's 1.2 s reload would bring it back.
@@ -265,6 +271,7 @@ namespace PAServidor.Tests.Part024
                     dc.SubmitChanges();
                 }
                 Procesar(new PAEvento_RecursoModificado { IDRecurso = id, IDTipoRecurso = -87, AccionRealizada = PAEvento_RecursoModificado.TipoAccion.Eliminada });
+                Assert.True(Programa.Esperar(() => enCache() == null));
                 lector.Leer("8;E2003412FFFFFFFF");
                 Assert.True(Programa.Esperar(() => incidencias(4) == antes4 + 2));
             }
