@@ -465,12 +465,19 @@ namespace Servicio_IntegracionAntenasFEIG
 			// Index i is antenna connector i + 1, which is the 1-based ConexionConcentrador used
 			// in ActualizarEstadoAntenas.
 			bool[] estadoAntenas = new bool[4];
+			if (error != 0)
+			{
+				Log(TipoMensajeLog.ERROR, string.Format(Resources.OnNewNotification_NotificacionErrorConcentrador, remoteIP, error));
+				return;
+			}
 
 			string estadoAntenasStr = diagnosticData.GetReport();
 			// The diagnostic report is parsed as text. It expects a line starting with "\t0:",
 			// followed by one line per antenna for four antennas. A line ending in "No" is taken
-			// as antenna OK. If the marker is missing, IndexOf returns -1 and Substring throws. If
+			// as antenna OK. A report without that marker changes no state. If
 			// there are fewer than four lines, ReadLine returns null and EndsWith throws.
+			if (estadoAntenasStr.IndexOf("\t0:") < 0)
+				return;
 			StringReader sr = new StringReader(estadoAntenasStr.Substring(estadoAntenasStr.IndexOf("\t0:")));
 			for (int i = 0; i < 4; i++)
 			{

@@ -620,9 +620,16 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
             // connector i + 1.
             string linea;
             bool[] estadoAntenas = new bool[4];
+            if (error != 0)
+            {
+                Log(TipoMensajeLog.ERROR, string.Format(Properties.Resources.OnNewNotification_NotificacionErrorConcentrador, remoteIP, error));
+                return;
+            }
             string xml = diagnosticData.GetReport();
-            // The antenna lines begin at the first "\t0:" in the report. If that marker is absent,
-            // IndexOf returns -1 and Substring throws.
+            // The antenna lines begin at the first "\t0:" in the report; a report without them
+            // changes no state.
+            if (xml.IndexOf("\t0:") < 0)
+                return;
             xml = xml.Substring(xml.IndexOf("\t0:"));
 
             var sr = new System.IO.StringReader(xml);

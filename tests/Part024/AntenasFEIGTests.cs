@@ -201,7 +201,10 @@ namespace PAServidor.Tests.Part024
         public void Diagnostico_FijaElEstadoDelConcentradorYDeSusAntenas()
         {
             using (LectorFEIG lector = new LectorFEIG(_F.Puerto))
+            {
+                lector.Diagnostico("Sin lineas de antenas"); // changes nothing, and the next report on the connection is still read
                 lector.Diagnostico("Antenas\n\t0: fallo No\n\t1: fallo Sí\n\t2: fallo No\n\t3: fallo No");
+            }
             Assert.True(Programa.Esperar(() => "Antenas: 1 OK, 2 ERROR, 3 OK, 4 OK".Equals(Fila("_DGVConcentradores", _F.IDConcentrador)[5])));
             Assert.Equal("ERROR", Fila("_DGVConcentradores", _F.IDConcentrador)[3].ToString());
             Assert.True(Programa.Esperar(() => "Conectado".Equals(Fila("_DGVAntenas", _F.IDAntena1)[5].ToString())));

@@ -170,7 +170,10 @@ namespace PAServidor.Tests.Part025
             Assert.True(Programa.Esperar(() =>
             {
                 using (LectorFEIG lector = new LectorFEIG(_F.Puerto))
+                {
+                    lector.Diagnostico("Sin lineas de antenas"); // changes nothing, and the next report on the connection is still read
                     lector.Diagnostico("\t0: No\n\t1: No\n\t2: Sí\n\t3: No");
+                }
                 return Programa.Esperar(() => "Funcionando".Equals(Fila("_DGVAntenas", _F.IDAntena)?[5]?.ToString())
                     && "Antenas: 1 OK, 2 OK, 3 ERROR, 4 OK".Equals(Fila("_DGVConcentradores", _F.IDConcentrador)?[5]), 1000);
             }, 15000));

@@ -580,9 +580,7 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2
                             }
                         }
                     }
-                    // This dereferences Notificador without the null check that Notificar does, so
-                    // it throws when no notifier is set.
-                    Notificador.Enviar(this.Identificador, this.DireccionIP, $"Leídos {_UsuariosBaseDatos.Count()} usuarios de la base de datos");
+                    Notificar($"Leídos {_UsuariosBaseDatos.Count()} usuarios de la base de datos");
                 }
                 else
                 {

@@ -534,10 +534,9 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2.SDK
         /// </summary>
         /// <param name="deviceId"></param>
         /// <param name="userBlobs"></param>
-        private void EnrollUserOnDevice(uint deviceId, BS2UserBlob[] userBlobs)
+        private BS2ErrorCode EnrollUserOnDevice(uint deviceId, BS2UserBlob[] userBlobs)
         {
-            // One blob is passed, so the count argument is 1. A failure is only logged, so AddUser
-            // does not report it to the caller.
+            // One blob is passed, so the count argument is 1. AddUser returns the result.
             BS2ErrorCode result = (BS2ErrorCode)SupremaAPI.BS2_EnrollUser(sdkContext, deviceId, userBlobs, 1, 1);
             if (result != BS2ErrorCode.BS_SDK_SUCCESS)
             {
@@ -547,6 +546,7 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2.SDK
             {
                 Console.WriteLine("It worked!");
             }
+            return result;
         }
 
         /// <summary>
@@ -557,7 +557,7 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2.SDK
         /// <param name="username">Nombre de usuario</param>
         /// <param name="cardCodes">Tarjetas de acceso del usuario</param>
         /// <param name="pin">PIN</param>
-        public void AddUser(uint deviceID,
+        public BS2ErrorCode AddUser(uint deviceID,
             string userID = "1",
             string username = "",
             List<string> cardCodes = null,
@@ -596,10 +596,11 @@ namespace Servicio_IntegracionBravero.Dispositivos.XPass2.SDK
                 }
             }
 
-            EnrollUserOnDevice(deviceID, userBlobs);
+            BS2ErrorCode result = EnrollUserOnDevice(deviceID, userBlobs);
             // The card buffer is freed after enrolment whatever the result. FreeHGlobal on
             // IntPtr.Zero does nothing, so the unset finger and face pointers are harmless.
             ReleasePointersUserBlob(userBlobs[0]);
+            return result;
         }
 
         /// <summary>
