@@ -150,7 +150,14 @@ namespace PAServidor.Tests.Part018
             Enviar(EventoConfiguracionIP.TipoAccion.ActivarSeguimientoTerminalFichero, 5);
             Enviar(EventoConfiguracionIP.TipoAccion.Reiniciar);
             Assert.True(_E.Recibida("00"));
-            Assert.True(Programa.Esperar(() => File.Exists(fichero) && File.ReadAllText(fichero).Contains("Enviado RESET"), 20000));
+            // Read as a log viewer does, sharing the file with the window's appends: a plain read holding it would make an append fail.
+            Assert.True(Programa.Esperar(() =>
+            {
+                if (!File.Exists(fichero))
+                    return false;
+                using (StreamReader lector = new StreamReader(new FileStream(fichero, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    return lector.ReadToEnd().Contains("Enviado RESET");
+            }, 20000));
             FServicioConfiguracionIP ventana = (FServicioConfiguracionIP)_E.Servicio.Ventana;
             Assert.Contains(Programa.EnVentana(() => ventana.Filas(2)), f => f[6] == "Enviado RESET");
         }
