@@ -210,7 +210,8 @@ namespace PGNucleo
                     IniciarServicio(servicio);
                 }
             }
-            foreach (var suscripcion in _Suscripciones.ToList())
+            // ToArray takes the dictionary whole; a list copied from it fails when a service subscribes meanwhile.
+            foreach (var suscripcion in _Suscripciones.ToArray())
             {
                 if (!suscripcion.Key.Iniciado || !suscripcion.Value.Any(t => t.IsInstanceOfType(evento)))
                     continue;
