@@ -474,11 +474,12 @@ namespace Servicio_IntegracionAntenasFEIG
 			string estadoAntenasStr = diagnosticData.GetReport();
 			// The diagnostic report is parsed as text. It expects a line starting with "\t0:",
 			// followed by one line per antenna for four antennas. A line ending in "No" is taken
-			// as antenna OK. A report without that marker changes no state. If
-			// there are fewer than four lines, ReadLine returns null and EndsWith throws.
-			if (estadoAntenasStr.IndexOf("\t0:") < 0)
+			// as antenna OK. A report without that marker changes no state. If there are fewer
+			// than four lines, ReadLine returns null and EndsWith throws.
+			int inicioAntenas = estadoAntenasStr.IndexOf("\t0:");
+			if (inicioAntenas < 0)
 				return;
-			StringReader sr = new StringReader(estadoAntenasStr.Substring(estadoAntenasStr.IndexOf("\t0:")));
+			StringReader sr = new StringReader(estadoAntenasStr.Substring(inicioAntenas));
 			for (int i = 0; i < 4; i++)
 			{
 				string line = sr.ReadLine();

@@ -628,9 +628,10 @@ namespace Servicio_IntegracionAntenasFEIGLavanderia
             string xml = diagnosticData.GetReport();
             // The antenna lines begin at the first "\t0:" in the report; a report without them
             // changes no state.
-            if (xml.IndexOf("\t0:") < 0)
+            int inicioAntenas = xml.IndexOf("\t0:");
+            if (inicioAntenas < 0)
                 return;
-            xml = xml.Substring(xml.IndexOf("\t0:"));
+            xml = xml.Substring(inicioAntenas);
 
             var sr = new System.IO.StringReader(xml);
 
